@@ -1,0 +1,14 @@
+namespace TalviTo.Gen3.Services
+{
+	public enum FilterType
+	{
+		AssayName,
+		AssayType,
+		CodeSetName,
+		CardBarcode,
+		RunName,
+		SampleName,
+		ProjectName,
+		UserName
+	}
+}

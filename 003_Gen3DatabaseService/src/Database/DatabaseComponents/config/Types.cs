@@ -1,0 +1,150 @@
+using System;
+using System.ServiceModel;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+
+namespace TalviTo.Gen3.Database
+{
+    #region enumerations
+    [DataContract]
+    public enum RoleClassType
+    {
+      [EnumMember]
+      None,
+      [EnumMember]
+      General,
+      [EnumMember]
+      Administrator,
+      [EnumMember]
+      TalviTo
+    };
+
+    [DataContract]
+    public enum RunType
+    {
+      [EnumMember]
+      None,
+      [EnumMember]
+      PostHyb,
+      [EnumMember]
+      Service
+    };
+
+    [DataContract]
+    public enum RunStatusFilters
+    {
+      [EnumMember]
+      All,
+      [EnumMember]
+      Processing,
+      [EnumMember]
+      Complete,
+      [EnumMember]
+      Error,
+      [EnumMember]
+      Created,
+      [EnumMember]
+      Aborted,
+      [EnumMember]
+      Rescan,
+      [EnumMember]
+      ResultsAvailable,
+      [EnumMember]
+      LogsAvailable,
+      [EnumMember]
+      CreatedOrProcessing
+    };
+
+    [DataContract]
+    public enum RunSortFields
+    {
+      [EnumMember]
+      Name,
+      [EnumMember]
+      Status,
+      [EnumMember]
+      SampleCount,
+      [EnumMember]
+      UpdatedDate,
+      [EnumMember]
+      Comments
+    };
+
+    [DataContract]
+    public enum ScanType
+    {
+      [EnumMember]
+      None,
+      [EnumMember]
+      Standard,
+      [EnumMember]
+      Smart
+    };        
+
+    [DataContract]
+    public enum SystemFileType
+    {
+      [EnumMember]
+      None,
+      [EnumMember]
+      Log,
+      [EnumMember]
+      Config      
+    };
+
+    [DataContract]
+    public enum ValidateBarcodeType
+    {
+      [EnumMember]
+      Valid,
+      [EnumMember]
+      Length,
+      [EnumMember]
+      NonNumeric,
+      [EnumMember]
+      Expired,
+      [EnumMember]
+      InvalidFormat,
+      [EnumMember]
+      Exception,
+      [EnumMember]
+      NotDefined,
+      [EnumMember]
+      Exists, 
+      [EnumMember]
+      InvalidProductCode
+    };
+
+    [DataContract]
+    public enum ScriptType
+    {
+        [EnumMember]
+        None,
+        [EnumMember]
+        General,
+        [EnumMember]
+        PostHyb,
+        [EnumMember]
+        BottlePressureCheck,
+        [EnumMember]
+        PreRun,
+        [EnumMember]
+        PostRun,
+        [EnumMember]
+        DiagnosticScripts,
+        [EnumMember]
+        InstrumentMaintenance
+    };
+
+    [DataContract]
+    public enum LogType
+    {
+      [EnumMember]
+      None,
+      [EnumMember]
+      ErrorRecovery,
+      [EnumMember]
+	  LightEngineTest
+    };    
+    #endregion enumerations
+}

@@ -1,0 +1,154 @@
+using System.Runtime.Serialization;
+
+
+namespace TalviTo.Gen3.Database
+{
+    public enum AccountObjectType
+    {
+        User = 1,
+        Role = 2,
+        Privilege = 3,
+        Assay = 4
+    }
+
+	[DataContract]
+	public enum BottleClassType
+	{
+		[EnumMember]
+		None = 0,
+		[EnumMember]
+		All = 1,
+		[EnumMember]
+		Waste = 2,
+		[EnumMember]
+		Cleaning = 3,
+		[EnumMember]
+		Elution = 4,
+		[EnumMember]
+		Immobilization = 5,
+		[EnumMember]
+		Reagents = 6
+	}
+
+	public enum BarcodeType
+	{
+        Bottle = 13,
+        Card = 14,
+	}
+
+
+	[DataContract]
+	public enum ConsumableClassType
+	{
+		[EnumMember]
+		None = 0,
+		[EnumMember]
+		All = 1,
+		[EnumMember]
+		CodeSetKit = 2,
+		[EnumMember]
+		Card = 3,
+		[EnumMember]
+		Cleaning = 4,
+		[EnumMember]
+		Elution = 5,
+		[EnumMember]
+		Immobilization = 6
+
+	}
+
+	[DataContract]
+	public enum DateFilterType
+	{
+		[EnumMember]
+		None = 0,
+		[EnumMember]
+		All = 1,
+		[EnumMember]
+		MostRecent = 2,
+		[EnumMember]
+		Oldest = 3
+	}
+
+    [DataContract]
+    public enum ActiveFilterType
+    {
+        [EnumMember]
+        None = 0,
+        [EnumMember]
+        All = 1,
+        [EnumMember]
+        ActiveOnly = 2,
+        [EnumMember]
+        InActiveOnly = 3
+    }
+
+	[DataContract]
+	public enum AssayFilterType
+	{
+		[EnumMember]
+		None = 0,
+		[EnumMember]
+		All = 1,
+		[EnumMember]
+		IVD = 2,
+        [EnumMember]
+		RUO = 3
+	}
+
+	[DataContract]
+	public enum FileType
+	{
+		[EnumMember]
+		None = 0,
+		[EnumMember]
+		MTX = 1,
+		[EnumMember]
+		RCC = 2,
+		[EnumMember]
+		LOG = 3,
+		[EnumMember]
+		PDF = 4,
+		[EnumMember]
+		XML = 5,
+		[EnumMember]
+		RLF = 6,
+		[EnumMember]
+		ALF = 7,
+        [EnumMember]
+        XAML = 8,
+        [EnumMember]
+        ZIP = 9,
+        [EnumMember]
+        ALL = 99
+    }
+
+    [DataContract]
+    public enum ConfigurationType
+    {
+        [EnumMember]
+        None = 0,
+        [EnumMember]
+        ImagerConfigFile = 1,
+        [EnumMember]
+        SystemConfigFile = 2,
+        [EnumMember]
+        APFConfigFile = 3,
+        [EnumMember]
+        SPFDefaultFile = 4,
+        [EnumMember]
+        SPFMaxFile = 5,
+        [EnumMember]
+        WorkflowConfigFile = 6,
+        [EnumMember]
+        ClassFactoryConfigFile = 7,
+        [EnumMember]
+        AnalyzerLibConfigFile = 8,
+        [EnumMember]
+        MicroFluidicsLibConfigFile = 9,
+        [EnumMember]
+        SystemLibConfigFileConfigFile = 10,
+        [EnumMember]
+        SystemInterfaceBoardDriverConfigFile = 11
+    }
+}

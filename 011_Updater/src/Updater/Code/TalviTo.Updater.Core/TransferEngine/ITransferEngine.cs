@@ -1,0 +1,18 @@
+using System;
+using System.Threading.Tasks;
+
+namespace TalviTo.Updater.Core.TransferEngine
+{
+    internal interface ITransferEngine
+    {
+        /// <summary>
+        /// Transfer from source to destination.
+        /// </summary>
+        Task TransferAsync(string sourceLocation, string destinationLocation, IProgress<TransferTaskProgressArgs> progressCallback, int patchNum, int totalPatches);
+
+        /// <summary>
+        /// Transfer from source to destination and validated with sha256Hash.
+        /// </summary>
+        Task TransferAsync(string sourceLocation, string destinationLocation, string sha256Hash, IProgress<TransferTaskProgressArgs> progressCallback,int patchNum,int totalPatches);
+    }
+}

@@ -1,0 +1,8 @@
+namespace TalviTo.AnalyzerLib
+{
+    public class AutoFocusResults
+    {
+        public AFSliceResults[] sliceArray;
+        public int bestScoreIndex;
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace TalviTo.AnalyzerLib
+{
+    public class CameraParams : ICloneable
+    {
+        public CameraParams()
+        {            
+        }
+
+        public object Clone()
+        {
+            return new CameraParams();
+        }
+
+        public Int16 binning { get; set; }       
+    }
+}

@@ -1,0 +1,69 @@
+namespace TalviTo.AnalyzerLib
+{
+    /// <summary>
+    /// Enum representing the position of the Drawer
+    /// </summary>
+    public enum DrawerPosition
+    {
+        /// <summary>
+        /// Position controlled by the user (between OpenFull and BarcodeReadStop)
+        /// </summary>
+        OpenUser,
+
+        /// <summary>
+        /// Fully open for cable tray clearance and for access to MDP cartridge
+        /// </summary>
+        OpenFull,
+
+        /// <summary>
+        /// Fully in for barcode read
+        /// </summary>
+        BarcodeReadStart,
+
+        /// <summary>
+        /// An inch out of read position, for use after barcode read to allow user to put in the cartridge (and close the lower cartridge doors).
+        /// </summary>
+        BarcodeReadStop,
+
+        /// <summary>
+        /// Drawer closed
+        /// </summary>
+        Closed
+    }
+
+    /// <summary>
+    /// Enum representing the power meter optical calibration points
+    /// </summary>
+    public enum OpticalPowerMeterCalibrationPoint
+    {
+        /// <summary>
+        /// The red low
+        /// </summary>
+        RedLow,
+
+        /// <summary>
+        /// The red high
+        /// </summary>
+        RedHigh,
+
+        /// <summary>
+        /// The green low
+        /// </summary>
+        GreenLow,
+
+        /// <summary>
+        /// The green high
+        /// </summary>
+        GreenHigh,
+
+        /// <summary>
+        /// The blue low
+        /// </summary>
+        BlueLow,
+
+        /// <summary>
+        /// The blue high
+        /// </summary>
+        BlueHigh
+    }
+}

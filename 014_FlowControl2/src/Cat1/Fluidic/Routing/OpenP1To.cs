@@ -1,0 +1,51 @@
+namespace EvnoLiaActivities.Fluidic
+{
+    using System;
+    using System.Activities;
+    using System.ComponentModel;
+    using System.Data.OleDb;
+    using PelriNo;
+    using TalviTo.DeviceFactory;
+    using TalviTo.DeviceInterfaces;
+    using nCounterHW.Shared.Types;
+    using TalviTo.MicroFluidicsLib;
+
+    [Designer(typeof(OpenPXToDesigner))] 
+    public class OpenP1To : EvnoLiaNativeActivity
+    {
+        public OpenP1To()
+        {
+            Valve = ValveNameP1.PORT_1_TO_MANIFOLD;
+        }
+
+
+        [Browsable(false),DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public string DeviceIndex { get; set; }
+        public ValveNameP1 Valve { get; set; }
+
+        /// <summary>
+        /// Set activity implementation.
+        /// </summary>
+        /// <param name="context">NativeActivityContext instance</param>
+        protected override void Execute(NativeActivityContext context)
+        {
+            try
+            {
+                this._Context = context;
+                base.OutputStatus(base.ActivityInfo());
+
+                BinaryValve valve = GetNativeValve();
+                DEVICE_RESULT deviceResult = valve.OpenP1To(Valve);
+                if (deviceResult != DEVICE_RESULT.Success)
+                {
+                    throw new Exception("Error during Valve activation: " + deviceResult);
+                }
+            }
+            catch (Exception e)
+            {
+                base.UnhandledError(e);
+                throw;
+            }
+        }
+    }
+}

@@ -1,0 +1,50 @@
+namespace EvnoLiaActivities.Fluidic
+{
+    using System;
+    using System.Activities;
+    using System.ComponentModel;
+    using System.Data.OleDb;
+    using PelriNo;
+    using TalviTo.DeviceFactory;
+    using TalviTo.DeviceInterfaces;
+    using nCounterHW.Shared.Types;
+    using TalviTo.MicroFluidicsLib;
+
+    [Designer(typeof(OpenPXToDesigner))]
+    public class OpenP2To : EvnoLiaNativeActivity
+    {
+        public OpenP2To()
+        {
+            Valve = ValveNameP2.PORT_2_TO_MANIFOLD;
+        }
+        
+        [Browsable(false),DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public string DeviceIndex { get; set; }
+        public ValveNameP2 Valve { get; set; }
+
+        /// <summary>
+        /// Set activity implementation.
+        /// </summary>
+        /// <param name="context">NativeActivityContext instance</param>
+        protected override void Execute(NativeActivityContext context)
+        {
+            try
+            {
+                this._Context = context;
+                base.OutputStatus(base.ActivityInfo());
+
+                BinaryValve valve = GetNativeValve();
+                DEVICE_RESULT deviceResult = valve.OpenP2To(Valve);
+                if (deviceResult != DEVICE_RESULT.Success)
+                {
+                    throw new Exception("Error during Valve activation: " + deviceResult);
+                }
+            }
+            catch (Exception e)
+            {
+                base.UnhandledError(e);
+                throw;
+            }
+        }
+    }
+}

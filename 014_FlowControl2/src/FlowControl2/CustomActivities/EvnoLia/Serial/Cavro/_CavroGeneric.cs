@@ -1,0 +1,26 @@
+using System;
+using System.Windows;
+using System.Activities;
+
+namespace EvnoLiaActivities.Cavro
+{
+    public sealed class CavroGeneric : CavroBase
+    {
+        [RequiredArgument]
+        public InArgument<string> Command { get; set; }
+
+        protected override void Execute(CodeActivityContext context)
+        {
+            try
+            {
+                IsGenericCommand = true;
+                CommandText = Command.Expression.ToString();
+                base.Execute(context);
+            }
+            catch (Exception ex)
+            {
+                UnhandledError(ex);
+            }
+        }
+    }
+}

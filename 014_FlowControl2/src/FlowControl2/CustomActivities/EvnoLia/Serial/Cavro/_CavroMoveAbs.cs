@@ -1,0 +1,25 @@
+using System;
+using System.Windows;
+using System.Activities;
+
+namespace EvnoLiaActivities.Cavro
+{
+    public sealed class CavroMoveAbsolute : CavroBase
+    {
+        public double VolumeUL { get; set; }
+
+        protected override void Execute(CodeActivityContext context)
+        {
+            try
+            {
+                double Steps = this.VolumeUL * (Convert.ToDouble(MAX_STEPS) / base.ReadSyringSize(this.DeviceIndex).Size);
+                this.CommandText = "A" + Math.Round(Steps, 0);
+                base.Execute(context);
+            }
+            catch (Exception ex)
+            {
+                UnhandledError(ex);
+            }
+        }
+    }
+}

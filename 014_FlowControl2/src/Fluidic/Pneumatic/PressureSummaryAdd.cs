@@ -1,0 +1,48 @@
+namespace EvnoLiaActivities.Fluidic
+{
+    using System;
+    using System.Activities;
+    using System.ComponentModel;
+    using System.Data.OleDb;
+    using PelriNo;
+    using TalviTo.DeviceFactory;
+    using TalviTo.DeviceInterfaces;
+    using nCounterHW.Shared.Types;
+    using TalviTo.MicroFluidicsLib;
+
+    public class PressureSummaryAdd : EvnoLiaNativeActivity
+    {
+        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public string DeviceIndex { get; set; }
+
+        private MonitorExtension.PressureSensorEnum _Sensor;
+        public MonitorExtension.PressureSensorEnum Sensor
+        {
+            get 
+            { 
+                return _Sensor; 
+            }
+            set { _Sensor = value; }
+        }
+
+        protected override void Execute(NativeActivityContext context)
+        {
+            try
+            {
+                _Context = context;
+                OutputStatus(ActivityInfo());
+
+                MonitorExtension m_objMonitorExtension = _Context.GetExtension<MonitorExtension>();
+                if (m_objMonitorExtension != null)
+                {
+                    m_objMonitorExtension.AddSummaryReading(_Sensor);
+                }
+            }
+            catch (Exception e)
+            {
+                base.UnhandledError(e);
+                throw;
+            }
+        }
+    }
+}

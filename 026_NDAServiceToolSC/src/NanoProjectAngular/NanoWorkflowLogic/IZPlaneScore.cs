@@ -1,0 +1,9 @@
+using System;
+
+namespace TalviTo.DigitalAnalyzer.ServiceTool
+{
+    public interface IZPlaneScore
+    {
+        Double Position { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
+
+namespace TalviTo.DigitalAnalyzer.ServiceTool
+{
+    public delegate void InputRequestedEventHandler(object sender, InputRequestedEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace TalviTo.DigitalAnalyzer.ServiceTool
+{
+    public enum SearchAreas
+    {
+        All,
+        ServiceToolLogs,
+        ServiceLogs
+    }
+}

@@ -1,0 +1,31 @@
+namespace TalviTo.IO.ConfigNDA
+{
+    public class StateKey
+    {
+        public enum HardwareStartupMode
+        {
+            Normal = 0,
+            CriticalJamDuringOpenDrawer = 1,
+            CriticalJamDuringCloseDrawer = 2,
+            UpdateInProgress = 3,
+            CriticalHardware = 4,
+            CriticalClamp = 5,
+            CriticalPump = 6
+        }
+
+        public enum HardwareBuildProcess
+        {
+            Complete = 0,
+            Manufacturing = 1
+        }
+
+        public HardwareStartupMode StartupMode;
+        public HardwareBuildProcess BuildProcess;
+
+        public StateKey()
+        {
+            StartupMode = HardwareStartupMode.Normal;
+            BuildProcess = HardwareBuildProcess.Complete;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TalviTo.DigitalAnalyzer.SC2 {
+  public enum NANO_EXCITATION_FILTER {
+    Green = 0,
+    Yellow = 1
+  }
+}

@@ -1,0 +1,7 @@
+namespace TalviTo.DigitalAnalyzer.SC2 {
+  public enum NANO_LED_COLOR {
+    Blue = 0,
+    GreenYellow = 1,
+    Red = 2,
+  }
+}

@@ -1,0 +1,11 @@
+namespace TalviTo.IO.ConfigSC {
+  public enum NanoEdgeCaptureLayout {
+    Undefined          = 0,
+    Gen1SameLane       = 0x1,
+    Gen1NeighborLanes  = 0x2,
+    Gen3StraightLanes  = 10,
+    Gen3NoNS           = 11,
+    Gen3GlueSlits      = 12,
+    Gen3GlossyRectangle= 13,
+  }
+}

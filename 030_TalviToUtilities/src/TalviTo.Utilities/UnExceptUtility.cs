@@ -1,0 +1,8 @@
+namespace TalviTo.Utilities {
+	public enum nCounterAppType {
+		PrepStation,
+		DigitialAnalyzer,
+		Gen3
+	};
+ 
+}

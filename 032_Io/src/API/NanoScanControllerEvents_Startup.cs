@@ -1,0 +1,15 @@
+using TalviTo.DigitalAnalyzer.Control.StartupSC;
+using TalviTo.DigitalAnalyzer.SC2.Constants;
+
+
+namespace TalviTo.DigitalAnalyzer.SC2
+{
+    public partial class NanoScanController
+    {
+
+        private delegate void StartupAsyncHandler();
+
+    } // CLASS
+
+
+} // NAMESPACE

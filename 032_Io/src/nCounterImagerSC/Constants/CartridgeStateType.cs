@@ -1,0 +1,11 @@
+namespace TalviTo.DigitalAnalyzer.SC2.Constants
+  {
+    public enum CartridgeState
+      {
+        Undefined = 0,
+        Waiting,
+        Scanning,
+        Scanned,
+        Cancelled
+      }
+  }

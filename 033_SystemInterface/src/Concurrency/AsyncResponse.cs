@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using nCounterHW.Shared.Types;
+
+namespace SystemInterfaceBoardDriver.Concurrency
+{
+    public class AsyncResponse
+    {
+        private List<int> _errors;
+
+        public enum State
+        {
+            Unknown,
+            InProgress,
+            Completed,
+            Canceled,
+            Error
+        }
+
+        public Guid Id { get; internal set; }
+        public State CurrentState { get; set; }
+        public Exception Exception { get; set; }
+        public ICopleyErrorsInterface CopleyErrorsInterface { private get; set; }
+
+        /// <summary>
+        /// Responsed errors.
+        /// 1. Driver crash
+        /// 2. App crash 
+        ///           So we don't care about the warnings
+        /// 3. Soft errors
+        /// 
+        /// Persistant errors, leave them for further debug.
+        /// 
+        /// For soft errors, show a dialog immediately, and clear all, if no persistant errors exists. Continue
+        /// polling meanwhile.
+        /// 
+        /// For fatal errors, show dialog and ask to reboot the app.
+        /// 
+        /// "Some error happened, attempting to recover from last error."
+        /// </summary>
+        public List<int> Errors
+        {
+            get
+            {
+                return _errors;
+            }
+            set
+            {
+                _errors = value;
+                var copleyErrorsList = new List<COPLEY_DEVICE>();
+                if ( _errors != null )
+                {
+                    foreach ( var error in _errors )
+                    {
+                        var errorInt = (int)error;
+                        switch ( errorInt )
+                        {
+                            case 70:
+                                copleyErrorsList.Add( COPLEY_DEVICE.STAGE_X );
+                                break;
+                            case 71:
+                                copleyErrorsList.Add( COPLEY_DEVICE.STAGE_Y );
+                                break;
+                            case 72:
+                                copleyErrorsList.Add( COPLEY_DEVICE.MAGNET_1 );
+                                break;
+                            case 73:
+                                copleyErrorsList.Add( COPLEY_DEVICE.MAGNET_2 );
+                                break;
+                            case 74:
+                                copleyErrorsList.Add( COPLEY_DEVICE.BUFFER_PUMP );
+                                break;
+                            case 75:
+                                copleyErrorsList.Add( COPLEY_DEVICE.IMMOBILIZE );
+                                break;
+                            case 76:
+                                copleyErrorsList.Add( COPLEY_DEVICE.FILTER_WHEEL );
+                                break;
+                            case 77:
+                                copleyErrorsList.Add( COPLEY_DEVICE.DICHROIC );
+                                break;
+                            default:
+                                break;
+                        }
+                    }
+                }
+                if ( CopleyErrorsInterface != null )
+                {
+                    CopleyErrorsInterface.SetCopleyErrors( copleyErrorsList );
+                }
+            }
+        }
+
+        public bool HasErrors
+        {
+            get
+            {
+                return _errors != null && _errors.Count > 0;
+            }
+        }
+
+        public bool HasCompleted
+        {
+            get
+            {
+                switch ( CurrentState )
+                {
+                    case State.Completed:
+                    case State.Canceled:
+                    case State.Error:
+                        return true;
+                    default:
+                        return false;
+                }
+            }
+        }
+
+        public bool HasFailed
+        {
+            get
+            {
+                switch ( CurrentState )
+                {
+                    case State.Canceled:
+                    case State.Error:
+                        return true;
+                    default:
+                        return false;
+                }
+            }
+        }
+
+        public void AddErrors( List<int> errorsInput )
+        {
+            if ( errorsInput != null && _errors == null )
+                _errors = new List<int>();
+
+            if ( errorsInput == null )
+                return;
+
+            foreach ( var err in errorsInput )
+            {
+                if ( !_errors.Contains( err ) )
+                { _errors.Add( err ); }
+            }
+        }
+
+        public string GetErrorMessage()
+        {
+            if ( HasErrors )
+                return SystemInterfaceErrors.GetErrorMessage( _errors );
+            if ( HasFailed )
+                return "Task did not complete successfully.";
+            return string.Empty;
+        }
+
+        public void ThrowIfHasErrors()
+        {
+            if (HasErrors)
+            {
+                var msg = SystemInterfaceErrors.GetErrorMessage( Errors );
+                RESULT exCode = SystemInterfaceErrors.GetRESULT(Errors[0]);
+                throw new nCounterHWException(exCode, msg);
+            }
+        }
+
+        public void ThrowIfException()
+        {
+            if ( Exception != null )
+            {
+				throw GetKeyException(Exception);
+            }
+        }
+
+		/// <summary>
+		/// Search a potentially nested insatnce of exceptions for a specific exception type that we are hoping for
+		/// so that its message can be displayed in an error dialog. Default behavior is to return the original
+		/// exception.
+		/// </summary>
+		/// <param name="ex">Potentially nested exception.</param>
+		/// <returns></returns>
+		/// <remarks>
+		/// Nested exceptions are visable while debugging w/ the watch window, at least the Exception and InnerException
+		/// footer properties. We're noey not sure why there appears to be two (orthogonal) exceptions asside from the
+		/// difference in the exception message, but apparently this occurs when we catch an exception thrown on a
+		/// Task's internall thread by calling the Task's Wait method? In other words we need to look for the specific
+		/// nCounterHWException (our common/base exception) in the inner most exception to recover the message. The first
+		/// scenario requiring special handling occurs when we throw a port connection exception essentially at application
+		/// start up. This exception occurs on the mali application thread and causes application deadlock and invokes a
+		/// crash dialog.
+		/// </remarks>
+		private static Exception GetKeyException(Exception ex)
+			{
+            if (ex is nCounterHWException)
+				return ex;
+
+            if (ex is AggregateException)
+            {
+                var exAgg = ex as AggregateException;
+                if ( exAgg.InnerExceptions != null )
+                {
+                    foreach (var causeEx in exAgg.InnerExceptions)
+                        if (causeEx is nCounterHWException)
+                        {
+                            return causeEx;
+                        }
+                }
+                    
+                if ( exAgg.InnerException != null && !string.IsNullOrEmpty(exAgg.InnerException.Message))
+                    {
+                        return exAgg.InnerException;
+                    }
+                }
+
+            return ex;
+		}
+
+        public virtual string GetDataOverview()
+        {
+            return "Data=Undefined";
+        }
+
+        public string GetStateOverview()
+        {
+            return string.Format( "CurrentState={0}, HasErrors={1}, HasException={2}",
+                CurrentState, HasErrors, Exception != null );
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SystemInterfaceBoardDriver
+{
+  public class SystemInterfaceCreator : ISystemInterfaceCreator
+  {
+    public ISystemInterface Create()
+    {
+      return SystemInterface.Instance;
+    }
+  }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+
+namespace SystemInterfaceBoardDriver
+{
+    public interface IDriver
+    {
+        SIBResponse Send(SIBMessage message);
+
+        SIBResponse Send(SIBMessage message, bool bLog);
+
+        void Read(string command, out string[] readResponse, out List<int> errors);
+
+        void Read(string command, out string[] readResponse, out List<int> errors, bool bLog);
+
+        void Write(string command, string value, out List<int> errors);
+
+        void Write(string command, string value, out List<int> errors, bool bLog);
+    }
+
+    /// <summary>
+    /// Indentifiers of heaters in system. 
+    /// </summary>
+    public enum HEATER
+    {
+        /// <summary>
+        /// The A heater
+        /// </summary>
+        HEATER_A = 0,
+
+        /// <summary>
+        /// The B heater
+        /// </summary>
+        HEATER_B = 1,
+    }
+
+    /// <summary>
+    /// Instruments are controlled via a series of devices (motors, heaters, pumps, 
+    /// cameras and LEDs). Their ability to be turned on/off is represented by an integer
+    /// with a collection of bit fields. Each bit represents a device that will be set or 
+    /// cleared. Also see PowerMasks.
+    /// </summary>
+    public enum DEVICES
+    {
+        BARCODE_1 = 0,        // First channel
+        BARCODE_2,            // Second channel
+        NPOINT_CONTROLLER,    // Piezo system channel
+        CAMERA,               // Camera system channel
+        ILLUMINATION,         // Illumination system channel
+        MOTION_HEATER,        // Channel N
+        PUMP_MANIFOLD,        // Channel N
+        LOGO,                 // Logo channel
+        ALL_SYSTEM_DEVICES    // Represents all of the channels above this line.
+    };
+}

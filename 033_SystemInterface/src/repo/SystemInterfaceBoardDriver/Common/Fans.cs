@@ -1,0 +1,26 @@
+namespace SystemInterfaceBoardDriver
+{
+    /// <summary>
+    /// The system fan indexes
+    /// </summary>
+    public enum SYSTEM_FAN
+    {
+        FAN_1,
+        FAN_2,
+        FAN_3
+    }
+
+    /// <summary>
+    /// The available modules in the system
+    /// </summary>
+    public enum SYSTEM_MODULE
+    {
+        CARD_MANIFOLD,
+        PUMP_MANIFOLD,
+        ILLUMINATION,
+        STAGE_MOTION,
+        HEATER_MAG,
+        SYSTEM_CONTROL,
+        ALL
+    }
+}

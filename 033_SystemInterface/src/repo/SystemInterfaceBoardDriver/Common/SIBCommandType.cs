@@ -1,0 +1,35 @@
+namespace SystemInterfaceBoardDriver
+{
+    public enum SIBCommandType
+    {
+        PM,
+        VC,
+        VP,
+        LA,
+        LT,
+        HA,
+        HB,
+        PA,
+        AP,
+        CM,
+        FP,
+        TA,
+        TB,
+        TC,
+        TD,
+        TE,
+        TF,
+        LS,
+        FW,
+        FA,
+        RS,
+        CC,
+        SS,
+        CT,
+        SR,
+        SF,
+        OP,
+        OM,
+        OC
+    }
+}

@@ -1,0 +1,9 @@
+namespace SystemInterfaceBoardDriver.Tasks
+{
+    public enum ClampMotionRequest
+    {
+        Stop = 0,
+        Up = 1,
+        Down = 2,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SystemInterfaceBoardDriver
+{
+    public interface ISystemInterfaceCreator
+    {
+        ISystemInterface Create();
+    }
+}

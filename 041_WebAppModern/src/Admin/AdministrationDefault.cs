@@ -1,0 +1,45 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using TalviTo.Gen3.Core;
+using TalviTo.Gen3.Services.SampleTrackingMgr;
+using WebAppModern.Admin;
+using TalviTo;
+using NanoBitsAndBytes;
+using TalviTo.Deployment;
+using TalviTo.Gen2Client;
+using Telerik.Web.UI;
+using TalviTo.Queue;
+using TalviTo.Util;
+
+
+namespace WebAppModern
+{
+	public class AdministrationDefault : AuthPage
+	{
+		protected HtmlGenericControl pnlConfiguration;
+		protected Label lblConfiguration;
+		protected HtmlGenericControl pnlAdmin;
+		protected HtmlAnchor pnlAdminSSL;
+		protected HtmlAnchor pnlAdminFTP;
+		protected HtmlAnchor pnlAdminUsers;
+		protected HtmlAnchor lnkUploadConfiguration;
+
+		protected void Page_Load(object sender, EventArgs e)
+		{
+			if ((UserSession.Current.User != null) &&
+				((UserSession.Current.User.RoleInfo.RoleType != RoleClassType.Administrator) && (UserSession.Current.User.RoleInfo.RoleType != RoleClassType.TalviTo)))
+			{
+				pnlAdmin.Visible = false;
+				lblConfiguration.Visible = false;
+				if (System.Convert.ToBoolean(Application["UserManagementEnabled"]))
+				{
+					pnlAdminUsers.Visible = false;
+				}
+				lnkUploadConfiguration.Visible = false;
+			}
+		}
+	}
+}

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using TalviTo.Updater.Core;
+using TalviTo.Updater.Core.Types;
+using System.IO;
+using System.Diagnostics;
+using TalviTo.Net;
+using TalviTo.IO;
+
+namespace UpdaterGui
+{
+    class UpdateGuiManager
+    {
+        public static List<IUpdaterItem> Patches { get; set; }
+        public static bool HasDriveSpace()
+        {
+            var drives = DriveInfo.GetDrives();
+            foreach (var d in drives)
+            {
+                if (d.IsReady && d.Name == "C:\\")
+                {
+                    return d.TotalFreeSpace > (1024 * 1024 * 1024);
+                }
+            }
+            return false;
+        }
+
+        public static void ReturnToInstrumentGUI()
+        {
+            string customShellPath = @"c:\TalviTo\Gen3\CustomShell\bin";
+            string customShellExe = "Gen3CustomShell.exe";
+
+
+            ProcessStartInfo customShellInfo = new ProcessStartInfo();
+            customShellInfo.WorkingDirectory = customShellPath;
+            customShellInfo.FileName = customShellExe;
+            Process customShellProcess = Process.Start(customShellInfo);
+            customShellProcess.WaitForInputIdle();
+            System.Threading.Thread.Sleep(2000);
+
+            System.Windows.Application.Current.Shutdown();
+        }
+
+        public static void RebootInstrument(bool resumeUpdate)
+        {
+            if (resumeUpdate)
+            {
+                var ndcf = NanoScannerConfigFile.NewInstance;
+                if (ndcf.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateContinuing)
+                {
+                    ndcf.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.Normal;
+                }
+                else if (ndcf.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.Normal)
+                {
+                    ndcf.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.UpdateContinuing;
+                }
+                ndcf.WriteConfigFile();
+            }
+
+            using (NanoServiceMgr servMgr = new NanoServiceMgr())
+            {
+                servMgr.Shutdown(Constants.NanoShutdownType.Restart);
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TalviTo.Utility.MotionControl
+{
+    public class CopleyAccelnet
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Gen3Gui
+{
+    public delegate void FailableEventHandler(object sender, FailableEventArgs e);
+}

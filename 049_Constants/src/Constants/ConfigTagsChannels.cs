@@ -1,0 +1,14 @@
+using System;
+
+namespace TalviTo.NanoIO.Constants
+{
+	public enum ConfigTagsChannels
+	{
+		ChannelCount,
+		Active,
+		Index,
+		Tag,
+		Name,
+		Symbol
+	}
+}

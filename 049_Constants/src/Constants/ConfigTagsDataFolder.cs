@@ -1,0 +1,14 @@
+namespace TalviTo.NanoIO.Constants
+{
+	public enum ConfigTagsDataFolder
+	{
+		InputDataFolder,
+		OutputDataFolder,
+		QueueDataFolder,
+		LogDataFolder,
+		FileFilterCount,
+		FileFilter,
+		SystemFilesFolder,
+		LibraryDataFolder
+	}
+}

@@ -1,0 +1,13 @@
+namespace TalviTo.NanoIO.Constants
+{
+	public enum ConfigTagsEmail
+	{
+		SMTPServer,
+		SMTPPort,
+		AddressFrom,
+		AddressTo,
+		AddressCC,
+		AddressBcc,
+		Subject
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace TalviTo.NanoIO.Constants
+{
+	public enum ConfigTagsMetaData
+	{
+		Version,
+		Date
+	}
+}

@@ -1,0 +1,12 @@
+namespace TalviTo.NanoIO.Constants
+{
+	public enum ConfigTagsMicroscope
+	{
+		MicroscopeCount,
+		Microscope,
+		ID,
+		ActiveID,
+		ActiveName,
+		ActiveLog
+	}
+}

@@ -1,0 +1,10 @@
+namespace TalviTo.NanoIO.Constants
+{
+	public enum FileFilterType
+	{
+		Microscope,
+		Slide,
+		Lane,
+		Fov
+	}
+}

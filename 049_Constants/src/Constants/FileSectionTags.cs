@@ -1,0 +1,9 @@
+namespace TalviTo.NanoIO.Constants
+{
+	public enum FileSectionTags
+	{
+		Header,
+		Column,
+		Content
+	}
+}

@@ -1,0 +1,39 @@
+namespace TalviTo.NanoIO.Constants
+{
+	public enum NIPOutputTags
+	{
+		fov,
+		registered,
+		fiducialCount,
+		FovClass,
+		BackgroundLaplacianStdB,
+		BackgroundLaplacianStdG,
+		BackgroundLaplacianStdY,
+		BackgroundLaplacianStdR,
+		BackgroundIntensityAvgB,
+		BackgroundIntensityAvgG,
+		BackgroundIntensityAvgY,
+		BackgroundIntensityAvgR,
+		BackgroundIntensityStdB,
+		BackgroundIntensityStdG,
+		BackgroundIntensityStdY,
+		BackgroundIntensityStdR,
+		AIMObservedB,
+		AIMObservedG,
+		AIMObservedY,
+		AIMObservedR,
+		FiducialLocalizationPopAvg,
+		FiducialNIRPctAvgDevPopAvg,
+		FiducialNIRPctStdDevPopAvg,
+		FocusQuality,
+		FiducialPreLocalizationPopAvg,
+		PixelShiftInitialXB,
+		PixelShiftInitialXG,
+		PixelShiftInitialXY,
+		PixelShiftInitialXR,
+		PixelShiftInitialYB,
+		PixelShiftInitialYG,
+		PixelShiftInitialYY,
+		PixelShiftInitialYR
+	}
+}

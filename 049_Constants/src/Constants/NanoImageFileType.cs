@@ -1,0 +1,8 @@
+namespace TalviTo.NanoIO.Constants
+{
+	public enum NanoImageFileType
+	{
+		TIF,
+		STK
+	}
+}

@@ -1,0 +1,422 @@
+using System;
+using System.Collections;
+using TalviTo.NanoIO.Utilities;
+namespace TalviTo.NanoCore
+{
+	public class NanoFOV : ICloneable, IDisposable
+	{
+		public NanoFOV(NanoFOV nanofov)
+		{
+			this.m_ID = nanofov.m_ID;
+			this.m_ClassID = nanofov.m_ClassID;
+			this.m_FiducialCount = nanofov.m_FiducialCount;
+			this.m_Registered = nanofov.m_Registered;
+			this.m_Tag = nanofov.m_Tag;
+			ArrayList channels = nanofov.m_Channels;
+			ArrayList arrayList = new ArrayList();
+			this.m_Channels = arrayList;
+			ArrayList arrayList2 = channels;
+			bool flag = arrayList2 != null;
+			if (flag)
+			{
+				arrayList.AddRange(arrayList2);
+			}
+			ArrayList reporters = nanofov.m_Reporters;
+			ArrayList arrayList3 = new ArrayList();
+			this.m_Reporters = arrayList3;
+			ArrayList arrayList4 = reporters;
+			bool flag2 = arrayList4 != null;
+			if (flag2)
+			{
+				arrayList3.AddRange(arrayList4);
+			}
+		}
+
+		public NanoFOV()
+		{
+			this.m_ID = 0;
+			this.m_ClassID = 0;
+			this.m_FiducialCount = 0;
+			this.m_Registered = false;
+			this.m_Channels = null;
+			this.m_Fiducials = new ArrayList();
+			this.m_Groups = new ArrayList();
+			this.m_Reporters = new ArrayList();
+			this.m_AlgOptions = null;
+			this.m_Tag = null;
+			this.m_BaseChannelIndex = 2;
+			this.m_InitialGroupCount = 0;
+			this.m_FinalGroupCount = 0;
+			this.m_InitialFiducialCount = 0;
+			this.m_FinalFiducialCount = 0;
+		}
+
+		public virtual object CloneObject()
+		{
+			return this.Clone();
+		}
+
+		object ICloneable.Clone()
+		{
+			return this.CloneObject();
+		}
+
+		public virtual NanoFOV Clone()
+		{
+			return new NanoFOV(this);
+		}
+
+		private void DisposeContents()
+		{
+			ArrayList channels = this.m_Channels;
+			bool flag = channels != null;
+			if (flag)
+			{
+				NanoMalloc.DeleteContents(channels);
+				this.m_Channels.Clear();
+				IDisposable disposable = this.m_Channels as IDisposable;
+				bool flag2 = disposable != null;
+				if (flag2)
+				{
+					disposable.Dispose();
+				}
+			}
+			ArrayList fiducials = this.m_Fiducials;
+			bool flag3 = fiducials != null;
+			if (flag3)
+			{
+				NanoMalloc.DeleteContents(fiducials);
+				this.m_Fiducials.Clear();
+				IDisposable disposable = this.m_Fiducials as IDisposable;
+				bool flag4 = disposable != null;
+				if (flag4)
+				{
+					disposable.Dispose();
+				}
+			}
+			ArrayList groups = this.m_Groups;
+			bool flag5 = groups != null;
+			if (flag5)
+			{
+				NanoMalloc.DeleteContents(groups);
+				this.m_Groups.Clear();
+				IDisposable disposable = this.m_Groups as IDisposable;
+				bool flag6 = disposable != null;
+				if (flag6)
+				{
+					disposable.Dispose();
+				}
+			}
+			ArrayList reporters = this.m_Reporters;
+			bool flag7 = reporters != null;
+			if (flag7)
+			{
+				NanoMalloc.DeleteContents(reporters);
+				this.m_Reporters.Clear();
+				IDisposable disposable = this.m_Reporters as IDisposable;
+				bool flag8 = disposable != null;
+				if (flag8)
+				{
+					disposable.Dispose();
+				}
+			}
+			IDisposable disposable2 = this.m_Tag as IDisposable;
+			bool flag9 = disposable2 != null;
+			if (flag9)
+			{
+				disposable2.Dispose();
+			}
+		}
+
+		public NanoAlgorithmOptions GetAlgorithmOptions()
+		{
+			return this.m_AlgOptions;
+		}
+
+		public void SetAlgorithmOptions(NanoAlgorithmOptions value)
+		{
+			this.m_AlgOptions = value;
+		}
+
+		public int GetClassID()
+		{
+			return this.m_ClassID;
+		}
+
+		public void SetClassID(int value)
+		{
+			this.m_ClassID = value;
+		}
+
+		public int GetID()
+		{
+			return this.m_ID;
+		}
+
+		public void SetID(int value)
+		{
+			this.m_ID = value;
+		}
+
+		public int GetFiducialCount()
+		{
+			ArrayList fiducials = this.m_Fiducials;
+			return (fiducials == null) ? this.m_FiducialCount : fiducials.Count;
+		}
+
+		public void SetFiducialCount(int value)
+		{
+			this.m_FiducialCount = value;
+		}
+
+		public bool GetRegistered()
+		{
+			return this.m_Registered;
+		}
+
+		public void SetRegistered(bool value)
+		{
+			this.m_Registered = value;
+		}
+
+		public object GetTag()
+		{
+			return this.m_Tag;
+		}
+
+		public void SetTag(object value)
+		{
+			this.m_Tag = value;
+		}
+
+		public ArrayList GetChannels()
+		{
+			return this.m_Channels;
+		}
+
+		public void AddChannels(ArrayList value)
+		{
+			bool flag = this.m_Channels == null;
+			if (flag)
+			{
+				this.m_Channels = new ArrayList();
+			}
+			this.m_Channels.AddRange(value);
+		}
+
+		public NanoChannel GetChannel(int index)
+		{
+			ArrayList channels = this.m_Channels;
+			bool flag = channels != null && index < channels.Count;
+			NanoChannel result;
+			if (flag)
+			{
+				result = (NanoChannel)this.m_Channels[index];
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+
+		public void AddChannel(NanoChannel value)
+		{
+			bool flag = this.m_Channels == null;
+			if (flag)
+			{
+				this.m_Channels = new ArrayList();
+			}
+			this.m_Channels.Add(value);
+		}
+
+		public int GetChannelCount()
+		{
+			ArrayList channels = this.m_Channels;
+			int result;
+			if (channels != null)
+			{
+				result = channels.Count;
+			}
+			else
+			{
+				result = 0;
+			}
+			return result;
+		}
+
+		public int GetWidth()
+		{
+			ArrayList channels = this.m_Channels;
+			bool flag = channels != null && channels.Count > 0;
+			if (flag)
+			{
+				NanoImage imageOriginal = this.GetChannel(0).m_ImageOriginal;
+				bool flag2 = imageOriginal != null;
+				if (flag2)
+				{
+					return imageOriginal.Width;
+				}
+			}
+			return 0;
+		}
+
+		public int GetHeight()
+		{
+			ArrayList channels = this.m_Channels;
+			bool flag = channels != null && channels.Count > 0;
+			if (flag)
+			{
+				NanoImage imageOriginal = this.GetChannel(0).m_ImageOriginal;
+				bool flag2 = imageOriginal != null;
+				if (flag2)
+				{
+					return imageOriginal.Height;
+				}
+			}
+			return 0;
+		}
+
+		public void AddFiducial(NanoSpot[] fid)
+		{
+			bool flag = this.m_Fiducials == null;
+			if (flag)
+			{
+				this.m_Fiducials = new ArrayList();
+			}
+			this.m_Fiducials.Add(fid);
+		}
+
+		public ArrayList GetFiducials()
+		{
+			return this.m_Fiducials;
+		}
+
+		public void SetFiducials(ArrayList fids)
+		{
+			ArrayList fiducials = this.m_Fiducials;
+			bool flag = fiducials != null;
+			if (flag)
+			{
+				IDisposable disposable = fiducials as IDisposable;
+				bool flag2 = disposable != null;
+				if (flag2)
+				{
+					disposable.Dispose();
+				}
+			}
+			this.m_Fiducials = fids;
+		}
+
+		public ArrayList GetGroups()
+		{
+			return this.m_Groups;
+		}
+
+		public void SetGroups(ArrayList list)
+		{
+			this.m_Groups = list;
+		}
+
+		public ArrayList GetReporters()
+		{
+			return this.m_Reporters;
+		}
+
+		public void AddReporters(ArrayList value)
+		{
+			bool flag = this.m_Reporters == null;
+			if (flag)
+			{
+				this.m_Reporters = new ArrayList();
+			}
+			this.m_Reporters.AddRange(value);
+		}
+
+		public NanoReporter GetReporter(int index)
+		{
+			ArrayList reporters = this.m_Reporters;
+			bool flag = reporters != null && index < reporters.Count;
+			NanoReporter result;
+			if (flag)
+			{
+				result = (NanoReporter)this.m_Reporters[index];
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+
+		public void AddReporter(NanoReporter value)
+		{
+			bool flag = this.m_Reporters == null;
+			if (flag)
+			{
+				this.m_Reporters = new ArrayList();
+			}
+			this.m_Reporters.Add(value);
+		}
+
+		public int GetReporterCount()
+		{
+			ArrayList reporters = this.m_Reporters;
+			int result;
+			if (reporters != null)
+			{
+				result = reporters.Count;
+			}
+			else
+			{
+				result = 0;
+			}
+			return result;
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			bool flag = disposing;
+			if (flag)
+			{
+				this.DisposeContents();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public int m_BaseChannelIndex;
+
+		public int m_InitialGroupCount;
+
+		public int m_FinalGroupCount;
+
+		public int m_InitialFiducialCount;
+
+		public int m_FinalFiducialCount;
+
+		private int m_ID;
+
+		private int m_ClassID;
+
+		private int m_FiducialCount;
+
+		private bool m_Registered;
+
+		private ArrayList m_Channels;
+
+		private ArrayList m_Fiducials;
+
+		private ArrayList m_Groups;
+
+		private ArrayList m_Reporters;
+
+		private NanoAlgorithmOptions m_AlgOptions;
+
+		private object m_Tag;
+	}
+}
