@@ -4,10 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using TalviTo.Updater.Core.Configuration;
-using TalviTo.Updater.Core.Execution;
 using TalviTo.Updater.Core.InstallEngine;
 using TalviTo.Updater.Core.Management;
-using TalviTo.Updater.Core.Resources;
 using TalviTo.Updater.Core.TransferEngine;
 using TalviTo.Updater.Core.Types;
 
@@ -80,7 +78,7 @@ namespace TalviTo.Updater.Core
                 var patches = await cabIm.GetAvailableUpdatesAsync();
                 patchStatus = cabIm.CurrentPatchStatus;
 
-                if (patchStatus == PatchStatus.Uptodate)
+                if (patchStatus == PatchStatus.Failed)
                 {
                     //Second check the network
                     source = SourceType.Network;
@@ -206,6 +204,10 @@ namespace TalviTo.Updater.Core
             return ret;
         }
 
+        public Task<List<IUpdaterItem>> AddUserCabAsync(string cabPath)
+        {
+            throw new NotSupportedException();
+        }
     }
 
 }

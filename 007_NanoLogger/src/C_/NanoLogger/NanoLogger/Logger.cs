@@ -19,7 +19,14 @@ namespace TalviTo.Gen3.Core
         Pause,
         Resume,
         Success,
-        Status
+        Status,
+        Warning,
+        Event,
+        Informative,
+        Instrument,
+        DEBUG,
+        info,
+        error
     }
 
     public enum DownloadLogFolderType

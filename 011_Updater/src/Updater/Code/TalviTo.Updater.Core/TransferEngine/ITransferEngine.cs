@@ -13,6 +13,6 @@ namespace TalviTo.Updater.Core.TransferEngine
         /// <summary>
         /// Transfer from source to destination and validated with sha256Hash.
         /// </summary>
-        Task TransferAsync(string sourceLocation, string destinationLocation, string sha256Hash, IProgress<TransferTaskProgressArgs> progressCallback,int patchNum,int totalPatches);
+        Task TransferAsync(string source, string localDest, string sha256hash, IProgress<TransferTaskProgressArgs> progressCallback,int taskIndex,int taskCount);
     }
 }
