@@ -171,7 +171,7 @@ namespace UpdaterGui
                 CommonHelper.Logger.LogMessage(Gen3.Core.MessageType.Message, "Patch Status: " + model.patchStatus.ToString() + "Source: " + model.source.ToString());
                 switch (model.patchStatus)
                 {
-                    case PatchStatus.FailedNet:
+                    case PatchStatus.Failed:
                         Instruction.Text = stringResources.GetErrorText(ErrorID.NetworkFail);
                         currentState = patchState.findUpates;
                         BtnEnabled = true;
@@ -181,17 +181,17 @@ namespace UpdaterGui
                         currentState = patchState.findUpates;
                         BtnEnabled = true;
                         break;
-                    case PatchStatus.NewerPatch:
+                    case PatchStatus.FuturePatch:
                         Instruction.Text = stringResources.GetErrorText(ErrorID.FutureUSB);
                         currentState = patchState.findUpates;
                         BtnEnabled = true;
                         break;
-                    case PatchStatus.IsCurrent:
+                    case PatchStatus.Uptodate:
                         Instruction.Text = stringResources.GetMessageText(model.source == SourceType.Network ? MessageID.NoUpdate : MessageID.NoUSBUpdate);
                         currentState = patchState.findUpates;
                         BtnEnabled = true;
                         break;
-                    case PatchStatus.HasPatch:
+                    case PatchStatus.NewPatch:
                         UpdateGuiManager.Patches = this.patches;
                         if (!_isContinuingUpdate)
                         {

@@ -109,19 +109,19 @@ namespace UpdaterGui
                     case UpdateResult.Success:
                         msg = stringResources.GetMessageText(MessageID.InstallComplete);
                         break;
-                    case UpdateResult.RebootRequired:
+                    case UpdateResult.SuccessRebootPending:
                         msg = stringResources.GetMessageText(MessageID.InstallCompleteReboot);
                         _bReboot = true;
                         break;
-                    case UpdateResult.FailedRestart:
+                    case UpdateResult.InProgressRebootPending:
                         msg = stringResources.GetMessageText(MessageID.InstallInProgressReboot);
                         _bContinueAfterReboot = true;
                         _bReboot = true;
                         break;
-                    case UpdateResult.InvalidSignature:
+                    case UpdateResult.SignatureInvalid:
                         msg = stringResources.GetMessageText(MessageID.InvalidSignature);
                         break;
-                    case UpdateResult.Failed:
+                    case UpdateResult.Fail:
                         msg = stringResources.GetErrorText(ErrorID.UpdateFail);
                         break;
                     default:
