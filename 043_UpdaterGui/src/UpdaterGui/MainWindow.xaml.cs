@@ -187,7 +187,7 @@ namespace UpdaterGui
                         BtnEnabled = true;
                         break;
                     case PatchStatus.Uptodate:
-                        Instruction.Text = stringResources.GetMessageText(model.source == SourceType.Network ? MessageID.NoUpdate : MessageID.NoUSBUpdate);
+                        Instruction.Text = stringResources.GetMessageText(model.source == SourceType.Network ? MessageID.UpToDateNet : MessageID.UpToDateUSB);
                         currentState = patchState.findUpates;
                         BtnEnabled = true;
                         break;
@@ -196,7 +196,7 @@ namespace UpdaterGui
                         if (!_isContinuingUpdate)
                         {
                             BtnEnabled = true;
-                            var messageID = model.source == SourceType.Network ? MessageID.UpdateAvailable : MessageID.USBUpdateAvailable;
+                            var messageID = model.source == SourceType.Network ? MessageID.UpdatesNet : MessageID.UpdatesUSB;
                             var note = "\r\n\r\n" + model.Note;
                             Instruction.Text = string.Format(stringResources.GetMessageText(messageID), patches.First().Version) + note;
                             BeginButton.Content = stringResources.GetWorkflowText(WorkflowType.UpdaterMain, ScreenType.MainMenu, ButtonType.Begin);
