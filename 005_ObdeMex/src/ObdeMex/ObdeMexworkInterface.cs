@@ -7,7 +7,7 @@ namespace TalviTo.Net
     /// <summary>
     /// Holds the settings of a network interface card (NIC).
     /// </summary>
-    public class ObdeMexworkInterface
+    public class NanoNetworkInterface
     {
         private string m_IPAddress;
         private string m_SubnetMask;  
@@ -31,7 +31,7 @@ namespace TalviTo.Net
         /// <summary>
         /// Constructor
         /// </summary>
-        public ObdeMexworkInterface()
+        public NanoNetworkInterface()
         {
             m_DnsEnabled = false;
             m_DynamicDnsEnabled = false;

@@ -1,0 +1,11 @@
+using System;
+
+namespace MireVo.Server.Infrastructure.WebApi
+{
+    public class WebApiParameterException : ArgumentException
+    {
+        public WebApiParameterException(string message) : base(message)
+        {
+        }
+    }
+}
