@@ -1,0 +1,34 @@
+using System.IO;
+using EvnoLia;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ApplicationsTests
+    {
+        // Help > Docs (MainController.HelpDocs_Executed) documents the open workflow and every child it invokes.
+        [Fact]
+        public void ScriptDocumentorWritesHtmlForWorkflowAndChild()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            const string ns = "xmlns=\"http://schemas.microsoft.com/netfx/2009/xaml/activities\" xmlns:g=\"clr-namespace:EvnoLiaActivities.General;assembly=EvnoLiaActivities\"";
+            File.WriteAllText(Path.Combine(dir, "main.xaml"), "<Activity " + ns + "><Sequence><g:DelayMS Milliseconds=\"50\" /><g:InvokeChildWorkflow WorkflowName=\"child.xaml\" /></Sequence></Activity>");
+            File.WriteAllText(Path.Combine(dir, "child.xaml"), "<Activity " + ns + "><g:DelayS Seconds=\"2\" /></Activity>");
+
+            string doc = ScriptDocumentor.Process(Path.Combine(dir, "main.xaml"));
+
+            Assert.NotNull(doc);
+            string html = File.ReadAllText(doc);
+            Assert.Contains("DelayMS", html);
+            Assert.Contains("Milliseconds=50", html);
+            Assert.Contains("href=\"child.html\"", html);
+            Assert.Contains("Seconds=2", File.ReadAllText(Path.Combine(Path.GetDirectoryName(doc), "child.html")));
+        }
+
+        [Fact]
+        public void ScriptDocumentorReturnsNullForMissingWorkflow()
+        {
+            Assert.Null(ScriptDocumentor.Process(Path.Combine(Path.GetTempPath(), "no-such-workflow.xaml")));
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using EvnoLiaActivities.Base;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class FlowControl2Tests
+    {
+        // The pressure summary job (PressureSummary/MonitorExtension) reads sensor histories through SensorHistoryManager.
+        [Fact]
+        public void SensorHistorySummarizesReadingsSinceStart()
+        {
+            var manager = new SensorHistoryManager<string>();
+            var start = new DateTime(2020, 1, 1, 10, 0, 0);
+            manager.GetHistory("P1").Record(9.0, start.AddSeconds(-1));
+            foreach (var v in new[] { 4.0, 1.0, 3.0, 2.0 })
+                manager.GetHistory("P1").Record(v, start.AddSeconds(v));
+
+            var history = manager.GetHistory("P1");
+            Assert.Equal(2.5, history.SummarizeValuesSince(SensorHistory.Metric.Average, start));
+            Assert.Equal(3.0, history.SummarizeValuesSince(SensorHistory.Metric.Range, start));
+            Assert.Equal(3.0, history.SummarizeValuesSince(SensorHistory.Metric.Median, start));
+            Assert.Equal(2.0, history.SummarizeValuesSince(SensorHistory.Metric.Newest, start));
+            Assert.Equal(2.0, history.LastReading.Value);
+        }
+
+        [Fact]
+        public void SensorHistoryWithoutReadingsInRangeFails()
+        {
+            var history = new SensorHistoryManager<int>().GetHistory(1);
+            history.Record(5.0, new DateTime(2020, 1, 1));
+            Assert.Throws<IndexOutOfRangeException>(() => history.SummarizeValuesSince(SensorHistory.Metric.Max, new DateTime(2021, 1, 1)));
+        }
+    }
+}
