@@ -21,7 +21,7 @@ namespace EvnoLiaActivities.Fluidic
                 OutputStatus(ActivityInfo());
                 ILiquidPump pump = SetupPump();
                 double pos = 0;
-                DEVICE_RESULT result = pump.Where(ref pos);
+                DEVICE_RESULT result = pump.Where(out pos);
                 if (result != DEVICE_RESULT.OK)
                     throw new Exception("Error during pump position query: " + result);
                 Position.Set(_Context, pos);

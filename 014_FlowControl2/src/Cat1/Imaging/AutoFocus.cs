@@ -3,7 +3,6 @@ namespace EvnoLiaActivities.Imaging
     using TalviTo.AnalyzerLib;
     using TalviTo.Imaging;
     using TalviTo.IO;
-    using nCounterIO.Imaging;
     using System;
     using System.Activities;
     using System.Linq;

@@ -33,7 +33,7 @@ namespace EvnoLiaActivities.Fluidic
                 this._Context = context;
                 base.OutputStatus(base.ActivityInfo());
 
-                BinaryValve valve = GetNativeValve();
+                var valve = GetNativeValve();
                 DEVICE_RESULT deviceResult = valve.OpenP2To(Valve);
                 if (deviceResult != DEVICE_RESULT.Success)
                 {

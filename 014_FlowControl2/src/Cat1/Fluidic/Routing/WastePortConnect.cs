@@ -36,7 +36,7 @@ namespace EvnoLiaActivities.Fluidic
                 this._Context = context;
                 base.OutputStatus(base.ActivityInfo());
 
-                BinaryValve valve = GetNativeValve();
+                var valve = GetNativeValve();
                 DEVICE_RESULT deviceResult = valve.Connect(Port1, Port2);
                 if (deviceResult != DEVICE_RESULT.Success)
                 {

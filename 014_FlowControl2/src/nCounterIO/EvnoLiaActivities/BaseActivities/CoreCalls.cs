@@ -11,7 +11,7 @@ using TalviTo.AnalyzerLib;
 
 namespace EvnoLiaActivities.Base
 {
-    public class CoreCalls
+    public partial class CoreCalls
     {
         public static SystemLibrary SetupSysLibObj()
         {

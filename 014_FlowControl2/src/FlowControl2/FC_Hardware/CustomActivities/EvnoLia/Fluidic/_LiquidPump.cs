@@ -5,7 +5,6 @@ using System.Activities;
 using nCounterHW.Shared.Types;
 using TalviTo.SystemLib;
 using TalviTo.DeviceFactory;
-using TalviTo.MicroFluidicsLib.Pump;
 using PelriNo;
 
 namespace EvnoLiaActivities.Fluidic

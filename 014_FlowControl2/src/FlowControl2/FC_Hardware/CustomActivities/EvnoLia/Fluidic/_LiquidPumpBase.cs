@@ -5,7 +5,6 @@ using System.Linq;
 using nCounterHW.Shared.Types;
 using TalviTo.SystemLib;
 using TalviTo.DeviceFactory;
-using TalviTo.MicroFluidicsLib.Pump;
 
 namespace EvnoLiaActivities.Fluidic
 {

@@ -4,7 +4,6 @@ using System.Activities;
 using nCounterHW.Shared.Types;
 using TalviTo.SystemLib;
 using TalviTo.DeviceFactory;
-using TalviTo.MicroFluidicsLib.Pump;
 
 namespace EvnoLiaActivities.Fluidic
 {
