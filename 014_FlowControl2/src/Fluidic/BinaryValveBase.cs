@@ -87,7 +87,7 @@ namespace EvnoLiaActivities.Fluidic
                         result = Valve.Activate(numbers);
                     else
                         result = Valve.Deactivate(numbers);
-                    if (result != DEVICE_RESULT.OK)
+                    if (result != DEVICE_RESULT.SUCCESS)
                         throw new Exception("Error during Valve activation: " + result);
                 }
                 else
@@ -97,7 +97,7 @@ namespace EvnoLiaActivities.Fluidic
                         result = Valve.Open(numbers);
                     else
                         result = Valve.Close(numbers);
-                    if (result != DEVICE_RESULT.OK)
+                    if (result != DEVICE_RESULT.SUCCESS)
                         throw new Exception("Error changing Valve flow-state: " + result);
                 }
 
@@ -123,7 +123,7 @@ namespace EvnoLiaActivities.Fluidic
                 int[] cActive = null;
                 int[] cInactive = null;
                 DEVICE_RESULT result = Valve.GetStatus(out cActive, out cInactive);
-                if (result != DEVICE_RESULT.OK)
+                if (result != DEVICE_RESULT.SUCCESS)
                     throw new Exception("Error during Valve check state: " + result);
                 string state = "ACTIVE:,";
                 state += ToString(cActive);

@@ -22,7 +22,7 @@ namespace EvnoLiaActivities.Fluidic
                 ILiquidPump pump = SetupPump();
                 double pos = 0;
                 DEVICE_RESULT result = pump.Where(out pos);
-                if (result != DEVICE_RESULT.OK)
+                if (result != DEVICE_RESULT.SUCCESS)
                     throw new Exception("Error during pump position query: " + result);
                 Position.Set(_Context, pos);
             }

@@ -13,7 +13,7 @@ namespace EvnoLiaActivities.Fluidic
                 OutputStatus(ActivityInfo());
                 ILiquidPump pump = SetupPump();
                 DEVICE_RESULT result = pump.Stop();
-                if (result != DEVICE_RESULT.OK)
+                if (result != DEVICE_RESULT.SUCCESS)
                     throw new Exception("Unable to stop pump: " + result);
             }
             catch (Exception ex)

@@ -45,7 +45,7 @@ namespace EvnoLiaActivities.Imaging
                     // Do the X-axis move
                     RESULT eRes;
                     eRes =  AnalyzerLibrary.Instance.xyzTable.xAxis.MoveTo(Convert.ToDouble(XValue.Get(this._Context)));
-                    if (eRes != RESULT.SUCCESS)
+                    if (eRes != RESULT.OK)
                     {
                         throw new Exception("Error during X Move: " + eRes);
                     }
@@ -56,7 +56,7 @@ namespace EvnoLiaActivities.Imaging
                     RESULT eRes;
                     // Do the Y-axis move
                     eRes = AnalyzerLibrary.Instance.xyzTable.yAxis.MoveTo(Convert.ToDouble(YValue.Get(this._Context)));
-                    if (eRes != RESULT.SUCCESS)
+                    if (eRes != RESULT.OK)
                     {
                         throw new Exception("Error during Y Move: " + eRes);
                     }

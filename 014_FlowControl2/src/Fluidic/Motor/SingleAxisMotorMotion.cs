@@ -73,7 +73,7 @@ namespace EvnoLiaActivities.Motor
                 motor.Deceleration = Deceleration;
 
                 DEVICE_RESULT deviceResult = motor.Motion(Convert.ToInt32(Value), Delay, Absolute, WaitAfter);
-                if (deviceResult != DEVICE_RESULT.Success)
+                if (deviceResult != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Motor Move: " + deviceResult);
                 }

@@ -35,13 +35,13 @@ namespace EvnoLiaActivities.Fluidic
                 DEVICE_RESULT deviceResult;
 
                 deviceResult = pump.Init();
-                if (deviceResult != DEVICE_RESULT.Success)
+                if (deviceResult != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Pressure Pump Init: " + deviceResult);
                 }
 
                 deviceResult =  pump.Set(Engage);
-                if (deviceResult != DEVICE_RESULT.Success)
+                if (deviceResult != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Pressure Pump engage/disengage: " + deviceResult);
                 }

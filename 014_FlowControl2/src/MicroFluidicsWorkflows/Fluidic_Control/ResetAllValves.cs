@@ -30,7 +30,7 @@ namespace EvnoLiaActivities.Fluidic
 
                 var valve = GetNativeValve();
                 var returnCode = valve.ResetAllValves();
-                if (returnCode != DEVICE_RESULT.Success)
+                if (returnCode != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Valve activation: " + returnCode);
                 }

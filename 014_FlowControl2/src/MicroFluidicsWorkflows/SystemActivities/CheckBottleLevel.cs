@@ -31,7 +31,7 @@ namespace EvnoLiaActivities.SystemActivities
                 {
                     Boolean isLow = true;
                     nCounterHW.Shared.Types.RESULT ret = systemLibrary.IsBottleLow(Bottle, ref isLow);
-                    if (ret != nCounterHW.Shared.Types.RESULT.Success)
+                    if (ret != nCounterHW.Shared.Types.RESULT.OK)
                     {
                         throw new Exception("Error checking bottle level: " + ret);
                     }

@@ -43,7 +43,7 @@ namespace EvnoLiaActivities.Motor
                     if (DeviceIndex == "1")
                     {
                         eRes = systemLibrary.EnableCopleyController(CopleyDevice.MAGNET1, true);
-                        if (eRes != RESULT.SUCCESS)
+                        if (eRes != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Magnet 1 motor: " + eRes);
                         }
@@ -51,7 +51,7 @@ namespace EvnoLiaActivities.Motor
                     else if (DeviceIndex == "2")
                     {
                         eRes = systemLibrary.EnableCopleyController(CopleyDevice.MAGNET2, true);
-                        if (eRes != RESULT.SUCCESS)
+                        if (eRes != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Magnet 2 motor: " + eRes);
                         }
@@ -64,7 +64,7 @@ namespace EvnoLiaActivities.Motor
                
                 
                 DEVICE_RESULT deviceResult = motor.Init();
-                if (deviceResult != DEVICE_RESULT.Success)
+                if (deviceResult != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Motor Init: " + deviceResult);
                 }

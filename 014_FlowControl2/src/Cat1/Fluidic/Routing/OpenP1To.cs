@@ -36,7 +36,7 @@ namespace EvnoLiaActivities.Fluidic
 
                 var valve = GetNativeValve();
                 DEVICE_RESULT deviceResult = valve.OpenP1To(Valve);
-                if (deviceResult != DEVICE_RESULT.Success)
+                if (deviceResult != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Valve activation: " + deviceResult);
                 }

@@ -35,7 +35,7 @@ namespace EvnoLiaActivities.Fluidic
 
                 var valve = GetNativeValve();
                 DEVICE_RESULT deviceResult = valve.OpenP2To(Valve);
-                if (deviceResult != DEVICE_RESULT.Success)
+                if (deviceResult != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Valve activation: " + deviceResult);
                 }

@@ -38,7 +38,7 @@ namespace EvnoLiaActivities.Fluidic
 
                 var valve = GetNativeValve();
                 DEVICE_RESULT deviceResult = valve.Connect(Port1, Port2);
-                if (deviceResult != DEVICE_RESULT.Success)
+                if (deviceResult != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Valve activation: " + deviceResult);
                 }

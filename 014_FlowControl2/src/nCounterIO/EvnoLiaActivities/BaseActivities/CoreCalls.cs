@@ -54,7 +54,7 @@ namespace EvnoLiaActivities.Base
             string[] valvesToDeactivateAsString = WorkflowConfiguration.ReadGeneral("ValvesOffWaste").Split(new char[] { ',' });
             int[] valvesToDeactivate = valvesToDeactivateAsString.Select(x => int.Parse(x)).ToArray();
             var returnCode = internal_valve.Deactivate(valvesToDeactivate);
-            if (returnCode != DEVICE_RESULT.Success)
+            if (returnCode != DEVICE_RESULT.SUCCESS)
             {
                 throw new Exception("Error during Valve deactivation: " + returnCode);
             }
@@ -68,7 +68,7 @@ namespace EvnoLiaActivities.Base
 
             int[] activeValves; int[] powered;
             TalviTo.DeviceInterfaces.DEVICE_RESULT dr = internal_valve.GetStatus(out activeValves, out powered);
-            if (dr != DEVICE_RESULT.Success)
+            if (dr != DEVICE_RESULT.SUCCESS)
             {
                 throw new Exception("Error during Valve check safe state: " + dr);
             }

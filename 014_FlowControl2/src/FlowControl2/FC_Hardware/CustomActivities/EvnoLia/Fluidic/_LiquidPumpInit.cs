@@ -33,7 +33,7 @@ namespace EvnoLiaActivities.Fluidic
                     {
                         // Enable Controller - only apply to Copley controlled pump
                         res = FlowSystem.EnableCopleyController(CopleyDevice.Pump1, true);
-                        if (res != RESULT.SUCCESS)
+                        if (res != RESULT.OK)
                         {
                             throw new Exception("Unable to enable buffer pump: " + res);
                         }
@@ -42,7 +42,7 @@ namespace EvnoLiaActivities.Fluidic
                     {
                         // Enable Controller - only apply to Copley controlled pump
                         res = FlowSystem.EnableCopleyController(CopleyDevice.Pump2, true);
-                        if (res != RESULT.SUCCESS)
+                        if (res != RESULT.OK)
                         {
                             throw new Exception("Unable to enable immobilization pump: " + res);
                         }

@@ -81,7 +81,7 @@ namespace EvnoLiaActivities.SystemActivities
                     // Get the Clamp State
                     int clampState = (int)SystemLibrary.CLAMP_STATE.INVALID;
                     RESULT cmdResult = sysLib.GetClampStatus(ref clampState);
-                    if (cmdResult != RESULT.SUCCESS)
+                    if (cmdResult != RESULT.OK)
                     {
                         throw new Exception("Error during Get Clamp State: " + cmdResult);
                     }
@@ -92,7 +92,7 @@ namespace EvnoLiaActivities.SystemActivities
                     if (clampState == (int)SystemLibrary.CLAMP_STATE.OPEN)
                     {
                         cmdResult = sysLib.CloseClamp();
-                        if (cmdResult != RESULT.SUCCESS)
+                        if (cmdResult != RESULT.OK)
                         {
                             throw new Exception("Error during Clamp Close: " + cmdResult);
                         }
@@ -128,7 +128,7 @@ namespace EvnoLiaActivities.SystemActivities
                     SystemLibrary sysLib = EvnoLiaActivities.Base.CoreCalls.GetSysLibObj(_Context);
                     string updateNest = null;
                     RESULT cmdResult = sysLib.CloseDrawer(false, ref updateNest);
-                    if (cmdResult != RESULT.SUCCESS)
+                    if (cmdResult != RESULT.OK)
                     {
                         throw new Exception("Error during Drawer Close: " + cmdResult);
                     }
@@ -161,14 +161,14 @@ namespace EvnoLiaActivities.SystemActivities
 
                 // Initialize System
                 RESULT result = sysLib.Init();
-                if (result != RESULT.SUCCESS)
+                if (result != RESULT.OK)
                 {
                     throw new Exception("Unable to initialize System Lib: " + result);
                 }
 
                 // Perform Emergency Stop
                 result = sysLib.EmergencyStop();
-                if (result != RESULT.SUCCESS)
+                if (result != RESULT.OK)
                 {
                     throw new Exception("Unable to stop motors: " + result);
                 }
@@ -195,7 +195,7 @@ namespace EvnoLiaActivities.SystemActivities
 
                 // Initialize MicroFluidics System
                 RESULT result = MicroFluidicsLibrary.Instance.Init();
-                if (result != RESULT.SUCCESS)
+                if (result != RESULT.OK)
                 {
                     throw new Exception("Unable to initialize MicroFluidics system: " + result);
                 }
@@ -226,7 +226,7 @@ namespace EvnoLiaActivities.SystemActivities
                     // Get the Clamp State
                     int clampState = (int)SystemLibrary.CLAMP_STATE.INVALID;
                     RESULT cmdResult = sysLib.GetClampStatus(ref clampState);
-                    if (cmdResult != RESULT.SUCCESS)
+                    if (cmdResult != RESULT.OK)
                     {
                         throw new Exception("Error during Get Clamp State: " + cmdResult);
                     }
@@ -237,7 +237,7 @@ namespace EvnoLiaActivities.SystemActivities
                     if (clampState == (int)SystemLibrary.CLAMP_STATE.CLOSED)
                     {
                         cmdResult = sysLib.OpenClampWithMove();
-                        if (cmdResult != RESULT.SUCCESS)
+                        if (cmdResult != RESULT.OK)
                         {
                             throw new Exception("Error during Clamp Open: " + cmdResult);
                         }
@@ -271,7 +271,7 @@ namespace EvnoLiaActivities.SystemActivities
                     SystemLibrary sysLib = EvnoLiaActivities.Base.CoreCalls.GetSysLibObj(_Context);
 
                     RESULT cmdResult = sysLib.OpenDrawer();
-                    if (cmdResult != RESULT.SUCCESS)
+                    if (cmdResult != RESULT.OK)
                     {
                         throw new Exception("Error during Drawer Open: " + cmdResult);
                     }
@@ -304,81 +304,81 @@ namespace EvnoLiaActivities.SystemActivities
                 if (sysLib != null)
                 {
 
-                    if (sysLib.ReadyForUse() != RESULT.SUCCESS)
+                    if (sysLib.ReadyForUse() != RESULT.OK)
                     {
                         this.OutputStatusNow("System NOT READY FOR USE");
 
                         // Initialize System Lib
                         RESULT result = sysLib.Init();
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to initialize System Lib: " + result);
                         }
 
                         // Turn XY Motor Power On
                         result = sysLib.EnablePower(true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable power: " + result);
                         }
 
                         // Turn On Pump 1
                         result = sysLib.EnableCopleyController(CopleyDevice.BUFFER_PUMP, true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable buffer pump: " + result);
                         }
 
                         // Turn on Pump 2
                         result = sysLib.EnableCopleyController(CopleyDevice.IMMOBILIZATION_PUMP, true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable immobilization pump: " + result);
                         }
 
                         // Turn On Magnet 1
                         result = sysLib.EnableCopleyController(CopleyDevice.MAGNET1_MOTOR, true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Magnet 1 motor: " + result);
                         }
 
                         // Turn ON Magnet 2
                         result = sysLib.EnableCopleyController(CopleyDevice.MAGNET2_MOTOR, true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Magnet 2 motor: " + result);
                         }
 
                         // Turn On Dichroic
                         result = sysLib.EnableCopleyController(CopleyDevice.DICHROIC_MOTOR, true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Dichroic motor: " + result);
                         }
 
                         // Turn on Filter Wheel
                         result = sysLib.EnableCopleyController(CopleyDevice.FILTER_WHEEL_MOTOR, true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Filter Wheel motor: " + result);
                         }
 
                         // Turn ON Stage X
                         result = sysLib.EnableCopleyController(CopleyDevice.STAGE_X, true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Stage X: " + result);
                         }
                         result = sysLib.EnableCopleyController(CopleyDevice.STAGE_Y, true);
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Stage Y: " + result);
                         }
 
                         // Reset Camera
                         result = sysLib.ResetCamera();
-                        if (result != RESULT.SUCCESS)
+                        if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to reset camera: " + result);
                         }
@@ -390,7 +390,7 @@ namespace EvnoLiaActivities.SystemActivities
 
                             // Call the start command to HOME Analyzer Axes
                             result = sysLib.Start();
-                            if (result != RESULT.SUCCESS)
+                            if (result != RESULT.OK)
                             {
                                 throw new Exception("Unable to Start system: " + result);
                             }
