@@ -1,4 +1,6 @@
+using System.Configuration;
 using System.IO;
+using System.Linq;
 using EvnoLia;
 using Xunit;
 
@@ -29,6 +31,20 @@ namespace Program.Tests
         public void ScriptDocumentorReturnsNullForMissingWorkflow()
         {
             Assert.Null(ScriptDocumentor.Process(Path.Combine(Path.GetTempPath(), "no-such-workflow.xaml")));
+        }
+
+        // The designer's toolbox (NanoWorkflowDesigner.Customize) is built from the DeviceConfiguration section;
+        // an activity whose category is not listed stops the designer from opening.
+        [Fact]
+        public void ToolboxConfigurationPutsEachActivityInAListedCategory()
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(typeof(EvnoLiaConfiguration).Assembly.Location);
+            var section = (EvnoLiaConfiguration)config.GetSection("DeviceConfiguration");
+            var ids = section.Devices.Cast<DeviceCategoryElement>().Select(d => d.Id).ToList();
+            var activities = section.Activities.Cast<ActivityConfigurationElement>().ToList();
+
+            Assert.All(activities, a => Assert.Contains(a.Category, ids));
+            Assert.NotEmpty(activities);
         }
     }
 }

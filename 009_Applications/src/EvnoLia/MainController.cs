@@ -262,7 +262,7 @@ namespace EvnoLia
                         {
                             this.m_SysLib = this.SetupLib();
                         }
-                        if (this.m_SysLib.ReadyForUse() != RESULT.SUCCESS)
+                        if (this.m_SysLib.ReadyForUse() != RESULT.OK)
                         {
                             this.m_SysLib.Init();
                         }
