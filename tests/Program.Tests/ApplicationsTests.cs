@@ -25,6 +25,8 @@ namespace Program.Tests
             Assert.Contains("Milliseconds=50", html);
             Assert.Contains("href=\"child.html\"", html);
             Assert.Contains("Seconds=2", File.ReadAllText(Path.Combine(Path.GetDirectoryName(doc), "child.html")));
+            Directory.Delete(Path.GetDirectoryName(doc), true);
+            Directory.Delete(dir, true);
         }
 
         [Fact]
