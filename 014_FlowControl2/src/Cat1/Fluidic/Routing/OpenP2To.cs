@@ -33,9 +33,9 @@ namespace EvnoLiaActivities.Fluidic
                 this._Context = context;
                 base.OutputStatus(base.ActivityInfo());
 
-                BinaryValve valve = GetNativeValve();
+                var valve = GetNativeValve();
                 DEVICE_RESULT deviceResult = valve.OpenP2To(Valve);
-                if (deviceResult != DEVICE_RESULT.Success)
+                if (deviceResult != DEVICE_RESULT.SUCCESS)
                 {
                     throw new Exception("Error during Valve activation: " + deviceResult);
                 }

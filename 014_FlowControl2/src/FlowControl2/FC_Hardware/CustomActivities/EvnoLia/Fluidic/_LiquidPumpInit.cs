@@ -4,7 +4,6 @@ using System.Activities;
 using nCounterHW.Shared.Types;
 using TalviTo.SystemLib;
 using TalviTo.DeviceFactory;
-using TalviTo.MicroFluidicsLib.Pump;
 
 namespace EvnoLiaActivities.Fluidic
 {
@@ -34,7 +33,7 @@ namespace EvnoLiaActivities.Fluidic
                     {
                         // Enable Controller - only apply to Copley controlled pump
                         res = FlowSystem.EnableCopleyController(CopleyDevice.Pump1, true);
-                        if (res != RESULT.SUCCESS)
+                        if (res != RESULT.OK)
                         {
                             throw new Exception("Unable to enable buffer pump: " + res);
                         }
@@ -43,7 +42,7 @@ namespace EvnoLiaActivities.Fluidic
                     {
                         // Enable Controller - only apply to Copley controlled pump
                         res = FlowSystem.EnableCopleyController(CopleyDevice.Pump2, true);
-                        if (res != RESULT.SUCCESS)
+                        if (res != RESULT.OK)
                         {
                             throw new Exception("Unable to enable immobilization pump: " + res);
                         }
