@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-using nCounterUtils;
+//using nCounterUtils;
 
 namespace TalviTo.Gen3.Core
 {

@@ -4,7 +4,7 @@ using System.Xml;
 using System.Xml.Serialization;
 
 
-using nCounterUtils;
+//using nCounterUtils;
 
 namespace TalviTo.Gen3.Core
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Xml;
-using nCounterUtils;
+//using nCounterUtils;
 using TalviTo.Gen3.Core;
 
 namespace TalviTo.Gen3.Core
