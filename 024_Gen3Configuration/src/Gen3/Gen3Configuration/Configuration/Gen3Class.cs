@@ -154,7 +154,7 @@ namespace TalviTo.Gen3.Core
     }
   }
 
-  public class SystemFolders
+  public partial class SystemFolders
   {
     private string m_SPFFolder;
 
