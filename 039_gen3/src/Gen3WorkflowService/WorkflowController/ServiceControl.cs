@@ -23,7 +23,7 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.CC;
 using TalviTo.Gen3.WC;
 using TalviTo.Gen3.Services;
-using uLogger = NanoLogger.Logger;
+using uLogger = TalviTo.Gen3.Core.Logger;
 using SCProcessingStatus = TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanStatusType;
 using SCProcessingStatusType = TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanStatusType;
 using SystemSimulate = TalviTo.Gen3.CC.SystemSimulate;
