@@ -9,7 +9,7 @@ namespace Program.Tests
     public class Gen3ConfigurationTests
     {
         // The shipped settings file (024_Gen3Configuration/config/Gen3.xml), found from the test's bin folder.
-        internal static string ShippedGen3Xml()
+        private static string ShippedGen3Xml()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"))) dir = dir.Parent;
@@ -20,6 +20,7 @@ namespace Program.Tests
         private static SystemConfiguration Read(string xml, out string err, string dir)
         {
             string path = Path.Combine(dir, "cfg");
+            Directory.CreateDirectory(path);
             File.WriteAllText(path + "\\" + SystemConfiguration.Gen3ConfigName, xml);
             err = null;
             return SystemConfiguration.ReadSettings(path, ref err);
@@ -58,7 +59,7 @@ namespace Program.Tests
             Directory.CreateDirectory(dir);
             try
             {
-                // "cfg\\Gen3.xml": XDocument.Load reads it as cfg/Gen3.xml here, FileStream as one name; both hold the file
+                // "cfg\Gen3.xml": XDocument.Load reads it as cfg/Gen3.xml here, FileStream as one name; both hold the file
                 string cfgDir = Path.Combine(dir, "cfg");
                 Directory.CreateDirectory(cfgDir);
                 File.Copy(ShippedGen3Xml(), Path.Combine(cfgDir, "Gen3.xml"));

@@ -16,6 +16,7 @@ namespace Program.Tests
             try
             {
                 string folder = Path.Combine(dir, "Resources");
+                Directory.CreateDirectory(Path.Combine(folder, "Gen3Strings"));
                 // Gen3Strings opens "<folder>\Gen3Strings\Gen3MessageText.resources"
                 using (var w = new ResourceWriter(folder + @"\Gen3Strings\Gen3MessageText.resources"))
                 {
