@@ -1,4 +1,5 @@
 namespace TalviTo.Gen3.Services.WorkflowMgr {
+#if WORKFLOWCLIENT_CONTRACT // duplicate of Gen3/NCounterWorkflowProvider/WorkflowMgr/Reference.cs (its actions match the service)
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="WorkflowMgr.IWorkflowMgr", CallbackContract=typeof(IWorkflowMgrCallback), SessionMode=System.ServiceModel.SessionMode.Required)]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public interface IWorkflowMgr {
@@ -148,6 +149,7 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         [System.ServiceModel.OperationContractAttribute(IsOneWay=true, Action="WorkflowMgr/IWorkflowMgr/ServiceProtocolComplete")]
         void ServiceProtocolComplete(EventDataType eventData);
     }
+#endif
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
