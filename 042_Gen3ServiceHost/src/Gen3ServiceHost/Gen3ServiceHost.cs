@@ -319,7 +319,7 @@ namespace TalviTo.Gen3.Services
         }
 
         protected bool OpenSecureDatabase(
-            ServiceHost sh, 
+            ref ServiceHost sh, 
             Type myServiceType, 
             Core.DatabaseService serviceInfo,
             Core.SystemCertificate certInfo)
@@ -346,7 +346,7 @@ namespace TalviTo.Gen3.Services
                 TContract = typeof(Database.IProcessMgr);
                 sh.AddServiceEndpoint(TContract, netTcp, "");
 
-                if (certInfo.CertType == Core.SystemCertificate.CertificateType.CertFile.ToString())
+                if (certInfo.CertType == Core.SystemCertificate.CertificateType.File.ToString())
                 {
                     sh.Credentials.ServiceCertificate.Certificate =
                     CreateServiceCertificateFromFile(certInfo);
@@ -383,7 +383,7 @@ namespace TalviTo.Gen3.Services
         }
 
         protected bool OpenSecureWorkflow(
-            ServiceHost sh,
+            ref ServiceHost sh,
             Type myServiceType,
             Core.WorkflowService serviceInfo,
             Core.SystemCertificate certInfo)
@@ -406,7 +406,7 @@ namespace TalviTo.Gen3.Services
                 Type TContract = typeof(Instrument.IWorkflowMgr);
                 sh.AddServiceEndpoint(TContract, netTcp, "");
 
-                if (certInfo.CertType == Core.SystemCertificate.CertificateType.CertFile.ToString())
+                if (certInfo.CertType == Core.SystemCertificate.CertificateType.File.ToString())
                 {
                     sh.Credentials.ServiceCertificate.Certificate =
                     CreateServiceCertificateFromFile(certInfo);
@@ -441,7 +441,7 @@ namespace TalviTo.Gen3.Services
             return true;
         }
 
-        protected bool Open(ServiceHost sh, Type myServiceType)
+        protected bool Open(ref ServiceHost sh, Type myServiceType)
         {
             try
             {
@@ -505,7 +505,7 @@ namespace TalviTo.Gen3.Services
             if (m_SysConfigInfo.DatabaseServiceInfo.WcfService.IsSecure)
             {
                 func = "OpenSecureDatabase";
-                rc = OpenSecureDatabase(m_ServiceHostDatabase,
+                rc = OpenSecureDatabase(ref m_ServiceHostDatabase,
                                         typeof(Database.SampleTrackingMgr),
                                         m_SysConfigInfo.DatabaseServiceInfo,
                                         m_SysConfigInfo.CertificateInfo);
@@ -524,7 +524,7 @@ namespace TalviTo.Gen3.Services
             else
             {
                 func = "OpenDatabase";
-                rc = Open(m_ServiceHostDatabase, typeof(Database.SampleTrackingMgr));
+                rc = Open(ref m_ServiceHostDatabase, typeof(Database.SampleTrackingMgr));
 
                 if (!rc)
                 {
@@ -551,7 +551,7 @@ namespace TalviTo.Gen3.Services
             if (m_SysConfigInfo.WorkflowServiceInfo.WcfService.IsSecure)
             {
                 func = "OpenSecureWorkflow";
-                rc = OpenSecureWorkflow(m_ServiceHostWorkflow,
+                rc = OpenSecureWorkflow(ref m_ServiceHostWorkflow,
                                         typeof(Instrument.WorkflowMgr),
                                         m_SysConfigInfo.WorkflowServiceInfo,
                                         m_SysConfigInfo.CertificateInfo);
@@ -570,7 +570,7 @@ namespace TalviTo.Gen3.Services
             else
             {
                 func = "OpenWorkflow";
-                rc = Open(m_ServiceHostWorkflow, typeof(Instrument.WorkflowMgr));
+                rc = Open(ref m_ServiceHostWorkflow, typeof(Instrument.WorkflowMgr));
 
                 if (!rc)
                 {
