@@ -29,7 +29,7 @@ namespace Program.Tests
         }
     }
 
-    public class WorkflowServiceTests
+    public class SourcesTests
     {
         [Fact]
         public void WorkflowClientCallsServiceAndReceivesCallbackOnLocalhost()
