@@ -9,7 +9,7 @@ using log4net;
 
 using CMLCOMLib;
 using TalviTo.Utility.MotionControl;
-using TalviTo.Utility.MotionControl.CopleyStepnet;
+using static TalviTo.Utility.MotionControl.CopleyStepnet;
 using SystemInterfaceBoardDriver;
 
 
