@@ -10,7 +10,7 @@ using SystemInterfaceBoardDriver;
 using SystemInterfaceBoardDriver.Concurrency;
 
 namespace TalviTo.MicroFluidicsLib {
-    public class BinaryValve : IBinaryValve {
+    public partial class BinaryValve : IBinaryValve {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(BinaryValve));
         internal static ValveStateMachine LastKnownState = new ValveStateMachine();
         private static bool _powered = false;

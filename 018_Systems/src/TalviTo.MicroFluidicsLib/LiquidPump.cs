@@ -333,7 +333,7 @@ namespace TalviTo.MicroFluidicsLib
             double driveLocation = 0.0;
             if (!Simulate)
             {
-                res = _stepNet.Where(ref driveLocation);
+                res = _stepNet.Where(out driveLocation);
             }
             else
             {
@@ -645,7 +645,7 @@ namespace TalviTo.MicroFluidicsLib
             if (!Simulate)
             {
                 SetCanNode();
-                res = _stepNet.Where(ref driveLocation);
+                res = _stepNet.Where(out driveLocation);
             }
             if (res != RESULT.S_OK)
             {

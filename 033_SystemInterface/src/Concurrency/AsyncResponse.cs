@@ -14,7 +14,19 @@ namespace SystemInterfaceBoardDriver.Concurrency
             InProgress,
             Completed,
             Canceled,
-            Error
+            Error,
+            // names the device libraries use for the states above; the four after them are never set by the driver
+            Success = Completed,
+            Succeeded = Completed,
+            ExecutedSuccessfully = Completed,
+            Failed = Error,
+            FailedError = Error,
+            ExecutionFailed = Error,
+            Cancelled = Canceled,
+            TimedOut = 10,
+            BufferWasFull,
+            StaleResponse,
+            Waiting
         }
 
         public Guid Id { get; internal set; }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using nCounterHW.Shared.Types;
 using System.Diagnostics.CodeAnalysis;
 using SystemInterfaceBoardDriver.Concurrency;
-using SystemInterfaceBoardDriver.Backend;
 using SystemInterfaceBoardDriver.Response;
 using SystemInterfaceBoardDriver.MockTask;
 

@@ -96,7 +96,7 @@ namespace TalviTo.MicroFluidicsLib
                 if(!Simulate)
                 {
                     SetCanNode();
-                    _stepNet.GetPeakCurrent(ref current);
+                    _stepNet.GetPeakCurrent(out current);
                 }
                 else
                 {
@@ -115,7 +115,7 @@ namespace TalviTo.MicroFluidicsLib
                 if(!Simulate)
                 {
                     SetCanNode();
-                    _stepNet.GetContinuousCurrent(ref current);
+                    _stepNet.GetContinuousCurrent(out current);
                 }
                 else
                 {

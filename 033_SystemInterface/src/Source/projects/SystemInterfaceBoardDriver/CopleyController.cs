@@ -14,7 +14,12 @@ namespace SystemInterfaceBoardDriver
         BUFFER_PUMP,     // Fifth coplay overall, BUFFER_PUMP
         IMMOBILIZE,      // Sixth copley overall, IMMOBILIZE
         FILTER_WHEEL,    // Seventh copley overall, FILER_WHEEL
-        DICHROIC         // Only valid for the Nano-D, represent the the last copley overall
+        DICHROIC,         // Only valid for the Nano-D, represent the the last copley overall
+        // names the stage and pump code (012, 018) uses
+        COPLEY_DEVICE_X = STAGE_X,
+        COPLEY_DEVICE_Y = STAGE_Y,
+        COPLEY_0 = BUFFER_PUMP,
+        COPLEY_1 = IMMOBILIZE
     };
 
     public interface ICopleyErrorsInterface

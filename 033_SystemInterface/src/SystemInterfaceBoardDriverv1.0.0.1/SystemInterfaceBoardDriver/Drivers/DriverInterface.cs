@@ -31,6 +31,9 @@ namespace SystemInterfaceBoardDriver
         /// The B heater
         /// </summary>
         HEATER_B = 1,
+        // names the fluidics library (018) uses
+        H_A = HEATER_A,
+        H_B = HEATER_B
     }
 
     /// <summary>
@@ -49,6 +52,13 @@ namespace SystemInterfaceBoardDriver
         MOTION_HEATER,        // Channel N
         PUMP_MANIFOLD,        // Channel N
         LOGO,                 // Logo channel
-        ALL_SYSTEM_DEVICES    // Represents all of the channels above this line.
+        ALL_SYSTEM_DEVICES,    // Represents all of the channels above this line.
+        // names the fluidics library (018) uses: pumps are on the pump manifold rail, card manifold and heaters on the heater rail
+        MANIFOLD_PUMP = PUMP_MANIFOLD,
+        BP = PUMP_MANIFOLD,
+        PUMP_24V = PUMP_MANIFOLD,
+        MANIFOLD_CARD = MOTION_HEATER,
+        CM = MOTION_HEATER,
+        HEATER = MOTION_HEATER
     };
 }

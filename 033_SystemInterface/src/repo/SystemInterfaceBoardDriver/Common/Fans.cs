@@ -21,6 +21,9 @@ namespace SystemInterfaceBoardDriver
         STAGE_MOTION,
         HEATER_MAG,
         SYSTEM_CONTROL,
-        ALL
+        ALL,
+        // names the temperature response and fluidics library use
+        HEATER = HEATER_MAG,
+        TEMPERATURE_RESPONSE_NUM = ALL
     }
 }

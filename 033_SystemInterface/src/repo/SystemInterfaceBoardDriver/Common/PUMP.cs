@@ -6,6 +6,10 @@ namespace SystemInterfaceBoardDriver
     public enum PUMP
     {
         AIR_PUMP_PRESSURE,
-        AIR_PUMP_VACUUM
+        AIR_PUMP_VACUUM,
+        // names the fluidics library (018) uses
+        PRESSURE = AIR_PUMP_PRESSURE,
+        Pressure = AIR_PUMP_PRESSURE,
+        VACUUM = AIR_PUMP_VACUUM
     }
 }
