@@ -199,7 +199,7 @@ namespace TalviTo.AnalyzerLib
             RESULT rslt = RESULT.SUCCESS;
             if (_motor is CopleyStepnet)
             {
-                rslt = ((CopleyStepnet)_motor).WhereNow(ref encoderPositionObs);
+                rslt = ((CopleyStepnet)_motor).WhereNow(out encoderPositionObs);
                 if (rslt != RESULT.SUCCESS)
                 {
                     Logger.Error("Failed to query filter wheel encoder location.");

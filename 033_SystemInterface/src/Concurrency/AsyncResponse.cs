@@ -26,7 +26,13 @@ namespace SystemInterfaceBoardDriver.Concurrency
             TimedOut = 10,
             BufferWasFull,
             StaleResponse,
-            Waiting
+            Waiting,
+            // names the stage code (012) uses
+            COMPLETE = Completed,
+            TIMEOUT_ERROR = TimedOut,
+            SYSTEM_INTERFACE_BOARD_ERROR = Error,
+            NOT_STARTED = Unknown,
+            RUNNING = InProgress
         }
 
         public Guid Id { get; internal set; }

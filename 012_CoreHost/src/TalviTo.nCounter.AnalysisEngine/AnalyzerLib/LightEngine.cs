@@ -827,8 +827,8 @@ namespace TalviTo.AnalyzerLib
                 double temp = 0.0;
                 response.GetTemperature(
                     SYSTEM_MODULE.LIGHT_ENGINE,
-                    ref isFound,
-                    ref temp);
+                    out isFound,
+                    out temp);
                 if (isFound)
                 {
                     temperatureInCelsius = temp;

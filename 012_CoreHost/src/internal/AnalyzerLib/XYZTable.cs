@@ -1238,7 +1238,7 @@ namespace TalviTo.AnalyzerLib
                         // Success State
                         case AsyncResponse.State.COMPLETE:
                             completedSuccessfully = true;
-                            response.GetTemperature(SYSTEM_MODULE.Y_MOTION, ref validTemperature, ref dummyTemperature);
+                            response.GetTemperature(SYSTEM_MODULE.Y_MOTION, out validTemperature, out dummyTemperature);
                             break;
 
                         case AsyncResponse.State.TIMEOUT_ERROR:
@@ -1705,7 +1705,7 @@ namespace TalviTo.AnalyzerLib
                         Logger.Info("Door is unlocked.");
                         Logger.Info("Attempting to jog the door to allow it to close/lock fully.");
 
-                        result = _xStage.WhereNow(ref xPosCachedForThisEntry);
+                        result = _xStage.WhereNow(out xPosCachedForThisEntry);
 
                         if (result != RESULT.OK)
                         {

@@ -106,7 +106,7 @@ namespace TalviTo.AnalyzerLib
             RESULT result = RESULT.R_OK;
             if (_motor is CopleyStepnet)
             {
-                result = ((CopleyStepnet)_motor).WhereNow(ref currPos);
+                result = ((CopleyStepnet)_motor).WhereNow(out currPos);
             }
             // Compare to Location list.
             if ((TalviTo.AnalyzerLib.Properties.Settings.Default.DichroicPosition1 - EncoderVariance <= currPos)

@@ -1145,7 +1145,10 @@ namespace TalviTo.Utility.MotionControl
         {
             Minimal = -1,
             Default = 0,
-            Verbose = 1
+            Verbose = 1,
+            // names the analyzer code (012) uses
+            ALL = Verbose,
+            Always = Default
         }
 
         public class CopleySettings
@@ -1205,7 +1208,9 @@ namespace TalviTo.Utility.MotionControl
         public enum LimitType
         {
             Negative = -1,
-            Positive = 1
+            Positive = 1,
+            NEGATIVE_LIMIT = Negative,
+            POSITIVE_LIMIT = Positive
         }
 
         static CopleyStepnet()

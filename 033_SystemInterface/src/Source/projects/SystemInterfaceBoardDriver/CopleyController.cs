@@ -19,7 +19,8 @@ namespace SystemInterfaceBoardDriver
         COPLEY_DEVICE_X = STAGE_X,
         COPLEY_DEVICE_Y = STAGE_Y,
         COPLEY_0 = BUFFER_PUMP,
-        COPLEY_1 = IMMOBILIZE
+        COPLEY_1 = IMMOBILIZE,
+        FilterWheel = FILTER_WHEEL
     };
 
     public interface ICopleyErrorsInterface

@@ -59,6 +59,16 @@ namespace SystemInterfaceBoardDriver
         PUMP_24V = PUMP_MANIFOLD,
         MANIFOLD_CARD = MOTION_HEATER,
         CM = MOTION_HEATER,
-        HEATER = MOTION_HEATER
+        HEATER = MOTION_HEATER,
+        // names the analyzer code (012) uses: motors are on the motion rail
+        PIEZO = NPOINT_CONTROLLER,
+        Camera = CAMERA,
+        LIGHT_ENGINE_POWER_SUPPLY = ILLUMINATION,
+        STAGE = MOTION_HEATER,
+        StageXYZ = MOTION_HEATER,
+        CLAMP_MOTOR_POWER = MOTION_HEATER,
+        FilterWheel = MOTION_HEATER,
+        DICHROIC_MOTOR_POWER = MOTION_HEATER,
+        DichroicLElaser = MOTION_HEATER
     };
 }

@@ -24,6 +24,8 @@ namespace SystemInterfaceBoardDriver
         ALL,
         // names the temperature response and fluidics library use
         HEATER = HEATER_MAG,
-        TEMPERATURE_RESPONSE_NUM = ALL
+        TEMPERATURE_RESPONSE_NUM = ALL,
+        LIGHT_ENGINE = ILLUMINATION,
+        Y_MOTION = STAGE_MOTION
     }
 }

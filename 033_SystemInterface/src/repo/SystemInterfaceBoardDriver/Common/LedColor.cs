@@ -8,7 +8,12 @@ namespace SystemInterfaceBoardDriver
         ALL_OFF = 0,
         RED_ON = 1,
         GREEN_ON = 2,
-        BLUE_ON = 4
+        BLUE_ON = 4,
+        // names the light engine (012) uses
+        OFF = ALL_OFF,
+        RED = RED_ON,
+        GREEN = GREEN_ON,
+        BLUE = BLUE_ON
     }
 }
 namespace SystemInterfaceBoardDriver.Response

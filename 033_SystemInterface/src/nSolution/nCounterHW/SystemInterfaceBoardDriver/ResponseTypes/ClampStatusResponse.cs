@@ -60,7 +60,13 @@ namespace SystemInterfaceBoardDriver.Response
             LowerLimit = 2,
             Error = 3,
             MovingUp = 4,
-            MovingDown = 8
+            MovingDown = 8,
+            // names the clamp code (012) uses
+            CLAMP_UP = UpperLimit,
+            CLAMP_DOWN = LowerLimit,
+            MOVING_UP = MovingUp,
+            MOVING_DOWN = MovingDown,
+            ERROR = Error
         }
         #endregion
     }
