@@ -974,9 +974,9 @@ namespace TalviTo.AnalyzerLib
         /// <returns>Success or error message.  Will log critical failure if an overcurrent error is encountered.</returns>
         private RESULT HandleOverCurrentError(List<int> sibErrors)
         {
-            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.ERROR_CODE_CURRENT_OVERLOAD))
+            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.IlluminationOverCurrent))
             {
-                Logger.Error(SystemInterfaceErrors.ErrorCode.ERROR_CODE_CURRENT_OVERLOAD);
+                Logger.Error(SystemInterfaceErrors.ErrorCode.IlluminationOverCurrent);
 
                 // Disable power
                 EnablePower(false);
@@ -988,9 +988,9 @@ namespace TalviTo.AnalyzerLib
 
         private RESULT HandleMultipleLedsOnError(List<int> sibErrors)
         {
-            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.ERROR_CLEAR_ENABLES_FIRST))
+            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.MultipleLedsOn))
             {
-                Logger.Error(SystemInterfaceErrors.ErrorCode.ERROR_CLEAR_ENABLES_FIRST);
+                Logger.Error(SystemInterfaceErrors.ErrorCode.MultipleLedsOn);
 
                 // Disable LEDs
                 RESULT disableLeds = DisableLeds();

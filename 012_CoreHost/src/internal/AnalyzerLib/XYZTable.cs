@@ -1141,9 +1141,9 @@ namespace TalviTo.AnalyzerLib
 
         private RESULT HandleYmcOvercurrentError(List<int> sibErrors)
         {
-            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.ERROR_INVALID_YMC_OVERCURRENT))
+            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.YmcOverCurrent))
             {
-                Logger.Error(SystemInterfaceErrors.ErrorCode.ERROR_INVALID_YMC_OVERCURRENT);
+                Logger.Error(SystemInterfaceErrors.ErrorCode.YmcOverCurrent);
 
                 RESULT powerResult = EnablePower(false);
 
@@ -1158,9 +1158,9 @@ namespace TalviTo.AnalyzerLib
 
         private RESULT HandleYmcOvertemperatureError(List<int> sibErrors)
         {
-            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.ERROR_INVALID_YMC_HIGH_TEMPERATURE))
+            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.YMotionOvertemp))
             {
-                Logger.Error(SystemInterfaceErrors.ErrorCode.ERROR_INVALID_YMC_HIGH_TEMPERATURE);
+                Logger.Error(SystemInterfaceErrors.ErrorCode.YMotionOvertemp);
 
                 RESULT powerResult = EnablePower(false);
 
@@ -1175,9 +1175,9 @@ namespace TalviTo.AnalyzerLib
 
         private RESULT HandleNPointOvercurrentError(List<int> sibErrors)
         {
-            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.ERROR_INVALID_ZMC_OVERCURRENT))
+            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.NPointOverCurrent))
             {
-                Logger.Error(SystemInterfaceErrors.ErrorCode.ERROR_INVALID_ZMC_OVERCURRENT);
+                Logger.Error(SystemInterfaceErrors.ErrorCode.NPointOverCurrent);
 
                 RESULT powerResult = EnablePower(false);
 
@@ -1192,9 +1192,9 @@ namespace TalviTo.AnalyzerLib
 
         private RESULT HandleHmxOvertemperatureError(List<int> sibErrors)
         {
-            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.ERROR_INVALID_HMX_HIGH_TEMPERATURE))
+            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.HmxOvertemp))
             {
-                Logger.Error(SystemInterfaceErrors.ErrorCode.ERROR_INVALID_HMX_HIGH_TEMPERATURE);
+                Logger.Error(SystemInterfaceErrors.ErrorCode.HmxOvertemp);
 
                 RESULT powerResult = EnablePower(false);
 

@@ -720,13 +720,6 @@ namespace SystemInterfaceBoardDriver
             /// This error indicates that a communication error occurred with the analog to digital converter used to measure the output of the photodiode in the Optical Power Meter.
             /// </summary>
             OpmAdcCommError = 106,
-            // names the analyzer code (012) uses for the codes above
-            ERROR_CODE_CURRENT_OVERLOAD = IlluminationOverCurrent,
-            ERROR_CLEAR_ENABLES_FIRST = MultipleLedsOn,
-            ERROR_INVALID_YMC_OVERCURRENT = YmcOverCurrent,
-            ERROR_INVALID_YMC_HIGH_TEMPERATURE = YMotionOvertemp,
-            ERROR_INVALID_ZMC_OVERCURRENT = NPointOverCurrent,
-            ERROR_INVALID_HMX_HIGH_TEMPERATURE = HmxOvertemp
         }
     }
 }
