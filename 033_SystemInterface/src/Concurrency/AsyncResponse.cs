@@ -15,7 +15,7 @@ namespace SystemInterfaceBoardDriver.Concurrency
             Completed,
             Canceled,
             Error,
-            // names the device libraries use for the states above; the four after them are never set by the driver
+            // names the device libraries use for the states above; members given values of their own are never set by the driver
             Success = Completed,
             Succeeded = Completed,
             ExecutedSuccessfully = Completed,
@@ -32,7 +32,21 @@ namespace SystemInterfaceBoardDriver.Concurrency
             TIMEOUT_ERROR = TimedOut,
             SYSTEM_INTERFACE_BOARD_ERROR = Error,
             NOT_STARTED = Unknown,
-            RUNNING = InProgress
+            RUNNING = InProgress,
+            // names the system library (023) uses
+            COMPLETED = Completed,
+            SUCCESS = Completed,
+            FAILED = Error,
+            FAILURE = Error,
+            InternalError = Error,
+            INTERRUPTED = Canceled,
+            UNINITIALIZED = Unknown,
+            New = Unknown,
+            STARTED = InProgress,
+            Pending = InProgress,
+            PENDING = Waiting,
+            UNABLE_TO_SEND_COMMAND = 20,
+            HardwareError
         }
 
         public Guid Id { get; internal set; }

@@ -304,7 +304,7 @@ namespace TalviTo.AnalyzerLib.Properties {
         }
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1000")]
         public double DichroicPosition2 {
             get {
                 return ((double)(this["DichroicPosition2"]));
@@ -312,7 +312,7 @@ namespace TalviTo.AnalyzerLib.Properties {
         }
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("2000")]
         public double DichroicPosition3 {
             get {
                 return ((double)(this["DichroicPosition3"]));
@@ -520,7 +520,7 @@ namespace TalviTo.AnalyzerLib.Properties {
         }
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("1000")]
         public double FilterWheelPositionDelta {
             get {
                 return ((double)(this["FilterWheelPositionDelta"]));

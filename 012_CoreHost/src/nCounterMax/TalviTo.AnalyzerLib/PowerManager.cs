@@ -37,7 +37,14 @@ namespace TalviTo.AnalyzerLib
             /// <summary>Analyzer power device for XY Motors.</summary>
             XYMotors,
             /// <summary>Analyzer power device for XYZ Table Z-Motor.</summary>
-            ZMotor
+            ZMotor,
+            // names the system library (023) uses
+            CAMERA = Camera,
+            CLAMP = Clamp,
+            DICHROIC = Dichroic,
+            LIGHT_ENGINE = LightEngine,
+            XY_MOTORS = XYMotors,
+            Z_MOTOR = ZMotor
         };
 
         /// <summary>

@@ -182,38 +182,38 @@ namespace TalviTo.SystemLib
         {
             var bottleMissing = false;
             //MissingBottle or MissingBottleType errors
-            if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.MissingBottle))
+            if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.BottleNotPresent))
             {
-                Logger.Error(SystemInterfaceErrors.ErrorCode.MissingBottle);
+                Logger.Error(SystemInterfaceErrors.ErrorCode.BottleNotPresent);
                 bottleMissing = true;
             }
             switch (bottle)
             {
                 case BOTTLE_TYPE.BOTTLE_TYPE_BUFFER:
-                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.BufferBottleMissing))
+                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.BufferBottleNotDetected))
                     {
-                        Logger.Error(SystemInterfaceErrors.ErrorCode.BufferBottleMissing);
+                        Logger.Error(SystemInterfaceErrors.ErrorCode.BufferBottleNotDetected);
                         bottleMissing = true;
                     }
                     break;
                 case BOTTLE_TYPE.BOTTLE_TYPE_ETOH:
-                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.EtOHBottleMissing))
+                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.CleaningBottleNotDetected))
                     {
-                        Logger.Error(SystemInterfaceErrors.ErrorCode.EtOHBottleMissing);
+                        Logger.Error(SystemInterfaceErrors.ErrorCode.CleaningBottleNotDetected);
                         bottleMissing = true;
                     }
                     break;
                 case BOTTLE_TYPE.BOTTLE_TYPE_WASTE:
-                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.WasteBottleMissing))
+                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.WasteBottleNotDetected))
                     {
-                        Logger.Error(SystemInterfaceErrors.ErrorCode.WasteBottleMissing);
+                        Logger.Error(SystemInterfaceErrors.ErrorCode.WasteBottleNotDetected);
                         bottleMissing = true;
                     }
                     break;
                 case BOTTLE_TYPE.BOTTLE_TYPE_BLEACH:
-                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.BleachMissing))
+                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.ImmobilizeBottleNotDetected))
                     {
-                        Logger.Error(SystemInterfaceErrors.ErrorCode.BleachMissing);
+                        Logger.Error(SystemInterfaceErrors.ErrorCode.ImmobilizeBottleNotDetected);
                         bottleMissing = true;
                     }
                     break;
@@ -228,30 +228,30 @@ namespace TalviTo.SystemLib
             switch (bottle)
             {
                 case BOTTLE_TYPE.BOTTLE_TYPE_BUFFER:
-                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.BufferLevelNotDetected))
+                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.BufferBottleSensorFailed))
                     {
-                        Logger.Error(SystemInterfaceErrors.ErrorCode.BufferLevelNotDetected);
+                        Logger.Error(SystemInterfaceErrors.ErrorCode.BufferBottleSensorFailed);
                         sensorFailureDetected = true;
                     }
                     break;
                 case BOTTLE_TYPE.BOTTLE_TYPE_ETOH:
-                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.EtOHLevelNotDetected))
+                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.CleaningBottleSensorFailed))
                     {
-                        Logger.Error(SystemInterfaceErrors.ErrorCode.EtOHLevelNotDetected);
+                        Logger.Error(SystemInterfaceErrors.ErrorCode.CleaningBottleSensorFailed);
                         sensorFailureDetected = true;
                     }
                     break;
                 case BOTTLE_TYPE.BOTTLE_TYPE_WASTE:
-                    if (sibErrors != null && sibErrors.Contains( (int)SystemInterfaceErrors.ErrorCode.WasteLevelNotDetected))
+                    if (sibErrors != null && sibErrors.Contains( (int)SystemInterfaceErrors.ErrorCode.WasteBottleSensorFailed))
                     {
-                        Logger.Error(SystemInterfaceErrors.ErrorCode.WasteLevelNotDetected);
+                        Logger.Error(SystemInterfaceErrors.ErrorCode.WasteBottleSensorFailed);
                         sensorFailureDetected = true;
                     }
                     break;
                 case BOTTLE_TYPE.BOTTLE_TYPE_BLEACH:
-                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.BleachLevelNotDetected))
+                    if (sibErrors != null && sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.ImmobilizeBottleSensorFailed))
                     {
-                        Logger.Error(SystemInterfaceErrors.ErrorCode.BleachLevelNotDetected);
+                        Logger.Error(SystemInterfaceErrors.ErrorCode.ImmobilizeBottleSensorFailed);
                         sensorFailureDetected = true;
                     }
                     break;

@@ -128,10 +128,10 @@ namespace TalviTo.SystemLib
 		private RESULT HandleBottleReaderOvercurrentError(System.Collections.Generic.List<int> sibErrors)
 		{
 			if (sibErrors != null
-				&& sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.BottleReaderOvercurrent))
+				&& sibErrors.Contains((int) SystemInterfaceErrors.ErrorCode.Barcode2OverCurrent))
 			{
 				// Log any SIB issues
-				Logger.Error(SystemInterfaceErrors.ErrorCode.BottleReaderOvercurrent);
+				Logger.Error(SystemInterfaceErrors.ErrorCode.Barcode2OverCurrent);
 				// Turn off power (and document that the reader is no longer powered on)
 				var ret = EnablePower(false);
 				if (ret != RESULT.RESULT_SUCCESS)

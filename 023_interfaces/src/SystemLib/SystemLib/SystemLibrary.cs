@@ -305,7 +305,7 @@ namespace TalviTo.SystemLib
             ? new SystemInterfaceBoardDriver.MockSystemInterfaceCreator().Create()
             : new SystemInterfaceBoardDriver.SystemInterfaceCreator().Create();
       }
-      return SystemInterface.EnableCopleyController(device, enable);
+      return SystemInterface.EnableCopleyController((SystemInterfaceBoardDriver.COPLEY_DEVICE)device, enable);
     }
 
     /// <summary>
@@ -1132,7 +1132,7 @@ namespace TalviTo.SystemLib
           {
             case AsyncResponse.State.COMPLETED:
               completedSuccessfully = true;
-              response.GetTemperature(SystemInterfaceBoardDriver.SYSTEM_MODULE.MASTER_CONTROLLER, ref validTemperature, ref dummyTemperature);
+              response.GetTemperature(SystemInterfaceBoardDriver.SYSTEM_MODULE.MASTER_CONTROLLER, out validTemperature, out dummyTemperature);
               break;
             case AsyncResponse.State.FAILED:
             case AsyncResponse.State.UNABLE_TO_SEND_COMMAND:

@@ -28,7 +28,10 @@ namespace TalviTo.AnalyzerLib
         /// <summary>
         /// Drawer closed
         /// </summary>
-        Closed
+        Closed,
+        // names the system library (023) uses
+        CARDREADER = BarcodeReadStart,
+        CARDREADER_STOP = BarcodeReadStop
     }
 
     /// <summary>

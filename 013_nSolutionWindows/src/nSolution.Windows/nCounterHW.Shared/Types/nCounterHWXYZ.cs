@@ -16,6 +16,11 @@ namespace nCounterHW.Shared.Types
         Waste,
         Buffer,
         Cleaning,
-        Immobilize
+        Immobilize,
+        // names the bottle manager (023) uses: EtOH is the cleaning bottle, bleach the third chamber
+        BOTTLE_TYPE_WASTE = Waste,
+        BOTTLE_TYPE_BUFFER = Buffer,
+        BOTTLE_TYPE_ETOH = Cleaning,
+        BOTTLE_TYPE_BLEACH = Immobilize
     };
 }

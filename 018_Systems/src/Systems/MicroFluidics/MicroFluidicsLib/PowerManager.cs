@@ -19,7 +19,16 @@ namespace TalviTo.MicroFluidicsLib
             ImmobilizePump,
             PumpManifoldValves,
             PressurePump,
-            VacuumPump
+            VacuumPump,
+            // names the system library (023) uses
+            BUFFER_PUMP = BufferPump,
+            CARD_MANIFOLD_VALVES = CardManifoldValves,
+            HEATER_1 = Heater1,
+            HEATER_2 = Heater2,
+            IMMOBILIZATION_PUMP = ImmobilizePump,
+            PUMP_MANIFOLD_VALVES = PumpManifoldValves,
+            PRESSURE_PUMP = PressurePump,
+            VACUUM_PUMP = VacuumPump
         }
 
         private const int PowerReadyTimeoutMs = 10000;

@@ -69,6 +69,16 @@ namespace SystemInterfaceBoardDriver
         CLAMP_MOTOR_POWER = MOTION_HEATER,
         FilterWheel = MOTION_HEATER,
         DICHROIC_MOTOR_POWER = MOTION_HEATER,
-        DichroicLElaser = MOTION_HEATER
+        DichroicLElaser = MOTION_HEATER,
+        // names the system library (023) uses
+        CARD_READER = BARCODE_1,
+        BOTTLE_READER = BARCODE_2,
+        Z_MOTOR = NPOINT_CONTROLLER,
+        IMAGER = CAMERA,
+        OPTICS = ILLUMINATION,
+        MOTORS_AND_DRAWER = MOTION_HEATER,
+        FLUIDICS = PUMP_MANIFOLD,
+        LOGO1 = LOGO,
+        POWER1 = ALL_SYSTEM_DEVICES
     };
 }

@@ -7,7 +7,10 @@ namespace SystemInterfaceBoardDriver
     {
         FAN_1,
         FAN_2,
-        FAN_3
+        FAN_3,
+        FAN1 = FAN_1,
+        FAN2 = FAN_2,
+        FAN3 = FAN_3
     }
 
     /// <summary>
@@ -26,6 +29,8 @@ namespace SystemInterfaceBoardDriver
         HEATER = HEATER_MAG,
         TEMPERATURE_RESPONSE_NUM = ALL,
         LIGHT_ENGINE = ILLUMINATION,
-        Y_MOTION = STAGE_MOTION
+        Y_MOTION = STAGE_MOTION,
+        MASTER_CONTROLLER = SYSTEM_CONTROL,
+        CARD_READER = CARD_MANIFOLD
     }
 }

@@ -112,6 +112,14 @@ namespace SystemInterfaceBoardDriver.Response
             BufferBottle = 0x20, // 0=Present,1=Absent
             CleaningBottle = 0x40, // 0=Present,1=Absent
             ImmobilizeBottle = 0x80, // 0=Present,1=Absent
+            // names the bottle manager (023) uses: chambers 1-3 are the non-waste bottles in order
+            CHAMBER_1 = BufferLevel,
+            CHAMBER_2 = CleaningLevel,
+            CHAMBER_3 = ImmobilizeLevel,
+            BUFFERBOTTLE = BufferBottle,
+            ETOHBOTTLE = CleaningBottle,
+            BLEACHBOTTLE = ImmobilizeBottle,
+            WASTEBOTTLE = WasteBottle
         }
         #endregion
     }

@@ -112,8 +112,8 @@ namespace TalviTo.SystemLib {
         }
 
         private RESULT HandleCardReaderOvercurrentError (List<int> sibErrors) {
-            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.CARD_READER_OVER_CURRENT)) {
-                Logger.Error(SystemInterfaceErrors.ErrorCode.CARD_READER_OVER_CURRENT);
+            if (sibErrors != null && sibErrors.Contains((int)SystemInterfaceErrors.ErrorCode.Barcode1OverCurrent)) {
+                Logger.Error(SystemInterfaceErrors.ErrorCode.Barcode1OverCurrent);
                 var powerUpdated = EnablePower(false);
 
                 if (powerUpdated != RESULT.SUCCESS)
