@@ -1,0 +1,26 @@
+using nCounterHW.Shared.Types;
+using TalviTo.SystemLib;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class InterfacesTests
+    {
+        [Fact]
+        public void SystemLibraryReadsBottlesFromTheSimulatedBoard()
+        {
+            var lib = new SystemLibrary(new SystemLibrary.LibraryOptions
+            {
+                simulatingBottleManager = true, simulatingBottleReader = true, simulatingCardReader = true,
+                simulatingDrawer = true, simulatingFanControl = true, simulatingPowerManager = true
+            });
+
+            Assert.Equal(RESULT.SUCCESS, lib.IsBottlePresent(BOTTLE_TYPE.BOTTLE_TYPE_BUFFER, out bool present));
+            Assert.True(present);
+            Assert.Equal(RESULT.SUCCESS, lib.IsBottleLow(BOTTLE_TYPE.BOTTLE_TYPE_ETOH, out bool low));
+            Assert.False(low);
+            Assert.Equal(RESULT.SUCCESS, lib.IsWasteBottleFull(out bool full));
+            Assert.False(full);
+        }
+    }
+}
