@@ -6,29 +6,19 @@ namespace CMLCOMLib
 {
     public enum CML_BIT_RATES
     {
-        CML_BITRATE_1_Mbit_per_sec = 1000000,
-        CML_BITRATE_800_kbit_per_sec = 800000,
-        CML_BITRATE_500_kbit_per_sec = 500000,
-        CML_BITRATE_250_kbit_per_sec = 250000,
-        CML_BITRATE_125_kbit_per_sec = 125000
+        CML_BITRATE_1_Mbit_per_sec = 1000000
     }
 
     public enum CML_HOME_METHOD
     {
-        CML_HOME_NONE = 0,
         CML_HOME_NEG_CAPTURE,
-        CML_HOME_POS_CAPTURE,
         CML_HOME_NEG_INDEX_FAST,
-        CML_HOME_POS_INDEX_FAST,
-        CML_HOME_SET_CURRENT_POSITION
+        CML_HOME_POS_INDEX_FAST
     }
 
     public enum CML_PROFILE_TYPE
     {
-        CML_PROFILE_NONE = 0,
-        CML_PROFILE_TRAP,
-        CML_PROFILE_SCURVE,
-        CML_PROFILE_VEL
+        CML_PROFILE_TRAP
     }
 
     [Flags]
@@ -56,12 +46,7 @@ namespace CMLCOMLib
     {
         public string PortName { get; set; }
         public CML_BIT_RATES BitRate { get; set; }
-        public bool IsInitialized { get; private set; }
-
-        public void Initialize()
-        {
-            IsInitialized = true;
-        }
+        public void Initialize() { }
     }
 
     public class ampSettingsObj
@@ -119,12 +104,10 @@ namespace CMLCOMLib
     {
         private CML_AMP_EVENT _events;
 
-        public canOpenObj Network { get; private set; }
-        public short NodeId { get; private set; }
         public bool IsSoftwareEnabled { get; private set; }
         public bool IsHardwareEnabled { get; private set; }
         public bool IsReferenced { get; private set; }
-        public double CountsPerUnit { get; set; } = 1.0;
+        public double CountsPerUnit { get; } = 1.0;
         public double PositionCommand { get; private set; }
         public double PositionActual { get; private set; }
         public HomeSettingsObj HomeSettings { get; set; } = new HomeSettingsObj();
@@ -136,8 +119,6 @@ namespace CMLCOMLib
 
         public void InitializeExt(canOpenObj network, short nodeId, ampSettingsObj settings)
         {
-            Network = network;
-            NodeId = nodeId;
             IsHardwareEnabled = true;
             IsSoftwareEnabled = settings.enableOnInit;
         }

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace FlyCapture2Managed
 {
-    public enum PixelFormat { PIXEL_FORMAT_MONO8, PIXEL_FORMAT_MONO16 }
+    public enum PixelFormat { PIXEL_FORMAT_MONO16 }
 
     public enum Mode { MODE_0 = 0, MODE_1 = 1, MODE_5 = 5 }
 
