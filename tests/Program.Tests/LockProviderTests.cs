@@ -14,6 +14,14 @@ namespace Program.Tests
         [Fact]
         public void LockIsHeldUntilItsOwnerReleasesIt()
         {
+            // a site gets its own AppDomain: the web configuration it loads must not replace the test run's
+            var site = AppDomain.CreateDomain("site", null, AppDomain.CurrentDomain.SetupInformation);
+            try { site.DoCallBack(LockIsHeldUntilItsOwnerReleasesItInSite); }
+            finally { AppDomain.Unload(site); }
+        }
+
+        static void LockIsHeldUntilItsOwnerReleasesItInSite()
+        {
             // the web service's cache reads the site's configuration: point it at a site folder as a host would
             AppDomain.CurrentDomain.SetData(".appPath", Path.GetTempPath());
             AppDomain.CurrentDomain.SetData(".appVPath", "/");

@@ -14,7 +14,39 @@ namespace SystemInterfaceBoardDriver.Concurrency
             InProgress,
             Completed,
             Canceled,
-            Error
+            Error,
+            // names the device libraries use for the states above; members given values of their own are never set by the driver
+            Success = Completed,
+            Succeeded = Completed,
+            ExecutedSuccessfully = Completed,
+            Failed = Error,
+            FailedError = Error,
+            ExecutionFailed = Error,
+            Cancelled = Canceled,
+            TimedOut = 10,
+            BufferWasFull,
+            StaleResponse,
+            Waiting,
+            // names the stage code (012) uses
+            COMPLETE = Completed,
+            TIMEOUT_ERROR = TimedOut,
+            SYSTEM_INTERFACE_BOARD_ERROR = Error,
+            NOT_STARTED = Unknown,
+            RUNNING = InProgress,
+            // names the system library (023) uses
+            COMPLETED = Completed,
+            SUCCESS = Completed,
+            FAILED = Error,
+            FAILURE = Error,
+            InternalError = Error,
+            INTERRUPTED = Canceled,
+            UNINITIALIZED = Unknown,
+            New = Unknown,
+            STARTED = InProgress,
+            Pending = InProgress,
+            PENDING = Waiting,
+            UNABLE_TO_SEND_COMMAND = 20,
+            HardwareError
         }
 
         public Guid Id { get; internal set; }

@@ -31,6 +31,9 @@ namespace SystemInterfaceBoardDriver
         /// The B heater
         /// </summary>
         HEATER_B = 1,
+        // names the fluidics library (018) uses
+        H_A = HEATER_A,
+        H_B = HEATER_B
     }
 
     /// <summary>
@@ -49,6 +52,33 @@ namespace SystemInterfaceBoardDriver
         MOTION_HEATER,        // Channel N
         PUMP_MANIFOLD,        // Channel N
         LOGO,                 // Logo channel
-        ALL_SYSTEM_DEVICES    // Represents all of the channels above this line.
+        ALL_SYSTEM_DEVICES,    // Represents all of the channels above this line.
+        // names the fluidics library (018) uses: pumps are on the pump manifold rail, card manifold and heaters on the heater rail
+        MANIFOLD_PUMP = PUMP_MANIFOLD,
+        BP = PUMP_MANIFOLD,
+        PUMP_24V = PUMP_MANIFOLD,
+        MANIFOLD_CARD = MOTION_HEATER,
+        CM = MOTION_HEATER,
+        HEATER = MOTION_HEATER,
+        // names the analyzer code (012) uses: motors are on the motion rail
+        PIEZO = NPOINT_CONTROLLER,
+        Camera = CAMERA,
+        LIGHT_ENGINE_POWER_SUPPLY = ILLUMINATION,
+        STAGE = MOTION_HEATER,
+        StageXYZ = MOTION_HEATER,
+        CLAMP_MOTOR_POWER = MOTION_HEATER,
+        FilterWheel = MOTION_HEATER,
+        DICHROIC_MOTOR_POWER = MOTION_HEATER,
+        DichroicLElaser = MOTION_HEATER,
+        // names the system library (023) uses
+        CARD_READER = BARCODE_1,
+        BOTTLE_READER = BARCODE_2,
+        Z_MOTOR = NPOINT_CONTROLLER,
+        IMAGER = CAMERA,
+        OPTICS = ILLUMINATION,
+        MOTORS_AND_DRAWER = MOTION_HEATER,
+        FLUIDICS = PUMP_MANIFOLD,
+        LOGO1 = LOGO,
+        POWER1 = ALL_SYSTEM_DEVICES
     };
 }
