@@ -159,7 +159,7 @@ namespace TalviTo.NanoIO {
                         m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), m_Error);
                         break;
                     }
-                    if ((m_FileType == ImageFileType.TIFF) || (pageIndex == m_BufferedPages.Count - 1)) {
+                    if ((m_FileType == ImageFileType.TIF) || (pageIndex == m_BufferedPages.Count - 1)) {
                         result = WritePageIFD(page);
                         if (!result) {
                             m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), m_Error);

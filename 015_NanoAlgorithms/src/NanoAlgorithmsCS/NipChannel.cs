@@ -114,7 +114,6 @@ namespace TalviTo.NanoScout.StringCalling
         {
             get { return m_ID; }
         }
-        [IndexerName("Spots")]
         public NipSpot this[int i]
         {
             get { return (NipSpot)m_Spots[i]; }

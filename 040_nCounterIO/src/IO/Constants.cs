@@ -38,7 +38,8 @@ namespace TalviTo.IO
 		public enum SSVBracketType
 		{
 			Angled = 0,
-			Square
+			Square,
+			Preceeds = Square
 		}// SSVBracketType
 		
 		public enum StringClass
@@ -74,7 +75,8 @@ namespace TalviTo.IO
 			B=0,
 			G,
 			Y,
-			R
+			R,
+			eChannelB = B, eChannelG = G, eChannelY = Y, eChannelR = R, Blue = B, Green = G, Orange = Y, Red = R
 		}// ChannelCode
 		
 		public enum ChannelColor
@@ -82,7 +84,8 @@ namespace TalviTo.IO
 			Blue=0,
 			Green,
 			Yellow,
-			Red
+			Red,
+			BLUE = Blue, GREEN = Green, YELLOW = Yellow, RED = Red
 		}// ChannelColor
 		
 		public enum CDFHeaderTags
@@ -361,7 +364,8 @@ namespace TalviTo.IO
 		
 		public enum NanoFocusAction
 		{
-			NoFocus=0, RoughFocus, AutoFocus
+			NoFocus=0, RoughFocus, AutoFocus,
+			NFC_NONE = NoFocus, Missing
 		}// NanoFocusAction
 		
 		public enum INICtrlVal

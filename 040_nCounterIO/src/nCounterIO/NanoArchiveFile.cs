@@ -194,7 +194,7 @@ namespace TalviTo.IO
                     return false;
                 }
 
-                if (m_ArchiveType == ArchiveFileType.Zip)
+                if (m_ArchiveType == ArchiveFileType.ArchiveZip)
                 {
                     bResult = CreateZipFile(aFiles);
                     if (bResult == false)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using TalviTo.Utils;
 
 namespace TalviTo.IO
 {

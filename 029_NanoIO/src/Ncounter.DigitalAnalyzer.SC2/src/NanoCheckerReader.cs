@@ -121,7 +121,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
                     return false;
                 }
 
-                m_Reader = new NanoSSVReader(filepath);
+                m_Reader = new NanoSSVReader(filepath, TalviTo.IO.Constants.SSVBracketType.Angled);
 
                 //
                 // - Read the sections:  Header, then Blocks, then BlockTypeX

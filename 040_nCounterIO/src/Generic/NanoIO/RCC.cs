@@ -645,7 +645,7 @@ namespace TalviTo.IO
                     NanoCode code = new NanoCode();
                     code.Key = 0;
                     code.Code = line[(int)RCCCode_SummaryTags.Code];
-                    code.GeneName = line[(int)RCCCode_SummaryTags.Name];
+                    code.GeneName = line[(int)RCCCode_SummaryTags.GeneName];
                     try
                     {
                         code.QualityScore = Convert.ToSingle(line[(int)RCCCode_SummaryTags.QualityScore]);
@@ -744,7 +744,7 @@ namespace TalviTo.IO
                     code.Key = m_Lane.CodeList.Count;
                     code.ClassKey = 0;
                     code.Code = line[(int)RCCCode_SummaryTags_1_1.Code];
-                    code.GeneName = line[(int)RCCCode_SummaryTags_1_1.Name];
+                    code.GeneName = line[(int)RCCCode_SummaryTags_1_1.GeneName];
                     code.Accession = line[(int)RCCCode_SummaryTags_1_1.Accession];
                     try
                     {

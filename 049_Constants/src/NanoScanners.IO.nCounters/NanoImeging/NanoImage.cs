@@ -1,6 +1,5 @@
 using System;
 using TalviTo.IO.Constants;
-using TalviTo.IO.Files;
 using TalviTo.NanoIO.Constants;
 
 

@@ -1,3 +1,4 @@
+using TalviTo.nCounter.Pipeline;
 namespace TalviTo.IO
 {
     using System;
