@@ -290,9 +290,9 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 			NanoResultsFile				file;
 			ArrayList					fidRecords = new ArrayList();
 			ArrayList					chnIDs			= new ArrayList();
-			chnIDs.Add(TalviTo.IO.Constants.ChannelCode.A);
-			chnIDs.Add(TalviTo.IO.Constants.ChannelCode.C);
-			chnIDs.Add(TalviTo.IO.Constants.ChannelCode.T);
+			chnIDs.Add(TalviTo.IO.Constants.ChannelCode.B);
+			chnIDs.Add(TalviTo.IO.Constants.ChannelCode.Y);
+			chnIDs.Add(TalviTo.IO.Constants.ChannelCode.R);
 			chnIDs.Add(TalviTo.IO.Constants.ChannelCode.G);
 			NanoFOV						fovStruct;
 			ArrayList					reporters;
@@ -419,7 +419,7 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 				return false;
             if (m_FovFocusActionList != null && m_FovFocusActionList.ContainsKey(nFovID))
             {
-                return ((TalviTo.IO.Constants.NanoFocusAction)m_FovFocusActionList[nFovID] != TalviTo.IO.Constants.NanoFocusAction.NFC_NONE);
+                return ((TalviTo.IO.Constants.NanoFocusAction)m_FovFocusActionList[nFovID] != TalviTo.IO.Constants.NanoFocusAction.NoFocus);
             }
             return false;
         }

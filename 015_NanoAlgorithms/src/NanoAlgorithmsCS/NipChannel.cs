@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using TalviTo.NanoCore;
 using TalviTo.IO.Constants;
 using TalviTo.NanoIO.Utilities;
-using TalviTo.NanoIO.nSolverIO;
 
 namespace TalviTo.NanoScout.StringCalling
 {
@@ -58,16 +57,16 @@ namespace TalviTo.NanoScout.StringCalling
             switch (ID)
             {
                 case 0:
-                    m_Code = ChannelCode.Red;
+                    m_Code = ChannelCode.R;
                     break;
                 case 1:
-                    m_Code = ChannelCode.Green;
+                    m_Code = ChannelCode.G;
                     break;
                 case 2:
-                    m_Code = ChannelCode.Blue;
+                    m_Code = ChannelCode.B;
                     break;
                 case 3:
-                    m_Code = ChannelCode.Orange;
+                    m_Code = ChannelCode.Y;
                     break;
                 default:
                     throw new Exception("Invalid Channel ID");
@@ -131,13 +130,13 @@ namespace TalviTo.NanoScout.StringCalling
             switch (ID)
             {
                 case 0:
-                    return ChannelCode.Red;
+                    return ChannelCode.R;
                 case 1:
-                    return ChannelCode.Green;
+                    return ChannelCode.G;
                 case 2:
-                    return ChannelCode.Blue;
+                    return ChannelCode.B;
                 case 3:
-                    return ChannelCode.Orange;
+                    return ChannelCode.Y;
                 default:
                     throw new Exception("Invalid Channel ID");
             }

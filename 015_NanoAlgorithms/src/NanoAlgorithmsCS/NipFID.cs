@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using TalviTo.IO.Constants;
 using TalviTo.NanoIO.Utilities;
-using TalviTo.NanoIO.nSolverIO;
 
 namespace TalviTo.NanoScout.StringCalling
 {

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using TalviTo.NanoCore;
 using TalviTo.IO.Constants;
 using TalviTo.NanoIO.Utilities;
-using TalviTo.NanoIO.nSolverIO;
 
 namespace TalviTo.NanoScout.StringCalling
 {

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using TalviTo.IO.Constants;
 using TalviTo.NanoIO.Utilities;
-using TalviTo.NanoIO.nSolverIO;
 
 namespace TalviTo.NanoScout.StringCalling
 {
@@ -240,10 +239,10 @@ namespace TalviTo.NanoScout.StringCalling
         {
             switch (m_ChannelIndex)
             {
-                case 0: return ChannelCode.Red;
-                case 1: return ChannelCode.Green;
-                case 2: return ChannelCode.Blue;
-                case 3: return ChannelCode.Orange;
+                case 0: return ChannelCode.R;
+                case 1: return ChannelCode.G;
+                case 2: return ChannelCode.B;
+                case 3: return ChannelCode.Y;
                 default: throw new ArgumentException();
             }
         }

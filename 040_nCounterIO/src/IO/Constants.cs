@@ -75,8 +75,7 @@ namespace TalviTo.IO
 			B=0,
 			G,
 			Y,
-			R,
-			eChannelB = B, eChannelG = G, eChannelY = Y, eChannelR = R, Blue = B, Green = G, Orange = Y, Red = R
+			R
 		}// ChannelCode
 		
 		public enum ChannelColor
@@ -84,8 +83,7 @@ namespace TalviTo.IO
 			Blue=0,
 			Green,
 			Yellow,
-			Red,
-			BLUE = Blue, GREEN = Green, YELLOW = Yellow, RED = Red
+			Red
 		}// ChannelColor
 		
 		public enum CDFHeaderTags
@@ -365,7 +363,7 @@ namespace TalviTo.IO
 		public enum NanoFocusAction
 		{
 			NoFocus=0, RoughFocus, AutoFocus,
-			NFC_NONE = NoFocus, Missing
+			Missing
 		}// NanoFocusAction
 		
 		public enum INICtrlVal

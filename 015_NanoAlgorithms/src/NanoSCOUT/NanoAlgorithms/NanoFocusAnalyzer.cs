@@ -7,7 +7,6 @@ using TalviTo.IO;
 using TalviTo.NanoCore;
 using TalviTo.NanoScout.StringCalling;
 using TalviTo.Utilities;
-using TalviTo.nCounter.IO;
 
 namespace TalviTo.NanoScout.NanoAlgorithms
 {

@@ -3,11 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using NanoImagerIO;
-using NanoImagerUtilities;
 using TalviTo.NanoScout.NanoAlgorithms;
 using TalviTo.Utilities;
-using TalviTo.NanoScout.MixtureModel;
 
 
 namespace TalviTo.NanoScout.StringCalling

@@ -58,7 +58,7 @@ namespace TalviTo.NanoCore
 		{
             m_ID = 0;
             m_ClassID = 0;
-            m_ChannelID = IOConstants.ChannelCode.eChannelB;
+            m_ChannelID = IOConstants.ChannelCode.B;
             m_ChannelIndex = 0;
             m_ImageOriginal = null;
             m_ImageTopHat = null;
@@ -158,10 +158,10 @@ namespace TalviTo.NanoCore
         { 
             switch(value)
             {
-                case 0: m_ChannelID = IOConstants.ChannelCode.eChannelB; break;
-                case 1: m_ChannelID = IOConstants.ChannelCode.eChannelG; break;
-                case 2: m_ChannelID = IOConstants.ChannelCode.eChannelY; break;
-                case 3: m_ChannelID = IOConstants.ChannelCode.eChannelR; break;
+                case 0: m_ChannelID = IOConstants.ChannelCode.B; break;
+                case 1: m_ChannelID = IOConstants.ChannelCode.G; break;
+                case 2: m_ChannelID = IOConstants.ChannelCode.Y; break;
+                case 3: m_ChannelID = IOConstants.ChannelCode.R; break;
             }
         }
 

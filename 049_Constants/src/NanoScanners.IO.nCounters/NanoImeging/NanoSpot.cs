@@ -41,7 +41,7 @@ namespace TalviTo.NanoCore
             m_CodeIndex = 0;
             m_ClassID = 0;
             m_ReporterID = 0;
-            m_ChannelID = IOConstants.ChannelCode.eChannelB;
+            m_ChannelID = IOConstants.ChannelCode.B;
             m_Intensity = 0;
             m_IntensityBS = 0;
             m_Area = 0;
@@ -108,10 +108,10 @@ namespace TalviTo.NanoCore
         {
             switch (value)
             {
-                case 0: m_ChannelID = IOConstants.ChannelCode.eChannelB; break;
-                case 1: m_ChannelID = IOConstants.ChannelCode.eChannelG; break;
-                case 2: m_ChannelID = IOConstants.ChannelCode.eChannelY; break;
-                case 3: m_ChannelID = IOConstants.ChannelCode.eChannelR; break;
+                case 0: m_ChannelID = IOConstants.ChannelCode.B; break;
+                case 1: m_ChannelID = IOConstants.ChannelCode.G; break;
+                case 2: m_ChannelID = IOConstants.ChannelCode.Y; break;
+                case 3: m_ChannelID = IOConstants.ChannelCode.R; break;
             }
         }
 
@@ -125,16 +125,16 @@ namespace TalviTo.NanoCore
             switch (asciiValue)
             {
                 case (int)('B'):
-                    m_ChannelID = IOConstants.ChannelCode.eChannelB;
+                    m_ChannelID = IOConstants.ChannelCode.B;
                     break;
                 case (int)('G'):
-                    m_ChannelID = IOConstants.ChannelCode.eChannelG;
+                    m_ChannelID = IOConstants.ChannelCode.G;
                     break;
                 case (int)('R'):
-                    m_ChannelID = IOConstants.ChannelCode.eChannelR;
+                    m_ChannelID = IOConstants.ChannelCode.R;
                     break;
                 case (int)('Y'):
-                    m_ChannelID = IOConstants.ChannelCode.eChannelY;
+                    m_ChannelID = IOConstants.ChannelCode.Y;
                     break;
             }
         }

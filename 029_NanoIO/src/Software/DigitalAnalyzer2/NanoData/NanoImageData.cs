@@ -252,11 +252,11 @@ namespace TalviTo.DigitalAnalyzer.SC2
         /// <returns>LED color</returns>
         public static NANO_LED_COLOR ToLED(TalviTo.IO.Constants.ChannelColor color)
         {
-            if (color == TalviTo.IO.Constants.ChannelColor.BLUE)
+            if (color == TalviTo.IO.Constants.ChannelColor.Blue)
             {
                 return NANO_LED_COLOR.Blue;
             }
-            else if (color == TalviTo.IO.Constants.ChannelColor.RED)
+            else if (color == TalviTo.IO.Constants.ChannelColor.Red)
             {
                 return NANO_LED_COLOR.Red;
             }
@@ -298,8 +298,8 @@ namespace TalviTo.DigitalAnalyzer.SC2
         /// <returns>EX color</returns>
         public static NANO_EXCITATION_FILTER ToEX(TalviTo.IO.Constants.ChannelColor color)
         {
-            if (color == TalviTo.IO.Constants.ChannelColor.BLUE ||
-                color == TalviTo.IO.Constants.ChannelColor.YELLOW)
+            if (color == TalviTo.IO.Constants.ChannelColor.Blue ||
+                color == TalviTo.IO.Constants.ChannelColor.Yellow)
             {
                 return NANO_EXCITATION_FILTER.Yellow;
             }
@@ -337,15 +337,15 @@ namespace TalviTo.DigitalAnalyzer.SC2
         /// <returns>EM color</returns>
         public static NANO_EMISSION_FILTER ToEM(TalviTo.IO.Constants.ChannelColor color)
         {
-            if (color == TalviTo.IO.Constants.ChannelColor.BLUE)
+            if (color == TalviTo.IO.Constants.ChannelColor.Blue)
             {
                 return NANO_EMISSION_FILTER.Blue;
             }
-            else if (color == TalviTo.IO.Constants.ChannelColor.GREEN)
+            else if (color == TalviTo.IO.Constants.ChannelColor.Green)
             {
                 return NANO_EMISSION_FILTER.Green;
             }
-            else if (color == TalviTo.IO.Constants.ChannelColor.YELLOW)
+            else if (color == TalviTo.IO.Constants.ChannelColor.Yellow)
             {
                 return NANO_EMISSION_FILTER.Yellow;
             }

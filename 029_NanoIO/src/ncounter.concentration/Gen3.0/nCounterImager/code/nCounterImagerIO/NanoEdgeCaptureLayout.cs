@@ -7,5 +7,9 @@ namespace TalviTo.IO.ConfigSC {
     Gen3NoNS           = 11,
     Gen3GlueSlits      = 12,
     Gen3GlossyRectangle= 13,
+    UseConstant,
+    FastEthernet_v2,
+    FastEthernet_v3,
+    FastEthernet_v4,
   }
 }
