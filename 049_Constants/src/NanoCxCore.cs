@@ -9,7 +9,7 @@ namespace TalviTo.NanoCore
     /// <summary>
     /// Provides access to a subset of the OpenCV C-style API.
     /// </summary>
-    public class NanoCxCore
+    public partial class NanoCxCore
     {
         public static bool IsConfigured
         {

@@ -140,3 +140,17 @@ public struct CvMat
     [FieldOffset(20)] public int cols;
     [FieldOffset(24)] public IntPtr dataPtr;
 }
+
+// Stands in for the C++ NanoWrapper over the OpenCV 1.0 cv library (cv100.dll); none of these is provided here.
+public unsafe static class NanoWrapper
+{
+    public static void cvLaplace(void* src, void* dst, int apertureSize) { Module1.cvSetErrStatus(Module1.CV_StsNotImplemented); }
+    public static void cvSmooth(void* src, void* dst, int smoothtype, int param1, int param2, double param3) { Module1.cvSetErrStatus(Module1.CV_StsNotImplemented); }
+    public static void cvSub(void* src1, void* src2, void* dst, int mask) { Module1.cvSetErrStatus(Module1.CV_StsNotImplemented); }
+    public static void cvWarpAffine(void* src, void* dst, void* mapMatrix, int flags, CvScalar fillval) { Module1.cvSetErrStatus(Module1.CV_StsNotImplemented); }
+}
+
+public unsafe struct CvScalar
+{
+    public fixed double val[4];
+}

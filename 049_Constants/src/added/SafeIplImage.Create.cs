@@ -53,5 +53,30 @@ namespace TalviTo.NanoCore
             global::Module1.cvReleaseMat(&nativeMatrix);
             return true;
         }
+
+        // cvSetReal2D: writes the value in the matrix's element type (32F or 64F).
+        public unsafe void SetDouble(int row, int col, double value)
+        {
+            byte* header = (byte*)handle.ToPointer();
+            byte* rowStart = (byte*)data + row * *(int*)(header + 4);
+            if ((*(int*)header & 7) == NanoCxCore.CV_64FC1)
+                ((double*)rowStart)[col] = value;
+            else
+                ((float*)rowStart)[col] = (float)value;
+        }
+    }
+
+    public partial class NanoCxCore
+    {
+        public const int CV_64FC1 = 6;
+        private const int CV_ErrModeSilent = 2;
+
+        // Errors are left in the error status, which ThrowOnError reports.
+        public static void Configure()
+        {
+            SetErrorMode(CV_ErrModeSilent);
+            ClearErrStatus();
+            s_Configured = true;
+        }
     }
 }

@@ -1238,7 +1238,7 @@ namespace TalviTo.NanoScout.StringCalling
 					} // ch
 				} // focusaction
 				{ // exposuretime
-					string fatag = ScanInputTags.ExposureTime.ToString();
+					string fatag = ScanInputTags.ChannelExposureTime.ToString();
 					bool bExpose = true;
 					try
 					{ // exposure query
@@ -3678,26 +3678,26 @@ namespace TalviTo.NanoScout.StringCalling
             m_AlgorithmOptions.SetSoftwareVersion( m_Version );
             header.SetAlgorithmOptions(m_AlgorithmOptions);
             list = header.AlgorithmOutputs;
-            section = ConfigSectionTags.NanoScout.ToString();
+            section = ConfigSectionTags.AlgImaging.ToString();
             // ID
-            tagName = NIPOutputTags.Fid.ToString();
+            tagName = NIPOutputTags.fov.ToString();
             value = fov.GetID().ToString();
             item = new NanoParameter(ParameterType.nInt, section, tagName, tagName, value, "0", "0", "0", false);
             list.Add(item);
             // Registered
-            tagName = NIPOutputTags.Registered.ToString();
+            tagName = NIPOutputTags.registered.ToString();
 			bool bRegistered = m_NipFov.Registered;
             value = bRegistered.ToString();
             item = new NanoParameter(ParameterType.nInt, section, tagName, tagName, value, "0", "0", "0", false);
             list.Add(item);
 
             // FidCount
-            tagName = NIPOutputTags.FidCount.ToString();
+            tagName = NIPOutputTags.fiducialCount.ToString();
             value = m_NipFov.Fiducials.Count.ToString();
             item = new NanoParameter(ParameterType.nInt, section, tagName, tagName, value, "0", "0", "0", false);
             list.Add(item);
             // Class
-            tagName = NIPOutputTags.Class.ToString();
+            tagName = NIPOutputTags.FovClass.ToString();
             value = m_NipFov.ClassID.ToString();
             item = new NanoParameter(ParameterType.nInt, section, tagName, tagName, value, "0", "0", "0", false);
             list.Add(item);
@@ -3757,21 +3757,21 @@ namespace TalviTo.NanoScout.StringCalling
 				list.Add(item);
 			} // record fid pre-localization avg
 			{ // record fid localization avg
-				tagName = NIPOutputTags.FidLocalizationPopAvg.ToString();
+				tagName = NIPOutputTags.FiducialLocalizationPopAvg.ToString();
 				float dValue = m_Settings.m_FidLocalizationPopAvg;
 				value = dValue.ToString();
 				item = new NanoParameter(ParameterType.nDouble, section, tagName, tagName, value, "0", "0", "0", false);
 				list.Add(item);
 			} // record fid localization avg
 			{ // record fid NIR pct avg dev
-				tagName = NIPOutputTags.FidNIRPctAvgDevPopAvg.ToString();
+				tagName = NIPOutputTags.FiducialNIRPctAvgDevPopAvg.ToString();
 				float dValue = m_Settings.m_FidNIRPctAvgDevPopAvg;
 				value = dValue.ToString();
 				item = new NanoParameter(ParameterType.nDouble, section, tagName, tagName, value, "0", "0", "0", false);
 				list.Add(item);
 			} // record fid NIR pct avg dev
 			{ // record fid NIR pct std dev
-				tagName = NIPOutputTags.FidNIRPctStdDevPopAvg.ToString();
+				tagName = NIPOutputTags.FiducialNIRPctStdDevPopAvg.ToString();
 				float dValue = m_Settings.m_FidNIRPctStdDevPopAvg;
 				value = dValue.ToString();
 				item = new NanoParameter(ParameterType.nDouble, section, tagName, tagName, value, "0", "0", "0", false);

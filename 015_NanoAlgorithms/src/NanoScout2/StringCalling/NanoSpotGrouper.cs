@@ -570,7 +570,7 @@ namespace TalviTo.NanoScout.StringCalling
             // Get all the channel image data pointers
             foreach (NipChannel channel in m_NipFov.Channels)
             {
-                unsafe { *(m_ImageBinaryDataPts + channel.ID) = channel.ImageBinary.ImageDataPtr; }
+                unsafe { *(m_ImageBinaryDataPts + channel.ID) = (int*)channel.ImageBinary.ImageDataPtr; }
             }
 
             m_BleedThroughMap = m_Nip.m_Settings.m_BleedThroughMap;

@@ -1,6 +1,6 @@
 namespace TalviTo.NanoCore
 {
-    public class NanoCV
+    public partial class NanoCV
     {
         /// <summary>
         /// Applies Laplacian operator to image

@@ -363,7 +363,7 @@ namespace TalviTo.NanoScout.StringCalling {
 		static public bool SaveLabeledImage(NanoImage labeledImage, String filepath, int variant) {
 			NanoImage imgToSave = GetLabeledImageVariant(labeledImage, variant);
 			NanoImageFile file = new NanoImageFile(filepath);
-			file.WriteMode = Constants.NanoImageFileWriteMode.Overwrite;
+			file.WriteMode = NanoIO.Constants.NanoImageFileWriteMode.Overwrite;
 			file.AddPage(imgToSave);
 			bool success = file.Write();
 			imgToSave?.Dispose();

@@ -579,7 +579,7 @@ namespace TalviTo.NanoScout.StringCalling
 
           for (int i = 0; i < channelCnt; i++)
           {
-            logstr = "Transform," + (Constants.ChannelCode)i;
+            logstr = "Transform," + (IO.Constants.ChannelCode)i;
             for (t = 0; t < 6; t++)
             {
               val = transforms[i, t];
