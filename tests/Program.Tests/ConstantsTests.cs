@@ -1,0 +1,76 @@
+using System;
+using System.Collections;
+using System.IO;
+using TalviTo.NanoCore;
+using TalviTo.NanoIO;
+using TalviTo.NanoIO.Constants;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ConstantsTests : IDisposable
+    {
+        private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "ConstantsTests_" + Guid.NewGuid().ToString("N"));
+
+        public ConstantsTests() { Directory.CreateDirectory(m_Dir); }
+
+        public void Dispose() { Directory.Delete(m_Dir, true); }
+
+        private static NanoImage Page(int height, int width, int magnification)
+        {
+            var page = new NanoImage(height, width);
+            page.MetaData.Software = "nCounter";
+            page.MetaData.Magnification = magnification;
+            page.MetaData.PixelSize = 0.5;
+            return page;
+        }
+
+        [Fact]
+        public void TifPagesWrittenByNanoImageWriterReadBackWithSizeAndMetaData()
+        {
+            string path = Path.Combine(m_Dir, "fov.tif");
+            var writer = new NanoImageWriter();
+            writer.SetFilename(path);
+            writer.SetFileType(NanoImageFileType.TIF);
+            writer.SetPageBuffer(new ArrayList { Page(4, 6, 20), Page(4, 6, 40) });
+            Assert.True(writer.Write(), writer.GetError());
+            writer.Dispose();
+
+            byte[] bytes = File.ReadAllBytes(path);
+            Assert.Equal(new byte[] { 0x49, 0x49, 42, 0 }, new[] { bytes[0], bytes[1], bytes[2], bytes[3] });
+
+            using (var file = new NanoImageFile(path))
+            {
+                Assert.True(file.Read(), file.Error);
+                Assert.Equal(2, file.ImageCount);
+                NanoImageMetaData second = file.GetNanoImageInfo(1);
+                Assert.Equal("nCounter", second.Software);
+                Assert.Equal(40, second.Magnification);
+                Assert.Equal(0.5, second.PixelSize);
+                Assert.Null(file.GetNanoImageInfo(2));
+            }
+        }
+
+        [Fact]
+        public void NanoImageFileReportsAFileThatIsNotTiff()
+        {
+            string path = Path.Combine(m_Dir, "notes.tif");
+            File.WriteAllText(path, "not an image");
+            using (var file = new NanoImageFile(path))
+            {
+                Assert.False(file.Read());
+                Assert.Contains("Not a TIFF file", file.Error);
+            }
+        }
+
+        [Fact]
+        public void WriterRefusesPagesThatAreNot16Bit()
+        {
+            var writer = new NanoImageWriter();
+            writer.SetFilename(Path.Combine(m_Dir, "rgb.tif"));
+            writer.SetPageBuffer(new ArrayList { new NanoImage(SafeIplImage.CreateNew(4, 4, 8, 3)) });
+            Assert.False(writer.Write());
+            Assert.Contains("Unsupported bit format", writer.GetError());
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using TalviTo.IO;
+using TalviTo.IO.Constants;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class nCounterIOTests : IDisposable
+    {
+        private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "nCounterIOTests_" + Guid.NewGuid().ToString("N"));
+
+        public nCounterIOTests() { Directory.CreateDirectory(m_Dir); }
+
+        public void Dispose() { Directory.Delete(m_Dir, true); }
+
+        [Fact]
+        public void RccWrittenFromLaneReadsBackSampleLaneAndActiveCodes()
+        {
+            var lane = new NanoLane { ID = 3, FovCount = 280 };
+            lane.Sample.ID = "S-17";
+            lane.Sample.GeneRLF = "PanCancer";
+            lane.CodeClassList.Add(1, new NanoCodeClass { Key = 1, Name = "Endogenous", Active = 1 });
+            lane.CodeClassList.Add(2, new NanoCodeClass { Key = 2, Name = "Reserved", Active = 0 });
+            lane.CodeList.Add("BGYRBG", new NanoCode { Code = "BGYRBG", ClassKey = 1, GeneName = "ACTB", ValidCount = 42 });
+            lane.CodeList.Add("RYRYRY", new NanoCode { Code = "RYRYRY", ClassKey = 2, GeneName = "Hidden", ValidCount = 7 });
+            var writer = new NanoRCCFile(Path.Combine(m_Dir, "lane03.RCI")) { Lane = lane };
+
+            Assert.True(writer.Write(LaneFileType.RCC, "1.0"), writer.Error);
+
+            var reader = new NanoRCCFile(Path.Combine(m_Dir, "lane03.RCC"));
+            Assert.True(reader.Read(), reader.Error);
+            Assert.Equal("1.0", reader.FileVersion);
+            Assert.Equal("S-17", reader.Lane.Sample.ID);
+            Assert.Equal(3, reader.Lane.ID);
+            Assert.Equal(280, reader.Lane.FovCount);
+            Assert.Single(reader.Lane.CodeList);
+            var code = (NanoCode)reader.Lane.CodeList["BGYRBG"];
+            Assert.Equal("ACTB", code.GeneName);
+            Assert.Equal(42, code.ValidCount);
+        }
+
+        [Fact]
+        public void RccWhoseFirstSectionIsNotHeaderIsRefused()
+        {
+            string path = Path.Combine(m_Dir, "bad.RCC");
+            File.WriteAllText(path, "<Sample_Attributes>\nID,S1\n</Sample_Attributes>\n");
+            var reader = new NanoRCCFile(path);
+
+            Assert.False(reader.Read());
+            Assert.Contains("[Header] should be the first section tag", reader.Error);
+        }
+    }
+}
