@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
 using TalviTo.IO;
+using TalviTo.IO.Constants;
+using TalviTo.NanoIO;
 using TalviTo.IO.ConfigSC;
 using Xunit;
 
@@ -22,6 +26,32 @@ namespace Program.Tests
             Assert.True(threads.IsValue);
             // members the XML leaves out are not offered (ScannerID comes from the registry)
             Assert.False(NanoConfigNavigator.GetProperties(config.Settings).ContainsKey("ScannerID"));
+        }
+
+        [Fact]
+        public void ApfReadsReporterParametersTransformsBleedThroughAndKeys()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "NanoIOTests_" + Guid.NewGuid().ToString("N") + ".APF");
+            File.WriteAllLines(path, new[]
+            {
+                "[AlgReporter]", "MaxSegPerCh=7", "SpotToSpotMin=1.5", "ChannelTransformG2=0.25", "BldThrMapG-relativeR=3.169e-01",
+                "[ICCC]", "CorrectionMode=1", "DynamicHighSpikeCount=3", "DynamicSpikeMathMode=0", "FlatInverseRate=0.5", "InverseRateMax=2", "LimitInverseRate=true",
+                "[Registration]", "EnableResearch=false", "PassRadiusCleanup=1", "SearchRadiusCleanup=2", "SearchRadiusInitial=3", "SearchRadiusMax=4", "FocusFieldIntensityMultiplier=1.2",
+                "[SpotDensityLimit]", "Enable=true", "SkipRemainingChannels=false", "ValuePerSquareUM=0.3",
+            });
+            try
+            {
+                var apf = new NanoAPFFile(path);
+                Assert.True(apf.Read(), apf.Error);
+                Assert.Equal(7, apf.Parameters.GetMaxSegPerCh());
+                Assert.Equal(1.5f, apf.Parameters.GetSpotToSpotMin());
+                Assert.Equal(0.25f, apf.Parameters.GetPredefinedChannelTransforms()[1, 1]);
+                Assert.Equal(0.3169f, apf.Parameters.GetBleedThroughMap()[1, 3]);
+                Assert.Equal(InvCorrectionMode.FlatRate, apf.Parameters.ICCC.CorrectionMode);
+                Assert.Equal(4.0, apf.Parameters.Registration.SearchRadiusMax);
+                Assert.True(apf.Parameters.SpotDensityLimit.Enable);
+            }
+            finally { File.Delete(path); }
         }
 
         [Fact]

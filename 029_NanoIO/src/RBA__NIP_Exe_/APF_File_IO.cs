@@ -84,7 +84,7 @@ namespace TalviTo.NanoIO
             {
                 String name = (String)entry.Key;
                 String sBaseChannel = name.Substring(expectedNamePrefix.Length, 1);
-                String sBleedChannel = name.Substring(expectedNamePrefix.Length + 2, 1);
+                String sBleedChannel = name.Substring(name.Length - 1, 1);
                 // SimpleAnalyzer has some weird logic in a loop to find the correct matrix index;
                 // we are not going to go that route, because it is not correct.  For instance, 
                 // worst case if the ini lines are in a weird order.  The loop should break when
