@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using TalviTo.IO;
 using TalviTo.IO.Constants;
 using Xunit;
@@ -38,6 +39,41 @@ namespace Program.Tests
             var code = (NanoCode)reader.Lane.CodeList["BGYRBG"];
             Assert.Equal("ACTB", code.GeneName);
             Assert.Equal(42, code.ValidCount);
+        }
+
+        private NanoRLFFile Rlf(params string[] records)
+        {
+            string path = Path.Combine(m_Dir, "Lib1.rlf");
+            File.WriteAllLines(path, new[]
+            {
+                "[Header]", "Version=3.0", "Date=20261210", "NSpot=6", "Backbone=DV1", "NBasePair=100",
+                "ClassCount=1", "ClassKey0=1", "ClassName0=Endogenous", "ClassActive0=1",
+                "[Content]", "ColumnCount=8", "RecordCount=" + records.Length,
+                "Columns=Classification,TargetSeq,BarCode,GeneName,ProbeID,Species,Accession,Comments",
+            }.Concat(records));
+            return new NanoRLFFile(path);
+        }
+
+        [Fact]
+        public void RlfReadsHeaderClassesAndCodes()
+        {
+            var rlf = Rlf("Record1=1,ACGT,BGYRBG,ACTB,P1,Hs,NM_1,c", "Record2=1,ACGT,RYBGRY,GAPDH,P2,Hs,NM_2,c");
+
+            Assert.True(rlf.Read(), rlf.Error);
+            Assert.Equal(NanoBackboneType.DV1, rlf.BackboneType);
+            Assert.Equal(6, rlf.NSpot);
+            Assert.Equal("Endogenous", ((NanoCodeClass)rlf.Classifications[0]).Name);
+            Assert.Equal(new[] { "BGYRBG", "RYBGRY" }, rlf.CodeList.Keys.Cast<string>());
+            Assert.Equal("GAPDH", ((NanoCode)rlf.CodeList["RYBGRY"]).GeneName);
+        }
+
+        [Fact]
+        public void RlfWithACodeOfTheWrongLengthIsRefused()
+        {
+            var rlf = Rlf("Record1=1,ACGT,BGYRBG,ACTB,P1,Hs,NM_1,c", "Record2=1,ACGT,BGY,SHORT,P3,Hs,NM_3,c");
+
+            Assert.False(rlf.Read());
+            Assert.Contains("invalid lengths identified: BGY", rlf.Error);
         }
 
         [Fact]
