@@ -565,27 +565,27 @@ namespace TalviTo.NanoIO
 
             value = FindHeaderTagValue("useFiducials");
             if (!string.IsNullOrEmpty(value))
-                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.NIPUseFiducials.ToString()).Value = value;
+                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.FiducalsPresent.ToString()).Value = value;
 
             value = FindHeaderTagValue("useBleedThroughFilter");
             if (!string.IsNullOrEmpty(value))
-                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.NIPFilterBleedThrough.ToString()).Value = value;
+                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.FilterBleedThrough.ToString()).Value = value;
 
             value = FindHeaderTagValue("maxSegPerCh");
             if (!string.IsNullOrEmpty(value))
-                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.NIPMaxDotsPerChannel.ToString()).Value = value;
+                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.MaxSegPerCh.ToString()).Value = value;
 
             value = FindHeaderTagValue("maxStringSize");
             if (!string.IsNullOrEmpty(value))
-                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.NIPStringThresh.ToString()).Value = value;
+                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.MaxStringSize.ToString()).Value = value;
 
             value = FindHeaderTagValue("spotToSpotMin");
             if (!string.IsNullOrEmpty(value))
-                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.NIPMinSpotSep.ToString()).Value = value;
+                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.SpotToSpotMin.ToString()).Value = value;
 
             value = FindHeaderTagValue("spotToSpotMax");
             if (!string.IsNullOrEmpty(value))
-                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.NIPMaxSpotSep.ToString()).Value = value;
+                m_Header.GetAlgorithmOptions().GetUserParameter(Constants.NIPParameterTags.SpotToSpotMax.ToString()).Value = value;
         }
 
         private void ReadHeader_1_2()

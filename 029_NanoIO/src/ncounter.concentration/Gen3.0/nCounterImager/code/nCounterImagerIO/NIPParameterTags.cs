@@ -91,7 +91,7 @@ namespace TalviTo.NanoIO.Constants {
     SpotAreaMinR  = 86,
     FiducialStringRadius = 87,
     ClassifyAngledGroups = 88,
-    // tags of the NIP parameter sections and the results-file header
+    // tags the NIP parameter sections (NIPParameterSectionTags) name
     ImagingTimeout,
     AllowGapTDC,
     DisableCartridgeVoltageCheck,
@@ -168,12 +168,6 @@ namespace TalviTo.NanoIO.Constants {
     PosCtrl1VsCtrl3LinearityLOD_IPF30,
     NegCtrlFlagsPerAnalyte_IPF30,
     Fov_IPF30,
-    NIPUseFiducials,
-    NIPFilterBleedThrough,
-    NIPMaxDotsPerChannel,
-    NIPStringThresh,
-    NIPMinSpotSep,
-    NIPMaxSpotSep,
     ReporterLibraryFilepath,
     ColorOverlayExtension,
     FilterFiducialLabels,
