@@ -41,6 +41,21 @@ namespace Program.Tests
             Assert.Equal(42, code.ValidCount);
         }
 
+        [Fact]
+        public void LaneMissingCodesIsCompletedTo972WithAnExtendedClass()
+        {
+            var lane = new NanoLane();
+            lane.CodeClassList.Add(1, new NanoCodeClass { Key = 1, Name = "Endogenous", Active = 1 });
+            lane.CodeList.Add("BGYRBG", new NanoCode { Code = "BGYRBG", ClassKey = 1, GeneName = "ACTB", ValidCount = 42 });
+
+            Assert.True(NanoRCCFile.AssertRecordingOfAll972(lane));
+            Assert.Equal(972, lane.CodeList.Count);
+            Assert.Equal("ACTB", ((NanoCode)lane.CodeList["BGYRBG"]).GeneName);
+            Assert.Equal(972, ((NanoCode)lane.CodeList["RYRYRY"]).ClassKey);
+            Assert.Equal("Extended", ((NanoCodeClass)lane.CodeClassList[972]).Name);
+            Assert.False(NanoRCCFile.AssertRecordingOfAll972(lane));
+        }
+
         private NanoRLFFile Rlf(params string[] records)
         {
             string path = Path.Combine(m_Dir, "Lib1.rlf");
