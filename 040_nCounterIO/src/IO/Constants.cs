@@ -38,7 +38,8 @@ namespace TalviTo.IO
 		public enum SSVBracketType
 		{
 			Angled = 0,
-			Square
+			Square,
+			Preceeds = Square
 		}// SSVBracketType
 		
 		public enum StringClass
@@ -361,7 +362,8 @@ namespace TalviTo.IO
 		
 		public enum NanoFocusAction
 		{
-			NoFocus=0, RoughFocus, AutoFocus
+			NoFocus=0, RoughFocus, AutoFocus,
+			Missing
 		}// NanoFocusAction
 		
 		public enum INICtrlVal

@@ -3,11 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using NanoImagerIO;
-using NanoImagerUtilities;
 using TalviTo.NanoScout.NanoAlgorithms;
 using TalviTo.Utilities;
-using TalviTo.NanoScout.MixtureModel;
 
 
 namespace TalviTo.NanoScout.StringCalling
@@ -573,7 +570,7 @@ namespace TalviTo.NanoScout.StringCalling
             // Get all the channel image data pointers
             foreach (NipChannel channel in m_NipFov.Channels)
             {
-                unsafe { *(m_ImageBinaryDataPts + channel.ID) = channel.ImageBinary.ImageDataPtr; }
+                unsafe { *(m_ImageBinaryDataPts + channel.ID) = (int*)channel.ImageBinary.ImageDataPtr; }
             }
 
             m_BleedThroughMap = m_Nip.m_Settings.m_BleedThroughMap;

@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using TalviTo.IO;
+using TalviTo.IO.Constants;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class nCounterIOTests : IDisposable
+    {
+        private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "nCounterIOTests_" + Guid.NewGuid().ToString("N"));
+
+        public nCounterIOTests() { Directory.CreateDirectory(m_Dir); }
+
+        public void Dispose() { Directory.Delete(m_Dir, true); }
+
+        [Fact]
+        public void RccWrittenFromLaneReadsBackSampleLaneAndActiveCodes()
+        {
+            var lane = new NanoLane { ID = 3, FovCount = 280 };
+            lane.Sample.ID = "S-17";
+            lane.Sample.GeneRLF = "PanCancer";
+            lane.CodeClassList.Add(1, new NanoCodeClass { Key = 1, Name = "Endogenous", Active = 1 });
+            lane.CodeClassList.Add(2, new NanoCodeClass { Key = 2, Name = "Reserved", Active = 0 });
+            lane.CodeList.Add("BGYRBG", new NanoCode { Code = "BGYRBG", ClassKey = 1, GeneName = "ACTB", ValidCount = 42 });
+            lane.CodeList.Add("RYRYRY", new NanoCode { Code = "RYRYRY", ClassKey = 2, GeneName = "Hidden", ValidCount = 7 });
+            var writer = new NanoRCCFile(Path.Combine(m_Dir, "lane03.RCI")) { Lane = lane };
+
+            Assert.True(writer.Write(LaneFileType.RCC, "1.0"), writer.Error);
+
+            var reader = new NanoRCCFile(Path.Combine(m_Dir, "lane03.RCC"));
+            Assert.True(reader.Read(), reader.Error);
+            Assert.Equal("1.0", reader.FileVersion);
+            Assert.Equal("S-17", reader.Lane.Sample.ID);
+            Assert.Equal(3, reader.Lane.ID);
+            Assert.Equal(280, reader.Lane.FovCount);
+            Assert.Single(reader.Lane.CodeList);
+            var code = (NanoCode)reader.Lane.CodeList["BGYRBG"];
+            Assert.Equal("ACTB", code.GeneName);
+            Assert.Equal(42, code.ValidCount);
+        }
+
+        [Fact]
+        public void LaneMissingCodesIsCompletedTo972WithAnExtendedClass()
+        {
+            var lane = new NanoLane();
+            lane.CodeClassList.Add(1, new NanoCodeClass { Key = 1, Name = "Endogenous", Active = 1 });
+            lane.CodeList.Add("BGYRBG", new NanoCode { Code = "BGYRBG", ClassKey = 1, GeneName = "ACTB", ValidCount = 42 });
+
+            Assert.True(NanoRCCFile.AssertRecordingOfAll972(lane));
+            Assert.Equal(972, lane.CodeList.Count);
+            Assert.Equal("ACTB", ((NanoCode)lane.CodeList["BGYRBG"]).GeneName);
+            Assert.Equal(972, ((NanoCode)lane.CodeList["RYRYRY"]).ClassKey);
+            Assert.Equal("Extended", ((NanoCodeClass)lane.CodeClassList[972]).Name);
+            Assert.False(NanoRCCFile.AssertRecordingOfAll972(lane));
+        }
+
+        private NanoRLFFile Rlf(params string[] records)
+        {
+            string path = Path.Combine(m_Dir, "Lib1.rlf");
+            File.WriteAllLines(path, new[]
+            {
+                "[Header]", "Version=3.0", "Date=20261210", "NSpot=6", "Backbone=DV1", "NBasePair=100",
+                "ClassCount=1", "ClassKey0=1", "ClassName0=Endogenous", "ClassActive0=1",
+                "[Content]", "ColumnCount=8", "RecordCount=" + records.Length,
+                "Columns=Classification,TargetSeq,BarCode,GeneName,ProbeID,Species,Accession,Comments",
+            }.Concat(records));
+            return new NanoRLFFile(path);
+        }
+
+        [Fact]
+        public void RlfReadsHeaderClassesAndCodes()
+        {
+            var rlf = Rlf("Record1=1,ACGT,BGYRBG,ACTB,P1,Hs,NM_1,c", "Record2=1,ACGT,RYBGRY,GAPDH,P2,Hs,NM_2,c");
+
+            Assert.True(rlf.Read(), rlf.Error);
+            Assert.Equal(NanoBackboneType.DV1, rlf.BackboneType);
+            Assert.Equal(6, rlf.NSpot);
+            Assert.Equal("Endogenous", ((NanoCodeClass)rlf.Classifications[0]).Name);
+            Assert.Equal(new[] { "BGYRBG", "RYBGRY" }, rlf.CodeList.Keys.Cast<string>());
+            Assert.Equal("GAPDH", ((NanoCode)rlf.CodeList["RYBGRY"]).GeneName);
+        }
+
+        [Fact]
+        public void RlfWithACodeOfTheWrongLengthIsRefused()
+        {
+            var rlf = Rlf("Record1=1,ACGT,BGYRBG,ACTB,P1,Hs,NM_1,c", "Record2=1,ACGT,BGY,SHORT,P3,Hs,NM_3,c");
+
+            Assert.False(rlf.Read());
+            Assert.Contains("invalid lengths identified: BGY", rlf.Error);
+        }
+
+        [Fact]
+        public void RccWhoseFirstSectionIsNotHeaderIsRefused()
+        {
+            string path = Path.Combine(m_Dir, "bad.RCC");
+            File.WriteAllText(path, "<Sample_Attributes>\nID,S1\n</Sample_Attributes>\n");
+            var reader = new NanoRCCFile(path);
+
+            Assert.False(reader.Read());
+            Assert.Contains("[Header] should be the first section tag", reader.Error);
+        }
+    }
+}
