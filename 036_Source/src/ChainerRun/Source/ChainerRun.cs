@@ -131,7 +131,7 @@ namespace ChainerRun
                 m_Error		= ex.ToString();
 
                 //	Log message
-                LogMessage(MessageType.exception, m_Error);
+                LogMessage(MessageType.Exception, m_Error);
 
                 //
                 //	Log message
@@ -333,7 +333,7 @@ namespace ChainerRun
                 string              output      = String.Format("{0}, {1}", type, msg);
                 if (m_Logger != null)
                 {
-                    m_Logger.LogMessage(type, msg, bDisplayOnConsole: false);
+                    m_Logger.LogMessage(type, msg, includeStackTrace: false);
                 }
             }
             catch (Exception)

@@ -26,7 +26,8 @@ namespace TalviTo.Gen3.Core
         Instrument,
         DEBUG,
         info,
-        error
+        error,
+        Information = Informative
     }
 
     public enum DownloadLogFolderType
