@@ -27,7 +27,7 @@ namespace TalviTo.Gen3.Core
         DEBUG,
         info,
         error,
-        Information = Informative
+        Information
     }
 
     public enum DownloadLogFolderType
