@@ -1,5 +1,6 @@
 using System;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using SystemInformation = TalviTo.Gen3.Database.SystemInformation;
 using System.Net.Mail;
 using Telerik.Web.UI;
 using System.Web.UI.WebControls;

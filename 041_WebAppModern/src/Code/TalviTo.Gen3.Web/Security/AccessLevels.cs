@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using Assay = TalviTo.Gen3.Database.Assay;
 using System.Xml;
 using System.Web;
 
