@@ -17,6 +17,8 @@ namespace SqlServer
             @"|(?<hex>0x[0-9A-Fa-f]*)|(?<num>\d+(?:\.\d+)?(?:[eE][-+]?\d+)?)|(?<id>[@#]{0,2}[A-Za-z_][A-Za-z0-9_@#$]*)|(?<p>.))",
             RegexOptions.Singleline);
 
+        static readonly Regex DateLiteral = new Regex(@"^'\d{1,4}[-/.]\d{1,2}[-/.]\d{1,4}(?:[ T]\d{1,2}:\d{2}(?::\d{2}(?:\.\d+)?)?\s*(?:[AaPp][Mm])?)?'$");
+
         class Tok
         {
             public string Kind, Text;
@@ -62,6 +64,8 @@ namespace SqlServer
             if (s == null) return null;
             s = Regex.Replace(s, @"\bint\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)\s+(?:NOT\s+NULL\s+)?PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
             s = Regex.Replace(s, @"\(\s*max\s*\)", "(2147483647)", RegexOptions.IgnoreCase);
+            // the default collation is case-insensitive
+            s = Regex.Replace(s, @"\b(n?varchar|n?char|n?text)\b(\s*\(\s*\d+\s*\))?", "$0 COLLATE NOCASE", RegexOptions.IgnoreCase);
             s = Regex.Replace(s, @"\b(?:FILESTREAM|ROWGUIDCOL|CLUSTERED|NONCLUSTERED)\b", "", RegexOptions.IgnoreCase);
             s = Regex.Replace(s, @"\bDEFAULT\s+(\w+\s*\(\s*\))", "DEFAULT ($1)", RegexOptions.IgnoreCase);
             return s;
@@ -80,6 +84,9 @@ namespace SqlServer
             {
                 Tok x = t[i];
                 if (x.Kind == "str" && x.Text.StartsWith("N")) x.Text = x.Text.Substring(1);
+                // a date literal (us_english, mdy) in the stored form yyyy-MM-dd HH:mm:ss.fff, as SQL Server converts it for a datetime column
+                if (x.Kind == "str" && DateLiteral.IsMatch(x.Text) && DateTime.TryParse(x.Text.Trim('\''), CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.None, out DateTime date))
+                    x.Text = "'" + FormatDate(date) + "'";
                 else if (x.Kind == "br") x.Text = "\"" + x.Text.Substring(1, x.Text.Length - 2) + "\"";
                 else if (x.Kind == "hex") x.Text = "X'" + x.Text.Substring(2) + "'";
                 else if (x.Is("ISNULL")) x.Text = "ifnull";
@@ -133,6 +140,15 @@ namespace SqlServer
                 w.RemoveRange(o, end - o);
                 w.Add(new Tok("id", "RETURNING"));
                 w.AddRange(ret);
+            }
+
+            // OFFSET n ROWS FETCH NEXT m ROWS ONLY -> LIMIT m OFFSET n
+            int off = w.FindIndex(x => x.Is("OFFSET"));
+            if (off >= 0 && off + 7 < w.Count && w[off + 3].Is("FETCH") && w[off + 7].Is("ONLY"))
+            {
+                string skip = w[off + 1].Text, take = w[off + 5].Text;
+                w.RemoveRange(off, 8);
+                w.Insert(off, new Tok("id", "LIMIT " + take + " OFFSET " + skip));
             }
 
             // TOP n / TOP (n) -> LIMIT n at the end of its SELECT

@@ -361,7 +361,8 @@ namespace SqlServer
                     case Col.NVarChar: B(0xE7); U16(max[i] ? 0xFFFF : 8000); Bytes(Collation); break;
                     case Col.VarBinary: B(0xA5); U16(max[i] ? 0xFFFF : 8000); break;
                 }
-                BVarChar(reader.GetName(i));
+                string name = reader.GetName(i);
+                BVarChar(System.Text.RegularExpressions.Regex.IsMatch(name, @"^[\w@#$ ]+$") ? name : ""); // an expression has no column name
             }
             foreach (object[] row in rows)
             {
