@@ -74,11 +74,19 @@ namespace SqlServer
             {
                 if (!ReadFully(header)) return null;
                 type = header[0];
+                if (msg.Length == 0 && (header[1] & 0x18) != 0) ResetConnection();
                 byte[] body = new byte[((header[2] << 8) | header[3]) - 8];
                 if (!ReadFully(body)) return null;
                 msg.Write(body, 0, body.Length);
                 if ((header[1] & 0x01) != 0) return msg.ToArray();
             }
+        }
+
+        // a pooled connection handed out again: what the last user left open is rolled back, as SQL Server does
+        void ResetConnection()
+        {
+            if (m_Tran != null) { m_Tran.Rollback(); m_Tran.Dispose(); m_Tran = null; }
+            B(0xE3); U16(3); B(18); B(0); B(0);
         }
 
         bool ReadFully(byte[] buf)
