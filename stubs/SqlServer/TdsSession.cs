@@ -280,13 +280,18 @@ namespace SqlServer
             {
                 string sql = TSql.Rewrite(stmt, m_DbName);
                 if (sql == null) continue;
+                long mark = m_Out.Length;
                 try
                 {
                     using (SqliteCommand cmd = new SqliteCommand(sql, m_Conn, m_Tran))
                     {
+                        // T-SQL names are case-insensitive: bind under the spelling the statement uses
                         foreach (SqliteParameter p in args)
-                            if (sql.IndexOf(p.ParameterName, StringComparison.OrdinalIgnoreCase) >= 0)
-                                cmd.Parameters.Add(new SqliteParameter(p.ParameterName, p.Value));
+                        {
+                            System.Text.RegularExpressions.Match used = System.Text.RegularExpressions.Regex.Match(sql,
+                                System.Text.RegularExpressions.Regex.Escape(p.ParameterName) + @"(?![\w@#$])", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                            if (used.Success && !cmd.Parameters.Contains(used.Value)) cmd.Parameters.Add(new SqliteParameter(used.Value, p.Value));
+                        }
                         using (SqliteDataReader reader = cmd.ExecuteReader())
                         {
                             if (reader.FieldCount > 0) SendResult(reader, doneToken);
@@ -296,6 +301,7 @@ namespace SqlServer
                 }
                 catch (Exception ex)
                 {
+                    m_Out.SetLength(mark);
                     Error(Number(ex), ex.Message + " [" + sql + "]");
                     Done(doneToken, 0x03, 0, 0);
                     return false;
