@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using Gen3ServiceClient;
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.x5.Core;
 
 namespace Gen3Gui

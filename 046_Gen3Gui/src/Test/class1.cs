@@ -21,7 +21,7 @@ namespace Gen3Gui.Windows
     using TalviTo.Gen3.Services.SampleTrackingMgr;
     using TalviTo.Gen3.Services.WorkflowMgr;
 
-    using Gen3Strings;
+    using TalviTo.Gen3.Core;
 
     using EventDataType = TalviTo.Gen3.Services.WorkflowMgr.EventDataType;
     using MessageType = TalviTo.Gen3.Core.MessageType;
@@ -37,7 +37,7 @@ namespace Gen3Gui.Windows
         private string m_BufferLabel = string.Empty;
         private string m_Error = null;
 
-        private TalviTo.Gen3.Services.SampleTrackingMgr.BottleMonitor m_BottleMonitor = null;
+        private TalviTo.Gen3.Database.BottleMonitor m_BottleMonitor = null;
         private BottleScreenType m_BottleScreenType = BottleScreenType.None;
 
         private static int m_ScreenNumber = 0;
@@ -1016,7 +1016,7 @@ private bool ConfirmPressureLogic()
 
         private bool ResetChangeReagentLogic()
 {
-    TalviTo.Gen3.Services.SampleTrackingMgr.BottleMonitor bm = null;
+    TalviTo.Gen3.Database.BottleMonitor bm = null;
     bool result;
     List<BottleClassType> bottles = new List<BottleClassType>();
     bottles.Add(BottleClassType.CYCLECLEANING);
@@ -1040,7 +1040,7 @@ private bool ConfirmPressureLogic()
             return false;
         }
 
-        TalviTo.Gen3.Services.SampleTrackingMgr.BottleMonitor bmBackup = new TalviTo.Gen3.Services.SampleTrackingMgr.BottleMonitor(bm);
+        TalviTo.Gen3.Database.BottleMonitor bmBackup = new TalviTo.Gen3.Database.BottleMonitor(bm);
 
         result = clientGuiControl.DBProvider.ResetBottleMonitor(bm);
         if (!result)
@@ -1063,7 +1063,7 @@ private bool ConfirmPressureLogic()
 
 private bool CommitChangeReagentLogic()
 {
-    TalviTo.Gen3.Services.SampleTrackingMgr.BottleMonitor bm = null;
+    TalviTo.Gen3.Database.BottleMonitor bm = null;
     bool result;
     List<BottleClassType> bottles = new List<BottleClassType>();
     bottles.Add(BottleClassType.CYCLECLEANING);
@@ -1104,7 +1104,7 @@ private bool RollbackChangeReagentLogic(bool rollback)
         return true;
     }
 
-    TalviTo.Gen3.Services.SampleTrackingMgr.BottleMonitor bm = null;
+    TalviTo.Gen3.Database.BottleMonitor bm = null;
     bool result;
     List<BottleClassType> bottles = new List<BottleClassType>();
     bottles.Add(BottleClassType.CYCLECLEANING);

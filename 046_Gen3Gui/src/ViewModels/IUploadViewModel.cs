@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Windows.Controls;
-using Gen3ServiceClient;
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 
 namespace Gen3Gui.ViewModels
 {

@@ -11,9 +11,10 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using TalviTo;
 using TalviTo.FlowDocumentManager;
-using TalviTo.Gen3.Configuration;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
+using ScriptTypeInfo = TalviTo.Gen3.Database.ScriptTypeInfo;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using Xceed.Wpf.Toolkit;
 
@@ -25,7 +26,7 @@ namespace Gen3Gui
         private ScriptGroup m_ScriptGroup;
         private ScriptTypeInfo m_ScriptType;
         private TalviTo.Gen3.Services.WorkflowMgr.Run m_ScriptRun;
-        private ObservableCollection<TalviTo.Gen3.Services.SampleTrackingMgr.ScriptParameter> m_WorkflowParameters;
+        private ObservableCollection<TalviTo.Gen3.Instrument.ScriptParameter> m_WorkflowParameters;
         private GuiClientControl m_GuiClientControl;
         private EvnoLiaDocument m_FlowDoc;
         private List<int> m_Numbers1to10;
@@ -56,7 +57,7 @@ namespace Gen3Gui
             m_LogNames = new List<string>();
             m_ScriptGroup = ScriptGroup;
             m_ScriptType = ScriptType;
-            m_WorkflowParameters = new ObservableCollection<TalviTo.Gen3.Services.SampleTrackingMgr.ScriptParameter>();
+            m_WorkflowParameters = new ObservableCollection<TalviTo.Gen3.Instrument.ScriptParameter>();
             m_ScriptRun = new TalviTo.Gen3.Services.WorkflowMgr.Run();
             m_ScriptRun.ScriptInfo = new TalviTo.Gen3.Services.WorkflowMgr.Script();
             m_FlowDoc = new EvnoLiaDocument();
@@ -93,7 +94,7 @@ namespace Gen3Gui
         public bool NumberOfRunsEnabled { get { return m_IsReady && m_LogNames.Count == 0; } }
         public List<string> LogNames { get { return m_LogNames; } }
         public List<int> Numbers1to10 { get { return m_Numbers1to10; } }
-        public ObservableCollection<TalviTo.Gen3.Services.SampleTrackingMgr.ScriptParameter> WorkflowParameters { get { return m_WorkflowParameters; } }
+        public ObservableCollection<TalviTo.Gen3.Instrument.ScriptParameter> WorkflowParameters { get { return m_WorkflowParameters; } }
 
         public bool IsRunning
         {
@@ -267,9 +268,9 @@ namespace Gen3Gui
 
         public void ReadParameters()
         {
-            TalviTo.Gen3.Services.SampleTrackingMgr.ScriptParameter[] ScriptGroupParameters = m_GuiClientControl.DBProvider.GetScriptGroupParameters(m_ScriptGroup);
+            TalviTo.Gen3.Instrument.ScriptParameter[] ScriptGroupParameters = m_GuiClientControl.DBProvider.GetScriptGroupParameters(m_ScriptGroup);
             if (ScriptGroupParameters != null)
-                m_WorkflowParameters = new ObservableCollection<TalviTo.Gen3.Services.SampleTrackingMgr.ScriptParameter>(ScriptGroupParameters.ToList());
+                m_WorkflowParameters = new ObservableCollection<TalviTo.Gen3.Instrument.ScriptParameter>(ScriptGroupParameters.ToList());
 
             NotifyPropertyChanged("ParamsVisible");
             NotifyPropertyChanged("WorkflowParameters");

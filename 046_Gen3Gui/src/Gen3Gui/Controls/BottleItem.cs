@@ -4,6 +4,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
 using TalviTo.Gen3.Services.WorkflowMgr;
 
 namespace Gen3Gui

@@ -4,6 +4,7 @@ namespace Gen3Gui
 {
   using TalviTo.Gen3.Core;
   using TalviTo.Gen3.Services.SampleTrackingMgr;
+  using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
   using TalviTo.Gen3.Services.WorkflowMgr;
   using System.Windows;
   using System.Windows.Controls;

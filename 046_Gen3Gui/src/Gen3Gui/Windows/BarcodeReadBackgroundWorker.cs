@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Threading;
 
 using TalviTo.Gen3.Core;
-using Workflow;
+using TalviTo.Gen3.Services.WorkflowMgr;
 
 namespace Gen3Gui.Windows
 {

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using Run = TalviTo.Gen3.Database.Run;
 
 namespace Gen3Gui.Windows
 {

@@ -5,12 +5,10 @@ using System.Windows.Threading;
 using SysWindows = System.Windows;
 using WpfKb.Controls;
 
-using Gen3Gui.Resource;
 using Gen3Gui.ViewModels;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
-using TalviTo.Gen3.GuiClientServices;
 
 using static Gen3Gui.GuiClientControl;
 

@@ -9,11 +9,9 @@ using System.Windows;
 using SysWindows = System.Windows;
 using WpfKb.Controls;
 
-using Gen3Gui.Resource;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
-using TalviTo.Gen3.GuiClientServices;
 using static Gen3Gui.GuiClientControl;
 
 namespace Gen3Gui.Windows

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 
-using GuiClientControl;
+using static Gen3Gui.GuiClientControl;
 
 using Gen3Gui.Windows;
 using Gen3Gui.ViewModels;

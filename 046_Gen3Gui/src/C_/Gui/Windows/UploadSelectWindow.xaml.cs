@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 using Gen3Gui.ViewModels;
 using TalviTo.Gen3.Core;
-using GuiClientControl;
+using static Gen3Gui.GuiClientControl;
 
 namespace Gen3Gui.Windows
 {

@@ -1,6 +1,5 @@
 namespace Gen3Gui
 {
-  using Gen3Gui.Resources.Text;
   using System.Windows.Controls;
   using System.Windows;
   using System.Windows.Media;

@@ -1,4 +1,5 @@
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
 using System.Collections.ObjectModel;
 
 namespace Gen3Gui

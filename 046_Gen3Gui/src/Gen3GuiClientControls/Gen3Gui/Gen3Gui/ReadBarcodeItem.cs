@@ -1,5 +1,6 @@
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
 using TalviTo.Gen3.Services.WorkflowMgr;
 
 namespace Gen3Gui

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using GuiClientControl;
+using static Gen3Gui.GuiClientControl;
 using TalviTo.Gen3.Core;
 
 namespace Gen3Gui

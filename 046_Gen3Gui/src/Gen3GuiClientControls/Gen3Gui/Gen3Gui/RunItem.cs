@@ -1,4 +1,4 @@
-using GuiClientControl;
+using static Gen3Gui.GuiClientControl;
 using TalviTo.Gen3.Core;
 
 namespace Gen3Gui

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using GuiClientControl;
+using static Gen3Gui.GuiClientControl;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 
 namespace Gen3Gui

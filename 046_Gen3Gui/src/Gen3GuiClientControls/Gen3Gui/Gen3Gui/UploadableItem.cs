@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using TalviTo.Gen3.Core;
-using GuiClientControl;
+using static Gen3Gui.GuiClientControl;
 
 namespace Gen3Gui
 {

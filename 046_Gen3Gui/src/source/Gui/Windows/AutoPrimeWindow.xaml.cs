@@ -6,7 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using WorkflowProvider;
+using TalviTo.Gen3.Services;
 namespace Gen3Gui.Windows
 {
     /// <summary>

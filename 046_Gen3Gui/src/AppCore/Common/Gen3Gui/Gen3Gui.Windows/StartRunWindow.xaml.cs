@@ -5,7 +5,6 @@ using TalviTo.Gen3.Services.WorkflowMgr;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.Gen3.Core;
 
-using TalviTo.Gen3.UX;
 
 namespace Gen3Gui.Windows
 {

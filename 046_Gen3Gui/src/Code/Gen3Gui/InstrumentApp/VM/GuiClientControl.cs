@@ -1,6 +1,10 @@
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
+using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
+using Barcode = TalviTo.Gen3.Database.Barcode;
+using SystemInformation = TalviTo.Gen3.Database.SystemInformation;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using TalviTo.IO;
 using TalviTo.IO.Filtering;

@@ -14,11 +14,9 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.Gen3.Services.WorkflowMgr;
-using TalviTo.ClientControl;
-using Gen3Gui.Server;
 using Gen3Gui.HelperClasses;
 using Gen3Gui.Controls;
-using TalviTo.x5.Core.KeyboardHook;
+using TalviTo.x5.Core;
 using TalviTo.Net;
 
 namespace Gen3Gui.Windows

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using GuiClientControl;
+using static Gen3Gui.GuiClientControl;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using WorkflowMgr = TalviTo.Gen3.Services.WorkflowMgr;

@@ -1,6 +1,7 @@
 using MessageID = TalviTo.Gen3.Core.MessageID;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using RunQueryFilter = TalviTo.Gen3.Database.RunQueryFilter;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using System;
 

@@ -1,5 +1,6 @@
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using Run = TalviTo.Gen3.Database.Run;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-namespace Gen3Gui
+namespace Gen3Gui.Windows
 {
     using System;
     using System.Windows;
