@@ -38,6 +38,8 @@ namespace HtmlToXamlConvert
             {
                 List<Open> stack = new List<Open>();
                 Push(writer, stack, null, asFlowDocument ? "FlowDocument" : "Section");
+                // keeps the spaces between runs ("Fill " + Bold "reagent")
+                writer.WriteAttributeString("xml", "space", null, "preserve");
                 foreach (Match m in Token.Matches(htmlString ?? string.Empty))
                 {
                     string value = m.Value;
