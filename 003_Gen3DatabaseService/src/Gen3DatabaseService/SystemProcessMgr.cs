@@ -1,3 +1,5 @@
+using TalviTo.Gen3.Instrument;
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 namespace TalviTo.Gen3.Database
 {
     using System;

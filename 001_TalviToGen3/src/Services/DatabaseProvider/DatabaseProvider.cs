@@ -12,6 +12,20 @@ using TalviTo.Gen3.Services.SampleTrackingMgr;
 
 namespace TalviTo.Gen3.Services
 {
+    using TalviTo.Gen3.Database;
+    using TalviTo.Gen3.Instrument;
+    using ActiveFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.ActiveFilterType;
+    using AssayFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.AssayFilterType;
+    using BottleClassType = TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType;
+    using ConfigurationType = TalviTo.Gen3.Services.SampleTrackingMgr.ConfigurationType;
+    using ConsumableClassType = TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType;
+    using DateFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.DateFilterType;
+    using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
+    using Role = TalviTo.Gen3.Services.SampleTrackingMgr.Role;
+    using RunType = TalviTo.Gen3.Services.SampleTrackingMgr.RunType;
+    using ScriptType = TalviTo.Gen3.Services.SampleTrackingMgr.ScriptType;
+    using StatusClassType = TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType;
+    using UserAccount = TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount;
     ///<summary>
     ///The class DatabaseProvider encapsulates a client connection and interface to the DatabaseService (DBS)
     ///program.

@@ -1,3 +1,4 @@
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Runtime.Serialization;
 using System.Collections.Generic;

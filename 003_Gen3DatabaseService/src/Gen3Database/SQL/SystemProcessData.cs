@@ -1,3 +1,4 @@
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Collections;
 using System.Data;

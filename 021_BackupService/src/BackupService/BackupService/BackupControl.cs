@@ -5,7 +5,7 @@ using System.Linq;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.Diagnostics;
 
 using Ionic.Zip;
@@ -233,14 +233,14 @@ namespace TalviTo.Gen3.Services
                 Directory.CreateDirectory(folder);
             }
 
-            SampleTrackingMgr.Run r = m_DBProvider.GetRunByFilter(FilterType.ByName, runName);
+            Database.Run r = m_DBProvider.GetRunByFilter(FilterType.ByName, runName);
             if (r == null)
             {
                 m_Error = m_DBProvider.Error;
                 return false;
             }
 
-            SampleTrackingMgr.SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.ByName, runName, ft, SampleTrackingMgr.DateFilterType.ProcessTime);
+            Database.SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.ByName, runName, ft, SampleTrackingMgr.DateFilterType.ProcessTime);
             if (files == null)
             {
                 m_Error = string.Format("No {0} files for run {1}.", ft, runName);
@@ -248,7 +248,7 @@ namespace TalviTo.Gen3.Services
             }
 
             List<string> lst = new List<string>();
-            foreach (SampleTrackingMgr.SampleFile sf in files)
+            foreach (Database.SampleFile sf in files)
             {
                 string file = m_DBProvider.DownloadDocument(folder, sf.DocumentID, sf.Name);
                 if (!string.IsNullOrEmpty(file))
@@ -256,7 +256,7 @@ namespace TalviTo.Gen3.Services
                     lst.Add(file);
                     if (includeRLF)
                     {
-                        SampleTrackingMgr.CodeSet cs = m_DBProvider.GetCodeSetByID(sf.CodesetID);
+                        Database.CodeSet cs = m_DBProvider.GetCodeSetByID(sf.CodesetID);
                         if (cs != null)
                         {
                             string rlfFile = string.Format("{0}.RLF", cs.Name);

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.CodeDom.Compiler;
 
 namespace TalviTo.Gen3.Services.SampleTrackingMgr {
+    using TalviTo.Gen3.Database;
 	//-----------------------------------------------------------------------------
 	// System User Accounts
 	//  - User information is contained in the class, together with the user's

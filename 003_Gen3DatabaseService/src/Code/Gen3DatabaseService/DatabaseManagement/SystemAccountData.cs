@@ -1,7 +1,7 @@
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Data.SqlClient;
 using System.Collections;
-using NanoNet;
 using TalviTo.Gen3.Core;
 
 namespace TalviTo.Gen3.Database

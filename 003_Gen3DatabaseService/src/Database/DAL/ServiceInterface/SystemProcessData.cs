@@ -5,12 +5,7 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 
-using TalviTo.Gen3.Configuration;
 using TalviTo.Gen3.Database;
-using TalviTo.Logger;
-using nCounter.Scan;
-using nCounter.DynamicControl;
-using nSolution;
 using System.Linq;
 
 namespace TalviTo.Gen3.Database

@@ -1,10 +1,10 @@
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceProcess;
 using System.Management;
 using TalviTo.Gen3.Core;
-using TalviTo.Gen3.Script;
 
 namespace TalviTo.Gen3.Database
 {

@@ -1,8 +1,8 @@
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Collections;
-using TalviTo.Gen3.ScriptPackage;
 using System.IO;
 using System.Data.SqlTypes;
 using System.Data.Common;

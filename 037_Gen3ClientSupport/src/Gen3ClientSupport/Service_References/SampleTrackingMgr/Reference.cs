@@ -1,4 +1,5 @@
 namespace TalviTo.Gen3.Services.SampleTrackingMgr {
+    using TalviTo.Gen3.Database;
     using System.Runtime.Serialization;
     using System;
     

@@ -1,3 +1,5 @@
+using TalviTo.Gen3.Instrument;
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.IO;
 using System.Runtime.Serialization;
@@ -6,7 +8,6 @@ using System.Collections.Generic;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 
-using nCounterIO;
 
 namespace TalviTo.Gen3.Database
 {

@@ -1,4 +1,5 @@
 namespace TalviTo.Gen3.Services.SampleTrackingMgr {
+    using TalviTo.Gen3.Database;
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

@@ -1,4 +1,6 @@
 namespace TalviTo.Gen3.Services.SampleTrackingMgr {
+    using TalviTo.Gen3.Instrument;
+    using TalviTo.Gen3.Database;
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]

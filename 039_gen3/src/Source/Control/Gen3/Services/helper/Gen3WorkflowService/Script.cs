@@ -14,6 +14,14 @@ namespace TalviTo.Gen3.Instrument
 
         [DataMember]
         public string Value { get; set; }
+
+        public ScriptParameter() { }
+
+        public ScriptParameter(string name, string value)
+        {
+            Name = name;
+            Value = value;
+        }
     }
 
 

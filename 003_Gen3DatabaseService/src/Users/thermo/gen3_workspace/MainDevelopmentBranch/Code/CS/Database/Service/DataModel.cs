@@ -1,9 +1,8 @@
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Net;
-using TalviTo.NanoNet;
-using TalviTo.NanoLogger;
 
 namespace TalviTo.Gen3.Database
 {
