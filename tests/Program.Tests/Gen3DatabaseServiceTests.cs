@@ -61,3 +61,65 @@ namespace Program.Tests
         }
     }
 }
+
+namespace Program.Tests
+{
+    using System.Data;
+    using System.Data.SqlClient;
+
+    public class SqlEditorTests
+    {
+        [Fact]
+        public void SelectAndUpdateTextFollowTheSchemaEnums()
+        {
+            Assert.Equal("StatusTypeID, Name, Description", SQLEditor.BuildSelectForTable(SchemaTables.StatusTypes));
+            Assert.StartsWith("CodesetID, AssayID, Name", SQLEditor.BuildSelectForTable(SchemaTables.Codesets));
+            Assert.Equal("SELECT a FROM t WHERE x=1", SQLEditor.BuildSQLSelectStatement("a", "t", "x=1"));
+            Assert.Equal("SELECT a FROM t", SQLEditor.BuildSQLSelectStatement("a", "t", null));
+            Assert.Equal("UPDATE t SET a=1 WHERE id=2", SQLEditor.BuildSQLUpdateStatement("t", "a=1", "id=2"));
+            Assert.Contains("runTbl.RunTypeID, statusTypeTbl.Name", SQLEditor.BuildGetRunsGroupByClause("runTbl"));
+        }
+
+        [Fact]
+        public void InsertReturnsTheNewIdAndPassesValuesAsParameters()
+        {
+            var cmd = new SqlCommand();
+            var sample = new Sample { ID = 5, CurrentStatusID = 3, CreatedDate = new DateTime(2020, 1, 2), UserInfo = new UserAccount { ID = 8 } };
+            SQLEditor.BuildSqlCmdInsertSampleHistory(cmd, sample, true);
+            Assert.Equal("INSERT INTO SampleHistory (CreatedDate, StatusTypeID, SampleID, UserID) OUTPUT INSERTED.SampleHistoryID " +
+                         "VALUES (@CreatedDate, @StatusTypeID, @SampleID, @UserID)", cmd.CommandText);
+            Assert.Equal(8, cmd.Parameters["@UserID"].Value);
+
+            SQLEditor.BuildSqlCmdInsertConsumable(cmd, new Consumable { Barcode = "O'Brien", TypeInfo = new ConsumableType { ID = 2 } }, false);
+            Assert.DoesNotContain("OUTPUT", cmd.CommandText);
+            Assert.Equal(5, cmd.Parameters.Count);
+            Assert.Equal("O'Brien", cmd.Parameters["@Barcode"].Value);
+            Assert.Equal(DBNull.Value, cmd.Parameters["@InstrumentID"].Value);
+        }
+
+        [Fact]
+        public void RunRowMapsItsOwnAndJoinedColumns()
+        {
+            var t = new DataTable();
+            foreach (var c in Enum.GetNames(typeof(SchemaTableRuns))) t.Columns.Add("r" + c, typeof(object));
+            foreach (var c in new[] { "sName", "sDesc", "uName", "rtName", "rtDesc", "SampleCount" }) t.Columns.Add(c, typeof(object));
+            var row = new object[t.Columns.Count];
+            row[(int)SchemaTableRuns.RunID] = 11; row[(int)SchemaTableRuns.Name] = "RUN-11"; row[(int)SchemaTableRuns.StatusTypeID] = 4;
+            row[(int)SchemaTableRuns.CardConsumableID] = DBNull.Value;
+            int n = Enum.GetNames(typeof(SchemaTableRuns)).Length;
+            row[n] = "RunComplete"; row[n + 2] = "tech"; row[n + 3] = "Service"; row[n + 5] = 3;
+            t.Rows.Add(row);
+            using (var r = t.CreateDataReader())
+            {
+                r.Read();
+                var run = SQLEditor.MapRecordToRun(r);
+                Assert.Equal(11, run.ID);
+                Assert.Equal(StatusClassType.RunComplete, run.StatusInfo.Type);
+                Assert.Equal("tech", run.UserInfo.Name);
+                Assert.Equal(RunType.Service, run.RunType.Type);
+                Assert.Equal(3, run.SampleCount);
+                Assert.Equal(0, run.CardInfo.ID);
+            }
+        }
+    }
+}

@@ -566,7 +566,7 @@ namespace TalviTo.Gen3.Database
                 }
 
                 //add and clause for run type
-                if (runFilter.RunTypeFilter != RunTypeFilters.All)
+                if (runFilter.RunTypeFilter != RunType.None)
                 {
                     whereClause += string.Format("AND runTypeTbl.{1} = @{0}{1} ",
                         SchemaTables.RunTypes, SchemaTableRunTypes.Name);

@@ -72,6 +72,9 @@ namespace TalviTo.Gen3.Database
         public ConsumableClassType DisposableType { get; set; }
 
         [DataMember]
+        public string Type { get; set; }
+
+        [DataMember]
         public string Description { get; set; }
 
         [DataMember]
