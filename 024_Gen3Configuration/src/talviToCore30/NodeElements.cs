@@ -19,6 +19,7 @@ namespace TalviTo.Gen3.Core
         Cleaning = 14,
         Elution = 15,
         Immobilization = 16,
-        LifeTime = 17
+        LifeTime = 17,
+        NoElement = -1
     }
 }

@@ -198,12 +198,12 @@ namespace TalviTo.Gen3.Services
                     }
                 case ResultType.Cancel:
                     {
-                        type = TalviTo.Gen3.Core.MessageType.Cancelled;
+                        type = TalviTo.Gen3.Core.MessageType.Cancel;
                         break;
                     }
                 case ResultType.Pause:
                     {
-                        type = TalviTo.Gen3.Core.MessageType.Paused;
+                        type = TalviTo.Gen3.Core.MessageType.Pause;
                         break;
                     }
                 case ResultType.Resume:
@@ -233,14 +233,14 @@ namespace TalviTo.Gen3.Services
                 Directory.CreateDirectory(folder);
             }
 
-            Database.Run r = m_DBProvider.GetRunByFilter(FilterType.ByName, runName);
+            Database.Run r = m_DBProvider.GetRunByFilter(FilterType.RunName, runName);
             if (r == null)
             {
                 m_Error = m_DBProvider.Error;
                 return false;
             }
 
-            Database.SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.ByName, runName, ft, SampleTrackingMgr.DateFilterType.ProcessTime);
+            Database.SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.RunName, runName, ft, SampleTrackingMgr.DateFilterType.ProcessTime);
             if (files == null)
             {
                 m_Error = string.Format("No {0} files for run {1}.", ft, runName);

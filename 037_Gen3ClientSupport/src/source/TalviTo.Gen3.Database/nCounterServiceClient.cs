@@ -61,7 +61,7 @@ namespace TalviTo.Gen3.Services
 				if (serviceInfo.IsSecure == true) {
 					// Instantiate service certificate, either from a file specified in the
 					// system configuration or from the local machine store.
-					if (certInfo.CertType == SystemCertificate.CertificateType.Secure.ToString()) {
+					if (certInfo.CertType == SystemCertificate.CertificateType.File.ToString()) {
 						cert = CreateServiceCertificateFromFile(certInfo);
 					} else {
 						cert = CreateServiceCertificateFromStore(certInfo);

@@ -396,22 +396,22 @@ namespace TalviTo.Gen3.Database
         {
             if (bct == BottleClassType.Waste)
             {
-                return NodeElements.WasteBlockWaste;
+                return NodeElements.Waste;
             }
 
             if (bct == BottleClassType.Cleaning)
             {
-                return NodeElements.WasteBlockClean;
+                return NodeElements.Cleaning;
             }
 
             if (bct == BottleClassType.Elution)
             {
-                return NodeElements.WasteBlockElution;
+                return NodeElements.Elution;
             }
 
             if (bct == BottleClassType.Immobilization)
             {
-                return NodeElements.WasteBlockImmob;
+                return NodeElements.Immobilization;
             }
 
             return NodeElements.NoElement;

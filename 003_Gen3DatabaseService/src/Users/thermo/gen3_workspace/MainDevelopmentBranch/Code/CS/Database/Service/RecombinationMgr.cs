@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Collections;
 using TalviTo.IO;
-using TalviTo.Gen3.Script.Execution;
 
 
 namespace TalviTo.Gen3.Database
