@@ -54,6 +54,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LoginPasswordHashIsSaltedAndValidates()
+        {
+            // SystemAccountData stores CreateHash(password) and checks a login with ValidatePassword
+            string stored = NanoPasswordHash.CreateHash("s3cret");
+            Assert.NotEqual(stored, NanoPasswordHash.CreateHash("s3cret"));
+            Assert.Equal(3, stored.Split(':').Length);
+            Assert.True(NanoPasswordHash.ValidatePassword("s3cret", stored));
+            Assert.False(NanoPasswordHash.ValidatePassword("S3cret", stored));
+        }
+
+        [Fact]
         public void ServiceContractsLoad()
         {
             Assert.NotEmpty(ContractDescription.GetContract(typeof(IProcessMgr)).Operations);

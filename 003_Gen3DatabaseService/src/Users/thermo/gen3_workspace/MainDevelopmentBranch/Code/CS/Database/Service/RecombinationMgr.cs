@@ -3,6 +3,8 @@ using System.IO;
 using System.Collections.Generic;
 using System.Collections;
 using TalviTo.IO;
+using Constants = TalviTo.IO.Constants;
+using TalviTo.nCounter.Pipeline;
 
 
 namespace TalviTo.Gen3.Database
