@@ -28,10 +28,8 @@ namespace TalviTo.Gen3.Database
 
         public static Type SchemaTableEnum(SchemaTables table)
         {
-            string name = "SchemaTable" + table;
-            return typeof(SchemaTables).Assembly.GetTypes()
-                .First(t => t.IsEnum && t.Namespace == typeof(SchemaTables).Namespace &&
-                            string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
+            string name = string.Format("{0}.SchemaTable{1}", typeof(SchemaTables).Namespace, table);
+            return typeof(SchemaTables).Assembly.GetType(name, true, true);
         }
 
         public static string BuildSelectForTable(SchemaTables table)
