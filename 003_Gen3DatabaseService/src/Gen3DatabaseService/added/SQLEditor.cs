@@ -168,8 +168,9 @@ namespace TalviTo.Gen3.Database
         {
             cmd.Parameters.Clear();
             cmd.CommandText = string.Format(
-                "INSERT INTO {0} ({1}, {2}, {3}, {4}) OUTPUT INSERTED.{5}, INSERTED.{2}.PathName(), GET_FILESTREAM_TRANSACTION_CONTEXT() " +
-                "VALUES (NEWID(), 0x, @{3}, @{4})",
+                "DECLARE @ids TABLE (id int); " +
+                "INSERT INTO {0} ({1}, {2}, {3}, {4}) OUTPUT INSERTED.{5} INTO @ids VALUES (NEWID(), 0x, @{3}, @{4}); " +
+                "SELECT docTbl.{5}, docTbl.{2}.PathName(), GET_FILESTREAM_TRANSACTION_CONTEXT() FROM {0} docTbl WHERE docTbl.{5} = (SELECT id FROM @ids)",
                 SchemaTables.Documents, SchemaTableDocuments.DocumentGUID, SchemaTableDocuments.Content,
                 SchemaTableDocuments.DocumentName, SchemaTableDocuments.FileTypeID, SchemaTableDocuments.DocumentID);
             cmd.Parameters.AddWithValue("@" + SchemaTableDocuments.DocumentName, Value(name));
