@@ -5,12 +5,7 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 
-using TalviTo.Gen3.Configuration;
 using TalviTo.Gen3.Database;
-using TalviTo.Logger;
-using nCounter.Scan;
-using nCounter.DynamicControl;
-using nSolution;
 using System.Linq;
 
 namespace TalviTo.Gen3.Database
@@ -571,7 +566,7 @@ namespace TalviTo.Gen3.Database
                 }
 
                 //add and clause for run type
-                if (runFilter.RunTypeFilter != RunTypeFilters.All)
+                if (runFilter.RunTypeFilter != RunType.None)
                 {
                     whereClause += string.Format("AND runTypeTbl.{1} = @{0}{1} ",
                         SchemaTables.RunTypes, SchemaTableRunTypes.Name);

@@ -1,10 +1,10 @@
+using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceProcess;
 using System.Management;
 using TalviTo.Gen3.Core;
-using TalviTo.Gen3.Script;
 
 namespace TalviTo.Gen3.Database
 {
@@ -396,22 +396,22 @@ namespace TalviTo.Gen3.Database
         {
             if (bct == BottleClassType.Waste)
             {
-                return NodeElements.WasteBlockWaste;
+                return NodeElements.Waste;
             }
 
             if (bct == BottleClassType.Cleaning)
             {
-                return NodeElements.WasteBlockClean;
+                return NodeElements.Cleaning;
             }
 
             if (bct == BottleClassType.Elution)
             {
-                return NodeElements.WasteBlockElution;
+                return NodeElements.Elution;
             }
 
             if (bct == BottleClassType.Immobilization)
             {
-                return NodeElements.WasteBlockImmob;
+                return NodeElements.Immobilization;
             }
 
             return NodeElements.NoElement;
