@@ -9,6 +9,7 @@ using System.ComponentModel;
 using TalviTo.Updater.Core;
 using TalviTo.Updater.Core.Types;
 using TalviTo.IO;
+using ConfigNDA = TalviTo.IO.ConfigNDA;
 using TalviTo.x5.Core;
 using Gen3 = TalviTo.Gen3;
 
@@ -73,7 +74,7 @@ namespace UpdaterGui
                 var ndcf = NanoScannerConfigFile.NewInstance;
                 var nsc = ndcf.ScannerConfig;
                 CommonHelper.Logger.LogMessage(Gen3.Core.MessageType.Message, string.Format("Startup Mode: {0}", nsc.State.StartupMode));
-                if (nsc.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateContinuing)
+                if (nsc.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress)
                 {
                     CommonHelper.Logger.LogMessage(Gen3.Core.MessageType.Message, "Continuing update in progress.");
                     nsc.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.Normal;

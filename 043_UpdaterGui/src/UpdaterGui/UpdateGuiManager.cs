@@ -5,6 +5,8 @@ using System.IO;
 using System.Diagnostics;
 using TalviTo.Net;
 using TalviTo.IO;
+using ConfigNDA = TalviTo.IO.ConfigNDA;
+using Constants = TalviTo.Net.Constants;
 
 namespace UpdaterGui
 {
@@ -45,20 +47,20 @@ namespace UpdaterGui
             if (resumeUpdate)
             {
                 var ndcf = NanoScannerConfigFile.NewInstance;
-                if (ndcf.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateContinuing)
+                if (ndcf.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress)
                 {
                     ndcf.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.Normal;
                 }
                 else if (ndcf.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.Normal)
                 {
-                    ndcf.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.UpdateContinuing;
+                    ndcf.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress;
                 }
                 ndcf.WriteConfigFile();
             }
 
             using (NanoServiceMgr servMgr = new NanoServiceMgr())
             {
-                servMgr.Shutdown(Constants.NanoShutdownType.Restart);
+                servMgr.Shutdown(Constants.NanoShutdownType.REBOOT);
             }
         }
     }

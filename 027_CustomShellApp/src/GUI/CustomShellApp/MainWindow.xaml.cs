@@ -156,19 +156,19 @@ namespace Gen3CustomShell
             TextBlock tb = null;
 
             tb = (TextBlock)SystemAlertButton.Template.FindName("CriticalSystemTitleTextBlock", SystemAlertButton);
-            tb.Text = StringResources.GetText(WorkflowType.Gen3, ControlElementType.CriticalSystemError);
+            tb.Text = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.TitleCriticalSystemError);
 
             tb = (TextBlock)SystemAlertButton.Template.FindName("PleaseContactTextBlock", SystemAlertButton);
-            tb.Text = StringResources.GetText(WorkflowType.Gen3, ControlElementType.PleaseContactTalviTo);
+            tb.Text = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.LabelPleaseContact);
 
             tb = (TextBlock)SystemAlertButton.Template.FindName("TapToContinueTextBlock", SystemAlertButton);
-            tb.Text = StringResources.GetText(WorkflowType.Gen3, ControlElementType.TapToContinue);
+            tb.Text = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.LabelTapToContinue);
 
             tb = (TextBlock)SystemAlertButton.Template.FindName("F8InteruptTextBlock", SystemAlertButton);
-            tb.Text = StringResources.GetText(WorkflowType.Gen3, ControlElementType.BootInterupt, m_EnableKey.ToString());
+            tb.Text = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.LabelInteruptBoot, new[] { m_EnableKey.ToString() });
 
             tb = InteruptTextBlock;
-            tb.Text = StringResources.GetText(WorkflowType.Gen3, ControlElementType.BootInterupt, m_EnableKey.ToString());
+            tb.Text = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.LabelInteruptBoot, new[] { m_EnableKey.ToString() });
         }
 
         private void SetBackground(string resName)
@@ -312,7 +312,7 @@ namespace Gen3CustomShell
 
                     if (isRunning)
                     {
-                        if (m_scannerConfig.State.StartupMode == HardwareStartupMode.eStartupModeRebootInDownloadMode)
+                        if (m_scannerConfig.State.StartupMode == HardwareStartupMode.UpdateInProgress)
                             LaunchUpdater();
                         else
                             LaunchGUI();
@@ -331,10 +331,10 @@ namespace Gen3CustomShell
             string msg = string.Format("Starting timer to check services state. IsPaused={0}", isPaused);
             Log.LogMessage(MessageType.Event, msg);
 
-            if (m_scannerConfig.State.BuildProcess != HardwareBuildProcess.eNormalUser)
+            if (m_scannerConfig.State.BuildProcess != HardwareBuildProcess.Complete)
             {
                 string[] strs = { m_scannerConfig.State.BuildProcess.ToString() };
-                m_Error = StringResources.GetText(WorkflowType.Message, MessageID.UnexpectedBuildProcessState.ToString(), strs);
+                m_Error = StringResources.GetText(WorkflowType.Gen3Message, MessageID.UnexpectedBuildProcessState.ToString(), strs);
 
                 EnableAlert(true, m_Error);
                 return;
@@ -357,7 +357,7 @@ namespace Gen3CustomShell
             }
 
             EnableAlert(false, "");
-            MessageTextBlock.Text = StringResources.GetText(WorkflowType.Message, MessageID.WaitAppStart.ToString());
+            MessageTextBlock.Text = StringResources.GetText(WorkflowType.Gen3Message, MessageID.WaitAppStart.ToString());
             TimerTextBlock.Text = MainWindow.GetTotalElapsedTime3(m_AppReadyLaunch);
 
             m_DispatchTimer.Start();
@@ -455,10 +455,10 @@ namespace Gen3CustomShell
 
         private void OverwriteBuildProcessState()
         {
-            string header = StringResources.GetText(WorkflowType.Gen3, ControlElementType.Confirmation);
-            string title = StringResources.GetText(WorkflowType.Message, MessageID.ResetBuildProcessState.ToString(), null);
-            string cancel = StringResources.GetText(WorkflowType.Gen3, ControlElementType.NoMessageBox);
-            string ok = StringResources.GetText(WorkflowType.Gen3, ControlElementType.Yes);
+            string header = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.TitleConfirm);
+            string title = StringResources.GetText(WorkflowType.Gen3Message, MessageID.ResetBuildProcessState.ToString(), null);
+            string cancel = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.ButtonNo);
+            string ok = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.ButtonYes);
 
             bool? result = ShowConfirm(this, header, title, ok, cancel);
             if (result == false)
@@ -468,7 +468,7 @@ namespace Gen3CustomShell
 
             try
             {
-                m_scannerConfig.State.BuildProcess = HardwareBuildProcess.eNormalUser;
+                m_scannerConfig.State.BuildProcess = HardwareBuildProcess.Complete;
                 NanoScannerConfigFile.Write(m_scannerConfig);
             }
             catch (Exception ex)
@@ -486,7 +486,7 @@ namespace Gen3CustomShell
             MessageWindow w = new MessageWindow(parent, title, msg, true);
             w.VisibleOK = true;
             w.VisibleCancel = false;
-            w.TextOK = MainWindow.StringResources.GetText(WorkflowType.Gen3, ControlElementType.OK);
+            w.TextOK = MainWindow.StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.ButtonOK);
             w.ShowDialog();
         }
 
@@ -573,8 +573,8 @@ namespace Gen3CustomShell
             CredentialsWindow cw = null;
             if (StringResources != null)
             {
-                string caption = StringResources.GetWorkflowText(WorkflowType.AdminWorkflow, ScreenType.AdminLoginWindow, TextType.Caption);
-                string message = StringResources.GetText(WorkflowType.Message, MessageID.EnterAdvanceUserPass.ToString());
+                string caption = StringResources.GetWorkflowText(WorkflowType.Gen3Administration, ScreenType.Credentials, TextType.Title);
+                string message = StringResources.GetText(WorkflowType.Gen3Message, MessageID.EnterAdvanceUserPass.ToString());
                 cw = new CredentialsWindow(this, caption, message);
             }
             else
@@ -601,8 +601,8 @@ namespace Gen3CustomShell
         
         private void SystemAlertButton_Click(object sender, RoutedEventArgs e)
         {
-            string title = StringResources.GetText(WorkflowType.Gen3, ControlElementType.ErrorCode);
-            string errTxt = StringResources.GetText(WorkflowType.Error, ErrorID.GuiCodeError.ToString());
+            string title = StringResources.GetText(WorkflowType.Gen3ControlElements, ControlElementType.TitleError);
+            string errTxt = StringResources.GetText(WorkflowType.Gen3Error, ErrorID.GuiCodeError.ToString());
             errTxt += Environment.NewLine + Environment.NewLine + m_Error;
 
             ShowMessage(this, title, errTxt);

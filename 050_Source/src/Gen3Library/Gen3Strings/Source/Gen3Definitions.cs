@@ -338,6 +338,10 @@ namespace TalviTo.Gen3.Core
         M00501, // Message to trigger the Recovery Procedure in process manager at a certain point in the run, resume process if recovery procedure success
         M00600, // Scientist restarted the system - select Yes to continue running this process or select No to abort the process
         M00601, // FIRST TIME MESSAGE - this message should never be seen, so if you see it, you should submit a support ticket
+        UnexpectedBuildProcessState, // custom shell: build process is not complete
+        WaitAppStart, // custom shell: waiting for the services before starting the GUI
+        ResetBuildProcessState, // custom shell: confirm resetting the build process
+        EnterAdvanceUserPass, // custom shell: advanced user credentials for Explorer
     }
 
     // ERROR IDS 
@@ -413,7 +417,8 @@ namespace TalviTo.Gen3.Core
         E00207,
         E00208,
         E00209,
-        E00210
+        E00210,
+        GuiCodeError // custom shell: error shown on the system alert
     }
 
     public enum ButtonType
