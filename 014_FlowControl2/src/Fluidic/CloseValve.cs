@@ -12,7 +12,7 @@ namespace EvnoLiaActivities.Fluidic
 
         public CloseValve()
         {
-            ValveName = ValveName.ExtraValve32;
+            ValveName = ValveName.P2_CM;
         }
 
         [Browsable(false)]

@@ -149,7 +149,7 @@ namespace EvnoLiaActivities.General
             {
                 NanoChannelParams ncp = new NanoChannelParams();
                 ncp.EmissionFilter = (NANO_EMISSION_FILTER)Enum.Parse(typeof(NANO_EMISSION_FILTER), element.EmissionFilter, true);
-                ncp.ExcitationFilter = NANO_EXCITATION_FILTER.BIU_DEFAULT;
+                ncp.ExcitationFilter = NANO_EXCITATION_FILTER.Green;
                 ncp.ExposureTimeMS = Convert.ToInt32(element.ExposureTimeMS);
                 ncp.LEDColor = (NANO_LED_COLOR)Enum.Parse(typeof(NANO_LED_COLOR), element.LEDColor, true);
                 ncp.LEDIntensity = 255;

@@ -30,7 +30,7 @@ namespace EvnoLiaActivities.SystemActivities
                 if (systemLibrary != null)
                 {
                     Boolean isLow = true;
-                    nCounterHW.Shared.Types.RESULT ret = systemLibrary.IsBottleLow(Bottle, ref isLow);
+                    nCounterHW.Shared.Types.RESULT ret = systemLibrary.IsBottleLow(Bottle, out isLow);
                     if (ret != nCounterHW.Shared.Types.RESULT.OK)
                     {
                         throw new Exception("Error checking bottle level: " + ret);

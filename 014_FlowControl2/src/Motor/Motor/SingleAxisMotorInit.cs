@@ -42,7 +42,7 @@ namespace EvnoLiaActivities.Motor
                     systemLibrary = this._Context.GetExtension<SystemLibrary>();
                     if (DeviceIndex == "1")
                     {
-                        eRes = systemLibrary.EnableCopleyController(CopleyDevice.MAGNET1, true);
+                        eRes = systemLibrary.EnableCopleyController(CopleyDevice.Magnet1, true);
                         if (eRes != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Magnet 1 motor: " + eRes);
@@ -50,7 +50,7 @@ namespace EvnoLiaActivities.Motor
                     }
                     else if (DeviceIndex == "2")
                     {
-                        eRes = systemLibrary.EnableCopleyController(CopleyDevice.MAGNET2, true);
+                        eRes = systemLibrary.EnableCopleyController(CopleyDevice.Magnet2, true);
                         if (eRes != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Magnet 2 motor: " + eRes);

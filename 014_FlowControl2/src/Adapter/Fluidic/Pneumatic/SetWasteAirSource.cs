@@ -15,7 +15,7 @@ namespace EvnoLiaActivities.Fluidic
     {
         public SetWasteAirSource()
         {
-            this.SetSignalsTo(ValveName.WASTE_VAC_REQUEST);
+            this.SetSignalsTo(ValveName.PM_VacuumPump);
             Source = WasteAirSource.ATM;
         }
 

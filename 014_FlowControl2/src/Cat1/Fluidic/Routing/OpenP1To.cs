@@ -15,7 +15,7 @@ namespace EvnoLiaActivities.Fluidic
     {
         public OpenP1To()
         {
-            Valve = ValveNameP1.PORT_1_TO_MANIFOLD;
+            Valve = ValveNameP1.CM;
         }
 
 

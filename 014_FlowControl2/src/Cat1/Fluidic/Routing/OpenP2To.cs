@@ -15,7 +15,7 @@ namespace EvnoLiaActivities.Fluidic
     {
         public OpenP2To()
         {
-            Valve = ValveNameP2.PORT_2_TO_MANIFOLD;
+            Valve = ValveNameP2.CM;
         }
         
         [Browsable(false),DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]

@@ -15,8 +15,8 @@ namespace EvnoLiaActivities.Fluidic
     {
         public ConnectWastePorts()
         {
-            Port1 = WasteManifoldPort.PORT_1;
-            Port2 = WasteManifoldPort.PORT_2;
+            Port1 = WasteManifoldPort.WM_W1;
+            Port2 = WasteManifoldPort.WM_W2;
         }
 
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]

@@ -32,7 +32,7 @@ namespace EvnoLiaActivities.Fluidic
                     if (DeviceIndex == "1")
                     {
                         // Enable Controller - only apply to Copley controlled pump
-                        res = FlowSystem.EnableCopleyController(CopleyDevice.Pump1, true);
+                        res = FlowSystem.EnableCopleyController(CopleyDevice.BufferPump, true);
                         if (res != RESULT.OK)
                         {
                             throw new Exception("Unable to enable buffer pump: " + res);
@@ -41,7 +41,7 @@ namespace EvnoLiaActivities.Fluidic
                     else if (DeviceIndex == "2")
                     {
                         // Enable Controller - only apply to Copley controlled pump
-                        res = FlowSystem.EnableCopleyController(CopleyDevice.Pump2, true);
+                        res = FlowSystem.EnableCopleyController(CopleyDevice.Immobilize, true);
                         if (res != RESULT.OK)
                         {
                             throw new Exception("Unable to enable immobilization pump: " + res);

@@ -44,15 +44,15 @@ namespace EvnoLiaActivities.SystemActivities
                 this.OutputStatus("Stage Door Closed: " + closed);
 
                 bool inPark = false;
-                sm.IsNestInParkPosition(ref inPark);
+                sm.IsNestInParkPosition(out inPark);
                 this.OutputStatus("Nest in Park Position: " + inPark);
 
                 bool toClamp = false;
-                sm.IsDrawerToClamp(ref toClamp);
+                sm.IsDrawerToClamp(out toClamp);
                 this.OutputStatus("Clamp Safe to Open: " + toClamp);
 
                 bool jammed = false;
-                sm.IsCardJammed(false, ref jammed);
+                sm.IsCardJammed(false, out jammed);
                 this.OutputStatus("Card Jammed: " + jammed);
             }
             catch (Exception ex)
@@ -79,8 +79,8 @@ namespace EvnoLiaActivities.SystemActivities
                     SystemLibrary sysLib = EvnoLiaActivities.Base.CoreCalls.GetSysLibObj(_Context);
 
                     // Get the Clamp State
-                    int clampState = (int)SystemLibrary.CLAMP_STATE.INVALID;
-                    RESULT cmdResult = sysLib.GetClampStatus(ref clampState);
+                    int clampState = (int)TalviTo.AnalyzerLib.Clamp.StateUnknown;
+                    RESULT cmdResult = sysLib.GetClampStatus(out clampState);
                     if (cmdResult != RESULT.OK)
                     {
                         throw new Exception("Error during Get Clamp State: " + cmdResult);
@@ -89,7 +89,7 @@ namespace EvnoLiaActivities.SystemActivities
 
 
                     // If the clamp is open, make the system call to close the clamp.
-                    if (clampState == (int)SystemLibrary.CLAMP_STATE.OPEN)
+                    if (clampState == (int)TalviTo.AnalyzerLib.Clamp.StateDisengaged)
                     {
                         cmdResult = sysLib.CloseClamp();
                         if (cmdResult != RESULT.OK)
@@ -127,7 +127,7 @@ namespace EvnoLiaActivities.SystemActivities
                 {
                     SystemLibrary sysLib = EvnoLiaActivities.Base.CoreCalls.GetSysLibObj(_Context);
                     string updateNest = null;
-                    RESULT cmdResult = sysLib.CloseDrawer(false, ref updateNest);
+                    RESULT cmdResult = sysLib.CloseDrawer(false, out updateNest);
                     if (cmdResult != RESULT.OK)
                     {
                         throw new Exception("Error during Drawer Close: " + cmdResult);
@@ -224,8 +224,8 @@ namespace EvnoLiaActivities.SystemActivities
                     SystemLibrary sysLib = EvnoLiaActivities.Base.CoreCalls.GetSysLibObj(_Context);
 
                     // Get the Clamp State
-                    int clampState = (int)SystemLibrary.CLAMP_STATE.INVALID;
-                    RESULT cmdResult = sysLib.GetClampStatus(ref clampState);
+                    int clampState = (int)TalviTo.AnalyzerLib.Clamp.StateUnknown;
+                    RESULT cmdResult = sysLib.GetClampStatus(out clampState);
                     if (cmdResult != RESULT.OK)
                     {
                         throw new Exception("Error during Get Clamp State: " + cmdResult);
@@ -234,7 +234,7 @@ namespace EvnoLiaActivities.SystemActivities
 
 
                     // If the clamp is closed, make the system call to open the clamp.
-                    if (clampState == (int)SystemLibrary.CLAMP_STATE.CLOSED)
+                    if (clampState == (int)TalviTo.AnalyzerLib.Clamp.StateEngaged)
                     {
                         cmdResult = sysLib.OpenClampWithMove();
                         if (cmdResult != RESULT.OK)
@@ -323,54 +323,54 @@ namespace EvnoLiaActivities.SystemActivities
                         }
 
                         // Turn On Pump 1
-                        result = sysLib.EnableCopleyController(CopleyDevice.BUFFER_PUMP, true);
+                        result = sysLib.EnableCopleyController(CopleyDevice.BufferPump, true);
                         if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable buffer pump: " + result);
                         }
 
                         // Turn on Pump 2
-                        result = sysLib.EnableCopleyController(CopleyDevice.IMMOBILIZATION_PUMP, true);
+                        result = sysLib.EnableCopleyController(CopleyDevice.Immobilize, true);
                         if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable immobilization pump: " + result);
                         }
 
                         // Turn On Magnet 1
-                        result = sysLib.EnableCopleyController(CopleyDevice.MAGNET1_MOTOR, true);
+                        result = sysLib.EnableCopleyController(CopleyDevice.Magnet1, true);
                         if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Magnet 1 motor: " + result);
                         }
 
                         // Turn ON Magnet 2
-                        result = sysLib.EnableCopleyController(CopleyDevice.MAGNET2_MOTOR, true);
+                        result = sysLib.EnableCopleyController(CopleyDevice.Magnet2, true);
                         if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Magnet 2 motor: " + result);
                         }
 
                         // Turn On Dichroic
-                        result = sysLib.EnableCopleyController(CopleyDevice.DICHROIC_MOTOR, true);
+                        result = sysLib.EnableCopleyController(CopleyDevice.Dichroic, true);
                         if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Dichroic motor: " + result);
                         }
 
                         // Turn on Filter Wheel
-                        result = sysLib.EnableCopleyController(CopleyDevice.FILTER_WHEEL_MOTOR, true);
+                        result = sysLib.EnableCopleyController(CopleyDevice.FilterWheel, true);
                         if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Filter Wheel motor: " + result);
                         }
 
                         // Turn ON Stage X
-                        result = sysLib.EnableCopleyController(CopleyDevice.STAGE_X, true);
+                        result = sysLib.EnableCopleyController(CopleyDevice.StageX, true);
                         if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Stage X: " + result);
                         }
-                        result = sysLib.EnableCopleyController(CopleyDevice.STAGE_Y, true);
+                        result = sysLib.EnableCopleyController(CopleyDevice.StageY, true);
                         if (result != RESULT.OK)
                         {
                             throw new Exception("Unable to enable Stage Y: " + result);
