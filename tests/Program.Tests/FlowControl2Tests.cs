@@ -1,4 +1,7 @@
 using System;
+using System.Configuration;
+using System.IO;
+using EvnoLiaActivities;
 using EvnoLiaActivities.Base;
 using Xunit;
 
@@ -30,6 +33,35 @@ namespace Program.Tests
             var history = new SensorHistoryManager<int>().GetHistory(1);
             history.Record(5.0, new DateTime(2020, 1, 1));
             Assert.Throws<IndexOutOfRangeException>(() => history.SummarizeValuesSince(SensorHistory.Metric.Max, new DateTime(2021, 1, 1)));
+        }
+
+        // Every activity reads its switches (Simulate, ValveMonitor, ...) from Workflow.config in the exe's ConfigurationPath.
+        [Fact]
+        public void ActivitySwitchesReadFromWorkflowConfig()
+        {
+            string dir = Path.GetFullPath(ConfigurationManager.AppSettings["ConfigurationPath"]);
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "Workflow.config"),
+@"<?xml version=""1.0""?>
+<configuration>
+  <configSections>
+    <section name=""WorkflowConfiguration"" type=""EvnoLiaActivities.WorkflowConfiguration, TalviTo"" />
+  </configSections>
+  <WorkflowConfiguration>
+    <general>
+      <add name=""Simulate"" value=""True"" />
+      <add name=""ValveMonitor"" value=""false"" />
+      <add name=""StatusLog"" value=""yes"" />
+      <add name=""WasteValve"" value=""34"" />
+    </general>
+  </WorkflowConfiguration>
+</configuration>");
+
+            Assert.True(WorkflowConfiguration.Read(GeneralSectionBoolean.Simulate));
+            Assert.False(WorkflowConfiguration.Read(GeneralSectionBoolean.ValveMonitor));
+            Assert.False(WorkflowConfiguration.Read(GeneralSectionBoolean.SimulateDelay));
+            Assert.Equal("34", WorkflowConfiguration.ReadGeneral("WasteValve"));
+            Assert.Throws<FormatException>(() => WorkflowConfiguration.Read(GeneralSectionBoolean.StatusLog));
         }
     }
 }
