@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace FlyCapture2Managed
 {
-    public enum PixelFormat { PIXEL_FORMAT_MONO16 }
+    public enum PixelFormat { PIXEL_FORMAT_MONO16, PixelFormatMono16 = PIXEL_FORMAT_MONO16 }
 
     public enum Mode { MODE_0 = 0, MODE_1 = 1, MODE_5 = 5 }
 
@@ -60,7 +60,7 @@ namespace FlyCapture2Managed
         public PixelFormat pixelFormat;
     }
 
-    public unsafe class ManagedImage : IDisposable
+    public unsafe partial class ManagedImage : IDisposable
     {
         private IntPtr _buffer;
         private uint _capacity;

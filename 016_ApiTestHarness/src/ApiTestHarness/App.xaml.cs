@@ -1,14 +1,6 @@
 using System.Windows;
 using System.Collections.Concurrent;
 using TalviTo;
-using TalviTo.Analysis;
-using TalviTo.Scs;
-using TalviTo.Scs.Assay;
-using TalviTo.Scs.Proc;
-using TalviTo.Ldaq.Protocol;
-using TalviTo.Wakos;
-using TalviTo.Wakos.Proc;
-using TalviTo.Wakos.Protocol;
 using log4net.Core;
 
 namespace ApiTestHarness

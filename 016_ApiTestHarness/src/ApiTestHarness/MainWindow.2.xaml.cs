@@ -4,18 +4,13 @@ using System.Windows;
 using System.Windows.Controls;
 using log4net;
 using TalviTo.AnalyzerLib;
-using TalviTo.AnalyzerLib.DeviceDrivers.CtsFpga;
-using TalviTo.AnalyzerLib.DeviceDrivers.FluidicsPeripherals;
-using TalviTo.AnalyzerLib.LightEngine;
+using static TalviTo.AnalyzerLib.LightEngine;
+using ClampState = TalviTo.AnalyzerLib.Clamp;
 using nCounterHW.Shared.Types;
 using TalviTo.DeviceInterfaces;
-using TalviTo.SystemCtrl;
-using TalviTo.SystemCtrl.Configuration;
 using TalviTo.SystemLib;
-using TalviTo.FilterWheelLib;
 using TalviTo.MicroFluidicsLib;
 using TalviTo.DeviceFactory;
-using TalviTo.MicroFluidicsLib.Components.Microcontroller;
 
 namespace ApiTestHarness
 {
@@ -511,7 +506,7 @@ namespace ApiTestHarness
             // Check the states
             int[] active = null;
             int[] inactive = null;
-            mValveAssembly.GetStatus(ref active, ref inactive);
+            mValveAssembly.GetStatus(out active, out inactive);
             var activeString = string.Join<int>(",", activeValvesArray);
             var inactiveString = string.Join<int>(",", inactiveValvesArray);
             if (activeString.Trim() == string.Empty)
@@ -539,7 +534,7 @@ namespace ApiTestHarness
             if (mValveAssembly == null) return;
             int[] active = null;
             int[] inactive = null;
-            mValveAssembly.GetStatus(ref active, ref inactive);
+            mValveAssembly.GetStatus(out active, out inactive);
             if (active != null)
             {
                 foreach (var item in active)

@@ -7,7 +7,7 @@ using System.Windows;
 using log4net;
 using nCounterHW.Shared.Types;
 using TalviTo.AnalyzerLib;
-using TalviTo.AnalyzerLib.LightEngine;
+using static TalviTo.AnalyzerLib.LightEngine;
 using TalviTo.MicroFluidicsLib;
 using TalviTo.DeviceFactory;
 using TalviTo.SystemLib;
@@ -139,7 +139,7 @@ namespace ApiTestHarness
             };
 
             var dlResult = ofd.ShowDialog();
-            if(dlResult != DialogResult.OK)
+            if(dlResult != System.Windows.Forms.DialogResult.OK)
             {
                 UpdateStatus("No file selected: process aborted.");
                 return;

@@ -112,7 +112,7 @@ namespace ApiTestHarness
                 hmx.baseObj.OnStatusMsg += NewStatusMessage;
             }
             double hmxTemp = 0;
-            DEVICE_RESULT devResult = hmx.GetHeaterBoardTemperature(ref hmxTemp);
+            DEVICE_RESULT devResult = hmx.GetHeaterBoardTemperature(out hmxTemp);
             if (devResult == DEVICE_RESULT.SUCCESS)
             {
                 HmxTemperatureLabel.Content = hmxTemp + " °C";
@@ -132,11 +132,11 @@ namespace ApiTestHarness
             }
             if (!_vacuumSimulated && _vacuumPump != null)
             {
-                devResult = _vacuumPump.GetPumpManifoldTemperature(ref pumpTemp);
+                devResult = _vacuumPump.GetPumpManifoldTemperature(out pumpTemp);
             }
             else if (_pressurePump != null)
             {
-                devResult = _pressurePump.GetPumpManifoldTemperature(ref pumpTemp);
+                devResult = _pressurePump.GetPumpManifoldTemperature(out pumpTemp);
             }
             else
             {
@@ -337,7 +337,7 @@ namespace ApiTestHarness
         {
             UpdateStatus("Where is X...");
             double position = Double.NaN;
-            RESULT result = _analyzerLib.xyzTable.xAxis.Where(ref position);
+            RESULT result = _analyzerLib.xyzTable.xAxis.Where(out position);
             UpdateStatus("Result: " + result);
             if (result == RESULT.E_SUCCESS)
             {
@@ -353,7 +353,7 @@ namespace ApiTestHarness
         {
             UpdateStatus("Where is X now...");
             double position = Double.NaN;
-            RESULT result = _analyzerLib.xyzTable.xAxis.WhereNow(ref position);
+            RESULT result = _analyzerLib.xyzTable.xAxis.WhereNow(out position);
             UpdateStatus("Result: " + result);
             if (result == RESULT.E_SUCCESS)
             {
@@ -443,7 +443,7 @@ namespace ApiTestHarness
         {
             UpdateStatus("Where is Y...");
             double position = Double.NaN;
-            RESULT result = _analyzerLib.xyzTable.yAxis.Where(ref position);
+            RESULT result = _analyzerLib.xyzTable.yAxis.Where(out position);
             UpdateStatus("Result: " + result);
             if (result == RESULT.E_SUCCESS)
             {
@@ -459,7 +459,7 @@ namespace ApiTestHarness
         {
             UpdateStatus("Where is Y now...");
             double position = Double.NaN;
-            RESULT result = _analyzerLib.xyzTable.yAxis.WhereNow(ref position);
+            RESULT result = _analyzerLib.xyzTable.yAxis.WhereNow(out position);
             UpdateStatus("Result: " + result);
             if (result == RESULT.E_SUCCESS)
             {
@@ -549,7 +549,7 @@ namespace ApiTestHarness
         {
             UpdateStatus("Where is Z...");
             double position = Double.NaN;
-            RESULT result = _analyzerLib.xyzTable.zAxis.Where(ref position);
+            RESULT result = _analyzerLib.xyzTable.zAxis.Where(out position);
             UpdateStatus("Result: " + result);
             if (result == RESULT.E_SUCCESS)
             {
@@ -565,7 +565,7 @@ namespace ApiTestHarness
         {
             UpdateStatus("Where is Z now...");
             double position = Double.NaN;
-            RESULT result = _analyzerLib.xyzTable.zAxis.WhereNow(ref position);
+            RESULT result = _analyzerLib.xyzTable.zAxis.WhereNow(out position);
             UpdateStatus("Result: " + result);
             if (result == RESULT.E_SUCCESS)
             {

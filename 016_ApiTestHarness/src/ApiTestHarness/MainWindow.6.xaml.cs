@@ -29,7 +29,7 @@ namespace ApiTestHarness
         // read the bottle barcode from the system library and store the data and result.
         private RESULT ReadBottleBarcode()
         {
-            RESULT result = _systemLib.ReadBottleBarcode(ref _bottleData);
+            RESULT result = _systemLib.ReadBottleBarcode(out _bottleData);
             _lastBattleReadResult = result;
             return result;
         }

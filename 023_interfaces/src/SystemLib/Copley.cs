@@ -14,6 +14,8 @@ namespace TalviTo.SystemLib {
         BufferPump = 4,
         Immobilize = 5,
         FilterWheel = 6,
-        Dichroic = 7
+        Dichroic = 7,
+        // names the API test harness (016) uses
+        STAGEX = StageX, STAGEY = StageY, MAGNET1 = Magnet1, MAGNET2 = Magnet2, PUMPBUFFER = BufferPump, PUMPIMMOBILIZE = Immobilize
     }
 }

@@ -19,7 +19,7 @@ namespace TalviTo.AnalyzerLib
         #region Types
 
         /// <summary>Defines LED colors </summary>
-        public enum LED_COLOR { BLUE, GREENYELLOW, RED };
+        public enum LED_COLOR { BLUE, GREENYELLOW, RED, GREEN = GREENYELLOW, EXT1 = GREENYELLOW /* the API test harness's (016) names */ };
 
         #endregion
 

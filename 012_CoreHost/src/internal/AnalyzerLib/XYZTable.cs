@@ -50,6 +50,8 @@ namespace TalviTo.AnalyzerLib
             Functional,
             Drawer,
             NotHomed
+            , // names the API test harness (016) uses: the drawer's full X travel, then back to the functional bounds
+            STAGE_INTEREST = Drawer, STAGE_SAFE = Functional
         }
 
         private enum JamStateEnum

@@ -48,7 +48,12 @@ namespace TalviTo.SystemLib
       ImmobilizePump = 13,
       PumpManifoldValves = 14,
       PressurePump = 15,
-      VacuumPump = 16
+      VacuumPump = 16,
+      // names the API test harness (016) uses (the power rails of SystemInterfaceBoardDriver.DEVICES)
+      BARCODE_1 = CardReader, BARCODE_2 = BottleReader, LOGO = Logo, CAMERA = Camera, CLAMP = Clamp,
+      DICHROIC = Dichroic, ILLUMINATION = LightEngine, XY_MOTORS = XYMotors, NPOINT_CONTROLLER = ZMotor,
+      BUFFER_PUMP = BufferPump, CARD_MANIFOLD = CardManifoldValves, HEATER_1 = Heater1, HEATER_2 = Heater2,
+      IMMOBILIZE_PUMP = ImmobilizePump, PUMP_MANIFOLD = PumpManifoldValves, PRESSURE_PUMP = PressurePump, VACUUM_PUMP = VacuumPump
     };
 
 

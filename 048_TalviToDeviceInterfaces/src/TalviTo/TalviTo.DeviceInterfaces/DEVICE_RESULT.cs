@@ -20,6 +20,9 @@ namespace TalviTo.DeviceInterfaces
         DR_INVALID_INPUT = ERR_INVALID_PARAMETER,
         E_OUT_OF_RANGE = ERR_INVALID_PARAMETER,
         INACTIVE,
-        DR_TIMEOUT
+        DR_TIMEOUT,
+        // names the API test harness (016) uses
+        Success = SUCCESS,
+        Exception = ERR_GENERAL
     }
 }

@@ -68,5 +68,8 @@ namespace TalviTo.AnalyzerLib
         /// The blue high
         /// </summary>
         BlueHigh
+        , // names the API test harness (016) uses
+        CAL_RED_LOW_POINT = RedLow, CAL_RED_HIGH_POINT = RedHigh, CAL_GREEN_LOW_POINT = GreenLow,
+        CAL_GREEN_HIGH_POINT = GreenHigh, CAL_BLUE_LOW_POINT = BlueLow, CAL_BLUE_HIGH_POINT = BlueHigh
     }
 }

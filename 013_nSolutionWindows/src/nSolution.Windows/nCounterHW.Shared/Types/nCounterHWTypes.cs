@@ -342,7 +342,12 @@ namespace nCounterHW.Shared.Types
         XYZ_MWAIT_FAILURE = -9829,
         XYZ_NOT_HOMED = -9830,
         XYZ_OTHER_FAILURE = -9831,
-        XYZ_SETTLING_WAIT_TO_HALT_FAILED = -9832
+        XYZ_SETTLING_WAIT_TO_HALT_FAILED = -9832,
+        // names the API test harness (016) uses
+        E_SUCCESS = OK,
+        Success = OK,
+        ERROR_CALIBRATION_DATA_NOT_COMPLETE = -9833,
+        E_API_ERROR_MESSAGE_SEND_FAILED = -9834
     }
 
     public class nCounterHWException : Exception

@@ -18,6 +18,7 @@ namespace TalviTo.SystemLib {
             Fan1,
             Fan2,
             Fan3
+            , FAN_1 = Fan1, FAN_2 = Fan2, FAN_3 = Fan3 // names the API test harness (016) uses
         }
 
         public enum FanState {
@@ -25,6 +26,7 @@ namespace TalviTo.SystemLib {
             FanLow,
             FanHigh,
             FanError
+            , OFF = FanOff, HALF = FanLow, MAX = FanHigh // names the API test harness (016) uses
         }
 
         private static AsyncToken Token { get; set; }
