@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("DeviceConfig")]
     public class DeviceFactoryTests
     {
         [Fact]
