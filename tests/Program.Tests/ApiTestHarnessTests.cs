@@ -90,7 +90,7 @@ namespace Program.Tests
             Assert.True(pump.PumpIsIdle());
         }
 
-        static SystemLibrary ActivateSimulatedSystem()
+        internal static SystemLibrary ActivateSimulatedSystem()
         {
             // System tab: Activate, with the sim boxes checked as the tab starts
             return new SystemLibrary(new SystemLibrary.LibraryOptions
@@ -109,21 +109,86 @@ namespace Program.Tests
             Assert.Equal(RESULT.OK, systemLib.EnablePower(SystemLibrary.SYSTEM_DEVICE.HEATER_1, true));
             Assert.Equal(RESULT.OK, systemLib.EnablePower(false));
         }
+    }
 
-        [Fact]
-        public void InitializeWithoutTheSystemInterfaceBoardReportsItMissing()
+    // The harness's sequence before its analyzer tabs: Activate (sims checked), an Enable box (stage X), Initialize
+    // (the analyzer's devices simulated) and Start; with the power manager simulated, the Enable box's call
+    // puts the system library on the simulated System Interface Board.
+    public class SimulatedInstrument
+    {
+        public readonly SystemLibrary SystemLib;
+        public readonly AnalyzerLibrary AnalyzerLib;
+        public readonly RESULT InitResult, StartResult;
+
+        public SimulatedInstrument()
         {
-            SystemLibrary systemLib = ActivateSimulatedSystem();
-            // System tab: Initialize, the analyzer's devices simulated; the System Interface Board is not on this machine
+            new ApiTestHarnessTests();
+            SystemLib = ApiTestHarnessTests.ActivateSimulatedSystem();
+            SystemLib.EnableCopleyController(CopleyDevice.STAGEX, true);
             MicroFluidicsLibrary.Instance.Init();
-            AnalyzerLibrary.Instance.libraryOptions = new AnalyzerLibrary.LibraryOptions
+            AnalyzerLib = AnalyzerLibrary.Instance;
+            AnalyzerLib.libraryOptions = new AnalyzerLibrary.LibraryOptions
             {
                 suppressErrorDialogs = true, suppressSimulateWarning = true, simulatingBarcodeReader = true,
                 simulatingLightengine = true, simulatingFilterWheel = true, simulatingXYMotion = true, simulatingZMotion = true,
                 simulatingCamera = true, simulatingDichroic = true, simulatingSensors = true, simulatingClamp = true, simulatingOPM = true
             };
+            InitResult = SystemLib.Init();
+            StartResult = SystemLib.Start(false);
+        }
+    }
 
-            Assert.Equal(RESULT.COMM_ERR_CONTROL_INTERFACE_ASSOCIATED_DEVICE, systemLib.Init());
+    [Collection("DeviceConfig")]
+    public class ApiTestHarnessInstrumentTests : IClassFixture<SimulatedInstrument>
+    {
+        private readonly SimulatedInstrument _instrument;
+
+        public ApiTestHarnessInstrumentTests(SimulatedInstrument instrument)
+        {
+            _instrument = instrument;
+        }
+
+        [Fact]
+        public void SystemTabInitializesAndStartsAndTheTemperatureTabSwitchesAFan()
+        {
+            Assert.Equal(RESULT.SUCCESS, _instrument.InitResult);
+            Assert.Equal(RESULT.SUCCESS, _instrument.StartResult);
+            Assert.Equal(RESULT.Success, _instrument.SystemLib.ChangeFanState(FanControl.FanState.MAX, FanControl.Fans.FAN_1));
+        }
+
+        [Fact]
+        public void XyzTableTabEnablesAndMovesX()
+        {
+            Axis x = _instrument.AnalyzerLib.xyzTable.xAxis;
+            Assert.Equal(RESULT.SUCCESS, x.Enable());
+            Assert.Equal(RESULT.E_SUCCESS, x.IsEnabled(out bool enabled));
+            Assert.True(enabled);
+            Assert.Equal(RESULT.SUCCESS, x.MoveTo(1000));
+            Assert.Equal(RESULT.SUCCESS, x.Where(out double position));
+        }
+
+        [Fact]
+        public void LightEngineTabSetsAndReadsTheFilterColor()
+        {
+            LightEngine lightEngine = _instrument.AnalyzerLib.lightEngine;
+            Assert.Equal(RESULT.Success, lightEngine.SetFilterColor(LightEngine.EMISSION_FILTER_COLOR.RED));
+            Assert.Equal(RESULT.Success, lightEngine.GetEmissionFilterColor(out LightEngine.EMISSION_FILTER_COLOR color));
+            Assert.Equal(LightEngine.EMISSION_FILTER_COLOR.RED, color);
+        }
+
+        [Fact]
+        public void DichroicTabMovesToTheGreenYellowPosition()
+        {
+            Assert.Equal(RESULT.SUCCESS, _instrument.AnalyzerLib.dichroicMotor.MoveTo(LightEngine.LED_COLOR.EXT1));
+            Assert.Equal(RESULT.SUCCESS, _instrument.AnalyzerLib.dichroicMotor.Read(out int position));
+        }
+
+        [Fact]
+        public void ClampTabClosesAndReadsTheClamp()
+        {
+            Assert.Equal(RESULT.SUCCESS, _instrument.SystemLib.CloseClamp());
+            Assert.Equal(RESULT.SUCCESS, _instrument.SystemLib.GetClampStatus(out int status));
+            Assert.Equal(Clamp.StateEngaged, status);
         }
     }
 }
