@@ -1,7 +1,5 @@
 using System;
 
-using nCounterIO;
-using nSubSystemID = nCounterHW.Shared.Types.SubSystemID;
 
 namespace TalviTo.DigitalAnalyzer.IC2
 {

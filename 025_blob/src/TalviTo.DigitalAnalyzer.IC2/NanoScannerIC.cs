@@ -2,6 +2,7 @@ namespace TalviTo.DigitalAnalyzer.IC2
 {
     using TalviTo.AnalyzerLib;
     using TalviTo.IO;
+    using ConfigNDA = TalviTo.IO.ConfigNDA;
     using nCounterHW.Shared.Types;
     using System;
     using System.Diagnostics;
@@ -637,7 +638,7 @@ namespace TalviTo.DigitalAnalyzer.IC2
             try
             {
                 double dMin, dMax;
-                RESULT rc = GetAxis(nAxisType).GetSWLimits(out dMin, out dMax);
+                GetAxis(nAxisType).GetSWLimits(out dMin, out dMax);
                 NanoMotorLimit limit = new NanoMotorLimit();
                 limit.Lower = dMin;
                 limit.Upper = dMax;

@@ -2,6 +2,7 @@ using TalviTo.AnalyzerLib;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.IO;
 using TalviTo.IO.ConfigSC;
+using TalviTo.IO.Constants;
 using System;
 using System.Collections.Generic;
 

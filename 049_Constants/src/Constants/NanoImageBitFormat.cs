@@ -5,6 +5,8 @@ namespace TalviTo.NanoIO.Constants
 		_8U = 8,
 		_16U = 16,
 		_32S = -2147483616,
-		_32F = 32
+		_32F = 32,
+		NanoImageBitFormat_U16 = _16U,
+		NANO_IMG_FMT_16BPP_UNSIGNED = _16U
 	}
 }

@@ -3,6 +3,7 @@ namespace TalviTo.NanoIO.Constants
 	public enum NanoImageFileType
 	{
 		TIF,
-		STK
+		STK,
+		Genetic
 	}
 }

@@ -19,7 +19,7 @@ namespace TalviTo.AnalyzerLib
         #region Types
 
         /// <summary>Defines LED colors </summary>
-        public enum LED_COLOR { BLUE, GREENYELLOW, RED };
+        public enum LED_COLOR { BLUE, GREENYELLOW, RED, GREEN = GREENYELLOW, YELLOW = GREENYELLOW, LED_NONE = -1 };
 
         #endregion
 
@@ -53,7 +53,16 @@ namespace TalviTo.AnalyzerLib
             SHUTTER_2,
             SHUTTER_3,
             CALIBRATION,
-            INDETERMINATE
+            INDETERMINATE,
+            C_670_NM,
+            IR_730_NM,
+            IR_850_NM,
+            POI_641_NM,
+            G_567_NM = GREEN,
+            Y_595_NM = YELLOW,
+            R_619_NM = RED,
+            OPEN = CLEAR,
+            EMISSION_NONE = CLEAR
         }
 
         /// <summary>Defines the excitation filter colors </summary>
@@ -61,7 +70,10 @@ namespace TalviTo.AnalyzerLib
         {
             GREEN,
             YELLOW,
-            INDETERMINATE
+            INDETERMINATE,
+            BLUE,
+            OPEN,
+            EXCITATION_NONE = OPEN
         }
 
         private FilterWheel _filterWheel;

@@ -245,7 +245,7 @@ namespace TalviTo.Imaging
 
             if (this.m_Settings.Config.Settings.SimulateHW != SettingsKey.SimulationMode.NoSimulation)
             {
-                m_Scanner = new NanoScannerIC();
+                m_Scanner = new NanoScannerIC(string.Empty, this.m_Settings.Folders.Logs);
                 if (this.m_Settings.Config.Settings.SimulateHW == SettingsKey.SimulationMode.DALSim)
                 {
                     ((NanoScannerIC)m_Scanner).Apply(this.m_Settings.Config);
@@ -255,7 +255,7 @@ namespace TalviTo.Imaging
             else
             {
                  string strSimDir = string.Format(@"{0}\Sim\", this.m_Settings.Folders.System);
-                 m_Scanner = new NanoScannerSim(strSimDir);
+                 m_Scanner = new NanoScannerSim(strSimDir, this.m_Settings.Folders.Logs);
             }
         }
 

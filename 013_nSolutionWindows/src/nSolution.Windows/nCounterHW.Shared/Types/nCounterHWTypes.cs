@@ -300,6 +300,8 @@ namespace nCounterHW.Shared.Types
         RESULT_BOTTLE_SENSOR_ERROR = -9793,
         RESULT_FAILURE = -9794,
         RESULT_OK = OK,
+        RC_OK = OK,
+        _OK = OK,
         RESULT_SIB_CONFIG_ERROR = -9795,
         RESULT_SIB_DRIVER_INIT_ERROR = -9796,
         RESULT_SIB_UNHANDLED_ERROR = -9797,

@@ -8,7 +8,11 @@ namespace TalviTo.IO.ConfigNDA
         {
             Off = 0,
             All = 1,
-            Partial = 2
+            Partial = 2,
+            NoSimulation = Off,
+            DisableIC = All,
+            DALSim = Partial,
+            PartialIC = Partial
         }
         
         public string DeleteData;

@@ -1,7 +1,7 @@
 using nCounterHW.Shared.Types;
 
 using TalviTo.AnalyzerLib;
-using TalviTo.AnalyzerLib.LightEngine;
+using static TalviTo.AnalyzerLib.LightEngine;
 using TalviTo.IO;
 using TalviTo.IO.ConfigNDA;
 
@@ -144,7 +144,8 @@ namespace TalviTo.DigitalAnalyzer.IC2
 		Y			= 2,
 		XY			= 3,
 		Z			= 4,
-		XYZ			= 5
+		XYZ			= 5,
+		ALL_AXES	= XYZ
 	}
 	public enum StageAxisType
 	{
@@ -164,7 +165,10 @@ namespace TalviTo.DigitalAnalyzer.IC2
 		FAIL					= -1,
 		OK						= 0,
 		CartridgeNotDetected	= 1,
-		BarcodeNotRead			= 2
+		BarcodeNotRead			= 2,
+		NO						= 3,
+		INTERNAL_ERROR			= FAIL,
+		IRESULT_OK				= OK
 	}
 	public enum ISTATE
 	{

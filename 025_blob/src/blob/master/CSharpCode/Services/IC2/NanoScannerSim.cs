@@ -6,7 +6,7 @@ using System.IO;
 using nCounterHW.Shared.Types;
 
 using TalviTo.AnalyzerLib;
-using TalviTo.AnalyzerLib.LightEngine;
+using static TalviTo.AnalyzerLib.LightEngine;
 using TalviTo.IO;
 using TalviTo.IO.ConfigNDA;
 

@@ -5,6 +5,12 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
     Yellow = 2,
     Green  = 3,
     Red    = 4,
-    ND     = 5
+    ND     = 5,
+    EMISSION_670NM = 6,
+    EMISSION_730NM = 7,
+    EMISSION_850NM = 8,
+    EMISSION_641NM = 9,
+    EMISSION_567NM = Green,
+    EMISSION_619NM = Red
   }
 }

@@ -3,5 +3,7 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
     Blue = 0,
     GreenYellow = 1,
     Red = 2,
+    LED_GREEN = GreenYellow,
+    LED_RED = Red,
   }
 }
