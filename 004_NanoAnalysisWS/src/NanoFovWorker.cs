@@ -1,11 +1,9 @@
 using TalviTo.IO;
 using TalviTo.NanoCore;
-using TalviTo.NanoScout.Data;
 
 namespace TalviTo.nCounter.Pipeline
 {
     public delegate void NanoCartridgeProcessedEventHandler(object sender, NanoCartridgeProcessedEventArgs args);
-    public delegate void NanoFovProcessedEventHandler(object sender, NanoFovProcessedEventArgs args);
     public delegate void NanoLaneProcessedEventHandler(object sender, NanoLaneProcessedEventArgs args);
 
     public enum NanoProcessStep

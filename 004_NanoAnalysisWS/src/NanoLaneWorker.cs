@@ -5,7 +5,6 @@ using System.Threading;
 using TalviTo.IO;
 using TalviTo.NanoCore;
 using TalviTo.NanoScout.StringCalling;
-using PipelineLibrary;
 
 namespace TalviTo.nCounter.Pipeline
 {

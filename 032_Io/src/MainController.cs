@@ -8,7 +8,7 @@ using TalviTo.DigitalAnalyzer.IC2;
 using TalviTo.DigitalAnalyzer.SC2.Constants;
 
 using TalviTo.AnalyzerLib;
-using TalviTo.AnalyzerLib.LightEngine;
+using static TalviTo.AnalyzerLib.LightEngine;
 
 using TalviTo.IO;
 using IONDA=TalviTo.IO.ConfigNDA;
@@ -750,7 +750,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
         ScanErrorType IsDiskSpaceOK()
         {
             string sDiskRoot = m_Settings.Folders.Scan.Substring(0, 3); // extract "C:\"
-            double dFreeDiskSpaceMB = TalviTo.SystemLib.SystemHelper.GetFreeDiskSpaceMB(sDiskRoot);
+            double dFreeDiskSpaceMB = SystemHelper.GetFreeDiskSpaceMB(sDiskRoot);
             if (!double.IsNaN(dFreeDiskSpaceMB))
             {
                 if (dFreeDiskSpaceMB < m_Settings.Config.Settings.MinimumDiskSpace)

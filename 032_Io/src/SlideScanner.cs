@@ -1,6 +1,5 @@
 using System.Threading;
 using TalviTo.IO;
-using TalviTo.DigitalAnalyzer.Interfaces;
 
 
 

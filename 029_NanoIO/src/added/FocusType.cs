@@ -5,6 +5,8 @@ namespace TalviTo.IO.ConfigSC
 	{
 		OEM = 0,
 		NanoStep,
-		EdgeDetectAvgFilter
+		EdgeDetectAvgFilter,
+		DAC,
+		StepByStep = NanoStep
 	}
 }

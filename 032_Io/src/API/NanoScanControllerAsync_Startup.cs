@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Threading;
 
-using TalviTo.DigitalAnalyzer.Control.StartupSC;
 using TalviTo.DigitalAnalyzer.SC2.Constants;
 
 

@@ -1,4 +1,3 @@
-using TalviTo.DigitalAnalyzer.Control.StartupSC;
 using TalviTo.DigitalAnalyzer.SC2.Constants;
 
 

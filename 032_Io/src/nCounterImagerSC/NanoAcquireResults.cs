@@ -61,7 +61,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
         return false;
       }
       IntPtr pSrc = m_Channels[iChannel].Data;
-      ushort* pDst = (ushort*)buffer.ImageDataPtr.ToPointer();
+      ushort* pDst = (ushort*)buffer.ImageDataPtr;
       ushort* pVoid = (ushort*)pSrc.ToPointer();
       int count = (m_Height * m_Width);
       while (count-- > 0)

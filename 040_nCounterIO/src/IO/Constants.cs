@@ -13,26 +13,31 @@ namespace TalviTo.IO
 		{
 			Off = 0, 
 			FlatRate,
-			DynamicPerLane
+			DynamicPerLane,
+			Disabled = Off
 		}// InvCorrectionMode
 		
 		public enum LaneFileType
 		{
 			RCC = 0,
-			MTX
+			MTX,
+			BinaryRCC,
+			LaneRCC = RCC
 		}// LaneFileType
 		
 		public enum NanoBackboneType
 		{
 			M13 = 0,
 			DV1,
-			UNI
+			UNI,
+			None = -1
 		}// NanoBackboneType
 		
 		public enum ArchiveFileType
 		{
 			ArchiveZip = 0, 
 			ArchiveTar,
+			Deflate = ArchiveZip
 		}// ArchiveFileType
 		
 		public enum SSVBracketType
@@ -83,7 +88,8 @@ namespace TalviTo.IO
 			Blue=0,
 			Green,
 			Yellow,
-			Red
+			Red,
+			None = -1
 		}// ChannelColor
 		
 		public enum CDFHeaderTags
@@ -363,7 +369,10 @@ namespace TalviTo.IO
 		public enum NanoFocusAction
 		{
 			NoFocus=0, RoughFocus, AutoFocus,
-			Missing
+			Missing,
+			FocusStart,
+			FocusEnd,
+			None = NoFocus
 		}// NanoFocusAction
 		
 		public enum INICtrlVal

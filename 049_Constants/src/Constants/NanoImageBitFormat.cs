@@ -7,6 +7,9 @@ namespace TalviTo.NanoIO.Constants
 		_32S = -2147483616,
 		_32F = 32,
 		NanoImageBitFormat_U16 = _16U,
-		NANO_IMG_FMT_16BPP_UNSIGNED = _16U
+		NANO_IMG_FMT_16BPP_UNSIGNED = _16U,
+		Bits16 = _16U,
+		Bpp16 = _16U,
+		UnsignedInt16 = _16U
 	}
 }

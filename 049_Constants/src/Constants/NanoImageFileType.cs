@@ -4,6 +4,7 @@ namespace TalviTo.NanoIO.Constants
 	{
 		TIF,
 		STK,
-		Genetic
+		Genetic,
+		IMAGE = TIF
 	}
 }

@@ -19,7 +19,7 @@ namespace TalviTo.AnalyzerLib
         #region Types
 
         /// <summary>Defines LED colors </summary>
-        public enum LED_COLOR { BLUE, GREENYELLOW, RED, GREEN = GREENYELLOW, YELLOW = GREENYELLOW, LED_NONE = -1 };
+        public enum LED_COLOR { BLUE, GREENYELLOW, RED, GREEN = GREENYELLOW, YELLOW = GREENYELLOW, LED_NONE = -1, WHITE = 3 };
 
         #endregion
 
@@ -62,7 +62,13 @@ namespace TalviTo.AnalyzerLib
             Y_595_NM = YELLOW,
             R_619_NM = RED,
             OPEN = CLEAR,
-            EMISSION_NONE = CLEAR
+            EMISSION_NONE = CLEAR,
+            X_RED = 20,
+            FAM = 21,
+            WHITE = 22,
+            DYE_EMISSION_COLOR_0 = 23,
+            NEUTRAL = CALIBRATION,
+            NONE = CLEAR
         }
 
         /// <summary>Defines the excitation filter colors </summary>

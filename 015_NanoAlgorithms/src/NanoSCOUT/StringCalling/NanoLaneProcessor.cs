@@ -34,7 +34,7 @@ namespace TalviTo.NanoScout.StringCalling
     /// <summary>
     /// Lane processor
     /// </summary>
-    public class NanoLaneProcessor
+    public partial class NanoLaneProcessor
     {
         private ICCCReturnState m_ICCCReturnState;
         private ICCCKey m_ICCCSettings;

@@ -48,7 +48,12 @@ namespace TalviTo.SystemLib
       ImmobilizePump = 13,
       PumpManifoldValves = 14,
       PressurePump = 15,
-      VacuumPump = 16
+      VacuumPump = 16,
+      DEVICE_BOTTLE_BARCODE = BottleReader,
+      DEVICE_LOGO_LED_POWER = Logo,
+      DEVICE_LIGHTENG_POWER = LightEngine,
+      DEVICE_XYSTAGE_MOTOR = XYMotors,
+      DEVICE_FOCUS_MOTOR = ZMotor
     };
 
 

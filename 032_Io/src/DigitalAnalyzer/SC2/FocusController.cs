@@ -5,6 +5,8 @@ using TalviTo.DigitalAnalyzer.SC2.Constants;
 using TalviTo.AnalyzerLib;
 using TalviTo.IO;
 using TalviTo.IO.ConfigSC;
+using ConfigSC = TalviTo.IO.ConfigSC;
+using FocusTypes = TalviTo.IO.ConfigSC.FocusType;
 using TalviTo.NanoCore;
 using TalviTo.NanoIO.Constants;
 using TalviTo.NanoIO;

@@ -5,7 +5,7 @@ using TalviTo.IO;
 using TalviTo.IO.ConfigSC;
 using TalviTo.IO.Constants;
 using TalviTo.AnalyzerLib;
-using TalviTo.AnalyzerLib.LightEngine; // EMISSION_FILTER_COLOR
+using static TalviTo.AnalyzerLib.LightEngine; // EMISSION_FILTER_COLOR
 
 namespace TalviTo.DigitalAnalyzer.SC2
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using TalviTo.IO;
 using TalviTo.Utilities;
 using TalviTo.DigitalAnalyzer.SC2.Constants;
+using ActionType = TalviTo.DigitalAnalyzer.SC2.Constants.NanoCheckerActions;
 
 namespace TalviTo.DigitalAnalyzer.SC2
 {

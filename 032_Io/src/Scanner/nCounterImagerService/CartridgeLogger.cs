@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using TalviTo.IO;
-using TalviTo.NanoLogger;
 using TalviTo.Utilities.Win32;
 using TalviTo.IO.ConfigNDA;
 using TalviTo.Gen3.Core;

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 using TalviTo;
 using TalviTo.IO;
+using Constants = TalviTo.IO.Constants;
+using ConfigNDA = TalviTo.IO.ConfigNDA;
 using TalviTo.NanoCore;
 using TalviTo.NanoIO;
 using TalviTo.NanoScout;

@@ -4,6 +4,7 @@ using System.IO;
 
 using TalviTo.Utilities;
 using TalviTo.IO;
+using ConfigNDA = TalviTo.IO.ConfigNDA;
 
 namespace TalviTo.nCounter.Pipeline
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 
 using TalviTo.IO;
+using Constants = TalviTo.IO.Constants;
 using TalviTo.IO.ConfigNDA;
 
 

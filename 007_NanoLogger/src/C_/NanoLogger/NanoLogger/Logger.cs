@@ -27,7 +27,11 @@ namespace TalviTo.Gen3.Core
         DEBUG,
         info,
         error,
-        Information
+        Information,
+        Application,
+        Function,
+        INFO,
+        Info
     }
 
     public enum DownloadLogFolderType

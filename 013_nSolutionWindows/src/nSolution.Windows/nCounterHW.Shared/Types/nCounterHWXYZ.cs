@@ -21,6 +21,10 @@ namespace nCounterHW.Shared.Types
         BOTTLE_TYPE_WASTE = Waste,
         BOTTLE_TYPE_BUFFER = Buffer,
         BOTTLE_TYPE_ETOH = Cleaning,
-        BOTTLE_TYPE_BLEACH = Immobilize
+        BOTTLE_TYPE_BLEACH = Immobilize,
+        WASTE = Waste,
+        WASH = Buffer,
+        ELUTION = Cleaning,
+        IMMOB = Immobilize
     };
 }

@@ -17,7 +17,7 @@ namespace TalviTo.NanoScout.NanoAlgorithms
     /// @brief DFT Magnitude size
     ///
     //-------------------------------------------------------------------------
-    public enum NanoDFTSize { _64 = 64,  _128 = 128,  _256 = 256,  _512 = 512 };
+    public enum NanoDFTSize { _64 = 64,  _128 = 128,  _256 = 256,  _512 = 512, kSize512 = _512 };
 
     ///
     /// Edge Direction enum for Native/Managed interop
@@ -41,12 +41,13 @@ namespace TalviTo.NanoScout.NanoAlgorithms
     {
         SingleFullField = 0x00,
         FarCornerQuadrantSquares = 0x01,
+        NO_OVERLAP = 0x02
     }
 
     //-------------------------------------------------------------------------
     /// @brief Uses algorithm for detection of focal extremes of image quality
     //-------------------------------------------------------------------------
-    public enum NanoRoughFocusMethod { AbsoluteMax, RelativeMax };
+    public enum NanoRoughFocusMethod { AbsoluteMax, RelativeMax, RmsStdDev, AvgKurtosis };
 
     ///
     /// ZScore method enum for Native/Managed interop
@@ -57,6 +58,8 @@ namespace TalviTo.NanoScout.NanoAlgorithms
         AverageIntensity            = 0x01,
         SquareDiffNormViaAvgIntensity = 0x02,
         DFTCylLogMagWc              = 0x03,
-        AverageAccelerationMask1    = 0x04
+        AverageAccelerationMask1    = 0x04,
+        Fast = 0x05,
+        DFT = DFTCylLogMagWc
     }
 }

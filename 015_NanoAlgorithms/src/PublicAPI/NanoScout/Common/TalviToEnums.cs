@@ -18,7 +18,9 @@ namespace TalviTo.NanoScout.StringCalling
 		Undefined		=	 0,
 		Failure			=	-1,
 		InvliadInput	=	-2, 
-		DataOutOfBounds	=	-3
+		DataOutOfBounds	=	-3,
+		ICCC_Applied = Success,
+		ICCC_Failed = Failure
 	}
 	#endregion
     #region "InformativenessMetric"

@@ -12,7 +12,8 @@ namespace TalviTo.IO.ConfigNDA
             NoSimulation = Off,
             DisableIC = All,
             DALSim = Partial,
-            PartialIC = Partial
+            PartialIC = Partial,
+            YesAndNoHardwareMode = Partial
         }
         
         public string DeleteData;

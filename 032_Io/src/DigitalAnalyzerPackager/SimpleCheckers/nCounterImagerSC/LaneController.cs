@@ -8,8 +8,6 @@ using TalviTo.DigitalAnalyzer.IC2;
 using TalviTo.DigitalAnalyzer.SC2.Constants;
 using TalviTo.IO;
 using TalviTo.IO.Constants;
-using TalviTo.IO.v500;
-using TalviTo.NanoAlgorithms.ImageProcessor;
 using TalviTo.NanoCore;
 using TalviTo.NanoIO;
 using TalviTo.NanoIO.Constants;

@@ -6,5 +6,7 @@ namespace TalviTo.DigitalAnalyzer.SC2.Constants
         CartridgeSkipped = -2,
         RunSkipped = -1,
         None = 0,
+        Unknown = 1,
+        Undefined = Unknown
       }
   }

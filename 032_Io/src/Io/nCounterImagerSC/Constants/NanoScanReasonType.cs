@@ -23,5 +23,6 @@ namespace TalviTo.DigitalAnalyzer.SC2.Constants
         StartupTimeout = -202,
         StartupDoorOpen = -203,
         StartupSettingsError = -204,
+        Finished = None
       }
   }

@@ -5,10 +5,9 @@ using System.Collections.Generic;
 using TalviTo.IO;
 using TalviTo.NanoIO;
 using TalviTo.NanoCore;
-using TalviTo.Logger;
 using TalviTo.NanoScout.NanoAlgorithms;
 using TalviTo.DigitalAnalyzer.IC2;
-using TalviTo.AnalyzerLib.LightEngine;
+using static TalviTo.AnalyzerLib.LightEngine;
 using TalviTo.IO.ConfigSC;
 using TalviTo.DigitalAnalyzer.SC2.Constants;
 

@@ -2,17 +2,8 @@ using System;
 
 using TalviTo.Utilities;
 using TalviTo.IO;
-using TalviTo.MCC;
-using TalviTo.Logging;
 using TalviTo.IO.Constants;
-using TalviTo.DigitalAnalyzer.CC;
-using TalviTo.DigitalAnalyzer.IC;
-using TalviTo.DigitalAnalyzer.IO;
-using TalviTo.DigitalAnalyzer.SC.IC;
-using TalviTo.DigitalAnalyzer.SC.CC;
-using TalviTo.DigitalAnalyzer.IE.Protocols.RFFL;
 
-using TalviTo.Hw.Shared.Types;
 
 namespace TalviTo.DigitalAnalyzer.SC2
 {

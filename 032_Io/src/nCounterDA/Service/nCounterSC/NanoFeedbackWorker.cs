@@ -8,7 +8,6 @@ using TalviTo.IO;
 using TalviTo.IO.Constants;
 
 using TalviTo.DigitalAnalyzer.IC2;
-using TalviTo.Logger;
 using TalviTo.IO;
 
 namespace TalviTo.DigitalAnalyzer.SC2

@@ -8,6 +8,7 @@ using System.Threading;
 using TalviTo.IO;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
+using SampleTrackingMgr = TalviTo.Gen3.Services.SampleTrackingMgr;
 
 namespace TalviTo.nCounter.Pipeline
 {

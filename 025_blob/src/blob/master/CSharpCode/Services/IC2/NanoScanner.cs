@@ -13,7 +13,11 @@ namespace TalviTo.DigitalAnalyzer.IC2
         Cmd,
         HW,
         SW,
-        OS
+        OS,
+        CommandRetry = Cmd,
+        HardwareRestart = HW,
+        SoftwareRestart = SW,
+        ComputerRestart = OS
     }                                                                                                               // ErrorRecoveryLevel
 
 	public interface NanoScanner
@@ -145,7 +149,10 @@ namespace TalviTo.DigitalAnalyzer.IC2
 		XY			= 3,
 		Z			= 4,
 		XYZ			= 5,
-		ALL_AXES	= XYZ
+		ALL_AXES	= XYZ,
+		All = XYZ,
+		MoveBOTHAxes = XY,
+		Focus = Z
 	}
 	public enum StageAxisType
 	{
@@ -168,12 +175,23 @@ namespace TalviTo.DigitalAnalyzer.IC2
 		BarcodeNotRead			= 2,
 		NO						= 3,
 		INTERNAL_ERROR			= FAIL,
-		IRESULT_OK				= OK
+		IRESULT_OK				= OK,
+		Ok = OK,
+		IR_OK = OK,
+		IRES_OK = OK,
+		ERROR_OK = OK,
+		R_OK = OK,
+		R_ERROR = FAIL,
+		FAILED = FAIL
 	}
 	public enum ISTATE
 	{
 		FAIL			= -1,
 		NO				= 0,
-		YES				= 1
+		YES				= 1,
+		FAILED = FAIL,
+		OFF = NO,
+		ON = YES,
+		TRUE = YES
 	}
 }

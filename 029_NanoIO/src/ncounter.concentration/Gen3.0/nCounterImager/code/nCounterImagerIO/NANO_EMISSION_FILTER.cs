@@ -11,6 +11,12 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
     EMISSION_850NM = 8,
     EMISSION_641NM = 9,
     EMISSION_567NM = Green,
-    EMISSION_619NM = Red
+    EMISSION_619NM = Red,
+    X_RED = 10,
+    FAM = 11,
+    WHITE = 12,
+    BLUE = Blue,
+    RED = Red,
+    NONE = Clear
   }
 }

@@ -5,5 +5,7 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
     Red = 2,
     LED_GREEN = GreenYellow,
     LED_RED = Red,
+    WHITE = 3,
+    GREEN = GreenYellow
   }
 }

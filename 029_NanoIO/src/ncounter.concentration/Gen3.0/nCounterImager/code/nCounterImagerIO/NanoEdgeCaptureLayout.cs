@@ -11,5 +11,10 @@ namespace TalviTo.IO.ConfigSC {
     FastEthernet_v2,
     FastEthernet_v3,
     FastEthernet_v4,
+    IcyGlossy,
+    Glossy3SlitGlossy,
+    Alg11 = Gen3NoNS,
+    Alg12 = Gen3GlueSlits,
+    BasicGlossy = Gen3GlossyRectangle
   }
 }
