@@ -1,5 +1,8 @@
+using System.IO;
 using System.Linq;
 using TalviTo.DigitalAnalyzer.SC2;
+using TalviTo.IO;
+using TalviTo.IO.ConfigNDA;
 using Xunit;
 
 namespace Program.Tests
@@ -23,6 +26,29 @@ namespace Program.Tests
         public void CartridgeBarcodeIsLettersAndDigitsOnly(string barcode, bool valid)
         {
             Assert.Equal(valid, SystemHelper.IsBarcodeValid(barcode));
+        }
+
+        [Fact]
+        public void ScannerSetupWithoutTheDefaultCheckerboardIsRefused()
+        {
+            var config = new NanoScannerConfig();
+            config.Settings.SimulateHW = SettingsKey.SimulationMode.DisableIC;
+            for (int i = 0; i < 4; i++)
+                config.Fov.Channels[i].Order = i;
+            Directory.CreateDirectory("DeviceConfig");
+            NanoScannerConfigFile.Write(config);
+            try
+            {
+                var controller = new NanoScanController();
+
+                Assert.False(controller.Setup());
+                Assert.StartsWith("File does not exist: ", controller.Error);
+                Assert.EndsWith("NanoCheckerboardDefault.SPF", controller.Error);
+            }
+            finally
+            {
+                File.Delete(Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"));
+            }
         }
     }
 }
