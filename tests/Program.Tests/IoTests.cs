@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("ImagerConfig")]
     public class IoTests
     {
         [Fact]

@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using TalviTo.DigitalAnalyzer.SC2;
+using TalviTo.IO.ConfigNDA;
 using TalviTo.AnalyzerLib;
 using TalviTo.Imaging;
 using TalviTo.IO;
@@ -8,6 +12,8 @@ using Xunit;
 
 namespace Program.Tests
 {
+    // writes the imager config the scanner tests also write, and drives the one ImagingController
+    [Collection("ImagerConfig")]
     public class nCounterImagerControllerTests
     {
         [Fact]
@@ -47,6 +53,42 @@ namespace Program.Tests
 
             var ex = Assert.Throws<Exception>(() => ImagingController.Instance.CaptureFov(new NanoCoordinate(), null, null));
             Assert.Equal("Instrument controller not initialized.", ex.Message);
+        }
+
+        [Fact]
+        public void InitializedControllerCapturesAFovFromTheSimulatedScannerAndWritesIt()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ImagerTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var config = new NanoScannerConfig();
+            config.Settings.SimulateHW = SettingsKey.SimulationMode.NoSimulation;   // the file-less NanoScannerSim
+            config.Folders.Scan = dir;
+            config.Fov.Image.Height = 1440;
+            config.Fov.Image.Width = 1920;
+            for (int i = 0; i < 4; i++)
+                config.Fov.Channels[i].Order = i;
+            Directory.CreateDirectory("DeviceConfig");
+            NanoScannerConfigFile.Write(config);
+            string file = null;
+            try
+            {
+                Assert.True(ImagingController.Instance.Initialize());
+                var channels = new List<NanoChannelParams>();
+                for (int i = 0; i < 4; i++)
+                    channels.Add(new NanoChannelParams { ExposureTimeMS = 100 });
+
+                file = ImagingController.Instance.CaptureFov(new NanoCoordinate(10, 20, 30), null, channels);
+
+                Assert.True(File.Exists(file), file);
+                Assert.Contains("_F10.20.30", file);
+                Assert.True(new FileInfo(file).Length > 4 * 1440 * 1920);
+            }
+            finally
+            {
+                File.Delete(Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"));
+                if (file != null) File.Delete(file);
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
