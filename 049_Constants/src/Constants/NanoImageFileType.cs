@@ -3,6 +3,8 @@ namespace TalviTo.NanoIO.Constants
 	public enum NanoImageFileType
 	{
 		TIF,
-		STK
+		STK,
+		Genetic,
+		IMAGE = TIF
 	}
 }

@@ -53,7 +53,12 @@ namespace TalviTo.SystemLib
       BARCODE_1 = CardReader, BARCODE_2 = BottleReader, LOGO = Logo, CAMERA = Camera, CLAMP = Clamp,
       DICHROIC = Dichroic, ILLUMINATION = LightEngine, XY_MOTORS = XYMotors, NPOINT_CONTROLLER = ZMotor,
       BUFFER_PUMP = BufferPump, CARD_MANIFOLD = CardManifoldValves, HEATER_1 = Heater1, HEATER_2 = Heater2,
-      IMMOBILIZE_PUMP = ImmobilizePump, PUMP_MANIFOLD = PumpManifoldValves, PRESSURE_PUMP = PressurePump, VACUUM_PUMP = VacuumPump
+      IMMOBILIZE_PUMP = ImmobilizePump, PUMP_MANIFOLD = PumpManifoldValves, PRESSURE_PUMP = PressurePump, VACUUM_PUMP = VacuumPump,
+      DEVICE_BOTTLE_BARCODE = BottleReader,
+      DEVICE_LOGO_LED_POWER = Logo,
+      DEVICE_LIGHTENG_POWER = LightEngine,
+      DEVICE_XYSTAGE_MOTOR = XYMotors,
+      DEVICE_FOCUS_MOTOR = ZMotor
     };
 
 

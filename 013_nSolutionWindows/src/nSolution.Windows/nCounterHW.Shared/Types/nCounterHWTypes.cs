@@ -300,6 +300,8 @@ namespace nCounterHW.Shared.Types
         RESULT_BOTTLE_SENSOR_ERROR = -9793,
         RESULT_FAILURE = -9794,
         RESULT_OK = OK,
+        RC_OK = OK,
+        _OK = OK,
         RESULT_SIB_CONFIG_ERROR = -9795,
         RESULT_SIB_DRIVER_INIT_ERROR = -9796,
         RESULT_SIB_UNHANDLED_ERROR = -9797,
@@ -347,7 +349,25 @@ namespace nCounterHW.Shared.Types
         E_SUCCESS = OK,
         Success = OK,
         ERROR_CALIBRATION_DATA_NOT_COMPLETE = -9833,
-        E_API_ERROR_MESSAGE_SEND_FAILED = -9834
+        E_API_ERROR_MESSAGE_SEND_FAILED = -9834,
+        RESULT_ON = POWER_ON,
+        RESULT_DOOR_NOT_CLOSED = DOOR_OPEN,
+        FAIL_DONT_KNOW = -9600,
+        IC_ANALOG_TIMING_MARK = -9601,
+        IC_CARTRIDGE_CHANNEL_SHUTTER = -9602,
+        IC_EXCITATION_DRIVE = -9603,
+        IC_HW_TOGGLE_FAULT = -9604,
+        IC_TOGGLE_EX = -9605,
+        IC_X_MOTOR_NOSTART = -9606,
+        IC_X_MOTOR_NOSTOP = -9607,
+        IC_X_MOTOR_STALLED = -9608,
+        RESULT_ERR_TIMEOUT = -9609,
+        RESULT_JAM_SENSOR_ON_CLOSE = -9610,
+        RESULT_JAM_SENSOR_ON_OPEN = -9611,
+        RESULT_LIGHT_ENGINE_NOT_OFF = -9612,
+        RESULT_READING_BARCODE = -9613,
+        RESULT_SENSOR_TIMEOUT = -9614,
+        RESULT_UNSCANNED_LED = -9615
     }
 
     public class nCounterHWException : Exception

@@ -8,7 +8,12 @@ namespace TalviTo.IO.ConfigNDA
         {
             Off = 0,
             All = 1,
-            Partial = 2
+            Partial = 2,
+            NoSimulation = Off,
+            DisableIC = All,
+            DALSim = Partial,
+            PartialIC = Partial,
+            YesAndNoHardwareMode = Partial
         }
         
         public string DeleteData;

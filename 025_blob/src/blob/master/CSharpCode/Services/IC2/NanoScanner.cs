@@ -1,7 +1,7 @@
 using nCounterHW.Shared.Types;
 
 using TalviTo.AnalyzerLib;
-using TalviTo.AnalyzerLib.LightEngine;
+using static TalviTo.AnalyzerLib.LightEngine;
 using TalviTo.IO;
 using TalviTo.IO.ConfigNDA;
 
@@ -13,7 +13,11 @@ namespace TalviTo.DigitalAnalyzer.IC2
         Cmd,
         HW,
         SW,
-        OS
+        OS,
+        CommandRetry = Cmd,
+        HardwareRestart = HW,
+        SoftwareRestart = SW,
+        ComputerRestart = OS
     }                                                                                                               // ErrorRecoveryLevel
 
 	public interface NanoScanner
@@ -144,7 +148,11 @@ namespace TalviTo.DigitalAnalyzer.IC2
 		Y			= 2,
 		XY			= 3,
 		Z			= 4,
-		XYZ			= 5
+		XYZ			= 5,
+		ALL_AXES	= XYZ,
+		All = XYZ,
+		MoveBOTHAxes = XY,
+		Focus = Z
 	}
 	public enum StageAxisType
 	{
@@ -164,12 +172,26 @@ namespace TalviTo.DigitalAnalyzer.IC2
 		FAIL					= -1,
 		OK						= 0,
 		CartridgeNotDetected	= 1,
-		BarcodeNotRead			= 2
+		BarcodeNotRead			= 2,
+		NO						= 3,
+		INTERNAL_ERROR			= FAIL,
+		IRESULT_OK				= OK,
+		Ok = OK,
+		IR_OK = OK,
+		IRES_OK = OK,
+		ERROR_OK = OK,
+		R_OK = OK,
+		R_ERROR = FAIL,
+		FAILED = FAIL
 	}
 	public enum ISTATE
 	{
 		FAIL			= -1,
 		NO				= 0,
-		YES				= 1
+		YES				= 1,
+		FAILED = FAIL,
+		OFF = NO,
+		ON = YES,
+		TRUE = YES
 	}
 }

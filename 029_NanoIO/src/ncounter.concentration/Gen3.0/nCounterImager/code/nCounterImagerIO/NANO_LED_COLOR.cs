@@ -3,5 +3,9 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
     Blue = 0,
     GreenYellow = 1,
     Red = 2,
+    LED_GREEN = GreenYellow,
+    LED_RED = Red,
+    WHITE = 3,
+    GREEN = GreenYellow
   }
 }
