@@ -16,8 +16,8 @@ namespace TalviTo.Gen3.Services
     using TalviTo.Gen3.Instrument;
     using ActiveFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.ActiveFilterType;
     using AssayFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.AssayFilterType;
-    using BottleClassType = TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType;
-    using ConfigurationType = TalviTo.Gen3.Services.SampleTrackingMgr.ConfigurationType;
+    using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
+    using ConfigurationType = TalviTo.Gen3.Database.ConfigurationType;
     using ConsumableClassType = TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType;
     using DateFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.DateFilterType;
     using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
@@ -652,10 +652,10 @@ namespace TalviTo.Gen3.Services
 
                 FileDownloadReturnMessage fdrm = new FileDownloadReturnMessage();
                 FileMetaData fmd = new FileMetaData();
-                fmd.SystemFileType = SystemFileType.Configuration;
+                fmd.SystemFileType = SystemFileType.Config;
                 fmd.ConfigType = ct;
-                fmd.localFilename = "";
-                fmd.remoteFilename = "";
+                fmd.LocalFileName = "";
+                fmd.RemoteFileName = "";
 
                 fdrm = m_ProcessClient.DownloadSystemFile(new FileDownloadMessage() { FileMetaData = fmd });
                 if (!fdrm.Result)
@@ -663,7 +663,7 @@ namespace TalviTo.Gen3.Services
                     m_Error = fdrm.Error;
                     return null;
                 }
-                string path = string.Format("{0}\\{1}", destFolder, fdrm.DownloadedFileMetadata.localFilename);
+                string path = string.Format("{0}\\{1}", destFolder, fdrm.DownloadedFileMetadata.LocalFileName);
                 if (File.Exists(path))
                     File.Delete(path);
                 using (Stream file = File.Create(path))
@@ -706,22 +706,22 @@ namespace TalviTo.Gen3.Services
 
                 foreach (ConfigurationType ct in Enum.GetValues(typeof(ConfigurationType)))
                 {
-                    if (ct == ConfigurationType.NotSet)
+                    if (ct == ConfigurationType.None)
                         continue;
 
                     FileDownloadReturnMessage fdrm = new FileDownloadReturnMessage();
                     FileMetaData fmd = new FileMetaData();
-                    fmd.SystemFileType = SystemFileType.Configuration;
+                    fmd.SystemFileType = SystemFileType.Config;
                     fmd.ConfigType = ct;
-                    fmd.localFilename = "";
-                    fmd.remoteFilename = "";
+                    fmd.LocalFileName = "";
+                    fmd.RemoteFileName = "";
                     fdrm = m_ProcessClient.DownloadSystemFile(new FileDownloadMessage() { FileMetaData = fmd });
                     if (!fdrm.Result)
                     {
                         m_Error = fdrm.Error;
                         return null;
                     }
-                    string path = string.Format("{0}\\{1}", destFolder, fdrm.DownloadedFileMetadata.localFilename);
+                    string path = string.Format("{0}\\{1}", destFolder, fdrm.DownloadedFileMetadata.LocalFileName);
                     if (File.Exists(path))
                         File.Delete(path);
                     using (Stream file = File.Create(path))
@@ -765,22 +765,22 @@ namespace TalviTo.Gen3.Services
 
                 foreach (LogType lt in Enum.GetValues(typeof(LogType)))
                 {
-                    if (lt == LogType.NotSet)
+                    if (lt == LogType.None)
                         continue;
 
                     FileDownloadReturnMessage fdrm = new FileDownloadReturnMessage();
                     FileMetaData fmd = new FileMetaData();
                     fmd.SystemFileType = SystemFileType.Log;
                     fmd.LogType = lt;
-                    fmd.localFilename = "";
-                    fmd.remoteFilename = "";
+                    fmd.LocalFileName = "";
+                    fmd.RemoteFileName = "";
                     fdrm = m_ProcessClient.DownloadSystemFile(new FileDownloadMessage() { FileMetaData = fmd });
                     if (!fdrm.Result)
                     {
                         m_Error = fdrm.Error;
                         return null;
                     }
-                    string path = string.Format("{0}\\{1}", destFolder, fdrm.DownloadedFileMetadata.localFilename);
+                    string path = string.Format("{0}\\{1}", destFolder, fdrm.DownloadedFileMetadata.LocalFileName);
 
                     if (File.Exists(path))
                         File.Delete(path);
@@ -1551,9 +1551,9 @@ namespace TalviTo.Gen3.Services
                     return null;
                 }
                 // If results do not need to be refiltered, then return results earlier.
-                if (activeft == ActiveFilterType.all)
+                if (activeft == ActiveFilterType.All)
                     return results;
-                int activeFlagValue = (activeft == ActiveFilterType.active) ? 1 : 0;
+                int activeFlagValue = (activeft == ActiveFilterType.ActiveOnly) ? 1 : 0;
                 filteredResults = new List<CodeSet>();
                 foreach (CodeSet cs in results)
                 {
@@ -2726,7 +2726,7 @@ namespace TalviTo.Gen3.Services
                 if (!omitSuperUsers)
                     return activeUserAccounts.ToArray();
                 List<UserAccount> filteredActiveUserAccounts;
-                filteredActiveUserAccounts = activeUserAccounts.FindAll(u => u.RoleInfo.RoleType != RoleClassType.Administrator);
+                filteredActiveUserAccounts = activeUserAccounts.FindAll(u => u.RoleInfo.RoleType != TalviTo.Gen3.Services.SampleTrackingMgr.RoleClassType.Administrator);
                 return filteredActiveUserAccounts.ToArray();
             }
             catch (Exception ex)
@@ -3322,7 +3322,7 @@ namespace TalviTo.Gen3.Services
                 {
                     // Now add or update the consumable ref barcodes.
                     ConsumableClassType cct = MapBottleTypeToConsumableType(bm.BottleTypeInfo.Type);
-                    Consumable csm = new Consumable(bm.BarcodeInfo.Code, cct);
+                    Consumable csm = new Consumable(bm.BarcodeInfo.Code, (TalviTo.Gen3.Database.ConsumableClassType)cct);
                     csm.InstrumentInfo = bm.InstrumentInfo;
                     csm = this.AddConsumable(csm);
                     if (csm == null)
@@ -3625,7 +3625,7 @@ namespace TalviTo.Gen3.Services
             BottleMonitor[] results = null;
             try
             {
-                results = m_ProcessClient.GetBottleMonitors(bct);
+                results = m_ProcessClient.GetBottleMonitors((TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType)bct);
                 if (results == null)
                 {
                     SetError(errCode, m_ProcessClient.GetProcessError(), srcTrace);
@@ -3708,7 +3708,7 @@ namespace TalviTo.Gen3.Services
                 }
 
                 float volume = 0.0F;
-                BottleClassType rt = BottleClassType.NotSet;
+                BottleClassType rt = BottleClassType.None;
 
  
                
@@ -3772,7 +3772,7 @@ namespace TalviTo.Gen3.Services
                 }
 
                 float volume = 0.0F;
-                BottleClassType rt = BottleClassType.NotSet;
+                BottleClassType rt = BottleClassType.None;
 
 
 
@@ -3980,7 +3980,7 @@ namespace TalviTo.Gen3.Services
                     SetError(errCode, m_ProcessClient.GetProcessError(), srcTrace);
                     return null;
                 }
-                result = results.FirstOrDefault(item => item.Type == sct);
+                result = results.FirstOrDefault(item => item.Type == (TalviTo.Gen3.Database.StatusClassType)sct);
                 if (result == null)
                 {
                     msg = string.Format("Failed to find status type {0}.", sct);
@@ -4530,7 +4530,7 @@ namespace TalviTo.Gen3.Services
                 rf.Filepath = archiveName;
                 rf.RunID = wcfRun.ID;
                 rf.TypeInfo = new FileTypeInfo();
-                rf.TypeInfo.Type = FileType.RunArchive;
+                rf.TypeInfo.Type = TalviTo.Gen3.Database.FileType.RunArchive;
                 rf.DataStream = runArchiveStream.ToArray();
                 status = m_ProcessClient.RecordRunFile(rf);
                 if (!status)
@@ -5052,7 +5052,7 @@ namespace TalviTo.Gen3.Services
             else if (bct == BottleClassType.PrimeBottle)
                 return ConsumableClassType.PrimeBottleRefBarcode;
 
-            return ConsumableClassType.NotSet;
+            return ConsumableClassType.None;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace TalviTo.Gen3.Database
     /// Contains the BottleMonitor class definition and properties
 	/// </summary>		
     [DataContract]
-    public class BottleMonitor
+    public partial class BottleMonitor
     {
         [DataMember]
         public int ID { get; set; }

@@ -10,7 +10,7 @@ namespace TalviTo.Gen3.Database
     ///	consumables (e.g. wash blocks, elution buffers, etc).  They are tracked by ID and barcode in the database.
     /// </summary>	
     [DataContract]
-    public class Consumable
+    public partial class Consumable
     {
         // ID property
         [DataMember]

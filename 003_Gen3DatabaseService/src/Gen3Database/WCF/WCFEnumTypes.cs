@@ -27,7 +27,15 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		Immobilization = 5,
 		[EnumMember]
-		Reagents = 6
+		Reagents = 6,
+		[EnumMember]
+		SampleBottle = 7,
+		[EnumMember]
+		EthanolBottle = 8,
+		[EnumMember]
+		BleachBottle = 9,
+		[EnumMember]
+		PrimeBottle = 10
 	}
 
 	public enum BarcodeType
@@ -53,8 +61,13 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		Elution = 5,
 		[EnumMember]
-		Immobilization = 6
-
+		Immobilization = 6,
+		[EnumMember]
+		EthanolBottleRefBarcode = 7,
+		[EnumMember]
+		BleachBottleRefBarcode = 8,
+		[EnumMember]
+		PrimeBottleRefBarcode = 9
 	}
 
 	[DataContract]
@@ -119,6 +132,8 @@ namespace TalviTo.Gen3.Database
         XAML = 8,
         [EnumMember]
         ZIP = 9,
+        [EnumMember]
+        RunArchive = 10,
         [EnumMember]
         ALL = 99
     }

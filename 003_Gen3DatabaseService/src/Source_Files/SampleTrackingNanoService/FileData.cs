@@ -38,7 +38,7 @@ namespace TalviTo.Gen3.Database
     }
 
     [DataContract]
-    public class FileMetaData
+    public partial class FileMetaData
     {
         [DataMember(
             Name = "SystemFileType",

@@ -27,7 +27,11 @@ namespace TalviTo.Gen3.Core
         DEBUG,
         info,
         error,
-        Information
+        Information,
+        INFO,
+        ERROR,
+        EXCEPTION,
+        WARNING
     }
 
     public enum DownloadLogFolderType

@@ -39,6 +39,9 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr
         ZIP = 9,
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
+        RunArchive = 10,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         ALL = 99,
     }
 

@@ -856,6 +856,8 @@ namespace TalviTo.Gen3.Database
     None,
     [EnumMember]
     Gen3,
+    [EnumMember]
+    MAXdx,
   }
   #endregion system enum
   #region user enum

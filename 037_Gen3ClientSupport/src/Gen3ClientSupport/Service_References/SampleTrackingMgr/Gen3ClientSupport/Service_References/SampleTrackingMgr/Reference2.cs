@@ -60,6 +60,18 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Reagents = 6,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SampleBottle = 7,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        EthanolBottle = 8,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        BleachBottle = 9,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PrimeBottle = 10,
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -127,6 +139,15 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Immobilization = 6,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        EthanolBottleRefBarcode = 7,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        BleachBottleRefBarcode = 8,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PrimeBottleRefBarcode = 9,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
