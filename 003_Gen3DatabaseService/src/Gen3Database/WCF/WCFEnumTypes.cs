@@ -80,7 +80,9 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		MostRecent = 2,
 		[EnumMember]
-		Oldest = 3
+		Oldest = 3,
+		[EnumMember]
+		ProcessTime = 4
 	}
 
     [DataContract]

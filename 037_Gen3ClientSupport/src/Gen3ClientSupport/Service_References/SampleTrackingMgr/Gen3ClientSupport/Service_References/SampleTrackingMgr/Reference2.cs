@@ -165,5 +165,8 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Oldest = 3,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ProcessTime = 4,
     }
 }
