@@ -1,6 +1,7 @@
 using System;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using TalviTo.Gen3.Database;
 
 namespace TalviTo.Gen3.RC
 {

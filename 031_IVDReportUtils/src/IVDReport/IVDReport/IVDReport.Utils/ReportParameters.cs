@@ -1,5 +1,6 @@
 using TalviTo.IO;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using TalviTo.Gen3.Database;
 
 namespace TalviTo.Gen3.IvdReportUtils
 {
