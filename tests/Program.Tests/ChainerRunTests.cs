@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("Gen3.xml beside the tests")]
     public class ChainerRunTests
     {
         // ChainerRun's Main reads ChainerMsiConfiguration.xml beside the program: with none it logs "No chained MSIs."

@@ -337,7 +337,7 @@ CREATE TABLE BottleMonitor (
 
 -- lookup rows whose IDs the code takes from its enums (FileType, StatusClassType, RunType, ScanType, ScriptType)
 SET IDENTITY_INSERT FileTypes ON;
-INSERT INTO FileTypes (FileTypeID, Type) VALUES (1, 'MTX'), (2, 'RCC'), (3, 'LOG'), (4, 'PDF'), (5, 'XML'), (6, 'RLF'), (7, 'ALF'), (8, 'XAML'), (9, 'ZIP');
+INSERT INTO FileTypes (FileTypeID, Type) VALUES (1, 'MTX'), (2, 'RCC'), (3, 'LOG'), (4, 'PDF'), (5, 'XML'), (6, 'RLF'), (7, 'ALF'), (8, 'XAML'), (9, 'ZIP'), (10, 'RunArchive');
 SET IDENTITY_INSERT FileTypes OFF;
 
 SET IDENTITY_INSERT StatusTypes ON;
@@ -349,6 +349,8 @@ INSERT INTO StatusTypes (StatusTypeID, Name) VALUES (3, 'Archived'), (100, 'RunR
     (701, 'SystemResetProcessing'), (702, 'SystemResetComplete'), (703, 'SystemResetError'), (801, 'FileDepricated'), (802, 'FileCurrent');
 SET IDENTITY_INSERT StatusTypes OFF;
 
+-- the roles RoleClassType names (Role.RoleType is read from the name); accounts are added under one of them
+INSERT INTO Roles (Name, Description) VALUES ('General', 'Operator'), ('Administrator', 'Administrator'), ('TalviTo', 'Service');
 INSERT INTO RunTypes (Name) VALUES ('PostHyb'), ('Service');
 INSERT INTO ScanTypes (Name) VALUES ('Standard'), ('Smart');
 INSERT INTO ScriptTypes (Name) VALUES ('General'), ('PostHyb'), ('BottlePressureCheck'), ('PreRun'), ('PostRun'), ('DiagnosticScripts'), ('InstrumentMaintenance');

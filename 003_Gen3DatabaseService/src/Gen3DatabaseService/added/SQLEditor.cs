@@ -73,8 +73,11 @@ namespace TalviTo.Gen3.Database
 
         #region Commands
 
+        // a date the caller left unset is the time of writing (as the columns' DEFAULT GETDATE())
         static object Value(object v)
         {
+            if (v is DateTime && (DateTime)v == DateTime.MinValue)
+                return DateTime.Now;
             return v ?? DBNull.Value;
         }
 

@@ -36,7 +36,7 @@ namespace TalviTo.Gen3.Database
 
             m_connBuilder = new SqlConnectionStringBuilder();
             m_connBuilder.IntegratedSecurity = usesIntegratedSecurity;
-            m_connBuilder.DataSource = datasource;
+            m_connBuilder.DataSource = dbConfig.Port > 0 ? datasource + "," + dbConfig.Port : datasource;
             m_connBuilder.InitialCatalog = database;
             m_connBuilder.UserID = user;
             m_connBuilder.Password = password;
