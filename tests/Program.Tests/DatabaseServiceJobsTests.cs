@@ -33,7 +33,8 @@ namespace Program.Tests
     public class DatabaseServiceJobsTests : IClassFixture<DatabaseServiceFixture>
     {
         readonly SampleTrackingMgr m_Service;
-        public DatabaseServiceJobsTests(DatabaseServiceFixture fixture) { m_Service = fixture.Service; }
+        readonly DatabaseServiceFixture m_Fixture;
+        public DatabaseServiceJobsTests(DatabaseServiceFixture fixture) { m_Fixture = fixture; m_Service = fixture.Service; }
 
         [Fact]
         public void AddedUserReadsBackAndLogsInButADuplicateNameIsRefused()
@@ -52,6 +53,32 @@ namespace Program.Tests
             Assert.Null(m_Service.AddUserAccount(new UserAccount { Name = "alice", Password = "x", RoleInfo = new Role { Name = "General" } }));
             Assert.Equal("User account alice already exists.", m_Service.GetError());
             Assert.Null(m_Service.GetUserAccount("nobody"));
+        }
+
+        [Fact]
+        public void CreatedRunWithSamplesIsFoundByNameAndASecondRunOfThatNameIsRefused()
+        {
+            Assert.True(m_Service.AddAssay(new Assay { Name = "PanCancer", Title = "PanCancer" }), m_Service.GetError());
+            // the code set's RLF document is stored through SqlFileStream, which Mono lacks: its row is put in directly
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_1', '1' FROM Assays WHERE Name = 'PanCancer'", conn).ExecuteNonQuery();
+            }
+            var user = new UserAccount { Name = "bob", Password = "pw", RoleInfo = new Role { Name = "General" } };
+            Assert.True(m_Service.AddUserAccount(user) != null, m_Service.GetError());
+            Func<string, Sample> sample = name => new Sample { Name = name, UserInfo = user, CodeSetInfo = new CodeSet { Name = "CS_1" }, ScanInfo = new ScanTypeInfo { Type = ScanType.Standard } };
+            var run = new Run { Name = "RUN-1", UserInfo = user, PostHybInfo = new PostHybProtocol { ProtocolScript = new ScriptGroup() },
+                SampleList = new[] { sample("S1"), sample("S2") } };
+
+            Run created = m_Service.CreateRun(run);
+            Assert.True(created != null, m_Service.GetError());
+            Assert.Equal(StatusClassType.RunRegistered, m_Service.GetRun("RUN-1").Status);
+            Assert.Equal(new[] { "S1", "S2" }, Array.ConvertAll(m_Service.GetSamplesByRunName("RUN-1"), x => x.Name));
+
+            Assert.Null(m_Service.CreateRun(run));
+            Assert.Equal("Run RUN-1 already exists.", m_Service.GetError());
+            Assert.Null(m_Service.GetRun("RUN-2"));
         }
     }
 }

@@ -351,6 +351,8 @@ SET IDENTITY_INSERT StatusTypes OFF;
 
 -- the roles RoleClassType names (Role.RoleType is read from the name); accounts are added under one of them
 INSERT INTO Roles (Name, Description) VALUES ('General', 'Operator'), ('Administrator', 'Administrator'), ('TalviTo', 'Service');
+-- the service's own account: AddAssay gives the new assay's privileges to the user named TalviTo (no password: it cannot log in)
+INSERT INTO Users (RoleID, Name, Active) SELECT RoleID, 'TalviTo', 1 FROM Roles WHERE Name = 'TalviTo';
 INSERT INTO RunTypes (Name) VALUES ('PostHyb'), ('Service');
 INSERT INTO ScanTypes (Name) VALUES ('Standard'), ('Smart');
 INSERT INTO ScriptTypes (Name) VALUES ('General'), ('PostHyb'), ('BottlePressureCheck'), ('PreRun'), ('PostRun'), ('DiagnosticScripts'), ('InstrumentMaintenance');
