@@ -12,21 +12,41 @@ namespace Program.Tests
     {
         public readonly SqlServerStandIn Server = new SqlServerStandIn();
         public readonly SampleTrackingMgr Service;
+        readonly string m_Settings;
+        readonly System.ServiceModel.ServiceHost m_Host;
 
         public DatabaseServiceFixture()
         {
             string port = Server.ConnectionString.Split(',', ';')[1];
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int wcfPort = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"))) dir = dir.Parent;
             string xml = File.ReadAllText(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"));
             // ReadSettings opens "ConfigurationPath\Gen3.xml": one file name on this machine
-            string file = Path.GetFullPath(System.Configuration.ConfigurationManager.AppSettings["ConfigurationPath"]) + "\\Gen3.xml";
-            File.WriteAllText(file, xml.Replace("port=\"14330\"", "port=\"" + port + "\""));
-            try { Service = new SampleTrackingMgr(); }
-            finally { File.Delete(file); } // read once (kept by the service); other tests run without it
+            m_Settings = Path.GetFullPath(System.Configuration.ConfigurationManager.AppSettings["ConfigurationPath"]) + "\\Gen3.xml";
+            xml = xml.Replace("port=\"14330\"", "port=\"" + port + "\"").Replace("port=\"8010\"", "port=\"" + wcfPort + "\"");
+            if (!xml.Contains("<NetTcpBinding")) // the client's binding settings, as 042's SystemData/Gen3.xml holds them
+                xml = xml.Replace("port=\"" + wcfPort + "\" connectRetry=\"3\" />", "port=\"" + wcfPort + "\" connectRetry=\"3\"><NetTcpBinding maxConnections=\"10\" sendTimeout=\"1\" receiveTimeout=\"-1\" openTimeout=\"1\" maxReceivedMessageSize=\"65536\" maxBufferSize=\"65536\" maxBufferPoolSize=\"524288\"><ReaderQuotas maxDepth=\"64\" maxStringContentLength=\"65536\" maxArrayLength=\"65536\" maxBytesPerRead=\"4096\" maxNameTableCharCount=\"16384\" /></NetTcpBinding></WcfService>");
+            File.WriteAllText(m_Settings, xml);
+            Service = new SampleTrackingMgr();
+
+            // the WCF database service as the client (nCounterServiceClient) reaches it: net.tcp, no security
+            var binding = new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None);
+            m_Host = new System.ServiceModel.ServiceHost(typeof(SampleTrackingMgr), new Uri("net.tcp://127.0.0.1:" + wcfPort + "/SampleTrackingMgr"));
+            m_Host.AddServiceEndpoint(typeof(ISystemAccountMgr), binding, "");
+            m_Host.AddServiceEndpoint(typeof(IProcessMgr), binding, "");
+            m_Host.Open();
         }
 
-        public void Dispose() { Server.Dispose(); }
+        public void Dispose()
+        {
+            m_Host.Close();
+            File.Delete(m_Settings);
+            Server.Dispose();
+        }
     }
 
     [Collection("Gen3.xml beside the tests")]
@@ -60,7 +80,7 @@ namespace Program.Tests
         {
             Assert.True(m_Service.AddAssay(new Assay { Name = "PanCancer", Title = "PanCancer" }), m_Service.GetError());
             // the code set's RLF document is stored through SqlFileStream, which Mono lacks: its row is put in directly
-            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString + ";Enlist=false"))
             {
                 conn.Open();
                 new System.Data.SqlClient.SqlCommand("INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_1', '1' FROM Assays WHERE Name = 'PanCancer'", conn).ExecuteNonQuery();
@@ -79,6 +99,17 @@ namespace Program.Tests
             Assert.Null(m_Service.CreateRun(run));
             Assert.Equal("Run RUN-1 already exists.", m_Service.GetError());
             Assert.Null(m_Service.GetRun("RUN-2"));
+        }
+
+        [Fact]
+        public void ClientProviderStoresAndReadsThroughTheWcfService()
+        {
+            var dp = new DatabaseProvider();
+            Assert.True(dp.Initialize(), dp.Error);
+            var added = dp.AddUserAccount(new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount { Name = "carol", Password = "pw",
+                RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = "General" } });
+            Assert.True(added != null, dp.Error);
+            Assert.Equal(added.ID, dp.GetUserAccount("carol").ID);
         }
     }
 }
