@@ -59,46 +59,54 @@ namespace Program.Tests
         [Fact]
         public void AddedUserReadsBackAndLogsInButADuplicateNameIsRefused()
         {
-            var user = new UserAccount { Name = "alice", Password = "s3cret", DisplayName = "Alice", Active = 1, RoleInfo = new Role { Name = "Administrator" } };
-            UserAccount added = m_Service.AddUserAccount(user);
-            Assert.True(added != null, m_Service.GetError());
+            // a transaction another test left ambient on this runner thread is not the service's
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            {
+                var user = new UserAccount { Name = "alice", Password = "s3cret", DisplayName = "Alice", Active = 1, RoleInfo = new Role { Name = "Administrator" } };
+                UserAccount added = m_Service.AddUserAccount(user);
+                Assert.True(added != null, m_Service.GetError());
 
-            UserAccount back = m_Service.GetUserAccount("alice");
-            Assert.Equal(added.ID, back.ID);
-            Assert.Equal("Alice", back.DisplayName);
-            Assert.Equal(RoleClassType.Administrator, back.RoleInfo.RoleType);
-            Assert.NotNull(m_Service.Login("alice", "s3cret"));
-            Assert.Null(m_Service.Login("alice", "wrong"));
+                UserAccount back = m_Service.GetUserAccount("alice");
+                Assert.Equal(added.ID, back.ID);
+                Assert.Equal("Alice", back.DisplayName);
+                Assert.Equal(RoleClassType.Administrator, back.RoleInfo.RoleType);
+                Assert.NotNull(m_Service.Login("alice", "s3cret"));
+                Assert.Null(m_Service.Login("alice", "wrong"));
 
-            Assert.Null(m_Service.AddUserAccount(new UserAccount { Name = "alice", Password = "x", RoleInfo = new Role { Name = "General" } }));
-            Assert.Equal("User account alice already exists.", m_Service.GetError());
-            Assert.Null(m_Service.GetUserAccount("nobody"));
+                Assert.Null(m_Service.AddUserAccount(new UserAccount { Name = "alice", Password = "x", RoleInfo = new Role { Name = "General" } }));
+                Assert.Equal("User account alice already exists.", m_Service.GetError());
+                Assert.Null(m_Service.GetUserAccount("nobody"));
+            }
         }
 
         [Fact]
         public void CreatedRunWithSamplesIsFoundByNameAndASecondRunOfThatNameIsRefused()
         {
-            Assert.True(m_Service.AddAssay(new Assay { Name = "PanCancer", Title = "PanCancer" }), m_Service.GetError());
-            // the code set's RLF document is stored through SqlFileStream, which Mono lacks: its row is put in directly
-            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString + ";Enlist=false"))
+            // a transaction another test left ambient on this runner thread is not the service's
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
             {
-                conn.Open();
-                new System.Data.SqlClient.SqlCommand("INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_1', '1' FROM Assays WHERE Name = 'PanCancer'", conn).ExecuteNonQuery();
+                Assert.True(m_Service.AddAssay(new Assay { Name = "PanCancer", Title = "PanCancer" }), m_Service.GetError());
+                // the code set's RLF document is stored through SqlFileStream, which Mono lacks: its row is put in directly
+                using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+                {
+                    conn.Open();
+                    new System.Data.SqlClient.SqlCommand("INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_1', '1' FROM Assays WHERE Name = 'PanCancer'", conn).ExecuteNonQuery();
+                }
+                var user = new UserAccount { Name = "bob", Password = "pw", RoleInfo = new Role { Name = "General" } };
+                Assert.True(m_Service.AddUserAccount(user) != null, m_Service.GetError());
+                Func<string, Sample> sample = name => new Sample { Name = name, UserInfo = user, CodeSetInfo = new CodeSet { Name = "CS_1" }, ScanInfo = new ScanTypeInfo { Type = ScanType.Standard } };
+                var run = new Run { Name = "RUN-1", UserInfo = user, PostHybInfo = new PostHybProtocol { ProtocolScript = new ScriptGroup() },
+                    SampleList = new[] { sample("S1"), sample("S2") } };
+
+                Run created = m_Service.CreateRun(run);
+                Assert.True(created != null, m_Service.GetError());
+                Assert.Equal(StatusClassType.RunRegistered, m_Service.GetRun("RUN-1").Status);
+                Assert.Equal(new[] { "S1", "S2" }, Array.ConvertAll(m_Service.GetSamplesByRunName("RUN-1"), x => x.Name));
+
+                Assert.Null(m_Service.CreateRun(run));
+                Assert.Equal("Run RUN-1 already exists.", m_Service.GetError());
+                Assert.Null(m_Service.GetRun("RUN-2"));
             }
-            var user = new UserAccount { Name = "bob", Password = "pw", RoleInfo = new Role { Name = "General" } };
-            Assert.True(m_Service.AddUserAccount(user) != null, m_Service.GetError());
-            Func<string, Sample> sample = name => new Sample { Name = name, UserInfo = user, CodeSetInfo = new CodeSet { Name = "CS_1" }, ScanInfo = new ScanTypeInfo { Type = ScanType.Standard } };
-            var run = new Run { Name = "RUN-1", UserInfo = user, PostHybInfo = new PostHybProtocol { ProtocolScript = new ScriptGroup() },
-                SampleList = new[] { sample("S1"), sample("S2") } };
-
-            Run created = m_Service.CreateRun(run);
-            Assert.True(created != null, m_Service.GetError());
-            Assert.Equal(StatusClassType.RunRegistered, m_Service.GetRun("RUN-1").Status);
-            Assert.Equal(new[] { "S1", "S2" }, Array.ConvertAll(m_Service.GetSamplesByRunName("RUN-1"), x => x.Name));
-
-            Assert.Null(m_Service.CreateRun(run));
-            Assert.Equal("Run RUN-1 already exists.", m_Service.GetError());
-            Assert.Null(m_Service.GetRun("RUN-2"));
         }
 
         [Fact]
