@@ -119,5 +119,13 @@ namespace Program.Tests
             Assert.True(added != null, dp.Error);
             Assert.Equal(added.ID, dp.GetUserAccount("carol").ID);
         }
+
+        [Fact]
+        public void ReportsForACardWithNoRunAreRefused()
+        {
+            var rc = new TalviTo.Gen3.RC.ReportController();
+            Assert.False(rc.CreateReports("NO-SUCH-CARD", "1"));
+            Assert.StartsWith("Run with card barcode NO-SUCH-CARD does n", rc.Error);
+        }
     }
 }

@@ -337,7 +337,7 @@ CREATE TABLE BottleMonitor (
 
 -- lookup rows whose IDs the code takes from its enums (FileType, StatusClassType, RunType, ScanType, ScriptType)
 SET IDENTITY_INSERT FileTypes ON;
-INSERT INTO FileTypes (FileTypeID, Type) VALUES (1, 'MTX'), (2, 'RCC'), (3, 'LOG'), (4, 'PDF'), (5, 'XML'), (6, 'RLF'), (7, 'ALF'), (8, 'XAML'), (9, 'ZIP'), (10, 'RunArchive');
+INSERT INTO FileTypes (FileTypeID, Type) VALUES (1, 'MTX'), (2, 'RCC'), (3, 'LOG'), (4, 'PDF'), (5, 'XML'), (6, 'RLF'), (7, 'ALF'), (8, 'XAML'), (9, 'ZIP'), (10, 'RunArchive'), (11, 'IvdDataFileDat');
 SET IDENTITY_INSERT FileTypes OFF;
 
 SET IDENTITY_INSERT StatusTypes ON;

@@ -7,6 +7,12 @@ using System.Xml.Serialization;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using Run = TalviTo.Gen3.Database.Run;
+using Sample = TalviTo.Gen3.Database.Sample;
+using SampleFile = TalviTo.Gen3.Database.SampleFile;
+using Assay = TalviTo.Gen3.Database.Assay;
+using CodeSet = TalviTo.Gen3.Database.CodeSet;
+using FileTypeInfo = TalviTo.Gen3.Database.FileTypeInfo;
 using TalviTo.Gen3.IvdReportUtils;
 using TalviTo.IO;
 
@@ -183,7 +189,7 @@ namespace TalviTo.Gen3.RC
 				return false;
 			}
 
-			Run run = m_DBProvider.GetRunByFilter(FilterType.ByBarcode, barcode);
+			Run run = m_DBProvider.GetRunByFilter(FilterType.CardBarcode, barcode);
 			if (run == null)
 			{
 				m_Error = m_DBProvider.Error;
@@ -204,7 +210,7 @@ namespace TalviTo.Gen3.RC
 			}
 
 			// get files from database for this run
-			SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.ByBarcode, barcode, FileType.RccFile, DateFilterType.All);
+			SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.CardBarcode, barcode, FileType.RCC, DateFilterType.All);
 			if (files == null)
 			{
 				m_Error = m_DBProvider.Error;
@@ -269,12 +275,12 @@ namespace TalviTo.Gen3.RC
 			}
 
 			// set processing status:
-			status = StatusClassType.ReportGenerating;
+			status = StatusClassType.ReportProcessing;
 			UpdateDatabaseForReports(status, run, reportParameterList);
 
 			bool bReportStatus = CreateReports(rci, assayTitle, reportParameterList);
 
-			status = bReportStatus ? StatusClassType.ReportGenerated : StatusClassType.ReportGenFailed;
+			status = bReportStatus ? StatusClassType.ReportComplete : StatusClassType.ReportError;
 			UpdateDatabaseForReports(status, run, reportParameterList);
 
 			OnCardReportsCompleted(new CardReportsCompletedEventArgs(barcode, id));
@@ -450,7 +456,7 @@ namespace TalviTo.Gen3.RC
 				file.CreatedDate = DateTime.Now;
 				file.Filepath = filepath;
 				file.Name = filename;
-				file.TypeInfo.Type = ft;
+				file.TypeInfo.Type = (TalviTo.Gen3.Database.FileType)ft;
 				return file;
 			}
 			catch (Exception e)
@@ -666,7 +672,7 @@ namespace TalviTo.Gen3.RC
 		private void UpdateDatabaseForReports(StatusClassType sct, Run run, ArrayList rpl)
 		{
 			// Report complete?
-			if (sct == StatusClassType.ReportGenerated)
+			if (sct == StatusClassType.ReportComplete)
 			{
 				// update status for ReportComplete and failed report
 				UpdateDatabaseForReportComplete(run, rpl);
@@ -729,7 +735,7 @@ namespace TalviTo.Gen3.RC
 					// Update the sample user with the current username
 					if (sample.UserInfo == null)
 					{
-						sample.UserInfo = new UserAccount();
+						sample.UserInfo = new TalviTo.Gen3.Database.UserAccount();
 					}
 					sample.UserInfo.ID = user.ID;
 					sample.UserInfo.Name = m_CurrentUsername;
@@ -828,7 +834,7 @@ namespace TalviTo.Gen3.RC
 					// Update the sample user with the current username
 					if (sample.UserInfo == null)
 					{
-						sample.UserInfo = new UserAccount();
+						sample.UserInfo = new TalviTo.Gen3.Database.UserAccount();
 					}
 					sample.UserInfo.ID = user.ID;
 					sample.UserInfo.Name = m_CurrentUsername;
@@ -840,7 +846,7 @@ namespace TalviTo.Gen3.RC
 					}
 					else
 					{
-						UpdateSampleStatus(sample, StatusClassType.ReportGenerated);
+						UpdateSampleStatus(sample, StatusClassType.ReportComplete);
 					}
 				}
 				catch (Exception e)
@@ -972,13 +978,13 @@ namespace TalviTo.Gen3.RC
 			try
 			{
 				// set success/fail based on sample validity
-				StatusClassType status = (rp.Pass) ? StatusClassType.ReportGenerated : StatusClassType.ReportFailed;
-				sample.CurrentStatus = status;
+				StatusClassType status = (rp.Pass) ? StatusClassType.ReportComplete : StatusClassType.ReportError;
+				sample.CurrentStatus = (TalviTo.Gen3.Database.StatusClassType)status;
 
 				NanoLane lane = rp.SampleLane;
 
 				// With .xml file
-				SampleFile xmlReportFile = GetReportFileInfo(m_ReportPath, sample, lane, FileType.XmlFile);
+				SampleFile xmlReportFile = GetReportFileInfo(m_ReportPath, sample, lane, FileType.XML);
 				if (xmlReportFile == null)
 				{
 					return;

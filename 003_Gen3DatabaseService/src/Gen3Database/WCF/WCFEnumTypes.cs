@@ -82,7 +82,9 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		Oldest = 3,
 		[EnumMember]
-		ProcessTime = 4
+		ProcessTime = 4,
+		[EnumMember]
+		CREATED = 5
 	}
 
     [DataContract]
@@ -136,6 +138,8 @@ namespace TalviTo.Gen3.Database
         ZIP = 9,
         [EnumMember]
         RunArchive = 10,
+        [EnumMember]
+        IvdDataFileDat = 11,
         [EnumMember]
         ALL = 99
     }

@@ -3,6 +3,12 @@ using System.Collections;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using Run = TalviTo.Gen3.Database.Run;
+using Sample = TalviTo.Gen3.Database.Sample;
+using SampleAttribute = TalviTo.Gen3.Database.SampleAttribute;
+using AssayAttribute = TalviTo.Gen3.Database.AssayAttribute;
+using SampleHistory = TalviTo.Gen3.Database.SampleHistory;
+using SampleFile = TalviTo.Gen3.Database.SampleFile;
 
 /// <summary>
 /// This class provides some reusable functions and user "wrapper" functions for

@@ -31,7 +31,9 @@ namespace TalviTo.Gen3.Core
         INFO,
         ERROR,
         EXCEPTION,
-        WARNING
+        WARNING,
+        Normal,
+        Fatal
     }
 
     public enum DownloadLogFolderType

@@ -42,6 +42,9 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr
         RunArchive = 10,
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
+        IvdDataFileDat = 11,
+
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         ALL = 99,
     }
 

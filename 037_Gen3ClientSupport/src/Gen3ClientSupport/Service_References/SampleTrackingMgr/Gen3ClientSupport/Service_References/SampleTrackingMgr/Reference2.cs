@@ -168,5 +168,8 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         ProcessTime = 4,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CREATED = 5,
     }
 }
