@@ -21,6 +21,7 @@ namespace SqlServer
         SqliteConnection m_Conn;
         SqliteTransaction m_Tran;
         long m_TranId;
+        int m_TranCount; // SQL Server's @@TRANCOUNT: a begin inside a transaction nests, its commit only counts down
         int m_PacketSize = 4096;
         string m_DbName = "master";
         readonly MemoryStream m_Out = new MemoryStream();
@@ -86,6 +87,7 @@ namespace SqlServer
         void ResetConnection()
         {
             if (m_Tran != null) { m_Tran.Rollback(); m_Tran.Dispose(); m_Tran = null; }
+            m_TranCount = 0;
             B(0xE3); U16(3); B(18); B(0); B(0);
         }
 
@@ -243,7 +245,7 @@ namespace SqlServer
                 switch (request)
                 {
                     case 5: // begin
-                        m_Tran = m_Conn.BeginTransaction();
+                        if (m_TranCount++ == 0) m_Tran = m_Conn.BeginTransaction();
                         m_TranId++;
                         EnvChange(8, BitConverter.GetBytes(m_TranId), new byte[0]);
                         break;
@@ -252,8 +254,10 @@ namespace SqlServer
                         r.Unicode(r.Byte());
                         string savepoint = request == 8 ? r.LastName : "";
                         if (savepoint.Length > 0) { m_Tran.Rollback(savepoint); break; }
+                        if (request == 7 && --m_TranCount > 0) break;
                         if (m_Tran != null) { if (request == 7) m_Tran.Commit(); else m_Tran.Rollback(); m_Tran.Dispose(); }
                         m_Tran = null;
+                        m_TranCount = 0;
                         EnvChange(request == 7 ? 9 : 10, new byte[0], BitConverter.GetBytes(m_TranId));
                         break;
                     case 9: // save

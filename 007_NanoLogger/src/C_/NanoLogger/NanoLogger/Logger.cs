@@ -31,7 +31,12 @@ namespace TalviTo.Gen3.Core
         Application,
         Function,
         INFO,
-        Info
+        Info,
+        ERROR,
+        EXCEPTION,
+        WARNING,
+        Normal,
+        Fatal
     }
 
     public enum DownloadLogFolderType

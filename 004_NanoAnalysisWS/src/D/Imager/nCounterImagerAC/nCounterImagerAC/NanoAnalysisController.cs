@@ -8,7 +8,7 @@ using System.Threading;
 using TalviTo.IO;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
-using SampleTrackingMgr = TalviTo.Gen3.Services.SampleTrackingMgr;
+using SampleTrackingMgr = TalviTo.Gen3.Database; // the contracts the client proxy carries
 
 namespace TalviTo.nCounter.Pipeline
 {

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using TalviTo.Gen3.Database;
+using TalviTo.Gen3.Services;
+using Xunit;
+
+namespace Program.Tests
+{
+    // The database service (SampleTrackingMgr) against the SQL Server stand-in, read from the shipped Gen3.xml
+    // (ConfigurationPath of the tests' App.config) with only the port of this test's own stand-in put in.
+    public sealed class DatabaseServiceFixture : IDisposable
+    {
+        public readonly SqlServerStandIn Server = new SqlServerStandIn();
+        public readonly SampleTrackingMgr Service;
+        readonly string m_Settings;
+        readonly System.ServiceModel.ServiceHost m_Host;
+
+        public DatabaseServiceFixture()
+        {
+            string port = Server.ConnectionString.Split(',', ';')[1];
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int wcfPort = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"))) dir = dir.Parent;
+            string xml = File.ReadAllText(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"));
+            // ReadSettings opens "ConfigurationPath\Gen3.xml": one file name on this machine
+            m_Settings = Path.GetFullPath(System.Configuration.ConfigurationManager.AppSettings["ConfigurationPath"]) + "\\Gen3.xml";
+            xml = xml.Replace("port=\"14330\"", "port=\"" + port + "\"").Replace("port=\"8010\"", "port=\"" + wcfPort + "\"");
+            if (!xml.Contains("<NetTcpBinding")) // the client's binding settings, as 042's SystemData/Gen3.xml holds them
+                xml = xml.Replace("port=\"" + wcfPort + "\" connectRetry=\"3\" />", "port=\"" + wcfPort + "\" connectRetry=\"3\"><NetTcpBinding maxConnections=\"10\" sendTimeout=\"1\" receiveTimeout=\"-1\" openTimeout=\"1\" maxReceivedMessageSize=\"65536\" maxBufferSize=\"65536\" maxBufferPoolSize=\"524288\"><ReaderQuotas maxDepth=\"64\" maxStringContentLength=\"65536\" maxArrayLength=\"65536\" maxBytesPerRead=\"4096\" maxNameTableCharCount=\"16384\" /></NetTcpBinding></WcfService>");
+            File.WriteAllText(m_Settings, xml);
+            Service = new SampleTrackingMgr();
+
+            // the WCF database service as the client (nCounterServiceClient) reaches it: net.tcp, no security
+            var binding = new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None);
+            m_Host = new System.ServiceModel.ServiceHost(typeof(SampleTrackingMgr), new Uri("net.tcp://127.0.0.1:" + wcfPort + "/SampleTrackingMgr"));
+            m_Host.AddServiceEndpoint(typeof(ISystemAccountMgr), binding, "");
+            m_Host.AddServiceEndpoint(typeof(IProcessMgr), binding, "");
+            m_Host.Open();
+        }
+
+        public void Dispose()
+        {
+            m_Host.Close();
+            File.Delete(m_Settings);
+            Server.Dispose();
+        }
+    }
+
+    [Collection("Gen3.xml beside the tests")]
+    public class DatabaseServiceJobsTests : IClassFixture<DatabaseServiceFixture>
+    {
+        readonly SampleTrackingMgr m_Service;
+        readonly DatabaseServiceFixture m_Fixture;
+        public DatabaseServiceJobsTests(DatabaseServiceFixture fixture) { m_Fixture = fixture; m_Service = fixture.Service; }
+
+        [Fact]
+        public void AddedUserReadsBackAndLogsInButADuplicateNameIsRefused()
+        {
+            // a transaction another test left ambient on this runner thread is not the service's
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            {
+                var user = new UserAccount { Name = "alice", Password = "s3cret", DisplayName = "Alice", Active = 1, RoleInfo = new Role { Name = "Administrator" } };
+                UserAccount added = m_Service.AddUserAccount(user);
+                Assert.True(added != null, m_Service.GetError());
+
+                UserAccount back = m_Service.GetUserAccount("alice");
+                Assert.Equal(added.ID, back.ID);
+                Assert.Equal("Alice", back.DisplayName);
+                Assert.Equal(RoleClassType.Administrator, back.RoleInfo.RoleType);
+                Assert.NotNull(m_Service.Login("alice", "s3cret"));
+                Assert.Null(m_Service.Login("alice", "wrong"));
+
+                Assert.Null(m_Service.AddUserAccount(new UserAccount { Name = "alice", Password = "x", RoleInfo = new Role { Name = "General" } }));
+                Assert.Equal("User account alice already exists.", m_Service.GetError());
+                Assert.Null(m_Service.GetUserAccount("nobody"));
+            }
+        }
+
+        [Fact]
+        public void CreatedRunWithSamplesIsFoundByNameAndASecondRunOfThatNameIsRefused()
+        {
+            // a transaction another test left ambient on this runner thread is not the service's
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            {
+                Assert.True(m_Service.AddAssay(new Assay { Name = "PanCancer", Title = "PanCancer" }), m_Service.GetError());
+                // the code set's RLF document is stored through SqlFileStream, which Mono lacks: its row is put in directly
+                using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+                {
+                    conn.Open();
+                    new System.Data.SqlClient.SqlCommand("INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_1', '1' FROM Assays WHERE Name = 'PanCancer'", conn).ExecuteNonQuery();
+                }
+                var user = new UserAccount { Name = "bob", Password = "pw", RoleInfo = new Role { Name = "General" } };
+                Assert.True(m_Service.AddUserAccount(user) != null, m_Service.GetError());
+                Func<string, Sample> sample = name => new Sample { Name = name, UserInfo = user, CodeSetInfo = new CodeSet { Name = "CS_1" }, ScanInfo = new ScanTypeInfo { Type = ScanType.Standard } };
+                var run = new Run { Name = "RUN-1", UserInfo = user, PostHybInfo = new PostHybProtocol { ProtocolScript = new ScriptGroup() },
+                    SampleList = new[] { sample("S1"), sample("S2") } };
+
+                Run created = m_Service.CreateRun(run);
+                Assert.True(created != null, m_Service.GetError());
+                Assert.Equal(StatusClassType.RunRegistered, m_Service.GetRun("RUN-1").Status);
+                Assert.Equal(new[] { "S1", "S2" }, Array.ConvertAll(m_Service.GetSamplesByRunName("RUN-1"), x => x.Name));
+
+                Assert.Null(m_Service.CreateRun(run));
+                Assert.Equal("Run RUN-1 already exists.", m_Service.GetError());
+                Assert.Null(m_Service.GetRun("RUN-2"));
+            }
+        }
+
+        [Fact]
+        public void ClientProviderStoresAndReadsThroughTheWcfService()
+        {
+            var dp = new DatabaseProvider();
+            Assert.True(dp.Initialize(), dp.Error);
+            var added = dp.AddUserAccount(new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount { Name = "carol", Password = "pw",
+                RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = "General" } });
+            Assert.True(added != null, dp.Error);
+            Assert.Equal(added.ID, dp.GetUserAccount("carol").ID);
+        }
+
+        [Fact]
+        public void ReportsForACardWithNoRunAreRefused()
+        {
+            var rc = new TalviTo.Gen3.RC.ReportController();
+            Assert.False(rc.CreateReports("NO-SUCH-CARD", "1"));
+            Assert.StartsWith("Run with card barcode NO-SUCH-CARD does n", rc.Error);
+        }
+    }
+}
