@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Threading;
+using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using Xunit;
 
@@ -53,6 +54,40 @@ namespace Program.Tests
                 Assert.Equal("startup", received.RunName);
                 Assert.Equal(ResultType.Success, received.EventResult);
                 client.Abort();
+            }
+            finally { host.Abort(); }
+        }
+
+        [Fact]
+        public void WorkflowProviderConnectsThroughTheSettingsAndStartsTheService()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop();
+
+            // the shipped settings (024), workflow service on a free port; ReadSettings opens "<ConfigurationPath>\Gen3.xml"
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"))) dir = dir.Parent;
+            string xml = File.ReadAllText(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"));
+            File.WriteAllText(System.Configuration.ConfigurationManager.AppSettings["ConfigurationPath"] + "\\Gen3.xml",
+                xml.Replace("port=\"8011\"", "port=\"" + port + "\""));
+
+            var provider = new WorkflowProvider();
+            Assert.False(provider.Connect("127.0.0.1", 1));   // nothing listens yet
+            Assert.Contains("connection failure for host=127.0.0.1 on attempt=1", provider.Error);
+            Assert.False(provider.Connect("", 1));
+            Assert.Equal("Host name invalid.", provider.Error);
+
+            var host = new ServiceHost(new WorkflowMgrService());
+            host.AddServiceEndpoint(typeof(IWorkflowMgrService), new NetTcpBinding(SecurityMode.None), string.Format("net.tcp://127.0.0.1:{0}/WorkflowMgr", port));
+            host.Open();
+            try
+            {
+                Assert.True(provider.Connect("127.0.0.1", 1), provider.Error);
+                var done = new ManualResetEvent(false);
+                provider.WorkflowClient.StartupCompleteReceived += (s, e) => done.Set();
+                Assert.True(provider.StartUp());   // checks the connection (GetError) first
+                Assert.True(done.WaitOne(10000));
+                provider.WorkflowClient.Abort();
             }
             finally { host.Abort(); }
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using NanoLogger;
+using TalviTo.Gen3.Core;
 using TalviTo.AnalyzerLib;
 using TalviTo.SystemLib;
 using nCounterHW.Shared.Types;
@@ -390,7 +390,7 @@ namespace TalviTo.Gen3.CC
 
             // do not read barcode.
             string barcode = "";
-            rc = m_SystemLibrary.CloseDrawer(false, ref barcode);
+            rc = m_SystemLibrary.CloseDrawer(false, out barcode);
             m_ErrorCodeLast = rc;
             if (rc != RESULT.RESULT_OK)
             {
@@ -423,7 +423,7 @@ namespace TalviTo.Gen3.CC
                 return IRESULT_CODE.FAIL;
             }
 
-            rc = m_SystemLibrary.CloseDrawer(true, ref barcode);
+            rc = m_SystemLibrary.CloseDrawer(true, out barcode);
             m_ErrorCodeLast = rc;
             if (rc != RESULT.RESULT_OK)
             {
@@ -464,7 +464,7 @@ namespace TalviTo.Gen3.CC
             }
 
             bool isDoorClosed = false;
-            RESULT rc = m_SystemLibrary.IsDoorClosed(ref isDoorClosed);
+            RESULT rc = m_SystemLibrary.IsDoorClosed(out isDoorClosed);
 
             if (rc == RESULT.RESULT_OK)
             {
@@ -567,7 +567,7 @@ namespace TalviTo.Gen3.CC
                 return IRESULT_CODE.FAIL;
             }
 
-            rc = m_SystemLibrary.ReadBottleBarcode(ref barcode);
+            rc = m_SystemLibrary.ReadBottleBarcode(out barcode);
             m_ErrorCodeLast = rc;
             if (rc != RESULT.RESULT_OK)
             {
@@ -601,7 +601,7 @@ namespace TalviTo.Gen3.CC
             }
 
             bool isLow = false;
-            RESULT rc = m_SystemLibrary.IsBottleLow(type, ref isLow);
+            RESULT rc = m_SystemLibrary.IsBottleLow(type, out isLow);
             m_ErrorCodeLast = rc;
             if (rc != RESULT.RESULT_OK)
             {
@@ -624,7 +624,7 @@ namespace TalviTo.Gen3.CC
             }
 
             bool isFull = false;
-            RESULT rc = m_SystemLibrary.IsWasteBottleFull(ref isFull);
+            RESULT rc = m_SystemLibrary.IsWasteBottleFull(out isFull);
             m_ErrorCodeLast = rc;
             if (rc != RESULT.RESULT_OK)
             {
@@ -653,7 +653,7 @@ namespace TalviTo.Gen3.CC
             }
 
             bool isPresent = false;
-            RESULT rc = m_SystemLibrary.IsBottlePresent(type, ref isPresent);
+            RESULT rc = m_SystemLibrary.IsBottlePresent(type, out isPresent);
             m_ErrorCodeLast = rc;
             if (rc != RESULT.RESULT_OK)
             {
@@ -682,7 +682,7 @@ namespace TalviTo.Gen3.CC
                 return IRESULT_CODE.FAIL;
             }
 
-            RESULT rc = m_SystemLibrary.GetFirmwareVersion(ref version);
+            RESULT rc = m_SystemLibrary.GetFirmwareVersion(out version);
             m_ErrorCodeLast = rc;
             if (rc != RESULT.RESULT_OK)
             {

@@ -5,6 +5,7 @@ using TalviTo.Gen3.Core;
 
 namespace TalviTo.Gen3.CC
 {
+#if OEM_ISYSTEMCONTROLLER // duplicate of nCounterHWInstrumentCC/ISystemController.cs (the fuller ISystemController); the return codes below are built
     /// <summary>
     /// Interface to OEM Boards.
     /// 
@@ -161,6 +162,7 @@ namespace TalviTo.Gen3.CC
         /// <returns></returns>
         IRESULT_CODE GetFirmwareVersion(out string version);
     }
+#endif
 
     // return codes
     public enum ISTATE_CODE

@@ -27,7 +27,9 @@ namespace TalviTo.Gen3.Core
         DEBUG,
         info,
         error,
-        Information
+        Information,
+        Info,
+        Function
     }
 
     public enum DownloadLogFolderType

@@ -21,6 +21,11 @@ namespace nCounterHW.Shared.Types
         BOTTLE_TYPE_WASTE = Waste,
         BOTTLE_TYPE_BUFFER = Buffer,
         BOTTLE_TYPE_ETOH = Cleaning,
-        BOTTLE_TYPE_BLEACH = Immobilize
+        BOTTLE_TYPE_BLEACH = Immobilize,
+        // names the OEM simulator (051) uses: wash is the cleaning bottle, elution the buffer
+        IMMOB = Immobilize,
+        WASH = Cleaning,
+        ELUTION = Buffer,
+        WASTE = Waste
     };
 }
