@@ -32,6 +32,12 @@ namespace TalviTo.SystemLib
   {
     public enum SYSTEM_DEVICE
     {
+      // names the OEM controller (051) powers
+      DEVICE_XYSTAGE_MOTOR = XYMotors,
+      DEVICE_FOCUS_MOTOR = ZMotor,
+      DEVICE_LIGHTENG_POWER = LightEngine,
+      DEVICE_LOGO_LED_POWER = Logo,
+      DEVICE_BOTTLE_BARCODE = BottleReader,
       BottleReader = 0,
       CardReader = 1,
       Logo = 2,
@@ -48,13 +54,7 @@ namespace TalviTo.SystemLib
       ImmobilizePump = 13,
       PumpManifoldValves = 14,
       PressurePump = 15,
-      VacuumPump = 16,
-      // names the OEM controller (051) powers
-      DEVICE_XYSTAGE_MOTOR = XYMotors,
-      DEVICE_FOCUS_MOTOR = ZMotor,
-      DEVICE_LIGHTENG_POWER = LightEngine,
-      DEVICE_LOGO_LED_POWER = Logo,
-      DEVICE_BOTTLE_BARCODE = BottleReader
+      VacuumPump = 16
     };
 
 

@@ -29,7 +29,9 @@ namespace TalviTo.Gen3.Core
         error,
         Information,
         Info,
-        Function
+        Function,
+        Critical,
+        Canceled = Cancel
     }
 
     public enum DownloadLogFolderType

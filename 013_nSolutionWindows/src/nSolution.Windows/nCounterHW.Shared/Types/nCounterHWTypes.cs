@@ -304,6 +304,14 @@ namespace nCounterHW.Shared.Types
         RESULT_SIB_DRIVER_INIT_ERROR = -9796,
         RESULT_SIB_UNHANDLED_ERROR = -9797,
         RESULT_SUCCESS = OK,
+        // names the OEM controller (051) reads: a powered device (PowerManager.GetPower), the drawer's jam sensor (XYZTable), the bottle reader's timeout and read error (BarcodeReader)
+        RESULT_ON = VALID_DATA,
+        RESULT_JAM_SENSOR_ON_OPEN = XYZ_CARD_JAM_DETECTED,
+        RESULT_JAM_SENSOR_ON_CLOSE = XYZ_CARD_JAM_DETECTED,
+        RESULT_SENSOR_TIMEOUT = XYZ_CARD_POSSIBLE_JAM_DETECTED,
+        RESULT_ERR_TIMEOUT = RESULT_BARCODE_READ_TIMEOUT,
+        RESULT_READING_BARCODE = RESULT_BARCODE_READ_ERROR,
+        FAIL_DONT_KNOW = UNKNOWN_ERROR,
         RESULT_SYSTEM_FAULT = -9798,
         R_BAD_PARAMS = -9799,
         R_OK = OK,
@@ -342,15 +350,7 @@ namespace nCounterHW.Shared.Types
         XYZ_MWAIT_FAILURE = -9829,
         XYZ_NOT_HOMED = -9830,
         XYZ_OTHER_FAILURE = -9831,
-        XYZ_SETTLING_WAIT_TO_HALT_FAILED = -9832,
-        // names the OEM controller (051) reads: a powered device (PowerManager.GetPower), the drawer's jam sensor (XYZTable), the bottle reader's timeout and read error (BarcodeReader)
-        RESULT_ON = VALID_DATA,
-        RESULT_JAM_SENSOR_ON_OPEN = XYZ_CARD_JAM_DETECTED,
-        RESULT_JAM_SENSOR_ON_CLOSE = XYZ_CARD_JAM_DETECTED,
-        RESULT_SENSOR_TIMEOUT = XYZ_CARD_POSSIBLE_JAM_DETECTED,
-        RESULT_ERR_TIMEOUT = RESULT_BARCODE_READ_TIMEOUT,
-        RESULT_READING_BARCODE = RESULT_BARCODE_READ_ERROR,
-        FAIL_DONT_KNOW = UNKNOWN_ERROR
+        XYZ_SETTLING_WAIT_TO_HALT_FAILED = -9832
     }
 
     public class nCounterHWException : Exception
