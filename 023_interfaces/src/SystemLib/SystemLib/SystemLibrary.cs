@@ -32,12 +32,6 @@ namespace TalviTo.SystemLib
   {
     public enum SYSTEM_DEVICE
     {
-      // names the OEM controller (051) powers
-      DEVICE_XYSTAGE_MOTOR = XYMotors,
-      DEVICE_FOCUS_MOTOR = ZMotor,
-      DEVICE_LIGHTENG_POWER = LightEngine,
-      DEVICE_LOGO_LED_POWER = Logo,
-      DEVICE_BOTTLE_BARCODE = BottleReader,
       BottleReader = 0,
       CardReader = 1,
       Logo = 2,
@@ -54,7 +48,17 @@ namespace TalviTo.SystemLib
       ImmobilizePump = 13,
       PumpManifoldValves = 14,
       PressurePump = 15,
-      VacuumPump = 16
+      VacuumPump = 16,
+      // names the API test harness (016) uses (the power rails of SystemInterfaceBoardDriver.DEVICES)
+      BARCODE_1 = CardReader, BARCODE_2 = BottleReader, LOGO = Logo, CAMERA = Camera, CLAMP = Clamp,
+      DICHROIC = Dichroic, ILLUMINATION = LightEngine, XY_MOTORS = XYMotors, NPOINT_CONTROLLER = ZMotor,
+      BUFFER_PUMP = BufferPump, CARD_MANIFOLD = CardManifoldValves, HEATER_1 = Heater1, HEATER_2 = Heater2,
+      IMMOBILIZE_PUMP = ImmobilizePump, PUMP_MANIFOLD = PumpManifoldValves, PRESSURE_PUMP = PressurePump, VACUUM_PUMP = VacuumPump,
+      DEVICE_BOTTLE_BARCODE = BottleReader,
+      DEVICE_LOGO_LED_POWER = Logo,
+      DEVICE_LIGHTENG_POWER = LightEngine,
+      DEVICE_XYSTAGE_MOTOR = XYMotors,
+      DEVICE_FOCUS_MOTOR = ZMotor
     };
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using TalviTo.Gen3.Core;
 using TalviTo.AnalyzerLib;
 using TalviTo.SystemLib;
 using nCounterHW.Shared.Types;

@@ -4,7 +4,7 @@ using TalviTo.SystemLib;
 
 namespace TalviTo.Gen3.CC
 {
-    public interface ISystemController
+    public partial interface ISystemController
     {
         /// <summary>
         /// The error related to last result.

@@ -16,6 +16,8 @@ namespace TalviTo.Gen3.Core
         Error,
         Exception,
         Cancel,
+        Canceled = Cancel,
+        Critical,
         Pause,
         Resume,
         Success,
@@ -28,10 +30,10 @@ namespace TalviTo.Gen3.Core
         info,
         error,
         Information,
-        Info,
+        Application,
         Function,
-        Critical,
-        Canceled = Cancel
+        INFO,
+        Info
     }
 
     public enum DownloadLogFolderType

@@ -22,10 +22,9 @@ namespace nCounterHW.Shared.Types
         BOTTLE_TYPE_BUFFER = Buffer,
         BOTTLE_TYPE_ETOH = Cleaning,
         BOTTLE_TYPE_BLEACH = Immobilize,
-        // names the OEM simulator (051) uses: wash is the cleaning bottle, elution the buffer
-        IMMOB = Immobilize,
-        WASH = Cleaning,
-        ELUTION = Buffer,
-        WASTE = Waste
+        WASTE = Waste,
+        WASH = Buffer,
+        ELUTION = Cleaning,
+        IMMOB = Immobilize
     };
 }
