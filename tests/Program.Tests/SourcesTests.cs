@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Threading;
-using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using Xunit;
 
@@ -71,7 +70,7 @@ namespace Program.Tests
             File.WriteAllText(System.Configuration.ConfigurationManager.AppSettings["ConfigurationPath"] + "\\Gen3.xml",
                 xml.Replace("port=\"8011\"", "port=\"" + port + "\""));
 
-            var provider = new WorkflowProvider();
+            var provider = new TalviTo.Gen3.Services.WorkflowProvider();
             Assert.False(provider.Connect("127.0.0.1", 1));   // nothing listens yet
             Assert.Contains("connection failure for host=127.0.0.1 on attempt=1", provider.Error);
             Assert.False(provider.Connect("", 1));
