@@ -1,11 +1,13 @@
 using System;
+using System.Linq;
 using System.Management;
+using System.ServiceProcess;
 using TalviTo.Net.Constants;
 
 namespace TalviTo.Net
 {
     /// <summary>
-    /// Shuts the instrument's computer down (halt, reboot or power off) through WMI.
+    /// Shuts the instrument's computer down (halt, reboot or power off) through WMI; starts and stops Windows services.
     /// </summary>
     public class NanoServiceMgr : IDisposable
     {
@@ -38,6 +40,54 @@ namespace TalviTo.Net
                             return false;
                         }
                     }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                m_Error = ex.Message;
+                return false;
+            }
+        }
+
+        public bool IsServiceInstalled(string name)
+        {
+            return ServiceController.GetServices().Any(s => string.Equals(s.ServiceName, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public bool IsServiceRunning(string name)
+        {
+            using (var sc = new ServiceController(name))
+            {
+                return sc.Status == ServiceControllerStatus.Running;
+            }
+        }
+
+        public bool ServiceStart(string name)
+        {
+            return ChangeService(name, true);
+        }
+
+        public bool ServiceStop(string name)
+        {
+            return ChangeService(name, false);
+        }
+
+        private bool ChangeService(string name, bool start)
+        {
+            try
+            {
+                using (var sc = new ServiceController(name))
+                {
+                    if (start)
+                    {
+                        sc.Start();
+                    }
+                    else
+                    {
+                        sc.Stop();
+                    }
+                    sc.WaitForStatus(start ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                 }
                 return true;
             }

@@ -26,7 +26,7 @@ namespace Gen3Gui {
         #region Constructors
         public MainViewModel() {
             clientGuiControl = GuiClientControl.Instance;
-            m_DrawerState = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.MainWindow, ScreenType.MainWindow, ButtonType.OpenDrawer);
+            m_DrawerState = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.Gen3Main, ScreenType.MainMenu, ButtonType.OpenDrawer);
         }
         #endregion
 
@@ -127,17 +127,17 @@ namespace Gen3Gui {
         public void UpdateDrawerState() {
             if (m_IsSystemReady == false)
             {
-                clientGuiControl.Log.LogMessage(MessageType.Informational, "System is not ready. Don't update drawer status.");
+                clientGuiControl.Log.LogMessage(MessageType.Information, "System is not ready. Don't update drawer status.");
                 return;
             }
 
             TalviTo.Gen3.Services.WorkflowMgr.StateType drawerState = clientGuiControl.IsDrawerOpen;
             // if local variable state is "closed" dispaly "Open" on the drawer button
-            string textMessage = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.MainWindow, ScreenType.MainWindow, ButtonType.OpenDrawer);
+            string textMessage = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.Gen3Main, ScreenType.MainMenu, ButtonType.OpenDrawer);
             // if local variable state is "opened" dispaly "Close" on the drawer button
             if (drawerState == TalviTo.Gen3.Services.WorkflowMgr.StateType.Activated)
             {
-                textMessage = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.MainWindow, ScreenType.MainWindow, ButtonType.CloseDrawer);
+                textMessage = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.Gen3Main, ScreenType.MainMenu, ButtonType.CloseDrawer);
             }
             DrawerState = textMessage;
         }
@@ -149,7 +149,7 @@ namespace Gen3Gui {
         public void UpdateBottleStatus() {
             if (m_IsSystemReady == false)
             {
-                clientGuiControl.Log.LogMessage(MessageType.Informational, "System is not ready. Don't update bottle status.");
+                clientGuiControl.Log.LogMessage(MessageType.Information, "System is not ready. Don't update bottle status.");
                 return;
             }
 
@@ -208,7 +208,7 @@ namespace Gen3Gui {
             } finally {
                 if (result == true) {
                     log = String.Format("Run {0} requeued due to {1}.", clientGuiControl.DatabaseRun.Name, m_SystemAlertItem.SysAlertData.UserAction);
-                    clientGuiControl.Log.LogMessage(TalviTo.Gen3.Core.MessageType.Informational, log);
+                    clientGuiControl.Log.LogMessage(TalviTo.Gen3.Core.MessageType.Information, log);
                 }
             }
         }
@@ -223,42 +223,42 @@ namespace Gen3Gui {
             // log for debugging
             string log = String.Format("SystemAlert={0}, UserAction={1}", isAlert, edt.UserAction);
             string errorCode = "";
-            string specificErrorMessage = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.SprintPlatformSoftwareIssue.ToString());
+            string specificErrorMessage = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.SprintPlatformSoftwareIssue.ToString());
             string runID = ""; 
             string contactTechSupport = "";
             clientGuiControl.Log.LogMessage(MessageType.Warning, log);
-            contactTechSupport = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ContactTalviTo.ToString());
+            contactTechSupport = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ContactTalviTo.ToString());
             
             m_SystemAlertItem.SysAlertData = edt;
             m_SystemAlertItem.Alert = isAlert;
             m_SystemAlertItem.Title = GuiClientControl.StringResources.GetText(WorkflowType.Run, ControlElementType.SystemAlert);
             if ((m_SystemAlertItem.SysAlertData.UserAction == TalviTo.Gen3.Services.WorkflowMgr.UserActionType.WasteIsFullAndSystemIsIdle) ||
                 (m_SystemAlertItem.SysAlertData.UserAction == TalviTo.Gen3.Services.WorkflowMgr.UserActionType.WasteIsFullAndSystemIsRunning)){
-                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ZzWasteIsFullMessage.ToString());
+                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ZzWasteIsFullMessage.ToString());
                 errorCode = ErrorID.ZzWasteIsFullMessage.ToString();
             }
             else if (m_SystemAlertItem.SysAlertData.UserAction == TalviTo.Gen3.Services.WorkflowMgr.UserActionType.ReagentHasExpired) {
-                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ZzReagentIsExpiredMessage.ToString());
+                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ZzReagentIsExpiredMessage.ToString());
                 errorCode = ErrorID.ZzReagentIsExpiredMessage.ToString();
             }
             else if (m_SystemAlertItem.SysAlertData.UserAction == TalviTo.Gen3.Services.WorkflowMgr.UserActionType.CancelTimerAndForcedPrime) {
-                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ZzForceToPrimeMessage.ToString());
+                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ZzForceToPrimeMessage.ToString());
                 errorCode = ErrorID.ZzForceToPrimeMessage.ToString();
             }
             else if (m_SystemAlertItem.SysAlertData.UserAction == TalviTo.Gen3.Services.WorkflowMgr.UserActionType.PrimeDoesNotFinishPrimeItAgain) {
-                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ZzRetryToPrimeMessage.ToString());
+                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ZzRetryToPrimeMessage.ToString());
                 errorCode = ErrorID.ZzRetryToPrimeMessage.ToString();
             }
             else if (m_SystemAlertItem.SysAlertData.UserAction == TalviTo.Gen3.Services.WorkflowMgr.UserActionType.Start) {
-                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ZzTosProcessorOverHeatedAndRebootingMessage.ToString());
+                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ZzTosProcessorOverHeatedAndRebootingMessage.ToString());
                 errorCode = ErrorID.ZzTosProcessorOverHeatedAndRebootingMessage.ToString();
             }
             else if (m_SystemAlertItem.SysAlertData.UserAction == TalviTo.Gen3.Services.WorkflowMgr.UserActionType.SaveRunLog) {
-                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ZzSaveRunLogMessage.ToString());
+                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ZzSaveRunLogMessage.ToString());
                 errorCode = ErrorID.ZzSaveRunLogMessage.ToString();
             }
             else if (m_SystemAlertItem.SysAlertData.UserAction == TalviTo.Gen3.Services.WorkflowMgr.UserActionType.ReagentIsAlmostFull) {
-                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ZzReagentIsAlmostFullMessage.ToString());
+                m_SystemAlertItem.Content = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ZzReagentIsAlmostFullMessage.ToString());
                 errorCode = ErrorID.ZzReagentIsAlmostFullMessage.ToString();
             } else {
                 m_SystemAlertItem.Content = edt.EventMessage;

@@ -279,7 +279,7 @@ namespace Gen3Gui {
             else {
                 IsCodeSetSelected = false;
                 NoCodeSetsVisible = Visibility.Visible;
-                NoCodeSetsMessage = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.NoCodesetsAvailable.ToString());
+                NoCodeSetsMessage = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.NoCodesetsAvailable.ToString());
             }
         }
 

@@ -90,7 +90,7 @@ namespace Gen3Gui.Windows
             bool result = RollbackChangeReagentLogic(rollback);
             if (!result)
             {
-                clientGuiControl.Log.LogMessage(MessageType.ERROR, m_Error);
+                clientGuiControl.Log.LogMessage(MessageType.Error, m_Error);
             }
 
             AnimateWindow.ShowScreen(Owner);
@@ -101,7 +101,7 @@ namespace Gen3Gui.Windows
 
         private void InitializeScreenText()
         {
-            WorkflowType workflowType = WorkflowType.CHANGE_REAGENTS;
+            WorkflowType workflowType = WorkflowType.Gen3ChangeReagents;
             TalviTo.Gen3.Core.TextType textType;
             TalviTo.Gen3.Core.ButtonType buttonType;
             string strOut, settingOut, settingValue, capColorOut;
@@ -128,11 +128,11 @@ namespace Gen3Gui.Windows
             InstHtmlFlowDocument.Text = strOut;
 
             // Buttons
-            buttonType = ButtonType.NEXT;
+            buttonType = ButtonType.Next;
             strOut = GuiClientControl.StringResources.GetWorkflowText(workflowType, m_ScreenType, buttonType);
             NextButton.Content = strOut;
 
-            buttonType = ButtonType.CANCEL;
+            buttonType = ButtonType.Cancel;
             strOut = GuiClientControl.StringResources.GetWorkflowText(workflowType, m_ScreenType, buttonType);
             CancelButton.Visibility = (string.IsNullOrEmpty(strOut) == true) ? Visibility.Hidden : Visibility.Visible;
             CancelButton.Content = strOut;
@@ -152,7 +152,7 @@ namespace Gen3Gui.Windows
                 m_ScreenType,
                 WorkflowElementType.BarcodeVisible);
             settingValue = GuiClientControl.StringResources.GetText(
-                WorkflowType.CHANGE_REAGENTS,
+                WorkflowType.Gen3ChangeReagents,
                 settingOut);
             bool.TryParse(settingValue, out barcodeSettingOut);
             if (barcodeSettingOut)
@@ -165,7 +165,7 @@ namespace Gen3Gui.Windows
                 m_ScreenType,
                 WorkflowElementType.InsertBottle);
             settingValue = GuiClientControl.StringResources.GetText(
-                WorkflowType.CHANGE_REAGENTS,
+                WorkflowType.Gen3ChangeReagents,
                 settingOut);
             bool.TryParse(settingValue, out barcodeSettingOut);
             if (barcodeSettingOut)
@@ -178,7 +178,7 @@ namespace Gen3Gui.Windows
                 m_ScreenType,
                 WorkflowElementType.BottleType);
             capColorOut = GuiClientControl.StringResources.GetText(
-                WorkflowType.CHANGE_REAGENTS,
+                WorkflowType.Gen3ChangeReagents,
                 settingOut);
             TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType bct;
             System.Enum.TryParse(capColorOut, out bct);
@@ -201,7 +201,7 @@ namespace Gen3Gui.Windows
                     m_ScreenType,
                     WorkflowElementType.CapColor);
                 capColorOut = GuiClientControl.StringResources.GetText(
-                    WorkflowType.CHANGE_REAGENTS,
+                    WorkflowType.Gen3ChangeReagents,
                     settingOut);
                 try
                 {
@@ -244,7 +244,7 @@ namespace Gen3Gui.Windows
 
                 EnableButtons(true);
             }
-            else if (m_BottleMonitor.BottleTypeInfo.Type == BottleClassType.WASTE)
+            else if (m_BottleMonitor.BottleTypeInfo.Type == BottleClassType.Waste)
             {
                 BarcodeStackPanel.Visibility = System.Windows.Visibility.Hidden;
                 ManualBarcodePanel.Visibility = System.Windows.Visibility.Hidden;
@@ -320,7 +320,7 @@ namespace Gen3Gui.Windows
         {
             if (bw.CancellationPending)
             {
-                rbi.Result = MessageType.INFORMATION;
+                rbi.Result = MessageType.Information;
                 rbi.Error = "User cancelled barcode read.";
                 return true;
             }
@@ -359,7 +359,7 @@ namespace Gen3Gui.Windows
 
                 while (true)
                 {
-                    rbi.Result = MessageType.NONE;
+                    rbi.Result = MessageType.None;
                     if (bw.IsCancelled(rbi))
                     {
                         break;
@@ -376,7 +376,7 @@ namespace Gen3Gui.Windows
                     {
                         log = clientGuiControl.WFProvider.Error;
                         clientGuiControl.Log.LogMessage(log, true);
-                        rbi.Result = MessageType.ERROR;
+                        rbi.Result = MessageType.Error;
                         rbi.ErrorID = ErrorID.BARCODE_READ_FAIL_RETRY;
                         bw.ReportProgress(0, rbi);
                     }
@@ -386,23 +386,23 @@ namespace Gen3Gui.Windows
                         rbi.Barcode = barcode.Trim();
 
                         rbi.BottleMonitorItem.BarcodeInfo = clientGuiControl.DBProvider.ParseBarcode(calcBarcodeType, rbi.Barcode);
-                        if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.VALID)
+                        if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Valid)
                         {
                             rbi.Result = MessageType.COMPLETE;
                             break;
                         }
 
                         rbi.ErrorID = ReadBarcodeErrorLogic(rbi.BottleMonitorItem.BarcodeInfo.IsValid);
-                        if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.EXPIRED)
+                        if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Expired)
                         {
-                            rbi.Result = MessageType.WARNING;
+                            rbi.Result = MessageType.Warning;
                             bw.ReportProgress(0, rbi);
                             Thread.Sleep(100);
                             bw.WaitOne();
                         }
                         else
                         {
-                            rbi.Result = MessageType.ERROR;
+                            rbi.Result = MessageType.Error;
                             bw.ReportProgress(0, rbi);
                         }
 
@@ -420,14 +420,14 @@ namespace Gen3Gui.Windows
                         {
                             log = string.Format("Barcode read bottle={0}, UserAction={1}", rbi.BottleType, edt.UserAction);
                             clientGuiControl.Log.LogMessage(log, true);
-                            rbi.Result = MessageType.ERROR;
+                            rbi.Result = MessageType.Error;
                             rbi.ErrorID = ErrorID.BARCODE_READ_FAIL_RETRY;
                             bw.ReportProgress(0, rbi);
                         }
                         else if (edt.UserAction == UserActionType.TakeOverBarcode)
                         {
                             // Reset.
-                            rbi.Result = MessageType.NONE;
+                            rbi.Result = MessageType.None;
                             bw.ReportProgress(0, rbi);
                         }
                     }
@@ -461,9 +461,9 @@ namespace Gen3Gui.Windows
                 string btl = Helpers.MapBottleTypeToString(rbi.BottleMonitorItem.BottleTypeInfo.Type);
                 string[] tokens = new string[] {btl};
 
-                if (rbi.Result == MessageType.WARNING)
+                if (rbi.Result == MessageType.Warning)
                 {
-                    if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.EXPIRED)
+                    if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Expired)
                     {
                         string warning = GuiClientControl.StringResources.GetText(
                             WorkflowType.BARCODE_CONFIG,
@@ -488,7 +488,7 @@ namespace Gen3Gui.Windows
                         m_bwMain.Set();
                     }
                 }
-                else if (rbi.Result == MessageType.ERROR)
+                else if (rbi.Result == MessageType.Error)
                 {
                     string msg = GuiClientControl.StringResources.GetText(
                             WorkflowType.BARCODE_CONFIG,
@@ -534,7 +534,7 @@ private void worker_Completed(object sender, RunWorkerCompletedEventArgs e)
     else
     {
         bool isError = true;
-        if (rbi.Result == MessageType.INFORMATION)
+        if (rbi.Result == MessageType.Information)
         {
             isError = false;
         }
@@ -542,7 +542,7 @@ private void worker_Completed(object sender, RunWorkerCompletedEventArgs e)
         DisplayBarcodeMessage(rbi.ErrorID, isError);
 
         EnableNextButton(false);
-        if (rbi.Result == MessageType.INFORMATION)
+        if (rbi.Result == MessageType.Information)
         {
             BarcodeTextBox.Text = "";
             ShowNumPad(true);
@@ -624,7 +624,7 @@ private ErrorID ReadBarcodeErrorLogic(TalviTo.Gen3.Services.SampleTrackingMgr.Va
     {
         return ErrorID.INVALID_BARCODE_FORMAT_ERROR;
     }
-    else if (vbt == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.EXPIRED)
+    else if (vbt == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Expired)
     {
         return ErrorID.BARCODE_OVERRIDE_FAIL;
     }
@@ -791,7 +791,7 @@ private void UpdateViewModel(int screenNumber)
     m_ScreenNumber = screenNumber;
     m_ScreenType = string.Format(
         "{0}{1}",
-        ScreenType.MonitorBottles,
+        ScreenType.MonitorBottleLevels,
         screenNumber);
     ResetMessage();
     InitializeScreenText();
@@ -799,9 +799,9 @@ private void UpdateViewModel(int screenNumber)
     InitializeIcons();
     LogScreenType();
 
-    if (m_BottleMonitor != null && m_BottleMonitor.BottleTypeInfo.Type == BottleClassType.WASTE)
+    if (m_BottleMonitor != null && m_BottleMonitor.BottleTypeInfo.Type == BottleClassType.Waste)
     {
-        clientGuiControl.ResetBottleLogic(BottleClassType.WASTE);
+        clientGuiControl.ResetBottleLogic(BottleClassType.Waste);
     }
 }
 
@@ -809,7 +809,7 @@ private ButtonImageItem.IconType GetBottleIconType(TalviTo.Gen3.Services.SampleT
 {
     ButtonImageItem.IconType icon = ButtonImageItem.IconType.ChangeReagents;
 
-    if (bct == BottleClassType.WASTE)
+    if (bct == BottleClassType.Waste)
     {
         icon = ButtonImageItem.IconType.ChangeReagentWaste;
     }
@@ -817,11 +817,11 @@ private ButtonImageItem.IconType GetBottleIconType(TalviTo.Gen3.Services.SampleT
     {
         icon = ButtonImageItem.IconType.ChangeReagentCleaning;
     }
-    else if (bct == BottleClassType.ELUTION)
+    else if (bct == BottleClassType.Elution)
     {
         icon = ButtonImageItem.IconType.ChangeReagentElution;
     }
-    else if (bct == BottleClassType.IMMOBILIZATION)
+    else if (bct == BottleClassType.Immobilization)
     {
         icon = ButtonImageItem.IconType.ChangeReagentImmobilization;
     }
@@ -906,12 +906,12 @@ private bool ConfirmBottleLogic()
             bool impactResult = clientGuiControl.DBProvider.SetOverrideBottleMonitor(m_BottleMonitor);
             if (!impactResult)
             {
-                clientGuiControl.Log.LogMessage(MessageType.ERROR, clientGuiControl.DBProvider.Error);
+                clientGuiControl.Log.LogMessage(MessageType.Error, clientGuiControl.DBProvider.Error);
             }
 
             m_BottleMonitor.OverrideSensorFailure = impact;
             msg = string.Format("Override {0} bottle level sensor.", m_BottleMonitor.BottleTypeInfo.Type);
-            clientGuiControl.Log.LogMessage(MessageType.SUCCESS, msg);
+            clientGuiControl.Log.LogMessage(MessageType.Success, msg);
             return true;
         }
 
@@ -924,7 +924,7 @@ private bool ConfirmBottleLogic()
     if (state != StateType.OnYes)
     {
         MessageID id = MessageID.STOCK_LEVELS_SENSOR_FAIL;
-        if (m_BottleMonitor.BottleTypeInfo.Type == BottleClassType.WASTE)
+        if (m_BottleMonitor.BottleTypeInfo.Type == BottleClassType.Waste)
         {
             id = MessageID.WASTE_LEVELS_SENSOR_FAIL;
         }
@@ -935,7 +935,7 @@ private bool ConfirmBottleLogic()
         }
 
         msg = GuiClientControl.StringResources.GetText(
-            WorkflowType.MESSAGES,
+            WorkflowType.Gen3Message,
             id.ToString());
 
         ReportError(msg);
@@ -970,7 +970,7 @@ private bool ConfirmPressureLogic()
                     m_Error = clientGuiControl.DBProvider.Error;
                     clientGuiControl.Log.LogMessage(m_Error, true);
                     m_Error = GuiClientControl.StringResources.GetText(
-                        WorkflowType.MESSAGES,
+                        WorkflowType.Gen3Message,
                         MessageID.ERR_8294_PROTOCOL_SCRIPT_SETTING_ERROR.ToString());
                     return false;
                 }
@@ -1020,14 +1020,14 @@ private bool ConfirmPressureLogic()
     bool result;
     List<BottleClassType> bottles = new List<BottleClassType>();
     bottles.Add(BottleClassType.CYCLECLEANING);
-    bottles.Add(BottleClassType.ELUTION);
-    bottles.Add(BottleClassType.WASTE);
-    bottles.Add(BottleClassType.IMMOBILIZATION);
+    bottles.Add(BottleClassType.Elution);
+    bottles.Add(BottleClassType.Waste);
+    bottles.Add(BottleClassType.Immobilization);
 
     string log = string.Empty;
     string msg = string.Format(
         "Reset change reagent volumes.");
-    clientGuiControl.Log.LogMessage(MessageType.SUCCESS, msg);
+    clientGuiControl.Log.LogMessage(MessageType.Success, msg);
 
     foreach (BottleClassType bct in bottles)
     {
@@ -1057,7 +1057,7 @@ private bool ConfirmPressureLogic()
         bm.VolumeLeft = bmBackup.VolumeLeft;
     }
 
-    clientGuiControl.Log.LogMessage(MessageType.SUCCESS, log);
+    clientGuiControl.Log.LogMessage(MessageType.Success, log);
     return true;
 }
 
@@ -1067,13 +1067,13 @@ private bool CommitChangeReagentLogic()
     bool result;
     List<BottleClassType> bottles = new List<BottleClassType>();
     bottles.Add(BottleClassType.CYCLECLEANING);
-    bottles.Add(BottleClassType.ELUTION);
-    bottles.Add(BottleClassType.WASTE);
-    bottles.Add(BottleClassType.IMMOBILIZATION);
+    bottles.Add(BottleClassType.Elution);
+    bottles.Add(BottleClassType.Waste);
+    bottles.Add(BottleClassType.Immobilization);
 
     string log = string.Format(
         "Commit change reagent volumes.");
-    clientGuiControl.Log.LogMessage(MessageType.SUCCESS, log);
+    clientGuiControl.Log.LogMessage(MessageType.Success, log);
 
     foreach (BottleClassType bct in bottles)
     {
@@ -1108,14 +1108,14 @@ private bool RollbackChangeReagentLogic(bool rollback)
     bool result;
     List<BottleClassType> bottles = new List<BottleClassType>();
     bottles.Add(BottleClassType.CYCLECLEANING);
-    bottles.Add(BottleClassType.ELUTION);
-    bottles.Add(BottleClassType.WASTE);
-    bottles.Add(BottleClassType.IMMOBILIZATION);
+    bottles.Add(BottleClassType.Elution);
+    bottles.Add(BottleClassType.Waste);
+    bottles.Add(BottleClassType.Immobilization);
 
     string log = string.Empty;
     string msg = string.Format(
         "Rollback change reagent volumes.");
-    clientGuiControl.Log.LogMessage(MessageType.SUCCESS, msg);
+    clientGuiControl.Log.LogMessage(MessageType.Success, msg);
 
     foreach (BottleClassType bct in bottles)
     {
@@ -1138,7 +1138,7 @@ private bool RollbackChangeReagentLogic(bool rollback)
         log += string.Format("{0}={1},", bct, bm.VolumeLeft);
     }
 
-    clientGuiControl.Log.LogMessage(MessageType.SUCCESS, log);
+    clientGuiControl.Log.LogMessage(MessageType.Success, log);
     return true;
 }
         #endregion Support Functions
@@ -1158,7 +1158,7 @@ private bool RollbackChangeReagentLogic(bool rollback)
                 impactResult = CommitChangeReagentLogic();
                 if (impactResult == false)
                 {
-                    clientGuiControl.Log.LogMessage(MessageType.ERROR, m_Error);
+                    clientGuiControl.Log.LogMessage(MessageType.Error, m_Error);
                     var cap = GuiClientControl.StringResources.GetText(WorkflowType.GENERAL, ControlElementType.Error);
                     MainWindow.ShowMessage(this, cap, m_Error);
                     return;
@@ -1245,7 +1245,7 @@ private bool RollbackChangeReagentLogic(bool rollback)
                 NextButton.IsEnabled = false;
 
                 string msg = GuiClientControl.StringResources.GetText(
-                    WorkflowType.MESSAGES,
+                    WorkflowType.Gen3Message,
                     MessageID.BARCODE_READ_CANCEL.ToString());
                 ReportMessage(msg, true);
 
@@ -1289,12 +1289,12 @@ private bool RollbackChangeReagentLogic(bool rollback)
 
             TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType consumableType = DatabaseProvider.MapBottleTypeToConsumableType(m_BottleMonitor.BottleTypeInfo.Type);
             m_BottleMonitor.BarcodeInfo = clientGuiControl.DBProvider.ParseBarcode(consumableType, barcode);
-            if (m_BottleMonitor.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.VALID)
+            if (m_BottleMonitor.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Valid)
             {
                 ReadBarcodeSuccess(barcode);
                 return;
             }
-            else if (m_BottleMonitor.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.EXPIRED)
+            else if (m_BottleMonitor.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Expired)
             {
                 ecode = ErrorID.BARCODE_EXPIRATION_DATE_ALERT;
                 msg = GuiClientControl.StringResources.GetText(
@@ -1424,7 +1424,7 @@ private bool RollbackChangeReagentLogic(bool rollback)
                 "ScreenType={0}, ScreenNumber={1}",
                 m_BottleScreenType,
                 m_ScreenNumber);
-            clientGuiControl.Log.LogMessage(MessageType.SUCCESS, strOut);
+            clientGuiControl.Log.LogMessage(MessageType.Success, strOut);
         }
 
         private void LogEventReceived(string method, EventDataType edt)
@@ -1444,7 +1444,7 @@ private bool RollbackChangeReagentLogic(bool rollback)
             {
                 str = string.Format("Method={0}, Invalid event data type.", method);
             }
-            clientGuiControl.Log.LogMessage(MessageType.SUCCESS, str);
+            clientGuiControl.Log.LogMessage(MessageType.Success, str);
         }
         #endregion Misc Logic
 

@@ -27,7 +27,25 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		Immobilization = 5,
 		[EnumMember]
-		Reagents = 6
+		Reagents = 6,
+		[EnumMember]
+		CYCLECLEANING,
+		[EnumMember]
+		MiddlePrismBuffer,
+		[EnumMember]
+		MiddlePrismCartridge,
+		[EnumMember]
+		MiddlePrismReporter,
+		[EnumMember]
+		RCC,
+		[EnumMember]
+		SingleScan,
+		[EnumMember]
+		StandardSample,
+		[EnumMember]
+		Wash,
+		[EnumMember]
+		XtraPrismBuffer
 	}
 
 	public enum BarcodeType
@@ -53,7 +71,13 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		Elution = 5,
 		[EnumMember]
-		Immobilization = 6
+		Immobilization = 6,
+		[EnumMember]
+		Cartridge,
+		[EnumMember]
+		CartridgeInitial,
+		[EnumMember]
+		Disposable
 
 	}
 
@@ -67,7 +91,9 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		MostRecent = 2,
 		[EnumMember]
-		Oldest = 3
+		Oldest = 3,
+		[EnumMember]
+		ByUploaded
 	}
 
     [DataContract]
@@ -93,7 +119,11 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		IVD = 2,
         [EnumMember]
-		RUO = 3
+		RUO = 3,
+		[EnumMember]
+		Base,
+		[EnumMember]
+		HybAndAssayOnly
 	}
 
 	[DataContract]
@@ -120,7 +150,11 @@ namespace TalviTo.Gen3.Database
         [EnumMember]
         ZIP = 9,
         [EnumMember]
-        ALL = 99
+        ALL = 99,
+		[EnumMember]
+		CSV,
+		[EnumMember]
+		GeneralArchive
     }
 
     [DataContract]

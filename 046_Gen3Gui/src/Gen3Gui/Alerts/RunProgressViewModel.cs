@@ -23,7 +23,7 @@ namespace Gen3Gui
 
     public RunProgressViewModel() {
       this.clientGuiControl = GuiClientControl.Instance;
-      m_DrawerState = GuiClientControl.StringResources.GetText(WorkflowType.RunProgressWindow, ControlElementType.RunProgressDrawerClosed);
+      m_DrawerState = GuiClientControl.StringResources.GetText(WorkflowType.Gen3RunInProgress, ControlElementType.RunProgressDrawerClosed);
     }
 
     public RunProgressWindow Owner {
@@ -114,14 +114,14 @@ namespace Gen3Gui
     /// <param name="edt">EventData is used to display the action that caused the pause.</param>
     internal void UpdateForPauseEvent( EventDataType edt ) {
 
-      string lockText = GuiClientControl.StringResources.GetText(WorkflowType.RunProgressWindow, ControlElementType.RunProgressDrawerLocked);
+      string lockText = GuiClientControl.StringResources.GetText(WorkflowType.Gen3RunInProgress, ControlElementType.RunProgressDrawerLocked);
 
       this.CanDrawer = true; this.CanResume = false;
 
       if( UserActionType.StickerLimitReached == edt.UserAction ) {
         this.CanDrawer = false;
         GuiClientControl.IsCheckStickerLimit = true;
-        lockText = GuiClientControl.StringResources.GetText( WorkflowType.RunProgressWindow, ControlElementType.CloseWindow );
+        lockText = GuiClientControl.StringResources.GetText( WorkflowType.Gen3RunInProgress, ControlElementType.CloseWindow );
       }
 
       Owner.AbortButton.Content = lockText;
@@ -135,7 +135,7 @@ namespace Gen3Gui
 
     internal string GetStringForUserAction(UserActionType userActionType, bool isInitialState) {
       if (userActionType == UserActionType.StickerLimitReached) {
-        return GuiClientControl.StringResources.GetText(WorkflowType.main, MessageID.WarningLockedReleaseWhenDone.ToString());
+        return GuiClientControl.StringResources.GetText(WorkflowType.Gen3Main, MessageID.WarningLockedReleaseWhenDone.ToString());
       }
       else {
         MessageID messageId;
@@ -143,19 +143,19 @@ namespace Gen3Gui
         switch (userActionType) {
           case UserActionType.CartridgeRemoval:
             messageId = (isInitialState) ? MessageID.WarningCartridgeDetected : MessageID.WarningSwapCartridge;
-            return GuiClientControl.StringResources.GetText(WorkflowType.main, messageId.ToString());
+            return GuiClientControl.StringResources.GetText(WorkflowType.Gen3Main, messageId.ToString());
           case UserActionType.ConsumablesPack:
             messageId = (isInitialState) ? MessageID.WarningClosePunchedConsumablesPackage : MessageID.WarningClosePunchedConsumablesPackageAgain;
-            return GuiClientControl.StringResources.GetText(WorkflowType.main, messageId.ToString());
+            return GuiClientControl.StringResources.GetText(WorkflowType.Gen3Main, messageId.ToString());
           case UserActionType.DrawerAccess:
             messageId = (isInitialState) ? MessageID.WarningCloseDrawer : MessageID.WarningCloseDrawerAgain;
-            return GuiClientControl.StringResources.GetText(WorkflowType.main, messageId.ToString());
+            return GuiClientControl.StringResources.GetText(WorkflowType.Gen3Main, messageId.ToString());
 
           case UserActionType.ExceptionEncountered:
           case UserActionType.CardNotDetected:
-            return GuiClientControl.StringResources.GetText(WorkflowType.main, MessageID.RunHasBeenCanceled.ToString());
+            return GuiClientControl.StringResources.GetText(WorkflowType.Gen3Main, MessageID.RunHasBeenCanceled.ToString());
           case UserActionType.Abort:
-            return GuiClientControl.StringResources.GetText(WorkflowType.RunProgress, ErrorID.Aborted.ToString());
+            return GuiClientControl.StringResources.GetText(WorkflowType.Gen3RunInProgress, ErrorID.Aborted.ToString());
           case UserActionType.None:
           case UserActionType.UnknownState:
             return "System Paused.";
@@ -177,13 +177,13 @@ namespace Gen3Gui
         elementType = ControlElementType.RunProgressDrawerOpen;
       }
 
-      this.DrawerState = GuiClientControl.StringResources.GetText(WorkflowType.RunProgressWindow, elementType);
+      this.DrawerState = GuiClientControl.StringResources.GetText(WorkflowType.Gen3RunInProgress, elementType);
       this.CanResume = (state == StateType.Active) ? false : true;
       this.CanAbort = (state == StateType.Active) ? false : true;
 
       // edt is passed in as null when NewVisibility = Visible; 
       if( edt != null && edt.UserAction == UserActionType.ExceptionEncountered ) {
-        Owner.UserActionHtmlFlowDocument.Text = GuiClientControl.StringResources.GetText(WorkflowType.RunProgress, ErrorID.ExceptionEncountered.ToString());
+        Owner.UserActionHtmlFlowDocument.Text = GuiClientControl.StringResources.GetText(WorkflowType.Gen3RunInProgress, ErrorID.ExceptionEncountered.ToString());
         Owner.BodyUserActionGrid.Visibility = Visibility.Visible;
         Owner.BodyPanel.Visibility = Visibility.Hidden;
       }

@@ -467,7 +467,7 @@ namespace Gen3Gui
         if (m_RunsLeftTracker > this.RunsLeft)
           m_RunsLeftTracker = this.RunsLeft;
 
-        if (bm.BottleTypeInfo.Type == BottleClassType.Reagent)
+        if (bm.BottleTypeInfo.Type == BottleClassType.Reagents)
         {
           int daysExpireFromFirstUse = bm.LifeTimeDaysLimit - bm.DaysSinceReplaced;
           DateTime expireFromFirstUse = DateTime.Now + TimeSpan.FromDays(daysExpireFromFirstUse);
@@ -580,7 +580,7 @@ namespace Gen3Gui
               msg = MessageID.WashNoRunsLeft;
             }
 
-            if (bctType == BottleClassType.Reagent)
+            if (bctType == BottleClassType.Reagents)
             {
               msg = MessageID.ReagentNoRunsLeft;
             }
@@ -640,7 +640,7 @@ namespace Gen3Gui
             {
               msg = MessageID.WashExpired;
             }
-            if (bctType == BottleClassType.Reagent)
+            if (bctType == BottleClassType.Reagents)
             {
               msg = MessageID.ReagentBottleExpired;
             }
@@ -660,7 +660,7 @@ namespace Gen3Gui
         {
           msg = MessageID.BottleWashSensorWarning;
         }
-        if(bctType == BottleClassType.Reagent)
+        if(bctType == BottleClassType.Reagents)
         {
           msg = MessageID.BottleReagentSensorWarning;
         }

@@ -106,7 +106,7 @@ namespace Gen3Gui.ViewModels
             catch (UnauthorizedAccessException ex)
             {
                 strLog = string.Format("Failed RLF search: {0}", ex.Message);
-                clientGuiControl.Log.LogMessage(MessageType.EXCEPTION, strLog);
+                clientGuiControl.Log.LogMessage(MessageType.Exception, strLog);
             }
         }
 

@@ -103,7 +103,7 @@ namespace Gen3Gui.ViewModels
                         bool bSigned = mnf.IsValid("");
                         if (!bSigned)
                         {
-                            warn = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ScriptPackageNotSigned.ToString());
+                            warn = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ScriptPackageNotSigned.ToString());
                         }
 
                         string scriptPackageName = mnf.ScriptPackage.Name;

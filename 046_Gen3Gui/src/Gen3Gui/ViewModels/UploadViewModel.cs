@@ -273,7 +273,7 @@ namespace Gen3Gui.ViewModels
                 string drive = GuiClientControl.FindRemovableDrive();
                 if (string.IsNullOrEmpty(drive))
                 {
-                    m_UploadDataItem.Error = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.NoUSBDrive.ToString());
+                    m_UploadDataItem.Error = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.NoUSBDrive.ToString());
                     m_UploadDataItem.Result = false;
                     return;
                 }
@@ -292,11 +292,11 @@ namespace Gen3Gui.ViewModels
                 {
                     if (!m_FilesFound)
                     {
-                        m_UploadDataItem.Error = GuiClientControl.StringResources.GetText(WorkflowType.Error, m_NoUploadableItemsFound.ToString(), args);
+                        m_UploadDataItem.Error = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, m_NoUploadableItemsFound.ToString(), args);
                     }
                     else
                     {
-                        m_UploadDataItem.Error = GuiClientControl.StringResources.GetText(WorkflowType.Error, m_NoNewUploadableItemsFound.ToString(), args);
+                        m_UploadDataItem.Error = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, m_NoNewUploadableItemsFound.ToString(), args);
                     }
                     m_UploadDataItem.Result = false;
                 }

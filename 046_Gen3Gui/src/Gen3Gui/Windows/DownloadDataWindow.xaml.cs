@@ -34,11 +34,11 @@ namespace Gen3Gui.Windows
         #region <-- Private Methods -->
         private void InitializeScreenText()
         {
-            const WorkflowType WorkflowName = WorkflowType.Download;
+            const WorkflowType WorkflowName = WorkflowType.Gen3Download;
             const ScreenType ScreenName = ScreenType.DownloadData;
             string resultText;
 
-            const TextType textType = TextType.ScreenTitle;
+            const TextType textType = TextType.Title;
             resultText = GuiClientControl.StringResources.GetWorkflowText(WorkflowName, ScreenName, textType);
             if (!string.IsNullOrEmpty(resultText))
             {
@@ -78,7 +78,7 @@ namespace Gen3Gui.Windows
 
         private void InitializeChildScreens()
         {
-            m_SelectRunScreen = new RunSelectWindow(WorkflowType.Download) { Owner = this };
+            m_SelectRunScreen = new RunSelectWindow(WorkflowType.Gen3Download) { Owner = this };
         }
         #endregion <-- Private Methods -->
 

@@ -42,7 +42,7 @@ namespace Gen3Gui.Windows
             ButtonType buttonType;
 
             // Screen Title
-            var textType = TextType.ScreenTitle;
+            var textType = TextType.Title;
             resultText = GuiClientControl.StringResources.GetWorkflowText(workflow, screenType, textType);
             TitleTextBlock.Text = resultText;
 
@@ -53,7 +53,7 @@ namespace Gen3Gui.Windows
             NextButton.Content = next;
 
             string[] args = { next };
-            textType = TextType.Instructions;
+            textType = TextType.Instruction;
             m_Instructions = GuiClientControl.StringResources.GetWorkflowText(workflow, screenType, textType, args);
 
             // Cancel Button
@@ -78,7 +78,7 @@ namespace Gen3Gui.Windows
 
             try
             {
-                string resultText = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.SelectSample, screenType, TextType.ScreenTitle);
+                string resultText = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.SelectSample, screenType, TextType.Title);
                 TitleTextBlock.Text = resultText;
 
                 string next = "";
@@ -106,7 +106,7 @@ namespace Gen3Gui.Windows
                 NextButton.Content = next;
 
                 string[] args = { wcfRun.Name };
-                var textType = TextType.Instructions;
+                var textType = TextType.Instruction;
                 m_Instructions = GuiClientControl.StringResources.GetWorkflowText(workflow, screenType, textType, args);
                 InstTextBlock.Text = m_Instructions;
 

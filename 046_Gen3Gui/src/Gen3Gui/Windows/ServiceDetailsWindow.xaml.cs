@@ -92,13 +92,13 @@ namespace Gen3Gui.Windows
         private void InitializeScreenText()
         {
             WorkflowType wf = WorkflowType.ServiceMgr;
-            ScreenType scr = ScreenType.ServiceDetailsScreen;
+            ScreenType scr = ScreenType.ServiceDetails;
             
             string title = GuiClientControl.StringResources.GetWorkflowText(wf, scr, TextType.Header);
 
             TitleTextBlock.Text = title;
 
-            title = GuiClientControl.StringResources.GetText( WorkflowType.CommonScreens, ControlElementType.BackButton);
+            title = GuiClientControl.StringResources.GetText( WorkflowType.CommonScreens, ControlElementType.ButtonBack);
             ParamBackButton.Content = title;
             title = GuiClientControl.StringResources.GetText( WorkflowType.CommonScreens, ControlElementType.Parameters);
             ParametersButton.Content = title;
@@ -207,7 +207,7 @@ namespace Gen3Gui.Windows
             {
                 string noUsb = GuiClientControl.StringResources.GetText( WorkflowType.CommonScreens, ControlElementType.NoUSBPresent);
                 this.ProgressAnimation.Visibility = Visibility.Hidden;
-                MainWindow.ShowMessage(Owner, noUsb, GuiClientControl.StringResources.GetText( WorkflowType.ErrorWF, ErrorID.RetrieveUSBError.ToString()));
+                MainWindow.ShowMessage(Owner, noUsb, GuiClientControl.StringResources.GetText( WorkflowType.Gen3Error, ErrorID.RetrieveUSBError.ToString()));
             }
             else
             {

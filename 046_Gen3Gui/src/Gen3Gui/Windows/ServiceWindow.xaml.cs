@@ -40,7 +40,7 @@ namespace Gen3Gui.Windows
         private void InitializeScreenText()
         {
             WorkflowType wf = WorkflowType.ServiceMgr;
-            ScreenType scr = ScreenType.ServiceWindow;
+            ScreenType scr = ScreenType.Service;
 
             string scrTitle = GuiClientControl.StringResources.GetWorkflowText(wf, scr, TextType.Header);
 
@@ -51,7 +51,7 @@ namespace Gen3Gui.Windows
             string btnText = GuiClientControl.StringResources.GetWorkflowText(wf, scr, ButtonType.UploadScript);
             UploadButton.Content = btnText;
 
-            ControlElementType uid = ControlElementType.BackButton;
+            ControlElementType uid = ControlElementType.ButtonBack;
             btnText = GuiClientControl.StringResources.GetText(WorkflowType.CommonScreens, uid);
             CancelButton.Content = btnText;
         }

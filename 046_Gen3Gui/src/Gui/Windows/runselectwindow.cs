@@ -29,8 +29,8 @@ namespace Gen3Gui.Windows
         {
             InitializeComponent();
             m_WorkflowType = wt;
-            m_ScreenType = ScreenType.RunSelectScreen;
-            m_textSelectAll = GuiClientControl.StringResources.GetText(WorkflowType.Global, ControlElementType.buttonSelectAll);
+            m_ScreenType = ScreenType.RunSelect;
+            m_textSelectAll = GuiClientControl.StringResources.GetText(WorkflowType.Global, ControlElementType.ButtonSelectAll);
             m_textSelectNone = GuiClientControl.StringResources.GetText(WorkflowType.Global, ControlElementType.buttonSelectUnselectAll);
             CreateViewModel();
         }
@@ -64,7 +64,7 @@ namespace Gen3Gui.Windows
             temp = GuiClientControl.StringResources.GetWorkflowText(m_WorkflowType, st, TextType.Text5, dlt.ToString().ToLower());
             NoDataTextBlock.Text = temp;
 
-            ButtonType bt = ButtonType.NextButton;
+            ButtonType bt = ButtonType.Next;
             temp = GuiClientControl.StringResources.GetWorkflowText(m_WorkflowType, st, bt);
             NextButton.Content = temp;
             NextButtonProcessRun.Content = temp;
@@ -73,7 +73,7 @@ namespace Gen3Gui.Windows
             temp = GuiClientControl.StringResources.GetWorkflowText(m_WorkflowType, st, bt);
             QuickStartButton.Content = temp;
 
-            bt = ButtonType.CancelButton;
+            bt = ButtonType.Cancel;
             temp = GuiClientControl.StringResources.GetWorkflowText(m_WorkflowType, st, bt);
             CancelButton.Content = temp;
             CancelButtonProcessRun.Content = temp;
@@ -86,7 +86,7 @@ namespace Gen3Gui.Windows
             RunTypeFilterTextBlock.Text = GuiClientControl.StringResources.GetText(wt, cet);
             cet = ControlElementType.textBlockRunCountLabel;
             RunCountLabelTextBlock.Text = GuiClientControl.StringResources.GetText(wt, cet);
-            cet = ControlElementType.buttonSelectAll;
+            cet = ControlElementType.ButtonSelectAll;
             SelectAllButton.Content = GuiClientControl.StringResources.GetText(wt, cet);
         }
         private void InitializeControls(DownloadDataWindow.DownloadLoadType dlt)
@@ -147,7 +147,7 @@ namespace Gen3Gui.Windows
                 sw.ShowScreen(WorkflowType.ProcessRun, ScreenType.ProcessRunScreen);
                 Dispose();
             }
-            else if (m_WorkflowType == WorkflowType.DownloadData)
+            else if (m_WorkflowType == WorkflowType.Gen3Download)
             {
                 if (GuiClientControl.DownloadData.DownloadToUSB)
                 {
@@ -169,12 +169,12 @@ namespace Gen3Gui.Windows
                 AnimateWindow.ShowScreen(worker);
                 Dispose();
             }
-            else if (m_WorkflowType == WorkflowType.DeleteData)
+            else if (m_WorkflowType == WorkflowType.Gen3DeleteRuns)
             {
                 caption = GuiClientControl.StringResources.GetText(WorkflowType.Global, ControlElementType.captionDeleteRun);
-                string infoMsg = GuiClientControl.StringResources.GetText(WorkflowType.Messages, MessageID.MsgConfirmRunDelete.ToString());
-                string yes = GuiClientControl.StringResources.GetText(WorkflowType.Global, ControlElementType.buttonYes);
-                string no = GuiClientControl.StringResources.GetText(WorkflowType.Global, ControlElementType.buttonNo);
+                string infoMsg = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, MessageID.MsgConfirmRunDelete.ToString());
+                string yes = GuiClientControl.StringResources.GetText(WorkflowType.Global, ControlElementType.ButtonYes);
+                string no = GuiClientControl.StringResources.GetText(WorkflowType.Global, ControlElementType.ButtonNo);
                 bool? result = MainWindow.ShowConfirm(this, caption, infoMsg, yes, no);
 	            if (result == false)
                 {
@@ -201,7 +201,7 @@ namespace Gen3Gui.Windows
                 MainWindow sw = (MainWindow)Owner;
                 sw.ShowScreen(WorkflowType.Setup, ScreenType.CartridgeScanWindow);
             }
-            else if (m_WorkflowType == WorkflowType.DownloadData)
+            else if (m_WorkflowType == WorkflowType.Gen3Download)
             {
                 AnimateWindow.ShowScreen(Owner);
             }
@@ -211,7 +211,7 @@ namespace Gen3Gui.Windows
         private void QuickStartButton_Click(object sender, RoutedEventArgs e)
         {
             MainWindow sw = (MainWindow)Owner;
-            sw.ShowScreen(WorkflowType.ProcessRun, ScreenType.QuickStartScreen);
+            sw.ShowScreen(WorkflowType.ProcessRun, ScreenType.QuickStart);
             Dispose();
         }
 

@@ -26,7 +26,7 @@ namespace Gen3Gui.Windows
 		#region Private Method
 		private void InitializeScreenText()
 		{
-			WorkflowType wft = WorkflowType.Admin;
+			WorkflowType wft = WorkflowType.Gen3Administration;
 			ScreenType sct = ScreenType.ServiceMode;
             string text;
 
@@ -34,11 +34,11 @@ namespace Gen3Gui.Windows
 			text = GuiClientControl.StringResources.GetWorkflowText(wft, sct, tt);
 			TitleTextBlock.Text = text;
 
-			ButtonType bt = ButtonType.FluidicsService;
+			ButtonType bt = ButtonType.FluidicsServTool;
 			text = GuiClientControl.StringResources.GetWorkflowText(wft, sct, bt);
 			FluidicsServToolButton.Content = text;
 
-			bt = ButtonType.ImagingService;
+			bt = ButtonType.ImagingServTool;
 			text = GuiClientControl.StringResources.GetWorkflowText(wft, sct, bt);
 			ImagingServToolButton.Content = text;
 

@@ -47,7 +47,7 @@ namespace Gen3Gui.Windows
         #region Private Methods
         private void InitializeScreenText()
         {
-            WorkflowType wft = WorkflowType.Admin;
+            WorkflowType wft = WorkflowType.Gen3Administration;
             m_ScreenType = ScreenType.UploadCodeSets;
             TextType tt = TextType.Screen;
             string text = GuiClientControl.StringResources.GetWorkflowText(wft, m_ScreenType, tt);
@@ -115,7 +115,7 @@ namespace Gen3Gui.Windows
                             result = rlf.Read();
                             if (!result)
                             {
-                                error = ErrorID.e00008.ToString();
+                                error = ErrorID.E00008.ToString();
                                 args = new string[] { item.Path, rlf.Error };
                                 d.Error = GuiClientControl.StringResources.GetText(WorkflowType.GlobalMessages, error, args);
                                 d.Result = false;
@@ -135,7 +135,7 @@ namespace Gen3Gui.Windows
                         result = clientGuiControl.DBProvider.AddCodeSet(item.Path, item.AssayOrCategory);
                         if (!result)
                         {
-                            error = ErrorID.e00009.ToString();
+                            error = ErrorID.E00009.ToString();
                             args = new string[] { item.Path, clientGuiControl.DBProvider.Error };
                             d.Error = GuiClientControl.StringResources.GetText(WorkflowType.GlobalMessages, error, args);
                             d.Result = false;
@@ -148,7 +148,7 @@ namespace Gen3Gui.Windows
             }
             catch (Exception ex)
             {
-                string error = ErrorID.e00010.ToString();
+                string error = ErrorID.E00010.ToString();
                 args = new string[] { ex.ToString() };
                 d.Error = GuiClientControl.StringResources.GetText(WorkflowType.GlobalMessages, error, args);
                 d.Result = false;
@@ -195,7 +195,7 @@ namespace Gen3Gui.Windows
         {
             string instruction = "";
             string[] args = {rlf, assay}; 
-            WorkflowType wft = WorkflowType.Admin;
+            WorkflowType wft = WorkflowType.Gen3Administration;
             TextType tt = TextType.Instruction;
             instruction = GuiClientControl.StringResources.GetWorkflowText(wft, m_ScreenType, tt, args);
             InstTextBlock.Text = instruction;

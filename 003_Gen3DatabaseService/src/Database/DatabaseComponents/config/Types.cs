@@ -27,7 +27,9 @@ namespace TalviTo.Gen3.Database
       [EnumMember]
       PostHyb,
       [EnumMember]
-      Service
+      Service,
+      [EnumMember]
+      User
     };
 
     [DataContract]
@@ -52,7 +54,15 @@ namespace TalviTo.Gen3.Database
       [EnumMember]
       LogsAvailable,
       [EnumMember]
-      CreatedOrProcessing
+      CreatedOrProcessing,
+      [EnumMember]
+      Completed,
+      [EnumMember]
+      NotAbandoned,
+      [EnumMember]
+      RunsEnded,
+      [EnumMember]
+      Scans
     };
 
     [DataContract]
@@ -67,7 +77,9 @@ namespace TalviTo.Gen3.Database
       [EnumMember]
       UpdatedDate,
       [EnumMember]
-      Comments
+      Comments,
+      [EnumMember]
+      PostHybRunFolderName
     };
 
     [DataContract]
@@ -78,7 +90,9 @@ namespace TalviTo.Gen3.Database
       [EnumMember]
       Standard,
       [EnumMember]
-      Smart
+      Smart,
+      [EnumMember]
+      Fast
     };        
 
     [DataContract]
@@ -112,7 +126,35 @@ namespace TalviTo.Gen3.Database
       [EnumMember]
       Exists, 
       [EnumMember]
-      InvalidProductCode
+      InvalidProductCode,
+      [EnumMember]
+      BarcodeInvalid,
+      [EnumMember]
+      BarcodeUnknown,
+      [EnumMember]
+      CHECKSUM_ERROR,
+      [EnumMember]
+      FORMAT_ERROR,
+      [EnumMember]
+      GenerateCartridgeBarcode,
+      [EnumMember]
+      INVALID_SOURCE,
+      [EnumMember]
+      INVALID_TYPE,
+      [EnumMember]
+      MaxInstrumentIdExceeded,
+      [EnumMember]
+      NULL,
+      [EnumMember]
+      NotUnique,
+      [EnumMember]
+      ReagentExpired,
+      [EnumMember]
+      ReagentWithinDay28,
+      [EnumMember]
+      ReagentsExpired,
+      [EnumMember]
+      ReagentsNotDefined
     };
 
     [DataContract]
@@ -133,7 +175,23 @@ namespace TalviTo.Gen3.Database
         [EnumMember]
         DiagnosticScripts,
         [EnumMember]
-        InstrumentMaintenance
+        InstrumentMaintenance,
+        [EnumMember]
+        BottlePressure,
+        [EnumMember]
+        CommandInfo,
+        [EnumMember]
+        EXECUTABLE,
+        [EnumMember]
+        Protocol,
+        [EnumMember]
+        RunTemplateGroups,
+        [EnumMember]
+        RunTemplateReport,
+        [EnumMember]
+        StandAlone,
+        [EnumMember]
+        stPreFlight
     };
 
     [DataContract]

@@ -27,7 +27,18 @@ namespace TalviTo.Gen3.Core
         DEBUG,
         info,
         error,
-        Information
+        Information,
+        Audit,
+        COMPLETE,
+        Crash,
+        DIAGNOSTIC,
+        FAILURE,
+        GUI,
+        Override,
+        Protocol,
+        RunWarning,
+        Text,
+        mtDiagInfoMessage
     }
 
     public enum DownloadLogFolderType
@@ -40,7 +51,9 @@ namespace TalviTo.Gen3.Core
         RCCFiles,
         RunLogs,
         ConfigFiles,
-        ScanFiles
+        ScanFiles,
+        RLFFiles,
+        ServiceLogs
     }
 
     public enum WindowsEventLogTypes

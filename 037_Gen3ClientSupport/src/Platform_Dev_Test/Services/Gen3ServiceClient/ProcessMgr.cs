@@ -40,6 +40,10 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         ALL = 99,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CSV,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GeneralArchive
     }
 
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="SampleTrackingMgr.IProcessMgr", SessionMode=System.ServiceModel.SessionMode.Required)]

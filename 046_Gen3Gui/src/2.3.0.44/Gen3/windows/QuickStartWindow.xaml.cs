@@ -95,7 +95,7 @@ namespace Gen3Gui.Windows
             ProtocolTextBlock.Text = StringResources.GetText(workflowType, elemType);
 
             //For the upload button ...
-            elemType = ControlElementType.UploadButton;
+            elemType = ControlElementType.ButtonUpload;
             UploadButton.Content = StringResources.GetText(workflowType, elemType);
         }
 
@@ -145,7 +145,7 @@ namespace Gen3Gui.Windows
 
         private void ShowNextScreen(ScreenType st)
         {
-            if (st == ScreenType.UploadRLFSelect) {
+            if (st == ScreenType.RLFSelect) {
                 AnimateWindow.ShowScreen(m_SelectRLFScreen);
             }
             else if (st == ScreenType.UploadRLF) {
@@ -209,7 +209,7 @@ namespace Gen3Gui.Windows
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mw = (MainWindow)Owner;
-            mw.ShowScreen(WorkflowType.Startup, ScreenType.SelectRun);
+            mw.ShowScreen(WorkflowType.Startup, ScreenType.RunSelect);
             AnimateWindow.HideScreen(this);
         }
 
@@ -249,7 +249,7 @@ namespace Gen3Gui.Windows
             if (!GuiClientControl.CheckForRemovableDrive(this)) {
                 return;
             }
-            ShowScreen(ScreenType.UploadRLFSelect);
+            ShowScreen(ScreenType.RLFSelect);
         }
 
     }

@@ -63,10 +63,10 @@ namespace Gen3Gui.Windows
         private void InitializeScreenText(DownloadDataWindow.DownloadLoadType dlt,
                                           WorkerType workerType)
         {
-            WorkflowType workflowType = WorkflowType.Download;
+            WorkflowType workflowType = WorkflowType.Gen3Download;
 
             if (workerType == WorkerType.Download) {
-                workflowType = WorkflowType.Download;
+                workflowType = WorkflowType.Gen3Download;
                 m_ScreenType = dlt == DownloadDataWindow.DownloadLoadType.Results ? ScreenType.DownloadResults :
                     m_ScreenType = ScreenType.DownloadLogs;
 
@@ -186,7 +186,7 @@ namespace Gen3Gui.Windows
 
                         path = string.Concat(wi.DrivePath, clientGuiControl.DownloadRCCFolder);
 
-                        file = clientGuiControl.GetRunResultsArchive(item.Name, FileType.Zip);
+                        file = clientGuiControl.GetRunResultsArchive(item.Name, FileType.ZIP);
                         if (string.IsNullOrEmpty(file)) {
                             wi.Result = false;
                             if (clientGuiControl.IsErrorNoFiles()) {
@@ -207,7 +207,7 @@ namespace Gen3Gui.Windows
 
                         path = string.Concat(wi.DrivePath, clientGuiControl.DownloadLogFolder);
 
-                        logFiles = clientGuiControl.GetRunLogsArchive(item.Name, FileType.Log);
+                        logFiles = clientGuiControl.GetRunLogsArchive(item.Name, FileType.LOG);
                         if (logFiles != null && logFiles.Count > 0) {
                             logfiles.AddRange(logFiles);
                         }
@@ -215,7 +215,7 @@ namespace Gen3Gui.Windows
 
                         // Results
                         path = string.Concat(wi.DrivePath, clientGuiControl.DownloadRCCFolder);
-                        file = clientGuiControl.GetRunResultsArchive(item.Name, FileType.Zip);
+                        file = clientGuiControl.GetRunResultsArchive(item.Name, FileType.ZIP);
 
                         if (!MoveToDisk(item.Name, file,
                                         path, ref ErrorStr)) {
@@ -225,7 +225,7 @@ namespace Gen3Gui.Windows
                         }
 
                         // Logs
-                        logFiles = clientGuiControl.GetRunLogsArchive(item.Name, FileType.Log);
+                        logFiles = clientGuiControl.GetRunLogsArchive(item.Name, FileType.LOG);
 
                         if (logFiles != null && logFiles.Count > 0) {
                             path = string.Concat(wi.DrivePath, clientGuiControl.DownloadLogFolder);
@@ -347,7 +347,7 @@ namespace Gen3Gui.Windows
 
                     MainWindow.ShowMessage(this,
                         TitleTextBlock.Text,
-                        StringResources.GetText(WorkflowType.Message, msgID.ToString())
+                        StringResources.GetText(WorkflowType.Gen3Message, msgID.ToString())
                     );
 
                 } else {
@@ -371,7 +371,7 @@ namespace Gen3Gui.Windows
             string[] messageArgs = { run };
 
             WorkflowType workflowType = m_WorkerType == WorkerType.Download ?
-                WorkflowType.Download : WorkflowType.Delete;
+                WorkflowType.Gen3Download : WorkflowType.Delete;
 
             TextType textType = TextType.Instruction;
             instruction = StringResources.GetWorkflowText(workflowType, m_ScreenType,

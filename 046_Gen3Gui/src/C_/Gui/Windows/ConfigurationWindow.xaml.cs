@@ -50,15 +50,15 @@ namespace Gen3Gui.Windows
             text = StringResources.GetWorkflowText(wt, st, bt);
             SysInfoButton.Content = text;
 
-            bt = ButtonType.LogDownload;
+            bt = ButtonType.DownloadLogs;
             text = StringResources.GetWorkflowText(wt, st, bt);
             DownloadLogsButton.Content = text;
 
-            bt = ButtonType.LaunchServiceTool;
+            bt = ButtonType.ServiceTool;
             text = StringResources.GetWorkflowText(wt, st, bt);
             ServiceToolButton.Content = text;
 
-            bt = ButtonType.SoftwareSWUpdate;
+            bt = ButtonType.SWUpdate;
             text = StringResources.GetWorkflowText(wt, st, bt);
             SWUpdateButton.Content = text;
 
@@ -130,7 +130,7 @@ namespace Gen3Gui.Windows
         {
             switch (st)
             {
-                case ScreenType.SystemInfo:
+                case ScreenType.SystemInformation:
                     AnimateWindow.ShowScreen(m_SystemInfoScreen);
                     break;
                 case ScreenType.Service:
@@ -139,7 +139,7 @@ namespace Gen3Gui.Windows
                 case ScreenType.ServiceMode:
                     AnimateWindow.ShowScreen(m_ServiceModeWindow);
                     break;
-                case ScreenType.LogDownload:
+                case ScreenType.DownloadLogs:
                     m_SelectRunScreen.DownloadType = DownloadDataWindow.DownloadLoadType.Logs;
                     AnimateWindow.ShowScreen(m_SelectRunScreen);
                     break;
@@ -247,7 +247,7 @@ namespace Gen3Gui.Windows
         /// <param name="e"></param>
         private void SysInfoButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(ScreenType.SystemInfo);
+            ShowScreen(ScreenType.SystemInformation);
         }
 
         /// <summary>
@@ -381,7 +381,7 @@ namespace Gen3Gui.Windows
         /// <param name="e"></param>
         private void DownloadLogsButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(ScreenType.LogDownload);
+            ShowScreen(ScreenType.DownloadLogs);
         }
 
 

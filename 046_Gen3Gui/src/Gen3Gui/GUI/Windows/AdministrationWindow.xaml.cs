@@ -73,7 +73,7 @@ namespace Gen3Gui.Windows
         private void InitializeScreenText()
         {
             // screen level text
-            TalviTo.Gen3.Core.WorkflowType wt = TalviTo.Gen3.Core.WorkflowType.Administration;
+            TalviTo.Gen3.Core.WorkflowType wt = TalviTo.Gen3.Core.WorkflowType.Gen3Administration;
             TalviTo.Gen3.Core.ScreenType st = TalviTo.Gen3.Core.ScreenType.MaintenanceManager;
             TalviTo.Gen3.Core.TextType textType = TalviTo.Gen3.Core.TextType.Heading;
             String text = GuiClientControl.StringResources.GetWorkflowText(wt, st, textType);
@@ -94,7 +94,7 @@ namespace Gen3Gui.Windows
             text = GuiClientControl.StringResources.GetWorkflowText(wt, st, buttonType);
             ConfigurationButton.Content = text;
 
-            buttonType = TalviTo.Gen3.Core.ButtonType.Poweroff;
+            buttonType = TalviTo.Gen3.Core.ButtonType.PowerOff;
             text = GuiClientControl.StringResources.GetWorkflowText(wt, st, buttonType);
             PowerOffButton.Content = text;
 
@@ -174,10 +174,10 @@ namespace Gen3Gui.Windows
                     m_SelectRunScreen.DownloadType = DownloadDataWindow.DownloadLoadType.Logs;
                     AnimateWindow.ShowScreen(m_SelectRunScreen);
                     break;
-                case TalviTo.Gen3.Core.ScreenType.MonitorBottles:
+                case TalviTo.Gen3.Core.ScreenType.MonitorBottleLevels:
                     // remap
                     MainWindow parent = (MainWindow)Owner;
-                    ok = parent.ShowScreen(TalviTo.Gen3.Core.WorkflowType.Administration, TalviTo.Gen3.Core.ScreenType.MonitorBottles);
+                    ok = parent.ShowScreen(TalviTo.Gen3.Core.WorkflowType.Gen3Administration, TalviTo.Gen3.Core.ScreenType.MonitorBottleLevels);
                     break;
                 case TalviTo.Gen3.Core.ScreenType.UploadSelect:
                     // upload select screen
@@ -233,7 +233,7 @@ namespace Gen3Gui.Windows
         /// <param name="e"></param>
         private void MonitorBottlesButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(TalviTo.Gen3.Core.ScreenType.MonitorBottles);
+            ShowScreen(TalviTo.Gen3.Core.ScreenType.MonitorBottleLevels);
         }
 
         private void SysInfoButton_Click(object sender, RoutedEventArgs e)

@@ -68,7 +68,7 @@ namespace Gen3Gui.Windows
         private void InitializeScreenText()
         {
             // screen level text
-            TalviTo.Gen3.Core.WorkflowType wt = TalviTo.Gen3.Core.WorkflowType.ChangeReagents;
+            TalviTo.Gen3.Core.WorkflowType wt = TalviTo.Gen3.Core.WorkflowType.Gen3ChangeReagents;
             String screenType = m_ScreenType;
             TalviTo.Gen3.Core.TextType textType = TalviTo.Gen3.Core.TextType.Heading;
             String text = GuiClientControl.StringResources.GetWorkflowText(wt, screenType, textType);
@@ -169,7 +169,7 @@ namespace Gen3Gui.Windows
                 present = clientGuiControl.CheckBottlePresent(bm.BottleTypeInfo.Type);
                 if (present != TalviTo.Gen3.Services.WorkflowMgr.StateType.Out)
                 {
-                    text = GuiClientControl.StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.EmptyWaste, TalviTo.Gen3.Core.ErrorID.EmptyWasteNotRemoved.ToString(), arg);
+                    text = GuiClientControl.StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3EmptyWaste, TalviTo.Gen3.Core.ErrorID.EmptyWasteNotRemoved.ToString(), arg);
                     ReportError(text);
                     return false;
                 }

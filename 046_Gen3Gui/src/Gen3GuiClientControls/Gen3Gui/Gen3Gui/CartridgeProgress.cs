@@ -1,5 +1,6 @@
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
+using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
 using System.Collections.ObjectModel;
 
 namespace Gen3Gui

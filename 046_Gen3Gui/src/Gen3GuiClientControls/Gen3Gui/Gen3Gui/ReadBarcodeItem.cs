@@ -45,7 +45,7 @@ namespace Gen3Gui
         /// </summary>
         public ReadBarcodeItem()
         {
-            Result = MessageType.none;
+            Result = MessageType.None;
             Error = null;
             Barcode = null;
             BottleMonitorItem = null;

@@ -388,7 +388,7 @@ namespace Gen3Gui.Windows
          }
 
          msg = string.Format("IsDrawOpen={0}", screen);
-         this.clientGuiControl.Log.LogMessage(MessageType.Info, msg, methodName);
+         this.clientGuiControl.Log.LogMessage(MessageType.info, msg, methodName);
          mw.ShowScreen(WorkflowType.DrawerOperation, screen);
       }
 

@@ -456,7 +456,39 @@ namespace TalviTo.Gen3.Database
 
     // All
     [EnumMember]
-    All = 9999
+    All = 9999,
+    [EnumMember]
+    Acquisition,
+    [EnumMember]
+    Complete,
+    [EnumMember]
+    CompletedWithError,
+    [EnumMember]
+    CompletedWithErrorCode,
+    [EnumMember]
+    Error,
+    [EnumMember]
+    Hybridization,
+    [EnumMember]
+    Imaging_needed,
+    [EnumMember]
+    Initialized,
+    [EnumMember]
+    NotCompletedWithError,
+    [EnumMember]
+    NotCompletedWithErrorCode,
+    [EnumMember]
+    Pending,
+    [EnumMember]
+    Prov,
+    [EnumMember]
+    ProvAbort,
+    [EnumMember]
+    Ready,
+    [EnumMember]
+    Scanning,
+    [EnumMember]
+    Washing
   };
   #endregion status type enum class 
   #region schema tables enum

@@ -123,6 +123,9 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         SERVICE = 4,
         
         ABORTED = 5,
+        Completed,
+        InProgress,
+        ReadyForSamples
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="RoleClassType", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
@@ -160,6 +163,8 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Comments = 4,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PostHybRunFolderName
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="RunStatusFilters", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
@@ -195,6 +200,14 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         CreatedOrProcessing = 9,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Completed,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        NotAbandoned,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RunsEnded,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Scans
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="RunType", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
@@ -209,6 +222,8 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Service = 2,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        User
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="ScanType", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
@@ -223,6 +238,8 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Smart = 2,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Fast
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="ScriptType", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
@@ -252,6 +269,22 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         InstrumentMaintenance = 7,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        BottlePressure,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CommandInfo,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        EXECUTABLE,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Protocol,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RunTemplateGroups,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RunTemplateReport,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        StandAlone,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        stPreFlight
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="StatusClassType", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
@@ -368,6 +401,38 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         All = 9999,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Acquisition,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Complete,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CompletedWithError,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CompletedWithErrorCode,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Error,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Hybridization,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Imaging_needed,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Initialized,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        NotCompletedWithError,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        NotCompletedWithErrorCode,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Pending,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Prov,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ProvAbort,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Ready,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Scanning,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Washing
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="SystemFileType", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
@@ -414,5 +479,33 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         InvalidProductCode = 8,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        BarcodeInvalid,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        BarcodeUnknown,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CHECKSUM_ERROR,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        FORMAT_ERROR,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GenerateCartridgeBarcode,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        INVALID_SOURCE,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        INVALID_TYPE,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MaxInstrumentIdExceeded,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        NULL,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        NotUnique,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ReagentExpired,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ReagentWithinDay28,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ReagentsExpired,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ReagentsNotDefined
     }
 }

@@ -262,7 +262,7 @@ namespace Gen3Gui.Windows
             {
                 String title = GuiClientControl.StringResources.GetText(WorkflowType.wtCommon, ControlElementType.ceProgramTitle);
                 MainWindow.ShowMessage(this.Owner, title,
-                    GuiClientControl.StringResources.GetText(WorkflowType.wtError, ((int)ErrorID.edDriveNotFound).ToString()));
+                    GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ((int)ErrorID.edDriveNotFound).ToString()));
                 return;
             }
 
@@ -275,7 +275,7 @@ namespace Gen3Gui.Windows
             else
             {
                 String titleString = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.wtPostRun,
-                ScreenType.stShowPostRunMessage, TextType.ttTitle);
+                ScreenType.stShowPostRunMessage, TextType.Title);
                 MainWindow.ShowMessage(this, titleString, GuiClientControl.StringResources.GetText(WorkflowType.wtInfo,
                         ((int)MessageID.diagCopyLogFilesDone).ToString()));
             }

@@ -46,7 +46,7 @@ namespace Gen3Gui.Windows
         {
             WorkflowType eWorkflowType = m_WorkflowType;
             TextType eTextType = new TextType();
-            eTextType = TextType.ttTitle;
+            eTextType = TextType.Title;
             string cText = GuiClientControl.StringResources.GetWorkflowText(eWorkflowType, m_ScreenType, eTextType);
             
             if (!string.IsNullOrEmpty(cText))
@@ -58,7 +58,7 @@ namespace Gen3Gui.Windows
             if (m_ScreenType == ScreenType.stIntroduceCartDoorOpen)
             {                
                 cText = GuiClientControl.StringResources.GetText(WorkflowType.wtInfo, ((int)MessageID.mnIntroduceCartDoorOpen).ToString());
-                if (eWorkflowType == WorkflowType.wtStartRun)
+                if (eWorkflowType == WorkflowType.Gen3StartRun)
                 {
                     if (!GuiClientControl.ReadBarcode)
                         eTextType = TextType.ttBodyWithOutBarcode;
@@ -73,7 +73,7 @@ namespace Gen3Gui.Windows
             InstHtmlFlowDocument.Text = cText;
             
             ButtonType eButtonType = new ButtonType();
-            eButtonType = ButtonType.btNext;
+            eButtonType = ButtonType.Next;
             cText = GuiClientControl.StringResources.GetWorkflowText(eWorkflowType, m_ScreenType, eButtonType);
 
             if (!string.IsNullOrEmpty(cText))
@@ -81,7 +81,7 @@ namespace Gen3Gui.Windows
                 NextButton.Content = cText;
             }
 
-            eButtonType = ButtonType.btCancel;
+            eButtonType = ButtonType.Cancel;
             cText = GuiClientControl.StringResources.GetWorkflowText(eWorkflowType, m_ScreenType, eButtonType);
 
             if (!string.IsNullOrEmpty(cText))
@@ -342,7 +342,7 @@ namespace Gen3Gui.Windows
             VideoItem v = Helpers.GetVideoByScreenType(st, ref error);
             if (v == null)
             {
-                clientGuiControl.Log.LogMessage(MessageType.mtError, error);
+                clientGuiControl.Log.LogMessage(MessageType.Error, error);
                 return;
             }
             VideoWindow vw = new VideoWindow(this, v.Name);

@@ -797,7 +797,7 @@ namespace Gen3Gui
                 DriveUSB = FindRemovableDrive();
                 if (string.IsNullOrEmpty(DriveUSB))
                 {
-                    string sBody = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (ErrorID.USBDriveNotFound).ToString()) ;
+                    string sBody = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.USBDriveNotFound).ToString()) ;
                     bool? bRetVal = Gen3Gui.Windows.MainWindow.ShowConfirm(parent, sTitle, sBody, yesButtonText, noButtonText);
                     if (bRetVal.HasValue && !bRetVal.Value)
                     {
@@ -1385,7 +1385,7 @@ namespace Gen3Gui
                     return false;
                 }
 
-                Log.LogMessage(MessageType.Info, m_Error, sMethod);
+                Log.LogMessage(MessageType.info, m_Error, sMethod);
 
                 bRet = m_DBProvider.Initialize();
                 if (!bRet)
@@ -1471,16 +1471,16 @@ namespace Gen3Gui
             Process[] localByName = Process.GetProcessesByName(localAppName);
             if (localByName.Length > 1)
             {
-                Log.LogMessage(MessageType.Debug, "Multiple Gen3Gui processes found. Attempting to kill the others.");
-                Log.LogMessage(MessageType.Debug, string.Format("This process ID:{0}", currentProcess.Id));
+                Log.LogMessage(MessageType.DEBUG, "Multiple Gen3Gui processes found. Attempting to kill the others.");
+                Log.LogMessage(MessageType.DEBUG, string.Format("This process ID:{0}", currentProcess.Id));
 
                 foreach (Process prcs in localByName)
                 {
-                    Log.LogMessage(MessageType.Debug, string.Format("Checking process id:{0}", prcs.Id));
+                    Log.LogMessage(MessageType.DEBUG, string.Format("Checking process id:{0}", prcs.Id));
 
                     if (prcs.Id != currentProcess.Id)
                     {
-                        Log.LogMessage(MessageType.Debug, string.Format("Killing process id:{0}", prcs.Id));
+                        Log.LogMessage(MessageType.DEBUG, string.Format("Killing process id:{0}", prcs.Id));
                         prcs.Kill();
                     }
                 }
@@ -1489,7 +1489,7 @@ namespace Gen3Gui
             Thread.Sleep(3000);
 
             localByName = Process.GetProcessesByName(localAppName);
-            Log.LogMessage(MessageType.Debug, string.Format("Number of Gen3Gui processes:{0}", localByName.Length));
+            Log.LogMessage(MessageType.DEBUG, string.Format("Number of Gen3Gui processes:{0}", localByName.Length));
 
             if (localByName.Length > 1)
             {
@@ -1555,7 +1555,7 @@ namespace Gen3Gui
                 {
                     barcode.IsValid = ValidateBarcodeType.BarcodeUnknown;
                     eid = GetBarcodeReadErrorID(barcode.IsValid);
-                    m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (eid).ToString());
+                    m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (eid).ToString());
                     st = ScreenType.DrawerOpenFail;
                     return barcode;
                 }
@@ -1577,7 +1577,7 @@ namespace Gen3Gui
 
                 eid = GetBarcodeReadErrorID(barcode.IsValid);
                 args = new string[] { cct.ToString() };
-                m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (eid).ToString(), args);
+                m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (eid).ToString(), args);
 
                 if (barcode.IsValid != ValidateBarcodeType.NotUnique)
                 {
@@ -1594,7 +1594,7 @@ namespace Gen3Gui
                         m_DatabaseRun.Status == StatusClassType.Complete)
                     {
                         args = new string[] { barcode.Code, m_DatabaseRun.Name};
-                        m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (ErrorID.CardBarcodeExistsError).ToString(), args);
+                        m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.CardBarcodeExistsError).ToString(), args);
                         st = ScreenType.DrawerOpenFail;
                     }
                     else if (SysConfig.WorkflowServiceInfo.ScanProcessInfo.AllowRescan)
@@ -1609,7 +1609,7 @@ namespace Gen3Gui
                 else
                 {
                     args = new string[] { barcode.Code };
-                    m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (ErrorID.CardBarcodeNeverUsedError).ToString(), args);
+                    m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.CardBarcodeNeverUsedError).ToString(), args);
                     st = ScreenType.DrawerOpenFail;
                 }
 
@@ -1761,7 +1761,7 @@ namespace Gen3Gui
                     {
                         client.Send(message);
                         data.Dispose();
-                        instance.Log.LogMessage(MessageType.Info, "Sent message to " + message.To[0].Address);
+                        instance.Log.LogMessage(MessageType.info, "Sent message to " + message.To[0].Address);
                     }
                     catch (Exception ex)
                     {
@@ -1836,7 +1836,7 @@ namespace Gen3Gui
             }
             catch (System.Exception)
             {
-                err = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (ErrorID.CardFileNotCopied).ToString());
+                err = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.CardFileNotCopied).ToString());
                 return false;
             }
         }

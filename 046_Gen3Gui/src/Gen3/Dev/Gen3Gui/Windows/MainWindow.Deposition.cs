@@ -91,7 +91,7 @@ namespace Gen3Gui.Windows
             // get text
             string textOK = GuiClientControl.StringResources.GetText(wt, yesButton);
             string textCancel = GuiClientControl.StringResources.GetText(wt, noButton);
-            string text = GuiClientControl.StringResources.GetText(WorkflowType.Message, mid.ToString(), args);
+            string text = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, mid.ToString(), args);
 
             // show message
             result = ShowConfirmWithAlert(parent,
@@ -112,9 +112,9 @@ namespace Gen3Gui.Windows
 
             // get text
             string title = GuiClientControl.StringResources.GetText(wt, ControlElementType.ConfirmWindowTitle);
-            string textOK = GuiClientControl.StringResources.GetText(wt, ControlElementType.YesButton);
-            string textCancel = GuiClientControl.StringResources.GetText(wt, ControlElementType.NoButton);
-            string text = GuiClientControl.StringResources.GetText(WorkflowType.Message, mid.ToString(), args);
+            string textOK = GuiClientControl.StringResources.GetText(wt, ControlElementType.ButtonYes);
+            string textCancel = GuiClientControl.StringResources.GetText(wt, ControlElementType.ButtonNo);
+            string text = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, mid.ToString(), args);
 
             // show message
             result = ShowConfirm(parent, title, text, textOK, textCancel, InfoWindow.ButtonResultType.Back);
@@ -131,7 +131,7 @@ namespace Gen3Gui.Windows
             window.VisibleCancel = false;
             window.VisibleDownloadLogs = false;
             window.VisibleSendLogs = false;
-            window.TextOK = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.OKButton);
+            window.TextOK = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.ButtonOK);
             window.ReportError(title, msg);
 
             window.ShowDialog();
@@ -146,7 +146,7 @@ namespace Gen3Gui.Windows
             window.VisibleCancel = false;
             window.EnableDownloadLogs = true;
             window.VisibleDownloadLogs = true;
-            window.TextOK = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.OKButton);
+            window.TextOK = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.ButtonOK);
             window.ReportError(title, err);
 
             window.ShowDialog();
@@ -418,7 +418,7 @@ namespace Gen3Gui.Windows
             string errTitle = String.Empty;
 
             WorkflowType wt_next = WorkflowType.Deposition;
-            ScreenType st_next = ScreenType.Main;
+            ScreenType st_next = ScreenType.MainMenu;
             WorkflowType wt_prev = m_WorkflowType;
 
             bool jamError = false;
@@ -441,7 +441,7 @@ namespace Gen3Gui.Windows
                 if (m_WorkflowType != WorkflowType.SystemReset)
                 {   //Don't show the error screen for system reset -- for system reset the app presents an "err" screen when finished.
                     errTitle = GuiClientControl.StringResources.GetText(wt_next, ControlElementType.ErrorTitle);
-                    err = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.DrawerCloseErrorBlocked.ToString());
+                    err = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.DrawerCloseErrorBlocked.ToString());
                     ShowMessage(this, errTitle, err);
                 }
             }
@@ -471,8 +471,8 @@ namespace Gen3Gui.Windows
                 {
                     bool isRemakeOnly = false;
                     err = GuiClientControl.StringResources.GetText(wt_next, ControlElementType.CartridgeErrorTitle);
-                    errTitle = GuiClientControl.StringResources.GetText(wt_next, ControlElementType.BackButton);
-                    string backText = GuiClientControl.StringResources.GetText(wt_next, ControlElementType.CancelButton);
+                    errTitle = GuiClientControl.StringResources.GetText(wt_next, ControlElementType.ButtonBack);
+                    string backText = GuiClientControl.StringResources.GetText(wt_next, ControlElementType.ButtonCancel);
                     string cancelText = GuiClientControl.StringResources.GetText(wt_next, ControlElementType.ExitButton);
                     m_Error = clientGuiControl.Error;
 
@@ -490,9 +490,9 @@ namespace Gen3Gui.Windows
 
                         isRemakeOnly = true;
                         cancelText = GuiClientControl.StringResources.GetText(
-                            wt_next, ControlElementType.CancelButton);
+                            wt_next, ControlElementType.ButtonCancel);
                         errTitle = GuiClientControl.StringResources.GetText(
-                            wt_next, ControlElementType.BackButton);
+                            wt_next, ControlElementType.ButtonBack);
                     }
                     else if (badge.IsValid == ValidateBarcodeType.ReagentExpired)
                     {
@@ -507,7 +507,7 @@ namespace Gen3Gui.Windows
                     InfoWindow.ButtonResultType res = ShowConfirmTriState(this, err, m_Error, backText, errTitle, cancelText, isRemakeOnly);  //cancelText - Visible
                     if (res == InfoWindow.ButtonResultType.Cancel)
                     {   // back to the main workflow
-                        wt_prev = WorkflowType.Main;
+                        wt_prev = WorkflowType.Gen3Main;
                         st_next = ScreenType.OpenDrawer;
                     }
                     else if (res == InfoWindow.ButtonResultType.Back)
@@ -541,9 +541,9 @@ namespace Gen3Gui.Windows
                     HideStatusScreen();
                 }
             }
-            else if (m_WorkflowType == WorkflowType.Main)
+            else if (m_WorkflowType == WorkflowType.Gen3Main)
             {
-                ShowNextScreen(edt, m_WorkflowType, ScreenType.Main);
+                ShowNextScreen(edt, m_WorkflowType, ScreenType.MainMenu);
                 HideStatusScreen();
             }
             else if (m_WorkflowType == WorkflowType.SystemReset)
@@ -566,7 +566,7 @@ namespace Gen3Gui.Windows
             clientGuiControl.Log.LogMessage(MessageType.Text, report);
 
             LogEventReceivedEx(edt);
-            ScreenType st_next = ScreenType.Main;
+            ScreenType st_next = ScreenType.MainMenu;
 
             if (IsSystemError(edt))
             {   //all other errors (should never happen, but catch all possiblities
@@ -579,7 +579,7 @@ namespace Gen3Gui.Windows
             {
                 ShowNextScreen(edt, m_WorkflowType, ScreenType.LoadCartridge);
             }
-            else if (m_WorkflowType == WorkflowType.Main)
+            else if (m_WorkflowType == WorkflowType.Gen3Main)
             {
                 ShowNextScreen(edt, m_WorkflowType, ScreenType.ReadyToRun);
             }
@@ -664,7 +664,7 @@ namespace Gen3Gui.Windows
                 report = string.Format("Method={0}, Invalid event data type.", method);
             }
 
-            clientGuiControl.Log.LogMessage(MessageType.Debug, report);
+            clientGuiControl.Log.LogMessage(MessageType.DEBUG, report);
         }
 
         private void LogEventReceivedEx(EventDataType edt)
@@ -680,7 +680,7 @@ namespace Gen3Gui.Windows
                 report = "Invalid event data type.";
             }
 
-            clientGuiControl.Log.LogMessage(MessageType.Debug, report);
+            clientGuiControl.Log.LogMessage(MessageType.DEBUG, report);
         }
         #endregion Logging
         #endregion EventListeners
@@ -712,7 +712,7 @@ namespace Gen3Gui.Windows
             Dispatcher.BeginInvoke((Action)(() =>
             {
                 ElapsedTimeTextBlock.Text = string.Empty;
-                InitializationTextBlock.Text = GuiClientControl.StringResources.GetText(WorkflowType.Message, MessageID.CloseGUI.ToString());
+                InitializationTextBlock.Text = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, MessageID.CloseGUI.ToString());
             }),
             DispatcherPriority.ApplicationIdle);
 
@@ -764,7 +764,7 @@ namespace Gen3Gui.Windows
 
                 m_HWWaitTimeout = TimeSpan.FromMilliseconds(startupTime);
 
-                InitializationTextBlock.Text = GuiClientControl.StringResources.GetText(WorkflowType.Message, messageID.ToString());
+                InitializationTextBlock.Text = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, messageID.ToString());
                 ElapsedTimeTextBlock.Text = GuiClientControl.GetTotalElapsedTime3(m_HWWaitTimeout);
             }
         }
@@ -976,18 +976,18 @@ namespace Gen3Gui.Windows
 
         private void InitializeScreenText()
         {
-            WorkflowType wt = WorkflowType.Main;
-            ScreenType st = ScreenType.Main;
+            WorkflowType wt = WorkflowType.Gen3Main;
+            ScreenType st = ScreenType.MainMenu;
 
             //main screen
-            TextType tt = TextType.MainWindowTitle;
+            TextType tt = TextType.Title;
             string text = GuiClientControl.StringResources.GetWorkflowText(wt, st, tt);
 
             int v = char.ConvertToUtf32("\uFE31", 0);
 
             TitleTextBlock.Text = string.Format("{0} {1} {2}", text, Convert.ToChar(v), Environment.MachineName);
 
-            tt = TextType.MainWindowSubTitle;
+            tt = TextType.SubTitle;
             text = GuiClientControl.StringResources.GetWorkflowText(wt, st, tt);
             SubTitleTextBlock.Text = text;
 
@@ -1011,7 +1011,7 @@ namespace Gen3Gui.Windows
             ReagentDaysLeftTextBlock.Text = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.ReagentDaysLeft);
 
             InitializationTextBlock.Text = GuiClientControl.StringResources.GetText(
-                WorkflowType.Message, MessageID.AppIsLoading.ToString());
+                WorkflowType.Gen3Message, MessageID.AppIsLoading.ToString());
 
             //System Alert message
             TextBlock tb = null;
@@ -1044,13 +1044,13 @@ namespace Gen3Gui.Windows
             m_WarningScreen.VisibleCancel = false;
             m_WarningScreen.VisibleBack = false;
             m_WarningScreen.VisibleOK = true;
-            m_WarningScreen.TextOK = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.BackButton);
+            m_WarningScreen.TextOK = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.ButtonBack);
 
             m_MonitorBottlesScreen = new MonitorBottlesWindow();
             m_MonitorBottlesScreen.Owner = this;
 
             // list - all runs except ones not started
-            m_DownloadDataScreen = new RunSelectWindow(WorkflowType.DownloadData);
+            m_DownloadDataScreen = new RunSelectWindow(WorkflowType.Gen3Download);
             m_DownloadDataScreen.Owner = this;
             m_DownloadDataScreen.DownloadType = DownloadDataWindow.DownloadLoadType.Results;
 
@@ -1153,7 +1153,7 @@ namespace Gen3Gui.Windows
                             msgID = MessageID.BackWarningMessageReadySec;
                         }
                     }
-                    text = GuiClientControl.StringResources.GetText(WorkflowType.Message, msgID.ToString(), args);
+                    text = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, msgID.ToString(), args);
 
                     m_WarningScreen.ReportMessage(text, false);
 
@@ -1171,7 +1171,7 @@ namespace Gen3Gui.Windows
 
                 if (m_WorkflowType == WorkflowType.QuickStart)
                 {
-                    m_WorkflowType = WorkflowType.Main;
+                    m_WorkflowType = WorkflowType.Gen3Main;
                 }
 
                 GuiClientControl.ReadBarcode = false;
@@ -1273,14 +1273,14 @@ namespace Gen3Gui.Windows
                 case ScreenType.DownloadData:
                     AnimateWindow.ShowScreen(m_DownloadDataScreen);
                     break;
-                case ScreenType.Admin:
+                case ScreenType.AdministrationMenu:
                     AnimateWindow.ShowScreen(m_AdministrationScreen);
                     break;
-                case ScreenType.MonitorBottle:
+                case ScreenType.MonitorBottleLevels:
                     // bottle monitor needs data before starting
                     if (GuiClientControl.BottleMonitorList == null)
                     {
-                        MainWindow.ShowMessage(this, TitleTextBlock.Text, GuiClientControl.StringResources.GetText(WorkflowType.Message, MessageID.LevelSensorNotRead.ToString()));
+                        MainWindow.ShowMessage(this, TitleTextBlock.Text, GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, MessageID.LevelSensorNotRead.ToString()));
 
                         result = false;
 
@@ -1295,7 +1295,7 @@ namespace Gen3Gui.Windows
 
                         if (sgs == null)
                         {
-                            MainWindow.ShowMessage(this, TitleTextBlock.Text, GuiClientControl.StringResources.GetText(WorkflowType.Message, MessageID.NoPressureSetup.ToString()));
+                            MainWindow.ShowMessage(this, TitleTextBlock.Text, GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, MessageID.NoPressureSetup.ToString()));
                             result = false;
 
                             break;
@@ -1304,7 +1304,7 @@ namespace Gen3Gui.Windows
 
                     m_MonitorBottlesScreen.Setup(wt);
                     m_MonitorBottlesScreen.Owner = this;
-                    if (wt == WorkflowType.Administration)
+                    if (wt == WorkflowType.Gen3Administration)
                     {
                         m_MonitorBottlesScreen.Owner = m_AdministrationScreen;
                     }
@@ -1315,10 +1315,10 @@ namespace Gen3Gui.Windows
                 case ScreenType.AutoCloseDrawerWarning:
                     AnimateWindow.TopMost(m_WarningScreen, true);
                     break;
-                case ScreenType.Main:
+                case ScreenType.MainMenu:
                     AnimateWindow.ShowScreen(this);
                     break;
-                case ScreenType.ServiceScreen:
+                case ScreenType.Service:
                     AnimateWindow.ShowScreen(m_ServiceModeWindow);
                     break;
                 default:
@@ -1390,7 +1390,7 @@ namespace Gen3Gui.Windows
                 if (bottleState == StateType.TRUE)
                 {
                     // show bottle screen 
-                    ShowScreen(WorkflowType.QuickStart, ScreenType.MonitorBottle);
+                    ShowScreen(WorkflowType.QuickStart, ScreenType.MonitorBottleLevels);
                     AnimateWindow.HideScreen(this);
                     return;
                 }
@@ -1400,7 +1400,7 @@ namespace Gen3Gui.Windows
             if (GuiClientControl.SysConfig.WorkflowServiceInfo.SystemResetProcessInfo.Include
                 && !clientGuiControl.AreSystemResetScriptsInstalled())
             {
-                MainWindow.ShowMessage(this, TitleTextBlock.Text, GuiClientControl.StringResources.GetText(WorkflowType.Message, MessageID.NoSystemResetSetup.ToString()));
+                MainWindow.ShowMessage(this, TitleTextBlock.Text, GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, MessageID.NoSystemResetSetup.ToString()));
                 return;
             }
 
@@ -1419,7 +1419,7 @@ namespace Gen3Gui.Windows
                 if (ConfirmLevelSensorOverride(parent,
                         true,
                         ControlElementType.LevelSensorOverrideMessageTitle,
-                        ControlElementType.BackButton,
+                        ControlElementType.ButtonBack,
                         ControlElementType.ButtonTextBypassLSF,
                         MessageID.OverrideLevelCheckWarning, null) == false)
                     return;
@@ -1443,7 +1443,7 @@ namespace Gen3Gui.Windows
                 }
             }
 
-            clientGuiControl.Log.LogMessage(MessageType.Debug, String.Format("Killing shell process"));
+            clientGuiControl.Log.LogMessage(MessageType.DEBUG, String.Format("Killing shell process"));
             Helpers.KillShellProcess();    // restart if shell ends (HWMonitor for example)
 
             ProcessStartInfo psi = new ProcessStartInfo();
@@ -1507,8 +1507,8 @@ namespace Gen3Gui.Windows
         private void LaunchServiceTool()
         {
             // after the timer elapses...show login for development screen
-            string place = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.QuickStart, ScreenType.ServiceLogin, TextType.MainWindowTitle);
-            string subTitle = GuiClientControl.StringResources.GetText(WorkflowType.Message, MessageID.ServiceLoginCheck.ToString());
+            string place = GuiClientControl.StringResources.GetWorkflowText(WorkflowType.QuickStart, ScreenType.ServiceLogin, TextType.Title);
+            string subTitle = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Message, MessageID.ServiceLoginCheck.ToString());
             CredentialsWindow m_CredentialsWindow = new CredentialsWindow(this, place, subTitle);
             m_CredentialsWindow.RequiredUserName = "TALVITO";
 

@@ -63,13 +63,13 @@ namespace Gen3Gui.Windows
 
         private void DownloadButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(WorkflowType.DownloadData, ScreenType.DownloadData);
+            ShowScreen(WorkflowType.Gen3Download, ScreenType.DownloadData);
             AnimateWindow.HideScreen(this);
         }
 
         private void AdministrationButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(WorkflowType.Administration, ScreenType.Admin);
+            ShowScreen(WorkflowType.Gen3Administration, ScreenType.AdministrationMenu);
             AnimateWindow.HideScreen(this);
         }
 
@@ -97,7 +97,7 @@ namespace Gen3Gui.Windows
             report = string.Format("IsDrawOpen={0}", st_next);
             clientGuiControl.Log.LogMessage(MessageType.Text, report, methodName);
 
-            ShowScreen(WorkflowType.Main, st_next);
+            ShowScreen(WorkflowType.Gen3Main, st_next);
             AnimateWindow.HideScreen(this);
         }
 
@@ -120,7 +120,7 @@ namespace Gen3Gui.Windows
         public void ShowMonitorBottleScreen()
         {
             bool result = true;
-            result = ShowScreen(WorkflowType.Main, ScreenType.MonitorBottle);
+            result = ShowScreen(WorkflowType.Gen3Main, ScreenType.MonitorBottleLevels);
             if (result)
             {
                 AnimateWindow.HideScreen(this);
@@ -183,7 +183,7 @@ namespace Gen3Gui.Windows
 
         private void HelpButton_Click(object sender, RoutedEventArgs e)
         {
-            ScreenType st = ScreenType.Main;
+            ScreenType st = ScreenType.MainMenu;
             string err = "";
             VideoItem vi = Helpers.GetVideoByScreenType(st, ref err);
             if (vi == null)

@@ -327,7 +327,7 @@ namespace Gen3Gui
             get { return m_WorkflowType; }
             set
             {
-                if (value == WorkflowType.HybNorm || value == WorkflowType.Download)
+                if (value == WorkflowType.HybNorm || value == WorkflowType.Gen3Download)
                 {
                     ListSelectionMode = SelectionMode.Multiple;
                 }
@@ -482,7 +482,7 @@ namespace Gen3Gui
                 RunTypeFilterIsVisible = Visibility.Hidden;
                 ExistingRunVisible = Visibility.Hidden;
                 if (WorkflowType == WorkflowType.HybNorm ||
-                    (WorkflowType == WorkflowType.Download && DownloadType == DownloadLoadType.Logs))
+                    (WorkflowType == WorkflowType.Gen3Download && DownloadType == DownloadLoadType.Logs))
                 {
                     RunTypeFilterIsVisible = Visibility.Visible;
                 }

@@ -34,6 +34,10 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         RUO = 3,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Base,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        HybAndAssayOnly
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -60,6 +64,24 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Reagents = 6,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CYCLECLEANING,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MiddlePrismBuffer,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MiddlePrismCartridge,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MiddlePrismReporter,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RCC,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SingleScan,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        StandardSample,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Wash,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        XtraPrismBuffer
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -127,6 +149,12 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Immobilization = 6,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Cartridge,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CartridgeInitial,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Disposable
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -144,5 +172,7 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Oldest = 3,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ByUploaded
     }
 }
