@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Media;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
 
 namespace Gen3Gui {
     public class DataItem : ObservableObject {

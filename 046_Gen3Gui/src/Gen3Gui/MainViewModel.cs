@@ -4,6 +4,9 @@ using TalviTo.Gen3.Core;
 using Gen3Gui.Windows;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.Gen3.Services.WorkflowMgr;
+using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
+using SystemInformation = TalviTo.Gen3.Database.SystemInformation;
+using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
 
 namespace Gen3Gui {
     public class MainViewModel : ObservableObject {

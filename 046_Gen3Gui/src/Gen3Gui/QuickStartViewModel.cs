@@ -11,6 +11,8 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System.Windows.Controls;
 using Gen3Gui.Windows;
+using CodeSet = TalviTo.Gen3.Database.CodeSet;
+using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
 
 namespace Gen3Gui {
     public class QuickStartViewModel : ObservableObject {

@@ -22,9 +22,12 @@ namespace Gen3Gui.Windows
     using TalviTo.Gen3.Services.WorkflowMgr;
 
     using TalviTo.Gen3.Core;
+    using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
 
     using EventDataType = TalviTo.Gen3.Services.WorkflowMgr.EventDataType;
     using MessageType = TalviTo.Gen3.Core.MessageType;
+    using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
+    using ConsumableClassType = TalviTo.Gen3.Database.ConsumableClassType;
     #endregion
 
     /// <summary>
@@ -963,7 +966,7 @@ private bool ConfirmPressureLogic()
             {
                 ResetMessage();
 
-                TalviTo.Gen3.Services.SampleTrackingMgr.ScriptGroup sg;
+                TalviTo.Gen3.Database.ScriptGroup sg;
                 sg = clientGuiControl.DBProvider.GetScriptGroupByNameAndType(m_Bottle.PressureScript, ScriptType.EXECUTABLE);
                 if (sg == null)
                 {
@@ -977,8 +980,8 @@ private bool ConfirmPressureLogic()
 
                 // Get estimated amount of time script will take.
                 int totalSeconds = 0;
-                TalviTo.Gen3.Services.SampleTrackingMgr.ScriptFile[] sfs = clientGuiControl.DBProvider.GetScriptFilesByGroups(sg);
-                foreach (TalviTo.Gen3.Services.SampleTrackingMgr.ScriptFile sf in sfs)
+                TalviTo.Gen3.Database.ScriptFile[] sfs = clientGuiControl.DBProvider.GetScriptFilesByGroups(sg);
+                foreach (TalviTo.Gen3.Database.ScriptFile sf in sfs)
                 {
                     totalSeconds += sf.ProcessTimeInSeconds;
                 }

@@ -17,6 +17,10 @@ using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
 using ScriptTypeInfo = TalviTo.Gen3.Database.ScriptTypeInfo;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using Xceed.Wpf.Toolkit;
+using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
+using ScriptFile = TalviTo.Gen3.Database.ScriptFile;
+using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 namespace Gen3Gui
 {

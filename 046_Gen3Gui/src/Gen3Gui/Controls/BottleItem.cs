@@ -6,6 +6,9 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
 using TalviTo.Gen3.Services.WorkflowMgr;
+using Barcode = TalviTo.Gen3.Database.Barcode;
+using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
+using ValidateBarcodeType = TalviTo.Gen3.Database.ValidateBarcodeType;
 
 namespace Gen3Gui
 {

@@ -5,6 +5,8 @@ using System.Threading;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using Gen3Gui.Windows;
+using Assay = TalviTo.Gen3.Database.Assay;
+using CodeSet = TalviTo.Gen3.Database.CodeSet;
 
 namespace Gen3Gui.ViewModels
 {

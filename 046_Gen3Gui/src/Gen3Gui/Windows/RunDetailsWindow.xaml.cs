@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using Run = TalviTo.Gen3.Database.Run;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
 
 namespace Gen3Gui.Windows
 {

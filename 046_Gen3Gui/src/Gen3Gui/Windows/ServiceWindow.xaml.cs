@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Gen3Gui.ViewModels;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 namespace Gen3Gui.Windows
 {

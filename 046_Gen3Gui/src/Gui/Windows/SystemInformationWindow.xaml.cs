@@ -156,7 +156,7 @@ namespace Gen3Gui.Windows
 
 			string error = "";
 
-			TalviTo.Gen3.Services.SampleTrackingMgr.SystemInformation information = clientGuiControl.DBProvider.GetSystemInformation();
+			TalviTo.Gen3.Database.SystemInformation information = clientGuiControl.DBProvider.GetSystemInformation();
 
 			if( information == null )
 			{

@@ -9,6 +9,11 @@ using System.Threading.Tasks;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using Consumable = TalviTo.Gen3.Database.Consumable;
+using ConsumableType = TalviTo.Gen3.Database.ConsumableType;
+using Run = TalviTo.Gen3.Database.Run;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
+using ConsumableClassType = TalviTo.Gen3.Database.ConsumableClassType;
 
 namespace Gen3Gui.Windows
 {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 namespace Gen3Gui.Windows
 {

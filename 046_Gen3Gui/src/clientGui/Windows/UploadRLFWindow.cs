@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.IO;
+using CodeSet = TalviTo.Gen3.Database.CodeSet;
 
 namespace Gen3Gui.Windows
 {

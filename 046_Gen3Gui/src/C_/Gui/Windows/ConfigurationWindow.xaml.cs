@@ -13,6 +13,7 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System.Diagnostics;
 using System.Threading;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 namespace Gen3Gui.Windows
 {

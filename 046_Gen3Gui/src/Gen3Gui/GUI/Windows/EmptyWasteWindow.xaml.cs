@@ -152,7 +152,7 @@ namespace Gen3Gui.Windows
         private Boolean EmptyWasteConfirmation()
         {
             // look up bottle info based on reagent type
-            TalviTo.Gen3.Services.SampleTrackingMgr.BottleMonitor bm = MonitorBottlesWindow.LookupBottleMonitor(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste);
+            TalviTo.Gen3.Database.BottleMonitor bm = MonitorBottlesWindow.LookupBottleMonitor(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste);
             if (bm == null)
             {
                 return false;

@@ -4,6 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using static Gen3Gui.GuiClientControl;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 namespace Gen3Gui
 {

@@ -10,6 +10,8 @@ namespace Gen3Gui.Windows
    using TalviTo.Gen3.Core;
    using TalviTo.Gen3.Services.SampleTrackingMgr;
    using TalviTo.Gen3.Services.WorkflowMgr;
+   using SystemInformation = TalviTo.Gen3.Database.SystemInformation;
+   using Run = TalviTo.Gen3.Database.Run;
 
    #endregion Using Clauses
 

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.Gen3.Core;
+using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
 
 
 namespace Gen3Gui.Windows

@@ -19,6 +19,18 @@ using System.Diagnostics;
 using System.Net;
 using System.Threading;
 using System.Windows.Threading;
+using CodeSet = TalviTo.Gen3.Database.CodeSet;
+using Consumable = TalviTo.Gen3.Database.Consumable;
+using ConsumableType = TalviTo.Gen3.Database.ConsumableType;
+using RunFile = TalviTo.Gen3.Database.RunFile;
+using Sample = TalviTo.Gen3.Database.Sample;
+using SampleFile = TalviTo.Gen3.Database.SampleFile;
+using Run = TalviTo.Gen3.Database.Run;
+using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
+using ValidateBarcodeType = TalviTo.Gen3.Database.ValidateBarcodeType;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
+using ConsumableClassType = TalviTo.Gen3.Database.ConsumableClassType;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 
 

@@ -18,6 +18,12 @@ using Gen3Gui.HelperClasses;
 using Gen3Gui.Controls;
 using TalviTo.x5.Core;
 using TalviTo.Net;
+using Barcode = TalviTo.Gen3.Database.Barcode;
+using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
+using Run = TalviTo.Gen3.Database.Run;
+using ValidateBarcodeType = TalviTo.Gen3.Database.ValidateBarcodeType;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
+using ConsumableClassType = TalviTo.Gen3.Database.ConsumableClassType;
 
 namespace Gen3Gui.Windows
 {

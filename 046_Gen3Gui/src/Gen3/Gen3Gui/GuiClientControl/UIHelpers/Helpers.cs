@@ -5,6 +5,7 @@ using static Gen3Gui.GuiClientControl;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using WorkflowMgr = TalviTo.Gen3.Services.WorkflowMgr;
+using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
 
 // leave this file in the namespace Gen3Gui, don't use the GuiClientControl namespace as other modules
 // may reference this file with the Gen3Gui namespace and compiled dlls may not reference this assembly

@@ -1,5 +1,6 @@
 using System; 
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using RunType = TalviTo.Gen3.Database.RunType;
 
 namespace Gen3Gui
 {

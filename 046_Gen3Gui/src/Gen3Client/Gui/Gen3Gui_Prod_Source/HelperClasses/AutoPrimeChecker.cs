@@ -4,6 +4,10 @@ using TalviTo.Gen3.Services.SampleTrackingMgr;
 using RunQueryFilter = TalviTo.Gen3.Database.RunQueryFilter;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using System;
+using RunQueryResults = TalviTo.Gen3.Database.RunQueryResults;
+using Run = TalviTo.Gen3.Database.Run;
+using RunType = TalviTo.Gen3.Database.RunType;
+using RunSortFields = TalviTo.Gen3.Database.RunSortFields;
 
 namespace Gen3Gui.HelperClasses
 {

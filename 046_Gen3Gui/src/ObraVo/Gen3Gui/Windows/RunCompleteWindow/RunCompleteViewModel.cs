@@ -11,6 +11,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
+using Sample = TalviTo.Gen3.Database.Sample;
+using SampleHistory = TalviTo.Gen3.Database.SampleHistory;
+using SystemInformation = TalviTo.Gen3.Database.SystemInformation;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
 
 namespace Gen3Gui
 {

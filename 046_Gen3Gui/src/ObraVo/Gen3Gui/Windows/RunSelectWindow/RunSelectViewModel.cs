@@ -13,8 +13,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using RunQueryFilter = TalviTo.Gen3.Database.RunQueryFilter;
+using RunQueryResults = TalviTo.Gen3.Database.RunQueryResults;
 using DownloadLoadType = Gen3Gui.Windows.DownloadDataWindow.DownloadLoadType;
 using Application = System.Windows.Application;
+using RunStatusFilters = TalviTo.Gen3.Database.RunStatusFilters;
+using RunType = TalviTo.Gen3.Database.RunType;
+using RunSortFields = TalviTo.Gen3.Database.RunSortFields;
 
 namespace Gen3Gui
 {
