@@ -28,6 +28,14 @@ namespace TalviTo.Gen3.Services.WorkflowMgr
         Elution = 4,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Immobilization = 5,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MiddlePrismBuffer,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MiddlePrismCartridge,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MiddlePrismReporter,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        XtraPrismBuffer
     }
 
 }

@@ -397,7 +397,9 @@ namespace TalviTo.Gen3.Core
         public enum ProcessType
         {
             PostHyb,
-            PostImaging
+            PostImaging,
+            ClearLane,
+            ClearSampleHeader
         }
         #endregion         // Enumerations
 

@@ -28,6 +28,9 @@ namespace Gen3Gui.Windows
     using MessageType = TalviTo.Gen3.Core.MessageType;
     using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
     using ConsumableClassType = TalviTo.Gen3.Database.ConsumableClassType;
+    using ValidateBarcodeType = TalviTo.Gen3.Database.ValidateBarcodeType;
+    using Helpers = Gen3Gui.Helpers;
+    using ResultType = TalviTo.Gen3.Services.WorkflowMgr.ResultType;
     #endregion
 
     /// <summary>
@@ -368,7 +371,7 @@ namespace Gen3Gui.Windows
                         break;
                     }
 
-                    edt = clientGuiControl.WFProvider.ReadBarcode(rbi.BottleType, ref barcode);
+                    edt = clientGuiControl.WFProvider.ReadBarcode(rbi.BottleType, out barcode);
 
                     if (bw.IsCancelled(rbi))
                     {
@@ -383,20 +386,20 @@ namespace Gen3Gui.Windows
                         rbi.ErrorID = ErrorID.BARCODE_READ_FAIL_RETRY;
                         bw.ReportProgress(0, rbi);
                     }
-                    else if (edt.EventResult == TalviTo.Gen3.Services.WorkflowMgr.ResultType.SUCCESS)
+                    else if (edt.EventResult == TalviTo.Gen3.Services.WorkflowMgr.ResultType.Success)
                     {
                         // Remove surrounding spaces.
                         rbi.Barcode = barcode.Trim();
 
                         rbi.BottleMonitorItem.BarcodeInfo = clientGuiControl.DBProvider.ParseBarcode(calcBarcodeType, rbi.Barcode);
-                        if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Valid)
+                        if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Database.ValidateBarcodeType.Valid)
                         {
                             rbi.Result = MessageType.COMPLETE;
                             break;
                         }
 
                         rbi.ErrorID = ReadBarcodeErrorLogic(rbi.BottleMonitorItem.BarcodeInfo.IsValid);
-                        if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Expired)
+                        if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Database.ValidateBarcodeType.Expired)
                         {
                             rbi.Result = MessageType.Warning;
                             bw.ReportProgress(0, rbi);
@@ -466,7 +469,7 @@ namespace Gen3Gui.Windows
 
                 if (rbi.Result == MessageType.Warning)
                 {
-                    if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Expired)
+                    if (rbi.BottleMonitorItem.BarcodeInfo.IsValid == TalviTo.Gen3.Database.ValidateBarcodeType.Expired)
                     {
                         string warning = GuiClientControl.StringResources.GetText(
                             WorkflowType.BARCODE_CONFIG,
@@ -621,23 +624,23 @@ private void ReadBarcodePrepareLogic()
     m_bwMain.RunWorkerAsync(m_BottleMonitor);
 }
 
-private ErrorID ReadBarcodeErrorLogic(TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType vbt)
+private ErrorID ReadBarcodeErrorLogic(TalviTo.Gen3.Database.ValidateBarcodeType vbt)
 {
-    if (vbt == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.FORMAT_ERROR)
+    if (vbt == TalviTo.Gen3.Database.ValidateBarcodeType.FORMAT_ERROR)
     {
         return ErrorID.INVALID_BARCODE_FORMAT_ERROR;
     }
-    else if (vbt == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Expired)
+    else if (vbt == TalviTo.Gen3.Database.ValidateBarcodeType.Expired)
     {
         return ErrorID.BARCODE_OVERRIDE_FAIL;
     }
-    else if (vbt == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.CHECKSUM_ERROR)
+    else if (vbt == TalviTo.Gen3.Database.ValidateBarcodeType.CHECKSUM_ERROR)
     {
         return ErrorID.INVALID_BARCODE_CHECKSUM_ERROR;
     }
-    else if ((vbt == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.INVALID_TYPE)
-    || (vbt == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.INVALID_SOURCE)
-    || (vbt == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.NULL))
+    else if ((vbt == TalviTo.Gen3.Database.ValidateBarcodeType.INVALID_TYPE)
+    || (vbt == TalviTo.Gen3.Database.ValidateBarcodeType.INVALID_SOURCE)
+    || (vbt == TalviTo.Gen3.Database.ValidateBarcodeType.NULL))
     {
         return ErrorID.BARCODE_READ_FAIL_DUPLICATE;
     }
@@ -808,7 +811,7 @@ private void UpdateViewModel(int screenNumber)
     }
 }
 
-private ButtonImageItem.IconType GetBottleIconType(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType bct)
+private ButtonImageItem.IconType GetBottleIconType(TalviTo.Gen3.Database.BottleClassType bct)
 {
     ButtonImageItem.IconType icon = ButtonImageItem.IconType.ChangeReagents;
 
@@ -1292,12 +1295,12 @@ private bool RollbackChangeReagentLogic(bool rollback)
 
             TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType consumableType = DatabaseProvider.MapBottleTypeToConsumableType(m_BottleMonitor.BottleTypeInfo.Type);
             m_BottleMonitor.BarcodeInfo = clientGuiControl.DBProvider.ParseBarcode(consumableType, barcode);
-            if (m_BottleMonitor.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Valid)
+            if (m_BottleMonitor.BarcodeInfo.IsValid == TalviTo.Gen3.Database.ValidateBarcodeType.Valid)
             {
                 ReadBarcodeSuccess(barcode);
                 return;
             }
-            else if (m_BottleMonitor.BarcodeInfo.IsValid == TalviTo.Gen3.Services.SampleTrackingMgr.ValidateBarcodeType.Expired)
+            else if (m_BottleMonitor.BarcodeInfo.IsValid == TalviTo.Gen3.Database.ValidateBarcodeType.Expired)
             {
                 ecode = ErrorID.BARCODE_EXPIRATION_DATE_ALERT;
                 msg = GuiClientControl.StringResources.GetText(
@@ -1406,7 +1409,7 @@ private bool RollbackChangeReagentLogic(bool rollback)
             ScriptProgText.Visibility = System.Windows.Visibility.Hidden;
             OverrideLevelSensorPanel.IsEnabled = true;
 
-            if (edt.EventResult != ResultType.SUCCESS)
+            if (edt.EventResult != ResultType.Success)
             {
                 ReportError(edt.EventMessage);
                 EnableButtons(true);

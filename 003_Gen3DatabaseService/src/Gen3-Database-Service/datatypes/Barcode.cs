@@ -12,6 +12,13 @@ namespace TalviTo.Gen3.Database
     [DataContract]
     public class Barcode
     {
+        // One line describing the parsed barcode, for the log
+        public string LogMessage()
+        {
+            return string.Format("Barcode '{0}': type={1}, product={2}, version={3}, lot={4}, serial={5}, expires={6:yyyy-MM-dd}, expired={7}, valid={8}",
+                Code, DisposableType, ProductCode, Version, LotNumber, SerialNumber, ExpirationDate, IsExpired, IsValid);
+        }
+
         // ID property
         [DataMember]
         public int ID { get; set; }

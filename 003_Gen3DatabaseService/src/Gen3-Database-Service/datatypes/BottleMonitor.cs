@@ -10,6 +10,19 @@ namespace TalviTo.Gen3.Database
     [DataContract]
     public class BottleMonitor
     {
+        public BottleMonitor()
+        {
+        }
+
+        // A copy of the monitor's values (kept before a change, to log old and new)
+        public BottleMonitor(BottleMonitor bm)
+        {
+            foreach (var p in typeof(BottleMonitor).GetProperties())
+            {
+                p.SetValue(this, p.GetValue(bm));
+            }
+        }
+
         [DataMember]
         public int ID { get; set; }
 

@@ -12,6 +12,16 @@ namespace TalviTo.Gen3.Database
     [DataContract]
     public class Consumable
     {
+        public Consumable()
+        {
+        }
+
+        public Consumable(string barcode, ConsumableType typeInfo)
+        {
+            Barcode = barcode;
+            TypeInfo = typeInfo;
+        }
+
         // ID property
         [DataMember]
         public int ID { get; set; }

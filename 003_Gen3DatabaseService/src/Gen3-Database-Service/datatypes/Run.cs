@@ -9,6 +9,17 @@ namespace TalviTo.Gen3.Database
     [DataContract]
     public class Run
     {
+        public Run()
+        {
+        }
+
+        // A new run of the given name (the GUI's quick run), its post-hyb protocol to be filled in
+        public Run(string name)
+        {
+            Name = name;
+            PostHybInfo = new PostHybProtocol();
+        }
+
         // The ID of the Run
         [DataMember]
         public int ID { get; set; }
@@ -35,6 +46,10 @@ namespace TalviTo.Gen3.Database
         // The date of last update
         [DataMember]
         public DateTime UpdatedDate { get; set; }
+
+        // The status of the run as a whole (ready for samples, in progress, complete ...)
+        [DataMember]
+        public ParentStatusEnum ParentStatus { get; set; }
 
         // The Status of the run
         [DataMember]

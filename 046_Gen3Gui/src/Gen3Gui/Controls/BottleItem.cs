@@ -436,7 +436,7 @@ namespace Gen3Gui
           Alert = true;
         }
 
-        if (bm.BottleTypeInfo.Type == TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste)
+        if (bm.BottleTypeInfo.Type == TalviTo.Gen3.Database.BottleClassType.Waste)
         {
           //Waste bottle has no barcode so we are done.
           return;

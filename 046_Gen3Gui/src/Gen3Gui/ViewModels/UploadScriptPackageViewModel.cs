@@ -10,6 +10,7 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Threading.Tasks;
+using ScriptPackage = TalviTo.Gen3.Services.SampleTrackingMgr.ScriptPackage;
 
 namespace Gen3Gui.ViewModels
 {

@@ -14,7 +14,8 @@ namespace Gen3Gui.Windows
         {
             All,
             Results,
-            Logs
+            Logs,
+            Both
         };
         #endregion <-- Enums -->
 

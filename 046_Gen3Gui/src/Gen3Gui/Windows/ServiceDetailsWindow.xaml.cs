@@ -10,6 +10,7 @@ using TalviTo.Gen3.Services.WorkflowMgr;
 using Gen3Gui.ViewModels;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using Gen3Gui.Resources;
 
 namespace Gen3Gui.Windows
 {

@@ -16,7 +16,7 @@ namespace Gen3Gui.Windows
         private UserAccount m_User;
         private UploadSelectWindow m_ScriptPkgSelectWindow;
 
-        public TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount User
+        public UserAccount User
         {
             set
             {

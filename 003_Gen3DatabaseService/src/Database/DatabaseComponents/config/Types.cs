@@ -29,7 +29,9 @@ namespace TalviTo.Gen3.Database
       [EnumMember]
       Service,
       [EnumMember]
-      User
+      User,
+      [EnumMember]
+      UserUploaded
     };
 
     [DataContract]
@@ -55,8 +57,6 @@ namespace TalviTo.Gen3.Database
       LogsAvailable,
       [EnumMember]
       CreatedOrProcessing,
-      [EnumMember]
-      Completed,
       [EnumMember]
       NotAbandoned,
       [EnumMember]

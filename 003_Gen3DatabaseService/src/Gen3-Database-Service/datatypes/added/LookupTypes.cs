@@ -81,12 +81,35 @@ namespace TalviTo.Gen3.Database
         public int ProductCode { get; set; }
     }
 
+    // Status of a run as a whole (Run.ParentStatus)
+    [DataContract]
+    public enum ParentStatusEnum
+    {
+        [EnumMember]
+        IN_PROGRESS = 0,
+        [EnumMember]
+        COMPLETE = 1,
+        [EnumMember]
+        ERROR = 2,
+        [EnumMember]
+        CREATED = 3,
+        [EnumMember]
+        SERVICE = 4,
+        [EnumMember]
+        ABORTED = 5,
+        [EnumMember]
+        ReadyForSamples
+    }
+
     // Row of the ScanTypes lookup table
     [DataContract]
     public class ScanTypeInfo
     {
         [DataMember]
         public int ID { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
 
         [DataMember]
         public ScanType Type { get; set; }

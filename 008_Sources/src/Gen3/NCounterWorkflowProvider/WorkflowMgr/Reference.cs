@@ -48,6 +48,22 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Shutdown = 13,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Clean,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Drain,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        HWShutdown,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        IsCardInSlotA,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        IsCardInSlotB,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Prime,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ResetSubsystem,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SystemReset
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -80,6 +96,46 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Status = 8,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ActivitySucceeded,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Cancel_Event,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CommandRunning,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Gen3RunComplete,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Info,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Pass,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Pause_Event,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PipelineManagement,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ProtocolPaused,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Resume_Event,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RunAborted,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RunError,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RunWarning,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ServiceScriptComplete,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Successful,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Successfull,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Warning,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        BUSY,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SCAN_BARCODE_REQUEST,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SCAN_BARCODE_COMPLETE
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -94,6 +150,38 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         No = 2,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Activated,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Active,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Complete,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Error,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        FALSE,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        NotActivated,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        On,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        OnOk,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        OnYes,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Open,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Opened,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Out,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        RfidBlockStage5,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        TRUE,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        UnKnown,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Warning
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -150,6 +238,64 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Other = 99,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Abort,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        BlockedDrawer,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Bottle,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CancelReadBarcode,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CancelTimerAndForcedPrime,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Cartridge,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CartridgeRemoval,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CommandCanceled,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ConsumablesPack,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CriticalError,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CriticalJamCountExceededOnClose,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CriticalJamCountExceededOnOpen,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        DrawerAccess,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Error,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ExceptionEncountered,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        HWNotReady,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        HWReadyError,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PrimeDoesNotFinishPrimeItAgain,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ReagentHasExpired,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ReagentIsAlmostFull,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        SaveRunLog,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Shutdown,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Start,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        StickerLimitReached,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Stickers,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        TakeOverBarcode,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        UnknownState,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        WasteIsFullAndSystemIsIdle,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        WasteIsFullAndSystemIsRunning
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

@@ -113,7 +113,7 @@ namespace Gen3Gui.Windows
         private bool MoveToDisk(string run, string src,
                                 string drivePath, ref string err)
         {
-            if (!DownloadData.DownloadToUSB) {
+            if (!GuiClientControl.DownloadData.DownloadToUSB) {
                 return true;
             }
 
@@ -291,7 +291,7 @@ namespace Gen3Gui.Windows
                         return;
                     }
                     bw.ReportProgress(0, item.Name);
-                    clientGuiControl.DBProvider.DeleteObjectByFilter(FilterType.ByName, item.Name);
+                    clientGuiControl.DBProvider.DeleteObjectByFilter(FilterType.RunName, item.Name);
                     Thread.Sleep(1000);
                 }
 

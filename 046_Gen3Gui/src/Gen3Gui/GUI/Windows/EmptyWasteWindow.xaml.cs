@@ -56,7 +56,7 @@ namespace Gen3Gui.Windows
         {
             if (rollback == true)
             {
-                clientGuiControl.RollbackBottleLogic(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste);
+                clientGuiControl.RollbackBottleLogic(TalviTo.Gen3.Database.BottleClassType.Waste);
             }
             AnimateWindow.ShowScreen(Owner);
             Close();
@@ -96,7 +96,7 @@ namespace Gen3Gui.Windows
             text = GuiClientControl.StringResources.GetWorkflowText(wt, screenType, buttonType);
             CancelButton.Content = text;
 
-            m_Bottle = GuiClientControl.SysConfig.InstrumentGuiInfo.GetBottleByType(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste.ToString());
+            m_Bottle = GuiClientControl.SysConfig.InstrumentGuiInfo.GetBottleByType(TalviTo.Gen3.Database.BottleClassType.Waste.ToString());
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Gen3Gui.Windows
         private Boolean EmptyWasteConfirmation()
         {
             // look up bottle info based on reagent type
-            TalviTo.Gen3.Database.BottleMonitor bm = MonitorBottlesWindow.LookupBottleMonitor(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste);
+            TalviTo.Gen3.Database.BottleMonitor bm = MonitorBottlesWindow.LookupBottleMonitor(TalviTo.Gen3.Database.BottleClassType.Waste);
             if (bm == null)
             {
                 return false;
@@ -353,7 +353,7 @@ namespace Gen3Gui.Windows
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            clientGuiControl.ResetBottleLogic(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste);
+            clientGuiControl.ResetBottleLogic(TalviTo.Gen3.Database.BottleClassType.Waste);
             AnimateWindow.ShowScreen(this);
             UpdateViewModel(m_ScreenNumber);
         }

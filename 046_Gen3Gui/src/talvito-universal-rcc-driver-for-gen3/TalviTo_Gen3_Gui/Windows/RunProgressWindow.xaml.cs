@@ -126,7 +126,7 @@ namespace Gen3Gui.Windows
          }
       }
 
-      public void UpdateRunStatus(EventDataType edt, bool systemReset)
+      public void UpdateRunStatus(EventDataType edt, bool systemReset = false)
       {
          RunProcessTime data = edt.ProcssingTime;
          if (data == null)

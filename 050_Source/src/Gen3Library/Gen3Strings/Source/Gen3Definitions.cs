@@ -154,7 +154,10 @@ namespace TalviTo.Gen3.Core
         wtCommon,
         wtInfo,
         wtPostRun,
-        wtStopRun
+        wtStopRun,
+        HybNorm,
+        Scan,
+        QualityControl
     }
 
     // CONTROL ELEMENTS 

@@ -188,7 +188,7 @@ namespace TalviTo.Gen3.Core
         /// <param name="textType">Category of text</param> 
         /// <param name="fields">To be put into "<>" in original text in order</param> 
         /// <returns>String corresponding to the parameters</returns> 
-        public string GetWorkflowText(WorkflowType workflowType, ScreenType screenType, TextType textType, string [] fields) 
+        public string GetWorkflowText(WorkflowType workflowType, ScreenType screenType, TextType textType, params string [] fields) 
         {
             return GetWorkflowText(workflowType, screenType.ToString(), textType, fields); 
         }

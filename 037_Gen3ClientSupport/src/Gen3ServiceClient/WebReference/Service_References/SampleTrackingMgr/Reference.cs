@@ -123,8 +123,6 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         SERVICE = 4,
         
         ABORTED = 5,
-        Completed,
-        InProgress,
         ReadyForSamples
     }
 
@@ -201,8 +199,6 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         CreatedOrProcessing = 9,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        Completed,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
         NotAbandoned,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         RunsEnded,
@@ -223,7 +219,9 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Service = 2,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        User
+        User,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        UserUploaded
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="ScanType", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]

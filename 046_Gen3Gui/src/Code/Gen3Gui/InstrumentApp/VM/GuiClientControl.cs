@@ -31,6 +31,8 @@ using ValidateBarcodeType = TalviTo.Gen3.Database.ValidateBarcodeType;
 using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
 using ConsumableClassType = TalviTo.Gen3.Database.ConsumableClassType;
 using UserAccount = TalviTo.Gen3.Database.UserAccount;
+using ResultType = TalviTo.Gen3.Services.WorkflowMgr.ResultType;
+using ScanType = TalviTo.Gen3.Database.ScanType;
 
 
 
@@ -664,7 +666,7 @@ namespace Gen3Gui
         {
             if (m_DatabaseRun != null)
             {
-                m_DatabaseRun = m_DBProvider.GetRunByFilter(FilterType.ByName, m_DatabaseRun.Name);
+                m_DatabaseRun = m_DBProvider.GetRunByFilter(FilterType.RunName, m_DatabaseRun.Name);
             }
         }
         public void ClearRunState()
@@ -842,7 +844,7 @@ namespace Gen3Gui
             return drive_name;
         }
 
-        public string ArchiveFiles(string folder, string nameKey, List<string> files, FileType ft, bool secureArchive, string pwd, bool deflate)
+        public string ArchiveFiles(string folder, string nameKey, List<string> files, FileType ft, bool secureArchive = false, string pwd = null, bool deflate = false)
         {
             string dst = string.Format("{0}\\{1}_{2}.ZIP", folder, nameKey, ft);
 
@@ -855,7 +857,7 @@ namespace Gen3Gui
                     NAF.Password = pwd;
                 }
 
-                NAF.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ARCHIVE_ZIP_FILE;
+                NAF.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ArchiveZip;
                 if (deflate)
                 {
                     NAF.CreateZipFileDeflated(folder + "\\", new ArrayList(files), true);
@@ -882,7 +884,7 @@ namespace Gen3Gui
                     NAF.Password = pwd;
                 }
 
-                NAF.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ARCHIVE_ZIP_FILE;
+                NAF.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ArchiveZip;
 
                 NAF.CreateZipFileDeflated(folder + "\\", files, CopyToTemp);
             }
@@ -941,7 +943,7 @@ namespace Gen3Gui
 
             try
             {
-                Run rn = m_DBProvider.GetRunByFilter(FilterType.ByName, run);
+                Run rn = m_DBProvider.GetRunByFilter(FilterType.RunName, run);
                 if (rn == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -982,7 +984,7 @@ namespace Gen3Gui
         {
             try
             {
-                SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.ByName, run, ft, DateFilterType.ByUploaded);
+                SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.RunName, run, ft, DateFilterType.ByUploaded);
                 if (files == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -1237,7 +1239,7 @@ namespace Gen3Gui
                     sample.UserInfo = wcfUser;
                 }
 
-                Run run = m_DBProvider.GetRunByFilter(FilterType.ByName, wcfRun.Name);
+                Run run = m_DBProvider.GetRunByFilter(FilterType.RunName, wcfRun.Name);
                 if (run == null)
                 {
                     run = m_DBProvider.RunCreate(wcfRun);
@@ -1597,7 +1599,7 @@ namespace Gen3Gui
                     return barcode;
                 }
 
-                m_DatabaseRun = m_DBProvider.GetRunByFilter(FilterType.ByBarcode, barcode.Code);
+                m_DatabaseRun = m_DBProvider.GetRunByFilter(FilterType.CardBarcode, barcode.Code);
                 if (m_DatabaseRun != null)
                 {
                     if (m_DatabaseRun.Status == StatusClassType.Prov ||

@@ -24,6 +24,8 @@ using Run = TalviTo.Gen3.Database.Run;
 using ValidateBarcodeType = TalviTo.Gen3.Database.ValidateBarcodeType;
 using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
 using ConsumableClassType = TalviTo.Gen3.Database.ConsumableClassType;
+using ResultType = TalviTo.Gen3.Services.WorkflowMgr.ResultType;
+using Constants = TalviTo.Net.Constants;
 
 namespace Gen3Gui.Windows
 {

@@ -8,6 +8,7 @@ using RunQueryResults = TalviTo.Gen3.Database.RunQueryResults;
 using Run = TalviTo.Gen3.Database.Run;
 using RunType = TalviTo.Gen3.Database.RunType;
 using RunSortFields = TalviTo.Gen3.Database.RunSortFields;
+using ParentStatusEnum = TalviTo.Gen3.Database.ParentStatusEnum;
 
 namespace Gen3Gui.HelperClasses
 {
@@ -104,7 +105,7 @@ namespace Gen3Gui.HelperClasses
           };
 
           if (RunType.Service == run.RunType.Type) {
-            if (ParentStatusEnum.Completed == run.ParentStatus) {
+            if (ParentStatusEnum.COMPLETE == run.ParentStatus) {
               TestForHit("Service recently completed.");
             }
 
@@ -112,7 +113,7 @@ namespace Gen3Gui.HelperClasses
             if( ageOfUpdateDays < MaxRunCreatedTime.TotalDays ) {
               TestForHit("Recently created run suggest instrument will be used soon.");
             }
-          } else if( ParentStatusEnum.Completed == run.ParentStatus || ParentStatusEnum.InProgress == run.ParentStatus ) {
+          } else if( ParentStatusEnum.COMPLETE == run.ParentStatus || ParentStatusEnum.IN_PROGRESS == run.ParentStatus ) {
             TestForHit("Recently complete or in-progress run.");
           }
 

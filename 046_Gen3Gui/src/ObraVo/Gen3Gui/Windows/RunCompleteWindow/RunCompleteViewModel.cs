@@ -174,7 +174,7 @@ namespace Gen3Gui
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBoxResult result = Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
+                    Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
                 });
                 clientGuiControl.Log.LogMessage(MessageType.Warning, err);
                 return;
@@ -189,7 +189,7 @@ namespace Gen3Gui
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBoxResult result = Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
+                    Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
                 });
                 return;
             }
@@ -293,7 +293,7 @@ namespace Gen3Gui
                 title = GuiClientControl.StringResources.GetText(wtype, ControlElementType.ExecutionErrorCaption);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBoxResult result = Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
+                    Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
                 });
                 clientGuiControl.Log.LogMessage(MessageType.Error, err);
                 return;

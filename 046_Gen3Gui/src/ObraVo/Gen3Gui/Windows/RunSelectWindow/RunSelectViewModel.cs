@@ -627,7 +627,7 @@ namespace Gen3Gui
             {
                 if (GuiClientControl.SysConfig.SimulateInfo.SimulateScan)
                 {
-                    query.StatusFilter = RunStatusFilters.Completed;
+                    query.StatusFilter = RunStatusFilters.Complete;
                 }
                 else
                 {
@@ -635,7 +635,7 @@ namespace Gen3Gui
                     bool rescan = GuiClientControl.SysConfig.WorkflowServiceInfo.ScanProcessInfo.AllowRescan;
                     if (!rescan)
                     {
-                        query.StatusFilter = RunStatusFilters.Completed;
+                        query.StatusFilter = RunStatusFilters.Complete;
                     }
                     else
                     {
