@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using Gen3Gui;
 using System.Xml.Linq;
 using HtmlToXamlConvert;
 using Xunit;
@@ -33,6 +35,24 @@ namespace Program.Tests
             Assert.Equal("Decimal", (string)list.Attribute("MarkerStyle"));
             Assert.Equal(new[] { "a", "b" }, list.Elements(P + "ListItem").Select(li => li.Element(P + "Paragraph").Value));
             Assert.Equal("tail", doc.Elements().Last().Value);
+        }
+
+        [Fact]
+        public void RunListDateFilterTakesTheChoiceTextAndGivesWholeDays()
+        {
+            // runselectwindow passes the combo box text; RunSelectViewModel filters the runs by the range
+            DateType dt = DateTimeExtensions.GetDateType("Last Week");
+            Assert.Equal(DateType.LastWeek, dt);
+            DateTime from = DateTime.MinValue, to = DateTime.MaxValue;
+            DateTimeExtensions.FilterByDateType(ref from, ref to, dt);
+            Assert.Equal(DayOfWeek.Monday, from.DayOfWeek);
+            Assert.Equal(TimeSpan.Zero, from.TimeOfDay);
+            Assert.Equal(from.AddDays(7).AddSeconds(-1), to);
+            Assert.Equal(DateTime.Now.StartOfWeek(DayOfWeek.Monday).AddDays(-7), from);
+
+            // "All" leaves the range as it was
+            DateTimeExtensions.FilterByDateType(ref from, ref to, DateTimeExtensions.GetDateType("All"));
+            Assert.Equal(from.AddDays(7).AddSeconds(-1), to);
         }
     }
 }
