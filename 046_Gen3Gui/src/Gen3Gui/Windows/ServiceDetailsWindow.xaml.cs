@@ -52,7 +52,7 @@ namespace Gen3Gui.Windows
                () =>
                {
                     this.ProgressAnimation.Visibility = Visibility.Hidden;
-                    if (eventData.EventResult == ResultType.Successfull)
+                    if (eventData.EventResult == ResultType.Success)
                     {
                         IsDrawerOpen = false;
                     }
@@ -74,7 +74,7 @@ namespace Gen3Gui.Windows
                 () =>
                 {
                     this.ProgressAnimation.Visibility = Visibility.Hidden;
-                    if (edt.EventResult == ResultType.Successfull)
+                    if (edt.EventResult == ResultType.Success)
                     {
                         IsDrawerOpen = true;
                     }
@@ -264,7 +264,7 @@ namespace Gen3Gui.Windows
         private void OpenDrawerButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             bool simulateDrawer = GuiClientControl.SysConfig.InstrumentGuiInfo.DrawerInfo.SimulateDrawer;
-            EventDataType edt = new EventDataType() { EventResult = ResultType.Successfull };
+            EventDataType edt = new EventDataType() { EventResult = ResultType.Success };
             object[] args = { edt };             
             this.ProgressAnimation.Visibility = Visibility.Visible;
             

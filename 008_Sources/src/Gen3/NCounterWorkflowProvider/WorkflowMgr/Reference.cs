@@ -53,17 +53,13 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Drain,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        HWShutdown,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
         IsCardInSlotA,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         IsCardInSlotB,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Prime,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        ResetSubsystem,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        SystemReset
+        ResetSubsystem
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -99,8 +95,6 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         ActivitySucceeded,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        Cancel_Event,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
         CommandRunning,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Gen3RunComplete,
@@ -109,13 +103,9 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Pass,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        Pause_Event,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
         PipelineManagement,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         ProtocolPaused,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        Resume_Event,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         RunAborted,
         [System.Runtime.Serialization.EnumMemberAttribute()]
@@ -124,10 +114,6 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         RunWarning,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         ServiceScriptComplete,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        Successful,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        Successfull,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Warning,
         [System.Runtime.Serialization.EnumMemberAttribute()]
@@ -159,8 +145,6 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Error,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        FALSE,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
         NotActivated,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         On,
@@ -176,8 +160,6 @@ namespace TalviTo.Gen3.Services.WorkflowMgr {
         Out,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         RfidBlockStage5,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        TRUE,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         UnKnown,
         [System.Runtime.Serialization.EnumMemberAttribute()]

@@ -137,12 +137,12 @@ namespace Gen3Gui.Windows
          // Save the event
          this.m_CurrentEventDataType = new EventDataType(edt);
 
-         if (edt.EventResult == ResultType.Pause_Event)
+         if (edt.EventResult == ResultType.Pause)
          {
             this.clientGuiControl.Log.LogMessage(MessageType.GUI,
                string.Format("PAUSE EVENT: UserAction={0}", edt.UserAction));
 
-            StartTimer(true, ResultType.Pause_Event, edt);
+            StartTimer(true, ResultType.Pause, edt);
          }
 
          if (!this.m_PauseTimer.IsEnabled)
@@ -228,7 +228,7 @@ namespace Gen3Gui.Windows
             }
 
             this.m_ViewModel.CanResume = false;
-            this.m_ViewModel.CanAbort = rt == ResultType.Resume_Event;
+            this.m_ViewModel.CanAbort = rt == ResultType.Resume;
             this.m_ViewModel.CanDrawer = false;
 
             if (!GuiClientControl.IsCheckStickerLimit)
@@ -350,7 +350,7 @@ namespace Gen3Gui.Windows
             }
          }
 
-         StartTimer(false, ResultType.Cancel_Event, null);
+         StartTimer(false, ResultType.Cancel, null);
          string runName = clientGuiControl.DatabaseRun.Name;
          string userName = systemInfo.UserInfo.Name;
          clientGuiControl.WFProvider.AbortRun(runName, userName);
@@ -373,7 +373,7 @@ namespace Gen3Gui.Windows
 
          this.clientGuiControl.WFProvider.ResumeRun();
 
-         StartTimer(false, ResultType.Resume_Event, null);
+         StartTimer(false, ResultType.Resume, null);
       }
 
       private void OpenDrawerButton_Click(object sender, RoutedEventArgs e)

@@ -201,7 +201,7 @@ namespace Gen3Gui.Windows
                 MainWindow owner = (MainWindow)Owner;
 
                 EventDataType edt = new EventDataType();
-                edt.EventResult = ResultType.Successful;
+                edt.EventResult = ResultType.Success;
                 owner.OpenDrawerCompletedLogic(edt);
                 return true;                
             }
@@ -229,7 +229,7 @@ namespace Gen3Gui.Windows
             if (simulate)
             {
                 EventDataType edt = new EventDataType();
-                edt.EventResult = ResultType.Successful;
+                edt.EventResult = ResultType.Success;
                 owner.CloseDrawerCompletedLogic(edt);
                 return true;                
             }

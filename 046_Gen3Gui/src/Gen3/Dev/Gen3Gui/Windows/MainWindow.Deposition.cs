@@ -353,7 +353,7 @@ namespace Gen3Gui.Windows
         {
             string methodName = "ServiceProtocolCompleted";
             EventDataType edt = e.eventData;
-            if (edt.CurrentProcess == ProcessType.SystemReset)
+            if (edt.CurrentProcess == ProcessType.SystemResetScript)
             {
                 LogEventReceived(methodName, edt);
                 Dispatcher.BeginInvoke((Action)(() =>
@@ -702,7 +702,7 @@ namespace Gen3Gui.Windows
             m_ViewModel.SystemReadyVisible = Visibility.Visible;
             m_ViewModel.WaitingForHardwareVisible = Visibility.Visible;
 
-            StartHWTimer(ProcessType.HWShutdown);
+            StartHWTimer(ProcessType.Shutdown);
 
             Task t = Task.Factory.StartNew<bool>(() =>
             {
@@ -764,7 +764,7 @@ namespace Gen3Gui.Windows
                 int startupTime = GuiClientControl.SysConfig.InstrumentGuiInfo.CancelHWReadyCheckTime;
                 MessageID messageID = MessageID.AppIsLoading;
                 
-                if (pt == ProcessType.HWShutdown)
+                if (pt == ProcessType.Shutdown)
                 {
                     startupTime = GuiClientControl.SysConfig.InstrumentGuiInfo.HWPowerDownCheckTime;
                     messageID = MessageID.PowerDownHW;
@@ -1395,7 +1395,7 @@ namespace Gen3Gui.Windows
             if (!GuiClientControl.SysConfig.SimulateInfo.SimulatePostHyb)
             {
                 StateType bottleState = clientGuiControl.IsBottleAlert();
-                if (bottleState == StateType.TRUE)
+                if (bottleState == StateType.Yes)
                 {
                     // show bottle screen 
                     ShowScreen(WorkflowType.QuickStart, ScreenType.MonitorBottleLevels);
@@ -1421,7 +1421,7 @@ namespace Gen3Gui.Windows
         public void ProceedToRun(Window parent)
         {
             // pre-check of potential errors -- so we pop it up for practially any scenario, instead of just the ignore after retry
-            if (clientGuiControl.WarnIfLevelSensorIgnored() == StateType.TRUE)
+            if (clientGuiControl.WarnIfLevelSensorIgnored() == StateType.Yes)
             {
                 // add warning dialog with option to continue or fix the LFS.
                 if (ConfirmLevelSensorOverride(parent,

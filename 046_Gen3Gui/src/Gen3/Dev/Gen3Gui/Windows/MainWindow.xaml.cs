@@ -81,7 +81,7 @@ namespace Gen3Gui.Windows
             string err = "";
 
             StateType drawerState = clientGuiControl.IsDrawerOpen;
-            if (drawerState == StateType.FALSE)
+            if (drawerState == StateType.No)
             {   //Check for error
                 err = clientGuiControl.Error;
                 string errTitle = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.ErrorTitle);
@@ -90,7 +90,7 @@ namespace Gen3Gui.Windows
             }
 
             ScreenType st_next = ScreenType.OpenDrawer;
-            if (drawerState == StateType.TRUE)
+            if (drawerState == StateType.Yes)
             {
                 st_next = ScreenType.CloseDrawer;
             }
