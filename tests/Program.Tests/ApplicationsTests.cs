@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("DeviceConfig")]
     public class ApplicationsTests
     {
         // Help > Docs (MainController.HelpDocs_Executed) documents the open workflow and every child it invokes.

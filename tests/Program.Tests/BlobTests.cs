@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("DeviceConfig")]
     public class BlobTests
     {
         [Theory]

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("DeviceConfig")]
     public class CustomShellAppTests
     {
         [Fact]

@@ -49,7 +49,7 @@ namespace Program.Tests
         }
     }
 
-    [Collection("Gen3.xml beside the tests")]
+    [Collection("DeviceConfig")]
     public class DatabaseServiceJobsTests : IClassFixture<DatabaseServiceFixture>
     {
         readonly SampleTrackingMgr m_Service;

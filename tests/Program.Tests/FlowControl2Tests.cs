@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("DeviceConfig")]
     public class FlowControl2Tests
     {
         // The pressure summary job (PressureSummary/MonitorExtension) reads sensor histories through SensorHistoryManager.

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("DeviceConfig")]
     public class Gen3ConfigurationTests
     {
         // The shipped settings file (024_Gen3Configuration/config/Gen3.xml), found from the test's bin folder.

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    [Collection("ImagerConfig")]
+    [Collection("DeviceConfig")]
     public class IoTests
     {
         [Fact]

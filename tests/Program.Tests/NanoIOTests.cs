@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("DeviceConfig")]
     public class NanoIOTests
     {
         [Fact]

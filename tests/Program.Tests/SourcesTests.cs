@@ -29,6 +29,8 @@ namespace Program.Tests
         }
     }
 
+    [Collection("DeviceConfig")]
+
     public class SourcesTests
     {
         [Fact]

@@ -13,7 +13,7 @@ using Xunit;
 namespace Program.Tests
 {
     // writes the imager config the scanner tests also write, and drives the one ImagingController
-    [Collection("ImagerConfig")]
+    [Collection("DeviceConfig")]
     public class nCounterImagerControllerTests
     {
         [Fact]

@@ -35,7 +35,24 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		BleachBottle = 9,
 		[EnumMember]
-		PrimeBottle = 10
+		PrimeBottle = 10,
+		CYCLECLEANING,
+		[EnumMember]
+		MiddlePrismBuffer,
+		[EnumMember]
+		MiddlePrismCartridge,
+		[EnumMember]
+		MiddlePrismReporter,
+		[EnumMember]
+		RCC,
+		[EnumMember]
+		SingleScan,
+		[EnumMember]
+		StandardSample,
+		[EnumMember]
+		Wash,
+		[EnumMember]
+		XtraPrismBuffer
 	}
 
 	public enum BarcodeType
@@ -67,7 +84,12 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		BleachBottleRefBarcode = 8,
 		[EnumMember]
-		PrimeBottleRefBarcode = 9
+		PrimeBottleRefBarcode = 9,
+		Cartridge,
+		[EnumMember]
+		CartridgeInitial,
+		[EnumMember]
+		Disposable
 	}
 
 	[DataContract]
@@ -84,7 +106,8 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		ProcessTime = 4,
 		[EnumMember]
-		CREATED = 5
+		CREATED = 5,
+		ByUploaded
 	}
 
     [DataContract]
@@ -110,7 +133,11 @@ namespace TalviTo.Gen3.Database
 		[EnumMember]
 		IVD = 2,
         [EnumMember]
-		RUO = 3
+		RUO = 3,
+		[EnumMember]
+		Base,
+		[EnumMember]
+		HybAndAssayOnly
 	}
 
 	[DataContract]
@@ -141,7 +168,11 @@ namespace TalviTo.Gen3.Database
         [EnumMember]
         IvdDataFileDat = 11,
         [EnumMember]
-        ALL = 99
+        ALL = 99,
+		[EnumMember]
+		CSV,
+		[EnumMember]
+		GeneralArchive
     }
 
     [DataContract]

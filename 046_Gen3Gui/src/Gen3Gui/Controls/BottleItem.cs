@@ -6,6 +6,9 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using BottleMonitor = TalviTo.Gen3.Database.BottleMonitor;
 using TalviTo.Gen3.Services.WorkflowMgr;
+using Barcode = TalviTo.Gen3.Database.Barcode;
+using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
+using ValidateBarcodeType = TalviTo.Gen3.Database.ValidateBarcodeType;
 
 namespace Gen3Gui
 {
@@ -433,7 +436,7 @@ namespace Gen3Gui
           Alert = true;
         }
 
-        if (bm.BottleTypeInfo.Type == TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste)
+        if (bm.BottleTypeInfo.Type == TalviTo.Gen3.Database.BottleClassType.Waste)
         {
           //Waste bottle has no barcode so we are done.
           return;
@@ -467,7 +470,7 @@ namespace Gen3Gui
         if (m_RunsLeftTracker > this.RunsLeft)
           m_RunsLeftTracker = this.RunsLeft;
 
-        if (bm.BottleTypeInfo.Type == BottleClassType.Reagent)
+        if (bm.BottleTypeInfo.Type == BottleClassType.Reagents)
         {
           int daysExpireFromFirstUse = bm.LifeTimeDaysLimit - bm.DaysSinceReplaced;
           DateTime expireFromFirstUse = DateTime.Now + TimeSpan.FromDays(daysExpireFromFirstUse);
@@ -580,7 +583,7 @@ namespace Gen3Gui
               msg = MessageID.WashNoRunsLeft;
             }
 
-            if (bctType == BottleClassType.Reagent)
+            if (bctType == BottleClassType.Reagents)
             {
               msg = MessageID.ReagentNoRunsLeft;
             }
@@ -640,7 +643,7 @@ namespace Gen3Gui
             {
               msg = MessageID.WashExpired;
             }
-            if (bctType == BottleClassType.Reagent)
+            if (bctType == BottleClassType.Reagents)
             {
               msg = MessageID.ReagentBottleExpired;
             }
@@ -660,7 +663,7 @@ namespace Gen3Gui
         {
           msg = MessageID.BottleWashSensorWarning;
         }
-        if(bctType == BottleClassType.Reagent)
+        if(bctType == BottleClassType.Reagents)
         {
           msg = MessageID.BottleReagentSensorWarning;
         }

@@ -5,6 +5,8 @@ using System.Threading;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using Gen3Gui.Windows;
+using Assay = TalviTo.Gen3.Database.Assay;
+using CodeSet = TalviTo.Gen3.Database.CodeSet;
 
 namespace Gen3Gui.ViewModels
 {
@@ -106,7 +108,7 @@ namespace Gen3Gui.ViewModels
             catch (UnauthorizedAccessException ex)
             {
                 strLog = string.Format("Failed RLF search: {0}", ex.Message);
-                clientGuiControl.Log.LogMessage(MessageType.EXCEPTION, strLog);
+                clientGuiControl.Log.LogMessage(MessageType.Exception, strLog);
             }
         }
 

@@ -10,6 +10,7 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System;
 using System.Threading.Tasks;
+using ScriptPackage = TalviTo.Gen3.Services.SampleTrackingMgr.ScriptPackage;
 
 namespace Gen3Gui.ViewModels
 {
@@ -103,7 +104,7 @@ namespace Gen3Gui.ViewModels
                         bool bSigned = mnf.IsValid("");
                         if (!bSigned)
                         {
-                            warn = GuiClientControl.StringResources.GetText(WorkflowType.Error, ErrorID.ScriptPackageNotSigned.ToString());
+                            warn = GuiClientControl.StringResources.GetText(WorkflowType.Gen3Error, ErrorID.ScriptPackageNotSigned.ToString());
                         }
 
                         string scriptPackageName = mnf.ScriptPackage.Name;

@@ -10,6 +10,7 @@ using TalviTo.Gen3.Services.WorkflowMgr;
 using Gen3Gui.ViewModels;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using Gen3Gui.Resources;
 
 namespace Gen3Gui.Windows
 {
@@ -51,7 +52,7 @@ namespace Gen3Gui.Windows
                () =>
                {
                     this.ProgressAnimation.Visibility = Visibility.Hidden;
-                    if (eventData.EventResult == ResultType.Successfull)
+                    if (eventData.EventResult == ResultType.Success)
                     {
                         IsDrawerOpen = false;
                     }
@@ -73,7 +74,7 @@ namespace Gen3Gui.Windows
                 () =>
                 {
                     this.ProgressAnimation.Visibility = Visibility.Hidden;
-                    if (edt.EventResult == ResultType.Successfull)
+                    if (edt.EventResult == ResultType.Success)
                     {
                         IsDrawerOpen = true;
                     }
@@ -92,13 +93,13 @@ namespace Gen3Gui.Windows
         private void InitializeScreenText()
         {
             WorkflowType wf = WorkflowType.ServiceMgr;
-            ScreenType scr = ScreenType.ServiceDetailsScreen;
+            ScreenType scr = ScreenType.ServiceDetails;
             
             string title = GuiClientControl.StringResources.GetWorkflowText(wf, scr, TextType.Header);
 
             TitleTextBlock.Text = title;
 
-            title = GuiClientControl.StringResources.GetText( WorkflowType.CommonScreens, ControlElementType.BackButton);
+            title = GuiClientControl.StringResources.GetText( WorkflowType.CommonScreens, ControlElementType.ButtonBack);
             ParamBackButton.Content = title;
             title = GuiClientControl.StringResources.GetText( WorkflowType.CommonScreens, ControlElementType.Parameters);
             ParametersButton.Content = title;
@@ -207,7 +208,7 @@ namespace Gen3Gui.Windows
             {
                 string noUsb = GuiClientControl.StringResources.GetText( WorkflowType.CommonScreens, ControlElementType.NoUSBPresent);
                 this.ProgressAnimation.Visibility = Visibility.Hidden;
-                MainWindow.ShowMessage(Owner, noUsb, GuiClientControl.StringResources.GetText( WorkflowType.ErrorWF, ErrorID.RetrieveUSBError.ToString()));
+                MainWindow.ShowMessage(Owner, noUsb, GuiClientControl.StringResources.GetText( WorkflowType.Gen3Error, ErrorID.RetrieveUSBError.ToString()));
             }
             else
             {
@@ -263,7 +264,7 @@ namespace Gen3Gui.Windows
         private void OpenDrawerButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             bool simulateDrawer = GuiClientControl.SysConfig.InstrumentGuiInfo.DrawerInfo.SimulateDrawer;
-            EventDataType edt = new EventDataType() { EventResult = ResultType.Successfull };
+            EventDataType edt = new EventDataType() { EventResult = ResultType.Success };
             object[] args = { edt };             
             this.ProgressAnimation.Visibility = Visibility.Visible;
             

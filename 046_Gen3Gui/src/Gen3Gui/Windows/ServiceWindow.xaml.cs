@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Gen3Gui.ViewModels;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 namespace Gen3Gui.Windows
 {
@@ -15,7 +16,7 @@ namespace Gen3Gui.Windows
         private UserAccount m_User;
         private UploadSelectWindow m_ScriptPkgSelectWindow;
 
-        public TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount User
+        public UserAccount User
         {
             set
             {
@@ -40,7 +41,7 @@ namespace Gen3Gui.Windows
         private void InitializeScreenText()
         {
             WorkflowType wf = WorkflowType.ServiceMgr;
-            ScreenType scr = ScreenType.ServiceWindow;
+            ScreenType scr = ScreenType.Service;
 
             string scrTitle = GuiClientControl.StringResources.GetWorkflowText(wf, scr, TextType.Header);
 
@@ -51,7 +52,7 @@ namespace Gen3Gui.Windows
             string btnText = GuiClientControl.StringResources.GetWorkflowText(wf, scr, ButtonType.UploadScript);
             UploadButton.Content = btnText;
 
-            ControlElementType uid = ControlElementType.BackButton;
+            ControlElementType uid = ControlElementType.ButtonBack;
             btnText = GuiClientControl.StringResources.GetText(WorkflowType.CommonScreens, uid);
             CancelButton.Content = btnText;
         }

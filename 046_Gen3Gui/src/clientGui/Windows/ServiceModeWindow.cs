@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 namespace Gen3Gui.Windows
 {
@@ -26,7 +27,7 @@ namespace Gen3Gui.Windows
 		#region Private Method
 		private void InitializeScreenText()
 		{
-			WorkflowType wft = WorkflowType.Admin;
+			WorkflowType wft = WorkflowType.Gen3Administration;
 			ScreenType sct = ScreenType.ServiceMode;
             string text;
 
@@ -34,11 +35,11 @@ namespace Gen3Gui.Windows
 			text = GuiClientControl.StringResources.GetWorkflowText(wft, sct, tt);
 			TitleTextBlock.Text = text;
 
-			ButtonType bt = ButtonType.FluidicsService;
+			ButtonType bt = ButtonType.FluidicsServTool;
 			text = GuiClientControl.StringResources.GetWorkflowText(wft, sct, bt);
 			FluidicsServToolButton.Content = text;
 
-			bt = ButtonType.ImagingService;
+			bt = ButtonType.ImagingServTool;
 			text = GuiClientControl.StringResources.GetWorkflowText(wft, sct, bt);
 			ImagingServToolButton.Content = text;
 

@@ -11,6 +11,15 @@ namespace TalviTo.Gen3.Database
         {
             BottleTypeInfo = new BottleTypeInfo() { Type = bct, Name = bct.ToString() };
         }
+
+        // A copy of the monitor's values (kept before a change, to log old and new)
+        public BottleMonitor(BottleMonitor bm)
+        {
+            foreach (var p in typeof(BottleMonitor).GetProperties())
+            {
+                p.SetValue(this, p.GetValue(bm));
+            }
+        }
     }
 
     public partial class Consumable
@@ -23,6 +32,12 @@ namespace TalviTo.Gen3.Database
         {
             Barcode = barcode;
             TypeInfo = new ConsumableType() { DisposableType = cct };
+        }
+
+        public Consumable(string barcode, ConsumableType typeInfo)
+        {
+            Barcode = barcode;
+            TypeInfo = typeInfo;
         }
     }
 

@@ -41,7 +41,18 @@ namespace TalviTo.Gen3.Core
         EXCEPTION,
         WARNING,
         Normal,
-        Fatal
+        Fatal,
+        Audit,
+        COMPLETE,
+        Crash,
+        DIAGNOSTIC,
+        FAILURE,
+        GUI,
+        Override,
+        Protocol,
+        RunWarning,
+        Text,
+        mtDiagInfoMessage
     }
 
     public enum DownloadLogFolderType
@@ -54,7 +65,9 @@ namespace TalviTo.Gen3.Core
         RCCFiles,
         RunLogs,
         ConfigFiles,
-        ScanFiles
+        ScanFiles,
+        RLFFiles,
+        ServiceLogs
     }
 
     public enum WindowsEventLogTypes

@@ -13,6 +13,7 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System.Diagnostics;
 using System.Threading;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
 
 namespace Gen3Gui.Windows
 {
@@ -50,15 +51,15 @@ namespace Gen3Gui.Windows
             text = StringResources.GetWorkflowText(wt, st, bt);
             SysInfoButton.Content = text;
 
-            bt = ButtonType.LogDownload;
+            bt = ButtonType.DownloadLogs;
             text = StringResources.GetWorkflowText(wt, st, bt);
             DownloadLogsButton.Content = text;
 
-            bt = ButtonType.LaunchServiceTool;
+            bt = ButtonType.ServiceTool;
             text = StringResources.GetWorkflowText(wt, st, bt);
             ServiceToolButton.Content = text;
 
-            bt = ButtonType.SoftwareSWUpdate;
+            bt = ButtonType.SWUpdate;
             text = StringResources.GetWorkflowText(wt, st, bt);
             SWUpdateButton.Content = text;
 
@@ -130,7 +131,7 @@ namespace Gen3Gui.Windows
         {
             switch (st)
             {
-                case ScreenType.SystemInfo:
+                case ScreenType.SystemInformation:
                     AnimateWindow.ShowScreen(m_SystemInfoScreen);
                     break;
                 case ScreenType.Service:
@@ -139,7 +140,7 @@ namespace Gen3Gui.Windows
                 case ScreenType.ServiceMode:
                     AnimateWindow.ShowScreen(m_ServiceModeWindow);
                     break;
-                case ScreenType.LogDownload:
+                case ScreenType.DownloadLogs:
                     m_SelectRunScreen.DownloadType = DownloadDataWindow.DownloadLoadType.Logs;
                     AnimateWindow.ShowScreen(m_SelectRunScreen);
                     break;
@@ -247,7 +248,7 @@ namespace Gen3Gui.Windows
         /// <param name="e"></param>
         private void SysInfoButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(ScreenType.SystemInfo);
+            ShowScreen(ScreenType.SystemInformation);
         }
 
         /// <summary>
@@ -381,7 +382,7 @@ namespace Gen3Gui.Windows
         /// <param name="e"></param>
         private void DownloadLogsButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(ScreenType.LogDownload);
+            ShowScreen(ScreenType.DownloadLogs);
         }
 
 

@@ -56,7 +56,7 @@ namespace Gen3Gui.Windows
         {
             if (rollback == true)
             {
-                clientGuiControl.RollbackBottleLogic(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste);
+                clientGuiControl.RollbackBottleLogic(TalviTo.Gen3.Database.BottleClassType.Waste);
             }
             AnimateWindow.ShowScreen(Owner);
             Close();
@@ -68,7 +68,7 @@ namespace Gen3Gui.Windows
         private void InitializeScreenText()
         {
             // screen level text
-            TalviTo.Gen3.Core.WorkflowType wt = TalviTo.Gen3.Core.WorkflowType.ChangeReagents;
+            TalviTo.Gen3.Core.WorkflowType wt = TalviTo.Gen3.Core.WorkflowType.Gen3ChangeReagents;
             String screenType = m_ScreenType;
             TalviTo.Gen3.Core.TextType textType = TalviTo.Gen3.Core.TextType.Heading;
             String text = GuiClientControl.StringResources.GetWorkflowText(wt, screenType, textType);
@@ -96,7 +96,7 @@ namespace Gen3Gui.Windows
             text = GuiClientControl.StringResources.GetWorkflowText(wt, screenType, buttonType);
             CancelButton.Content = text;
 
-            m_Bottle = GuiClientControl.SysConfig.InstrumentGuiInfo.GetBottleByType(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste.ToString());
+            m_Bottle = GuiClientControl.SysConfig.InstrumentGuiInfo.GetBottleByType(TalviTo.Gen3.Database.BottleClassType.Waste.ToString());
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Gen3Gui.Windows
         private Boolean EmptyWasteConfirmation()
         {
             // look up bottle info based on reagent type
-            TalviTo.Gen3.Services.SampleTrackingMgr.BottleMonitor bm = MonitorBottlesWindow.LookupBottleMonitor(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste);
+            TalviTo.Gen3.Database.BottleMonitor bm = MonitorBottlesWindow.LookupBottleMonitor(TalviTo.Gen3.Database.BottleClassType.Waste);
             if (bm == null)
             {
                 return false;
@@ -169,7 +169,7 @@ namespace Gen3Gui.Windows
                 present = clientGuiControl.CheckBottlePresent(bm.BottleTypeInfo.Type);
                 if (present != TalviTo.Gen3.Services.WorkflowMgr.StateType.Out)
                 {
-                    text = GuiClientControl.StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.EmptyWaste, TalviTo.Gen3.Core.ErrorID.EmptyWasteNotRemoved.ToString(), arg);
+                    text = GuiClientControl.StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3EmptyWaste, TalviTo.Gen3.Core.ErrorID.EmptyWasteNotRemoved.ToString(), arg);
                     ReportError(text);
                     return false;
                 }
@@ -353,7 +353,7 @@ namespace Gen3Gui.Windows
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            clientGuiControl.ResetBottleLogic(TalviTo.Gen3.Services.SampleTrackingMgr.BottleClassType.Waste);
+            clientGuiControl.ResetBottleLogic(TalviTo.Gen3.Database.BottleClassType.Waste);
             AnimateWindow.ShowScreen(this);
             UpdateViewModel(m_ScreenNumber);
         }

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.Gen3.Core;
+using ScriptGroup = TalviTo.Gen3.Database.ScriptGroup;
 
 
 namespace Gen3Gui.Windows
@@ -46,7 +47,7 @@ namespace Gen3Gui.Windows
         {
             WorkflowType eWorkflowType = m_WorkflowType;
             TextType eTextType = new TextType();
-            eTextType = TextType.ttTitle;
+            eTextType = TextType.Title;
             string cText = GuiClientControl.StringResources.GetWorkflowText(eWorkflowType, m_ScreenType, eTextType);
             
             if (!string.IsNullOrEmpty(cText))
@@ -58,7 +59,7 @@ namespace Gen3Gui.Windows
             if (m_ScreenType == ScreenType.stIntroduceCartDoorOpen)
             {                
                 cText = GuiClientControl.StringResources.GetText(WorkflowType.wtInfo, ((int)MessageID.mnIntroduceCartDoorOpen).ToString());
-                if (eWorkflowType == WorkflowType.wtStartRun)
+                if (eWorkflowType == WorkflowType.Gen3StartRun)
                 {
                     if (!GuiClientControl.ReadBarcode)
                         eTextType = TextType.ttBodyWithOutBarcode;
@@ -73,7 +74,7 @@ namespace Gen3Gui.Windows
             InstHtmlFlowDocument.Text = cText;
             
             ButtonType eButtonType = new ButtonType();
-            eButtonType = ButtonType.btNext;
+            eButtonType = ButtonType.Next;
             cText = GuiClientControl.StringResources.GetWorkflowText(eWorkflowType, m_ScreenType, eButtonType);
 
             if (!string.IsNullOrEmpty(cText))
@@ -81,7 +82,7 @@ namespace Gen3Gui.Windows
                 NextButton.Content = cText;
             }
 
-            eButtonType = ButtonType.btCancel;
+            eButtonType = ButtonType.Cancel;
             cText = GuiClientControl.StringResources.GetWorkflowText(eWorkflowType, m_ScreenType, eButtonType);
 
             if (!string.IsNullOrEmpty(cText))
@@ -200,7 +201,7 @@ namespace Gen3Gui.Windows
                 MainWindow owner = (MainWindow)Owner;
 
                 EventDataType edt = new EventDataType();
-                edt.EventResult = ResultType.Successful;
+                edt.EventResult = ResultType.Success;
                 owner.OpenDrawerCompletedLogic(edt);
                 return true;                
             }
@@ -228,7 +229,7 @@ namespace Gen3Gui.Windows
             if (simulate)
             {
                 EventDataType edt = new EventDataType();
-                edt.EventResult = ResultType.Successful;
+                edt.EventResult = ResultType.Success;
                 owner.CloseDrawerCompletedLogic(edt);
                 return true;                
             }
@@ -342,7 +343,7 @@ namespace Gen3Gui.Windows
             VideoItem v = Helpers.GetVideoByScreenType(st, ref error);
             if (v == null)
             {
-                clientGuiControl.Log.LogMessage(MessageType.mtError, error);
+                clientGuiControl.Log.LogMessage(MessageType.Error, error);
                 return;
             }
             VideoWindow vw = new VideoWindow(this, v.Name);

@@ -19,6 +19,20 @@ using System.Diagnostics;
 using System.Net;
 using System.Threading;
 using System.Windows.Threading;
+using CodeSet = TalviTo.Gen3.Database.CodeSet;
+using Consumable = TalviTo.Gen3.Database.Consumable;
+using ConsumableType = TalviTo.Gen3.Database.ConsumableType;
+using RunFile = TalviTo.Gen3.Database.RunFile;
+using Sample = TalviTo.Gen3.Database.Sample;
+using SampleFile = TalviTo.Gen3.Database.SampleFile;
+using Run = TalviTo.Gen3.Database.Run;
+using BottleClassType = TalviTo.Gen3.Database.BottleClassType;
+using ValidateBarcodeType = TalviTo.Gen3.Database.ValidateBarcodeType;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
+using ConsumableClassType = TalviTo.Gen3.Database.ConsumableClassType;
+using UserAccount = TalviTo.Gen3.Database.UserAccount;
+using ResultType = TalviTo.Gen3.Services.WorkflowMgr.ResultType;
+using ScanType = TalviTo.Gen3.Database.ScanType;
 
 
 
@@ -652,7 +666,7 @@ namespace Gen3Gui
         {
             if (m_DatabaseRun != null)
             {
-                m_DatabaseRun = m_DBProvider.GetRunByFilter(FilterType.ByName, m_DatabaseRun.Name);
+                m_DatabaseRun = m_DBProvider.GetRunByFilter(FilterType.RunName, m_DatabaseRun.Name);
             }
         }
         public void ClearRunState()
@@ -797,7 +811,7 @@ namespace Gen3Gui
                 DriveUSB = FindRemovableDrive();
                 if (string.IsNullOrEmpty(DriveUSB))
                 {
-                    string sBody = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (ErrorID.USBDriveNotFound).ToString()) ;
+                    string sBody = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.USBDriveNotFound).ToString()) ;
                     bool? bRetVal = Gen3Gui.Windows.MainWindow.ShowConfirm(parent, sTitle, sBody, yesButtonText, noButtonText);
                     if (bRetVal.HasValue && !bRetVal.Value)
                     {
@@ -830,7 +844,7 @@ namespace Gen3Gui
             return drive_name;
         }
 
-        public string ArchiveFiles(string folder, string nameKey, List<string> files, FileType ft, bool secureArchive, string pwd, bool deflate)
+        public string ArchiveFiles(string folder, string nameKey, List<string> files, FileType ft, bool secureArchive = false, string pwd = null, bool deflate = false)
         {
             string dst = string.Format("{0}\\{1}_{2}.ZIP", folder, nameKey, ft);
 
@@ -843,7 +857,7 @@ namespace Gen3Gui
                     NAF.Password = pwd;
                 }
 
-                NAF.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ARCHIVE_ZIP_FILE;
+                NAF.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ArchiveZip;
                 if (deflate)
                 {
                     NAF.CreateZipFileDeflated(folder + "\\", new ArrayList(files), true);
@@ -870,7 +884,7 @@ namespace Gen3Gui
                     NAF.Password = pwd;
                 }
 
-                NAF.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ARCHIVE_ZIP_FILE;
+                NAF.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ArchiveZip;
 
                 NAF.CreateZipFileDeflated(folder + "\\", files, CopyToTemp);
             }
@@ -929,7 +943,7 @@ namespace Gen3Gui
 
             try
             {
-                Run rn = m_DBProvider.GetRunByFilter(FilterType.ByName, run);
+                Run rn = m_DBProvider.GetRunByFilter(FilterType.RunName, run);
                 if (rn == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -970,7 +984,7 @@ namespace Gen3Gui
         {
             try
             {
-                SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.ByName, run, ft, DateFilterType.ByUploaded);
+                SampleFile[] files = m_DBProvider.GetFilesByFilter(FilterType.RunName, run, ft, DateFilterType.ByUploaded);
                 if (files == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -1225,7 +1239,7 @@ namespace Gen3Gui
                     sample.UserInfo = wcfUser;
                 }
 
-                Run run = m_DBProvider.GetRunByFilter(FilterType.ByName, wcfRun.Name);
+                Run run = m_DBProvider.GetRunByFilter(FilterType.RunName, wcfRun.Name);
                 if (run == null)
                 {
                     run = m_DBProvider.RunCreate(wcfRun);
@@ -1385,7 +1399,7 @@ namespace Gen3Gui
                     return false;
                 }
 
-                Log.LogMessage(MessageType.Info, m_Error, sMethod);
+                Log.LogMessage(MessageType.info, m_Error, sMethod);
 
                 bRet = m_DBProvider.Initialize();
                 if (!bRet)
@@ -1471,16 +1485,16 @@ namespace Gen3Gui
             Process[] localByName = Process.GetProcessesByName(localAppName);
             if (localByName.Length > 1)
             {
-                Log.LogMessage(MessageType.Debug, "Multiple Gen3Gui processes found. Attempting to kill the others.");
-                Log.LogMessage(MessageType.Debug, string.Format("This process ID:{0}", currentProcess.Id));
+                Log.LogMessage(MessageType.DEBUG, "Multiple Gen3Gui processes found. Attempting to kill the others.");
+                Log.LogMessage(MessageType.DEBUG, string.Format("This process ID:{0}", currentProcess.Id));
 
                 foreach (Process prcs in localByName)
                 {
-                    Log.LogMessage(MessageType.Debug, string.Format("Checking process id:{0}", prcs.Id));
+                    Log.LogMessage(MessageType.DEBUG, string.Format("Checking process id:{0}", prcs.Id));
 
                     if (prcs.Id != currentProcess.Id)
                     {
-                        Log.LogMessage(MessageType.Debug, string.Format("Killing process id:{0}", prcs.Id));
+                        Log.LogMessage(MessageType.DEBUG, string.Format("Killing process id:{0}", prcs.Id));
                         prcs.Kill();
                     }
                 }
@@ -1489,7 +1503,7 @@ namespace Gen3Gui
             Thread.Sleep(3000);
 
             localByName = Process.GetProcessesByName(localAppName);
-            Log.LogMessage(MessageType.Debug, string.Format("Number of Gen3Gui processes:{0}", localByName.Length));
+            Log.LogMessage(MessageType.DEBUG, string.Format("Number of Gen3Gui processes:{0}", localByName.Length));
 
             if (localByName.Length > 1)
             {
@@ -1555,7 +1569,7 @@ namespace Gen3Gui
                 {
                     barcode.IsValid = ValidateBarcodeType.BarcodeUnknown;
                     eid = GetBarcodeReadErrorID(barcode.IsValid);
-                    m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (eid).ToString());
+                    m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (eid).ToString());
                     st = ScreenType.DrawerOpenFail;
                     return barcode;
                 }
@@ -1577,7 +1591,7 @@ namespace Gen3Gui
 
                 eid = GetBarcodeReadErrorID(barcode.IsValid);
                 args = new string[] { cct.ToString() };
-                m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (eid).ToString(), args);
+                m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (eid).ToString(), args);
 
                 if (barcode.IsValid != ValidateBarcodeType.NotUnique)
                 {
@@ -1585,7 +1599,7 @@ namespace Gen3Gui
                     return barcode;
                 }
 
-                m_DatabaseRun = m_DBProvider.GetRunByFilter(FilterType.ByBarcode, barcode.Code);
+                m_DatabaseRun = m_DBProvider.GetRunByFilter(FilterType.CardBarcode, barcode.Code);
                 if (m_DatabaseRun != null)
                 {
                     if (m_DatabaseRun.Status == StatusClassType.Prov ||
@@ -1594,7 +1608,7 @@ namespace Gen3Gui
                         m_DatabaseRun.Status == StatusClassType.Complete)
                     {
                         args = new string[] { barcode.Code, m_DatabaseRun.Name};
-                        m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (ErrorID.CardBarcodeExistsError).ToString(), args);
+                        m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.CardBarcodeExistsError).ToString(), args);
                         st = ScreenType.DrawerOpenFail;
                     }
                     else if (SysConfig.WorkflowServiceInfo.ScanProcessInfo.AllowRescan)
@@ -1609,7 +1623,7 @@ namespace Gen3Gui
                 else
                 {
                     args = new string[] { barcode.Code };
-                    m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (ErrorID.CardBarcodeNeverUsedError).ToString(), args);
+                    m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.CardBarcodeNeverUsedError).ToString(), args);
                     st = ScreenType.DrawerOpenFail;
                 }
 
@@ -1761,7 +1775,7 @@ namespace Gen3Gui
                     {
                         client.Send(message);
                         data.Dispose();
-                        instance.Log.LogMessage(MessageType.Info, "Sent message to " + message.To[0].Address);
+                        instance.Log.LogMessage(MessageType.info, "Sent message to " + message.To[0].Address);
                     }
                     catch (Exception ex)
                     {
@@ -1836,7 +1850,7 @@ namespace Gen3Gui
             }
             catch (System.Exception)
             {
-                err = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Error, (ErrorID.CardFileNotCopied).ToString());
+                err = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.CardFileNotCopied).ToString());
                 return false;
             }
         }

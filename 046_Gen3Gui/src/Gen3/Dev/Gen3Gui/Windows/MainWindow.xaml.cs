@@ -63,13 +63,13 @@ namespace Gen3Gui.Windows
 
         private void DownloadButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(WorkflowType.DownloadData, ScreenType.DownloadData);
+            ShowScreen(WorkflowType.Gen3Download, ScreenType.DownloadData);
             AnimateWindow.HideScreen(this);
         }
 
         private void AdministrationButton_Click(object sender, RoutedEventArgs e)
         {
-            ShowScreen(WorkflowType.Administration, ScreenType.Admin);
+            ShowScreen(WorkflowType.Gen3Administration, ScreenType.AdministrationMenu);
             AnimateWindow.HideScreen(this);
         }
 
@@ -81,7 +81,7 @@ namespace Gen3Gui.Windows
             string err = "";
 
             StateType drawerState = clientGuiControl.IsDrawerOpen;
-            if (drawerState == StateType.FALSE)
+            if (drawerState == StateType.No)
             {   //Check for error
                 err = clientGuiControl.Error;
                 string errTitle = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.ErrorTitle);
@@ -90,14 +90,14 @@ namespace Gen3Gui.Windows
             }
 
             ScreenType st_next = ScreenType.OpenDrawer;
-            if (drawerState == StateType.TRUE)
+            if (drawerState == StateType.Yes)
             {
                 st_next = ScreenType.CloseDrawer;
             }
             report = string.Format("IsDrawOpen={0}", st_next);
             clientGuiControl.Log.LogMessage(MessageType.Text, report, methodName);
 
-            ShowScreen(WorkflowType.Main, st_next);
+            ShowScreen(WorkflowType.Gen3Main, st_next);
             AnimateWindow.HideScreen(this);
         }
 
@@ -120,7 +120,7 @@ namespace Gen3Gui.Windows
         public void ShowMonitorBottleScreen()
         {
             bool result = true;
-            result = ShowScreen(WorkflowType.Main, ScreenType.MonitorBottle);
+            result = ShowScreen(WorkflowType.Gen3Main, ScreenType.MonitorBottleLevels);
             if (result)
             {
                 AnimateWindow.HideScreen(this);
@@ -183,7 +183,7 @@ namespace Gen3Gui.Windows
 
         private void HelpButton_Click(object sender, RoutedEventArgs e)
         {
-            ScreenType st = ScreenType.Main;
+            ScreenType st = ScreenType.MainMenu;
             string err = "";
             VideoItem vi = Helpers.GetVideoByScreenType(st, ref err);
             if (vi == null)

@@ -11,6 +11,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
+using Sample = TalviTo.Gen3.Database.Sample;
+using SampleHistory = TalviTo.Gen3.Database.SampleHistory;
+using SystemInformation = TalviTo.Gen3.Database.SystemInformation;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
 
 namespace Gen3Gui
 {
@@ -170,7 +174,7 @@ namespace Gen3Gui
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBoxResult result = Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
+                    Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
                 });
                 clientGuiControl.Log.LogMessage(MessageType.Warning, err);
                 return;
@@ -185,7 +189,7 @@ namespace Gen3Gui
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBoxResult result = Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
+                    Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
                 });
                 return;
             }
@@ -289,7 +293,7 @@ namespace Gen3Gui
                 title = GuiClientControl.StringResources.GetText(wtype, ControlElementType.ExecutionErrorCaption);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBoxResult result = Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
+                    Gen3Gui.Windows.MainWindow.ShowMessage(this.Owner, title, err);
                 });
                 clientGuiControl.Log.LogMessage(MessageType.Error, err);
                 return;

@@ -13,8 +13,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using RunQueryFilter = TalviTo.Gen3.Database.RunQueryFilter;
+using RunQueryResults = TalviTo.Gen3.Database.RunQueryResults;
 using DownloadLoadType = Gen3Gui.Windows.DownloadDataWindow.DownloadLoadType;
 using Application = System.Windows.Application;
+using RunStatusFilters = TalviTo.Gen3.Database.RunStatusFilters;
+using RunType = TalviTo.Gen3.Database.RunType;
+using RunSortFields = TalviTo.Gen3.Database.RunSortFields;
 
 namespace Gen3Gui
 {
@@ -327,7 +332,7 @@ namespace Gen3Gui
             get { return m_WorkflowType; }
             set
             {
-                if (value == WorkflowType.HybNorm || value == WorkflowType.Download)
+                if (value == WorkflowType.HybNorm || value == WorkflowType.Gen3Download)
                 {
                     ListSelectionMode = SelectionMode.Multiple;
                 }
@@ -482,7 +487,7 @@ namespace Gen3Gui
                 RunTypeFilterIsVisible = Visibility.Hidden;
                 ExistingRunVisible = Visibility.Hidden;
                 if (WorkflowType == WorkflowType.HybNorm ||
-                    (WorkflowType == WorkflowType.Download && DownloadType == DownloadLoadType.Logs))
+                    (WorkflowType == WorkflowType.Gen3Download && DownloadType == DownloadLoadType.Logs))
                 {
                     RunTypeFilterIsVisible = Visibility.Visible;
                 }
@@ -622,7 +627,7 @@ namespace Gen3Gui
             {
                 if (GuiClientControl.SysConfig.SimulateInfo.SimulateScan)
                 {
-                    query.StatusFilter = RunStatusFilters.Completed;
+                    query.StatusFilter = RunStatusFilters.Complete;
                 }
                 else
                 {
@@ -630,7 +635,7 @@ namespace Gen3Gui
                     bool rescan = GuiClientControl.SysConfig.WorkflowServiceInfo.ScanProcessInfo.AllowRescan;
                     if (!rescan)
                     {
-                        query.StatusFilter = RunStatusFilters.Completed;
+                        query.StatusFilter = RunStatusFilters.Complete;
                     }
                     else
                     {
