@@ -4,14 +4,11 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Threading;
 
-using TalviTo.Core.Java;
-using TalviTo.Core.Text;
 using TalviTo.IO;
 using TalviTo.DigitalAnalyzer;
 using TalviTo.DigitalAnalyzer.IC2;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
-using TalviTo.Gen3.Common;
 using TalviTo.Gen3.CC;
 
 
@@ -101,7 +98,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
         //
         private bool AssertHWSetup(NanoStatusInfo sInfo, NanoWorkflowType nWorkflowType)
         {
-            if (m_ScanController.GetSystemController().SystemIsReady() == Errors.NANO_SYSTEM_ERROR)
+            if (m_ScanController.GetSystemController().SystemIsReady() == IRESULT_CODE.FAIL)
             {
                 sInfo.Value = String.Format("Cannot proceed: {0}.", m_Scanner.Error);
                 m_Poster.PostFailure(sInfo);
@@ -138,7 +135,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 sInfo.Value = String.Format("Light engine age = {0:0.00}hrs", age);
                 PostWorkflowInfo(sInfo);
 
-                if (m_Scanner.LightEngineIsReady() == Errors.NANO_SYSTEM_ERROR)
+                if (m_Scanner.LightEngineIsReady() == IRESULT.FAIL)
                 {
                     sInfo.Value = String.Format("LightEngineIsReady: {0}", m_Scanner.Error);
                     m_Poster.PostFailure(sInfo);
@@ -185,14 +182,14 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 sInfo.Value = String.Format("Loading stage...");
                 PostWorkflowInfo(sInfo);
 
-                if (m_ScanController.GetSystemController().SystemIsReady() == Errors.NANO_SYSTEM_ERROR)
+                if (m_ScanController.GetSystemController().SystemIsReady() == IRESULT_CODE.FAIL)
                 {
                     sInfo.Value = String.Format("Cannot proceed: {0}.", m_Scanner.Error);
                     m_Poster.PostFailure(sInfo);
                     return (false);
                 }
 
-                if (m_Scanner.MoveToSafePosition() == Errors.NANO_SYSTEM_ERROR)
+                if (m_Scanner.MoveToSafePosition() == IRESULT.FAIL)
                 {
                     sInfo.Value = String.Format("Failed to move stage to safe position: {0}", m_Scanner.Error);
                     m_Poster.PostFailure(sInfo);

@@ -23,5 +23,23 @@ namespace TalviTo.Utilities
             AssemblyTitleAttribute a = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(assy, typeof(AssemblyTitleAttribute));
             return a == null ? string.Empty : a.Title;
         }
+
+        public static string GetTrademark(Assembly assy)
+        {
+            AssemblyTrademarkAttribute a = (AssemblyTrademarkAttribute)Attribute.GetCustomAttribute(assy, typeof(AssemblyTrademarkAttribute));
+            return a == null ? string.Empty : a.Trademark;
+        }
+
+        public static string GetDescription(Assembly assy)
+        {
+            AssemblyDescriptionAttribute a = (AssemblyDescriptionAttribute)Attribute.GetCustomAttribute(assy, typeof(AssemblyDescriptionAttribute));
+            return a == null ? string.Empty : a.Description;
+        }
+
+        public static string GetFileVersion(Assembly assy)
+        {
+            AssemblyFileVersionAttribute a = (AssemblyFileVersionAttribute)Attribute.GetCustomAttribute(assy, typeof(AssemblyFileVersionAttribute));
+            return a == null ? assy.GetName().Version.ToString() : a.Version;
+        }
     }
 }

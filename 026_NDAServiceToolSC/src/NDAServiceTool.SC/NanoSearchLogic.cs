@@ -12,7 +12,6 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 	using TalviTo.IO;
 	using TalviTo.DigitalAnalyzer.SC2;
 
-	using Constants = TalviTo.DigitalAnalyzer.ServiceTool.Constants;
 
 	// --------------------------------------------------------------------------------
 	/// <summary>

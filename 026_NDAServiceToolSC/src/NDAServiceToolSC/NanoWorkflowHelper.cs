@@ -4,10 +4,10 @@ using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
 using TalviTo.Gen3.CC;
 using TalviTo.IO;
+using ConfigNDA = TalviTo.IO.ConfigNDA;
 using TalviTo.IO.ConfigNDA;
 using TalviTo.IO.ConfigSC;
 using TalviTo.NanoIO;
-using TalviTo.DigitalAnalyzer.SC2.Algorithm;
 using TalviTo.DigitalAnalyzer.IC2;
 
 namespace TalviTo.DigitalAnalyzer.ServiceTool

@@ -4,21 +4,10 @@ using System.Text;
 using System.Configuration;
 using System.Drawing;
 using System.Windows.Forms;
-using TalviTo.DigitalAnalyzer.Core;
-using TalviTo.DigitalAnalyzer.FC;
-using TalviTo.DigitalAnalyzer.SC;
 using TalviTo.DigitalAnalyzer.SC2;
-using TalviTo.DigitalAnalyzer.IC;
-using TalviTo.Nex.Core;
-using TalviTo.Nex.Core.Results;
-using TalviTo.Scanning;
 using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
 using TalviTo.DigitalAnalyzer.ServiceTool.Properties;
 using log4net;
-using TalviTo.DigitalAnalyzer.ServiceTool.NCounterMessage;
-using TalviTo.DigitalAnalyzer.ServiceTool.SummaryStatus;
-using GarneVel.NanoUI.Security;
-using TalviTo.DigitalAnalyzer.PO;
 
 namespace TalviTo.DigitalAnalyzer.ServiceTool
 {

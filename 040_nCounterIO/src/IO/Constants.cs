@@ -22,7 +22,8 @@ namespace TalviTo.IO
 			RCC = 0,
 			MTX,
 			BinaryRCC,
-			LaneRCC = RCC
+			LaneRCC = RCC,
+			RCCheader = RCC // the service tool's (026) name
 		}// LaneFileType
 		
 		public enum NanoBackboneType
@@ -89,7 +90,8 @@ namespace TalviTo.IO
 			Green,
 			Yellow,
 			Red,
-			None = -1
+			None = -1,
+			BLUE = Blue, GREEN = Green, YELLOW = Yellow, ORANGE = Yellow, RED = Red // the service tool's (026) names
 		}// ChannelColor
 		
 		public enum CDFHeaderTags

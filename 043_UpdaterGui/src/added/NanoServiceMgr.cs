@@ -48,6 +48,46 @@ namespace TalviTo.Net
             }
         }
 
+        /// <summary>
+        /// True when the Windows service of that name is installed and running (false where there is none).
+        /// </summary>
+        public bool IsServiceRunning(string serviceName)
+        {
+            try
+            {
+                using (var sc = new System.ServiceProcess.ServiceController(serviceName))
+                {
+                    return sc.Status == System.ServiceProcess.ServiceControllerStatus.Running;
+                }
+            }
+            catch (Exception ex)
+            {
+                m_Error = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Stops the service and waits for it to stop; false (and Error) when it does not.
+        /// </summary>
+        public bool ServiceStop(string serviceName)
+        {
+            try
+            {
+                using (var sc = new System.ServiceProcess.ServiceController(serviceName))
+                {
+                    sc.Stop();
+                    sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                m_Error = ex.Message;
+                return false;
+            }
+        }
+
         public void Dispose()
         {
         }

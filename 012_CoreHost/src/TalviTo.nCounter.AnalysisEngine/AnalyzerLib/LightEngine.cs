@@ -19,7 +19,7 @@ namespace TalviTo.AnalyzerLib
         #region Types
 
         /// <summary>Defines LED colors </summary>
-        public enum LED_COLOR { BLUE, GREENYELLOW, RED, GREEN = GREENYELLOW, YELLOW = GREENYELLOW, LED_NONE = -1, WHITE = 3, EXT1 = GREENYELLOW /* the API test harness's (016) name */ };
+        public enum LED_COLOR { BLUE, GREENYELLOW, RED, GREEN = GREENYELLOW, YELLOW = GREENYELLOW, LED_NONE = -1, WHITE = 3, EXT1 = GREENYELLOW /* the API test harness's (016) name */, GREENRED = GREENYELLOW, BACKGROUND = LED_NONE /* the service tool's (026) names */ };
 
         #endregion
 
@@ -79,7 +79,8 @@ namespace TalviTo.AnalyzerLib
             INDETERMINATE,
             BLUE,
             OPEN,
-            EXCITATION_NONE = OPEN
+            EXCITATION_NONE = OPEN,
+            BLANK = OPEN, INVALID = INDETERMINATE // the service tool's (026) names
         }
 
         private FilterWheel _filterWheel;

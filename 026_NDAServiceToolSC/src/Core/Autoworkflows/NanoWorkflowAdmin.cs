@@ -6,7 +6,6 @@ using TalviTo.AnalyzerLib;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.IO;
 using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
-using TalviTo.IO.Config;
 using System.Configuration;
 
 using TalviTo.IO.ConfigSC;

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using System.Configuration;
 
 using TalviTo.IO;
-using TalviTo.IO.Config;
 using TalviTo.IO.ConfigSC;
 
 namespace TalviTo.DigitalAnalyzer.ServiceTool

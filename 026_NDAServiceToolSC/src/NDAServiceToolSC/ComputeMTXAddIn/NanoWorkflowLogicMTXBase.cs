@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
-using TalviTo.DigitalAnalyzer.ServiceTool.Logic;
 using TalviTo.IO;
 using TalviTo.IO.Constants;
 using TalviTo.DigitalAnalyzer.SC2;

@@ -4,7 +4,6 @@ using System.IO;
 using TalviTo.NanoCore;
 using TalviTo.NanoIO;
 using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
-using ExceptionHelper = TalviTo.IO.ExceptionHelper;
 using TalviTo.IO.ConfigSC;
 using IOConstants = TalviTo.IO.Constants;
 

@@ -5,7 +5,6 @@ using TalviTo.Gen3.CC;
 using nCounterHW.Shared.Types;
 using TalviTo.DigitalAnalyzer.SC2;
 using System.Text.RegularExpressions;
-using ExceptionHelper = TalviTo.IO.ExceptionHelper;
 
 namespace TalviTo.DigitalAnalyzer.ServiceTool
 {
@@ -101,7 +100,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
         {
             m_Options = options.BottleReadOptions;
 
-            Regex regex = new Regex(TalviTo.IO.Constants.REGEX_ALPHANUM, RegexOptions.None);
+            Regex regex = new Regex("^[A-Za-z0-9]+$", RegexOptions.None) /* TalviTo.IO.Constants is a namespace */;
 
             Post(string.Format("Start {0} test...", m_Type));
             try

@@ -7,7 +7,8 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool.Constants
         Number,
         File,
         Folder,
-        String
+        String,
+        eNumeric = Number, eFilePath = File, eFolder = Folder, eString = String // the tool's (035) names
     }
     public enum NanoConfigKeyFileTags
     {
@@ -24,7 +25,8 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool.Constants
         MtxFolder,
         CDFFolder,
         HWLogFolder,
-        ImgFolder
+        ImgFolder,
+        MTXFolder = MtxFolder // the tool's (035) name
     }
     public enum NanoConfigKeyStringTags
     {
@@ -82,7 +84,8 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool.Constants
         Success = 0,
         Failure = 1,
         Exception = 2,
-        Cancel = 3
+        Cancel = 3,
+        Unknown = 4
     }
     public enum NanoSlotIDs
     {
@@ -117,6 +120,15 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool.Constants
         ZScanQuartz = 24,
         ProfileLedTemp = 25,
         MeasurePower = 26,
-        ZScanSteel = 27
+        ZScanSteel = 27,
+        // the tool's (035) names
+        Other = 0,
+        SearchEmbeddedLogs = Search, APFAdjust = AutoCalAdj, AdminBarcodeRead = BarcodeRead, ReadBottleBarcode = BarcodeReadBottle,
+        FlatnessTest = MeasureFlatness, FlatnessScanTest = FlatnessScan, LaneAdjust = LaneCenters, ProfileLEDTemp = ProfileLedTemp,
+        FocusSpotsUniformity = UniformityTest, UpdatePositions = UpdateWorkflowPositions, AFZScanSingle = ZScan,
+        FocusSpotsZScanMult = ZScanMulti, SteelZScan = ZScanSteel, FocusSpotsZScanQuartz = ZScanQuartz,
+        AutoCalibrationWorkflow = AutoCalibration, AutoCalAdjustWorkflow = AutoCalAdj, BarcodeReadWorkflow = BarcodeRead,
+        BottleReadWorkflow = BarcodeReadBottle, FlatnessWorkflow = MeasureFlatness, LaneCentersWorkflow = LaneCenters,
+        OffsetsWorkflow = MeasureOffsets, BackgroundWorkflow = MeasureBackground
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TalviTo.AnalyzerLib;
 using TalviTo.DigitalAnalyzer.SC2;
-using TalviTo.DigitalAnalyzer.SC2.Service;
 using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
 using TalviTo.IO;
 using TalviTo.IO.Constants;

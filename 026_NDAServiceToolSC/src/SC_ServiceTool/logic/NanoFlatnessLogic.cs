@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 using TalviTo.NanoScout.NanoAlgorithms;
 using TalviTo.IO;
+using XmlNanoUserHiddenAttribute = TalviTo.IO.XmlNanoUserHidden;
 using TalviTo.IO.ConfigSC;
 using TalviTo.IO.Constants;
 using TalviTo.Utilities;

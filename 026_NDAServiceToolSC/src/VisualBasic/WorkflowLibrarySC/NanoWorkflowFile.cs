@@ -164,7 +164,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     
                     if (m_WorkflowConfigFile != null)
                     {
-                        if (!m_WorkflowConfigFile.WriteConfigFile(true))
+                        if (!m_WorkflowConfigFile.WriteConfigFile(true, true))
                         {
                             m_Error = m_WorkflowConfigFile.Error;
                             return false;

@@ -6,6 +6,7 @@ namespace TalviTo.DigitalAnalyzer.SC2.Constants
         Waiting,
         Scanning,
         Scanned,
-        Cancelled
+        Cancelled,
+        Idle = Undefined // the service tool's (026) name
       }
   }

@@ -22,7 +22,8 @@ namespace TalviTo.Gen3.CC
         NO = 0,
         YES = 1,
         FAILED = FAIL,
-        ON = YES
+        ON = YES,
+        TRUE = YES, FALSE = NO, DrawerOpened = YES, DrawerClosed = NO, ISTATE_SYSTEM_HOME = YES, ISTATE_UNKNOWN_STATE = FAIL, SET = YES, UNKNOWN = FAIL // the service tool's (026, 035) names
     }
 
     // return codes
@@ -42,6 +43,7 @@ namespace TalviTo.Gen3.CC
         // errors below here are considered warnings, not errors
         CardNotDetected = 1,
         BarcodeNotRead = 2,
-        IRESULT_SUCCESS = OK
+        IRESULT_SUCCESS = OK,
+        SUCCESS = OK, R_OK = OK, R_FAILED = FAIL, R_CANCELLED = 3, IRC_Success = OK, NOERROR = OK, ERR_COMMAND_FAILED = FAIL // the service tool's (026, 035) names
     }
 }

@@ -25,6 +25,7 @@ namespace nCounterHW.Shared.Types
         WASTE = Waste,
         WASH = Buffer,
         ELUTION = Cleaning,
-        IMMOB = Immobilize
+        IMMOB = Immobilize,
+        BOTTLE_TYPE_WELLION = Buffer // the service tool's (026) name for the bottle it reads
     };
 }

@@ -17,7 +17,7 @@ namespace TalviTo.NanoScout.NanoAlgorithms
     /// @brief DFT Magnitude size
     ///
     //-------------------------------------------------------------------------
-    public enum NanoDFTSize { _64 = 64,  _128 = 128,  _256 = 256,  _512 = 512, kSize512 = _512 };
+    public enum NanoDFTSize { _64 = 64,  _128 = 128,  _256 = 256,  _512 = 512, kSize512 = _512, Fft_256x256 = _256, Fft_512x512 = _512, Size256 = _256 /* the service tool's (026) names */ };
 
     ///
     /// Edge Direction enum for Native/Managed interop
@@ -41,7 +41,8 @@ namespace TalviTo.NanoScout.NanoAlgorithms
     {
         SingleFullField = 0x00,
         FarCornerQuadrantSquares = 0x01,
-        NO_OVERLAP = 0x02
+        NO_OVERLAP = 0x02,
+        Quad = FarCornerQuadrantSquares // the service tool's (026) name
     }
 
     //-------------------------------------------------------------------------
@@ -60,6 +61,7 @@ namespace TalviTo.NanoScout.NanoAlgorithms
         DFTCylLogMagWc              = 0x03,
         AverageAccelerationMask1    = 0x04,
         Fast = 0x05,
-        DFT = DFTCylLogMagWc
+        DFT = DFTCylLogMagWc,
+        Differential = SquareDifference, OverallMean = AverageIntensity, DistributionAndSpots = 0x06 // the service tool's (026) names
     }
 }

@@ -6,7 +6,6 @@ using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.IO;
 using TalviTo.IO.ConfigSC;
 using TalviTo.DigitalAnalyzer.IC2;
-using TalviTo.DigitalAnalyzer.ServiceTool.HelperClasses;
 
 using TalviTo.IO.Constants;
 using System.Drawing.Imaging;

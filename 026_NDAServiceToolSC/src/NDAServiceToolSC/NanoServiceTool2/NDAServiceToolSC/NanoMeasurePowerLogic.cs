@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Xml.XPath;
 using System.Drawing.Imaging;
 using System.Threading;
-using TalviTo.DigitalAnalyzer.ServiceTool.HelperClasses;
 
 using TalviTo.IO.Constants;
 using TalviTo.DigitalAnalyzer.SC2;
@@ -67,7 +66,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 IRESULT ir;
                 string sPoweMeterSN = "";
                 Post("Retrieving serial number from power meter...");
-                ir = Controller.Scanner.GetPowerMeterSerialNumber(ref sPoweMeterSN);
+                ir = Controller.Scanner.GetPowerMeterSerialNumber(out sPoweMeterSN);
                 if (0 != ir)
                 {
                     Post("Please check if power meter is connected. Failed to get serial number.");
@@ -76,7 +75,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 Post("Power meter serial number = " + sPoweMeterSN);
                 string sCalDate = "";
                 Post("Retrieving calibration date from power meter...");
-                ir = Controller.Scanner.GetPowerMeterCalDate(ref sCalDate);
+                ir = Controller.Scanner.GetPowerMeterCalDate(out sCalDate);
                 if (0 != ir)
                 {
                     return NanoReturnState.Failure;
@@ -107,7 +106,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 }
                 int val = 0;
                 Post("Checking for abliity to read with current calibration settings...");
-                ir = Controller.Scanner.GetPowerMeterReading(allColors[0], ref val);
+                ir = Controller.Scanner.GetPowerMeterReading(allColors[0], out val);
                 if (ir != 0)
                 {
                     Post("Please check calibration state of power meter. Failed to get power reading.");
@@ -149,7 +148,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                         }
 
                         Post("Measuring power...");
-                        ir = Controller.Scanner.GetPowerMeterReading(allColors[i],ref val);
+                        ir = Controller.Scanner.GetPowerMeterReading(allColors[i],out val);
                         if (0 != ir)
                         {
                             return NanoReturnState.Failure;

@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
 using TalviTo.IO;
 using TalviTo.IO.ConfigSC;
-using TalviTo.IO.ConfigSC.FocusSetImpl;
+using static TalviTo.IO.ConfigSC.FocusSetImpl;
 using TalviTo.AnalyzerLib;
 using TalviTo.DigitalAnalyzer.SC2;
 using ChannelColor = TalviTo.IO.Constants.ChannelColor;

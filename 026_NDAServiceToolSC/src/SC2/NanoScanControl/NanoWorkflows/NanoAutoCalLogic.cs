@@ -6,14 +6,13 @@ using System.Threading;
 using System.Windows.Forms;
 
 using TalviTo.IO;
+using ConfigNDA = TalviTo.IO.ConfigNDA;
 using TalviTo.IO.Constants;
 using TalviTo.nCounter.Pipeline;
-using TalviTo.NanoAnalyzer;
 using TalviTo.NanoCore;
 using TalviTo.NanoIO;
 using TalviTo.NanoIO.Constants;
 using TalviTo.NanoScout.NanoAlgorithms;
-using TalviTo.NanoScout.NanoScoutCore;
 
 namespace TalviTo.DigitalAnalyzer.ServiceTool
 {
@@ -1073,12 +1072,12 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     sValue = string.Format("{0:0.00}", fcParams.FidIntExp[iChn]);
                     m_AlgOptions.SetUserParameter(sLabel, sValue);
 
-                    sLabel = GetBaseName(NIPParameterTags.FiducialIntensityMax, 1) +
+                    sLabel = GetBaseName(NIPParameterTags.FiducialIntensityMaxB, 1) +
                         ((ChannelCode)iChn).ToString();
                     sValue = string.Format("{0:0.00}", fcParams.FidIntMax[iChn]);
                     m_AlgOptions.SetUserParameter(sLabel, sValue);
 
-                    sLabel = GetBaseName(NIPParameterTags.FiducialIntensityMin, 1) +
+                    sLabel = GetBaseName(NIPParameterTags.FiducialIntensityMinB, 1) +
                         ((ChannelCode)iChn).ToString();
                     sValue = string.Format("{0:0.00}", fcParams.FidIntMin[iChn]);
                     m_AlgOptions.SetUserParameter(sLabel, sValue);

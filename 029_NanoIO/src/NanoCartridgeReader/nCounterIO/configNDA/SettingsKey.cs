@@ -13,7 +13,8 @@ namespace TalviTo.IO.ConfigNDA
             DisableIC = All,
             DALSim = Partial,
             PartialIC = Partial,
-            YesAndNoHardwareMode = Partial
+            YesAndNoHardwareMode = Partial,
+            Yes = All // the service tool's (026) name
         }
         
         public string DeleteData;

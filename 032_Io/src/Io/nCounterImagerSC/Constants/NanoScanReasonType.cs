@@ -23,6 +23,7 @@ namespace TalviTo.DigitalAnalyzer.SC2.Constants
         StartupTimeout = -202,
         StartupDoorOpen = -203,
         StartupSettingsError = -204,
-        Finished = None
+        Finished = None,
+        SystemAccessDoorOpen = StartupDoorOpen // the service tool's (035) name
       }
   }

@@ -6,13 +6,13 @@ using TalviTo.IO;
 using TalviTo.NanoScout;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.DigitalAnalyzer.ServiceTool.Constants;
-using TalviTo.Gen3.BR;
 using TalviTo.Gen3.CC;
 
 namespace TalviTo.DigitalAnalyzer.ServiceTool
 {
     public class NanoBarcodeReadData
     {
+        public const int NUM_BOTTLES = 1; // the bottle-read workflow reads the one bottle barcode per iteration
         private int m_Slot;
         private ArrayList m_Data;
         private bool m_Pass;

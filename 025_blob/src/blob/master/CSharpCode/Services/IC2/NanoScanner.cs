@@ -152,7 +152,8 @@ namespace TalviTo.DigitalAnalyzer.IC2
 		ALL_AXES	= XYZ,
 		All = XYZ,
 		MoveBOTHAxes = XY,
-		Focus = Z
+		Focus = Z,
+		ALL = XYZ // the service tool's (026) name
 	}
 	public enum StageAxisType
 	{
@@ -182,7 +183,8 @@ namespace TalviTo.DigitalAnalyzer.IC2
 		ERROR_OK = OK,
 		R_OK = OK,
 		R_ERROR = FAIL,
-		FAILED = FAIL
+		FAILED = FAIL,
+		SUCCESS = OK, NOERROR = OK, ERR_INVALID_PARAM = OutOfBoundsError // the service tool's (026, 035) names
 	}
 	public enum ISTATE
 	{

@@ -1,13 +1,9 @@
 using System;
 using System.ComponentModel;
-using TalviTo.Analysis;
-using TalviTo.Core;
+using NanoXmlScannerConfig = TalviTo.IO.ConfigSC.ScanLogicKey;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.IO;
-using TalviTo.Logging;
 using TalviTo.nCounter.Pipeline;
-using TalviTo.QcReport;
-using TalviTo.Version;
 using n = TalviTo.DigitalAnalyzer.ServiceTool.Constants;
 
 namespace TalviTo.DigitalAnalyzer.ServiceTool

@@ -1,7 +1,5 @@
 using System;
 using TalviTo.IO;
-using TalviTo.Analysis;
-using TalviTo.Algorithms;
 using TalviTo.DigitalAnalyzer.SC2;
 using System.Windows.Forms;
 

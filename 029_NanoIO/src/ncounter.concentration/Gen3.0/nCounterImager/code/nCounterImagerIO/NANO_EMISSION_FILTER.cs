@@ -17,6 +17,7 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
     WHITE = 12,
     BLUE = Blue,
     RED = Red,
-    NONE = Clear
+    NONE = Clear,
+    NANO_EMISSION_F2 = Blue, NANO_EMISSION_F3 = Yellow, NANO_EMISSION_F4 = Green, NANO_EMISSION_F5 = Red, EM640 = EMISSION_641NM // the service tool's (026) names
   }
 }

@@ -182,6 +182,7 @@ namespace TalviTo.NanoIO.Constants {
     FidNIRPctAvgDevThres,
     FidNIRPctStdDevThres,
     UnderstretchedThresh,
-    FidFubarRadius
+    FidFubarRadius,
+    AlgFidelityWts, AlgRptrValHalfMax, RLFFile // the service tool's (026) tags
   }
 }

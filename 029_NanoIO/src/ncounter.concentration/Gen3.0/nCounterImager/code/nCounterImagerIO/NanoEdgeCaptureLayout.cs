@@ -15,6 +15,7 @@ namespace TalviTo.IO.ConfigSC {
     Glossy3SlitGlossy,
     Alg11 = Gen3NoNS,
     Alg12 = Gen3GlueSlits,
-    BasicGlossy = Gen3GlossyRectangle
+    BasicGlossy = Gen3GlossyRectangle,
+    BackToBack = Gen3StraightLanes, BackToBackGlossy = Gen3GlossyRectangle // the service tool's (026) names
   }
 }

@@ -6,6 +6,7 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
     Failure = 1,
     Success = 2,
     Special = 3,
+    Warning = 4, Busy = 5, NDAIdle = 6, Ready = NDAIdle, Informational = Message, Default = Message, // the service tool's (026, 035) names
   }
 
   public class NanoStatusInfo {

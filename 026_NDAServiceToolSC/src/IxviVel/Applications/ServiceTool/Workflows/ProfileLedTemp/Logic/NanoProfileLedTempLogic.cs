@@ -2,10 +2,9 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.Timers;
-using TalviTo.AnalyzerLib.LightEngine;
+using static TalviTo.AnalyzerLib.LightEngine;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.IO;
-using TalviTo.Logging;
 using n = TalviTo.DigitalAnalyzer.ServiceTool.Constants;
 
 namespace TalviTo.DigitalAnalyzer.ServiceTool
