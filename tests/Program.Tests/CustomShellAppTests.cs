@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("ImagerConfig")] // writes DeviceConfig/nCounterImagerConfig.xml like the other imager-config tests
     public class CustomShellAppTests
     {
         [Fact]

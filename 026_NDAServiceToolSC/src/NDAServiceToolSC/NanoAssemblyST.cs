@@ -16,7 +16,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
         public NanoAssemblyST()
         {
-             Assembly asm = Assembly.GetExecutingAssembly();                                                 
+             Assembly asm = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly(); // the tool exe carries the attributes                                               
             m_Company = NanoAssembly.GetCompany(asm);
             m_Product = NanoAssembly.GetProduct(asm);
             m_Title = NanoAssembly.GetTitle(asm);
