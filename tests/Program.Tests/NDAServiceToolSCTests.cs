@@ -40,6 +40,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnEditedValueIsAppliedToTheFileAndABackupRestoresTheEarlierOne()
+        {
+            // Configuration form: a hive per tree node, Apply writes the dirty items and the file; Backup/Restore
+            NanoWorkflowConfigFile file = NanoWorkflowConfigFile.NewInstance;
+            Assert.True(file.WriteBackupFile(Path.Combine("DeviceConfig", "backup.xml")));
+            NanoConfigHive hive = new NanoConfigHive("General");
+            hive.Read(NanoConfigNavigator.GetPropertyByPath(file.RootConfig, @"Software\TalviTo\nCounter\ServiceTool\General"));
+            NanoConfigKeyItem item = hive.FindItemByKey("ImageClipPctHigh");
+            item.ValueNew = "99.5";
+            item.Dirty = true;
+
+            Assert.True(hive.Write() && file.WriteConfigFile());
+            Assert.Equal(99.5, NanoWorkflowConfigFile.NewInstance.WorkflowConfig.General.ImageClipPctHigh);
+
+            Assert.True(file.RestoreBackupFile(Path.Combine("DeviceConfig", "backup.xml")), file.Error);
+            Assert.Equal(0.0005, file.WorkflowConfig.General.ImageClipPctHigh);
+            File.Delete(Path.Combine("DeviceConfig", "backup.xml"));
+        }
+
+        [Fact]
         public void WritingRefusesChannelsThatShareAnOrder()
         {
             NanoWorkflowConfigFile file = NanoWorkflowConfigFile.NewInstance;
