@@ -79,4 +79,47 @@ namespace Program.Tests
             Assert.StartsWith("Configuration file missing.", ex.Message);
         }
     }
+
+    // The flatness workflow's math (026 NanoFlatnessLogic): the focus peak of each image corner over a z-scan gives the tilt.
+    public class NDAServiceToolFlatnessTests
+    {
+        static NanoFlatnessMath SetupMath()
+        {
+            NanoFlatnessMathOptions options = new NanoFlatnessMathOptions { PeakWindowMedian = 3, PeakWindowAverage = 3 };
+            options.ScoreSize.Width = options.ScoreSize.Height = 512;
+            NanoFlatnessMath math = new NanoFlatnessMath();
+            math.Setup(options, new TalviTo.IO.ConfigSC.FovImageInfo { Height = 1440, Width = 1920, PixelSize = 6.45, Magnification = 10 });
+            return math;
+        }
+
+        [Fact]
+        public void CornerFocusPeaksOfAZScanGiveTheTilt()
+        {
+            // corners NW, NE in focus at z 3, SE, SW at z 7 (the math flips both axes: image to stage)
+            double[] peaks = { 3, 3, 7, 7 };
+            var slices = new System.Collections.Generic.List<NanoImageResults>();
+            for (int z = 0; z <= 10; z++)
+            {
+                NanoImageResults slice = new NanoImageResults { ZPosition = z };
+                for (int c = 0; c < 4; c++)
+                    slice.FocusScoreCorners[c] = 100 - (z - peaks[c]) * (z - peaks[c]);
+                slices.Add(slice);
+            }
+
+            NanoTiltResults tilt = SetupMath().ComputeTilt(slices);
+
+            Assert.Equal(new[] { 7.0, 7.0, 3.0, 3.0 }, new[] { tilt.ZPos.NW, tilt.ZPos.NE, tilt.ZPos.SE, tilt.ZPos.SW });
+            Assert.Equal(-4000, tilt.Tilt.X, 6);
+            Assert.Equal(0, tilt.Tilt.Y, 6);
+        }
+
+        [Fact]
+        public void TooFewZSlicesForThePeakWindowsAreRefused()
+        {
+            NanoFlatnessMath math = SetupMath();
+
+            Assert.Null(math.ComputeTilt(new System.Collections.Generic.List<NanoImageResults> { new NanoImageResults() }));
+            Assert.Equal("At least 5 input Z slices required", math.Error);
+        }
+    }
 }
