@@ -51,6 +51,7 @@ namespace Program.Tests
         }
     }
 
+    [Collection("DeviceConfig")] // one stand-in starts at a time
     public class SqlServerStandInTests : IClassFixture<SqlServerStandIn>
     {
         readonly SqlServerStandIn m_Server;

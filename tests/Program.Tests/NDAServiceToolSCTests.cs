@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using TalviTo.DigitalAnalyzer.ServiceTool;
+using TalviTo.IO;
+using TalviTo.IO.ConfigNDA;
+using Xunit;
+
+namespace Program.Tests
+{
+    // The service tool's configuration (026): NDAServiceToolConfig.xml beside the imager config in ConfigurationPath.
+    [Collection("DeviceConfig")]
+    public class NDAServiceToolSCTests : IDisposable
+    {
+        static readonly string[] Files = { "NDAServiceToolConfig.xml", "nCounterImagerConfig.xml" };
+
+        public NDAServiceToolSCTests()
+        {
+            Directory.CreateDirectory("DeviceConfig");
+            foreach (string f in Files)
+                File.Copy(Path.Combine("NDAServiceToolConfig", f), Path.Combine("DeviceConfig", f), true);
+        }
+
+        public void Dispose()
+        {
+            foreach (string f in Files)
+                File.Delete(Path.Combine("DeviceConfig", f));
+        }
+
+        [Fact]
+        public void ToolConfigurationIsReadAndTheGeneralOptionsFoundUnderTheToolsKey()
+        {
+            NanoWorkflowConfigFile file = NanoWorkflowConfigFile.NewInstance;
+
+            // NanoAssemblyST's key Software\<Company>\<Product>\<Title> with the tool's names (035 AssemblyInfo)
+            ConfigPropertyInfo general = NanoConfigNavigator.GetPropertyByPath(file.RootConfig, @"Software\TalviTo\nCounter\ServiceTool\General");
+
+            Assert.Same(file.WorkflowConfig.General, general.Value);
+            Assert.Equal(SettingsKey.SimulationMode.All, file.ScannerConfig.Settings.SimulateHW);
+            Assert.Equal(4, file.WorkflowConfig.ZScanMulti.Channels.Length);
+        }
+
+        [Fact]
+        public void AnEditedValueIsAppliedToTheFileAndABackupRestoresTheEarlierOne()
+        {
+            // Configuration form: a hive per tree node, Apply writes the dirty items and the file; Backup/Restore
+            NanoWorkflowConfigFile file = NanoWorkflowConfigFile.NewInstance;
+            Assert.True(file.WriteBackupFile(Path.Combine("DeviceConfig", "backup.xml")));
+            NanoConfigHive hive = new NanoConfigHive("General");
+            hive.Read(NanoConfigNavigator.GetPropertyByPath(file.RootConfig, @"Software\TalviTo\nCounter\ServiceTool\General"));
+            NanoConfigKeyItem item = hive.FindItemByKey("ImageClipPctHigh");
+            item.ValueNew = "99.5";
+            item.Dirty = true;
+
+            Assert.True(hive.Write() && file.WriteConfigFile());
+            Assert.Equal(99.5, NanoWorkflowConfigFile.NewInstance.WorkflowConfig.General.ImageClipPctHigh);
+
+            Assert.True(file.RestoreBackupFile(Path.Combine("DeviceConfig", "backup.xml")), file.Error);
+            Assert.Equal(0.0005, file.WorkflowConfig.General.ImageClipPctHigh);
+            File.Delete(Path.Combine("DeviceConfig", "backup.xml"));
+        }
+
+        [Fact]
+        public void WritingRefusesChannelsThatShareAnOrder()
+        {
+            NanoWorkflowConfigFile file = NanoWorkflowConfigFile.NewInstance;
+            file.WorkflowConfig.ZScanMulti.Channels[1].Order = file.WorkflowConfig.ZScanMulti.Channels[0].Order;
+
+            Assert.False(file.WriteConfigFile());
+            Assert.StartsWith("Invalid channel order values in: ZScanMulti.Channels.", file.Error);
+        }
+
+        [Fact]
+        public void WithoutTheToolsConfigurationFileNothingIsRead()
+        {
+            File.Delete(Path.Combine("DeviceConfig", "NDAServiceToolConfig.xml"));
+
+            Exception ex = Assert.ThrowsAny<Exception>(() => NanoWorkflowConfigFile.NewInstance);
+
+            Assert.StartsWith("Configuration file missing.", ex.Message);
+        }
+    }
+
+    // The flatness workflow's math (026 NanoFlatnessLogic): the focus peak of each image corner over a z-scan gives the tilt.
+    public class NDAServiceToolFlatnessTests
+    {
+        static NanoFlatnessMath SetupMath()
+        {
+            NanoFlatnessMathOptions options = new NanoFlatnessMathOptions { PeakWindowMedian = 3, PeakWindowAverage = 3 };
+            options.ScoreSize.Width = options.ScoreSize.Height = 512;
+            NanoFlatnessMath math = new NanoFlatnessMath();
+            math.Setup(options, new TalviTo.IO.ConfigSC.FovImageInfo { Height = 1440, Width = 1920, PixelSize = 6.45, Magnification = 10 });
+            return math;
+        }
+
+        [Fact]
+        public void CornerFocusPeaksOfAZScanGiveTheTilt()
+        {
+            // corners NW, NE in focus at z 3, SE, SW at z 7 (the math flips both axes: image to stage)
+            double[] peaks = { 3, 3, 7, 7 };
+            var slices = new System.Collections.Generic.List<NanoImageResults>();
+            for (int z = 0; z <= 10; z++)
+            {
+                NanoImageResults slice = new NanoImageResults { ZPosition = z };
+                for (int c = 0; c < 4; c++)
+                    slice.FocusScoreCorners[c] = 100 - (z - peaks[c]) * (z - peaks[c]);
+                slices.Add(slice);
+            }
+
+            NanoTiltResults tilt = SetupMath().ComputeTilt(slices);
+
+            Assert.Equal(new[] { 7.0, 7.0, 3.0, 3.0 }, new[] { tilt.ZPos.NW, tilt.ZPos.NE, tilt.ZPos.SE, tilt.ZPos.SW });
+            Assert.Equal(-4000, tilt.Tilt.X, 6);
+            Assert.Equal(0, tilt.Tilt.Y, 6);
+        }
+
+        [Fact]
+        public void TooFewZSlicesForThePeakWindowsAreRefused()
+        {
+            NanoFlatnessMath math = SetupMath();
+
+            Assert.Null(math.ComputeTilt(new System.Collections.Generic.List<NanoImageResults> { new NanoImageResults() }));
+            Assert.Equal("At least 5 input Z slices required", math.Error);
+        }
+    }
+}
