@@ -55,11 +55,20 @@ namespace TalviTo.Net
             return ServiceController.GetServices().Any(s => string.Equals(s.ServiceName, name, StringComparison.OrdinalIgnoreCase));
         }
 
+        // false (and Error) where the service is not there or cannot be asked
         public bool IsServiceRunning(string name)
         {
-            using (var sc = new ServiceController(name))
+            try
             {
-                return sc.Status == ServiceControllerStatus.Running;
+                using (var sc = new ServiceController(name))
+                {
+                    return sc.Status == ServiceControllerStatus.Running;
+                }
+            }
+            catch (Exception ex)
+            {
+                m_Error = ex.Message;
+                return false;
             }
         }
 
