@@ -4,6 +4,8 @@ using Gen3Gui;
 using System.Xml.Linq;
 using HtmlToXamlConvert;
 using Xunit;
+using TalviTo.Gen3.Core;
+using TalviTo.Gen3.Database;
 
 namespace Program.Tests
 {
@@ -53,6 +55,50 @@ namespace Program.Tests
             // "All" leaves the range as it was
             DateTimeExtensions.FilterByDateType(ref from, ref to, DateTimeExtensions.GetDateType("All"));
             Assert.Equal(from.AddDays(7).AddSeconds(-1), to);
+        }
+    }
+
+    // the service keeps the settings it read first in a static: this fixture's own stand-in is read afresh, and so is the next one
+    public sealed class GuiDatabaseServiceFixture : IDisposable
+    {
+        static readonly System.Reflection.FieldInfo Settings = typeof(SampleTrackingMgr).GetField("m_SysConfigInfo", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        public readonly DatabaseServiceFixture Db;
+        public GuiDatabaseServiceFixture() { Settings.SetValue(null, null); Db = new DatabaseServiceFixture(); }
+        public void Dispose() { Db.Dispose(); Settings.SetValue(null, null); }
+    }
+
+    [Collection("DeviceConfig")]
+    public class Gen3GuiQuickStartTests : IClassFixture<GuiDatabaseServiceFixture>
+    {
+        readonly DatabaseServiceFixture m_Fixture;
+        public Gen3GuiQuickStartTests(GuiDatabaseServiceFixture fixture) { m_Fixture = fixture.Db; }
+
+        [Fact]
+        public void QuickStartRunTakesItsUserAndCodeSetFromTheDatabaseServiceAndAnUnknownUserGivesNone()
+        {
+            // a transaction the database client leaves ambient on this runner thread is not the stand-in's
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('QS', 'QS'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_QS', '1' FROM Assays WHERE Name = 'QS'", conn).ExecuteNonQuery();
+            }
+
+            // the GUI's own client (GuiClientControl.DBProvider) to the database service named in Gen3.xml
+            GuiClientControl gui = GuiClientControl.Instance;
+            Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
+            Assert.NotNull(gui.DBProvider.AddUserAccount(new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount { Name = "dave", Email = "dave@lab", Password = "pw",
+                RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = "General" } }));
+            var qsi = new QuickStartItem { RunName = "QS-1", User = "dave", Codeset = "CS_QS", SampleCount = 2, SamplePrefix = "S", SampleIncrement = true, NotificationReport = true, CardBarcode = "C1" };
+            Run run = gui.CreateQuickRunTemplate(qsi, new ScriptGroup());
+            Assert.True(run != null, gui.Error);
+            Assert.Equal("dave", run.UserInfo.Name);
+            Assert.Equal("dave", run.NotificationReport);
+            Assert.Equal(new[] { "S01", "S02" }, run.SampleList.Select(x => x.Name));
+            Assert.All(run.SampleList, x => Assert.Equal("CS_QS", x.CodeSetInfo.Name));
+
+            qsi.User = "nobody";
+            Assert.Null(gui.CreateQuickRunTemplate(qsi, new ScriptGroup()));
         }
     }
 }

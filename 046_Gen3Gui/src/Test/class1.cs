@@ -361,7 +361,7 @@ namespace Gen3Gui.Windows
                 rbi.BottleType = Helpers.MapBottleType(bm.BottleTypeInfo.Type);
 
                 // Map bottle type to barcode type
-                ConsumableClassType calcBarcodeType = DatabaseProvider.MapBottleTypeToConsumableType(bm.BottleTypeInfo.Type);
+                TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType calcBarcodeType = DatabaseProvider.MapBottleTypeToConsumableType(bm.BottleTypeInfo.Type);
 
                 while (true)
                 {

@@ -9,6 +9,9 @@ namespace TalviTo.Gen3.Database
     [DataContract]
     public class Sample
     {
+        // a new sample's scan settings are filled in field by field (GuiClientControl.CreateQuickRunTemplate)
+        public Sample() { ScanInfo = new ScanTypeInfo(); }
+
         // The ID of the Sample
         [DataMember]
         public int ID { get; set; }

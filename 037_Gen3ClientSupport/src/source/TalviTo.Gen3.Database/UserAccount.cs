@@ -16,7 +16,7 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
 	[DataContract(Name="UserAccount", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
 	[DebuggerStepThrough]
 	[GeneratedCode("System.Runtime.Serialization", "4.0.0.0")]
-	public class UserAccount : IExtensibleDataObject, INotifyPropertyChanged
+	public partial class UserAccount : IExtensibleDataObject, INotifyPropertyChanged
 	{
 		//===================================================================
 		// Data Contract members
@@ -251,7 +251,7 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
 	[DebuggerStepThrough]
 	[GeneratedCode("System.Runtime.Serialization", "4.0.0.0")]
 	[DataContract(Name="Role", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]
-	public class Role : IExtensibleDataObject, INotifyPropertyChanged
+	public partial class Role : IExtensibleDataObject, INotifyPropertyChanged
 	{
 		//===================================================================
 		// Data Contract members

@@ -1079,7 +1079,7 @@ namespace Gen3Gui
                 while (true)
                 {
                     results = next.ToString("D" + length.ToString());
-                    exists = m_DBProvider.ConsumableExists(results, ConsumableClassType.Disposable);
+                    exists = m_DBProvider.ConsumableExists(results, (TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType)ConsumableClassType.Disposable);
                     if(!exists)
                     {
                         break;
@@ -1306,14 +1306,14 @@ namespace Gen3Gui
                     return false;
                 }
 
-                bRet = m_DBProvider.PostHybProcessing(wcfRun, StatusClassType.Washing);
+                bRet = m_DBProvider.PostHybProcessing(wcfRun, (TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType)StatusClassType.Washing);
                 if (!bRet)
                 {
                     m_Error = m_DBProvider.Error;
                     return false;
                 }
 
-                bRet = m_DBProvider.PostHybProcessing(wcfRun, StatusClassType.Scanning);
+                bRet = m_DBProvider.PostHybProcessing(wcfRun, (TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType)StatusClassType.Scanning);
                 if (!bRet)
                 {
                     m_Error = m_DBProvider.Error;
@@ -1329,21 +1329,21 @@ namespace Gen3Gui
         {
             try
             {
-                wcfRun.CleaningInfo = m_DBProvider.GetConsumable(ConsumableClassType.Cleaning, DateFilterType.ByUploaded);
+                wcfRun.CleaningInfo = m_DBProvider.GetConsumable((TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType)ConsumableClassType.Cleaning, DateFilterType.ByUploaded);
                 if (wcfRun.CleaningInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
                     return false;
                 }
 
-                wcfRun.ElutionInfo = m_DBProvider.GetConsumable(ConsumableClassType.Elution, DateFilterType.ByUploaded);
+                wcfRun.ElutionInfo = m_DBProvider.GetConsumable((TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType)ConsumableClassType.Elution, DateFilterType.ByUploaded);
                 if (wcfRun.ElutionInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
                     return false;
                 }
 
-                wcfRun.ImmobilizationInfo = m_DBProvider.GetConsumable(ConsumableClassType.Immobilization, DateFilterType.ByUploaded);
+                wcfRun.ImmobilizationInfo = m_DBProvider.GetConsumable((TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType)ConsumableClassType.Immobilization, DateFilterType.ByUploaded);
                 if (wcfRun.ImmobilizationInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -1578,7 +1578,7 @@ namespace Gen3Gui
 
 
                 barcode.Code = edt.Barcode.Trim();
-                barcode = m_DBProvider.ParseBarcode(cct, barcode.Code);
+                barcode = m_DBProvider.ParseBarcode((TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType)cct, barcode.Code);
 
                 sLogMsg = barcode.LogMessage();
                 Log.LogMessage(sLogMsg, true);

@@ -407,7 +407,7 @@ namespace Gen3Gui.Windows
 
             int i = 0;
             string result = string.Format("{0}{1:D4}{2}", prefix, i, nextMonth);
-            while (clientGuiControl.DBProvider.GetConsumableByBarcode(ConsumableClassType.Cartridge, result) != null)
+            while (clientGuiControl.DBProvider.GetConsumableByBarcode((TalviTo.Gen3.Services.SampleTrackingMgr.ConsumableClassType)ConsumableClassType.Cartridge, result) != null)
             {
                 result = string.Format("{0}{1:D4}{2}", prefix, ++i, nextMonth);
             }
@@ -624,7 +624,7 @@ namespace Gen3Gui.Windows
                 if (m_ViewModel.RequeueRunForReady())
                 {
                     clientGuiControl.DBProvider.PostHybProcessing
-                        (clientGuiControl.DatabaseRun, StatusClassType.Error);
+                        (clientGuiControl.DatabaseRun, (TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType)StatusClassType.Error);
                 }
             }
             else

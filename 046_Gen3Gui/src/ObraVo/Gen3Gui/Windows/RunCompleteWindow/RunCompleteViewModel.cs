@@ -205,7 +205,7 @@ namespace Gen3Gui
                 {
                     Sample first = wcfRun.SampleList[0];
                     scanName = first.ScanInfo.Name;
-                    SampleHistory[] shs = clientGuiControl.DBProvider.GetSampleHistory(first, StatusClassType.Acquisition);
+                    SampleHistory[] shs = clientGuiControl.DBProvider.GetSampleHistory(first, (TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType)StatusClassType.Acquisition);
                     if (shs != null && shs.Length > 0)
                     {
                         userName = shs[0].UserName;
