@@ -6,6 +6,7 @@ using System.Reflection;
 [assembly: AssemblyProduct("nCounter")]
 [assembly: AssemblyTitle("ServiceTool")]
 [assembly: AssemblyTrademark("DigitalAnalyzer")]
+[assembly: AssemblyCopyright("Copyright © TalviTo")]
 [assembly: AssemblyDescription("nCounter Digital Analyzer Service Tool")]
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
