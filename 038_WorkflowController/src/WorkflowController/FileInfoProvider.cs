@@ -3,6 +3,8 @@ using System.Collections;
 
 using TalviTo.Gen3.Services;
 using TalviTo.IO;
+using SampleTrackingMgr = TalviTo.Gen3.Database;
+using Constants = TalviTo.IO.Constants;
 
 namespace TalviTo.Gen3.WC
 {
@@ -42,7 +44,7 @@ namespace TalviTo.Gen3.WC
 					naf.Password = pwd;
 				}
 
-				naf.ArchiveType = Constants.ArchiveFileType.Zip;
+				naf.ArchiveType = Constants.ArchiveFileType.ArchiveZip;
 				naf.CreateZipFile(files);
 			}
 			finally

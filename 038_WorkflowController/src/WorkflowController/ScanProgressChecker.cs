@@ -3,6 +3,7 @@ using System;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
+using SampleTrackingMgr = TalviTo.Gen3.Database;
 
 namespace TalviTo.Gen3.WC
 {

@@ -6,7 +6,7 @@ using System.Threading;
 namespace TalviTo.Gen3.WC
 {
     // Controller containing the core logic for the imager application.
-    public class WorkflowController : IWorkflowController, IDisposable
+    public partial class WorkflowController : IWorkflowController, IDisposable
     {
         static private Core.SystemConfiguration m_SysConfigInfo = null;
 
@@ -75,7 +75,7 @@ namespace TalviTo.Gen3.WC
                     m_Error = m_DBProvider.Error;
                     return false;
                 }
-                Services.SampleTrackingMgr.SystemInformation wcfSysInfo = m_DBProvider.GetSystemInformation();
+                Database.SystemInformation wcfSysInfo = m_DBProvider.GetSystemInformation();
                 if (wcfSysInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -264,7 +264,7 @@ namespace TalviTo.Gen3.WC
             }
         }
 
-        private bool ValidateConsumable(Services.SampleTrackingMgr.Consumable data, Services.SampleTrackingMgr.ConsumableClassType cct)
+        private bool ValidateConsumable(Database.Consumable data, Services.SampleTrackingMgr.ConsumableClassType cct)
         {
             if (data == null)
             {
@@ -280,7 +280,7 @@ namespace TalviTo.Gen3.WC
         }
 
         // Provide post-hybridization fluidics processing for a given set of registered cartridges
-        public Core.MessageType StartPostHyb(Services.SampleTrackingMgr.Run wcfRun)
+        public Core.MessageType StartPostHyb(Database.Run wcfRun)
         {
             const string methodName = "WorkflowController.StartPostHyb";
             string msg = string.Empty;
@@ -491,7 +491,7 @@ namespace TalviTo.Gen3.WC
         }
 
         // Actions to be taken when starting a new run
-        public bool StartScan(Services.SampleTrackingMgr.Run wcfRun)
+        public bool StartScan(Database.Run wcfRun)
         {
             const string methodName = "WorkflowController.StartScan";
             string msg = "";
@@ -1048,7 +1048,7 @@ namespace TalviTo.Gen3.WC
             string msg = "";
 
             bool result = false;
-            Services.SampleTrackingMgr.Run wcfRun = null;
+            Database.Run wcfRun = null;
             try
             {
                 wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, ci.Barcode);
@@ -1156,7 +1156,7 @@ namespace TalviTo.Gen3.WC
                 }
                 else
                 {
-                    Services.SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, ci.Barcode);
+                    Database.Run wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, ci.Barcode);
                     if (wcfRun == null)
                     {
                         m_Error = String.Format("{0}", m_DBProvider.Error);
@@ -1193,7 +1193,7 @@ namespace TalviTo.Gen3.WC
 
             Services.SampleTrackingMgr.Sample wcfSample = null;
             
-            Services.SampleTrackingMgr.Run wcfRun = null;
+            Database.Run wcfRun = null;
             
             string sampleResultsFolder = "";
 
@@ -1519,7 +1519,7 @@ namespace TalviTo.Gen3.WC
             }
         }
 
-        private bool InitializeAnalysisController(IO.NanoScannerConfig sConfig, Services.SampleTrackingMgr.SystemInformation wcfSysInfo)
+        private bool InitializeAnalysisController(IO.NanoScannerConfig sConfig, Database.SystemInformation wcfSysInfo)
         {
             const string methodName = "WorkflowController.InitializeAnalysisController";
             const string msg1 = "Enter";
@@ -1643,7 +1643,7 @@ namespace TalviTo.Gen3.WC
             return laneId;
         }
 
-        public IO.NanoCartridge BuildNanoCartridge(Services.SampleTrackingMgr.Run wcfRun)
+        public IO.NanoCartridge BuildNanoCartridge(Database.Run wcfRun)
         {
             const string methodName = "WorkflowController.BuildNanoCartridge";
 
@@ -1880,7 +1880,7 @@ namespace TalviTo.Gen3.WC
             }
             try
             {
-                Services.SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, barcode);
+                Database.Run wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, barcode);
                 if (wcfRun == null)
                 {
                     m_Error = m_DBProvider.Error;

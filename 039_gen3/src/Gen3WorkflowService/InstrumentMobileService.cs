@@ -6,7 +6,7 @@ using System.ServiceModel;
 
 using Microsoft.Win32;
 
-using TalviTo.FlowEngine.Services;
+// using TalviTo.FlowEngine.Services; (nothing declares it)
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Instrument;

@@ -14,6 +14,7 @@ namespace TalviTo.Gen3.Services
 {
     using TalviTo.Gen3.Database;
     using TalviTo.Gen3.Instrument;
+    using Run = TalviTo.Gen3.Database.Run;
     using ActiveFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.ActiveFilterType;
     using AssayFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.AssayFilterType;
     using BottleClassType = TalviTo.Gen3.Database.BottleClassType;

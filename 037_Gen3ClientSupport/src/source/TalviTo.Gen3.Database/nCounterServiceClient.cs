@@ -10,7 +10,7 @@ using TalviTo.Gen3.Services.SampleTrackingMgr;
 
 namespace TalviTo.Gen3.Services
 {
-	public class nCounterServiceClient {
+	public partial class nCounterServiceClient {
 		//-----------------------------------------------------------------------------
 		// Gen3 Services WCF Clients for SampleTrackingMgr
 		private SampleTrackingMgr.SystemAccountMgrClient m_SystemAccountServiceClient;

@@ -4,6 +4,7 @@ using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.Gen3.CC;
 using TalviTo.Gen3.Core;
 using TalviTo.IO;
+using Constants = TalviTo.DigitalAnalyzer.SC2.Constants;
 
 namespace TalviTo.Gen3.WC
 {
@@ -214,10 +215,10 @@ namespace TalviTo.Gen3.WC
          if (e.Error != null)
          {
             m_Error = "Startup unsuccessful.";
-            LogMessage(MessageType.ERR, m_Error, methodName);
+            LogMessage(MessageType.Error, m_Error, methodName);
          }
          else
-            LogMessage(MessageType.INF, msg, methodName);
+            LogMessage(MessageType.Information, msg, methodName);
       }
 
       /// <summary>
@@ -233,7 +234,7 @@ namespace TalviTo.Gen3.WC
 
          // look for pause complete event
          NanoScanStatusInfo scanStatus = e.ScanStatusInfo;
-         if(scanStatus.EventType != Constants.NanoScanStatusType.SCAN_END)
+         if(scanStatus.EventType != Constants.NanoScanStatusType.Pause)
             return;
 
          if (PauseCompleted != null)
@@ -263,7 +264,7 @@ namespace TalviTo.Gen3.WC
       {
          string methodName = "SystemController.Initialize";
          string msg = "Enter";
-         LogMessage(MessageType.INF, msg, methodName);
+         LogMessage(MessageType.Information, msg, methodName);
 
          if(!m_NanoScanController.Setup(true))
          {
@@ -285,7 +286,7 @@ namespace TalviTo.Gen3.WC
             return m_NanoScanController.GetState(slotIndex);
 
          // return empty state
-         return Constants.CartridgeState.EMPTY;
+         return Constants.CartridgeState.Undefined;
       }
       
       /// <summary>
@@ -297,7 +298,7 @@ namespace TalviTo.Gen3.WC
          string methodName = "ScanController.StartupAsync";
          string msg = "Started";
 
-         LogMessage(MessageType.INF, msg, methodName);
+         LogMessage(MessageType.Information, msg, methodName);
 
          bool starting = false;
          try
@@ -305,7 +306,7 @@ namespace TalviTo.Gen3.WC
             if (m_NanoScanController == null)
             {
                m_Error = "Invalid nanoscan controller object.";
-               LogMessage(MessageType.ERR, m_Error, methodName);
+               LogMessage(MessageType.Error, m_Error, methodName);
                return false;
             }
 
@@ -314,14 +315,14 @@ namespace TalviTo.Gen3.WC
             if(starting == false)
             {
                m_Error = m_NanoScanController.Error;
-               LogMessage(MessageType.ERR, m_Error, methodName);
+               LogMessage(MessageType.Error, m_Error, methodName);
                return false;
             }
          }
          catch(Exception e)
          {
             m_Error = e.ToString();
-            LogMessage(MessageType.EXC, m_Error, methodName);
+            LogMessage(MessageType.Exception, m_Error, methodName);
             return false;
          }
 
@@ -337,7 +338,7 @@ namespace TalviTo.Gen3.WC
          string msg = "Started";
 
          // log a message
-         LogMessage(MessageType.INF, msg, methodName);
+         LogMessage(MessageType.Information, msg, methodName);
 
          if (m_NanoScanController != null)
             m_NanoScanController.StartupAsyncCancel();
@@ -447,7 +448,7 @@ namespace TalviTo.Gen3.WC
          }
 
          // log a message
-         LogMessage(MessageType.INF, msg, methodName);
+         LogMessage(MessageType.Information, msg, methodName);
       }
 
       /// <summary>
@@ -509,12 +510,12 @@ namespace TalviTo.Gen3.WC
       string msg = "Started";
 
       // log a message
-      LogMessage(MessageType.INF, msg, methodName);
+      LogMessage(MessageType.Information, msg, methodName);
 
       if (m_NanoScanController == null)
       {
         m_Error = "Invalid scan controller object.";
-        LogMessage(MessageType.ERR, m_Error, methodName);
+        LogMessage(MessageType.Error, m_Error, methodName);
         return false;
       }
 
@@ -525,7 +526,7 @@ namespace TalviTo.Gen3.WC
       if (shutDown == false)
       {
         m_Error = m_NanoScanController.Error;
-        LogMessage(MessageType.ERR, m_Error, methodName);
+        LogMessage(MessageType.Error, m_Error, methodName);
         return false;
       }
 
@@ -596,7 +597,7 @@ namespace TalviTo.Gen3.WC
          var scanner = m_NanoScanController.GetNanoScanner();
          if((scanner != null) && scanner.IsConnected())
          {
-            ready = m_NanoScanController.GetSystemController().SystemIsReady() == IRESULT_CODE.E_SUCCESS;
+            ready = m_NanoScanController.GetSystemController().SystemIsReady() == IRESULT_CODE.IRESULT_SUCCESS;
          }
          return ready;
       }

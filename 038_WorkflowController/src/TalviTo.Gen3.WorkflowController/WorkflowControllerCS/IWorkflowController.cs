@@ -4,6 +4,7 @@ using TalviTo.Gen3.CC;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.RC;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using Run = TalviTo.Gen3.Database.Run;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.DigitalAnalyzer.SC2.Constants;
 using TalviTo.IO;

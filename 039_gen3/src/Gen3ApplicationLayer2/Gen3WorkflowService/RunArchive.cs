@@ -3,14 +3,14 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 
-using TalviTo.Core;
+// using TalviTo.Core; (nothing declares it)
 using TalviTo.Gen3.WC;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.Gen3.Instrument;
-using TalviTo.Gen3.Services.BackupMgr;
+// using TalviTo.Gen3.Services.BackupMgr; (a class here, not a namespace)
 
 using Ionic.Zip;
 using Ionic.Zlib;

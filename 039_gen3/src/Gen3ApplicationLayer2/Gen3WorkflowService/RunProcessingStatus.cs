@@ -5,12 +5,12 @@ using System.Threading;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
-using TalviTo.Core;
+// using TalviTo.Core; (nothing declares it and nothing here uses it)
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
-using TalviTo.Gen3.Services.DBStoreMgr;
+// using TalviTo.Gen3.Services.DBStoreMgr; (nothing declares it and nothing here uses it)
 using TalviTo.Gen3.Services.SampleTrackingMgr;
-using Note = TalviTo.Gen3.Core.Note;
+// using Note = TalviTo.Gen3.Core.Note; (nothing declares it and nothing here uses it)
 
 namespace TalviTo.Gen3.Instrument
 {

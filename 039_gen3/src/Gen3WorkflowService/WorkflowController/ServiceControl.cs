@@ -31,6 +31,7 @@ using SCResultCode = TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanReasonType;
 using RefreshStatus = TalviTo.Gen3.WC.WorkflowController.RefreshStatus;
 using SampleDocType = TalviTo.Gen3.Services.SampleTrackingMgr.SampleDocType;
 using BottleVolumeMLType = TalviTo.Gen3.Services.SampleTrackingMgr.BottleVolumeMLType;
+using SampleTrackingMgr = TalviTo.Gen3.Database;
 
 namespace TalviTo.Gen3.Instrument
 {

@@ -2,6 +2,7 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr
 {
     using TalviTo.Gen3.Instrument;
     using TalviTo.Gen3.Database;
+    using Run = TalviTo.Gen3.Database.Run;
     #pragma warning disable 1591
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]

@@ -5,19 +5,19 @@ using System.ServiceModel;
 using System.Net.Mail;
 using System.ServiceProcess;
 
-using TalviTo.Gen3.WorkflowService.GenAppScript;
+// using TalviTo.Gen3.WorkflowService.GenAppScript; (nothing declares it)
 
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.WC;
 using TalviTo.Gen3.CC;
-using TalviTo.Gen3.IC;
-using TalviTo.IO.DB;
+// using TalviTo.Gen3.IC; (nothing declares it)
+// using TalviTo.IO.DB; (nothing declares it)
 using TalviTo.Gen3.FC;
-using TalviTo.Gen3.SampleTracking;
+// using TalviTo.Gen3.SampleTracking; (nothing declares it)
 
 using TalviTo.Gen3.Services.SampleTrackingMgr;
-using TalviTo.Gen3.WorkflowService;
+// using TalviTo.Gen3.WorkflowService; (nothing declares it)
 using System.Data.SqlClient;
 using TalviTo.IO.ConfigNDA;
 using EvnoLiaActivities;

@@ -1,6 +1,7 @@
 namespace TalviTo.Gen3.Services.SampleTrackingMgr {
     using TalviTo.Gen3.Instrument;
     using TalviTo.Gen3.Database;
+    using Run = TalviTo.Gen3.Database.Run;
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]

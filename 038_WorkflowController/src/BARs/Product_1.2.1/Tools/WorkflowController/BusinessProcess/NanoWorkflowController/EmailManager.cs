@@ -6,6 +6,8 @@ using System.Linq;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using Run = TalviTo.Gen3.Database.Run;
+using SystemInformation = TalviTo.Gen3.Database.SystemInformation;
 using TalviTo.Net;
 using TalviTo.IO;
 using System.IO;

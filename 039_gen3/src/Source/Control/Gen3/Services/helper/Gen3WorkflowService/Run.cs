@@ -27,7 +27,7 @@ namespace TalviTo.Gen3.Instrument
         public Run()
         {
             m_CardInfo = null;
-            m_StatusType = Services.SampleTrackingMgr.StatusClassType.Unactivated;
+            m_StatusType = Services.SampleTrackingMgr.StatusClassType.None;
         }
 
         public Run(string name)
