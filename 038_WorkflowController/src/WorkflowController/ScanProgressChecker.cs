@@ -3,7 +3,8 @@ using System;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services;
-using SampleTrackingMgr = TalviTo.Gen3.Database;
+using SampleTrackingMgr = TalviTo.Gen3.Services.SampleTrackingMgr;
+using Constants = TalviTo.DigitalAnalyzer.SC2.Constants;
 
 namespace TalviTo.Gen3.WC
 {
@@ -36,7 +37,7 @@ namespace TalviTo.Gen3.WC
 		// Determines status events regarding scanning
 		public SampleTrackingMgr.StatusClassType CheckScanProgress(NanoScanStatusInfo ssi)
 		{
-			SampleTrackingMgr.StatusClassType statusClassType = SampleTrackingMgr.StatusClassType.UNDEFINED;
+			SampleTrackingMgr.StatusClassType statusClassType = SampleTrackingMgr.StatusClassType.None;
 
 			// Determines status events
 			statusClassType = DetermineScanEvent(ssi);
@@ -55,48 +56,48 @@ namespace TalviTo.Gen3.WC
 		{
 			string methodName = "ScanProgressChecker.CheckLaneEvent";
 			string msg = "";
-			SampleTrackingMgr.StatusClassType statusClassType = SampleTrackingMgr.StatusClassType.UNDEFINED;
+			SampleTrackingMgr.StatusClassType statusClassType = SampleTrackingMgr.StatusClassType.None;
 
-			if (ssi == null) { return SampleTrackingMgr.StatusClassType.UNDEFINED;  }
+			if (ssi == null) { return SampleTrackingMgr.StatusClassType.None;  }
 
 			NanoScanActionInfo sai = null;
 			try
 			{
-				if (ssi.EventType != Constants.NanoScanStatusType.ActionStatus)
-					return statusClassType = SampleTrackingMgr.StatusClassType.UNDEFINED;
+				if (ssi.EventType != Constants.NanoScanStatusType.SystemAction)
+					return statusClassType = SampleTrackingMgr.StatusClassType.None;
 
 				sai = ssi.ActionInfo;
-				if (sai == null) { return SampleTrackingMgr.StatusClassType.UNDEFINED; }
+				if (sai == null) { return SampleTrackingMgr.StatusClassType.None; }
 
 				if (sai.ActionType == Constants.NanoScanActionType.Scan)
 				{
 					if (sai.EventLevel == Constants.NanoScanEventLevel.Cartridge)
 					{
-						if (sai.EventState == Constants.NanoScanEventState.Start)
-							return statusClassType = SampleTrackingMgr.StatusClassType.SCAN_START;
+						if (sai.EventState == Constants.NanoScanEventState.Started)
+							return statusClassType = SampleTrackingMgr.StatusClassType.ScanProcessing;
 						else if (sai.EventState == Constants.NanoScanEventState.Complete)
-							return statusClassType = SampleTrackingMgr.StatusClassType.SCAN_END;
+							return statusClassType = SampleTrackingMgr.StatusClassType.ScanComplete;
 					}
 					else if (sai.EventLevel == Constants.NanoScanEventLevel.Lane)
 					{
-						if (sai.EventState == Constants.NanoScanEventState.Start)
-							return statusClassType = SampleTrackingMgr.StatusClassType.SCAN_START;
+						if (sai.EventState == Constants.NanoScanEventState.Started)
+							return statusClassType = SampleTrackingMgr.StatusClassType.ScanProcessing;
 						else if (sai.EventState == Constants.NanoScanEventState.Complete)
-							return statusClassType = SampleTrackingMgr.StatusClassType.SCAN_END;
+							return statusClassType = SampleTrackingMgr.StatusClassType.ScanComplete;
 					}
 				}
 				else
 				{
-					if (sai.ReasonType == Constants.NanoScanReasonType.UserCancelled)
-						return statusClassType = SampleTrackingMgr.StatusClassType.SCAN_CANCEL;
+					if (sai.ReasonType == Constants.NanoScanReasonType.UserAbort)
+						return statusClassType = SampleTrackingMgr.StatusClassType.ScanAbort;
 					else
-						return statusClassType = SampleTrackingMgr.StatusClassType.SCAN_ERROR;
+						return statusClassType = SampleTrackingMgr.StatusClassType.ScanError;
 				}
-				return statusClassType = SampleTrackingMgr.StatusClassType.UNDEFINED;
+				return statusClassType = SampleTrackingMgr.StatusClassType.None;
 			}
 			finally
 			{
-				if (statusClassType != SampleTrackingMgr.StatusClassType.UNDEFINED)
+				if (statusClassType != SampleTrackingMgr.StatusClassType.None)
 				{
 					msg = string.Format("SampleStatus={0}, ScanStatus={1}", statusClassType, NanoStatusHelper.GetActionMessage(sai));
 					LogMessage(MessageType.Info, msg, methodName);

@@ -286,7 +286,7 @@ namespace TalviTo.Gen3.WC
             string msg = string.Empty;
 
             bool result = false;
-            Core.MessageType resultType = Core.MessageType.SUCCESS;
+            Core.MessageType resultType = Core.MessageType.Success;
 
             try
             {
@@ -295,19 +295,19 @@ namespace TalviTo.Gen3.WC
                     m_Error = "Invalid run object.";
                     return resultType = Core.MessageType.ERROR;
                 }
-                if (ValidateConsumable(wcfRun.CardInfo, Services.SampleTrackingMgr.ConsumableClassType.NANO_CARTRIDGE) == false)
+                if (ValidateConsumable(wcfRun.CardInfo, Services.SampleTrackingMgr.ConsumableClassType.Card) == false)
                 {
                     return resultType = Core.MessageType.ERROR;
                 }
-                if (ValidateConsumable(wcfRun.CleaningInfo, Services.SampleTrackingMgr.ConsumableClassType.CLEANING_BOTTLE) == false)
+                if (ValidateConsumable(wcfRun.CleaningInfo, Services.SampleTrackingMgr.ConsumableClassType.Cleaning) == false)
                 {
                     return resultType = Core.MessageType.ERROR;
                 }
-                if (ValidateConsumable(wcfRun.ElutionInfo, Services.SampleTrackingMgr.ConsumableClassType.ELUTION_BOTTLE) == false)
+                if (ValidateConsumable(wcfRun.ElutionInfo, Services.SampleTrackingMgr.ConsumableClassType.Elution) == false)
                 {
                     return resultType = Core.MessageType.ERROR;
                 }
-                if (ValidateConsumable(wcfRun.ImmobilizationInfo, Services.SampleTrackingMgr.ConsumableClassType.IMMOBILIZATION_BOTTLE) == false)
+                if (ValidateConsumable(wcfRun.ImmobilizationInfo, Services.SampleTrackingMgr.ConsumableClassType.Immobilization) == false)
                 {
                     return resultType = Core.MessageType.ERROR;
                 }
@@ -340,13 +340,13 @@ namespace TalviTo.Gen3.WC
                 LogRunMessage(Core.MessageType.INFO, msg, methodName);
 
                 resultType = m_FluidicsController.FluidicsAsync(pipetteRunName, pipetteScriptPath);
-                if (resultType != Core.MessageType.SUCCESS)
+                if (resultType != Core.MessageType.Success)
                 {
                     m_Error = m_FluidicsController.Error;
                     return resultType;
                 }
                 // Notify the server of the activity
-                result = m_DBProvider.PostHybProcessing(wcfRun, Services.SampleTrackingMgr.StatusClassType.PROCESSING);
+                result = m_DBProvider.PostHybProcessing(wcfRun, Services.SampleTrackingMgr.StatusClassType.PostHybProcessing);
                 if (result == false)
                 {
                     m_Error = m_DBProvider.Error;
@@ -356,7 +356,7 @@ namespace TalviTo.Gen3.WC
                 msg = string.Format("Run is active.");
                 LogRunMessage(Core.MessageType.INFO, msg, methodName);
 
-                return resultType = Core.MessageType.SUCCESS;
+                return resultType = Core.MessageType.Success;
             }
             finally
             {
@@ -390,7 +390,7 @@ namespace TalviTo.Gen3.WC
                 catch
                 {
                     m_Error = m_FluidicsController.Error;
-                    LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                    LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
                 }
             }
         }
@@ -447,7 +447,7 @@ namespace TalviTo.Gen3.WC
         {
             if (m_ScanController == null)
             {
-                return DigitalAnalyzer.SC2.Constants.CartridgeState.FAULTED;
+                return DigitalAnalyzer.SC2.Constants.CartridgeState.Undefined;
             }
             return m_ScanController.GetCartridgeState(slotIndex);
         }
@@ -573,7 +573,7 @@ namespace TalviTo.Gen3.WC
                 catch
                 {
                     m_Error = m_ScanController.Error;
-                    LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                    LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
                 }
             }
         }
@@ -661,13 +661,13 @@ namespace TalviTo.Gen3.WC
             {
                 m_Error = "Invalid system controller object.";
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
-                return CC.ISTATE_CODE.ERROR;
+                return CC.ISTATE_CODE.FAIL;
             }
             CC.ISTATE_CODE result = m_SystemController.IsDrawerOpen();
             msg = string.Format("State={0}", result);
             LogMessage(Core.MessageType.INFO, msg, methodName);
 
-            if (result == CC.ISTATE_CODE.ERROR)
+            if (result == CC.ISTATE_CODE.FAIL)
             {
                 m_Error = m_SystemController.Error;
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
@@ -686,10 +686,10 @@ namespace TalviTo.Gen3.WC
             {
                 m_Error = "Invalid system controller object.";
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
-                return CC.ISTATE_CODE.ERROR;
+                return CC.ISTATE_CODE.FAIL;
             }
             CC.ISTATE_CODE result = m_SystemController.IsDrawerLocked();
-            if (result == CC.ISTATE_CODE.ERROR)
+            if (result == CC.ISTATE_CODE.FAIL)
             {
                 m_Error = m_SystemController.Error;
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
@@ -708,11 +708,11 @@ namespace TalviTo.Gen3.WC
             {
                 m_Error = "Invalid system controller object.";
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
-                return CC.IRESULT_CODE.ERROR;
+                return CC.IRESULT_CODE.FAIL;
             }
             CC.IRESULT_CODE result = m_SystemController.OpenDrawer();
 
-            if (result != CC.IRESULT_CODE.SUCCESS)
+            if (result != CC.IRESULT_CODE.OK)
             {
                 m_Error = m_SystemController.Error;
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
@@ -731,11 +731,11 @@ namespace TalviTo.Gen3.WC
             {
                 m_Error = "Invalid system controller object.";
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
-                return CC.IRESULT_CODE.ERROR;
+                return CC.IRESULT_CODE.FAIL;
             }
             CC.IRESULT_CODE result = m_SystemController.CloseDrawer(bReadBarcode, ref barcode);
 
-            if (result != CC.IRESULT_CODE.SUCCESS)
+            if (result != CC.IRESULT_CODE.OK)
             {
                 m_Error = m_SystemController.Error;
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
@@ -752,17 +752,17 @@ namespace TalviTo.Gen3.WC
             if (m_SystemController == null)
             {
                 m_Error = "Invalid system controller object.";
-                return CC.IRESULT_CODE.ERROR;
+                return CC.IRESULT_CODE.FAIL;
             }
-            CC.IRESULT_CODE result = m_SystemController.ReadBottleBarcode(type, ref barcode);
+            CC.IRESULT_CODE result = m_SystemController.ReadBottleBarcode(type, out barcode);
 
-            if (result != CC.IRESULT_CODE.SUCCESS)
+            if (result != CC.IRESULT_CODE.OK)
             {
                 m_Error = m_SystemController.Error;
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
                 return result;
             }
-            return CC.IRESULT_CODE.SUCCESS;
+            return CC.IRESULT_CODE.OK;
         }
 
         public CC.ISTATE_CODE IsBottleLow(nCounterHW.Shared.Types.BOTTLE_TYPE type)
@@ -773,10 +773,10 @@ namespace TalviTo.Gen3.WC
             {
                 m_Error = "Invalid system controller object.";
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
-                return CC.ISTATE_CODE.ERROR;
+                return CC.ISTATE_CODE.FAIL;
             }
             CC.ISTATE_CODE result = m_SystemController.IsBottleLow(type);
-            if (result == CC.ISTATE_CODE.ERROR)
+            if (result == CC.ISTATE_CODE.FAIL)
             {
                 m_Error = m_SystemController.Error;
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
@@ -793,13 +793,13 @@ namespace TalviTo.Gen3.WC
             {
                 m_Error = "Invalid system controller object.";
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
-                return CC.ISTATE_CODE.ERROR;
+                return CC.ISTATE_CODE.FAIL;
             }
             msg = string.Format("Started read sensor for waste bottle.");
             LogMessage(Core.MessageType.INFO, msg, methodName);
 
             CC.ISTATE_CODE result = m_SystemController.IsWasteBottleFull();
-            if (result == CC.ISTATE_CODE.ERROR)
+            if (result == CC.ISTATE_CODE.FAIL)
             {
                 m_Error = m_SystemController.Error;
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
@@ -816,13 +816,13 @@ namespace TalviTo.Gen3.WC
             {
                 m_Error = "Invalid system controller object.";
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
-                return CC.ISTATE_CODE.ERROR;
+                return CC.ISTATE_CODE.FAIL;
             }
             msg = string.Format("Started read sensor for bottle={0}.", type);
             LogMessage(Core.MessageType.INFO, msg, methodName);
 
             CC.ISTATE_CODE result = m_SystemController.IsBottlePresent(type);
-            if (result == CC.ISTATE_CODE.ERROR)
+            if (result == CC.ISTATE_CODE.FAIL)
             {
                 m_Error = m_SystemController.Error;
                 LogMessage(Core.MessageType.ERROR, m_Error, methodName);
@@ -1051,7 +1051,7 @@ namespace TalviTo.Gen3.WC
             Database.Run wcfRun = null;
             try
             {
-                wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, ci.Barcode);
+                wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CardBarcode, ci.Barcode);
                 if (wcfRun == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -1064,14 +1064,14 @@ namespace TalviTo.Gen3.WC
                 }
                 // Check for previous analysis failures and database saving failures
                 bool allSamplesSuccess = true; //true = all samples ran OK so far
-                foreach (Services.SampleTrackingMgr.Sample sample in wcfRun.SampleList)
+                foreach (Database.Sample sample in wcfRun.SampleList)
                 {
-                    if (sample.CurrentStatus != Services.SampleTrackingMgr.StatusClassType.STATUS_COMPLETE)
+                    if (sample.CurrentStatus != Database.StatusClassType.AnalysisComplete)
                     {
                         allSamplesSuccess &= false;
                         msg = string.Format("Skip report generation. Sample={0}, Lane={1}, Status={2} is NOT {3}.",
                                                       sample.Name, sample.LaneID, sample.CurrentStatus,
-                                                      Services.SampleTrackingMgr.StatusClassType.STATUS_COMPLETE);
+                                                      Database.StatusClassType.AnalysisComplete);
                         LogRunMessage(Core.MessageType.INFO, msg, methodName);
                     }
                     else
@@ -1156,16 +1156,16 @@ namespace TalviTo.Gen3.WC
                 }
                 else
                 {
-                    Database.Run wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, ci.Barcode);
+                    Database.Run wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CardBarcode, ci.Barcode);
                     if (wcfRun == null)
                     {
                         m_Error = String.Format("{0}", m_DBProvider.Error);
                         LogRunMessage(Core.MessageType.ERROR, m_Error, methodName);
                         return;
                     }
-                    Services.SampleTrackingMgr.StatusClassType statusClassType = Services.SampleTrackingMgr.StatusClassType.ANALYSIS_COMPLETED;
-                    if ((wcfRun.Status == Services.SampleTrackingMgr.StatusClassType.STOPPED) ||
-                            (wcfRun.Status == Services.SampleTrackingMgr.StatusClassType.ERROR))
+                    Services.SampleTrackingMgr.StatusClassType statusClassType = Services.SampleTrackingMgr.StatusClassType.AnalysisComplete;
+                    if ((wcfRun.Status == Database.StatusClassType.ScanAbort) ||
+                            (wcfRun.Status == Database.StatusClassType.ScanError))
                     {
                         msg = string.Format("DO NOT UPDATE {0} status from {1} to {2}.", wcfRun.Name, wcfRun.Status, statusClassType);
                         LogRunMessage(Core.MessageType.INFO, msg, methodName);
@@ -1181,7 +1181,7 @@ namespace TalviTo.Gen3.WC
             catch (System.Exception ex)
             {
                 m_Error = ex.ToString();
-                LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
             }
         }
 
@@ -1191,7 +1191,7 @@ namespace TalviTo.Gen3.WC
             const string methodName = "WorkflowController.LaneProcessedEventHandler";
             String msg = "";
 
-            Services.SampleTrackingMgr.Sample wcfSample = null;
+            Database.Sample wcfSample = null;
             
             Database.Run wcfRun = null;
             
@@ -1218,7 +1218,7 @@ namespace TalviTo.Gen3.WC
             try
             {
                 CardInfo ci = new CardInfo(e);
-                wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, ci.Barcode);
+                wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CardBarcode, ci.Barcode);
                 if (wcfRun == null)
                 {
                     m_Error = String.Format("{0}", m_DBProvider.Error);
@@ -1235,7 +1235,7 @@ namespace TalviTo.Gen3.WC
 
                 msg = String.Format("CurrentUser={0}", m_CurrentUsername);
                 LogRunMessage(Core.MessageType.INFO, msg, methodName);
-                wcfSample.UserInfo = m_DBProvider.GetUserAccount(m_CurrentUsername);
+                wcfSample.UserInfo = Instrument.UserAccountContract.From(m_DBProvider.GetUserAccount(m_CurrentUsername));
                 if (wcfSample.UserInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -1247,7 +1247,7 @@ namespace TalviTo.Gen3.WC
 
                 if (e.Error != null) // null means ok
                 {
-                    UpdateSampleStatus(ci, Services.SampleTrackingMgr.StatusClassType.STATUS_ERROR_ANALYZE);
+                    UpdateSampleStatus(ci, Services.SampleTrackingMgr.StatusClassType.AnalysisError);
                     return;
                 }
 
@@ -1262,15 +1262,15 @@ namespace TalviTo.Gen3.WC
                 //result folder
                 sampleResultsFolder = m_NanoScanConfig.Folders.Results;
 
-                Services.SampleTrackingMgr.SampleFile resultFile =
+                Database.SampleFile resultFile =
                     FileInfoProvider.GetSampleFile(sampleResultsFolder, date, ci.ID,
-                                                   wcfSample.Name, ci.LaneID, Services.SampleTrackingMgr.FileType.SAMPLE_RESULT_FILE);
+                                                   wcfSample.Name, ci.LaneID, Database.FileType.RCC);
                 //the tarfile
-                Services.SampleTrackingMgr.SampleFile archiveFile =
+                Database.SampleFile archiveFile =
                     FileInfoProvider.GetSampleFile(sampleResultsFolder, date, ci.ID, wcfSample.Name,
-                                                   ci.LaneID, Services.SampleTrackingMgr.FileType.SAMPLE_SCAN_FILE);
+                                                   ci.LaneID, Database.FileType.MTX);
 
-                wcfSample.CurrentStatus = Services.SampleTrackingMgr.StatusClassType.STATUS_COMPLETE;
+                wcfSample.CurrentStatus = Database.StatusClassType.AnalysisComplete;
                 msg = String.Format("Recording '{0}' for sample='{1}'.", wcfSample.CurrentStatus, wcfSample.Name);
                 LogRunMessage(Core.MessageType.INFO, msg, methodName);
                 result = m_DBProvider.AnalyzeComplete(wcfSample, resultFile, archiveFile);
@@ -1284,7 +1284,7 @@ namespace TalviTo.Gen3.WC
             catch (System.Exception ex)
             {
                 m_Error = ex.ToString();
-                LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
             }
             finally
             {
@@ -1414,7 +1414,7 @@ namespace TalviTo.Gen3.WC
 
             IO.ConfigNDA.SettingsKey.SimulationMode ssm = m_NanoScanConfig.Settings.SimulateHW;
             bool simulationMode = false;
-            if (ssm == IO.ConfigNDA.SettingsKey.SimulationMode.ON)
+            if (ssm == IO.ConfigNDA.SettingsKey.SimulationMode.All)
             {
                 simulationMode = true;
             }
@@ -1455,7 +1455,7 @@ namespace TalviTo.Gen3.WC
             catch (System.Exception ex)
             {
                 m_Error = ex.ToString();
-                msgType = Core.MessageType.FATAL;
+                msgType = Core.MessageType.Fatal;
                 LogMessage(msgType, m_Error, methodName);
             }
         }
@@ -1498,7 +1498,7 @@ namespace TalviTo.Gen3.WC
         {
             IO.ConfigNDA.SettingsKey.SimulationMode ssm = m_NanoScanConfig.Settings.SimulateHW;
             bool simulationMode = false;
-            if (ssm == IO.ConfigNDA.SettingsKey.SimulationMode.ON)
+            if (ssm == IO.ConfigNDA.SettingsKey.SimulationMode.All)
             {
                 simulationMode = true;
             }
@@ -1683,7 +1683,7 @@ namespace TalviTo.Gen3.WC
             catch (System.Exception ex)
             {
                 m_Error = ex.ToString();
-                LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
                 return null;
             }
 
@@ -1698,7 +1698,7 @@ namespace TalviTo.Gen3.WC
             string dateString = String.Format("{0}{1:00}{2:00}", now.Year, now.Month, now.Day);
             nanoCartridge.Date = dateString;
 
-            Services.SampleTrackingMgr.Sample wcfSample = null;
+            Database.Sample wcfSample = null;
             string sampleName = String.Empty;
             int laneID = 0;
 
@@ -1745,7 +1745,7 @@ namespace TalviTo.Gen3.WC
             catch (System.Exception ex)
             {
                 m_Error = ex.ToString();
-                LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
                 return null;
             }
             return nanoCartridge;
@@ -1759,7 +1759,7 @@ namespace TalviTo.Gen3.WC
             {
                 return;
             }
-            Services.SampleTrackingMgr.StatusClassType statusClassType = Services.SampleTrackingMgr.StatusClassType.STATUS_UNKNOWN;
+            Services.SampleTrackingMgr.StatusClassType statusClassType = Services.SampleTrackingMgr.StatusClassType.None;
 
             statusClassType = m_ScanProgressChecker.CheckScanProgress(ssi);
 
@@ -1771,7 +1771,7 @@ namespace TalviTo.Gen3.WC
             {
                 return;
             }
-            if (statusClassType == Services.SampleTrackingMgr.StatusClassType.STATUS_UNKNOWN)
+            if (statusClassType == Services.SampleTrackingMgr.StatusClassType.None)
             {
                 return;
             }
@@ -1791,13 +1791,13 @@ namespace TalviTo.Gen3.WC
             LogRunMessage(Core.MessageType.INFO, msg, methodName);
 
             // Update Sample status
-            if ((nai.EventLevel == DigitalAnalyzer.SC2.Constants.NanoScanEventLevel.ITEM)
+            if ((nai.EventLevel == DigitalAnalyzer.SC2.Constants.NanoScanEventLevel.Lane)
                 && (nai.LanePosition > 0))
             {
                 UpdateSampleStatus(ci, statusClassType);
             }
             // Update Run status
-            else if (nai.EventLevel == DigitalAnalyzer.SC2.Constants.NanoScanEventLevel.SESSION)
+            else if (nai.EventLevel == DigitalAnalyzer.SC2.Constants.NanoScanEventLevel.Cartridge)
             {
                 UpdateRunStatus(ci.Barcode, statusClassType);
             }
@@ -1810,7 +1810,7 @@ namespace TalviTo.Gen3.WC
             const string methodName = "WorkflowController.UpdateSampleStatus";
             string msg = "";
 
-            if (statusClassType == Services.SampleTrackingMgr.StatusClassType.STATUS_UNKNOWN)
+            if (statusClassType == Services.SampleTrackingMgr.StatusClassType.None)
             {
                 return;
             }
@@ -1819,14 +1819,14 @@ namespace TalviTo.Gen3.WC
 
             try
             {
-                Services.SampleTrackingMgr.Sample wcfSample = m_DBProvider.GetSample(ci.Barcode, ci.LaneID);
+                Database.Sample wcfSample = m_DBProvider.GetSample(ci.Barcode, ci.LaneID);
                 if (wcfSample == null)
                 {
                     m_Error = m_DBProvider.Error;
                     LogRunMessage(Core.MessageType.ERROR, m_Error, methodName);
                     return;
                 }
-                wcfSample.UserInfo = m_DBProvider.GetUserAccount(m_CurrentUsername);
+                wcfSample.UserInfo = Instrument.UserAccountContract.From(m_DBProvider.GetUserAccount(m_CurrentUsername));
                 if (wcfSample.UserInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -1838,9 +1838,9 @@ namespace TalviTo.Gen3.WC
                                         statusClassType, wcfSample.Name, wcfSample.UserInfo.Name);
                 LogRunMessage(Core.MessageType.INFO, msg, methodName);
 
-                if (statusClassType == Services.SampleTrackingMgr.StatusClassType.SCAN_COMPLETE)
+                if (statusClassType == Services.SampleTrackingMgr.StatusClassType.ScanComplete)
                 {
-                    result = m_DBProvider.ScanProcessing(wcfSample, Services.SampleTrackingMgr.StatusClassType.SCAN_COMPLETE);
+                    result = m_DBProvider.ScanProcessing(wcfSample, Services.SampleTrackingMgr.StatusClassType.ScanComplete);
                     if (result == false)
                     {
                         m_Error = m_DBProvider.Error;
@@ -1863,7 +1863,7 @@ namespace TalviTo.Gen3.WC
             catch (System.Exception ex)
             {
                 m_Error = ex.ToString();
-                LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
             }
         }
 
@@ -1874,13 +1874,13 @@ namespace TalviTo.Gen3.WC
             const string methodName = "WorkflowController.UpdateRunStatus";
             string msg = "";
 
-            if (statusClassType == Services.SampleTrackingMgr.StatusClassType.STATUS_UNKNOWN)
+            if (statusClassType == Services.SampleTrackingMgr.StatusClassType.None)
             {
                 return;
             }
             try
             {
-                Database.Run wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CARTRIDGE_BARCODE, barcode);
+                Database.Run wcfRun = m_DBProvider.GetRunByFilter(Services.FilterType.CardBarcode, barcode);
                 if (wcfRun == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -1901,7 +1901,7 @@ namespace TalviTo.Gen3.WC
             catch (System.Exception ex)
             {
                 m_Error = ex.ToString();
-                LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
             }
         }
         private bool CreateIvdReports(CardInfo ci)
@@ -1919,7 +1919,7 @@ namespace TalviTo.Gen3.WC
             {
                 result = false;
                 m_Error = ex.ToString();
-                LogRunMessage(Core.MessageType.FATAL, m_Error, methodName);
+                LogRunMessage(Core.MessageType.Fatal, m_Error, methodName);
             }
             return result;
         }

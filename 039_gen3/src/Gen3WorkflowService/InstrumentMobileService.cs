@@ -15,6 +15,7 @@ using MireVo.Server.Infrastructure;
 using Service = MireVo.Server.Infrastructure.WebApi.Service<MireVo.Shared.Model.Credential>;
 using MireVo.Server.Infrastructure.Helpers;
 using MireVo.Server.Infrastructure.WebApi;
+using SampleTrackingMgr = TalviTo.Gen3.Database;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -427,17 +428,17 @@ namespace TalviTo.Gen3.Instrument
                 // check if there is a run in progress
                 var filter = new SampleTrackingMgr.RunQueryFilter
                 {
-                    RunTypeFilter = SampleTrackingMgr.RunType.Sample,
+                    RunTypeFilter = SampleTrackingMgr.RunType.User,
                     SortDescending = true,
-                    SortType = SampleTrackingMgr.RunSortFields.RunCreated,
-                    StatusFilter = SampleTrackingMgr.RunStatusFilters.InProgress,
+                    SortType = SampleTrackingMgr.RunSortFields.UpdatedDate,
+                    StatusFilter = SampleTrackingMgr.RunStatusFilters.Processing,
                 };
                 var result = _dbProvider.GetRuns(filter);
                 if (result != null && result.Runs != null && result.TotalRecords > 0)
                 {
                     var run = result.Runs.First();
 
-                    var pendingRun = new Run
+                    var pendingRun = new MireVo.Shared.Model.Run
                     {
                         CurrentStage = run.Status.ToString(),
                         InitiatedByUser = run.UserInfo.Name,
@@ -456,7 +457,7 @@ namespace TalviTo.Gen3.Instrument
                     summary.Status.InitiatedByUser = run.UserInfo.Name;
 
                     // get the time this run was started
-                    var started = _dbProvider.GetRunProcessStartTime(run.Name, SampleTrackingMgr.StatusClassType.Run);
+                    var started = _dbProvider.GetRunProcessStartTime(run.Name, (Services.SampleTrackingMgr.StatusClassType)SampleTrackingMgr.StatusClassType.RunInProgress);
                     if (started != DateTime.MinValue)
                     {
                         summary.Status.RunStarted = TimeCorrection.CorrectUtc(started.ToUniversalTime());
@@ -474,17 +475,17 @@ namespace TalviTo.Gen3.Instrument
 
             var pendingRunsFilter = new SampleTrackingMgr.RunQueryFilter
             {
-                RunTypeFilter = SampleTrackingMgr.RunType.Sample,
+                RunTypeFilter = SampleTrackingMgr.RunType.User,
                 SortDescending = true,
-                SortType = SampleTrackingMgr.RunSortFields.RunCreated,
-                StatusFilter = SampleTrackingMgr.RunStatusFilters.OnQueue
+                SortType = SampleTrackingMgr.RunSortFields.UpdatedDate,
+                StatusFilter = SampleTrackingMgr.RunStatusFilters.Created
             };
             var pendingRunsResult = _dbProvider.GetRuns(pendingRunsFilter);
             if (pendingRunsResult != null)
             {
                 foreach (var run in pendingRunsResult.Runs)
                 {
-                    var pendingRun = new Run
+                    var pendingRun = new MireVo.Shared.Model.Run
                     {
                         CurrentStage = run.Status.ToString(),
                         InitiatedByUser = run.UserInfo.Name,
@@ -566,10 +567,10 @@ namespace TalviTo.Gen3.Instrument
 
             var filter = new SampleTrackingMgr.RunQueryFilter
             {
-                RunTypeFilter = SampleTrackingMgr.RunType.Sample,
-                SortType = SampleTrackingMgr.RunSortFields.RunCreated,
+                RunTypeFilter = SampleTrackingMgr.RunType.User,
+                SortType = SampleTrackingMgr.RunSortFields.UpdatedDate,
                 SortDescending = true,
-                StatusFilter = SampleTrackingMgr.RunStatusFilters.Completed,
+                StatusFilter = SampleTrackingMgr.RunStatusFilters.Complete,
                 CurrentPageNumber = 1,
                 RecordsPerPage = 10
             };
@@ -587,7 +588,7 @@ namespace TalviTo.Gen3.Instrument
 
                 foreach (var sRun in result.Runs)
                 {
-                    var completedRun = new Run
+                    var completedRun = new MireVo.Shared.Model.Run
                     {
                         CurrentStage = sRun.Status.ToString(),
                         InitiatedByUser = sRun.UserInfo.Name,
@@ -896,14 +897,14 @@ namespace TalviTo.Gen3.Instrument
         private class StatusSummary
         {
             private InstrumentStatus _status;
-            private IList<Run> _completedRuns;
-            private IList<Run> _pendingRuns;
+            private IList<MireVo.Shared.Model.Run> _completedRuns;
+            private IList<MireVo.Shared.Model.Run> _pendingRuns;
 
             internal StatusSummary()
             {
                 _status = new InstrumentStatus();
-                _completedRuns = new List<Run>();
-                _pendingRuns = new List<Run>();
+                _completedRuns = new List<MireVo.Shared.Model.Run>();
+                _pendingRuns = new List<MireVo.Shared.Model.Run>();
             }
 
             internal InstrumentStatus Status
@@ -911,12 +912,12 @@ namespace TalviTo.Gen3.Instrument
                 get { return _status; }
             }
 
-            internal IList<Run> CompletedRuns
+            internal IList<MireVo.Shared.Model.Run> CompletedRuns
             {
                 get { return _completedRuns; }
             }
 
-            internal IList<Run> PendingRuns
+            internal IList<MireVo.Shared.Model.Run> PendingRuns
             {
                 get { return _pendingRuns; }
             }

@@ -451,6 +451,7 @@ namespace TalviTo.Gen3.Services
                 }
 
                 sh = new ServiceHost(myServiceType, new Uri[0]);
+                foreach (ServiceEndpoint ep in sh.Description.Endpoints) ep.Binding = sh.Description.Endpoints[0].Binding; // one listener per address: Mono wants one binding instance for the contracts at an address
                 sh.Open();
             }
             catch (Exception e)

@@ -7,7 +7,7 @@ namespace TalviTo.Gen3.Database
 {
     // Class containing all the Script Group data
     [DataContract]
-    public class ScriptGroup
+    public partial class ScriptGroup
     {
         [DataMember]
         public int ID { get; set; }

@@ -9,7 +9,8 @@ namespace TalviTo.Gen3.WC
       AbortScan = 4,			// End of scan terminated prematurely be user
       ErrorScan = 5,			// Scanning ended prematurely because of an error
       CardScanned = 6,		// Scan ended naturally, all cards scanned 
-      CardProcessed = 7		// Lanes stopped getting processed
+      CardProcessed = 7,		// Lanes stopped getting processed
+      unknown = -1			// no email status for the run status (Helpers.GetEmailStatusTypeByRunStatus)
    }
 
    public enum EmailNotifyType

@@ -11,6 +11,10 @@ using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.Gen3.Instrument;
 // using TalviTo.Gen3.Services.BackupMgr; (a class here, not a namespace)
+using LogType = TalviTo.Gen3.Database.LogType;
+using ConfigurationType = TalviTo.Gen3.Database.ConfigurationType;
+using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
+using DateFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.DateFilterType;
 
 using Ionic.Zip;
 using Ionic.Zlib;
@@ -307,7 +311,7 @@ namespace TalviTo.Gen3.Core
                 {
                     if (logType == LogType.None) continue;
 
-                    cf = TalviTo.Gen3.Database.Helpers.GetComponentFileByLogType(logType, out errorMessage);
+                    cf = TalviTo.Gen3.Database.Helpers.GetComponentFileByLogType(logType, ref errorMessage);
                     if (cf != null)
                     {
                         this._scanFiles.Add(new ArchiveFile(cf.File));
@@ -339,7 +343,7 @@ namespace TalviTo.Gen3.Core
                 {
                     if (configType == ConfigurationType.None) continue;
 
-                    cf = TalviTo.Gen3.Database.Helpers.GetConfigFileByType(configType, out errorMessage);
+                    cf = TalviTo.Gen3.Database.Helpers.GetConfigFileByType(configType, ref errorMessage);
                     if (cf != null)
                     {
                         this._configFiles.Add(new ArchiveFile(cf.File));
@@ -364,7 +368,7 @@ namespace TalviTo.Gen3.Core
         {
             try
             {
-                var mtxFiles = ServiceControl.DBProvider.GetFilesByFilter(FilterType.RunName, this._runName, FileType.MTX, DateFilterType.RunStartDateTime);
+                var mtxFiles = ServiceControl.DBProvider.GetFilesByFilter(FilterType.RunName, this._runName, FileType.MTX, DateFilterType.ProcessTime);
                 if (mtxFiles == null) return true;
 
                 foreach(var mtxFile in mtxFiles)
@@ -434,7 +438,7 @@ namespace TalviTo.Gen3.Core
         private void AddAnalzyerLibLogs()
         { 
             string fileSpec = "Analyzer*.*.*.log*";
-            string sourceFolder = Path.Combine(WorkflowController.SysConfigInfo.FolderInfo.LogFolder, DownloadLogFolderType.All.ToString());
+            string sourceFolder = Path.Combine(WorkflowController.SysConfigInfo.FolderInfo.LogFolder, DownloadLogFolderType.AnalyzerLib.ToString());
             string listingFolder = "AnalyzerLib";
 
             var appTempDataDirectoryInfo = new DirectoryInfo(sourceFolder);

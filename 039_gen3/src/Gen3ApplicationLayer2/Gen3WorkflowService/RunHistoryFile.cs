@@ -6,6 +6,7 @@ using TalviTo.Gen3.Instrument;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using Gen3 = TalviTo.Gen3.WC;
+using Run = TalviTo.Gen3.Database.Run;
 
 
 namespace TalviTo.Gen3.Core
@@ -35,7 +36,7 @@ namespace TalviTo.Gen3.Core
             bool fSuccess = true;
             try
             {
-                var mtxFiles = ServiceControl.DBProvider.GetFilesByFilter(FilterType.RunName, sRunName, FileType.MTX, DateFilterType.RunStartDateTime);
+                var mtxFiles = ServiceControl.DBProvider.GetFilesByFilter(FilterType.RunName, sRunName, FileType.MTX, DateFilterType.ProcessTime);
                 if (mtxFiles == null) return true;
 
                 ArchiveFile file;

@@ -32,6 +32,7 @@ using RefreshStatus = TalviTo.Gen3.WC.WorkflowController.RefreshStatus;
 using SampleDocType = TalviTo.Gen3.Services.SampleTrackingMgr.SampleDocType;
 using BottleVolumeMLType = TalviTo.Gen3.Services.SampleTrackingMgr.BottleVolumeMLType;
 using SampleTrackingMgr = TalviTo.Gen3.Database;
+using ConfigNDA = TalviTo.IO.ConfigNDA;
 
 namespace TalviTo.Gen3.Instrument
 {
@@ -513,11 +514,11 @@ namespace TalviTo.Gen3.Instrument
                 logMsg = String.Format("ProtocolVersion={0}", run.PostHybInfo.ProtocolScript.Version);
                 LogLineOfHeader(logMsg);
 
-                SampleTrackingMgr.ScriptPackage scriptPkg = null;
+                Services.SampleTrackingMgr.ScriptPackage scriptPkg = null;
                 string scriptPkgVersion = "NA";
                 int scriptPkgId = run.PostHybInfo.ProtocolScript.ScriptPackageID;
-                SampleTrackingMgr.ScriptPackage[] scriptPkgList = m_DBProvider.GetScriptPackages();
-                foreach (SampleTrackingMgr.ScriptPackage scriptPkgVar in scriptPkgList)
+                Services.SampleTrackingMgr.ScriptPackage[] scriptPkgList = m_DBProvider.GetScriptPackages();
+                foreach (Services.SampleTrackingMgr.ScriptPackage scriptPkgVar in scriptPkgList)
                 {
                     if (scriptPkgVar.ID == scriptPkgId)
                     {
@@ -549,7 +550,7 @@ namespace TalviTo.Gen3.Instrument
 
                 if (run.SampleList == null)
                 {
-                    run.SampleList = m_DBProvider.GetSamplesByFilter(FilterType.ByRunName, run.Name);
+                    run.SampleList = m_DBProvider.GetSamplesByFilter(FilterType.RunName, run.Name);
                     if (run.SampleList == null)
                     {
                         LogRunError(m_DBProvider.Error, method);
@@ -749,7 +750,7 @@ namespace TalviTo.Gen3.Instrument
                 {
                     foreach (SystemResetScript srScript in m_SysConfigInfo.WorkflowServiceInfo.SystemResetProcessInfo.ScriptList)
                     {
-                        int time = m_DBProvider.GetScriptProcessTime(srScript.Name, SampleTrackingMgr.ScriptType.SystemReset);
+                        int time = m_DBProvider.GetScriptProcessTime(srScript.Name, (Services.SampleTrackingMgr.ScriptType)SampleTrackingMgr.ScriptType.PostRun);
                         if (time > systemResetTime)
                         {
                             systemResetTime = time;
@@ -757,7 +758,7 @@ namespace TalviTo.Gen3.Instrument
                     }
                 }
 
-                if (Helpers.ReadyForPostHyb(wcfRun.Status))
+                if (Helpers.ReadyForPostHyb((Services.SampleTrackingMgr.StatusClassType)wcfRun.Status))
                 {
                     processType = ProcessType.PostHyb;
                     
@@ -1133,7 +1134,7 @@ namespace TalviTo.Gen3.Instrument
         private bool CorrectInconsistentRunStatus()
         {
             string method = "ServiceControl.CorrectInconsistentRunStatus";
-            DBErrorCodes code = DBErrorCodes.ErrorRunUpdate;
+            string code = DBErrorCodes.ErrorRunUpdate;
             string message = String.Empty;
             bool runArchiveSaved = true;
             SampleTrackingMgr.Run[] runs = null;
@@ -1145,21 +1146,21 @@ namespace TalviTo.Gen3.Instrument
                 WorkflowMgr.LogMessage(MessageType.Info, "Checking for runs with an inconsistent status.", method);
                 inconsistentRuns = new List<SampleTrackingMgr.Run>();
                 //PostHyb InProgress-An PostHyb process was ongoing.
-                runs = DBProvider.GetRunsByStatus(SampleTrackingMgr.StatusClassType.PostHyb_InProgress);
+                runs = DBProvider.GetRunsByStatus((Services.SampleTrackingMgr.StatusClassType)SampleTrackingMgr.StatusClassType.PostHybProcessing);
                 if (runs != null)
                 {
                     inconsistentRuns.AddRange(runs);
                 }
 
                 //"Scan InProgress"
-                runs = DBProvider.GetRunsByStatus(SampleTrackingMgr.StatusClassType.Scan_InProgress);
+                runs = DBProvider.GetRunsByStatus((Services.SampleTrackingMgr.StatusClassType)SampleTrackingMgr.StatusClassType.ScanProcessing);
                 if (runs != null)
                 {
                     inconsistentRuns.AddRange(runs);
                 }
 
                 //ServiceToolProcess InProgress
-                runs = DBProvider.GetRunsByStatus(SampleTrackingMgr.StatusClassType.ServiceToolProcess_InProgress);
+                runs = DBProvider.GetRunsByStatus((Services.SampleTrackingMgr.StatusClassType)SampleTrackingMgr.StatusClassType.ServicePending);
                 if (runs != null)
                 {
                     inconsistentRuns.AddRange(runs);
@@ -1169,24 +1170,24 @@ namespace TalviTo.Gen3.Instrument
                 foreach (SampleTrackingMgr.Run run in inconsistentRuns)
                 {
                     TalviTo.Gen3.Core.RunArchive.RunArchiveType archiveType;
-                    if (run.Status == SampleTrackingMgr.StatusClassType.PostHyb_InProgress)
+                    if (run.Status == SampleTrackingMgr.StatusClassType.PostHybProcessing)
                     {
-                        newRunStatus = SampleTrackingMgr.StatusClassType.PostHyb_Error;
+                        newRunStatus = SampleTrackingMgr.StatusClassType.PostHybError;
                         archiveType = TalviTo.Gen3.Core.RunArchive.RunArchiveType.PostHyb;
                     }
-                    else if (run.Status == SampleTrackingMgr.StatusClassType.Scan_InProgress)
+                    else if (run.Status == SampleTrackingMgr.StatusClassType.ScanProcessing)
                     {
-                        newRunStatus = SampleTrackingMgr.StatusClassType.Scan_Error;
+                        newRunStatus = SampleTrackingMgr.StatusClassType.ScanError;
                         archiveType = TalviTo.Gen3.Core.RunArchive.RunArchiveType.PostHyb;
                     }
-                    else if (run.Status == SampleTrackingMgr.StatusClassType.SystemReset_InProgress)
+                    else if (run.Status == SampleTrackingMgr.StatusClassType.SystemResetProcessing)
                     {
-                        newRunStatus = SampleTrackingMgr.StatusClassType.Hyb_Complete;
+                        newRunStatus = SampleTrackingMgr.StatusClassType.PostHybComplete;
                         archiveType = TalviTo.Gen3.Core.RunArchive.RunArchiveType.PostHyb;
                     }
-                    else if (run.Status == SampleTrackingMgr.StatusClassType.ServiceToolProcess_InProgress)
+                    else if (run.Status == SampleTrackingMgr.StatusClassType.ServicePending)
                     {
-                        newRunStatus = SampleTrackingMgr.StatusClassType.ServiceToolProcess_Error;
+                        newRunStatus = SampleTrackingMgr.StatusClassType.ServiceError;
                         archiveType = TalviTo.Gen3.Core.RunArchive.RunArchiveType.Service;
                     }
                     else
@@ -1197,7 +1198,7 @@ namespace TalviTo.Gen3.Instrument
                     // PostHyb_InProgress(201) -> set run to PostHyb_Error(203)
                     // Scan_InProgress (301) -> set run to Scan_Error (303)
                     // ServiceToolProcess (600) -> set run to ServiceError (602)
-                    updatedRun = DBProvider.RunUpdate(run, newRunStatus);
+                    updatedRun = DBProvider.RunUpdate(run, (Services.SampleTrackingMgr.StatusClassType)newRunStatus);
                     if (updatedRun != null)
                     {
                         WorkflowMgr.LogMessage(MessageType.Info,
@@ -1206,24 +1207,24 @@ namespace TalviTo.Gen3.Instrument
 
 
                         //While the Run Status has been updated, also need to update the sample table - status of the samples as well
-                        SampleTrackingMgr.Sample[] samples = DBProvider.GetSamplesByFilter(FilterType.ByRunName, updatedRun.Name);
+                        SampleTrackingMgr.Sample[] samples = DBProvider.GetSamplesByFilter(FilterType.RunName, updatedRun.Name);
                         if (samples != null)
                         {
                             foreach (SampleTrackingMgr.Sample sample in samples)
                             {
-                                if (sample.CurrentStatus == SampleTrackingMgr.StatusClassType.PostHyb_InProgress || sample.CurrentStatus == SampleTrackingMgr.StatusClassType.Scan_InProgress)
+                                if (sample.CurrentStatus == SampleTrackingMgr.StatusClassType.PostHybProcessing || sample.CurrentStatus == SampleTrackingMgr.StatusClassType.ScanProcessing)
                                 {
-                                    DBProvider.SampleUpdate(sample, newRunStatus);
+                                    DBProvider.SampleUpdate(sample, (Services.SampleTrackingMgr.StatusClassType)newRunStatus);
                                     WorkflowMgr.LogMessage(MessageType.Info,
                                                                 String.Format("Updated status of Sample:{0} to {1}", sample.Name, newRunStatus.ToString()),
                                                                 method);
 
                                 }
-                                else if (sample.CurrentStatus == SampleTrackingMgr.StatusClassType.PostHyb_Complete)
+                                else if (sample.CurrentStatus == SampleTrackingMgr.StatusClassType.PostHybComplete)
                                 {
-                                    DBProvider.SampleUpdate(sample, SampleTrackingMgr.StatusClassType.Scan_Aborted);
+                                    DBProvider.SampleUpdate(sample, (Services.SampleTrackingMgr.StatusClassType)SampleTrackingMgr.StatusClassType.ScanAbort);
                                     WorkflowMgr.LogMessage(MessageType.Info,
-                                                                String.Format("Updated status of Sample:{0} to {1}", sample.Name, SampleTrackingMgr.StatusClassType.Scan_Aborted.ToString()),
+                                                                String.Format("Updated status of Sample:{0} to {1}", sample.Name, SampleTrackingMgr.StatusClassType.ScanAbort.ToString()),
                                                                 method);
 
                                 }
@@ -1482,7 +1483,7 @@ namespace TalviTo.Gen3.Instrument
             string wfpFilePath = "";
             try
             {
-                m_theRun = new Run(wcfRun.Name, wcfRun.Status, wcfRun.ID, ci);
+                m_theRun = new Run(wcfRun.Name, (Services.SampleTrackingMgr.StatusClassType)wcfRun.Status, wcfRun.ID, ci);
 
                 //-----------------------------------------------
                 // validate
@@ -1498,7 +1499,7 @@ namespace TalviTo.Gen3.Instrument
                 }
 
                 // get the script
-                SampleTrackingMgr.ScriptGroup[] scriptGroupList = m_DBProvider.GetScriptGroupsByScriptType(SampleTrackingMgr.ScriptType.SystemReset);
+                SampleTrackingMgr.ScriptGroup[] scriptGroupList = m_DBProvider.GetScriptGroupsByScriptType((Services.SampleTrackingMgr.ScriptType)SampleTrackingMgr.ScriptType.PostRun);
                 if (scriptGroupList == null)
                 {
                     message = m_DBProvider.Error;
@@ -1540,7 +1541,7 @@ namespace TalviTo.Gen3.Instrument
                 LogRunMessage(message, method);
                 // start the system reset
                 //
-                logType = m_theSystemResetController.FluidicsAsync(wcfRun.Name, wfpFilePath);
+                logType = m_theSystemResetController.FluidicsAsync(wcfRun.Name, wfpFilePath, null);
                 if (logType != MessageType.Success)
                 {
                     message = m_theSystemResetController.Error;
@@ -1549,8 +1550,8 @@ namespace TalviTo.Gen3.Instrument
                 }
 
                 // update run status to system-reset : 701 = SystemReset_InProgress
-                SampleTrackingMgr.StatusClassType newStatus = SampleTrackingMgr.StatusClassType.SystemReset_InProgress;
-                m_DBProvider.RunUpdate(wcfRun, newStatus);
+                SampleTrackingMgr.StatusClassType newStatus = SampleTrackingMgr.StatusClassType.SystemResetProcessing;
+                m_DBProvider.RunUpdate(wcfRun, (Services.SampleTrackingMgr.StatusClassType)newStatus);
 
                 message = string.Format("Updating {0} status from {1} to {2}", m_theRun.Name, m_theRun.StatusType, newStatus);
                 LogRunMessage(message, method);
@@ -1575,7 +1576,7 @@ namespace TalviTo.Gen3.Instrument
 
                 if (m_CancellationTokenSource.IsCancellationRequested)
                 {
-                    int estimatedSystemResetTime = DBProvider.GetScriptProcessTime(srScript.Name, SampleTrackingMgr.ScriptType.SystemReset);
+                    int estimatedSystemResetTime = DBProvider.GetScriptProcessTime(srScript.Name, (Services.SampleTrackingMgr.ScriptType)SampleTrackingMgr.ScriptType.PostRun);
                     message = string.Format("User or Auto aborted - updating estimated time to completion. SystemResetScript={0} TotalTime={1}sec", srScript.Name, estimatedSystemResetTime);
                     LogRunMessage(MessageType.Info, message, method);
                     processEDT.ProcssingTime.UpdateForRunAborted(estimatedSystemResetTime);
@@ -1687,7 +1688,7 @@ namespace TalviTo.Gen3.Instrument
                 // clean up
                 CleanupPostFluidicsScript(m_RunStatus, edt);
 
-                wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByRunName, m_theRun.Name);
+                wcfRun = m_DBProvider.GetRunByFilter(FilterType.RunName, m_theRun.Name);
                 if (wcfRun == null)
                 {
                     LogRunError(m_DBProvider.Error, method);
@@ -1730,7 +1731,7 @@ namespace TalviTo.Gen3.Instrument
 
                     ForwardEvent(edt, true);
 
-                    logMsg = string.Format("Sending {0} results for Run={1}, CartridgeID={2}.", SampleTrackingMgr.FileType.CartridgeResults, m_theRun.Name, m_theRun.CardInfo.ID);
+                    logMsg = string.Format("Sending {0} results for Run={1}, CartridgeID={2}.", SampleTrackingMgr.FileType.RCC, m_theRun.Name, m_theRun.CardInfo.ID);
                     LogRunMessage(logMsg, method);
 
                     wcfRun.CartridgeID = m_theRun.CardInfo.ID;
@@ -1787,7 +1788,7 @@ namespace TalviTo.Gen3.Instrument
 
                 if (edt.EventResult == ResultType.Pause)
                 {
-                    LogRunMessage(MessageType.Request, "Pause event received. Script time stopped.", method);
+                    LogRunMessage(MessageType.Event, "Pause event received. Script time stopped.", method);
                     m_ServiceProtocolStatus.PauseTimerProtocol();
                 }
             } catch (Exception ex)
@@ -1822,17 +1823,17 @@ namespace TalviTo.Gen3.Instrument
 
             try
             {
-                SampleTrackingMgr.StatusClassType status = SampleTrackingMgr.StatusClassType.ServiceToolProcess_Complete;
+                SampleTrackingMgr.StatusClassType status = SampleTrackingMgr.StatusClassType.ServiceComplete;
                 if (e.Error != null)
                 {
-                    status = SampleTrackingMgr.StatusClassType.ServiceToolProcess_Error;
+                    status = SampleTrackingMgr.StatusClassType.ServiceError;
                 }
 
                 if (fsData.FailTest != null)
                 {
                     if (fsData.FailTest.TestFailed)
                     {
-                        status = SampleTrackingMgr.StatusClassType.ServiceToolProcess_Error;
+                        status = SampleTrackingMgr.StatusClassType.ServiceError;
                     }
 
                     logMsg = fsData.FailTest.ToString();
@@ -1841,7 +1842,7 @@ namespace TalviTo.Gen3.Instrument
 
                 SampleTrackingMgr.Run wcfRun = new SampleTrackingMgr.Run(m_theRun.Name);
 
-                if (!m_DBProvider.ServiceRunUpdate(wcfRun, status))
+                if (!m_DBProvider.ServiceRunUpdate(wcfRun, (Services.SampleTrackingMgr.StatusClassType)status))
                 {
                     LogRunError(m_DBProvider.Error, method);
                 }
@@ -1926,7 +1927,7 @@ namespace TalviTo.Gen3.Instrument
 
                 if (edt.EventResult == ResultType.Pause)
                 {
-                    LogRunMessage(MessageType.Request, "Pause event received. Protocol time stopped.", method);
+                    LogRunMessage(MessageType.Event, "Pause event received. Protocol time stopped.", method);
                     m_RunStatus.PauseTimerProtocol();
                     ForwardEvent(edt, false);
                 }
@@ -1973,7 +1974,7 @@ namespace TalviTo.Gen3.Instrument
             string method = "HandleFluidicsCompletedEvent";
             string logMsg = "";
             bool bResult = true;
-            SampleTrackingMgr.StatusClassType endStatus = SampleTrackingMgr.StatusClassType.PostHyb_None;
+            SampleTrackingMgr.StatusClassType endStatus = SampleTrackingMgr.StatusClassType.None;
 
             if (e == null)
             {
@@ -2001,7 +2002,7 @@ namespace TalviTo.Gen3.Instrument
 					LogRunMessage(logType, logMsg, method);
 				}
                 
-                wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByRunName, fsData.Run);
+                wcfRun = m_DBProvider.GetRunByFilter(FilterType.RunName, fsData.Run);
                 if (wcfRun == null)
                 {
                     LogRunError(m_DBProvider.Error, method);
@@ -2030,37 +2031,37 @@ namespace TalviTo.Gen3.Instrument
                 if ((fsData.FailTest != null) && (fsData.FailTest.TestFailed))
                 {   // No CSV file has been generated there will be errors, if this has to 
                     // go for scanning. Set this to Post Hyb error.
-                    endStatus = SampleTrackingMgr.StatusClassType.PostHyb_Error;
+                    endStatus = SampleTrackingMgr.StatusClassType.PostHybError;
                     logMsg = string.Format("Run {0} completed with FAILTEST: {1}",
                                             wcfRun.Name,
                                             fsData.FailTest.ToString());
-                    if (fsData.FailTest.RunStatus == FailTestExtension.RUN_STATUS.RERUN)
+                    if (fsData.FailTest.RunStatus == FailTestExtension.RUN_STATUS.READY)
                     {
-                        endStatus = SampleTrackingMgr.StatusClassType.Hyb_Pending;
+                        endStatus = SampleTrackingMgr.StatusClassType.PostHybPending;
                     }
                     else if (fsData.FailTest.RunStatus == FailTestExtension.RUN_STATUS.ERROR)
                     {
-                        endStatus = SampleTrackingMgr.StatusClassType.PostHyb_Error;
+                        endStatus = SampleTrackingMgr.StatusClassType.PostHybError;
                     }
                 }
                 else if (e.Error != null)
                 {
                     logMsg = string.Format("Run {0} exception={1}", wcfRun.Name, e.Error.ToString());
-                    endStatus = SampleTrackingMgr.StatusClassType.PostHyb_Error;
+                    endStatus = SampleTrackingMgr.StatusClassType.PostHybError;
                 }
                 else if (e.Cancelled)
                 {
                     logMsg = string.Format("Run {0} cancelled", wcfRun.Name);
-                    endStatus = SampleTrackingMgr.StatusClassType.PostHyb_Aborted;
+                    endStatus = SampleTrackingMgr.StatusClassType.PostHybAbort;
                 }
                 else
                 {
                     logMsg = string.Format("Run {0} success", wcfRun.Name);
-                    endStatus = SampleTrackingMgr.StatusClassType.PostHyb_Complete;
+                    endStatus = SampleTrackingMgr.StatusClassType.PostHybComplete;
                 }
                 LogRunMessage(logMsg, method);
 
-                bResult = m_DBProvider.PostHybProcessing(wcfRun, endStatus);
+                bResult = m_DBProvider.PostHybProcessing(wcfRun, (Services.SampleTrackingMgr.StatusClassType)endStatus);
                 if (!bResult)
                 {
                     LogRunError(m_DBProvider.Error, method);
@@ -2071,7 +2072,7 @@ namespace TalviTo.Gen3.Instrument
                 LogRunMessage(logMsg, method);
 
                 // refetch the updated run (Effectively now Apply sample status)
-                wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByRunName, wcfRun.Name);
+                wcfRun = m_DBProvider.GetRunByFilter(FilterType.RunName, wcfRun.Name);
                 if (wcfRun == null)
                 {
                     LogRunError(m_DBProvider.Error, method);
@@ -2094,7 +2095,7 @@ namespace TalviTo.Gen3.Instrument
                 // clean up resources
                 CleanupPostFluidicsScript(m_RunStatus, eventEDT);
 
-                if (endStatus == SampleTrackingMgr.StatusClassType.PostHyb_Complete)
+                if (endStatus == SampleTrackingMgr.StatusClassType.PostHybComplete)
                 {
                     if (m_SysConfigInfo.SimulateInfo.SimulateScan)
                     {
@@ -2222,24 +2223,24 @@ namespace TalviTo.Gen3.Instrument
 
                 // do not forward security ticket events
                 //
-                if (statusInfo.EventType == SCProcessingStatusType.SystemEvent)
+                if (statusInfo.EventType == SCProcessingStatusType.SystemAction)
                 {
                     if (actionInfo.ActionType == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanActionType.Cartridge)
                     {
                         if ((actionInfo.EventLevel == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventLevel.Cartridge) &&
-                            (actionInfo.EventState == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventState.Stop))
+                            (actionInfo.EventState == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventState.Complete))
                         {
                             logMsg = string.Format("Run {0} for card {1} completed scan. PercentComplete={2}", run, cartridgeID, percentComplete);
                             LogRunMessage(logMsg, method);
                         }
                         else if ((actionInfo.EventLevel == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventLevel.Cartridge) &&
-                                 (actionInfo.EventState == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventState.Start))
+                                 (actionInfo.EventState == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventState.Started))
                         {
                             logMsg = string.Format("Run {0} for card {1} started scan. PercentComplete={2}", run, cartridgeID, percentComplete);
                             LogRunMessage(logMsg, method);
                         }
                         else if ((actionInfo.EventLevel == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventLevel.Lane) &&
-                                 (actionInfo.EventState == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventState.Start))
+                                 (actionInfo.EventState == TalviTo.DigitalAnalyzer.SC2.Constants.NanoScanEventState.Started))
                         {
                             logMsg = string.Format("Sample {0} for lane {1} started scan. PercentComplete={2}", actionInfo.SampleID, actionInfo.LanePosition, percentComplete);
                             LogRunMessage(logMsg, method);
@@ -2417,7 +2418,7 @@ namespace TalviTo.Gen3.Instrument
 
                 // Generic mock up function for Add-on setup : Success/ failure
                 // This needs to go soon after the hardware scan - has to be tested for OLF with a failure to reproduce
-                SystemSimulate systemSimulate = TalviTo.Gen3.CC.OEMControllerSimulate.GetSimulation(out m_Error);
+                SystemSimulate systemSimulate = TalviTo.Gen3.CC.OEMControllerSimulate.GetSimulation(ref m_Error);
                 if ((systemSimulate != null) && (systemSimulate.StartupInfo != null))
                 {
                     logMsg = string.Format("Startup simulation={0}", systemSimulate.StartupInfo.IsEnabled);
@@ -2465,7 +2466,7 @@ namespace TalviTo.Gen3.Instrument
             {
                 CardInfo ci = new CardInfo(e);
 
-                SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByCardBarcode, ci.Barcode);
+                SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(FilterType.CardBarcode, ci.Barcode);
                 if (wcfRun == null)
                 {
                     LogRunError(m_DBProvider.Error, method);
@@ -2514,7 +2515,7 @@ namespace TalviTo.Gen3.Instrument
                 // start system reset (assume scan already updated run status = 302)
                 CardInfo ci = new CardInfo(e);
 
-                wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByCardBarcode, ci.Barcode);
+                wcfRun = m_DBProvider.GetRunByFilter(FilterType.CardBarcode, ci.Barcode);
                 if (wcfRun == null)
                 {
                     LogRunError(m_DBProvider.Error, method);
@@ -2528,7 +2529,7 @@ namespace TalviTo.Gen3.Instrument
                 EventDataType eventEDT = new EventDataType(edt, wcfRun.Name, ProcessType.Analyze, resultType, logMsg);
                 ForwardEvent(eventEDT, true);
 
-                StartSystemReset(wcfRun, ci, SystemResetScript.ProcessType.Scan);
+                StartSystemReset(wcfRun, ci, SystemResetScript.ProcessType.PostImaging);
             }
             catch (Exception ex)
             {
@@ -2605,7 +2606,7 @@ namespace TalviTo.Gen3.Instrument
                 m_theController.RunLogger = m_RunLogger;
                 m_RunStatus.RunLogger = m_RunLogger;
 
-                wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByRunName, run.Name);
+                wcfRun = m_DBProvider.GetRunByFilter(FilterType.RunName, run.Name);
                 if (wcfRun == null)
                 {
                     logMsg = m_DBProvider.Error;
@@ -2655,7 +2656,7 @@ namespace TalviTo.Gen3.Instrument
 
                 // Decide workflow based on input run status
                 //
-                if (Helpers.ReadyForPostHyb(wcfRun.Status))
+                if (Helpers.ReadyForPostHyb((Services.SampleTrackingMgr.StatusClassType)wcfRun.Status))
                 {
                     logType = StartPostHyb(wcfRun);
                     if (logType != MessageType.Success)
@@ -2707,21 +2708,21 @@ namespace TalviTo.Gen3.Instrument
         {
             try
             {
-                wcfRun.CleaningInfo = m_DBProvider.GetConsumable(SampleTrackingMgr.ConsumableClassType.Cleaning, SampleTrackingMgr.DateFilterType.None);
+                wcfRun.CleaningInfo = m_DBProvider.GetConsumable((Services.SampleTrackingMgr.ConsumableClassType)SampleTrackingMgr.ConsumableClassType.Cleaning, (Services.SampleTrackingMgr.DateFilterType)SampleTrackingMgr.DateFilterType.None);
                 if (wcfRun.CleaningInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
                     return false;
                 }
 
-                wcfRun.ElutionInfo = m_DBProvider.GetConsumable(SampleTrackingMgr.ConsumableClassType.Elution, SampleTrackingMgr.DateFilterType.None);
+                wcfRun.ElutionInfo = m_DBProvider.GetConsumable((Services.SampleTrackingMgr.ConsumableClassType)SampleTrackingMgr.ConsumableClassType.Elution, (Services.SampleTrackingMgr.DateFilterType)SampleTrackingMgr.DateFilterType.None);
                 if (wcfRun.ElutionInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
                     return false;
                 }
 
-                wcfRun.ImmobilizationInfo = m_DBProvider.GetConsumable(SampleTrackingMgr.ConsumableClassType.Immobilization, SampleTrackingMgr.DateFilterType.None);
+                wcfRun.ImmobilizationInfo = m_DBProvider.GetConsumable((Services.SampleTrackingMgr.ConsumableClassType)SampleTrackingMgr.ConsumableClassType.Immobilization, (Services.SampleTrackingMgr.DateFilterType)SampleTrackingMgr.DateFilterType.None);
                 if (wcfRun.ImmobilizationInfo == null)
                 {
                     m_Error = m_DBProvider.Error;
@@ -2739,7 +2740,7 @@ namespace TalviTo.Gen3.Instrument
 
         private bool AssignClientUser (SampleTrackingMgr.Run wcfRun, string user)
         {
-            SampleTrackingMgr.UserAccount userAccount = m_DBProvider.GetUserAccount(user);
+            Services.SampleTrackingMgr.UserAccount userAccount = m_DBProvider.GetUserAccount(user);
             if (userAccount == null)
             {
                 m_Error = m_DBProvider.Error;
@@ -2747,13 +2748,13 @@ namespace TalviTo.Gen3.Instrument
             }
 
             // assign the run user account
-            wcfRun.UserInfo = userAccount;
+            wcfRun.UserInfo = UserAccountContract.From(userAccount);
 
             // assign the sample user accounts
             // 
             foreach (SampleTrackingMgr.Sample sampleVar in wcfRun.SampleList)
             {
-                sampleVar.UserInfo = userAccount;
+                sampleVar.UserInfo = UserAccountContract.From(userAccount);
             }
 
             m_theController.CurrentUsername = user;
@@ -2774,8 +2775,8 @@ namespace TalviTo.Gen3.Instrument
                 ReagentUsageSet reagentSet = ReagentUsageSet.Global;
 
                 Dictionary<SampleTrackingMgr.BottleClassType, float> usedVolumes = new Dictionary<SampleTrackingMgr.BottleClassType, float>();
-                usedVolumes.Add(SampleTrackingMgr.BottleClassType.A, (float) reagentSet.A.mL);
-                usedVolumes.Add(SampleTrackingMgr.BottleClassType.B, (float) reagentSet.B.mL);
+                usedVolumes.Add(SampleTrackingMgr.BottleClassType.Elution, (float) reagentSet.A.mL);
+                usedVolumes.Add(SampleTrackingMgr.BottleClassType.Immobilization, (float) reagentSet.B.mL);
                 usedVolumes.Add(SampleTrackingMgr.BottleClassType.Cleaning, (float) reagentSet.C.mL);
                 usedVolumes.Add(SampleTrackingMgr.BottleClassType.Waste, (float) reagentSet.GetTotalVolumeML());
 
@@ -2936,7 +2937,7 @@ namespace TalviTo.Gen3.Instrument
                 cartridgeBarcode = wcfRun.CardInfo.Barcode;
 
                 // the same card barcode cannot be processed twice
-                if (m_DBProvider.ConsumableExists(cartridgeBarcode, SampleTrackingMgr.ConsumableClassType.Card))
+                if (m_DBProvider.ConsumableExists(cartridgeBarcode, (Services.SampleTrackingMgr.ConsumableClassType)SampleTrackingMgr.ConsumableClassType.Card))
                 {
                     logMsg = string.Format("Card barcode {0} already exists.", cartridgeBarcode);
                     logType = MessageType.Error;
@@ -3085,7 +3086,7 @@ namespace TalviTo.Gen3.Instrument
 
                 // assign reagent volume information
                 //
-                if (!Helpers.ReadyForPostHyb(wcfRun.Status))
+                if (!Helpers.ReadyForPostHyb((Services.SampleTrackingMgr.StatusClassType)wcfRun.Status))
                 {
                     logMsg = string.Format("Run {0} is not ready for post-hyb processing ({1}).", wcfRun.Name, wcfRun.Status);
                     result = ResultType.Error;
@@ -3135,7 +3136,7 @@ namespace TalviTo.Gen3.Instrument
 
             try
             {
-                if (!Helpers.ReadyForScan(wcfRun.Status))
+                if (!Helpers.ReadyForScan((Services.SampleTrackingMgr.StatusClassType)wcfRun.Status))
                 {
                     m_Error = string.Format("Run {0} is not ready for scan processing ({1}).", wcfRun.Name, wcfRun.Status);
                     result = ResultType.Error;
@@ -3189,7 +3190,7 @@ namespace TalviTo.Gen3.Instrument
             ResultType result = ResultType.None;
             ProcessType process = ProcessType.OpenDrawer;
 
-            IRESULT_CODE irc = TalviTo.Gen3.CC.IRESULT_CODE.SUCCESS;
+            IRESULT_CODE irc = TalviTo.Gen3.CC.IRESULT_CODE.OK;
             EventDataType edt = null;
 
             try
@@ -3201,12 +3202,12 @@ namespace TalviTo.Gen3.Instrument
                 
                 Thread.Sleep(1000);
                 irc = m_theController.OpenDrawer();
-                if (irc != IRESULT_CODE.SUCCESS)
+                if (irc != IRESULT_CODE.OK)
                 {
                     logMsg = string.Format("{0}. ResultCode={1}", m_theController.Error, irc);
                     logType = MessageType.Error;
                     result = ResultType.Error;
-                    if (irc == IRESULT_CODE.FAIL_JAMMED)
+                    if (irc == IRESULT_CODE.JamSensorOnOpenError)
                     {
                         SetCriticalHardware(UserActionType.Error_JamSensor_OnOpen);
                     }
@@ -3256,7 +3257,7 @@ namespace TalviTo.Gen3.Instrument
             EventDataType edt = null;
             string barcode = null;
             string text = string.Empty;
-            IRESULT_CODE irc = TalviTo.Gen3.CC.IRESULT_CODE.SUCCESS;
+            IRESULT_CODE irc = TalviTo.Gen3.CC.IRESULT_CODE.OK;
 
             try
             {
@@ -3275,14 +3276,14 @@ namespace TalviTo.Gen3.Instrument
                 ForwardEvent(edt, false);
                 
                 Thread.Sleep(1000);
-                irc = m_theController.CloseDrawer(bReadBarcode, out text);
+                irc = m_theController.CloseDrawer(bReadBarcode, ref text);
 
-                if (irc != IRESULT_CODE.SUCCESS)
+                if (irc != IRESULT_CODE.OK)
                 {
                     logMsg = string.Format("{0}. ResultCode={1}", m_theController.Error, irc);
                     logType = MessageType.Error;
                     result = ResultType.Error;
-                    if ((irc == IRESULT_CODE.FAIL_JAMMED) || (irc == IRESULT_CODE.FAIL_HSD))
+                    if ((irc == IRESULT_CODE.JamSensorOnCloseError) || (irc == IRESULT_CODE.DrawerCloseError))
                     {
                         IsSystemReady = false;
                     }
@@ -3332,7 +3333,7 @@ namespace TalviTo.Gen3.Instrument
 
             // Figure out base on startup status
             NanoScannerConfigFile scannerConfig = NanoScannerConfigFile.NewInstance;
-            if (scannerConfig.ScannerConfig.State.StartupMode != ConfigNDA.StateKey.HardwareStartupMode.NoError &&
+            if (scannerConfig.ScannerConfig.State.StartupMode != ConfigNDA.StateKey.HardwareStartupMode.Normal &&
                 scannerConfig.ScannerConfig.State.StartupMode != ConfigNDA.StateKey.HardwareStartupMode.BottleRFIDError) // startup is allowed with a bottle RFID error
             {
                 logMsg = string.Format("Instrument initialization blocked due to critical error flag: {0}",
@@ -3501,7 +3502,7 @@ namespace TalviTo.Gen3.Instrument
                 return false;
             }
 
-            if (m_theController.SystemController.CancelBottleBarcodeRead() != IRESULT_CODE.SUCCESS)
+            if (m_theController.SystemController.CancelBottleBarcodeRead() != IRESULT_CODE.OK)
             {
                 m_Error = m_theController.SystemController.Error;
                 WorkflowMgr.LogMessage(MessageType.Error, m_Error, method);
@@ -3515,7 +3516,7 @@ namespace TalviTo.Gen3.Instrument
         {
             string method = "ReadBarcode";
             string logMsg = "";
-            IRESULT_CODE irc = TalviTo.Gen3.CC.IRESULT_CODE.SUCCESS;
+            IRESULT_CODE irc = TalviTo.Gen3.CC.IRESULT_CODE.OK;
 
             string bc = string.Empty;
             BOTTLE_TYPE bottle = Helpers.MapBottleType(type);
@@ -3525,7 +3526,7 @@ namespace TalviTo.Gen3.Instrument
             // copy barcode
             barcode = bc.Trim();
 
-            if (irc != IRESULT_CODE.SUCCESS)
+            if (irc != IRESULT_CODE.OK)
             {
                 logMsg = m_theController.Error;
                 WorkflowMgr.LogMessage(MessageType.Error, logMsg, method);
@@ -3557,26 +3558,26 @@ namespace TalviTo.Gen3.Instrument
 
         public void SetCriticalHardware(UserActionType uat)
         {
-            ConfigNDA.StateKey.HardwareStartupMode criticalState = ConfigNDA.StateKey.HardwareStartupMode.NoError;
+            ConfigNDA.StateKey.HardwareStartupMode criticalState = ConfigNDA.StateKey.HardwareStartupMode.Normal;
             if (uat == UserActionType.Error_Hardware)
             {
-                criticalState = ConfigNDA.StateKey.HardwareStartupMode.HardwareError;
+                criticalState = ConfigNDA.StateKey.HardwareStartupMode.CriticalHardware;
             }
             else if (uat == UserActionType.Error_Pump)
             {
-                criticalState = ConfigNDA.StateKey.HardwareStartupMode.PumpError;
+                criticalState = ConfigNDA.StateKey.HardwareStartupMode.CriticalPump;
             }
             else if (uat == UserActionType.Error_Clamp)
             {
-                criticalState = ConfigNDA.StateKey.HardwareStartupMode.ClampError; // need to allow the use to access some of the activities
+                criticalState = ConfigNDA.StateKey.HardwareStartupMode.CriticalClamp; // need to allow the use to access some of the activities
             }
             else if (uat == UserActionType.Error_JamSensor_OnOpen)
             {
-                criticalState = ConfigNDA.StateKey.HardwareStartupMode.DrawerOpen;
+                criticalState = ConfigNDA.StateKey.HardwareStartupMode.CriticalJamDuringOpenDrawer;
             }
             else if (uat == UserActionType.Error_JamSensor_OnClose)
             {
-                criticalState = ConfigNDA.StateKey.HardwareStartupMode.DrawerClose;
+                criticalState = ConfigNDA.StateKey.HardwareStartupMode.CriticalJamDuringCloseDrawer;
             }
             else
             {
@@ -3599,7 +3600,7 @@ namespace TalviTo.Gen3.Instrument
             if (stateTyp == StateType.Yes)
             {
                 NanoScannerConfigFile scannerConfig = NanoScannerConfigFile.NewInstance;
-                scannerConfig.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.NoError;
+                scannerConfig.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.Normal;
                 if (!scannerConfig.WriteConfigFile())
                 {
                     WorkflowMgr.LogMessage(MessageType.Error, scannerConfig.Error);
@@ -3701,14 +3702,14 @@ namespace TalviTo.Gen3.Instrument
 
                 // if this object is stale, then no need to continue
                 // 
-                SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByRunName, eData.RunName);
+                SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(FilterType.RunName, eData.RunName);
                 if (wcfRun == null)
                 {
                     LogError(string.Format("Unable to locate Run {0} as an active task.", eData.RunName));
                     return null;
                 }
 
-                if (Helpers.IsRunComplete(wcfRun.Status))
+                if (Helpers.IsRunComplete((Services.SampleTrackingMgr.StatusClassType)wcfRun.Status))
                 {
                     LogStatus(string.Format("Run {0} task is no longer active.", eData.RunName));
                     return null;
@@ -3802,7 +3803,7 @@ namespace TalviTo.Gen3.Instrument
             string logMsg = "User resumed operation.";
 
             LogRunMessage(logMsg, method);
-            LogRunMessage(MessageType.Request, "Resume event received. Protocol time started.", method);
+            LogRunMessage(MessageType.Event, "Resume event received. Protocol time started.", method);
             m_RunStatus.ResumeTimerProtocol();
 
             bool bResult = m_theController.ResumePostHyb();
@@ -3859,9 +3860,9 @@ namespace TalviTo.Gen3.Instrument
                 LogRunMessage(logType, logMsg, method);
 
                 SampleTrackingMgr.Run wcfRun = new SampleTrackingMgr.Run(run.Name);
-                wcfRun.UserInfo = m_DBProvider.GetUserAccount(run.User);
+                wcfRun.UserInfo = UserAccountContract.From(m_DBProvider.GetUserAccount(run.User));
                 wcfRun.Active = 1;
-                wcfRun.Status = SampleTrackingMgr.StatusClassType.ServiceToolProcess_InProgress;
+                wcfRun.Status = SampleTrackingMgr.StatusClassType.ServicePending;
                 wcfRun.Comments = "Service Tool Run";
                 wcfRun.InstrumentInfo = m_DBProvider.GetInstrument();
                 wcfRun.PostHybInfo = new SampleTrackingMgr.PostHybProtocol();
@@ -3911,7 +3912,7 @@ namespace TalviTo.Gen3.Instrument
                     return;
                 }
 
-                SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByRunName, run.Name);
+                SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(FilterType.RunName, run.Name);
                 if(wcfRun == null) {
                     logMsg = m_DBProvider.Error;
                     result = ResultType.Error;
@@ -4066,7 +4067,7 @@ namespace TalviTo.Gen3.Instrument
                 return false;
             }
 
-            if (m_theController.SystemController.OpenClamp() != IRESULT_CODE.SUCCESS)
+            if (m_theController.SystemController.OpenClamp() != IRESULT_CODE.OK)
             {
                 m_Error = m_theController.SystemController.Error;
                 WorkflowMgr.LogMessage(MessageType.Error, m_Error, method);
@@ -4092,7 +4093,7 @@ namespace TalviTo.Gen3.Instrument
                 return false;
             }
 
-            if (m_theController.SystemController.CloseClamp() != IRESULT_CODE.SUCCESS)
+            if (m_theController.SystemController.CloseClamp() != IRESULT_CODE.OK)
             {
                 m_Error = m_theController.SystemController.Error;
                 WorkflowMgr.LogMessage(MessageType.Error, m_Error, method);
@@ -4150,7 +4151,7 @@ namespace TalviTo.Gen3.Instrument
             string connectionString = Helpers.GetConnectionString(sysConfigInfo.DatabaseInfo);
             key = "SQLServerVersion";
             value = "Not Defined";
-            value = Helpers.GetSQLServerVersion(connectionString, out m_Error);
+            value = Helpers.GetSQLServerVersion(connectionString, ref m_Error);
             versionInfo.Add(key, value);
 
             // legacy version numbers
@@ -4191,7 +4192,7 @@ namespace TalviTo.Gen3.Instrument
         public bool EmailRunUpdated(string run)
         {
             string method = "EmailRunUpdated";
-            SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(FilterType.ByRunName, run);
+            SampleTrackingMgr.Run wcfRun = m_DBProvider.GetRunByFilter(FilterType.RunName, run);
 
             // 1-20-2015: the usage of cartID was different in 6.0.2 release
             // - and it would allow multiple runs per cartridge ID

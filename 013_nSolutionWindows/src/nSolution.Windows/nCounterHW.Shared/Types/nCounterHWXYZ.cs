@@ -25,6 +25,7 @@ namespace nCounterHW.Shared.Types
         WASTE = Waste,
         WASH = Buffer,
         ELUTION = Cleaning,
-        IMMOB = Immobilize
+        IMMOB = Immobilize,
+        Invalid = -1 // no hardware bottle (Helpers.MapBottleType)
     };
 }

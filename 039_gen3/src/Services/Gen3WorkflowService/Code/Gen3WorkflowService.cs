@@ -46,25 +46,25 @@ namespace TalviTo.Gen3.Instrument
             //Map "SampleTrackingMgr.StatusClassType" -> "EmailStatusType"
             EmailStatusType emailStatusType = EmailStatusType.unknown;
 
-            if (sct == StatusClassType.ScanSuccess)
+            if (sct == StatusClassType.ScanComplete)
             {
-                emailStatusType = EmailStatusType.success;
+                emailStatusType = EmailStatusType.CardScanned;
             }
-            else if (sct == StatusClassType.ScanFailed)
+            else if (sct == StatusClassType.ScanError)
             {
-                emailStatusType = EmailStatusType.needs_attention;
+                emailStatusType = EmailStatusType.ErrorScan;
             }
-            else if (sct == StatusClassType.Queued)
+            else if (sct == StatusClassType.RunRegistered)
             {
-                emailStatusType = EmailStatusType.queued;
+                emailStatusType = EmailStatusType.ReregistryRun;
             }
-            else if (sct == StatusClassType.HybSuccess)
+            else if (sct == StatusClassType.PostHybComplete)
             {
-                emailStatusType = EmailStatusType.success_hyb;
+                emailStatusType = EmailStatusType.CardPostHyb;
             }
-            else if (sct == StatusClassType.HybFail)
+            else if (sct == StatusClassType.PostHybError)
             {
-                emailStatusType = EmailStatusType.fail_hyb;
+                emailStatusType = EmailStatusType.ErrorPostHyb;
             }
             else
             {
@@ -74,11 +74,11 @@ namespace TalviTo.Gen3.Instrument
             return emailStatusType;
         }
 
-        public static bool SendEmailForRun(DatabaseProvider db, Run wcfRun, ref string err)
+        public static bool SendEmailForRun(DatabaseProvider db, Database.Run wcfRun, ref string err)
         {
             bool bSuccess = false;
 
-            EmailStatusType emailStatusType = GetEmailStatusTypeByRunStatus(wcfRun.Status);
+            EmailStatusType emailStatusType = GetEmailStatusTypeByRunStatus((TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType)wcfRun.Status);
             EmailManager mgr = new EmailManager(db);
 
             // Send Notification for Progress.
@@ -118,8 +118,8 @@ namespace TalviTo.Gen3.Instrument
 
         public static nCounterHW.Shared.Types.BOTTLE_TYPE MapBottleType(BottleType bt)
         {
-            if (bt == BottleType.Elution) return nCounterHW.Shared.Types.BOTTLE_TYPE.Elution;
-            if (bt == BottleType.Immobilization) return nCounterHW.Shared.Types.BOTTLE_TYPE.Immobilization;
+            if (bt == BottleType.Elution) return nCounterHW.Shared.Types.BOTTLE_TYPE.ELUTION;
+            if (bt == BottleType.Immobilization) return nCounterHW.Shared.Types.BOTTLE_TYPE.Immobilize;
             if (bt == BottleType.Cleaning) return nCounterHW.Shared.Types.BOTTLE_TYPE.Cleaning;
 
             return nCounterHW.Shared.Types.BOTTLE_TYPE.Invalid;
@@ -127,10 +127,10 @@ namespace TalviTo.Gen3.Instrument
 
         public static StateType MapStateCodeTypeToStateType(ISTATE_CODE sc)
         {
-            if (sc == TalviTo.Gen3.CC.ISTATE_CODE.Yes)
+            if (sc == TalviTo.Gen3.CC.ISTATE_CODE.YES)
                 return StateType.Yes;
 
-            if (sc == TalviTo.Gen3.CC.ISTATE_CODE.Fail)
+            if (sc == TalviTo.Gen3.CC.ISTATE_CODE.FAIL)
                 return StateType.Fail;
 
             return StateType.No;
@@ -177,19 +177,19 @@ namespace TalviTo.Gen3.Instrument
             if (FailTest == null)
                 return UserActionType.None;
 
-            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.InsertCardOnInstrument)
+            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.INSERT_CARD)
                 return UserActionType.InsertCard;
 
-            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.RemoveStickerFromCartridge)
+            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.REMOVE_STICKER)
                 return UserActionType.RemoveSticker;
 
-            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.Other)
+            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.OTHER)
                 return UserActionType.Other;
 
-            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.AddStickerToCartridge)
+            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.ADD_STICKER)
                 return UserActionType.AddSticker;
 
-            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.StickerCheckLimitReached)
+            if (FailTest.UserAction == FailTestExtension.USER_ACTION_REQUIRED.STICKER_CHECK_LIMIT_REACHED)
                 return UserActionType.StickerCheckLimitReached;
 
             return UserActionType.None;
@@ -197,39 +197,39 @@ namespace TalviTo.Gen3.Instrument
 
         public static UserActionType MapUserActionType(IRESULT_CODE rc)
         {
-            if (rc == IRESULT_CODE.Success)
+            if (rc == IRESULT_CODE.OK)
             {
                 return UserActionType.None;
             }
-            else if (rc == IRESULT_CODE.ERROR_JAM_SENSOR)
+            else if (rc == IRESULT_CODE.JamSensorOnOpenError)
             {
                 return UserActionType.Error_JamSensor_OnOpen;
             }
-            else if (rc == IRESULT_CODE.ERROR_C_DRAWER_LID_JAM_FSENSOR)
+            else if (rc == IRESULT_CODE.JamSensorOnCloseError)
             {
                 return UserActionType.Error_JamSensor_OnClose;
             }
-            else if (rc == IRESULT_CODE.ERROR_C_DRAWER_NOT_CLOSED)
+            else if (rc == IRESULT_CODE.DrawerCloseError)
             {
                 return UserActionType.Error_Drawer_OnClose;
             }
-            else if (rc == IRESULT_CODE.ERROR_C_DRAWER_NOT_OPENED)
+            else if (rc == IRESULT_CODE.DrawerOpenError)
             {
                 return UserActionType.Error_Drawer_OnOpen;
             }
-            else if (rc == IRESULT_CODE.ERROR_CARD_NOT_READ)
+            else if (rc == IRESULT_CODE.BarcodeNotRead)
             {
                 return UserActionType.BarcodeNotRead;
             }
-            else if (rc == IRESULT_CODE.ERROR_READ_CARD_FAIL)
+            else if (rc == IRESULT_CODE.BarcodeReadError)
             {
                 return UserActionType.Error_BarcodeRead;
             }
-            else if (rc == IRESULT_CODE.ERROR_CARD_NOT_LOAD)
+            else if (rc == IRESULT_CODE.CardNotDetected)
             {
                 return UserActionType.CardNotDetected;
             }
-            else if (rc == IRESULT_CODE.Fail)
+            else if (rc == IRESULT_CODE.FAIL)
             {
                 return UserActionType.Other;
             }
@@ -239,23 +239,23 @@ namespace TalviTo.Gen3.Instrument
         
       public static UserActionType MapUserActionType(StateKey.HardwareStartupMode startupMode)
       {
-        if (startupMode == StateKey.HardwareStartupMode.JamSensorOnClose)
+        if (startupMode == StateKey.HardwareStartupMode.CriticalJamDuringCloseDrawer)
         {
           return UserActionType.Error_JamSensor_OnClose;
         }
-        else if (startupMode == StateKey.HardwareStartupMode.JamSensorOnOpen)
+        else if (startupMode == StateKey.HardwareStartupMode.CriticalJamDuringOpenDrawer)
         {
           return UserActionType.Error_JamSensor_OnOpen;
         }
-        else if (startupMode == StateKey.HardwareStartupMode.ErrorHardware)
+        else if (startupMode == StateKey.HardwareStartupMode.CriticalHardware)
         {
           return UserActionType.Error_Hardware;
         }
-        else if (startupMode == StateKey.HardwareStartupMode.ErrorPump)
+        else if (startupMode == StateKey.HardwareStartupMode.CriticalPump)
         {
           return UserActionType.Error_Pump;
         }
-        else if (startupMode == StateKey.HardwareStartupMode.ErrorClamp)
+        else if (startupMode == StateKey.HardwareStartupMode.CriticalClamp)
         {
           return UserActionType.Error_Clamp;
         }
@@ -295,7 +295,7 @@ namespace TalviTo.Gen3.Instrument
             EventDataType cbData = new EventDataType
             {
                 EventMessage = msg,
-                EventResult = rc == TalviTo.Gen3.CC.IRESULT_CODE.Success ? ResultType.Success : ResultType.Error,
+                EventResult = rc == TalviTo.Gen3.CC.IRESULT_CODE.OK ? ResultType.Success : ResultType.Error,
                 UserAction = MapUserActionType(rc),
                 CurrentProcess = pt
             };
@@ -320,7 +320,7 @@ namespace TalviTo.Gen3.Instrument
 
         public static bool ReadyForPostHyb(StatusClassType sct)
         {
-            if (sct == StatusClassType.Queued)
+            if (sct == StatusClassType.RunRegistered)
             {
                 return true;
             }
@@ -330,10 +330,10 @@ namespace TalviTo.Gen3.Instrument
         public static bool ReadyForScan(StatusClassType sct)
         {
             if (sct == StatusClassType.Ready ||
-                sct == StatusClassType.HybSuccess ||
-                sct == StatusClassType.HybFail ||
-                sct == StatusClassType.ScanPaused ||
-                sct == StatusClassType.ScanQuit
+                sct == StatusClassType.PostHybComplete ||
+                sct == StatusClassType.PostHybError ||
+                sct == StatusClassType.ScanPending ||
+                sct == StatusClassType.ScanAbort
                 )
             {
                 return true;
@@ -344,14 +344,14 @@ namespace TalviTo.Gen3.Instrument
 
         public static bool IsRunComplete(StatusClassType sct)
         {
-            if (sct == StatusClassType.HybFail ||
-                sct == StatusClassType.HybSuccess ||
-                sct == StatusClassType.ScanSuccess ||
-                sct == StatusClassType.ScanFailed ||
-                sct == StatusClassType.Backup ||
-                sct == StatusClassType.Purge ||
+            if (sct == StatusClassType.PostHybError ||
+                sct == StatusClassType.PostHybComplete ||
+                sct == StatusClassType.ScanComplete ||
+                sct == StatusClassType.ScanError ||
+                sct == StatusClassType.Archived ||
+                sct == StatusClassType.Deleted ||
                 sct == StatusClassType.QC ||
-                sct == StatusClassType.ScanQuit
+                sct == StatusClassType.ScanAbort
                 )
             {
                 return true;

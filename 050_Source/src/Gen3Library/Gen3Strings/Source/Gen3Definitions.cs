@@ -157,7 +157,8 @@ namespace TalviTo.Gen3.Core
         wtStopRun,
         HybNorm,
         Scan,
-        QualityControl
+        QualityControl,
+        NanoWorkflow // the workflow controller's e-mail texts (038 EmailManager)
     }
 
     // CONTROL ELEMENTS 
@@ -638,7 +639,9 @@ namespace TalviTo.Gen3.Core
         WasteRunsLeftValue,
         WasteRunsOverLimit,
         diagCopyLogFilesDone,
-        mnIntroduceCartDoorOpen
+        mnIntroduceCartDoorOpen,
+        // the e-mail subjects and texts of the workflow controller (038 EmailManager); None: no text
+        None, WC50056, WC50057, WC50058, WC50059, WC50060, WC50061, WC50062, WC50063, WC50081, WC50088
     }
 
     // ERROR IDS 

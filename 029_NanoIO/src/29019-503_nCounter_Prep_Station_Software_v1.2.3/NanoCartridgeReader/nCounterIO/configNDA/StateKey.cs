@@ -10,7 +10,8 @@ namespace TalviTo.IO.ConfigNDA
             UpdateInProgress = 3,
             CriticalHardware = 4,
             CriticalClamp = 5,
-            CriticalPump = 6
+            CriticalPump = 6,
+            BottleRFIDError = 7 // a bottle tag not read at startup: startup still allowed (ServiceControl)
         }
 
         public enum HardwareBuildProcess

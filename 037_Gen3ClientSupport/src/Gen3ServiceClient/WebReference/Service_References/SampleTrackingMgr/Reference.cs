@@ -430,7 +430,8 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Scanning,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        Washing
+        Washing,
+        QC // read by Helpers.IsRunComplete; the database service sets no such status
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="SystemFileType", Namespace="http://schemas.datacontract.org/2004/07/TalviTo.Gen3.Database")]

@@ -8,6 +8,10 @@ using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using Run = TalviTo.Gen3.Database.Run;
 using SystemInformation = TalviTo.Gen3.Database.SystemInformation;
+using Sample = TalviTo.Gen3.Database.Sample;
+using SampleFile = TalviTo.Gen3.Database.SampleFile;
+using SampleHistory = TalviTo.Gen3.Database.SampleHistory;
+using RunFile = TalviTo.Gen3.Database.RunFile;
 using TalviTo.Net;
 using TalviTo.IO;
 using System.IO;
@@ -168,7 +172,7 @@ namespace TalviTo.Gen3.WC
         {
             const string methodName = "EmailManager.SendCompletedEventHandler";
             string msg = "Enter";
-            this.LogMessage(MessageType.Debug, msg, methodName);
+            this.LogMessage(MessageType.DEBUG, msg, methodName);
 
             try
             {
@@ -189,7 +193,7 @@ namespace TalviTo.Gen3.WC
                 }
                 #endregion
                 msg = "MailMessage defined";
-                this.LogMessage(MessageType.Debug, msg, methodName);
+                this.LogMessage(MessageType.DEBUG, msg, methodName);
                 // If email sent, delete attachments                
                 if (nanoMessage.AttachmentPaths != null)
                 {
@@ -229,7 +233,7 @@ namespace TalviTo.Gen3.WC
             List<string> attachments = new List<string>();
 
             msg = string.Format("EmailStatusType={0}", est);
-            this.LogMessage(MessageType.Debug, msg, methodName);
+            this.LogMessage(MessageType.DEBUG, msg, methodName);
 
             #region validate parameters
             if (wcfRun == null)
@@ -295,7 +299,7 @@ namespace TalviTo.Gen3.WC
                 {
                     if (IncludeAttachments)
                     {
-                        if (wcfRun.Status != StatusClassType.PostHybProcessing)
+                        if (wcfRun.Status != Database.StatusClassType.PostHybProcessing)
                         {
                             string attachment = GetRunArchiveForEmailAttachment(tmpLogFolder, wcfRun);                            
                             if (string.IsNullOrEmpty(attachment))
@@ -437,7 +441,7 @@ namespace TalviTo.Gen3.WC
 
                 //Create archived file
                 string outResultFileName = "";
-                outResultFileName = FileInfoProvider.ArchiveFiles(tempLogFolder, wcfRun.Name, fileList, fileType, false, null);
+                outResultFileName = FileInfoProvider.ArchiveFiles(tempLogFolder, wcfRun.Name, fileList, (Database.FileType)fileType, false, null);
                 outArchiveNameWithPath = outResultFileName;
 
                 searchString = string.Format("*.{0}", fileType);
@@ -529,13 +533,13 @@ namespace TalviTo.Gen3.WC
         {
             const string methodName = "EmailManager.DeleteZipPath";
             string msg = "Enter";
-            this.LogMessage(MessageType.Debug, msg, methodName);
+            this.LogMessage(MessageType.DEBUG, msg, methodName);
 
             #region Validate parameters
             if (zipPaths == null)
             {
                 msg = "Undefined list of zip filepaths. Email did not have an attachment.";
-                this.LogMessage(MessageType.Debug, msg, methodName);
+                this.LogMessage(MessageType.DEBUG, msg, methodName);
                 return;
             }
             #endregion
@@ -554,7 +558,7 @@ namespace TalviTo.Gen3.WC
                         msg = string.Format("Zip file '{0}' does not exist.", path);
                     }
 
-                    this.LogMessage(MessageType.Debug, msg, methodName);
+                    this.LogMessage(MessageType.DEBUG, msg, methodName);
                 }
             }
             catch (System.Exception ex)
@@ -625,10 +629,10 @@ namespace TalviTo.Gen3.WC
             body += string.Format("<LI><b>Name:</b> {0}</LI>", System.Web.HttpUtility.HtmlEncode(wcfRun.Name));
 
             //Status
-            if (((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PreHybError) ||
-                ((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PreHybAborted) ||
+            if (((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PostHybError) ||
+                ((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PostHybAbort) ||
                 ((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PostHybError) ||
-                ((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PostHybAborted))
+                ((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PostHybAbort))
             {
                 body += string.Format("<LI><b>Status:</b> <font color=\"red\">{0}</font></LI>", System.Web.HttpUtility.HtmlEncode(wcfRun.StatusInfo.Description));
             }
@@ -658,13 +662,13 @@ namespace TalviTo.Gen3.WC
 
             if (wcfRun.SampleList == null)
             {
-                wcfRun.SampleList = m_DBProvider.GetSamplesByFilter(FilterType.Run, wcfRun.Name);
+                wcfRun.SampleList = m_DBProvider.GetSamplesByFilter(FilterType.RunName, wcfRun.Name);
             }
             
             if ((wcfRun.SampleList != null) && (wcfRun.SampleList.Length > 0))
             {
                 Sample sample = wcfRun.SampleList[0];
-                SampleHistory[] sampleHistory = m_DBProvider.GetSampleHistory(sample, StatusClassType.PreHybWC);
+                SampleHistory[] sampleHistory = m_DBProvider.GetSampleHistory(sample, StatusClassType.PostHybComplete);
                 if(sampleHistory != null && sampleHistory.Length > 0)
                 {
                     initiatedUser = sampleHistory[0].UserName;
@@ -711,7 +715,7 @@ namespace TalviTo.Gen3.WC
                 reportLinkText = WorkflowController.GetGen3String(WorkflowType.NanoWorkflow, MessageID.WC50061.ToString(), olist);
 
                 //Before appending the link, append the status message for runs that ended in error
-                if (((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PreHybError) || ((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PostHybError))
+                if (((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PostHybError) || ((int)wcfRun.StatusInfo.Type == (int)StatusClassType.PostHybError))
                 {
                     body += statusMsg;
 
