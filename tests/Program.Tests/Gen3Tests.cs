@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using TalviTo.Gen3.Instrument;
 using Xunit;
+using StatusClassType = TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType;
 
 namespace Program.Tests
 {
@@ -27,6 +29,35 @@ namespace Program.Tests
             time.UpdateForScan(0, 0);
             Assert.Equal(100, time.PercentComplete);
             Assert.Equal(100, time.CurrentScanPercent);
+        }
+
+        [Fact]
+        public void RunStatusRulesDecideWhatTheWorkflowServiceMayStartNext()
+        {
+            Assert.True(Helpers.ReadyForPostHyb(StatusClassType.RunRegistered));
+            Assert.False(Helpers.ReadyForPostHyb(StatusClassType.PostHybComplete));
+            Assert.True(Helpers.ReadyForScan(StatusClassType.PostHybComplete));
+            Assert.True(Helpers.ReadyForScan(StatusClassType.PostHybError));
+            Assert.False(Helpers.ReadyForScan(StatusClassType.RunRegistered));
+            Assert.True(Helpers.IsRunComplete(StatusClassType.ScanComplete));
+            Assert.False(Helpers.IsRunComplete(StatusClassType.ScanProcessing));
+        }
+
+        [Fact]
+        public void QueuedRunEventsAreForwardedInBatchesAndNoneIsLost()
+        {
+            using (var status = new RunProcessingStatus(1000, 1, RunProcessingStatus.EventReturnMethod.Dequeue))
+            {
+                var forwarded = new List<string>();
+                status.protocolProcessingProgress = events => { foreach (var e in events) forwarded.Add(e.EventMessage); };
+                for (int i = 1; i <= 5; i++) status.QueueEvent(new EventDataType { RunName = "run", EventMessage = "e" + i });
+
+                status.OnReportProcessTimeEvent(null, null);
+                Assert.Equal(new[] { "e1", "e2" }, forwarded);
+                status.OnReportProcessTimeEvent(null, null);
+                status.OnReportProcessTimeEvent(null, null);
+                Assert.Equal(new[] { "e1", "e2", "e3", "e4", "e5" }, forwarded);
+            }
         }
     }
 }

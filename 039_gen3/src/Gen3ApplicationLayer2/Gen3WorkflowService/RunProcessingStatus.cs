@@ -195,7 +195,7 @@ namespace TalviTo.Gen3.Instrument
                 }
                 else
                 {
-                    while (this.m_EventQueue.TryDequeue(out edt) && lstEvents.Count <= m_EventForwardCount)
+                    while (lstEvents.Count <= m_EventForwardCount && this.m_EventQueue.TryDequeue(out edt))
                     {
                         lstEvents.Add(edt);
                     }
