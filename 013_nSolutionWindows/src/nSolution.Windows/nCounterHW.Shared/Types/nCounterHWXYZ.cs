@@ -26,6 +26,7 @@ namespace nCounterHW.Shared.Types
         WASH = Buffer,
         ELUTION = Cleaning,
         IMMOB = Immobilize,
-        BOTTLE_TYPE_WELLION = Buffer // the service tool's (026) name for the bottle it reads
+        BOTTLE_TYPE_WELLION = Buffer, // the service tool's (026) name for the bottle it reads
+        Invalid = -1 // no hardware bottle (Helpers.MapBottleType)
     };
 }
