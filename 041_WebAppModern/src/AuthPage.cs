@@ -26,7 +26,7 @@ namespace WebAppModern
 					if (((UserSession.Current.User == null) ||
 						((UserSession.Current.User.RoleInfo.RoleType != RoleClassType.Administrator) && (UserSession.Current.User.RoleInfo.RoleType != RoleClassType.TalviTo))))
 					{
-						if (!WebAppModern.Admin.UserList.AdminPasswordIsBlank())
+						if (!WebAppModern.UserList.AdminPasswordIsBlank())
 						{
 							RedirectLogin("Admin/AdminManageUsers.aspx");
 						}

@@ -1,9 +1,73 @@
-// Stand-in for Telerik.Web.UI (Telerik UI for ASP.NET AJAX): the controls the login, account and Default pages name, rendered as plain TextBox and Panel.
+// Stand-in for Telerik.Web.UI (Telerik UI for ASP.NET AJAX): the controls the pages name, rendered as plain HTML controls (TextBox, Panel, DropDownList, ListBox, FileUpload).
 namespace Telerik.Web.UI
 {
     public class RadTextBox : System.Web.UI.WebControls.TextBox { }
 
     public class RadAjaxPanel : System.Web.UI.WebControls.Panel { }
+
+    public class RadAjaxLoadingPanel : System.Web.UI.WebControls.Panel { }
+
+    public class RadCodeBlock : System.Web.UI.WebControls.PlaceHolder { }
+
+    public class RadWindow : System.Web.UI.WebControls.Panel { }
+
+    public class RadWindowManager : System.Web.UI.WebControls.Panel { }
+
+    public class RadNumericTextBox : System.Web.UI.WebControls.TextBox { }
+
+    public class RadDatePicker : System.Web.UI.WebControls.TextBox { }
+
+    // A drop-down list whose change event hands on the selected value
+    public class RadDropDownList : System.Web.UI.WebControls.DropDownList
+    {
+        public new event DropDownListEventHandler SelectedIndexChanged;
+
+        protected override void OnSelectedIndexChanged(System.EventArgs e)
+        {
+            base.OnSelectedIndexChanged(e);
+            if (SelectedIndexChanged != null)
+                SelectedIndexChanged(this, new DropDownListEventArgs(SelectedValue));
+        }
+    }
+
+    public delegate void DropDownListEventHandler(object sender, DropDownListEventArgs e);
+
+    public class DropDownListEventArgs : System.EventArgs
+    {
+        public DropDownListEventArgs(string value) { Value = value; }
+
+        public string Value { get; private set; }
+    }
+
+    public class RadComboBox : System.Web.UI.WebControls.DropDownList { }
+
+    public class RadListBox : System.Web.UI.WebControls.WebControl
+    {
+        private readonly System.Collections.Generic.List<RadListBoxItem> items = new System.Collections.Generic.List<RadListBoxItem>();
+
+        public System.Collections.Generic.List<RadListBoxItem> Items { get { return items; } }
+    }
+
+    public class RadListBoxItem
+    {
+        public RadListBoxItem(string text) { Text = text; Value = text; }
+
+        public string Text { get; set; }
+
+        public string Value { get; set; }
+    }
+
+    public class RadListBoxTransferredEventArgs : System.EventArgs { }
+
+    public class RadListView : System.Web.UI.WebControls.ListView { }
+
+    public class RadListViewItemEventArgs : System.EventArgs { }
+
+    public class RadListViewCommandEventArgs : System.EventArgs { }
+
+    public class RadAsyncUpload : System.Web.UI.WebControls.FileUpload { }
+
+    public class FileUploadedEventArgs : System.EventArgs { }
 }
 
 namespace Telerik.Web.UI.Calendar

@@ -59,4 +59,69 @@ namespace Program.Tests
             finally { Directory.Delete(root, true); }
         }
     }
+
+    // The login and dashboard jobs of the web app: UserList.Login signs in through the database service
+    // (hosted here on net.tcp against the SQL Server stand-in, reached through ServiceLocator and Gen3.xml).
+    [Collection("DeviceConfig")]
+    public class WebAppModernLoginTests
+    {
+
+        static void NewRequest()
+        {
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://127.0.0.1/Login.aspx", ""),
+                new System.Web.HttpResponse(new StringWriter()));
+            System.Web.SessionState.SessionStateUtility.AddHttpSessionStateToContext(System.Web.HttpContext.Current,
+                new System.Web.SessionState.HttpSessionStateContainer("s", new System.Web.SessionState.SessionStateItemCollection(),
+                    new System.Web.HttpStaticObjectsCollection(), 20, true, System.Web.HttpCookieMode.UseCookies,
+                    System.Web.SessionState.SessionStateMode.InProc, false));
+        }
+
+        [Fact]
+        public void LoginSignsTheUserIntoTheSessionAndRefusesAWrongPassword()
+        {
+            // in a domain of its own: a web request's runtime takes over the process's settings (ConfigurationManager),
+            // and the settings the clients cache name this test's own service
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            // (not unloaded: Mono aborts the run when a domain that held WCF channels is unloaded)
+            AppDomain.CreateDomain("WebAppModern", null, setup).DoCallBack(SignInTwice);
+        }
+
+        static void SignInTwice()
+        {
+            // xunit's assert exceptions don't cross domains: handed back as text
+            try { using (new DatabaseServiceFixture()) SignInTwiceThroughTheService(); }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        static void SignInTwiceThroughTheService()
+        {
+            // connected first: Gen3.xml is read through the exe's settings, which the web request's runtime replaces
+            Assert.NotNull(WebAppModern.ServiceLocator.Instance.Database.AddUserAccount(new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount
+                { Name = "webbob", Password = "pw1", RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = "Administrator" } }));
+            string err;
+
+            NewRequest();
+            WebAppModern.UserList.SelectedUser = WebAppModern.UserList.LoadSingleStatic("webbob");
+            WebAppModern.UserList.SelectedUser.Password = "wrong";
+            Assert.False(WebAppModern.UserList.Login(null, out err));
+            Assert.Equal(WebAppModern.UserList.INVALID_CREDENTIALS, err);
+            Assert.Null(WebAppModern.UserSession.Current.User);
+
+            WebAppModern.UserList.SelectedUser.Password = "pw1";
+            // signed in, Login redirects to Default.aspx: Response.Redirect needs the web host's settings, absent here
+            Assert.Throws<NullReferenceException>(() => WebAppModern.UserList.Login(null, out err));
+            Assert.Equal("webbob", WebAppModern.UserSession.Current.User.Name);
+            Assert.True(WebAppModern.UserSession.Current.Permissions.Administor);
+        }
+
+        [Fact]
+        public void DashboardRefreshesAtATenthOfTheRunTimeButNotOftenerThanEveryFifteenSeconds()
+        {
+            var start = new DateTime(2020, 1, 1, 10, 0, 0);
+            Assert.Equal(36000, WebAppModern.RunStatus.CalculateInterval(start, start.AddHours(1)));
+            Assert.Equal(15000, WebAppModern.RunStatus.CalculateInterval(start, start.AddMinutes(10)));
+            Assert.Equal(15000, WebAppModern.RunStatus.CalculateInterval(null, start));
+        }
+    }
 }

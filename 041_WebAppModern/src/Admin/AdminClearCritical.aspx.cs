@@ -47,7 +47,7 @@ namespace WebAppModern.Admin
         private bool IsRealInstrument()
         {
             string error = string.Empty;
-            string serialNumber = SystemConfiguration.QueryInstrumentSerialNumber(out error);
+            string serialNumber = SystemConfiguration.QueryInstrumentSerialNumber(ref error);
             return SystemConfiguration.IsRealInstrument(serialNumber);
         }
 
@@ -61,9 +61,9 @@ namespace WebAppModern.Admin
             {
                 string txt = txtCode.Text;
                 StateType ClearStatus = ServiceLocator.Instance.Workflow.ClearCriticalHardware(txt);
-                if (ClearStatus != StateType.Ok)
+                if (ClearStatus != StateType.Yes)
                 {
-                    if (ClearStatus == StateType.Shutdown)
+                    if (ClearStatus == StateType.No)
                     {
                         ShowError(AdminClearCritical.ErrorBadPassword);
                     }

@@ -7,12 +7,8 @@ using TalviTo.Gen3.Core;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using WebAppModern.Admin;
 using TalviTo;
-using NanoBitsAndBytes;
 using TalviTo.Deployment;
-using TalviTo.Gen2Client;
 using Telerik.Web.UI;
-using TalviTo.Queue;
-using TalviTo.Util;
 
 
 namespace WebAppModern

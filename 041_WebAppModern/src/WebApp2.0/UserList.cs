@@ -8,6 +8,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using WorkflowMgr = TalviTo.Gen3.Services.WorkflowMgr;
 
 namespace WebAppModern
 {
@@ -128,7 +129,7 @@ namespace WebAppModern
                         !string.IsNullOrEmpty(SelectedUser.Name) &&
                         SelectedUser.Name.ToLower() == "administrator")
                     {
-                        if (ServiceLocator.Instance.Workflow.VerifyOverrideCode(UserList.SelectedUser.Password) == WorkflowMgr.StateType.Pass)
+                        if (ServiceLocator.Instance.Workflow.VerifyOverrideCode(UserList.SelectedUser.Password) == WorkflowMgr.StateType.Yes)
                         {
                             user = UserList.LoadSingleStatic("administrator");
                         }
@@ -152,7 +153,7 @@ namespace WebAppModern
                 {
                     if (SelectedUser != null && !string.IsNullOrEmpty(SelectedUser.Name) && SelectedUser.Name.ToLower() == "administrator")
                     {
-                        if (ServiceLocator.Instance.Workflow.VerifyOverrideCode(UserList.SelectedUser.Password) == WorkflowMgr.StateType.Pass)
+                        if (ServiceLocator.Instance.Workflow.VerifyOverrideCode(UserList.SelectedUser.Password) == WorkflowMgr.StateType.Yes)
                         {
                             user = UserList.LoadSingleStatic("administrator");
                             doFail = false;

@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
+using TalviTo.Gen3.Database;
 
 namespace WebAppModern
 {

@@ -1,6 +1,6 @@
 using System;
 using Telerik.Web.UI;
-using Gen3ServiceClient;
+using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System.Linq;
 

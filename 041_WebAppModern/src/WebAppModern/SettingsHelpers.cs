@@ -9,10 +9,10 @@ using Microsoft.Win32;
 using System.Xml.Serialization;
 using System.IO;
 using System.Xml.Linq;
-using Microsoft.Web.Administration;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System.Net;
 using System.Net.Mail;
+using TalviTo.Gen3.Database;
 
 namespace WebAppModern
 {

@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.Security;
 
-using Gen3ServiceClient;
+using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 
 namespace WebAppModern
@@ -75,16 +75,16 @@ namespace WebAppModern
             }
         }
 
-        public TalviTo.Gen3.Services.SampleTrackingMgr.Run SelectedRun
+        public TalviTo.Gen3.Database.Run SelectedRun
         {
             get 
             {
                 if (ViewState["SelectedRun"] == null)
                 {
-                    TalviTo.Gen3.Services.SampleTrackingMgr.Run treatmentGroup = new TalviTo.Gen3.Services.SampleTrackingMgr.Run();
+                    TalviTo.Gen3.Database.Run treatmentGroup = new TalviTo.Gen3.Database.Run();
                     ViewState.Add("SelectedRun", treatmentGroup);
                 }
-                return ((TalviTo.Gen3.Services.SampleTrackingMgr.Run)ViewState["SelectedRun"]); 
+                return ((TalviTo.Gen3.Database.Run)ViewState["SelectedRun"]); 
             }
             set { ViewState.Add("SelectedRun", value); }
         }

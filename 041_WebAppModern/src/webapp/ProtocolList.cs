@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using TalviTo.Gen3.Database;
+using ScriptType = TalviTo.Gen3.Services.SampleTrackingMgr.ScriptType;
 
 namespace WebAppModern
 {
@@ -52,7 +54,7 @@ namespace WebAppModern
             List<ScriptGroup> returnValue = null;
 
             // Load everything and stick it in the list.
-            returnValue = ServiceLocator.Instance.Database.GetScriptGroupsByScriptType(ScriptType.Run).ToList();
+            returnValue = ServiceLocator.Instance.Database.GetScriptGroupsByScriptType(ScriptType.PostHyb).ToList();
 
             // Return
             return returnValue;

@@ -5,6 +5,14 @@ using System.Web;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using TalviTo.Gen3.Services.WorkflowMgr;
+using TalviTo.Gen3.Database;
+using Run = TalviTo.Gen3.Database.Run;
+using RunType = TalviTo.Gen3.Database.RunType;
+using RunStatusFilters = TalviTo.Gen3.Database.RunStatusFilters;
+using RunSortFields = TalviTo.Gen3.Database.RunSortFields;
+using ParentStatusEnum = TalviTo.Gen3.Database.ParentStatusEnum;
+using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
+using DateFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.DateFilterType;
 
 namespace WebAppModern
 {
@@ -48,11 +56,11 @@ namespace WebAppModern
         {
             RunQueryFilter Filter = new RunQueryFilter();
             Filter.RunTypeFilter = RunType.PostHyb;
-            Filter.SortType = RunSortFields.UpdatedLast;
+            Filter.SortType = RunSortFields.UpdatedDate;
             Filter.SortDescending = true;
 
             // Only Successfully Completed Runs
-            Filter.StatusFilter = RunStatusFilters.CompletedSuccessfully;
+            Filter.StatusFilter = RunStatusFilters.Complete;
 
             // Get the most recent.
             Filter.CurrentPageNumber = 1;
@@ -81,10 +89,10 @@ namespace WebAppModern
             RunQueryFilter Filter = new RunQueryFilter();
             Filter.RunTypeFilter = RunType.PostHyb;
             Filter.SortDescending = true;
-            Filter.SortType = RunSortFields.UpdatedLast;
+            Filter.SortType = RunSortFields.UpdatedDate;
 
             // Only runs in process...
-            Filter.StatusFilter = RunStatusFilters.InProcess;
+            Filter.StatusFilter = RunStatusFilters.Processing;
 
             // Get the results.
             RunQueryResults returnValue = ServiceLocator.Instance.Database.GetRuns(Filter);
@@ -106,7 +114,7 @@ namespace WebAppModern
         public static RunQueryResults RunListInQueue(string Text, DateTime From, DateTime To, int CurrentPageNumber, int RecordsPerPage, string SortField, bool SortDescending = true)
         {
             RunQueryFilter Filter = GetBasicFilter(From, To, POST_HYB_RUN, CurrentPageNumber, RecordsPerPage, SortField, SortDescending);
-            Filter.StatusFilter = RunStatusFilters.Uploaded | RunStatusFilters.InQueue;
+            Filter.StatusFilter = RunStatusFilters.Created;
             Filter.RunTextFilter = Text;
 
             // Get The Results
@@ -135,10 +143,10 @@ namespace WebAppModern
             RunQueryFilter Filter = GetBasicFilter(From, To, RunTypeID, CurrentPageNumber, RecordsPerPage, SortField, SortDescending);
 
             // Check if we should set the status filter.
-            if (StatusFilter == RunStatusFilters.None)
+            if (StatusFilter == RunStatusFilters.All)
             {
                 // Non-Completed Don't have RCC files!!!
-                Filter.StatusFilter = RunStatusFilters.CompletedSuccessfully;
+                Filter.StatusFilter = RunStatusFilters.Complete;
             }
             else
             {
@@ -172,7 +180,7 @@ namespace WebAppModern
             RunQueryFilter Filter = GetBasicFilter(From, To, RunTypeID, CurrentPageNumber, RecordsPerPage, SortField, SortDescending);
 
             // Non-Completed Don't have RCC files!!!
-            Filter.StatusFilter = RunStatusFilters.CompletedSuccessfully;
+            Filter.StatusFilter = RunStatusFilters.Complete;
 
             // Get The Results
             RunQueryResults returnValue = ServiceLocator.Instance.Database.GetRuns(Filter);
@@ -214,25 +222,25 @@ namespace WebAppModern
         /// <returns>The Appropriate sort enum.</returns>
         private static RunSortFields FieldStrToEnum(string Name)
         {
-            RunSortFields returnVal = RunSortFields.UpdatedLast;
+            RunSortFields returnVal = RunSortFields.UpdatedDate;
 
             switch (Name)
             {
                 case "Name":
                     // Sort by ID...
-                    returnVal = RunSortFields.ID;
+                    returnVal = RunSortFields.Name;
                     break;
                 case "SampleCount":
                     // Sort by Sample Count
-                    returnVal = RunSortFields.ChipLotCount;
+                    returnVal = RunSortFields.SampleCount;
                     break;
                 case "ParentStatus":
                     // Sort by Status
-                    returnVal = RunSortFields.ParentStatus;
+                    returnVal = RunSortFields.Status;
                     break;
                 case "Comments":
                     // Comments
-                    returnVal = RunSortFields.Comment;
+                    returnVal = RunSortFields.Comments;
                     break;
             }
 
@@ -253,7 +261,7 @@ namespace WebAppModern
             filter.RunTypeFilter = RunType.PostHyb;
 
             // Check by status
-            filter.StatusFilter = RunStatusFilters.InProcess | RunStatusFilters.Failed | RunStatusFilters.Aborted;
+            filter.StatusFilter = RunStatusFilters.All;
 
             // By Code set ID
             filter.CodeSetIDFilter = CodeSetID;
@@ -275,7 +283,7 @@ namespace WebAppModern
         public static void RefreshSelectedRun(Run run)
         {
             string name = run.Name;
-            Run reloadedRun = ServiceLocator.Instance.Database.GetRunByFilter(FilterType.ByName, name);
+            Run reloadedRun = ServiceLocator.Instance.Database.GetRunByFilter(FilterType.RunName, name);
             run = reloadedRun;
         }
 
@@ -398,7 +406,7 @@ namespace WebAppModern
         public static void DeleteRun(string RunName)
         {
             // Issue Delete.
-            ServiceLocator.Instance.Database.DeleteObjectByFilter(FilterType.ByName, RunName);
+            ServiceLocator.Instance.Database.DeleteObjectByFilter(FilterType.RunName, RunName);
 
             // Check for errors.
             RunList.HandleDBError();
@@ -411,7 +419,7 @@ namespace WebAppModern
         /// <returns>The run struct</returns>
         public static Run LoadRun(string Name)
         {
-            Run returnVal = ServiceLocator.Instance.Database.GetRunByFilter(FilterType.ByName, Name);
+            Run returnVal = ServiceLocator.Instance.Database.GetRunByFilter(FilterType.RunName, Name);
             RunList.HandleDBError();
             return returnVal;
         }
@@ -427,7 +435,7 @@ namespace WebAppModern
             Run returnVal = new Run();
 
             // Attempt to lookup...
-            returnVal = ServiceLocator.Instance.Database.GetRunByFilter(FilterType.ByName, Name);
+            returnVal = ServiceLocator.Instance.Database.GetRunByFilter(FilterType.RunName, Name);
 
             // Clearing the DB Error, since we want to always want to return something.
             ServiceLocator.Instance.Database.ResetError();
@@ -451,7 +459,7 @@ namespace WebAppModern
                 Run currentVersion = LoadRun(run.Name);
                 
                 // Check the state if its not ready
-                if (currentVersion.ParentStatus != ParentStatusEnum.WaitingForLot)
+                if (currentVersion.ParentStatus != ParentStatusEnum.CREATED)
                 {
                     // Not ready...
                     returnstatus = false;
@@ -510,7 +518,7 @@ namespace WebAppModern
             bool success = false;
 
             // An RCC file set
-            FileRecords records = ServiceLocator.Instance.Database.GetFilesByFilter(FilterType.ByName, RunName, FileType.RCCFile, DateFilterType.CreatedDate);
+            SampleFile[] records = ServiceLocator.Instance.Database.GetFilesByFilter(FilterType.RunName, RunName, FileType.RCC, DateFilterType.CREATED);
             success = !(records == null);
             return success;     
         }

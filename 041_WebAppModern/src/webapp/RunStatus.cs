@@ -7,6 +7,9 @@ using System.Web.UI.WebControls;
 using System.Runtime.Serialization;
 using TalviTo.Gen3.Services.WorkflowMgr;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using TalviTo.Gen3.Database;
+using Run = TalviTo.Gen3.Database.Run;
+using StatusClassType = TalviTo.Gen3.Database.StatusClassType;
 
 namespace WebAppModern
 {
@@ -501,9 +504,9 @@ namespace WebAppModern
                     {
                         // This is either scan or system reset, or some running image process...
                         // Check sample status...
-                        if(currentSample.ParentStatus == ParentStatusEnum.WaitingForImage ||
-                           currentSample.ParentStatus == ParentStatusEnum.WaitingForPostHyb ||
-                           currentSample.ParentStatus == ParentStatusEnum.ProcessingImage)
+                        if(currentSample.CurrentStatus == StatusClassType.ScanPending ||
+                           currentSample.CurrentStatus == StatusClassType.PostHybPending ||
+                           currentSample.CurrentStatus == StatusClassType.ScanProcessing)
                         {
                             // Set back to blank
                             status.SampleWidths[i] = defaultWidth;

@@ -7,7 +7,7 @@ namespace TalviTo.Gen3.Database
 {
     // Class containing all Run data
     [DataContract]
-    public class Run
+    public partial class Run
     {
         public Run()
         {

@@ -7,7 +7,7 @@ namespace TalviTo.Gen3.Database
 {
     // Class containing all Sample data
     [DataContract]
-    public class Sample
+    public partial class Sample
     {
         // The ID of the Sample
         [DataMember]

@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
-using TalviTo.Gen3.WindowsLib;
+using TalviTo.Gen3.Database;
+using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
+using DateFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.DateFilterType;
 using TalviTo.Gen3.Services;
 
 namespace WebAppModern
@@ -37,9 +39,9 @@ namespace WebAppModern
 				if (!string.IsNullOrEmpty(SelectedRun.Name))
 				{
 					SampleFile[] rcc = ServiceLocator.Instance.Database.GetFilesByFilter(
-						FilterType.ft_Run, SelectedRun.Name, FileType.RCC, DateFilterType.dft_Run);
+						FilterType.RunName, SelectedRun.Name, FileType.RCC, DateFilterType.All);
 					SampleFile[] mtx = ServiceLocator.Instance.Database.GetFilesByFilter(
-						FilterType.ft_Run, SelectedRun.Name, FileType.MTX, DateFilterType.dft_Run);
+						FilterType.RunName, SelectedRun.Name, FileType.MTX, DateFilterType.All);
 					if (rcc != null || mtx != null)
 					{
 						//s is a Sample object from the SelectRun, and the inner lambda is an anonymous inner Func
@@ -107,7 +109,7 @@ namespace WebAppModern
 			//initialize attributes
 			Sample s = new Sample {
 			   Attributes = GetSampleAttributesForAssay(AssayList.FirstAssay) ,
-			   UserInfo = new UserAccount("TalviTo"),
+			   UserInfo = new TalviTo.Gen3.Database.UserAccount { Name = "TalviTo" },
 			   LaneID = laneID,
 			   FovCount = Utility.DefaultFOV()
 			};

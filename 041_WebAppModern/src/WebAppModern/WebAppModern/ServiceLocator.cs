@@ -10,6 +10,9 @@ using TalviTo.Gen3.Core;
 using TalviTo.IO;
 using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
+using TalviTo.Gen3.Database;
+using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
+using DateFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.DateFilterType;
 
 namespace WebAppModern
 {
@@ -79,7 +82,7 @@ namespace WebAppModern
 		public static string GetLogPath()
 		{
 			string err = null;
-			SystemConfiguration cfg = nCounterServiceClient.GetConfiguration(out err, false);
+			SystemConfiguration cfg = nCounterServiceClient.GetConfiguration(ref err, false);
 			if (cfg == null)
 				throw new Exception(err);
 			return cfg.FolderInfo.LogFolder;
@@ -88,7 +91,7 @@ namespace WebAppModern
 		public static string GetTmpPath()
 		{
 			string err = null;
-			SystemConfiguration cfg = nCounterServiceClient.GetConfiguration(out err, false);
+			SystemConfiguration cfg = nCounterServiceClient.GetConfiguration(ref err, false);
 			if (cfg == null)
 				throw new Exception(err);
 			return cfg.FolderInfo.TempFolder;
@@ -97,7 +100,7 @@ namespace WebAppModern
 		public static string GetArchivePwd()
 		{
 			string err = null;
-			SystemConfiguration cfg = nCounterServiceClient.GetConfiguration(out err, false);
+			SystemConfiguration cfg = nCounterServiceClient.GetConfiguration(ref err, false);
 			if (cfg == null)
 				throw new Exception(err);
 			return cfg.CustomShellInfo.ArchivePwd;
@@ -106,7 +109,7 @@ namespace WebAppModern
 		public static string GetDefaultRunPrefix()
 		{
 			string err = null;
-			SystemConfiguration cfg = nCounterServiceClient.GetConfiguration(out err, false);
+			SystemConfiguration cfg = nCounterServiceClient.GetConfiguration(ref err, false);
 			if (cfg == null)
 				throw new Exception(err);
 			return cfg.InstrumentGuiInfo.QuickStartInfo.RunPrefix;
@@ -121,7 +124,7 @@ namespace WebAppModern
 			{
 				if (!string.IsNullOrEmpty(pwd))
 					arch.Password = pwd;
-				arch.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ZipFile;
+				arch.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ArchiveZip;
 				arch.CreateZipFileDeflated(folder + "\\", files, CopyToTemp);
 			}
 			return zip;
@@ -134,7 +137,7 @@ namespace WebAppModern
 			{
 				if (!string.IsNullOrEmpty(pwd))
 					arch.Password = pwd;
-				arch.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ZipFile;
+				arch.ArchiveType = TalviTo.IO.Constants.ArchiveFileType.ArchiveZip;
 				arch.CreateZipFileDeflated(folder + "\\", files, CopyToTemp);
 			}
 			return zip;
@@ -149,7 +152,7 @@ namespace WebAppModern
 			try
 			{
 				//download all run logs from server and prepare archive
-				Run runinfo = Database.GetRunByFilter(FilterType.ft_Run, run);
+				Run runinfo = Database.GetRunByFilter(FilterType.RunName, run);
 				if (null == runinfo)
 				{
 					// it's possible we haven't marked the run as complete
@@ -221,10 +224,10 @@ namespace WebAppModern
 				ft = (cfg.Settings.ArchiveMTX == 1) ? FileType.MTX : FileType.RCC;
 				dstFolder = tmp;
 			}
-			else if (fileType == FileType.rlf)
+			else if (fileType == FileType.RLF)
 			{
 				dstFolder = tmp;
-				ft = FileType.rlf;
+				ft = FileType.RLF;
 			}
 
 			try
@@ -234,7 +237,7 @@ namespace WebAppModern
 				//this is in the normal temp folder so if we don't clean it up it'll just get resent to the browser
 				//BACK-1441: don't destroy everything; we only need to delete the ZIP files
 				filter = "*.ZIP";
-				b = Logger.DeleteAllFiles(tmp, filter, out m_Error);
+				b = Logger.DeleteAllFiles(tmp, filter, ref m_Error);
 				if (!b)
 				{
 					Log.LogMessage(TalviTo.Gen3.Core.MessageType.Error, m_Error, func);
@@ -249,7 +252,7 @@ namespace WebAppModern
 				//get the list of files we need to pull down
 				if (ft != FileType.ALL)
 				{
-					sampFiles = Database.GetFilesByFilter(FilterType.ft_Run, run, ft, DateFilterType.dft_Run);
+					sampFiles = Database.GetFilesByFilter(FilterType.RunName, run, ft, DateFilterType.All);
 					if (sampFiles == null && ft == FileType.RCC)
 					{
 						msg = string.Format("Failed to get {0} files for run {1}: {2}", ft, run, Database.Error);
@@ -264,7 +267,7 @@ namespace WebAppModern
 						Instance.Database.ResetError();
 					}
 				}
-				if (ft == FileType.rlf)
+				if (ft == FileType.RLF)
 				{
 					if (files != null)
 					{
@@ -298,7 +301,7 @@ namespace WebAppModern
 				}
 				if (fileType == FileType.MTX)
 				{
-					sampFiles = Database.GetFilesByFilter(FilterType.ft_Run, run, FileType.MTX, DateFilterType.dft_Run);
+					sampFiles = Database.GetFilesByFilter(FilterType.RunName, run, FileType.MTX, DateFilterType.All);
 					if (Instance.Database.Error != null && Instance.Database.Error == "Run name cannot be empty" &&
 						files != null)
 					{
@@ -363,14 +366,14 @@ namespace WebAppModern
 					File.SetAttributes(file, FileAttributes.Normal);
 				}
 
-				b = Logger.DeleteFolderContent(tmp, filter, true, out m_Error);
+				b = Logger.DeleteFolderContent(tmp, filter, true, ref m_Error);
 				if (!b)
 				{
 					return null;
 				}
 
 				filter = string.Format("*.{0}", ft); //BACK-1429
-				b = Logger.DeleteAllFiles(tmp, filter, out m_Error);
+				b = Logger.DeleteAllFiles(tmp, filter, ref m_Error);
 				if (!b)
 				{
 					Log.LogMessage(TalviTo.Gen3.Core.MessageType.Error, m_Error, func);

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
+using TalviTo.Gen3.Database;
 
 namespace WebAppModern.Admin
 {

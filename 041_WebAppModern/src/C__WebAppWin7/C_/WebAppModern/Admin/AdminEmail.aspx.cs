@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System.Net;
 using Telerik.Web.UI;
+using TalviTo.Gen3.Database;
 
 namespace WebAppModern.Admin
 {

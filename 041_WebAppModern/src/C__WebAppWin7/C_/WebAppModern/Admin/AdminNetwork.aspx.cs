@@ -2,6 +2,7 @@ using System;
 using System.Web.UI;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using Telerik.Web.UI;
+using TalviTo.Gen3.Database;
 
 namespace WebAppModern.Admin
 {

@@ -1,0 +1,20 @@
+using System.Linq;
+using TalviTo.Gen3.Database;
+using AssayFilterType = TalviTo.Gen3.Services.SampleTrackingMgr.AssayFilterType;
+
+namespace WebAppModern
+{
+    // The assays of the database service, as the sample and code set pages take them.
+    public static class AssayList
+    {
+        public static Assay FirstAssay
+        {
+            get
+            {
+                Assay[] assays = ServiceLocator.Instance.Database.GetAssays(AssayFilterType.All);
+                RunList.HandleDBError(true);
+                return assays == null ? null : assays.FirstOrDefault();
+            }
+        }
+    }
+}
