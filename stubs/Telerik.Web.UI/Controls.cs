@@ -9,13 +9,57 @@ namespace Telerik.Web.UI
 
     public class RadCodeBlock : System.Web.UI.WebControls.PlaceHolder { }
 
-    public class RadWindow : System.Web.UI.WebControls.Panel { }
+    // a window: a panel with a title, shown when the page opens it
+    public class RadWindow : System.Web.UI.WebControls.Panel
+    {
+        public string Title { get; set; }
+
+        public bool VisibleOnPageLoad { get { return Visible; } set { Visible = value; } }
+
+        protected override void RenderContents(System.Web.UI.HtmlTextWriter writer)
+        {
+            if (!string.IsNullOrEmpty(Title))
+                writer.Write("<h3>" + System.Web.HttpUtility.HtmlEncode(Title) + "</h3>");
+            base.RenderContents(writer);
+        }
+    }
 
     public class RadWindowManager : System.Web.UI.WebControls.Panel { }
 
     public class RadNumericTextBox : System.Web.UI.WebControls.TextBox { }
 
-    public class RadDatePicker : System.Web.UI.WebControls.TextBox { }
+    // a date box: its text as a date, kept within MinDate and MaxDate, changes handed on with the new date
+    public class RadDatePicker : System.Web.UI.WebControls.TextBox
+    {
+        public RadDatePicker()
+        {
+            MinDate = System.DateTime.MinValue;
+            MaxDate = System.DateTime.MaxValue;
+            TextChanged += (s, e) =>
+            {
+                if (SelectedDateChanged != null)
+                    SelectedDateChanged(this, new Calendar.SelectedDateChangedEventArgs());
+            };
+        }
+
+        public event Calendar.SelectedDateChangedEventHandler SelectedDateChanged;
+
+        public System.DateTime MinDate { get; set; }
+
+        public System.DateTime MaxDate { get; set; }
+
+        public System.DateTime? SelectedDate
+        {
+            get
+            {
+                System.DateTime d;
+                if (!System.DateTime.TryParse(Text, out d) || d < MinDate || d > MaxDate)
+                    return null;
+                return d;
+            }
+            set { Text = value.HasValue ? value.Value.ToString("yyyy-MM-dd") : string.Empty; }
+        }
+    }
 
     // A drop-down list whose change event hands on the selected value
     public class RadDropDownList : System.Web.UI.WebControls.DropDownList
@@ -72,5 +116,7 @@ namespace Telerik.Web.UI
 
 namespace Telerik.Web.UI.Calendar
 {
+    public delegate void SelectedDateChangedEventHandler(object sender, SelectedDateChangedEventArgs e);
+
     public class SelectedDateChangedEventArgs : System.EventArgs { }
 }

@@ -1,14 +1,100 @@
 // Stand-in for Telerik.Web.UI (Telerik UI for ASP.NET AJAX): RadGrid, rendered as a plain HTML table of its data source rows (a GridView).
+// It asks the page for its rows (NeedDataSource) when it binds without a data source and on Rebind, and hands header clicks
+// to the page as a SortCommand with the new sort order.
+using System.Web.UI.WebControls;
+
 namespace Telerik.Web.UI
 {
-    public class RadGrid : System.Web.UI.WebControls.GridView
+    public class RadGrid : GridView
     {
+        readonly GridTableView masterTableView;
+
+        public RadGrid()
+        {
+            masterTableView = new GridTableView(this);
+        }
+
+        public event GridNeedDataSourceEventHandler NeedDataSource;
+
+        public event GridSortCommandEventHandler SortCommand;
+
+        public int CurrentPageIndex { get { return PageIndex; } set { PageIndex = value; } }
+
+        public new int VirtualItemCount { get; set; }
+
+        public void Rebind()
+        {
+            DataSource = null;
+            DataBind();
+        }
+
+        public new void DataBind()
+        {
+            if (DataSource == null && NeedDataSource != null)
+                NeedDataSource(this, new GridNeedDataSourceEventArgs());
+            base.DataBind();
+        }
+
         // a data source set without a DataBind call is bound before rendering, as RadGrid does
         protected override void OnPreRender(System.EventArgs e)
         {
             if (DataSource != null)
-                DataBind();
+                base.DataBind();
             base.OnPreRender(e);
         }
+
+        protected override void OnSorting(GridViewSortEventArgs e)
+        {
+            bool descending = ViewState["SortField"] as string == e.SortExpression && !(ViewState["SortDescending"] is bool && (bool)ViewState["SortDescending"]);
+            ViewState["SortField"] = e.SortExpression;
+            ViewState["SortDescending"] = descending;
+            if (SortCommand != null)
+                SortCommand(this, new GridSortCommandEventArgs(descending ? GridSortOrder.Descending : GridSortOrder.Ascending, e.SortExpression, new GridItem(masterTableView)));
+        }
+    }
+
+    // the grid's table as a row hands it on: its data source, count and binding are the grid's
+    public class GridTableView
+    {
+        readonly RadGrid grid;
+
+        public GridTableView(RadGrid grid) { this.grid = grid; }
+
+        public object DataSource { get { return grid.DataSource; } set { grid.DataSource = value; } }
+
+        public int VirtualItemCount { get { return grid.VirtualItemCount; } set { grid.VirtualItemCount = value; } }
+
+        public void Rebind() { grid.DataBind(); }
+    }
+
+    public class GridItem
+    {
+        public GridItem(GridTableView ownerTableView) { OwnerTableView = ownerTableView; }
+
+        public GridTableView OwnerTableView { get; private set; }
+    }
+
+    public enum GridSortOrder { None, Ascending, Descending }
+
+    public delegate void GridNeedDataSourceEventHandler(object sender, GridNeedDataSourceEventArgs e);
+
+    public class GridNeedDataSourceEventArgs : System.EventArgs { }
+
+    public delegate void GridSortCommandEventHandler(object sender, GridSortCommandEventArgs e);
+
+    public class GridSortCommandEventArgs : System.EventArgs
+    {
+        public GridSortCommandEventArgs(GridSortOrder newSortOrder, object commandArgument, GridItem item)
+        {
+            NewSortOrder = newSortOrder;
+            CommandArgument = commandArgument;
+            Item = item;
+        }
+
+        public GridSortOrder NewSortOrder { get; private set; }
+
+        public object CommandArgument { get; private set; }
+
+        public GridItem Item { get; private set; }
     }
 }

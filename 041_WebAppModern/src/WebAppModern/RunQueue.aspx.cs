@@ -3,6 +3,7 @@ using Telerik.Web.UI;
 using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System.Linq;
+using ParentStatusEnum = TalviTo.Gen3.Database.ParentStatusEnum;
 
 namespace WebAppModern
 {
@@ -18,7 +19,7 @@ namespace WebAppModern
                 if (Request.QueryString.Count > 0 && Request.QueryString.Keys[0] == DELETE)
                 {
                     RunName.Value = Request.QueryString[0];
-                    if(RunList.LoadRun(RunName.Value).ParentStatus != ParentStatusEnum.IProcessing)
+                    if(RunList.LoadRun(RunName.Value).ParentStatus != ParentStatusEnum.IN_PROGRESS)
                     {                        
                         lblConfirmDelete.Text = string.Format(lblConfirmDelete.Text, Server.HtmlEncode(RunName.Value));
                         btnCloseDelete.Text = "Cancel";
@@ -59,7 +60,7 @@ namespace WebAppModern
         {
             Run r = RunList.LoadRun(RunName.Value);
 
-            if (r.ParentStatus != ParentStatusEnum.IProcessing)
+            if (r.ParentStatus != ParentStatusEnum.IN_PROGRESS)
             {
                 try
                 {

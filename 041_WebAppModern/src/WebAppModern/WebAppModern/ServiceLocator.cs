@@ -72,7 +72,7 @@ namespace WebAppModern
 					bool b = workflow.Initialize();
 					if (!b)
 					{
-						throw new Exception("Workflow Service Not Available: " + db.Error);
+						throw new Exception("Workflow Service Not Available: " + workflow.Error);
 					}
 				}
 				return workflow;
