@@ -22,24 +22,30 @@ namespace Telerik.Web.UI
 
         public new int VirtualItemCount { get; set; }
 
+        // the rows shown
+        public GridViewRowCollection Items { get { return Rows; } }
+
         public void Rebind()
         {
             DataSource = null;
             DataBind();
         }
 
+        bool bound;
+
         public new void DataBind()
         {
             if (DataSource == null && NeedDataSource != null)
                 NeedDataSource(this, new GridNeedDataSourceEventArgs());
             base.DataBind();
+            bound = true;
         }
 
-        // a data source set without a DataBind call is bound before rendering, as RadGrid does
+        // a data source set without a DataBind call, or a grid the page has not bound on its first load, is bound before rendering
         protected override void OnPreRender(System.EventArgs e)
         {
-            if (DataSource != null)
-                base.DataBind();
+            if (!bound && (DataSource != null || !Page.IsPostBack))
+                DataBind();
             base.OnPreRender(e);
         }
 
@@ -98,3 +104,4 @@ namespace Telerik.Web.UI
         public GridItem Item { get; private set; }
     }
 }
+

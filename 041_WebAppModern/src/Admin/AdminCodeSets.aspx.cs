@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using WebAppModern.Admin;
 using Telerik.Web.UI;
+using TalviTo.Gen3.Database;
 
 namespace WebAppModern.Admin
 {

@@ -10,10 +10,10 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Xml.Linq;
-using TalviTo.Gen3.Configuration;
+using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using Telerik.Web.UI;
-using WebAppModern.Utility;
+using static WebAppModern.Utility;
 
 namespace WebAppModern
 {

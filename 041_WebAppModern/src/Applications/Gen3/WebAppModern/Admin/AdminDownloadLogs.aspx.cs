@@ -9,6 +9,7 @@ using System.Net.Mail;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
 using TalviTo.Gen3.Database;
+using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
 
 namespace WebAppModern.Admin
 {
@@ -75,7 +76,7 @@ namespace WebAppModern.Admin
 
             //Zip in Temp Folder
             string arcPwd = string.Format("{0}", System.Environment.MachineName);
-            string fileDestination = ServiceLocator.Instance.ArchiveFiles(sTempFolder, arcPwd, files, FileType.Unknown);
+            string fileDestination = ServiceLocator.Instance.ArchiveFiles(sTempFolder, arcPwd, files, FileType.None, ServiceLocator.GetArchivePwd());
 
             //Copy Zip to Temp Folder
             FileInfo fileInfo = new FileInfo(fileDestination);
