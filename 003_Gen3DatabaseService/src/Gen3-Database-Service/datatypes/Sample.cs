@@ -7,7 +7,7 @@ namespace TalviTo.Gen3.Database
 {
     // Class containing all Sample data
     [DataContract]
-    public class Sample
+    public partial class Sample
     {
         // a new sample's scan settings are filled in field by field (GuiClientControl.CreateQuickRunTemplate)
         public Sample() { ScanInfo = new ScanTypeInfo(); }
