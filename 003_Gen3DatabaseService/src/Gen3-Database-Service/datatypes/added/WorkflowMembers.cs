@@ -9,9 +9,7 @@ namespace TalviTo.Gen3.Database
         // the cartridge of the run, set by ServiceControl and read by EmailManager (not sent over the wire)
         public string CartridgeID { get; set; }
 
-        // the run's current process and parent status as text, for the mobile service's status (039 InstrumentMobileService)
-        public string CurrentProcess { get { return Status.ToString(); } }
-        public string ParentStatusStr { get { return ParentStatus.ToString(); } }
+        // CurrentProcess and ParentStatusStr, which 039 InstrumentMobileService reads too, stand in WebFields.cs
     }
 
     public partial class ScriptGroup
