@@ -109,9 +109,47 @@ namespace Telerik.Web.UI
 
     public class RadListViewCommandEventArgs : System.EventArgs { }
 
-    public class RadAsyncUpload : System.Web.UI.WebControls.FileUpload { }
+    // a file input: a file posted with the form is handed to the page as FileUploaded
+    public class RadAsyncUpload : System.Web.UI.WebControls.FileUpload
+    {
+        public event FileUploadedEventHandler FileUploaded;
 
-    public class FileUploadedEventArgs : System.EventArgs { }
+        protected override void OnLoad(System.EventArgs e)
+        {
+            base.OnLoad(e);
+            if (Page.IsPostBack && HasFile && FileUploaded != null)
+                FileUploaded(this, new FileUploadedEventArgs(new UploadedFile(PostedFile)));
+        }
+    }
+
+    public delegate void FileUploadedEventHandler(object sender, FileUploadedEventArgs e);
+
+    public class FileUploadedEventArgs : System.EventArgs
+    {
+        public FileUploadedEventArgs(UploadedFile file) { File = file; }
+
+        public UploadedFile File { get; private set; }
+    }
+
+    public class UploadedFile
+    {
+        readonly System.Web.HttpPostedFile posted;
+
+        public UploadedFile(System.Web.HttpPostedFile posted) { this.posted = posted; }
+
+        public string FileName { get { return posted.FileName; } }
+
+        public System.IO.Stream InputStream { get { return posted.InputStream; } }
+
+        // the file's name without the client's folder
+        public string GetName() { return System.IO.Path.GetFileName(posted.FileName.Replace('\\', '/')); }
+
+        public void SaveAs(string fileName, bool overwrite)
+        {
+            if (overwrite || !System.IO.File.Exists(fileName))
+                posted.SaveAs(fileName);
+        }
+    }
 }
 
 namespace Telerik.Web.UI.Calendar

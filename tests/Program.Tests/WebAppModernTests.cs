@@ -124,4 +124,44 @@ namespace Program.Tests
             Assert.Equal(15000, WebAppModern.RunStatus.CalculateInterval(null, start));
         }
     }
+
+    // RunQueue deletes a run only when it is not in progress: the run's ParentStatus, derived from its status as the
+    // paged run query's CASE WHEN does. And the SSL page's job: the site's http binding taken off and put back in IIS.
+    public class WebAppModernRunAndSiteTests
+    {
+        static TalviTo.Gen3.Database.Run RunOfStatus(string status)
+        {
+            var table = new System.Data.DataTable();
+            foreach (string col in Enum.GetNames(typeof(TalviTo.Gen3.Database.SchemaTableRuns)).Concat(new[] { "Status", "Desc", "User", "RunType", "RunTypeDesc" }))
+                table.Columns.Add(col);
+            var row = table.Rows.Add();
+            row["Status"] = status;
+            using (var reader = table.CreateDataReader())
+            {
+                reader.Read();
+                return TalviTo.Gen3.Database.SQLEditor.MapRecordToRun(reader);
+            }
+        }
+
+        [Fact]
+        public void ARunReadsInProgressOnlyWhileItsStatusIsAProcessingOne()
+        {
+            Assert.Equal(TalviTo.Gen3.Database.ParentStatusEnum.IN_PROGRESS, RunOfStatus("ScanProcessing").ParentStatus);
+            Assert.Equal(TalviTo.Gen3.Database.ParentStatusEnum.COMPLETE, RunOfStatus("RunComplete").ParentStatus);
+            Assert.Equal(TalviTo.Gen3.Database.ParentStatusEnum.ERROR, RunOfStatus("ScanError").ParentStatus);
+            Assert.Equal(TalviTo.Gen3.Database.ParentStatusEnum.CREATED, RunOfStatus("RunRegistered").ParentStatus);
+        }
+
+        [Fact]
+        public void SslTakesTheHttpBindingOffTheSiteAndPutsItBack()
+        {
+            var ssl = new WebAppModern.SSL();
+            ssl.RemoveBinding("http");
+            Assert.Empty(ssl.OpenSite(new Microsoft.Web.Administration.ServerManager()).Bindings);
+
+            ssl.AddUnsecureBinding();
+            Assert.Equal("http", Assert.Single(ssl.OpenSite(new Microsoft.Web.Administration.ServerManager()).Bindings).Protocol);
+            Assert.Throws<Exception>(() => ssl.OpenSite(null));
+        }
+    }
 }

@@ -476,9 +476,30 @@ namespace TalviTo.Gen3.Database
             };
             run.InitiatedByUser = run.UserInfo.Name;
             run.Status = ToEnum<StatusClassType>(Col(r, n));
+            run.ParentStatus = ParentStatusOf(run.Status);
             run.StatusInfo = new StatusType { ID = run.StatusID, Type = run.Status, Description = Str(Col(r, n + 1)) };
             run.RunType = new RunTypeInfo { ID = run.RunTypeID, Type = ToEnum<RunType>(Col(r, n + 3)), Description = Str(Col(r, n + 4)) };
             return run;
+        }
+
+        // the run as a whole from its status, as the paged run query's ParentStatus column (CASE WHEN) gives it
+        static ParentStatusEnum ParentStatusOf(StatusClassType s)
+        {
+            switch (s)
+            {
+                case StatusClassType.RunRegistered: case StatusClassType.SampleRegistered:
+                    return ParentStatusEnum.CREATED;
+                case StatusClassType.RunComplete: case StatusClassType.ServiceComplete:
+                    return ParentStatusEnum.COMPLETE;
+                case StatusClassType.PostHybAbort: case StatusClassType.ScanAbort:
+                    return ParentStatusEnum.ABORTED;
+                case StatusClassType.PostHybError: case StatusClassType.ScanError: case StatusClassType.AnalysisError:
+                case StatusClassType.ReportCompleteWithError: case StatusClassType.ReportError: case StatusClassType.ServiceError:
+                case StatusClassType.SystemResetError: case StatusClassType.FileCurrent:
+                    return ParentStatusEnum.ERROR;
+                default:
+                    return ParentStatusEnum.IN_PROGRESS;
+            }
         }
 
         // sampleTbl.* + statusTypeTbl.Name, userTbl.Name, runTbl.Name (+ the run's status name)

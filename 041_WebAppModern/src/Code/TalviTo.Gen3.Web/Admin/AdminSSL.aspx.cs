@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Web.Administration;
+using Binding = Microsoft.Web.Administration.Binding;
 using Telerik.Web.UI;
 using System.IO;
 using System.Web.Services;
@@ -208,8 +209,8 @@ namespace WebAppModern.Admin
         {
             //Checking if the user is an administrator before proceeding
             
-            string msg;
-            TalviTo.Gen3.Core.SystemConfiguration config = SystemConfiguration.ReadSettings(out msg);
+            string msg = null;
+            TalviTo.Gen3.Core.SystemConfiguration config = SystemConfiguration.ReadSettings(ref msg);
             bool status = config.SecurityInfo.UserManagementEnabled == "true";
 
             if (status == false || UserSession.Current.Permissions.Administor)
