@@ -18,6 +18,8 @@ namespace Telerik.Web.UI
 
         public event GridSortCommandEventHandler SortCommand;
 
+        public event GridItemEventHandler ItemDataBound;
+
         public int CurrentPageIndex { get { return PageIndex; } set { PageIndex = value; } }
 
         public new int VirtualItemCount { get; set; }
@@ -49,6 +51,14 @@ namespace Telerik.Web.UI
             base.OnPreRender(e);
         }
 
+        // each row bound is handed to the page: a data row as a GridDataItem
+        protected override void OnRowDataBound(GridViewRowEventArgs e)
+        {
+            base.OnRowDataBound(e);
+            if (ItemDataBound != null)
+                ItemDataBound(this, new GridItemEventArgs(e.Row.RowType == DataControlRowType.DataRow ? new GridDataItem(masterTableView, e.Row, Columns) : new GridItem(masterTableView)));
+        }
+
         protected override void OnSorting(GridViewSortEventArgs e)
         {
             bool descending = ViewState["SortField"] as string == e.SortExpression && !(ViewState["SortDescending"] is bool && (bool)ViewState["SortDescending"]);
@@ -78,6 +88,41 @@ namespace Telerik.Web.UI
         public GridItem(GridTableView ownerTableView) { OwnerTableView = ownerTableView; }
 
         public GridTableView OwnerTableView { get; private set; }
+    }
+
+    // a data row: its data and its cells by column (named by the column's header text)
+    public class GridDataItem : GridItem
+    {
+        readonly GridViewRow row;
+        readonly DataControlFieldCollection columns;
+
+        public GridDataItem(GridTableView ownerTableView, GridViewRow row, DataControlFieldCollection columns) : base(ownerTableView)
+        {
+            this.row = row;
+            this.columns = columns;
+        }
+
+        public object DataItem { get { return row.DataItem; } }
+
+        public System.Web.UI.WebControls.TableCell this[string columnUniqueName]
+        {
+            get
+            {
+                for (int i = 0; i < columns.Count; i++)
+                    if (columns[i].HeaderText == columnUniqueName)
+                        return row.Cells[i];
+                throw new System.ArgumentException("no column " + columnUniqueName);
+            }
+        }
+    }
+
+    public delegate void GridItemEventHandler(object sender, GridItemEventArgs e);
+
+    public class GridItemEventArgs : System.EventArgs
+    {
+        public GridItemEventArgs(GridItem item) { Item = item; }
+
+        public GridItem Item { get; private set; }
     }
 
     public enum GridSortOrder { None, Ascending, Descending }

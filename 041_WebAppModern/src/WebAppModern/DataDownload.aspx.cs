@@ -6,6 +6,8 @@ using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
 using TalviTo.Gen3.Database;
+using RunStatusFilters = TalviTo.Gen3.Database.RunStatusFilters;
+using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
 
 namespace WebAppModern
 {

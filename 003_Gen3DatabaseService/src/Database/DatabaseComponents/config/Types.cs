@@ -62,7 +62,8 @@ namespace TalviTo.Gen3.Database
       [EnumMember]
       RunsEnded,
       [EnumMember]
-      Scans
+      Scans,
+      Any = All // the web app's data download filter: no status filter
     };
 
     [DataContract]

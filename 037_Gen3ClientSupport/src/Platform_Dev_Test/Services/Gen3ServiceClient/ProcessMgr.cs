@@ -17,6 +17,7 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         RCC = 2,
+        DataFile = RCC, // a run's data files, as the web app's data download names them
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         LOG = 3,
