@@ -90,7 +90,7 @@ namespace Program.Tests
         static void SignInTwice()
         {
             // xunit's assert exceptions don't cross domains: handed back as text
-            try { using (new DatabaseServiceFixture()) SignInTwiceThroughTheService(); }
+            try { using (var fixture = new DatabaseServiceFixture()) { SignInTwiceThroughTheService(); ListRunsForDataDownload(fixture); } }
             catch (Exception e) { throw new Exception(e.ToString()); }
         }
 
@@ -113,6 +113,22 @@ namespace Program.Tests
             Assert.Throws<NullReferenceException>(() => WebAppModern.UserList.Login(null, out err));
             Assert.Equal("webbob", WebAppModern.UserSession.Current.User.Name);
             Assert.True(WebAppModern.UserSession.Current.Permissions.Administor);
+        }
+
+        // the data download page's list: with no status chosen (Any) the finished runs only, each read with its run status
+        static void ListRunsForDataDownload(DatabaseServiceFixture fixture)
+        {
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            using (var conn = new System.Data.SqlClient.SqlConnection(fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                foreach (string run in new[] { "'RunDone', 102", "'RunBusy', 301" })
+                    Assert.Equal(1, new System.Data.SqlClient.SqlCommand("INSERT INTO Runs (UserID, Name, StatusTypeID, RunTypeID, CreatedDate, UpdatedDate) VALUES ((SELECT UserID FROM Users WHERE Name = 'webbob'), " + run + ", 1, '2026-12-10 19:00:00', '2026-12-10 19:30:00')", conn).ExecuteNonQuery());
+            }
+            var runs = WebAppModern.RunList.RunListDataDownload("", new DateTime(), new DateTime(), 1, TalviTo.Gen3.Database.RunStatusFilters.Any, 0, 20, "", true);
+            Assert.Equal("RunDone", Assert.Single(runs.Runs).Name);
+            Assert.Equal(TalviTo.Gen3.Database.ParentStatusEnum.COMPLETE, runs.Runs[0].ParentStatus);
+            Assert.NotEqual(TalviTo.Gen3.Database.ParentStatusEnum.IN_PROGRESS, WebAppModern.RunList.LoadRun("RunDone").ParentStatus);
         }
 
         [Fact]

@@ -41,8 +41,8 @@ namespace WebAppModern.Admin
         private bool ApplyUpdate(string sFileData)
         {
             // pull instrument serial number
-            string sErrMsg;
-            string serialNumber = SystemConfiguration.QueryInstrumentSerialNumber(out sErrMsg);
+            string sErrMsg = null;
+            string serialNumber = SystemConfiguration.QueryInstrumentSerialNumber(ref sErrMsg);
             if (string.IsNullOrEmpty(serialNumber))
             {
                 ShowError("Failed to retrieve insturment information.");
@@ -80,7 +80,7 @@ namespace WebAppModern.Admin
             }
 
             // apply the files in this "configuration update"
-            string sDataPath = SystemConfiguration.QuerySystemDataPath(out sErrMsg);
+            string sDataPath = SystemConfiguration.QuerySystemDataPath(ref sErrMsg);
             if (string.IsNullOrEmpty(sDataPath))
             {
                 ShowError(ErrorGeneric);
@@ -104,7 +104,7 @@ namespace WebAppModern.Admin
         private bool IsRealInstrument()
         {
             string msg = string.Empty;
-            string serialNumber = SystemConfiguration.QueryInstrumentSerialNumber(out msg); 
+            string serialNumber = SystemConfiguration.QueryInstrumentSerialNumber(ref msg); 
             return SystemConfiguration.IsRealInstrument(serialNumber);
         }
 
