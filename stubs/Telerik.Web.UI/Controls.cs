@@ -129,6 +129,8 @@ namespace Telerik.Web.UI
         public FileUploadedEventArgs(UploadedFile file) { File = file; }
 
         public UploadedFile File { get; private set; }
+
+        public UploadedFile UploadResult { get { return File; } }
     }
 
     public class UploadedFile

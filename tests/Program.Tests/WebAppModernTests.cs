@@ -142,7 +142,8 @@ namespace Program.Tests
     }
 
     // RunQueue deletes a run only when it is not in progress: the run's ParentStatus, derived from its status as the
-    // paged run query's CASE WHEN does. And the SSL page's job: the site's http binding taken off and put back in IIS.
+    // paged run query's CASE WHEN does. The backup page's backup and restore, and the SSL page's job: the site's http
+    // binding taken off and put back in IIS.
     public class WebAppModernRunAndSiteTests
     {
         static TalviTo.Gen3.Database.Run RunOfStatus(string status)
@@ -166,6 +167,27 @@ namespace Program.Tests
             Assert.Equal(TalviTo.Gen3.Database.ParentStatusEnum.COMPLETE, RunOfStatus("RunComplete").ParentStatus);
             Assert.Equal(TalviTo.Gen3.Database.ParentStatusEnum.ERROR, RunOfStatus("ScanError").ParentStatus);
             Assert.Equal(TalviTo.Gen3.Database.ParentStatusEnum.CREATED, RunOfStatus("RunRegistered").ParentStatus);
+        }
+
+        [Fact]
+        public void BackupZipsTheManifestFoldersAndRestorePutsThemBack()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string logs = Path.Combine(root, "logs"), manifest = Path.Combine(root, "manifest.xml");
+                Directory.CreateDirectory(logs);
+                File.WriteAllText(Path.Combine(logs, "a.log"), "one");
+                File.WriteAllText(manifest, "<ArchiveManifest><ArchiveDirectory><Default>" + logs + "</Default><Classification>Logs</Classification></ArchiveDirectory></ArchiveManifest>");
+                var instrument = TalviTo.Utility.SettingsHelper.Instrument.GetInstrument();
+
+                string zip = TalviTo.Utility.ArchiveRestoreHelper.createArchive(manifest, instrument, Path.Combine(root, "work"));
+                File.WriteAllText(Path.Combine(logs, "a.log"), "two");
+                Assert.Equal("Restore Successful: 1 files", TalviTo.Utility.ArchiveRestoreHelper.restoreArchive(manifest, instrument, Path.Combine(root, "work"), zip, true, true, true));
+                Assert.Equal("one", File.ReadAllText(Path.Combine(logs, "a.log")));
+                Assert.Equal("Manifest File does not exist", TalviTo.Utility.ArchiveRestoreHelper.createArchive(Path.Combine(root, "none.xml"), instrument, Path.Combine(root, "work")));
+            }
+            finally { Directory.Delete(root, true); }
         }
 
         [Fact]

@@ -11,6 +11,66 @@ namespace TalviTo.Utility
     {
         public static string Error { get; private set; }
 
+        // the manifest's element naming a folder's place on this kind of instrument
+        static string LocationTag(SettingsHelper.Instrument instrument)
+        {
+            return instrument.isGen3 || instrument.Type == SettingsHelper.Instrument.RUODigitalAnalyzer || instrument.Type == SettingsHelper.Instrument.RUOPrepStation ? "RuoLocation"
+                : instrument.Type == SettingsHelper.Instrument.OEMDigitalAnalyzer || instrument.Type == SettingsHelper.Instrument.OEMPrepStation ? "OemLocation"
+                : instrument.Type == SettingsHelper.Instrument.DuoDigitalAnalyzer || instrument.Type == SettingsHelper.Instrument.DuoPrepStation || instrument.Type == SettingsHelper.Instrument.DuoDigitalWithLifeDb ? "DuoLocation"
+                : "DxLocation";
+        }
+
+        // the web app's backup: data, logs and settings gathered in the archive area and zipped beside it; the zip's path, or the error
+        public static string createArchive(string manifestFile, SettingsHelper.Instrument instrument, string archiveArea)
+        {
+            if (Directory.Exists(archiveArea))
+                Directory.Delete(archiveArea, true);
+            if (!createArchive(manifestFile, instrument, archiveArea, null, true, DateTime.MinValue, true, false, null, 7, 0, true, false, null, null))
+                return Error;
+            string zipFile = archiveArea + ".zip";
+            new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(zipFile, archiveArea, true, null);
+            return zipFile;
+        }
+
+        // the web app's restore: a backup zip unpacked in the archive area and each manifest folder put back in its place
+        public static string restoreArchive(string manifestFile, SettingsHelper.Instrument instrument, string archiveArea, string zipFile,
+            bool includeData, bool includeSettings, bool overwrite)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(manifestFile) || !File.Exists(manifestFile))
+                    return "Manifest File does not exist";
+                string unpacked = Path.Combine(archiveArea, Path.GetFileNameWithoutExtension(zipFile));
+                new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(zipFile, unpacked, null);
+                string locationTag = LocationTag(instrument);
+                int restored = 0;
+                foreach (XElement dir in XDocument.Load(manifestFile).Element("ArchiveManifest").Elements("ArchiveDirectory"))
+                {
+                    string target = ((string)dir.Element(locationTag) ?? (string)dir.Element("Default") ?? "").Trim();
+                    string classification = ((string)dir.Element("Classification") ?? "").Trim().ToLower();
+                    string source = Path.Combine(unpacked, Path.GetFileName(target.TrimEnd('\\', '/')));
+                    if (target.Length == 0 || !Directory.Exists(source))
+                        continue;
+                    if ((classification.StartsWith("data") && !includeData) || (classification.StartsWith("setting") && !includeSettings))
+                        continue;
+                    foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+                    {
+                        string dest = Path.Combine(target, file.Substring(source.Length).TrimStart('\\', '/'));
+                        if (!overwrite && File.Exists(dest))
+                            continue;
+                        Directory.CreateDirectory(Path.GetDirectoryName(dest));
+                        File.Copy(file, dest, true);
+                        restored++;
+                    }
+                }
+                return string.Format("Restore Successful: {0} files", restored);
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+        }
+
         public static bool createArchive(string manifestFile, SettingsHelper.Instrument instrument, string archiveArea,
             string[] runNames, bool includeData, DateTime logsSince, bool includeSettings, bool includeRuns, string password,
             int compressionLevel, int maxFiles, bool overwrite, bool verify, string comment, Action<string> progress)
@@ -24,10 +84,7 @@ namespace TalviTo.Utility
                     return false;
                 }
                 Directory.CreateDirectory(archiveArea);
-                string locationTag = instrument.isGen3 || instrument.Type == SettingsHelper.Instrument.RUODigitalAnalyzer || instrument.Type == SettingsHelper.Instrument.RUOPrepStation ? "RuoLocation"
-                    : instrument.Type == SettingsHelper.Instrument.OEMDigitalAnalyzer || instrument.Type == SettingsHelper.Instrument.OEMPrepStation ? "OemLocation"
-                    : instrument.Type == SettingsHelper.Instrument.DuoDigitalAnalyzer || instrument.Type == SettingsHelper.Instrument.DuoPrepStation || instrument.Type == SettingsHelper.Instrument.DuoDigitalWithLifeDb ? "DuoLocation"
-                    : "DxLocation";
+                string locationTag = LocationTag(instrument);
                 int copied = 0;
                 foreach (XElement dir in XDocument.Load(manifestFile).Element("ArchiveManifest").Elements("ArchiveDirectory"))
                 {

@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.IO;
-using Talvito.Gen3.Tools.Internalization.Export;
+using TalviTo.Utility;
 using TalviTo.Gen3.Core;
 using Telerik.Web.UI;
 using WebAppModern.Admin;
@@ -27,7 +27,7 @@ namespace WebAppModern.Admin
 
 		protected void ArchiveRequest(object sender, EventArgs e)
 		{
-			var Instrument = SettingsHelper.Instrument.GetInstrument();
+			var Instrument = TalviTo.Utility.SettingsHelper.Instrument.GetInstrument();
 			string ZipFile = ArchiveRestoreHelper.createArchive(ArchiveManifest, Instrument, ArchiveArea);
 			if (ZipFile.StartsWith("c:"))
 			{
@@ -42,7 +42,7 @@ namespace WebAppModern.Admin
 		protected void uploadRestore_FileUploaded(object sender, FileUploadedEventArgs e)
 		{
 
-			var Instrument = SettingsHelper.Instrument.GetInstrument();
+			var Instrument = TalviTo.Utility.SettingsHelper.Instrument.GetInstrument();
 			string fileName = e.UploadResult.FileName;
 			fileName = @"c:\Talvito\Gen3\ArchiveWork\" + e.File.FileName;
 			e.File.SaveAs(fileName, true);
