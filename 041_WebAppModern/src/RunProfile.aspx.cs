@@ -8,6 +8,7 @@ using TalviTo.Gen3.Services;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using System.Net.Mail;
 using Telerik.Web.UI;
+using ParentStatusEnum = TalviTo.Gen3.Database.ParentStatusEnum;
 
 namespace WebAppModern
 {
@@ -50,20 +51,20 @@ namespace WebAppModern
                         string fileName = Request.QueryString[1];
                         if (value == LOG)
                         {
-                            DownloadFiles(FileType.ZippedRunLogs, fileName);
+                            DownloadFiles(FileType.LOG, fileName);
                         }
                         else if (value == RESULTS)
                         {
-                            DownloadFiles(FileType.ZippedRunArchive, fileName);
+                            DownloadFiles(FileType.MTX, fileName);
                         }
                         else if (value == RLF)
                         {
-                            DownloadFiles(FileType.ZippedRLF, fileName);
+                            DownloadFiles(FileType.RLF, fileName);
                         }
                         else if(value == RLF_SELECTED)
                         {
                             RLF_Selected = true;
-                            DownloadFiles(FileType.ZippedRLF, fileName);
+                            DownloadFiles(FileType.RLF, fileName);
                         }
                     }
                     else if (Request.QueryString.Keys[0] == RUN)
@@ -71,7 +72,7 @@ namespace WebAppModern
                         string value = Request.QueryString[0];
                         ((SiteMaster)this.Master).SelectedRun = RunList.LoadRun(value);
 
-                        if (((SiteMaster)this.Master).SelectedRun.ParentStatus == ParentStatusEnum.Failed)
+                        if (((SiteMaster)this.Master).SelectedRun.ParentStatus == ParentStatusEnum.ERROR)
                         {
                             Response.Redirect("CreateEditRun.aspx?mode=edit&run=" + ((SiteMaster)this.Master).SelectedRun.URLEncodedName);
                         }
@@ -113,11 +114,11 @@ namespace WebAppModern
                                           + ((SiteMaster)this.Master).SelectedRun.UpdatedDate.ToShortTimeString();
             }
 
-            if (((SiteMaster) this.Master).SelectedRun.PostHybInfo != null) lblProtocolData.Text = HttpUtility.HtmlEncode(((SiteMaster)this.Master).SelectedRun.PostHybInfo.Name);
+            if (((SiteMaster) this.Master).SelectedRun.PostHybInfo != null) lblProtocolData.Text = HttpUtility.HtmlEncode(((SiteMaster)this.Master).SelectedRun.PostHybInfo.ProtocolScript?.Name);
             if (((SiteMaster) this.Master).SelectedRun.StatusInfo != null) lblStatusData.Text = ((SiteMaster)this.Master).SelectedRun.StatusInfo.Description;
 
             var stopTimer = false;
-            if (((SiteMaster) this.Master).SelectedRun.ParentStatus == ParentStatusEnum.InProgress)
+            if (((SiteMaster) this.Master).SelectedRun.ParentStatus == ParentStatusEnum.IN_PROGRESS)
             {
                 pnlRunProgress.Visible = true;
                 var runProcessTime = RunList.GetRunStatus();
@@ -130,7 +131,7 @@ namespace WebAppModern
                     {
                         var history =
                             ServiceLocator.Instance.Database.GetSampleHistory(((SiteMaster)this.Master).SelectedRun.SampleList[0],
-                                                                     StatusClassType.Run);
+                                                                     StatusClassType.RunInProgress);
                         if (history != null && history.Length > 0)
                         {
                             lblTimeStartedData.Text = history[0].CreatedDate.ToShortDateString() + " "
@@ -152,7 +153,7 @@ namespace WebAppModern
                     }
                 }
             }
-            else if (((SiteMaster) this.Master).SelectedRun.ParentStatus == ParentStatusEnum.Failed)
+            else if (((SiteMaster) this.Master).SelectedRun.ParentStatus == ParentStatusEnum.ERROR)
             {
                 if (!tmrRunStatus.Enabled)
                 {
@@ -213,7 +214,7 @@ namespace WebAppModern
                 btnDownloadLogs.Attributes["class"] = btnDownloadLogs.Attributes["class"].Replace(" " + DISABLE_BUTTON, "");
             }
 
-            if (((SiteMaster)this.Master).SelectedRun.ParentStatus == ParentStatusEnum.InProgress)
+            if (((SiteMaster)this.Master).SelectedRun.ParentStatus == ParentStatusEnum.IN_PROGRESS)
             {
                 lblRecalcSamples.Text = "In Progress";
                 lnkRecalcSamples.Enabled = false;
@@ -404,7 +405,7 @@ namespace WebAppModern
 
                     var systemInfo = ServiceLocator.Instance.Database.GetSystemInformation();
 
-                    zipFile = ServiceLocator.Instance.GetArchiveForRunResults(((SiteMaster)this.Master).SelectedRun.Name, FileType.ZippedRunLogs, null, true);
+                    zipFile = ServiceLocator.Instance.GetArchiveForRunResults(((SiteMaster)this.Master).SelectedRun.Name, FileType.LOG, null, true);
 
                     var zip = new FileInfo(zipFile);
                     File.Move(zipFile, zip.Directory + @"\" + Environment.MachineName + "_" + zip.Name.Replace(' ', '_'));

@@ -3,7 +3,11 @@ namespace Telerik.Web.UI
 {
     public class RadTextBox : System.Web.UI.WebControls.TextBox { }
 
-    public class RadAjaxPanel : System.Web.UI.WebControls.Panel { }
+    // a panel; a redirect from it is the page's redirect
+    public class RadAjaxPanel : System.Web.UI.WebControls.Panel
+    {
+        public void Redirect(string url) { Page.Response.Redirect(url); }
+    }
 
     public class RadAjaxLoadingPanel : System.Web.UI.WebControls.Panel { }
 

@@ -27,6 +27,21 @@ namespace Telerik.Web.UI
         // the rows shown
         public GridViewRowCollection Items { get { return Rows; } }
 
+        // the rows whose check box (a CheckBox in a template column) is ticked
+        public System.Collections.Generic.List<GridItem> SelectedItems
+        {
+            get
+            {
+                var items = new System.Collections.Generic.List<GridItem>();
+                foreach (GridViewRow row in Rows)
+                    foreach (TableCell cell in row.Cells)
+                        foreach (System.Web.UI.Control c in cell.Controls)
+                            if (c is CheckBox && ((CheckBox)c).Checked)
+                                items.Add(new GridItem(masterTableView) { ItemIndex = row.RowIndex });
+                return items;
+            }
+        }
+
         public void Rebind()
         {
             DataSource = null;
@@ -88,6 +103,8 @@ namespace Telerik.Web.UI
         public GridItem(GridTableView ownerTableView) { OwnerTableView = ownerTableView; }
 
         public GridTableView OwnerTableView { get; private set; }
+
+        public int ItemIndex { get; set; }
     }
 
     // a data row: its data and its cells by column (named by the column's header text)

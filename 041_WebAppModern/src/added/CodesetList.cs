@@ -7,6 +7,9 @@ namespace WebAppModern
     // The code sets (RLF files) of the database service: by name, and those the samples of a run use.
     public static class CodesetList
     {
+        // the code sets picked on the run profile page, for its selected-RLF download
+        public static List<CodeSet> SelectedCodesets = new List<CodeSet>();
+
         public static CodeSet LoadByName(string name)
         {
             CodeSet cs = ServiceLocator.Instance.Database.GetCodeSet(name);
@@ -14,13 +17,13 @@ namespace WebAppModern
             return cs;
         }
 
-        public static List<CodeSet> LoadBySelectedRunStatic(Run run)
+        public static List<CodeSet> LoadBySelectedRunStatic(Run SelectedRun)
         {
-            if (run == null || run.SampleList == null)
+            if (SelectedRun == null || SelectedRun.SampleList == null)
             {
                 return new List<CodeSet>();
             }
-            return run.SampleList.Where(s => s.CodeSetInfo != null && !string.IsNullOrEmpty(s.CodeSetInfo.Name))
+            return SelectedRun.SampleList.Where(s => s.CodeSetInfo != null && !string.IsNullOrEmpty(s.CodeSetInfo.Name))
                 .GroupBy(s => s.CodeSetInfo.Name).Select(g => g.First().CodeSetInfo).ToList();
         }
     }
