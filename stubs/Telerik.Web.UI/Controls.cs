@@ -87,7 +87,14 @@ namespace Telerik.Web.UI
         public string Value { get; private set; }
     }
 
-    public class RadComboBox : System.Web.UI.WebControls.DropDownList { }
+    // a drop-down list; its items (bound from a data source) as a list of the same ListItems
+    public class RadComboBox : System.Web.UI.WebControls.DropDownList
+    {
+        public new System.Collections.Generic.List<System.Web.UI.WebControls.ListItem> Items
+        {
+            get { return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<System.Web.UI.WebControls.ListItem>(base.Items)); }
+        }
+    }
 
     public class RadListBox : System.Web.UI.WebControls.WebControl
     {

@@ -20,6 +20,21 @@ namespace Telerik.Web.UI
 
         public event GridItemEventHandler ItemDataBound;
 
+        // a row's Update button: the row handed to the page in edit mode, then the grid leaves edit mode (the page stores the edit)
+        public event GridCommandEventHandler UpdateCommand;
+
+        protected override void OnRowEditing(GridViewEditEventArgs e) { EditIndex = e.NewEditIndex; }
+
+        protected override void OnRowCancelingEdit(GridViewCancelEditEventArgs e) { EditIndex = -1; }
+
+        protected override void OnRowUpdating(GridViewUpdateEventArgs e)
+        {
+            e.Cancel = true;
+            if (UpdateCommand != null)
+                UpdateCommand(this, new GridCommandEventArgs(new GridDataItem(masterTableView, Rows[e.RowIndex], Columns)));
+            EditIndex = -1;
+        }
+
         public int CurrentPageIndex { get { return PageIndex; } set { PageIndex = value; } }
 
         public new int VirtualItemCount { get; set; }
@@ -96,6 +111,18 @@ namespace Telerik.Web.UI
         public int VirtualItemCount { get { return grid.VirtualItemCount; } set { grid.VirtualItemCount = value; } }
 
         public void Rebind() { grid.DataBind(); }
+
+        // Telerik's two built-in columns (expand, row indicator) before the grid's own
+        public DataControlField[] RenderColumns
+        {
+            get
+            {
+                var columns = new System.Collections.Generic.List<DataControlField> { new BoundField(), new BoundField() };
+                foreach (DataControlField c in grid.Columns)
+                    columns.Add(c);
+                return columns.ToArray();
+            }
+        }
     }
 
     public class GridItem
@@ -105,21 +132,87 @@ namespace Telerik.Web.UI
         public GridTableView OwnerTableView { get; private set; }
 
         public int ItemIndex { get; set; }
+
+        public virtual object DataItem { get { return null; } }
+
+        public virtual bool IsInEditMode { get { return false; } }
+
+        public virtual System.Web.UI.Control FindControl(string id) { return null; }
     }
 
-    // a data row: its data and its cells by column (named by the column's header text)
-    public class GridDataItem : GridItem
+    // a row that can be edited: its cells' editors by column
+    public class GridEditableItem : GridItem
+    {
+        protected readonly GridViewRow row;
+        protected readonly DataControlFieldCollection columns;
+
+        public GridEditableItem(GridTableView ownerTableView, GridViewRow row, DataControlFieldCollection columns) : base(ownerTableView)
+        {
+            this.row = row;
+            this.columns = columns;
+            ItemIndex = row.RowIndex;
+        }
+
+        public override bool IsInEditMode { get { return (row.RowState & DataControlRowState.Edit) != 0; } }
+
+        public override System.Web.UI.Control FindControl(string id) { return row.FindControl(id); }
+
+        public GridEditManager EditManager { get { return new GridEditManager(row, columns); } }
+    }
+
+    public class GridEditManager
     {
         readonly GridViewRow row;
         readonly DataControlFieldCollection columns;
 
-        public GridDataItem(GridTableView ownerTableView, GridViewRow row, DataControlFieldCollection columns) : base(ownerTableView)
-        {
-            this.row = row;
-            this.columns = columns;
-        }
+        public GridEditManager(GridViewRow row, DataControlFieldCollection columns) { this.row = row; this.columns = columns; }
 
-        public object DataItem { get { return row.DataItem; } }
+        public IGridColumnEditor GetColumnEditor(IGridEditableColumn column)
+        {
+            return new GridTextColumnEditor(row.Cells[columns.IndexOf((DataControlField)column)]);
+        }
+    }
+
+    public interface IGridEditableColumn { }
+
+    public interface IGridColumnEditor { }
+
+    // a bound column's cell: the text of its edit box, or of the cell when the column is read-only
+    public class GridTextColumnEditor : IGridColumnEditor
+    {
+        readonly TableCell cell;
+
+        public GridTextColumnEditor(TableCell cell) { this.cell = cell; }
+
+        public string Text
+        {
+            get
+            {
+                foreach (System.Web.UI.Control c in cell.Controls)
+                    if (c is TextBox)
+                        return ((TextBox)c).Text;
+                return cell.Text;
+            }
+        }
+    }
+
+    public class GridBoundColumn : BoundField, IGridEditableColumn { }
+
+    public delegate void GridCommandEventHandler(object sender, GridCommandEventArgs e);
+
+    public class GridCommandEventArgs : System.EventArgs
+    {
+        public GridCommandEventArgs(GridItem item) { Item = item; }
+
+        public GridItem Item { get; private set; }
+    }
+
+    // a data row: its data and its cells by column (named by the column's header text)
+    public class GridDataItem : GridEditableItem
+    {
+        public GridDataItem(GridTableView ownerTableView, GridViewRow row, DataControlFieldCollection columns) : base(ownerTableView, row, columns) { }
+
+        public override object DataItem { get { return row.DataItem; } }
 
         public System.Web.UI.WebControls.TableCell this[string columnUniqueName]
         {

@@ -8,6 +8,7 @@ using TalviTo.Gen3.Services.SampleTrackingMgr;
 using WebAppModern.Admin;
 using Telerik.Web.UI;
 using TalviTo.Gen3.Database;
+using FileType = TalviTo.Gen3.Services.SampleTrackingMgr.FileType;
 
 namespace WebAppModern.Admin
 {

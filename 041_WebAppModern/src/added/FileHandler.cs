@@ -14,7 +14,7 @@ namespace WebAppModern
         {
             if (rlfSelected)
             {
-                return ServiceLocator.Instance.GetArchiveForRunResults("", FileType.RLF, CodesetList.SelectedCodesets.Select(c => c.Name).ToList());
+                return ServiceLocator.Instance.GetArchiveForRunResults("", FileType.RLF, TalviTo.Gen3.Services.SampleTrackingMgr.CodesetList.SelectedCodesets.Select(c => c.Name).ToList());
             }
             if (fileType == FileType.LOG)
             {
