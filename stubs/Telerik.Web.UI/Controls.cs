@@ -3,7 +3,11 @@ namespace Telerik.Web.UI
 {
     public class RadTextBox : System.Web.UI.WebControls.TextBox { }
 
-    public class RadAjaxPanel : System.Web.UI.WebControls.Panel { }
+    // a panel; a redirect from it is the page's redirect
+    public class RadAjaxPanel : System.Web.UI.WebControls.Panel
+    {
+        public void Redirect(string url) { Page.Response.Redirect(url); }
+    }
 
     public class RadAjaxLoadingPanel : System.Web.UI.WebControls.Panel { }
 
@@ -83,7 +87,14 @@ namespace Telerik.Web.UI
         public string Value { get; private set; }
     }
 
-    public class RadComboBox : System.Web.UI.WebControls.DropDownList { }
+    // a drop-down list; its items (bound from a data source) as a list of the same ListItems
+    public class RadComboBox : System.Web.UI.WebControls.DropDownList
+    {
+        public new System.Collections.Generic.List<System.Web.UI.WebControls.ListItem> Items
+        {
+            get { return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<System.Web.UI.WebControls.ListItem>(base.Items)); }
+        }
+    }
 
     public class RadListBox : System.Web.UI.WebControls.WebControl
     {
