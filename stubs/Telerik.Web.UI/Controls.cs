@@ -1,8 +1,6 @@
 // Stand-in for Telerik.Web.UI (Telerik UI for ASP.NET AJAX): the controls the pages name, rendered as plain HTML controls (TextBox, Panel, DropDownList, ListBox, FileUpload).
 namespace Telerik.Web.UI
 {
-    public class RadTextBox : System.Web.UI.WebControls.TextBox { }
-
     // a panel; a redirect from it is the page's redirect
     public class RadAjaxPanel : System.Web.UI.WebControls.Panel
     {
@@ -65,9 +63,12 @@ namespace Telerik.Web.UI
         }
     }
 
-    // A drop-down list whose change event hands on the selected value
+    // A drop-down list whose change event hands on the selected value; its items as RadComboBox's
+    [System.Web.UI.ParseChildren(true)]
     public class RadDropDownList : System.Web.UI.WebControls.DropDownList
     {
+        public new RadComboBoxItemCollection Items { get { return new RadComboBoxItemCollection(base.Items); } }
+
         public new event DropDownListEventHandler SelectedIndexChanged;
 
         protected override void OnSelectedIndexChanged(System.EventArgs e)
@@ -86,39 +87,6 @@ namespace Telerik.Web.UI
 
         public string Value { get; private set; }
     }
-
-    // a drop-down list; its items (bound from a data source) as a list of the same ListItems
-    public class RadComboBox : System.Web.UI.WebControls.DropDownList
-    {
-        public new System.Collections.Generic.List<System.Web.UI.WebControls.ListItem> Items
-        {
-            get { return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<System.Web.UI.WebControls.ListItem>(base.Items)); }
-        }
-    }
-
-    public class RadListBox : System.Web.UI.WebControls.WebControl
-    {
-        private readonly System.Collections.Generic.List<RadListBoxItem> items = new System.Collections.Generic.List<RadListBoxItem>();
-
-        public System.Collections.Generic.List<RadListBoxItem> Items { get { return items; } }
-    }
-
-    public class RadListBoxItem
-    {
-        public RadListBoxItem(string text) { Text = text; Value = text; }
-
-        public string Text { get; set; }
-
-        public string Value { get; set; }
-    }
-
-    public class RadListBoxTransferredEventArgs : System.EventArgs { }
-
-    public class RadListView : System.Web.UI.WebControls.ListView { }
-
-    public class RadListViewItemEventArgs : System.EventArgs { }
-
-    public class RadListViewCommandEventArgs : System.EventArgs { }
 
     // a file input: a file posted with the form is handed to the page as FileUploaded
     public class RadAsyncUpload : System.Web.UI.WebControls.FileUpload

@@ -203,3 +203,31 @@ namespace Program.Tests
         }
     }
 }
+
+namespace Program.Tests
+{
+    // The run definition page: a run ID (and a sample's name or comment) may hold no character that splits the
+    // e-mail lists or the file names the run's data goes under.
+    public class WebAppModernCreateRunSetTests
+    {
+        // the page's own check of a run ID, on a page not started (a started System.Web page takes over the
+        // configuration the other tests read)
+        static bool RunIDValid(string value)
+        {
+            var page = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(WebAppModern.CreateRunSet));
+            var args = new System.Web.UI.WebControls.ServerValidateEventArgs(value, true);
+            typeof(WebAppModern.CreateRunSet).GetMethod("valRunIDChars_ServerValidate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(page, new object[] { null, args });
+            return args.IsValid;
+        }
+
+        [Fact]
+        public void ARunIDWithAListOrPathCharacterIsRefused()
+        {
+            Assert.True(RunIDValid("Run 12-A.1"));
+            Assert.True(RunIDValid(""));
+            foreach (var id in new[] { "Run;12", "Run_12", "a/b", "a\\b", "a,b", "x:y", "x\"y" })
+                Assert.False(RunIDValid(id), id);
+        }
+    }
+}

@@ -14,6 +14,9 @@ using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services.SampleTrackingMgr;
 using Telerik.Web.UI;
 using static WebAppModern.Utility;
+using ParentStatusEnum = TalviTo.Gen3.Database.ParentStatusEnum;
+using Sample = TalviTo.Gen3.Database.Sample;
+using UserAccount = TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount;
 
 namespace WebAppModern
 {
@@ -46,7 +49,7 @@ namespace WebAppModern
                             string RunName = Request.QueryString[1];
                             ((SiteMaster)Master).SelectedRun = RunList.LoadRun(RunName);
                             if (((SiteMaster)Master).SelectedRun.ParentStatus !=
-                               TalviTo.Gen3.Services.SampleTrackingMgr.ParentStatusEnum.SampleDefined)
+                               ParentStatusEnum.CREATED)
                             {
                                 Response.Redirect("RunProfile.aspx?run=" +
                                                   ((SiteMaster)Master).SelectedRun.URLEncodedName);
@@ -69,7 +72,7 @@ namespace WebAppModern
                             ((SiteMaster)Master).SelectedRun = RunList.LoadRun(RunName);
 
                             var status = ((SiteMaster) Master).SelectedRun.ParentStatus;
-                            if (status != ParentStatusEnum.Failed && status != ParentStatusEnum.NoFOV
+                            if (status != ParentStatusEnum.ERROR && status != ParentStatusEnum.NoFOV
                                                                        && status != ParentStatusEnum.RLFNotFound)
                             {
                                 Response.Redirect("RunProfile.aspx?run=" +
@@ -348,7 +351,7 @@ namespace WebAppModern
         }
         protected void lvSamplesT_ItemDataBound(object sender, RadListViewItemEventArgs e)
         {
-            TalviTo.Gen3.Services.SampleTrackingMgr.Sample s = (Sample)lvSamplesT.Items.First(inner => inner.ID == e.Item.ID).DataItem;
+            Sample s = (Sample)lvSamplesT.Items.First(inner => inner.ID == e.Item.ID).DataItem;
             if (s.CodeSetInfo != null)
             {
                 if (e.Item.IsInEditMode)

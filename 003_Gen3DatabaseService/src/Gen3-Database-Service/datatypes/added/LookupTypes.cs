@@ -98,7 +98,12 @@ namespace TalviTo.Gen3.Database
         [EnumMember]
         ABORTED = 5,
         [EnumMember]
-        ReadyForSamples
+        ReadyForSamples,
+        // the web site's fix-RLF states (CreateRunSet ?fix): a run whose RLF or FOV count is to be set again
+        [EnumMember]
+        NoFOV,
+        [EnumMember]
+        RLFNotFound
     }
 
     // Row of the ScanTypes lookup table
