@@ -30,12 +30,5 @@ namespace Gen3CustomShell
         [DllImport("user32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool SystemParametersInfo(uint uiAction, uint uiParam, string pvParam, uint fWinIni);
-
-        // The instrument's one-time-password login (as Gen3Gui's ValidateOtpLoginUtility).
-        [DllImport("NanoSubAuth.dll", CharSet = CharSet.Ansi, BestFitMapping = false, ThrowOnUnmappableChar = true)]
-        public static extern bool ValidateOtpLogin(
-            [MarshalAs(UnmanagedType.LPStr)] StringBuilder UserName,
-            [MarshalAs(UnmanagedType.LPStr)] StringBuilder Password,
-            [MarshalAs(UnmanagedType.LPStr)] StringBuilder Otp);
     }
 }

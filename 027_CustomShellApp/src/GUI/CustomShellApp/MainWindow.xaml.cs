@@ -13,6 +13,7 @@ using System.ServiceProcess;
 using System.Windows.Interop;
 using TalviTo.IO.ConfigNDA;
 using KeyboardHook = TalviTo.x5.Core.KeyboardHook;
+using CredentialsWindow = Gen3Gui.Windows.CredentialsWindow;
 using HardwareBuildProcess = TalviTo.IO.ConfigNDA.StateKey.HardwareBuildProcess;
 using HardwareStartupMode = TalviTo.IO.ConfigNDA.StateKey.HardwareStartupMode;
 using System.Windows.Threading;
