@@ -34,6 +34,7 @@ namespace Program.Tests
         {
             var config = new NanoScannerConfig();
             config.Settings.SimulateHW = SettingsKey.SimulationMode.DisableIC;
+            config.Settings.FileNameDefaultSPF = "Missing.SPF";
             for (int i = 0; i < 4; i++)
                 config.Fov.Channels[i].Order = i;
             Directory.CreateDirectory("DeviceConfig");
@@ -44,7 +45,7 @@ namespace Program.Tests
 
                 Assert.False(controller.Setup());
                 Assert.StartsWith("File does not exist: ", controller.Error);
-                Assert.EndsWith("NanoCheckerboardDefault.SPF", controller.Error);
+                Assert.EndsWith("Missing.SPF", controller.Error);
             }
             finally
             {

@@ -1,3 +1,4 @@
+using System.IO;
 using TalviTo.DigitalAnalyzer.SC2;
 using TalviTo.DigitalAnalyzer.ServiceTool;
 using Xunit;
@@ -14,6 +15,36 @@ namespace Program.Tests
         public void CompletedWorkflowIsListedAsCompleteCancelledOrFailed(NanoStatusType status, bool cancelled, WorkflowViewStatus expected)
         {
             Assert.Equal(expected, StatusViewHelper.GetWorkflowViewStatus(status, cancelled));
+        }
+    }
+
+    // The analyzer start of the tool (MainForm.LinkScanController) with the tool's shipped configuration and SPF files.
+    [Collection("DeviceConfig")]
+    public class NDAServiceToolStartTests
+    {
+        [Fact]
+        public void AnalyzerSetupReadsTheShippedCheckerboards()
+        {
+            Directory.CreateDirectory("DeviceConfig");
+            File.Copy(Path.Combine("NDAServiceToolConfig", "nCounterImagerConfig.xml"), Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"), true);
+            try
+            {
+                var controller = new NanoScanController();
+
+                Assert.True(controller.Setup(false), controller.Error);
+                Assert.Equal(8, controller.DetermineMaxFovCount());
+            }
+            finally
+            {
+                File.Delete(Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"));
+            }
+        }
+
+        [Fact]
+        public void SimulatedDoorStateIsReadFromTheShippedSimulationFile()
+        {
+            // every workflow first asks the door state (NanoWorkflowController.AssertHWSetup)
+            Assert.Equal(TalviTo.Gen3.CC.ISTATE_CODE.NO, new TalviTo.Gen3.CC.OEMControllerSimulate().IsDrawerOpen());
         }
     }
 }
