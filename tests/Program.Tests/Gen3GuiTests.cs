@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Gen3Gui;
 using System.Xml.Linq;
@@ -56,6 +57,29 @@ namespace Program.Tests
             DateTimeExtensions.FilterByDateType(ref from, ref to, DateTimeExtensions.GetDateType("All"));
             Assert.Equal(from.AddDays(7).AddSeconds(-1), to);
         }
+
+        [Fact]
+        public void GuiInItsOwnFolderReadsTheScreenSettingsItsWindowsAskFor()
+        {
+            // the shell starts Gen3Gui.exe in its own folder, where its App.config's ConfigurationPath names the copied Gen3.xml
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "046_Gen3Gui"))) dir = dir.Parent;
+            string gui = Path.Combine(dir.FullName, "046_Gen3Gui", "bin", "Debug");
+            string folder = System.Configuration.ConfigurationManager.OpenExeConfiguration(Path.Combine(gui, "Gen3Gui.exe")).AppSettings.Settings["ConfigurationPath"].Value;
+            string err = "";
+            SystemConfiguration cfg = SystemConfiguration.ReadSettings(Path.Combine(gui, folder), ref err);
+            Assert.True(cfg != null, err);
+
+            // AnimateWindow shows no screen without AnimateScreen; MainWindow, StartRunWindow, AdministrationWindow,
+            // QuickStartViewModel and DownloadDataWindow read the others
+            InstrumentGui ig = cfg.InstrumentGuiInfo;
+            Assert.False(ig.AnimateScreen.IsEnabled);
+            Assert.True(ig.DrawerInfo.AutoCloseWarningTime > 0 && ig.DrawerInfo.AutoCloseTime > 0);
+            Assert.True(ig.MaintenanceScreen.ShowUploadRLFButton);
+            Assert.True(ig.DataScreen.ShowDownloadLogsButton);
+            Assert.Equal(DataResolution.DefaultName, ig.QuickStartScreen.FOVList.Single().Name);
+            Assert.Equal("TalviTo", ig.QuickStartInfo.User);
+        }
     }
 
     // the service keeps the settings it read first in a static: this fixture's own stand-in is read afresh, and so is the next one
@@ -99,6 +123,32 @@ namespace Program.Tests
 
             qsi.User = "nobody";
             Assert.Null(gui.CreateQuickRunTemplate(qsi, new ScriptGroup()));
+        }
+
+        [Fact]
+        public void ShippedQuickStartSettingsNameTheNextRunForAUserTheDatabaseKnows()
+        {
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('QS2', 'QS2'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_QS2', '1' FROM Assays WHERE Name = 'QS2'", conn).ExecuteNonQuery();
+            }
+
+            // the <QuickStart> section of the shipped settings (the fixture's copy) as QuickStartViewModel takes it
+            string err = "";
+            QuickStartItem qsi = SystemConfiguration.ReadSettings(ref err).InstrumentGuiInfo.QuickStartInfo;
+            GuiClientControl gui = GuiClientControl.Instance;
+            Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
+            Assert.True(gui.GetNextQuickStartRun(qsi), gui.Error);
+            Assert.Equal(qsi.RunPrefix + "01", qsi.RunName);
+
+            qsi.Codeset = "CS_QS2";
+            Run run = gui.CreateQuickRunTemplate(qsi, new ScriptGroup());
+            Assert.True(run != null, gui.Error);
+            Assert.Equal(qsi.User, run.UserInfo.Name);
+            Assert.Equal(qsi.SampleCount, run.SampleList.Length);
+            Assert.All(run.SampleList, x => Assert.Equal(qsi.Fov, x.FovCount));
         }
     }
 }

@@ -434,6 +434,7 @@ namespace Gen3CustomShell
 
                 ProcessStartInfo appInfo = new ProcessStartInfo();
                 appInfo.FileName = fileName;
+                appInfo.WorkingDirectory = Path.GetDirectoryName(fileName);
                 Process proc = Process.Start(appInfo);
                 proc.WaitForInputIdle();
             }

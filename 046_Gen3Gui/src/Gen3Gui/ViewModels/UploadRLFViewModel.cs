@@ -65,13 +65,13 @@ namespace Gen3Gui.ViewModels
                 {
                     AdministrationWindow ownWin = (AdministrationWindow)this.Owner.Owner;
                     ownWin.RLFsSelected = m_ItemsSelected;
-                    ownWin.ShowScreen(ScreenType.SampleTrackingPreviewRLF);
+                    ownWin.ShowScreen(ScreenType.UploadRLF);
                 }
                 else if (this.Owner.Owner is QuickStartWindow)
                 {
                     QuickStartWindow qsWindow = (QuickStartWindow)this.Owner.Owner;
                     qsWindow.RLFsSelected = m_ItemsSelected;
-                    qsWindow.ShowScreen(ScreenType.SampleTrackingPreviewRLF);
+                    qsWindow.ShowScreen(ScreenType.UploadRLF);
                 }
 
                 AnimateWindow.HideScreen(this.Owner);
