@@ -150,5 +150,71 @@ namespace Program.Tests
             Assert.Equal(qsi.SampleCount, run.SampleList.Length);
             Assert.All(run.SampleList, x => Assert.Equal(qsi.Fov, x.FovCount));
         }
+
+        [Fact]
+        public void ReviewedQuickRunIsCreatedInTheDatabaseService()
+        {
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('QS3', 'QS3'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_QS3', '1' FROM Assays WHERE Name = 'QS3'", conn).ExecuteNonQuery();
+            }
+
+            // RunDetailsWindow's Next: CreateQuickRun -> RunCreate; the samples' Fast scan type is a lookup row
+            string err = "";
+            GuiClientControl.SysConfig = SystemConfiguration.ReadSettings(ref err);
+            // the simulated post-hyb wants the instrument, which is registered under the serial number in the Windows registry
+            GuiClientControl.SysConfig.SimulateInfo.SimulatePostHyb = false;
+            try
+            {
+                GuiClientControl gui = GuiClientControl.Instance;
+                Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
+                QuickStartItem qsi = GuiClientControl.SysConfig.InstrumentGuiInfo.QuickStartInfo;
+                qsi.RunName = "QS-3";
+                qsi.Codeset = "CS_QS3";
+                Run run = gui.CreateQuickRunTemplate(qsi, new ScriptGroup());
+                Assert.True(gui.CreateQuickRun(run, run.UserInfo), gui.Error);
+                Assert.Equal(qsi.SampleCount, gui.DBProvider.GetRunByFilter(TalviTo.Gen3.Services.FilterType.RunName, "QS-3").SampleList.Length);
+            }
+            finally
+            {
+                GuiClientControl.SysConfig = null;
+            }
+        }
+
+        [Fact]
+        public void DrawerClosedOnTheCartridgeGoesOnToTheRunSelectionAndAFailedReadOpensTheDrawerAgain()
+        {
+            // MainWindow.CloseDrawerCompletedLogic shows the screen this names: QuickStart (the run selection, its Quick
+            // Start button) or OpenDrawer (the barcode error, then the drawer again)
+            string err = "";
+            GuiClientControl.SysConfig = SystemConfiguration.ReadSettings(ref err);
+            GuiClientControl.StringResources = new Gen3Strings(Path.Combine(Gen3StringsTests.Built("046_Gen3Gui"), "Resources"));
+            try
+            {
+                GuiClientControl gui = GuiClientControl.Instance;
+                Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
+                ScreenType st = ScreenType.None;
+                var closed = new TalviTo.Gen3.Services.WorkflowMgr.EventDataType { EventResult = TalviTo.Gen3.Services.WorkflowMgr.ResultType.Success };
+                // the shipped settings simulate the read: the first free barcode as long as <QuickStart CardBarcode>
+                Barcode card = gui.CloseDrawCompleteBarcodeBusinessLogic(closed, ref st);
+                Assert.Equal(ScreenType.QuickStart, st);
+                Assert.Equal("0000000001", card.Code);
+                Assert.Equal(card.Code, gui.CardBarcode);
+
+                GuiClientControl.SysConfig.SimulateInfo.SimulateBarcodeRead = false;
+                closed.EventResult = TalviTo.Gen3.Services.WorkflowMgr.ResultType.Error;
+                gui.CloseDrawCompleteBarcodeBusinessLogic(closed, ref st);
+                Assert.Equal(ScreenType.OpenDrawer, st);
+                Assert.Contains("barcode could not be read", gui.Error);
+            }
+            finally
+            {
+                GuiClientControl.StringResources.Dispose();
+                GuiClientControl.StringResources = null;
+                GuiClientControl.SysConfig = null;
+            }
+        }
     }
 }

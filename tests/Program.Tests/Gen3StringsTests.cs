@@ -31,10 +31,10 @@ namespace Program.Tests
                     strings.GetText(WorkflowType.Gen3Error, ErrorID.CardBarcodeExistsError.ToString(), new[] { "C7", "R1" }));
                 // the information window asks for the error by its number
                 Assert.StartsWith("No USB drive", strings.GetText(WorkflowType.Gen3Error, ((int)ErrorID.edDriveNotFound).ToString()));
+                Assert.Equal("Delete", strings.GetWorkflowText(WorkflowType.Gen3DeleteRuns, ScreenType.RunSelect, ButtonType.Next));
                 // the sets no code asks a key of are there, empty
                 Assert.Equal("", strings.GetText(WorkflowType.Gen3StartRun, "RunSelect_Title"));
                 Assert.Equal("", strings.GetText(WorkflowType.Gen3MonitorBottles, "RunSelect_Title"));
-                Assert.Equal("", strings.GetText(WorkflowType.Gen3DeleteRuns, "RunSelect_Title"));
             }
             // a folder without the files gives no text
             using (var strings = new Gen3Strings(Path.GetTempPath()))

@@ -354,7 +354,7 @@ INSERT INTO Roles (Name, Description) VALUES ('General', 'Operator'), ('Administ
 -- the service's own account: AddAssay gives the new assay's privileges to the user named TalviTo (no password: it cannot log in)
 INSERT INTO Users (RoleID, Name, Active) SELECT RoleID, 'TalviTo', 1 FROM Roles WHERE Name = 'TalviTo';
 INSERT INTO RunTypes (Name) VALUES ('PostHyb'), ('Service');
-INSERT INTO ScanTypes (Name) VALUES ('Standard'), ('Smart');
+INSERT INTO ScanTypes (Name) VALUES ('Standard'), ('Smart'), ('Fast');
 INSERT INTO ScriptTypes (Name) VALUES ('General'), ('PostHyb'), ('BottlePressureCheck'), ('PreRun'), ('PostRun'), ('DiagnosticScripts'), ('InstrumentMaintenance');
 INSERT INTO SystemInformation (Name, Type) VALUES ('Gen3', 'Gen3');
 GO

@@ -211,7 +211,7 @@ namespace Gen3Gui.Windows
             }
 
             MainWindow mainwin = (MainWindow)Owner;
-            mainwin.ShowScreen(WorkflowType.SelectSample, ScreenType.ReagentSetup);
+            mainwin.ShowScreen(WorkflowType.SelectSample, ScreenType.RunProgress);
             AnimateWindow.HideScreen(this);
             mainwin.HideScreen(ScreenType.SelectSample);
         }

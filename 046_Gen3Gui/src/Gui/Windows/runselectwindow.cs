@@ -216,7 +216,7 @@ namespace Gen3Gui.Windows
         private void QuickStartButton_Click(object sender, RoutedEventArgs e)
         {
             MainWindow sw = (MainWindow)Owner;
-            sw.ShowScreen(WorkflowType.ProcessRun, ScreenType.QuickStart);
+            sw.ShowScreen(WorkflowType.ProcessRun, ScreenType.StartRun);
             Dispose();
         }
 

@@ -61,7 +61,7 @@ namespace Gen3Gui.Windows
             m_ServiceScreen.User = m_User;
             m_ServiceScreen.Owner = this;
 
-            m_SelectRunScreen = new RunSelectWindow(WorkflowType.RunReport);
+            m_SelectRunScreen = new RunSelectWindow(WorkflowType.Gen3DeleteRuns);
             m_SelectRunScreen.Owner = this;
 		}
 

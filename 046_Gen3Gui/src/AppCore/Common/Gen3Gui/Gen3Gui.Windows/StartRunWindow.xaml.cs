@@ -102,19 +102,19 @@ namespace Gen3Gui.Windows
             NextButton.Visibility = Visibility.Hidden;
             HelpButton.Visibility = Visibility.Hidden;
 
-            if (m_ScreenType == ScreenType.stOpenCartDoor)
+            if (m_ScreenType == ScreenType.OpenDrawer)
             {                
                 VisibleButtons(false);                
                 return;
             } 
 
-            if (m_ScreenType == ScreenType.stIntroduceCartDoorOpen)
+            if (m_ScreenType == ScreenType.CloseDrawer)
             {                
                 VisibleButtons(false);                
                 return;
             }
 
-            if (m_ScreenType == ScreenType.stRemoveReagents)
+            if (m_ScreenType == ScreenType.LoadCartridge)
             {                
                 VisibleButtons(true);
                 HelpButton.Visibility = Visibility.Visible;                
@@ -164,7 +164,7 @@ namespace Gen3Gui.Windows
         {
             // Is this a simulation.
             bool bSimulate = GuiClientControl.SysConfig.InstrumentGuiInfo.DrawerInfo.SimulateDrawer;
-            if (eScreenType == ScreenType.stOpenCartDoor)
+            if (eScreenType == ScreenType.OpenDrawer)
             {
                 if (!OpenDrawLogic(bSimulate))
                 {
@@ -173,7 +173,7 @@ namespace Gen3Gui.Windows
                     return;
                 }
             }
-            else if (eScreenType == ScreenType.stIntroduceCartDoorOpen)
+            else if (eScreenType == ScreenType.CloseDrawer)
             {
                 if (!CloseDrawLogic(bSimulate))
                 {
@@ -286,10 +286,10 @@ namespace Gen3Gui.Windows
         private void NextButton_Click(object sender, RoutedEventArgs e)
         {            
             MainWindow owner = (MainWindow)Owner;
-            if (m_ScreenType == ScreenType.stRemoveReagents)
+            if (m_ScreenType == ScreenType.LoadCartridge)
             {
                 GuiClientControl.ReadBarcode = true;
-                StartBusinessLogic(m_WorkflowType, ScreenType.stIntroduceCartDoorOpen, null);
+                StartBusinessLogic(m_WorkflowType, ScreenType.CloseDrawer, null);
                 return;
             }
 
@@ -298,14 +298,14 @@ namespace Gen3Gui.Windows
                 m_ScreenType == ScreenType.stCloseCartShelf)
             {
                 GuiClientControl.ReadBarcode = false;
-                StartBusinessLogic(m_WorkflowType, ScreenType.stIntroduceCartDoorOpen, null);
+                StartBusinessLogic(m_WorkflowType, ScreenType.CloseDrawer, null);
                 return;
             }
 
             if (m_ScreenType == ScreenType.stRemoveTray)
             {
                 GuiClientControl.ReadBarcode = false;
-                StartBusinessLogic(WorkflowType.wtStopRun, ScreenType.stIntroduceCartDoorOpen, null);
+                StartBusinessLogic(WorkflowType.wtStopRun, ScreenType.CloseDrawer, null);
                 return;
             }
 
@@ -315,10 +315,10 @@ namespace Gen3Gui.Windows
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             MainWindow owner = (MainWindow)Owner;
-            if (m_ScreenType == ScreenType.stRemoveReagents)
+            if (m_ScreenType == ScreenType.LoadCartridge)
             {
                 GuiClientControl.ReadBarcode = false;
-                owner.ShowScreen(WorkflowType.wtStopRun, ScreenType.stIntroduceCartDoorOpen);
+                owner.ShowScreen(WorkflowType.wtStopRun, ScreenType.CloseDrawer);
                 return;
             }
             AnimateWindow.ShowScreen(Owner);

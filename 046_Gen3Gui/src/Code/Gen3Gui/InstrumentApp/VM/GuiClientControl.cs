@@ -1560,7 +1560,7 @@ namespace Gen3Gui
                     barcode.Code = GetNextQuickStartBarcode(barcode.Code);
 
                     m_CardBarcode = barcode.Code;
-                    st = ScreenType.BarcodeFail;
+                    st = ScreenType.QuickStart;
                     return barcode;
                 }
 
@@ -1570,7 +1570,7 @@ namespace Gen3Gui
                     barcode.IsValid = ValidateBarcodeType.BarcodeUnknown;
                     eid = GetBarcodeReadErrorID(barcode.IsValid);
                     m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (eid).ToString());
-                    st = ScreenType.DrawerOpenFail;
+                    st = ScreenType.OpenDrawer;
                     return barcode;
                 }
 
@@ -1585,7 +1585,7 @@ namespace Gen3Gui
 
                 if (barcode.IsValid == ValidateBarcodeType.Valid)
                 {
-                    st = ScreenType.BarcodeFail;
+                    st = ScreenType.QuickStart;
                     return barcode;
                 }
 
@@ -1595,7 +1595,7 @@ namespace Gen3Gui
 
                 if (barcode.IsValid != ValidateBarcodeType.NotUnique)
                 {
-                    st = ScreenType.DrawerOpenFail;
+                    st = ScreenType.OpenDrawer;
                     return barcode;
                 }
 
@@ -1609,7 +1609,7 @@ namespace Gen3Gui
                     {
                         args = new string[] { barcode.Code, m_DatabaseRun.Name};
                         m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.CardBarcodeExistsError).ToString(), args);
-                        st = ScreenType.DrawerOpenFail;
+                        st = ScreenType.OpenDrawer;
                     }
                     else if (SysConfig.WorkflowServiceInfo.ScanProcessInfo.AllowRescan)
                     {
@@ -1617,14 +1617,14 @@ namespace Gen3Gui
                     }
                     else
                     {
-                        st = ScreenType.DrawerOpenFail;
+                        st = ScreenType.OpenDrawer;
                     }
                 }
                 else
                 {
                     args = new string[] { barcode.Code };
                     m_Error = StringResources.GetText(TalviTo.Gen3.Core.WorkflowType.Gen3Error, (ErrorID.CardBarcodeNeverUsedError).ToString(), args);
-                    st = ScreenType.DrawerOpenFail;
+                    st = ScreenType.OpenDrawer;
                 }
 
                 return barcode;

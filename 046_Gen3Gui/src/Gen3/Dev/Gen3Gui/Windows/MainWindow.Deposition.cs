@@ -1072,7 +1072,7 @@ namespace Gen3Gui.Windows
             m_RunCompleteScreen.Owner = this;
 
             // list -ready to run
-            m_SelectRunScreen = new RunSelectWindow(WorkflowType.QuickStart);
+            m_SelectRunScreen = new RunSelectWindow(WorkflowType.ProcessRun);
             m_SelectRunScreen.Owner = this;
 
             // list - details
@@ -1226,6 +1226,7 @@ namespace Gen3Gui.Windows
             switch (st)
             {
                 case ScreenType.StartRun:
+                case ScreenType.SelectSample:
                     if (m_QuickStartScreen.Visibility == Visibility.Visible)
                     {
                         AnimateWindow.HideScreen(m_QuickStartScreen);
@@ -1265,6 +1266,7 @@ namespace Gen3Gui.Windows
                 case ScreenType.IgnoreCompleteBarcode:
                     AnimateWindow.ShowScreen(m_SelectRunScreen);
                     break;
+                case ScreenType.CreateRun:
                 case ScreenType.ErrorReport:
                     AnimateWindow.ShowScreen(m_ReviewRunScreen);
                     break;
