@@ -41,10 +41,11 @@ namespace Program.Tests
                 var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
                 while (!File.Exists(Path.Combine(root.FullName, "024_Gen3Configuration", "config", "Gen3.xml"))) root = root.Parent;
                 string dir = Path.Combine(Path.GetTempPath(), "gen3host-" + db);
-                Directory.CreateDirectory(dir);
+                Directory.CreateDirectory(Path.Combine(dir, "SystemData"));
                 File.WriteAllText(Path.Combine(dir, "SystemData") + "\\Gen3.xml", File.ReadAllText(Path.Combine(root.FullName, "024_Gen3Configuration", "config", "Gen3.xml"))
                     .Replace("port=\"14330\"", "port=\"" + sql.ConnectionString.Split(',', ';')[1] + "\"")
                     .Replace("port=\"8010\"", "port=\"" + db + "\"").Replace("port=\"8011\"", "port=\"" + wf + "\""));
+                File.Copy(Path.Combine(root.FullName, "035_NDAServiceTool", "Config", "nCounterImagerConfig.xml"), Path.Combine(dir, "SystemData", "nCounterImagerConfig.xml"));
                 File.WriteAllText(Path.Combine(dir, "host.config"), File.ReadAllText(Path.Combine(root.FullName, "042_Gen3ServiceHost", "App.config"))
                     .Replace("127.0.0.1:8010", "127.0.0.1:" + db).Replace("127.0.0.1:8011", "127.0.0.1:" + wf)
                     .Replace("value=\"SystemData\"", "value=\"" + Path.Combine(dir, "SystemData") + "\""));
@@ -65,6 +66,15 @@ namespace Program.Tests
 
                     var workflow = new TalviTo.Gen3.Services.WorkflowMgr.WorkflowMgrClient(binding, new EndpointAddress("net.tcp://127.0.0.1:" + wf + "/WorkflowMgr"));
                     Assert.False(workflow.IsSystemReady());   // answers; the instrument is not started up
+                    // Startup answers with its callback, carrying what stops the start here (the workflow runtime is absent in Mono)
+                    var started = new System.Threading.ManualResetEvent(false);
+                    TalviTo.Gen3.Services.WorkflowMgr.EventDataType startup = null;
+                    workflow.StartupCompleteReceived += (s, e) => { startup = e.eventData; started.Set(); };
+                    workflow.Startup();
+                    Assert.True(started.WaitOne(30000));
+                    Assert.Equal(TalviTo.Gen3.Services.WorkflowMgr.ResultType.Error, startup.EventResult);
+                    Assert.Equal(TalviTo.Gen3.Services.WorkflowMgr.UserActionType.Error_HardwareInitialization, startup.UserAction);
+                    Assert.Equal(TalviTo.Gen3.Services.WorkflowMgr.StateType.Fail, workflow.IsDrawerOpen());
                     workflow.Abort();
                 }
                 finally

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using TalviTo.Gen3.FC;
 using TalviTo.Gen3.Instrument;
 using Xunit;
 using StatusClassType = TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType;
+using MessageType = TalviTo.Gen3.Core.MessageType;
 
 namespace Program.Tests
 {
@@ -58,6 +60,18 @@ namespace Program.Tests
                 status.OnReportProcessTimeEvent(null, null);
                 Assert.Equal(new[] { "e1", "e2", "e3", "e4", "e5" }, forwarded);
             }
+        }
+
+        // What the workflow service forwards to its client when a fluidics workflow faults or fails to start (Critical),
+        // is busy or fails a test (Warning), or is cancelled: an error reaches the client, so it stops waiting.
+        [Fact]
+        public void FailedFluidicsWorkflowReachesTheClientAsAnError()
+        {
+            EventDataType edt = Helpers.SetCallbackData(new FluidicsState("run", "run faulted and did not complete.", MessageType.Critical, null), ProcessType.ServiceProtocol);
+            Assert.Equal(ResultType.Error, edt.EventResult);
+            Assert.Equal(ResultType.Error, Helpers.MapMessageTypeToResultType(MessageType.Warning));
+            Assert.Equal(ResultType.Cancel, Helpers.MapMessageTypeToResultType(MessageType.Cancelled));
+            Assert.Equal(ResultType.Message, Helpers.MapMessageTypeToResultType(MessageType.Event));
         }
     }
 }

@@ -3350,10 +3350,10 @@ namespace TalviTo.Gen3.Instrument
                 return false;
             }
 
-            // validate worfklow controller object
-            if (m_theController.ScanController == null)
+            // validate worfklow controller object (none when its construction failed: the initialization error is sent)
+            if (m_theController == null || m_theController.ScanController == null)
             {
-                logMsg = "Instrument startup failed.";
+                logMsg = m_theController == null ? m_OperationStatus.EventMessage : "Instrument startup failed.";
                 resultType = ResultType.Error;
                 logType = MessageType.Error;
                 WorkflowMgr.LogMessage(logType, logMsg, method);
@@ -3647,7 +3647,7 @@ namespace TalviTo.Gen3.Instrument
 
         public StateType IsDrawerOpen()
         {
-            ISTATE_CODE ic = m_theController.IsDrawerOpen();
+            ISTATE_CODE ic = m_theController == null ? ISTATE_CODE.FAIL : m_theController.IsDrawerOpen();
             return Helpers.MapStateCodeTypeToStateType(ic);
         }
 
@@ -4175,7 +4175,7 @@ namespace TalviTo.Gen3.Instrument
         public string GetFirmwareVersion()
         {
             string method = "GetFirmwareVersion";
-            if (m_theController.SystemController == null)
+            if (m_theController == null || m_theController.SystemController == null)
             {
                 m_Error = "Invalid system controller object.";
                 WorkflowMgr.LogMessage(MessageType.Error, m_Error, method);

@@ -144,15 +144,20 @@ namespace TalviTo.Gen3.Instrument
                     return ResultType.None;
 
                 case MessageType.Message:
+                case MessageType.Event:
                     return ResultType.Message;
 
                 case MessageType.Success:
                     return ResultType.Success;
 
                 case MessageType.Error:
+                case MessageType.Critical:
+                case MessageType.Fail:
+                case MessageType.Warning:
                     return ResultType.Error;
 
                 case MessageType.Cancel:
+                case MessageType.Cancelled:
                     return ResultType.Cancel;
 
                 case MessageType.Exception:
