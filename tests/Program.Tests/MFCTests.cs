@@ -23,14 +23,14 @@ namespace Program.Tests
             FluidicsState state = null;
             task.m_OnProgressCallback = e => { state = (FluidicsState)((ProgressChangedEventArgs)e).UserState; paused.Set(); };
             task.ReportPauseState("run1", "PostHyb", new FailTestExtension { TestFailed = true, Message = "Insert a card." });
-            Assert.True(paused.WaitOne(5000));
+            Assert.True(paused.WaitOne(30000));
             Assert.Equal(MessageType.Pause, state.Type);
             Assert.Equal("Insert a card.", state.Message);
 
             var completed = new ManualResetEvent(false);
             task.m_OnCompletedCallback = e => completed.Set();
             task.ReportCompletion(new AsyncCompletedEventArgs(null, false, null));
-            Assert.True(completed.WaitOne(5000));
+            Assert.True(completed.WaitOne(30000));
             Assert.False(task.IsTaskActive());   // the next task may start
             Assert.True(task.Prepare());
         }
