@@ -63,11 +63,19 @@ namespace Telerik.Web.UI
         }
     }
 
-    // A drop-down list whose change event hands on the selected value; its items as RadComboBox's
-    [System.Web.UI.ParseChildren(true)]
+    // A drop-down list whose change event hands on the selected value; its items as RadComboBox's, written in the view
+    // as <Items><telerik:DropDownListItem Text="..." Value="..." /></Items> (parsed as children, the Items tags passed
+    // over: a property look-up of Items would be ambiguous with the new Items)
+    [System.Web.UI.ParseChildren(false), System.Web.UI.ControlBuilder(typeof(DropDownListItemBuilder))]
     public class RadDropDownList : System.Web.UI.WebControls.DropDownList
     {
         public new RadComboBoxItemCollection Items { get { return new RadComboBoxItemCollection(base.Items); } }
+
+        protected override void AddParsedSubObject(object obj)
+        {
+            if (obj is DropDownListItem)
+                base.Items.Add(new System.Web.UI.WebControls.ListItem(((DropDownListItem)obj).Text, ((DropDownListItem)obj).Value));
+        }
 
         public new event DropDownListEventHandler SelectedIndexChanged;
 
@@ -76,6 +84,21 @@ namespace Telerik.Web.UI
             base.OnSelectedIndexChanged(e);
             if (SelectedIndexChanged != null)
                 SelectedIndexChanged(this, new DropDownListEventArgs(SelectedValue));
+        }
+    }
+
+    public class DropDownListItem : System.Web.UI.Control
+    {
+        public string Text { get; set; }
+
+        public string Value { get; set; }
+    }
+
+    public class DropDownListItemBuilder : System.Web.UI.ControlBuilder
+    {
+        public override System.Type GetChildControlType(string tagName, System.Collections.IDictionary attribs)
+        {
+            return tagName.EndsWith(":DropDownListItem", System.StringComparison.OrdinalIgnoreCase) ? typeof(DropDownListItem) : null;
         }
     }
 

@@ -12,16 +12,20 @@
       <telerik:RadDatePicker runat="server" ID="dtEnd" AutoPostBack="true" OnSelectedDateChanged="dtEnd_SelectedDateChanged" />
       <asp:Label runat="server" ID="lblRunType" Text="Run type" />
       <telerik:RadDropDownList runat="server" ID="ddRunType">
-        <asp:ListItem Value="1" Text="Runs" />
-        <asp:ListItem Value="2" Text="Service runs" />
+        <Items>
+          <telerik:DropDownListItem Value="1" Text="Runs" />
+          <telerik:DropDownListItem Value="2" Text="Service runs" />
+        </Items>
       </telerik:RadDropDownList>
       <asp:Label runat="server" ID="lblStatus" Text="Status" />
       <telerik:RadDropDownList runat="server" ID="ddStatus">
-        <asp:ListItem Value="" Text="Any" />
-        <asp:ListItem Value="Processing" Text="Processing" />
-        <asp:ListItem Value="Complete" Text="Complete" />
-        <asp:ListItem Value="Error" Text="Error" />
-        <asp:ListItem Value="Aborted" Text="Aborted" />
+        <Items>
+          <telerik:DropDownListItem Value="" Text="Any" />
+          <telerik:DropDownListItem Value="Processing" Text="Processing" />
+          <telerik:DropDownListItem Value="Complete" Text="Complete" />
+          <telerik:DropDownListItem Value="Error" Text="Error" />
+          <telerik:DropDownListItem Value="Aborted" Text="Aborted" />
+        </Items>
       </telerik:RadDropDownList>
       <asp:Button runat="server" ID="btnClearFilter" Text="Clear" OnClick="btnClearFilter_Click" />
       <asp:Button runat="server" ID="btnApplyFilter" Text="Apply" OnClick="btnApplyFilter_Click" />

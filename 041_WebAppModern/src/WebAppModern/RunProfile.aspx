@@ -65,5 +65,5 @@
     </telerik:RadAjaxPanel>
   </telerik:RadWindow>
   <asp:ObjectDataSource runat="server" ID="dsSampleList" TypeName="WebAppModern.SampleList" SelectMethod="LoadFromSelectedRun" OnSelecting="dsSampleList_Selecting" />
-  <asp:ObjectDataSource runat="server" ID="dsCodesets" TypeName="WebAppModern.CodesetList" SelectMethod="LoadBySelectedRunStatic" OnSelecting="dsCodesets_Selecting" />
+  <asp:ObjectDataSource runat="server" ID="dsCodesets" TypeName="TalviTo.Gen3.Services.SampleTrackingMgr.CodesetList" SelectMethod="LoadBySelectedRunStatic" OnSelecting="dsCodesets_Selecting" />
 </asp:Content>

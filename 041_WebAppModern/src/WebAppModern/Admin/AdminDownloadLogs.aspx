@@ -10,8 +10,10 @@
     <asp:Label runat="server" ID="lblCreatedBefore" Text="Created before" /> <telerik:RadDatePicker runat="server" ID="dtEnd" />
     <asp:Label runat="server" ID="lblRunType" Text="Logs of" />
     <telerik:RadDropDownList runat="server" ID="ddRunType" AutoPostBack="true" OnSelectedIndexChanged="ddRunType_SelectedIndexChanged">
-      <asp:ListItem Value="1" Text="Runs" />
-      <asp:ListItem Value="-1" Text="System logs" />
+      <Items>
+        <telerik:DropDownListItem Value="1" Text="Runs" />
+        <telerik:DropDownListItem Value="-1" Text="System logs" />
+      </Items>
     </telerik:RadDropDownList>
     <asp:Panel runat="server" ID="pnlLimitFiles">
       <asp:CheckBox runat="server" ID="chkLimitFiles" Text="Newest file of each log folder only" AutoPostBack="true" OnCheckedChanged="chkLimitFiles_CheckedChanged" />

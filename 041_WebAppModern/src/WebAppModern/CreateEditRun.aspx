@@ -43,10 +43,10 @@
       <ItemTemplate>
         <tr>
           <td><%# Eval("LaneID") %></td>
-          <td><%#: Eval("Name") %></td>
+          <td><%# HttpUtility.HtmlEncode(Eval("Name")) %></td>
           <td><asp:Label runat="server" ID="lblCodeSetFile" /></td>
           <td class="fov" style="display:none"><%# Eval("FovCount") %></td>
-          <td><%#: Eval("Comments") %></td>
+          <td><%# HttpUtility.HtmlEncode(Eval("Comments")) %></td>
           <td><asp:Button runat="server" CommandName="Edit" Text="Edit" OnClientClick='<%# "setTargetRow(" + Container.DisplayIndex + ");" %>' /></td>
         </tr>
       </ItemTemplate>
