@@ -81,6 +81,14 @@ namespace Telerik.Web.UI
             base.OnPreRender(e);
         }
 
+        // a select method answering null (no rows, as SampleList.LoadFromSelectedRun for a run with no samples) comes from
+        // Mono's ObjectDataSource as one null row; the grid shows it as no rows (its EmptyDataText)
+        protected override void PerformDataBinding(System.Collections.IEnumerable data)
+        {
+            var rows = data as System.Collections.IList;
+            base.PerformDataBinding(rows != null && rows.Count == 1 && rows[0] == null ? new object[0] : data);
+        }
+
         // each row bound is handed to the page: a data row as a GridDataItem
         protected override void OnRowDataBound(GridViewRowEventArgs e)
         {
