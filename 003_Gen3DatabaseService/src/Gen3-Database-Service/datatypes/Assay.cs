@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 namespace TalviTo.Gen3.Database
 {
     // Holds information about an Assay including data attributes captured with it
-    [DataContract]
+    [DataContract, Serializable]
     public class Assay
     {
         // The ID of the Assay

@@ -8,7 +8,7 @@ namespace TalviTo.Gen3.Database
     /// Brief summary of File Intent/Contents;
     /// Provides the CodeSet class definition
 	/// </summary>		
-    [DataContract]
+    [DataContract, Serializable]
     public class CodeSet
     {
         [DataMember]

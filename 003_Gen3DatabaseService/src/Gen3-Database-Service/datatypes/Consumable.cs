@@ -9,7 +9,7 @@ namespace TalviTo.Gen3.Database
     /// Provides the structure of the Consumable type, which holds information about different types of cartridge
     ///	consumables (e.g. wash blocks, elution buffers, etc).  They are tracked by ID and barcode in the database.
     /// </summary>	
-    [DataContract]
+    [DataContract, Serializable]
     public partial class Consumable
     {
         // ID property

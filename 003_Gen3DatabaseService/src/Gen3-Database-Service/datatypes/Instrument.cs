@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace TalviTo.Gen3.Database
 {
     // Class containing all the Instrument data
-    [DataContract]
+    [DataContract, Serializable]
     public class Instrument
     {
         [DataMember]

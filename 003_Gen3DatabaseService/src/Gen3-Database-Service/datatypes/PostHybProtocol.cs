@@ -7,7 +7,7 @@ namespace TalviTo.Gen3.Database
     /// Contains the Post Hyb Protocol class. The Post Hyb Protocol has a script group,
     /// as well as timing information from previous runs of that protocol.
     /// </summary>
-    [DataContract]
+    [DataContract, System.Serializable]
     public class PostHybProtocol
     {
         // TotalTime property

@@ -9,7 +9,7 @@ namespace TalviTo.Gen3.Database
     /// Brief summary of file intent/contents:
     /// Provides the Project class definition.
     /// </summary>
-    [DataContract]
+    [DataContract, Serializable]
     public class Project
     {
         [DataMember]

@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace TalviTo.Gen3.Database
 {
     // Class containing all Run data
-    [DataContract]
+    [DataContract, Serializable]
     public partial class Run
     {
         public Run()

@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace TalviTo.Gen3.Database
 {
     // Class containing all Sample data
-    [DataContract]
+    [DataContract, Serializable]
     public partial class Sample
     {
         // a new sample's scan settings are filled in field by field (GuiClientControl.CreateQuickRunTemplate)

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace TalviTo.Gen3.Database
 {
     // Class containing all Sample Attributes data - the user entered Attributes ONLY
-    [DataContract]
+    [DataContract, Serializable]
     public class SampleAttribute
     {
         // The ID of the Sample Attribute (not the SampleAttributeID of the filled in Attributes)

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace TalviTo.Gen3.Database
 {
     // Class containing all the Script Group data
-    [DataContract]
+    [DataContract, Serializable]
     public partial class ScriptGroup
     {
         [DataMember]

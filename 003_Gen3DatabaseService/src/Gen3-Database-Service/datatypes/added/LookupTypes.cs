@@ -34,7 +34,7 @@ namespace TalviTo.Gen3.Database
     }
 
     // Row of the RunTypes lookup table
-    [DataContract]
+    [DataContract, Serializable]
     public class RunTypeInfo
     {
         [DataMember]
@@ -48,7 +48,7 @@ namespace TalviTo.Gen3.Database
     }
 
     // Row of the StatusTypes lookup table
-    [DataContract]
+    [DataContract, Serializable]
     public class StatusType
     {
         [DataMember]
@@ -62,7 +62,7 @@ namespace TalviTo.Gen3.Database
     }
 
     // Row of the ConsumableTypes lookup table
-    [DataContract]
+    [DataContract, Serializable]
     public class ConsumableType
     {
         [DataMember]
@@ -107,7 +107,7 @@ namespace TalviTo.Gen3.Database
     }
 
     // Row of the ScanTypes lookup table
-    [DataContract]
+    [DataContract, Serializable]
     public class ScanTypeInfo
     {
         [DataMember]
@@ -155,7 +155,7 @@ namespace TalviTo.Gen3.Database
     }
 
     // Row of the AlertTypes lookup table
-    [DataContract]
+    [DataContract, Serializable]
     public class AlertType
     {
         [DataMember]
@@ -169,7 +169,7 @@ namespace TalviTo.Gen3.Database
     }
 
     // Row of the InstrumentTypes lookup table
-    [DataContract]
+    [DataContract, Serializable]
     public class InstrumentType
     {
         [DataMember]
@@ -180,7 +180,7 @@ namespace TalviTo.Gen3.Database
     }
 
     // An attribute the user fills in for the samples of an assay
-    [DataContract]
+    [DataContract, Serializable]
     public class AssayAttribute
     {
         [DataMember]
@@ -200,7 +200,7 @@ namespace TalviTo.Gen3.Database
     }
 
     // One allowed value of an assay attribute
-    [DataContract]
+    [DataContract, Serializable]
     public class AssayAttributeValue
     {
         [DataMember]

@@ -45,7 +45,7 @@ namespace TalviTo.Gen3.Database
         public int PrivilegeID { get; set; }
     };
 
-    [DataContract]
+    [DataContract, Serializable]
     public class UserAccount
     {
         [DataMember]
@@ -84,7 +84,7 @@ namespace TalviTo.Gen3.Database
         public Alert[] Alerts { get; set; }  // list of alerts for this user
     };
 
-    [DataContract]
+    [DataContract, Serializable]
     public class Role
     {
         [DataMember]
