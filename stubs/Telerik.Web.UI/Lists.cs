@@ -243,6 +243,14 @@ namespace Telerik.Web.UI
 
         public void Rebind() { DataBind(); }
 
+        // the item being bound is in Items when ItemDataBound comes, as in Telerik's list (the ListView adds it after)
+        ListViewDataItem binding;
+
+        public override IList<ListViewDataItem> Items
+        {
+            get { return binding == null || base.Items.Contains(binding) ? base.Items : base.Items.Concat(new[] { binding }).ToList(); }
+        }
+
         protected override void OnItemCreated(ListViewItemEventArgs e)
         {
             var item = e.Item as ListViewDataItem;
@@ -255,8 +263,10 @@ namespace Telerik.Web.UI
         {
             base.OnItemDataBound(e);
             var item = e.Item as ListViewDataItem;
+            binding = item;
             if (ItemDataBound != null)
                 ItemDataBound(this, new RadListViewItemEventArgs(new RadListViewItem(e.Item, item != null && item.DisplayIndex == EditIndex)));
+            binding = null;
         }
 
         protected override void OnItemCommand(ListViewCommandEventArgs e)
@@ -273,11 +283,12 @@ namespace Telerik.Web.UI
             base.OnItemUpdating(e);
         }
 
-        // the item's two-way bound values written into the object's properties of the same names
+        // the item's two-way bound values written into the object's properties of the same names (all of them: Mono's
+        // ExtractItemValues hands over only the key values unless asked to include them)
         internal void UpdateValues(ListViewDataItem item, object target)
         {
             var values = new System.Collections.Specialized.OrderedDictionary();
-            ExtractItemValues(values, item, false);
+            ExtractItemValues(values, item, true);
             var properties = System.ComponentModel.TypeDescriptor.GetProperties(target);
             foreach (System.Collections.DictionaryEntry value in values)
             {
