@@ -231,3 +231,151 @@ namespace Program.Tests
         }
     }
 }
+
+namespace Program.Tests
+{
+    // The site's views as Mono's ASP.NET compiles and builds them: a copy of the site folder (views, Web.config, bin,
+    // this assembly added to its bin) hosted in an application domain of its own (ApplicationHost); a view's content is
+    // built into its page as its master would place it, the master's selected run set by the test. (A class of its own:
+    // the site's domain loads it without the test framework.)
+    public class WebAppModernSiteHost : MarshalByRefObject
+    {
+        const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
+        static System.Web.UI.Page Content(string view, TalviTo.Gen3.Database.Run run)
+        {
+            var context = System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
+            var page = (System.Web.UI.Page)Activator.CreateInstance(System.Web.Compilation.BuildManager.GetCompiledType(view));
+            typeof(System.Web.UI.Page).GetField("_context", Own).SetValue(page, context);
+            typeof(System.Web.UI.Page).GetField("_request", Own).SetValue(page, context.Request);
+            typeof(System.Web.UI.Page).GetMethod("FrameworkInitialize", Own).Invoke(page, null);
+            typeof(System.Web.UI.Page).GetField("masterPage", Own).SetValue(page, new WebAppModern.SiteMaster { SelectedRun = run });
+            var templates = (System.Collections.IDictionary)typeof(System.Web.UI.Page).GetField("contentTemplates", Own).GetValue(page);
+            page.Controls.Clear();
+            var content = new System.Web.UI.WebControls.PlaceHolder();
+            page.Controls.Add(content);
+            ((System.Web.UI.ITemplate)templates["MainContent"]).InstantiateIn(content);
+            return page;
+        }
+
+        public string BaseOf(string view) { return System.Web.Compilation.BuildManager.GetCompiledType(view).BaseType.FullName; }
+
+        // the validators of the view that refuse the boxes' values (given as id, value, id, value ...)
+        public string Refused(string view, string[] boxes, string[] validators)
+        {
+            var page = Content(view, null);
+            for (int i = 0; i < boxes.Length; i += 2)
+                ((System.Web.UI.WebControls.TextBox)page.FindControl(boxes[i])).Text = boxes[i + 1];
+            return string.Join(" ", validators.Select(id => (System.Web.UI.WebControls.BaseValidator)page.FindControl(id))
+                .Where(v => { v.Validate(); return !v.IsValid; }).Select(v => v.ID));
+        }
+
+        public string Choices(string view, string list)
+        {
+            return string.Join(",", ((System.Web.UI.WebControls.ListControl)Content(view, null).FindControl(list)).Items
+                .Cast<System.Web.UI.WebControls.ListItem>().Select(i => i.Value + "=" + i.Text));
+        }
+
+        // the grids' rows, bound through the view's data sources, for a run with no samples
+        public string RunProfileRows()
+        {
+            var page = Content("~/RunProfile.aspx", new TalviTo.Gen3.Database.Run());
+            return string.Join(",", new[] { "grdSampleData", "grdCodesets" }.Select(id =>
+            {
+                var grid = (Telerik.Web.UI.RadGrid)page.FindControl(id);
+                grid.DataBind();
+                return grid.Rows.Count.ToString();
+            }));
+        }
+
+        // a run with a sample of an RLF: the run through view state as the master keeps it, then its samples' RLFs
+        // as the list shows them, and the page's check of a run ID against the quick start prefix
+        public string NewRun(string runID)
+        {
+            var run = new TalviTo.Gen3.Database.Run { SampleList = Enumerable.Range(1, 2).Select(lane => new TalviTo.Gen3.Database.Sample { LaneID = lane }).ToArray() };
+            run.SampleList[0].Name = "S1";
+            run.SampleList[0].CodeSetInfo = new TalviTo.Gen3.Database.CodeSet { ID = 7, Name = "PanelA" };
+            var formatter = new System.Web.UI.ObjectStateFormatter();
+            run = (TalviTo.Gen3.Database.Run)formatter.Deserialize(formatter.Serialize(run));
+            var page = Content("~/CreateEditRun.aspx", run);
+            var list = (Telerik.Web.UI.RadListView)page.FindControl("lvSamplesT");
+            list.DataBind();
+            var args = new System.Web.UI.WebControls.ServerValidateEventArgs(runID, true);
+            page.GetType().GetMethod("valRunNameNotQuickStart_ServerValidate", Own).Invoke(page, new object[] { null, args });
+            return string.Join(",", list.Items.Select(i => ((System.Web.UI.WebControls.Label)i.FindControl("lblCodeSetFile")).Text)) + " " + args.IsValid;
+        }
+    }
+
+    public sealed class WebAppModernSite : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "WebAppModernSite" + Guid.NewGuid().ToString("N"));
+        public readonly WebAppModernSiteHost Host;
+
+        public WebAppModernSite()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"))) dir = dir.Parent;
+            string site = Path.Combine(dir.FullName, "041_WebAppModern", "src", "WebAppModern");
+            foreach (string file in Directory.GetFiles(site, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(Folder, file.Substring(site.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            File.Copy(typeof(WebAppModernSite).Assembly.Location, Path.Combine(Folder, "bin", Path.GetFileName(typeof(WebAppModernSite).Assembly.Location)));
+            // the settings the pages read (ReadSettings opens "ConfigurationPath\Gen3.xml", one file name here)
+            File.Copy(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"), Path.Combine(Folder, "cfg") + "\\Gen3.xml");
+            File.WriteAllText(Path.Combine(Folder, "Web.config"), File.ReadAllText(Path.Combine(Folder, "Web.config")).Replace(@"C:\TalviTo\Gen3\SystemData", Path.Combine(Folder, "cfg")));
+            // (not unloaded, as the other test domains)
+            Host = (WebAppModernSiteHost)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(WebAppModernSiteHost), "/", Folder);
+        }
+
+        public void Dispose() { Directory.Delete(Folder, true); }
+    }
+
+    public class WebAppModernViewTests : IClassFixture<WebAppModernSite>
+    {
+        readonly WebAppModernSiteHost m_Host;
+        public WebAppModernViewTests(WebAppModernSite site) { m_Host = site.Host; }
+
+        [Fact]
+        public void NewRunOpensTheRunDefinitionViewUnderTheNameTheCodeRedirectsTo()
+        {
+            Assert.Equal("WebAppModern.CreateRunSet", m_Host.BaseOf("~/CreateEditRun.aspx"));
+        }
+
+        [Fact]
+        public void TheRunDefinitionKeepsTheRunInViewStateListsEachSamplesRlfAndRefusesTheQuickStartPrefix()
+        {
+            Assert.Equal("PanelA, True", m_Host.NewRun("RunA-1"));
+            Assert.Equal("PanelA, False", m_Host.NewRun("QuickStart0001"));
+        }
+
+        [Fact]
+        public void RunProfileOfARunWithNoSamplesShowsNoRows()
+        {
+            Assert.Equal("0,0", m_Host.RunProfileRows());
+        }
+
+        [Fact]
+        public void DownloadPagesOfferTheirRunTypesAndStatuses()
+        {
+            Assert.Equal("=Any,Processing=Processing,Complete=Complete,Error=Error,Aborted=Aborted", m_Host.Choices("~/DataDownload.aspx", "ddStatus"));
+            Assert.Equal("1=Runs,-1=System logs", m_Host.Choices("~/Admin/AdminDownloadLogs.aspx", "ddRunType"));
+        }
+
+        [Fact]
+        public void UserAndAccountFormsCheckTheNameAndPasswordBoxesTheyRead()
+        {
+            string[] user = { "reqUserName", "UserNameSymbolsValidator", "PasswordSymbolsValidator", "PasswordRequiredValidator", "PasswordCompare", "PasswordCompareServer" };
+            Assert.Equal("", m_Host.Refused("~/Admin/AdminAddEditUser.aspx", new[] { "txtUserName", "jdoe", "txtUserManagementPassword", "Jd0e-pw1", "txtUserManagementPasswordConfirm", "Jd0e-pw1" }, user));
+            Assert.Equal("UserNameSymbolsValidator PasswordSymbolsValidator PasswordCompare", m_Host.Refused("~/Admin/AdminAddEditUser.aspx",
+                new[] { "txtUserName", "bad;name", "txtUserManagementPassword", "a b", "txtUserManagementPasswordConfirm", "a c" }, user));
+            Assert.Equal("reqUserName PasswordRequiredValidator", m_Host.Refused("~/Admin/AdminAddEditUser.aspx", new string[0], user));
+
+            string[] account = { "PasswordSymbolsValidator", "PasswordCompare", "PasswordCompareServer" };
+            Assert.Equal("", m_Host.Refused("~/MyAccount.aspx", new[] { "txtPassword", "N3w-pw2", "txtPasswordConfirm", "N3w-pw2" }, account));
+            Assert.Equal("PasswordSymbolsValidator PasswordCompare PasswordCompareServer", m_Host.Refused("~/MyAccount.aspx", new[] { "txtPassword", "a b", "txtPasswordConfirm", "a c" }, account));
+        }
+    }
+}
