@@ -31,8 +31,13 @@ namespace WebAppModern.Admin
 			string ZipFile = ArchiveRestoreHelper.createArchive(ArchiveManifest, Instrument, ArchiveArea);
 			if (ZipFile.StartsWith("c:"))
 			{
+				// the zip alone, not followed by the page
+				Response.Clear();
+				Response.ContentType = "application/zip";
+				Response.AddHeader("content-disposition", "attachment; filename=" + ZipFile.Substring(ZipFile.LastIndexOf('\\') + 1));
 				Response.WriteFile(ZipFile);
 				StatusInfo.Text = "Archive Successful";
+				Response.End();
 			}
 			else
 			{

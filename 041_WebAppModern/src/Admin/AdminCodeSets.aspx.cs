@@ -34,7 +34,8 @@ namespace WebAppModern.Admin
 
 			if (!IsPostBack)
 			{
-				if (Request.QueryString.ToString() == DOWNLOAD)
+				// nothing selected (the list is emptied by each Download Selected): nothing to download
+				if (Request.QueryString.ToString() == DOWNLOAD && TalviTo.Gen3.Services.SampleTrackingMgr.CodesetList.SelectedCodesets.Count > 0)
 				{
 					this.DownloadFiles();
 				}

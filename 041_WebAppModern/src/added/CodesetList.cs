@@ -32,6 +32,9 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr
         public static List<CodeSet> LoadAllStatic()
         {
             CodeSet[] codesets = ServiceLocator.Instance.Database.GetCodeSets(AssayFilterType.All, ActiveFilterType.All);
+            // an empty table is no error: the page lists none and takes an upload
+            if (codesets == null && ServiceLocator.Instance.Database.Error == "No codesets.")
+                ServiceLocator.Instance.Database.ResetError();
             RunList.HandleDBError(true);
             return codesets == null ? new List<CodeSet>() : codesets.ToList();
         }

@@ -89,6 +89,11 @@ namespace WebAppModern
             {
                 path = absoluteUri.AbsolutePath;
             }
+            else if (!path.StartsWith("/"))
+            {
+                // relative to the page that asks, as Response.Redirect takes it
+                path = VirtualPathUtility.Combine(HttpContext.Current.Request.FilePath, path);
+            }
             return path;
         }
 

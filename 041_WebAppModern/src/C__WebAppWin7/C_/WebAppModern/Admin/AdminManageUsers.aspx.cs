@@ -31,14 +31,16 @@ namespace WebAppModern.Admin
             if (chkRequireUserLogons.Checked)
             {
                 // force require user logons to ON
-                SystemConfiguration.UpdateElementAttribute("//Security", "UserManagementEnabled", "true", ref message);
+                if (!SystemConfiguration.UpdateElementAttribute("//Security", "UserManagementEnabled", "true", ref message))
+                    throw new Exception(message);
                 Application["UserManagementEnabled"] = true;
                 Session.Timeout = Convert.ToInt32(numSessionTimeout.Text);                
             }
             else
             {
                 // force require user logons to OFF
-                SystemConfiguration.UpdateElementAttribute("//Security", "UserManagementEnabled", "false", ref message);
+                if (!SystemConfiguration.UpdateElementAttribute("//Security", "UserManagementEnabled", "false", ref message))
+                    throw new Exception(message);
                 Application["UserManagementEnabled"] = false;
                 Session.Timeout = 720;  // set to absolute maximum allowed, 12 hours
             }
