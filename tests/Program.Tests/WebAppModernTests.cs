@@ -231,3 +231,150 @@ namespace Program.Tests
         }
     }
 }
+
+namespace Program.Tests
+{
+    // The code set page's list and upload, the access levels of the pages, the run lock's time, and the user logons
+    // switch of the web app.
+    [Collection("DeviceConfig")]
+    public class WebAppModernAdminTests
+    {
+        static string Folder(string relative)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, relative))) dir = dir.Parent;
+            return Path.Combine(dir.FullName, relative);
+        }
+
+        // a domain of its own for each web job (see WebAppModernLoginTests)
+        static void InSite(CrossAppDomainDelegate job)
+        {
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            AppDomain.CreateDomain("WebAppModernAdmin", null, setup).DoCallBack(job);
+        }
+
+        // a request for a page of the site (its folder, Web.config and Config/) with a session
+        static void NewRequest(string page)
+        {
+            AppDomain.CurrentDomain.SetData(".appPath", Folder(Path.Combine("041_WebAppModern", "src", "WebAppModern")) + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest(page, "", new StringWriter()));
+            System.Web.SessionState.SessionStateUtility.AddHttpSessionStateToContext(System.Web.HttpContext.Current,
+                new System.Web.SessionState.HttpSessionStateContainer("s", new System.Web.SessionState.SessionStateItemCollection(),
+                    new System.Web.HttpStaticObjectsCollection(), 20, true, System.Web.HttpCookieMode.UseCookies,
+                    System.Web.SessionState.SessionStateMode.InProc, false));
+        }
+
+        [Fact]
+        public void CodeSetsListNoneOnAnEmptyTableAndAnRlfGoesUpUnderTheDefaultAssay() => InSite(CodeSetsInSite);
+
+        static void CodeSetsInSite()
+        {
+            try
+            {
+                using (var fixture = new DatabaseServiceFixture())
+                {
+                    Assert.Empty(TalviTo.Gen3.Services.SampleTrackingMgr.CodesetList.LoadAllStatic());
+
+                    string err = null;
+                    string assay = TalviTo.Gen3.Core.SystemConfiguration.ReadSettings(ref err).UploadRLFInfo.DefaultAssay;
+                    Assert.True(fixture.Service.AddAssay(new TalviTo.Gen3.Database.Assay { Name = assay, Title = assay }), fixture.Service.GetError());
+                    var cs = new TalviTo.Gen3.Database.CodeSet { Name = "Lib1", AssayInfo = WebAppModern.AssayList.LoadByName(assay) };
+                    string rlf = "[Header]\nVersion=3.0\nDate=20261210\nNSpot=6\nBackbone=DV1\nNBasePair=100\nClassCount=1\nClassKey0=1\nClassName0=Endogenous\nClassActive0=1\n"
+                        + "[Content]\nColumnCount=8\nRecordCount=1\nColumns=Classification,TargetSeq,BarCode,GeneName,ProbeID,Species,Accession,Comments\n"
+                        + "Record1=1,ACGT,BGYRBG,ACTB,P1,Hs,NM_1,c\n";
+                    // checked and sent to the service, which stores it through SQL Server's FILESTREAM (SqlFileStream, not in Mono)
+                    Assert.False(TalviTo.Gen3.Services.SampleTrackingMgr.CodesetList.AddCodeSet(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(rlf)), cs));
+                    Assert.Equal("Failed to add codeset.", TalviTo.Gen3.Services.SampleTrackingMgr.CodesetList.Error);
+                }
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
+        public void RunPagesNeedASignedInUserAndAdminPagesAnAdministratorAlsoByARelativePath() =>
+            InSite(AccessInSite);
+
+        static void AccessInSite()
+        {
+            try
+            {
+                NewRequest("Login.aspx");
+                Func<string, TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount> user = role => new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount
+                    { Name = role, RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = role } };
+                var access = WebAppModern.UrlAccessManager.Instance;
+                Assert.True(access.UserHasAccessToUrl(user("Administrator"), "Admin/AdminManageUsers.aspx"));
+                Assert.False(access.UserHasAccessToUrl(user("General"), "Admin/AdminManageUsers.aspx"));
+                foreach (string page in new[] { "/RunQueue.aspx", "/RunProfile.aspx?run=R1", "/CreateEditRun.aspx?mode=create", "/DataDownload.aspx", "/MyAccount.aspx" })
+                {
+                    Assert.True(access.UserHasAccessToUrl(user("General"), page), page);
+                    Assert.False(access.UserHasAccessToUrl(null, page), page);
+                }
+                Assert.True(access.UserHasAccessToUrl(null, "/Login.aspx"));
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
+        public void ALockHeldByAnotherSessionIsReportedWithItsHolderAndTime() => InSite(LockInSite);
+
+        static void LockInSite()
+        {
+            try
+            {
+                // the lock provider's answers (047: GetLock false and GetLockStatus false while another holds the lock)
+                var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                free.Start();
+                string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port + "/Service.asmx";
+                free.Stop();
+                var listener = new System.Net.HttpListener();
+                listener.Prefixes.Add(url.Replace("Service.asmx", ""));
+                listener.Start();
+                string holder = "<whoHasLock><SessionID>b</SessionID><UserName>bob</UserName><UserID>2</UserID><ComputerName>pc</ComputerName></whoHasLock>";
+                var answers = new System.Threading.Thread(() =>
+                {
+                    for (int i = 0; i < 2; i++)
+                    {
+                        var ctx = listener.GetContext();
+                        string body = ctx.Request.Headers["SOAPAction"].Contains("GetLockStatus")
+                            ? "<GetLockStatusResponse xmlns=\"http://tempuri.org/\"><GetLockStatusResult>false</GetLockStatusResult>" + holder + "<whenLocked>2026-12-10T10:30:00</whenLocked><whenExpires>2026-12-10T11:00:00</whenExpires><error /></GetLockStatusResponse>"
+                            : "<GetLockResponse xmlns=\"http://tempuri.org/\"><GetLockResult>false</GetLockResult>" + holder + "<error>'R1' is locked.</error></GetLockResponse>";
+                        byte[] bytes = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" + body + "</soap:Body></soap:Envelope>");
+                        ctx.Response.ContentType = "text/xml; charset=utf-8";
+                        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        ctx.Response.Close();
+                    }
+                });
+                answers.Start();
+                var settings = typeof(WebAppModern.LockManager).Assembly.GetType("WebAppModern.Properties.Settings");
+                ((System.Configuration.ApplicationSettingsBase)settings.GetProperty("Default").GetValue(null))["WebAppModern_LockWebService_LockProvider"] = url;
+                NewRequest("RunQueue.aspx");
+
+                string who, when, error;
+                Assert.False(WebAppModern.LockManager.Instance.GetRunSetLock("R1", "a", out who, out when, out error));
+                Assert.Equal("bob", who);
+                Assert.Equal(new DateTime(2026, 12, 10, 10, 30, 0).ToString(), when);
+                Assert.Equal("'R1' is locked.", error);
+                answers.Join();
+                listener.Stop();
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
+        public void RequireUserLogonsIsWrittenToTheSettingsFileThatIsRead()
+        {
+            // ReadSettings opens "ConfigurationPath\Gen3.xml": one file name on this machine
+            string settings = Path.GetFullPath(System.Configuration.ConfigurationManager.AppSettings["ConfigurationPath"]) + "\\Gen3.xml";
+            File.Copy(Path.Combine(Folder("024_Gen3Configuration"), "config", "Gen3.xml"), settings, true);
+            try
+            {
+                string err = null;
+                Assert.True(TalviTo.Gen3.Core.SystemConfiguration.UpdateElementAttribute("//Security", "UserManagementEnabled", "true", ref err), err);
+                Assert.Equal("true", TalviTo.Gen3.Core.SystemConfiguration.ReadSettings(ref err).SecurityInfo.UserManagementEnabled);
+            }
+            finally { File.Delete(settings); }
+        }
+    }
+}
