@@ -362,6 +362,51 @@ namespace Program.Tests
             catch (Exception e) { throw new Exception(e.ToString()); }
         }
 
+        // what the site hands the browser
+        class Browser : System.Web.Hosting.SimpleWorkerRequest
+        {
+            public readonly MemoryStream Body = new MemoryStream();
+            public Browser(string page) : base(page, "", TextWriter.Null) { }
+            public override void SendResponseFromMemory(byte[] data, int length) { Body.Write(data, 0, length); }
+        }
+
+        [Fact]
+        public void BackupIsAnsweredAsAZip() => InSite(BackupInSite);
+
+        static void BackupInSite()
+        {
+            // the page's manifest and archive area under their Windows names: file names in the working folder here
+            string manifest = @"c:\Talvito\Gen3\ArchiveManifest.xml", logs = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Directory.CreateDirectory(logs);
+                File.WriteAllText(Path.Combine(logs, "a.log"), "one");
+                File.WriteAllText(manifest, "<ArchiveManifest><ArchiveDirectory><Default>" + logs + "</Default><Classification>Logs</Classification></ArchiveDirectory></ArchiveManifest>");
+                NewRequest("Admin/AdminBackupRestore.aspx");
+                var browser = new Browser("Admin/AdminBackupRestore.aspx");
+                var context = new System.Web.HttpContext(browser);
+                // the page as started for this request, its Back up button clicked
+                var page = new WebAppModern.Admin.AdminBackupRestore();
+                typeof(System.Web.UI.Page).GetField("_context", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(page, context);
+                typeof(System.Web.UI.Page).GetField("_response", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(page, context.Response);
+                typeof(WebAppModern.Admin.AdminBackupRestore).GetField("StatusInfo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(page, new System.Web.UI.WebControls.Label());
+                typeof(WebAppModern.Admin.AdminBackupRestore).GetMethod("ArchiveRequest", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(page, new object[] { null, null });
+                context.Response.Flush();
+
+                Assert.Equal("application/zip", context.Response.ContentType);
+                browser.Body.Position = 0;
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(browser.Body))
+                    Assert.True(zip.TestArchive(true));
+            }
+            finally
+            {
+                Directory.Delete(logs, true);
+                File.Delete(manifest);
+                File.Delete(@"c:\Talvito\Gen3\ArchiveWork.zip");
+                if (Directory.Exists(@"c:\Talvito\Gen3\ArchiveWork")) Directory.Delete(@"c:\Talvito\Gen3\ArchiveWork", true);
+            }
+        }
+
         [Fact]
         public void RequireUserLogonsIsWrittenToTheSettingsFileThatIsRead()
         {
