@@ -121,6 +121,89 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void QuickStartRunOfFastScansIsStoredAndReadBack()
+        {
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('QS59', 'QS59'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_QS59', '1' FROM Assays WHERE Name = 'QS59'", conn).ExecuteNonQuery();
+            }
+            // the run QuickStartWindow builds and RunDetailsWindow's CreateQuickRun stores through the GUI's client
+            var gui = Gen3Gui.GuiClientControl.Instance;
+            Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
+            Assert.NotNull(gui.DBProvider.AddUserAccount(new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount { Name = "erin", Password = "pw",
+                RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = "General" } }));
+            Run run = gui.CreateQuickRunTemplate(new TalviTo.Gen3.Core.QuickStartItem { RunName = "QS-59", User = "erin", Codeset = "CS_QS59", SampleCount = 1, SamplePrefix = "S", CardBarcode = "C59" }, new ScriptGroup());
+            Assert.True(gui.DBProvider.RunCreate(run) != null, gui.DBProvider.Error);
+            Sample back = Assert.Single(gui.DBProvider.GetSamplesByFilter(FilterType.RunName, "QS-59"));
+            Assert.Equal(ScanType.Fast, back.ScanInfo.Type);
+        }
+
+        [Fact]
+        public void PostHybCompleteSetByTheWorkflowServiceIsStoredAndTheRunIsReadyForScan()
+        {
+            var dp = new DatabaseProvider();
+            Assert.True(dp.Initialize(), dp.Error);
+            // a transaction another test left ambient on this runner thread is not the service's
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            {
+                using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+                {
+                    conn.Open();
+                    new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('PH', 'PH'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_PH', '1' FROM Assays WHERE Name = 'PH'", conn).ExecuteNonQuery();
+                }
+                UserAccount user = m_Service.AddUserAccount(new UserAccount { Name = "frank", Password = "pw", RoleInfo = new Role { Name = "General" } });
+                var sample = new Sample { Name = "S1", UserInfo = user, CodeSetInfo = new CodeSet { Name = "CS_PH" }, ScanInfo = new ScanTypeInfo { Type = ScanType.Standard } };
+                Assert.True(m_Service.CreateRun(new Run { Name = "RUN-PH", UserInfo = user, PostHybInfo = new PostHybProtocol { ProtocolScript = new ScriptGroup() }, SampleList = new[] { sample } }) != null, m_Service.GetError());
+            }
+            // as ServiceControl records a finished post-hyb: its 003 status cast to the client's
+            Assert.True(dp.PostHybProcessing(dp.GetRunByFilter(FilterType.RunName, "RUN-PH"), (TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType)StatusClassType.PostHybComplete), dp.Error);
+            var status = dp.GetRunByFilter(FilterType.RunName, "RUN-PH").Status;
+            Assert.Equal(StatusClassType.PostHybComplete, status);
+            Assert.True(TalviTo.Gen3.Instrument.Helpers.ReadyForScan((TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType)status));
+        }
+
+        [Fact]
+        public void FreshDatabaseHasOneInstrumentForANewRun()
+        {
+            var dp = new DatabaseProvider();
+            Assert.True(dp.Initialize(), dp.Error);
+            Instrument[] instruments = dp.GetInstruments();
+            Assert.True(instruments != null, dp.Error);
+            Assert.Equal(InstrumentClassType.Gen3, instruments[0].InstrumentTypeInfo.HardwareType);
+        }
+
+        [Fact]
+        public void AdministratorOfAFreshDatabaseSetsAPasswordOnTheResetAdminPasswordPageAndSignsIn()
+        {
+            // in a domain of its own, as WebAppModernLoginTests signs in: the web app's client reads this fixture's Gen3.xml
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            AppDomain.CreateDomain("ResetAdminPassword", null, setup).DoCallBack(ResetAdminPasswordAndSignIn);
+        }
+
+        static void ResetAdminPasswordAndSignIn()
+        {
+            try
+            {
+                // first called before the request: the web request's runtime replaces the settings the client reads
+                Assert.True(WebAppModern.UserList.AdminPasswordIsBlank());
+                WebAppModernLoginTests.NewRequest();
+                // ResetAdminPassword.ResetButton_Click
+                var acc = WebAppModern.UserList.LoadSingleStatic("administrator");
+                acc.Password = "adm1n";
+                WebAppModern.UserList.SelectedUser = acc;
+                WebAppModern.UserList.UpdateUser();
+                string err;
+                // signed in, Login checks the destination's access level: UrlAccessManager maps its file through the web host, absent here
+                Assert.Throws<ArgumentNullException>(() => WebAppModern.UserList.Login("Admin/AdminManageUsers.aspx", out err));
+                Assert.Equal("Administrator", WebAppModern.UserSession.Current.User.Name);
+                Assert.False(WebAppModern.UserList.AdminPasswordIsBlank());
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
         public void ReportsForACardWithNoRunAreRefused()
         {
             var rc = new TalviTo.Gen3.RC.ReportController();

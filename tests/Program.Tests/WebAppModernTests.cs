@@ -66,7 +66,7 @@ namespace Program.Tests
     public class WebAppModernLoginTests
     {
 
-        static void NewRequest()
+        internal static void NewRequest()
         {
             System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://127.0.0.1/Login.aspx", ""),
                 new System.Web.HttpResponse(new StringWriter()));

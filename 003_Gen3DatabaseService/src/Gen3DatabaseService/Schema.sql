@@ -335,28 +335,38 @@ CREATE TABLE BottleMonitor (
     InstrumentTime datetime NULL
 );
 
--- lookup rows whose IDs the code takes from its enums (FileType, StatusClassType, RunType, ScanType, ScriptType)
+-- lookup rows whose IDs the code takes from its enums (FileType, StatusClassType, RunType, ScanType, ScriptType, InstrumentClassType);
+-- every member the code looks up by name, but None and the filters All/ALL
 SET IDENTITY_INSERT FileTypes ON;
-INSERT INTO FileTypes (FileTypeID, Type) VALUES (1, 'MTX'), (2, 'RCC'), (3, 'LOG'), (4, 'PDF'), (5, 'XML'), (6, 'RLF'), (7, 'ALF'), (8, 'XAML'), (9, 'ZIP'), (10, 'RunArchive'), (11, 'IvdDataFileDat');
+INSERT INTO FileTypes (FileTypeID, Type) VALUES (1, 'MTX'), (2, 'RCC'), (3, 'LOG'), (4, 'PDF'), (5, 'XML'), (6, 'RLF'), (7, 'ALF'), (8, 'XAML'), (9, 'ZIP'), (10, 'RunArchive'), (11, 'IvdDataFileDat'), (100, 'CSV'), (101, 'GeneralArchive');
 SET IDENTITY_INSERT FileTypes OFF;
 
 SET IDENTITY_INSERT StatusTypes ON;
-INSERT INTO StatusTypes (StatusTypeID, Name) VALUES (3, 'Archived'), (100, 'RunRegistered'), (101, 'RunInProgress'), (102, 'RunComplete'),
-    (103, 'SampleRegistered'), (201, 'PostHybProcessing'), (204, 'PostHybAbort'), (300, 'ScanPending'), (301, 'ScanProcessing'),
+INSERT INTO StatusTypes (StatusTypeID, Name) VALUES (1, 'Created'), (2, 'Deleted'), (3, 'Archived'), (100, 'RunRegistered'), (101, 'RunInProgress'), (102, 'RunComplete'),
+    (103, 'SampleRegistered'), (200, 'PostHybPending'), (201, 'PostHybProcessing'), (202, 'PostHybComplete'), (203, 'PostHybError'), (204, 'PostHybAbort'), (300, 'ScanPending'), (301, 'ScanProcessing'),
     (302, 'ScanComplete'), (303, 'ScanError'), (304, 'ScanAbort'), (400, 'AnalysisPending'), (401, 'AnalysisProcessing'),
     (402, 'AnalysisComplete'), (403, 'AnalysisError'), (500, 'ReportPending'), (501, 'ReportProcessing'), (502, 'ReportComplete'),
     (503, 'ReportError'), (504, 'ReportCompleteWithError'), (600, 'ServicePending'), (601, 'ServiceComplete'), (602, 'ServiceError'),
-    (701, 'SystemResetProcessing'), (702, 'SystemResetComplete'), (703, 'SystemResetError'), (801, 'FileDepricated'), (802, 'FileCurrent');
+    (701, 'SystemResetProcessing'), (702, 'SystemResetComplete'), (703, 'SystemResetError'), (801, 'FileDepricated'), (802, 'FileCurrent'), (803, 'SampleRescan'),
+    (10000, 'Acquisition'), (10001, 'Complete'), (10002, 'CompletedWithError'), (10003, 'CompletedWithErrorCode'), (10004, 'Error'), (10005, 'Hybridization'),
+    (10006, 'Imaging_needed'), (10007, 'Initialized'), (10008, 'NotCompletedWithError'), (10009, 'NotCompletedWithErrorCode'), (10010, 'Pending'), (10011, 'Prov'),
+    (10012, 'ProvAbort'), (10013, 'Ready'), (10014, 'Scanning'), (10015, 'Washing'), (10016, 'QC');
 SET IDENTITY_INSERT StatusTypes OFF;
 
 -- the roles RoleClassType names (Role.RoleType is read from the name); accounts are added under one of them
 INSERT INTO Roles (Name, Description) VALUES ('General', 'Operator'), ('Administrator', 'Administrator'), ('TalviTo', 'Service');
 -- the service's own account: AddAssay gives the new assay's privileges to the user named TalviTo (no password: it cannot log in)
 INSERT INTO Users (RoleID, Name, Active) SELECT RoleID, 'TalviTo', 1 FROM Roles WHERE Name = 'TalviTo';
-INSERT INTO RunTypes (Name) VALUES ('PostHyb'), ('Service');
-INSERT INTO ScanTypes (Name) VALUES ('Standard'), ('Smart');
-INSERT INTO ScriptTypes (Name) VALUES ('General'), ('PostHyb'), ('BottlePressureCheck'), ('PreRun'), ('PostRun'), ('DiagnosticScripts'), ('InstrumentMaintenance');
+-- the first administrator, with the blank password's hash the web app's first run (ResetAdminPassword) looks for
+INSERT INTO Users (RoleID, Name, Password, Active) SELECT RoleID, 'Administrator', '1000:9OgGCWRxwb354pI0HU8hv+bqNVHzojbr:sRPN5GC0Z3flPWFsx90tUpHi7yCYXlst', 1 FROM Roles WHERE Name = 'Administrator';
+INSERT INTO RunTypes (Name) VALUES ('PostHyb'), ('Service'), ('User'), ('UserUploaded');
+INSERT INTO ScanTypes (Name) VALUES ('Standard'), ('Smart'), ('Fast');
+INSERT INTO ScriptTypes (Name) VALUES ('General'), ('PostHyb'), ('BottlePressureCheck'), ('PreRun'), ('PostRun'), ('DiagnosticScripts'), ('InstrumentMaintenance'),
+    ('BottlePressure'), ('CommandInfo'), ('EXECUTABLE'), ('Protocol'), ('RunTemplateGroups'), ('RunTemplateReport'), ('StandAlone'), ('stPreFlight');
 INSERT INTO SystemInformation (Name, Type) VALUES ('Gen3', 'Gen3');
+INSERT INTO InstrumentTypes (Name) VALUES ('Gen3'), ('MAXdx');
+-- the instrument a new run is given (the web app takes the first)
+INSERT INTO Instruments (Name, InstrumentTypeID) SELECT 'Gen3', InstrumentTypeID FROM InstrumentTypes WHERE Name = 'Gen3';
 GO
 
 -- called by name (CommandType.StoredProcedure) in Source/Tools/Database/SystemProcessData.cs

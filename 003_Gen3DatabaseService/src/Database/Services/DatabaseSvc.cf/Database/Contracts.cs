@@ -453,6 +453,8 @@ namespace TalviTo.Gen3.Database
     FileDepricated = 801,
     [EnumMember]
     FileCurrent = 802,
+    [EnumMember]
+    SampleRescan = 803,
 
     // All
     [EnumMember]
@@ -488,7 +490,8 @@ namespace TalviTo.Gen3.Database
     [EnumMember]
     Scanning,
     [EnumMember]
-    Washing
+    Washing,
+    QC
   };
   #endregion status type enum class 
   #region schema tables enum
