@@ -175,35 +175,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void AdministratorOfAFreshDatabaseSetsAPasswordOnTheResetAdminPasswordPageAndSignsIn()
-        {
-            // in a domain of its own, as WebAppModernLoginTests signs in: the web app's client reads this fixture's Gen3.xml
-            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
-            AppDomain.CreateDomain("ResetAdminPassword", null, setup).DoCallBack(ResetAdminPasswordAndSignIn);
-        }
-
-        static void ResetAdminPasswordAndSignIn()
-        {
-            try
-            {
-                // first called before the request: the web request's runtime replaces the settings the client reads
-                Assert.True(WebAppModern.UserList.AdminPasswordIsBlank());
-                WebAppModernLoginTests.NewRequest();
-                // ResetAdminPassword.ResetButton_Click
-                var acc = WebAppModern.UserList.LoadSingleStatic("administrator");
-                acc.Password = "adm1n";
-                WebAppModern.UserList.SelectedUser = acc;
-                WebAppModern.UserList.UpdateUser();
-                string err;
-                // signed in, Login checks the destination's access level: UrlAccessManager maps its file through the web host, absent here
-                Assert.Throws<ArgumentNullException>(() => WebAppModern.UserList.Login("Admin/AdminManageUsers.aspx", out err));
-                Assert.Equal("Administrator", WebAppModern.UserSession.Current.User.Name);
-                Assert.False(WebAppModern.UserList.AdminPasswordIsBlank());
-            }
-            catch (Exception e) { throw new Exception(e.ToString()); }
-        }
-
-        [Fact]
         public void ReportsForACardWithNoRunAreRefused()
         {
             var rc = new TalviTo.Gen3.RC.ReportController();

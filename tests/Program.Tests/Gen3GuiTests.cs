@@ -126,32 +126,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ShippedQuickStartSettingsNameTheNextRunForAUserTheDatabaseKnows()
-        {
-            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
-            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
-            {
-                conn.Open();
-                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('QS2', 'QS2'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_QS2', '1' FROM Assays WHERE Name = 'QS2'", conn).ExecuteNonQuery();
-            }
-
-            // the <QuickStart> section of the shipped settings (the fixture's copy) as QuickStartViewModel takes it
-            string err = "";
-            QuickStartItem qsi = SystemConfiguration.ReadSettings(ref err).InstrumentGuiInfo.QuickStartInfo;
-            GuiClientControl gui = GuiClientControl.Instance;
-            Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
-            Assert.True(gui.GetNextQuickStartRun(qsi), gui.Error);
-            Assert.Equal(qsi.RunPrefix + "01", qsi.RunName);
-
-            qsi.Codeset = "CS_QS2";
-            Run run = gui.CreateQuickRunTemplate(qsi, new ScriptGroup());
-            Assert.True(run != null, gui.Error);
-            Assert.Equal(qsi.User, run.UserInfo.Name);
-            Assert.Equal(qsi.SampleCount, run.SampleList.Length);
-            Assert.All(run.SampleList, x => Assert.Equal(qsi.Fov, x.FovCount));
-        }
-
-        [Fact]
         public void ReviewedQuickRunIsCreatedInTheDatabaseService()
         {
             using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
@@ -171,11 +145,16 @@ namespace Program.Tests
                 GuiClientControl gui = GuiClientControl.Instance;
                 Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
                 QuickStartItem qsi = GuiClientControl.SysConfig.InstrumentGuiInfo.QuickStartInfo;
-                qsi.RunName = "QS-3";
+                // the <QuickStart> section of the shipped settings names the next run, for a user the database knows
+                Assert.True(gui.GetNextQuickStartRun(qsi), gui.Error);
+                Assert.Equal(qsi.RunPrefix + "01", qsi.RunName);
                 qsi.Codeset = "CS_QS3";
                 Run run = gui.CreateQuickRunTemplate(qsi, new ScriptGroup());
                 Assert.True(gui.CreateQuickRun(run, run.UserInfo), gui.Error);
-                Assert.Equal(qsi.SampleCount, gui.DBProvider.GetRunByFilter(TalviTo.Gen3.Services.FilterType.RunName, "QS-3").SampleList.Length);
+                Run stored = gui.DBProvider.GetRunByFilter(TalviTo.Gen3.Services.FilterType.RunName, qsi.RunName);
+                Assert.Equal(qsi.User, stored.UserInfo.Name);
+                Assert.All(stored.SampleList, x => Assert.Equal(qsi.Fov, x.FovCount));
+                Assert.Equal(qsi.SampleCount, stored.SampleList.Length);
             }
             finally
             {

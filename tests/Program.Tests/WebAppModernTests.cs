@@ -66,7 +66,7 @@ namespace Program.Tests
     public class WebAppModernLoginTests
     {
 
-        internal static void NewRequest()
+        static void NewRequest()
         {
             System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://127.0.0.1/Login.aspx", ""),
                 new System.Web.HttpResponse(new StringWriter()));
@@ -77,7 +77,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void LoginSignsTheUserIntoTheSessionAndRefusesAWrongPassword()
+        public void FirstAdministratorSetsAPasswordAndLoginSignsUsersIntoTheSessionRefusingAWrongPassword()
         {
             // in a domain of its own: a web request's runtime takes over the process's settings (ConfigurationManager),
             // and the settings the clients cache name this test's own service
@@ -90,8 +90,26 @@ namespace Program.Tests
         static void SignInTwice()
         {
             // xunit's assert exceptions don't cross domains: handed back as text
-            try { using (var fixture = new DatabaseServiceFixture()) { SignInTwiceThroughTheService(); ListRunsForDataDownload(fixture); } }
+            try { using (var fixture = new DatabaseServiceFixture()) { ResetAdminPasswordAndSignIn(); SignInTwiceThroughTheService(); ListRunsForDataDownload(fixture); } }
             catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        // the first administrator (seeded with a blank password) sets one on the ResetAdminPassword page and signs in
+        static void ResetAdminPasswordAndSignIn()
+        {
+            // on the fresh database; first called before the request: the web request's runtime replaces the settings the client reads
+            Assert.True(WebAppModern.UserList.AdminPasswordIsBlank());
+            NewRequest();
+            // ResetAdminPassword.ResetButton_Click
+            var acc = WebAppModern.UserList.LoadSingleStatic("administrator");
+            acc.Password = "adm1n";
+            WebAppModern.UserList.SelectedUser = acc;
+            WebAppModern.UserList.UpdateUser();
+            string err;
+            // signed in, Login checks the destination's access level: UrlAccessManager maps its file through the web host, absent here
+            Assert.Throws<ArgumentNullException>(() => WebAppModern.UserList.Login("Admin/AdminManageUsers.aspx", out err));
+            Assert.Equal("Administrator", WebAppModern.UserSession.Current.User.Name);
+            Assert.False(WebAppModern.UserList.AdminPasswordIsBlank());
         }
 
         static void SignInTwiceThroughTheService()
