@@ -4,6 +4,10 @@ using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services;
 using Xunit;
 
+// one test at a time: Mono's thread pool and its loading of types in several application domains at once are the
+// weak points of a loaded machine (callbacks late, a crashed test run)
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Program.Tests
 {
     // The database service (SampleTrackingMgr) against the SQL Server stand-in, read from the shipped Gen3.xml
