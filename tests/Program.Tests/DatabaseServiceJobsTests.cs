@@ -125,26 +125,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void QuickStartRunOfFastScansIsStoredAndReadBack()
-        {
-            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
-            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
-            {
-                conn.Open();
-                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('QS59', 'QS59'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_QS59', '1' FROM Assays WHERE Name = 'QS59'", conn).ExecuteNonQuery();
-            }
-            // the run QuickStartWindow builds and RunDetailsWindow's CreateQuickRun stores through the GUI's client
-            var gui = Gen3Gui.GuiClientControl.Instance;
-            Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
-            Assert.NotNull(gui.DBProvider.AddUserAccount(new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount { Name = "erin", Password = "pw",
-                RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = "General" } }));
-            Run run = gui.CreateQuickRunTemplate(new TalviTo.Gen3.Core.QuickStartItem { RunName = "QS-59", User = "erin", Codeset = "CS_QS59", SampleCount = 1, SamplePrefix = "S", CardBarcode = "C59" }, new ScriptGroup());
-            Assert.True(gui.DBProvider.RunCreate(run) != null, gui.DBProvider.Error);
-            Sample back = Assert.Single(gui.DBProvider.GetSamplesByFilter(FilterType.RunName, "QS-59"));
-            Assert.Equal(ScanType.Fast, back.ScanInfo.Type);
-        }
-
-        [Fact]
         public void PostHybCompleteSetByTheWorkflowServiceIsStoredAndTheRunIsReadyForScan()
         {
             var dp = new DatabaseProvider();

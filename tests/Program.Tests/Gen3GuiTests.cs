@@ -154,6 +154,7 @@ namespace Program.Tests
                 Run stored = gui.DBProvider.GetRunByFilter(TalviTo.Gen3.Services.FilterType.RunName, qsi.RunName);
                 Assert.Equal(qsi.User, stored.UserInfo.Name);
                 Assert.All(stored.SampleList, x => Assert.Equal(qsi.Fov, x.FovCount));
+                Assert.All(stored.SampleList, x => Assert.Equal(ScanType.Fast, x.ScanInfo.Type));
                 Assert.Equal(qsi.SampleCount, stored.SampleList.Length);
             }
             finally
