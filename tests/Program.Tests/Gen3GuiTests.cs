@@ -97,16 +97,22 @@ namespace Program.Tests
         readonly DatabaseServiceFixture m_Fixture;
         public Gen3GuiQuickStartTests(GuiDatabaseServiceFixture fixture) { m_Fixture = fixture.Db; }
 
-        [Fact]
-        public void QuickStartRunTakesItsUserAndCodeSetFromTheDatabaseServiceAndAnUnknownUserGivesNone()
+        // an assay and its code set, written straight to the stand-in (a transaction the database client leaves ambient
+        // on this runner thread is not the stand-in's)
+        void AddCodeSet(string assay, string codeset)
         {
-            // a transaction the database client leaves ambient on this runner thread is not the stand-in's
             using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
             using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
             {
                 conn.Open();
-                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('QS', 'QS'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_QS', '1' FROM Assays WHERE Name = 'QS'", conn).ExecuteNonQuery();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('" + assay + "', '" + assay + "'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, '" + codeset + "', '1' FROM Assays WHERE Name = '" + assay + "'", conn).ExecuteNonQuery();
             }
+        }
+
+        [Fact]
+        public void QuickStartRunTakesItsUserAndCodeSetFromTheDatabaseServiceAndAnUnknownUserGivesNone()
+        {
+            AddCodeSet("QS", "CS_QS");
 
             // the GUI's own client (GuiClientControl.DBProvider) to the database service named in Gen3.xml
             GuiClientControl gui = GuiClientControl.Instance;
@@ -128,12 +134,7 @@ namespace Program.Tests
         [Fact]
         public void ReviewedQuickRunIsCreatedInTheDatabaseService()
         {
-            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
-            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
-            {
-                conn.Open();
-                new System.Data.SqlClient.SqlCommand("INSERT INTO Assays (Name, Title) VALUES ('QS3', 'QS3'); INSERT INTO Codesets (AssayID, Name, Version) SELECT AssayID, 'CS_QS3', '1' FROM Assays WHERE Name = 'QS3'", conn).ExecuteNonQuery();
-            }
+            AddCodeSet("QS3", "CS_QS3");
 
             // RunDetailsWindow's Next: CreateQuickRun -> RunCreate; the samples' Fast scan type is a lookup row
             string err = "";
