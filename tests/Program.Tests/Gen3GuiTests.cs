@@ -82,13 +82,20 @@ namespace Program.Tests
         }
     }
 
-    // the service keeps the settings it read first in a static: this fixture's own stand-in is read afresh, and so is the next one
+    // the service keeps the settings it read first in a static: this fixture's own stand-in is read afresh, and so is the next one;
+    // the GUI's one client connects once (Mono's listener can drop a connection opened as soon as the last one is aborted)
     public sealed class GuiDatabaseServiceFixture : IDisposable
     {
         static readonly System.Reflection.FieldInfo Settings = typeof(SampleTrackingMgr).GetField("m_SysConfigInfo", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
         public readonly DatabaseServiceFixture Db;
-        public GuiDatabaseServiceFixture() { Settings.SetValue(null, null); Db = new DatabaseServiceFixture(); }
-        public void Dispose() { Db.Dispose(); Settings.SetValue(null, null); }
+        public GuiDatabaseServiceFixture()
+        {
+            Settings.SetValue(null, null);
+            Db = new DatabaseServiceFixture();
+            var db = GuiClientControl.Instance.DBProvider;
+            if (!db.Initialize()) { Dispose(); throw new InvalidOperationException(db.Error); }
+        }
+        public void Dispose() { GuiClientControl.Instance.DBProvider.Disconnect(); Db.Dispose(); Settings.SetValue(null, null); }
     }
 
     [Collection("DeviceConfig")]
@@ -116,7 +123,6 @@ namespace Program.Tests
 
             // the GUI's own client (GuiClientControl.DBProvider) to the database service named in Gen3.xml
             GuiClientControl gui = GuiClientControl.Instance;
-            Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
             Assert.NotNull(gui.DBProvider.AddUserAccount(new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount { Name = "dave", Email = "dave@lab", Password = "pw",
                 RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = "General" } }));
             var qsi = new QuickStartItem { RunName = "QS-1", User = "dave", Codeset = "CS_QS", SampleCount = 2, SamplePrefix = "S", SampleIncrement = true, NotificationReport = true, CardBarcode = "C1" };
@@ -144,7 +150,6 @@ namespace Program.Tests
             try
             {
                 GuiClientControl gui = GuiClientControl.Instance;
-                Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
                 QuickStartItem qsi = GuiClientControl.SysConfig.InstrumentGuiInfo.QuickStartInfo;
                 // the <QuickStart> section of the shipped settings names the next run, for a user the database knows
                 Assert.True(gui.GetNextQuickStartRun(qsi), gui.Error);
@@ -175,7 +180,6 @@ namespace Program.Tests
             try
             {
                 GuiClientControl gui = GuiClientControl.Instance;
-                Assert.True(gui.DBProvider.Initialize(), gui.DBProvider.Error);
                 ScreenType st = ScreenType.None;
                 var closed = new TalviTo.Gen3.Services.WorkflowMgr.EventDataType { EventResult = TalviTo.Gen3.Services.WorkflowMgr.ResultType.Success };
                 // the shipped settings simulate the read: the first free barcode as long as <QuickStart CardBarcode>

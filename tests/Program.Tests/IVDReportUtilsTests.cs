@@ -12,6 +12,11 @@ namespace Program.Tests
         {
             string assay = "Test" + Guid.NewGuid().ToString("N");
             string keyPath = ReportConfigInfo.RegKeyAssay + "\\" + assay;
+            // the topmost key the test makes (on an instrument the installation made the others): removed again
+            string made = keyPath;
+            for (string up = ReportConfigInfo.RegKeyAssay; up.Contains("\\"); up = up.Substring(0, up.LastIndexOf('\\')))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(up))
+                    if (key == null) made = up;
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
             {
                 key.SetValue("debug", "false");
@@ -44,7 +49,7 @@ namespace Program.Tests
 
                 Assert.False(new ReportConfigInfo().Read("NoSuch" + assay));
             }
-            finally { Registry.LocalMachine.DeleteSubKeyTree(keyPath); }
+            finally { Registry.LocalMachine.DeleteSubKeyTree(made); }
         }
     }
 }

@@ -162,6 +162,20 @@ namespace Program.Tests
     // RunQueue deletes a run only when it is not in progress: the run's ParentStatus, derived from its status as the
     // paged run query's CASE WHEN does. The backup page's backup and restore, and the SSL page's job: the site's http
     // binding taken off and put back in IIS.
+    // HKLM\SOFTWARE\TalviTo, which the installation writes on an instrument and the backup saves
+    // (SettingsHelper.saveRegistry): made where it is missing, and removed again
+    sealed class InstalledRegistryKey : IDisposable
+    {
+        const string Key = @"SOFTWARE\TalviTo";
+        readonly bool m_Made;
+        public InstalledRegistryKey()
+        {
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Key)) m_Made = key == null;
+            if (m_Made) Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Key).Close();
+        }
+        public void Dispose() { if (m_Made) Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(Key); }
+    }
+
     public class WebAppModernRunAndSiteTests
     {
         static TalviTo.Gen3.Database.Run RunOfStatus(string status)
@@ -191,6 +205,7 @@ namespace Program.Tests
         public void BackupZipsTheManifestFoldersAndRestorePutsThemBack()
         {
             string root = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+            using (new InstalledRegistryKey())
             try
             {
                 string logs = Path.Combine(root, "logs"), manifest = Path.Combine(root, "manifest.xml");
@@ -540,6 +555,7 @@ namespace Program.Tests
         {
             // the page's manifest and archive area under their Windows names: file names in the working folder here
             string manifest = @"c:\Talvito\Gen3\ArchiveManifest.xml", logs = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+            using (new InstalledRegistryKey())
             try
             {
                 Directory.CreateDirectory(logs);
@@ -561,6 +577,7 @@ namespace Program.Tests
                 using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(browser.Body))
                     Assert.True(zip.TestArchive(true));
             }
+            catch (Exception e) { throw new Exception(e.ToString()); }
             finally
             {
                 Directory.Delete(logs, true);
