@@ -59,6 +59,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ReviewShownListsTheRunFromItsVisibleChangedHandler()
+        {
+            // the built RunDetailsWindow BAML names Window_IsVisibleChanged (RunSelectLogic: the run's samples) for its IsVisibleChanged
+            using (var reader = new System.Resources.ResourceReader(typeof(GuiClientControl).Assembly.GetManifestResourceStream("Gen3Gui.g.resources")))
+            {
+                reader.GetResourceData("src/gen3gui/windows/rundetailswindow.baml", out string type, out byte[] baml);
+                Assert.Contains("Window_IsVisibleChanged", System.Text.Encoding.UTF8.GetString(baml));
+            }
+        }
+
+        [Fact]
         public void GuiInItsOwnFolderReadsTheScreenSettingsItsWindowsAskFor()
         {
             // the shell starts Gen3Gui.exe in its own folder, where its App.config's ConfigurationPath names the copied Gen3.xml

@@ -204,7 +204,7 @@ namespace Gen3Gui.Windows
             if (m_WorkflowType == WorkflowType.ProcessRun)
             {
                 MainWindow sw = (MainWindow)Owner;
-                sw.ShowScreen(WorkflowType.Setup, ScreenType.CartridgeScanWindow);
+                sw.ShowScreen(WorkflowType.QuickStart, ScreenType.OpenDrawer);
             }
             else if (m_WorkflowType == WorkflowType.Gen3Download)
             {

@@ -79,7 +79,7 @@ namespace Gen3Gui.Windows
             m_ServiceModeWindow = new ServiceModeWindow();
             m_ServiceModeWindow.Owner = this;
 
-            m_SelectRunScreen = new RunSelectWindow(WorkflowType.ControlRun);
+            m_SelectRunScreen = new RunSelectWindow(WorkflowType.Gen3Download);
             m_SelectRunScreen.Owner = this;
         }
 

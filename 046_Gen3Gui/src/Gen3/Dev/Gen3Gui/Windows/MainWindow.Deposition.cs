@@ -549,7 +549,7 @@ namespace Gen3Gui.Windows
                     HideStatusScreen();
                 }
             }
-            else if (m_WorkflowType == WorkflowType.Gen3Main)
+            else if (m_WorkflowType == WorkflowType.Gen3Main || m_WorkflowType == WorkflowType.wtStopRun)
             {
                 ShowNextScreen(edt, m_WorkflowType, ScreenType.MainMenu);
                 HideStatusScreen();
@@ -589,7 +589,7 @@ namespace Gen3Gui.Windows
             }
             else if (m_WorkflowType == WorkflowType.Gen3Main)
             {
-                ShowNextScreen(edt, m_WorkflowType, ScreenType.ReadyToRun);
+                ShowNextScreen(edt, m_WorkflowType, ScreenType.LoadCartridge);
             }
             else if (m_WorkflowType == WorkflowType.SystemReset)
             {
@@ -1264,13 +1264,17 @@ namespace Gen3Gui.Windows
                     AnimateWindow.ShowScreen(m_SelectRunScreen);
                     break;
                 case ScreenType.IgnoreCompleteBarcode:
+                case ScreenType.RunSelect:
                     AnimateWindow.ShowScreen(m_SelectRunScreen);
                     break;
                 case ScreenType.CreateRun:
                 case ScreenType.ErrorReport:
+                case ScreenType.ProcessRunScreen:
+                case ScreenType.RunReview:
                     AnimateWindow.ShowScreen(m_ReviewRunScreen);
                     break;
                 case ScreenType.StartRun:
+                case ScreenType.QuickRun:
                     AnimateWindow.ShowScreen(m_QuickStartScreen);
                     break;
                 case ScreenType.RunProgress:
@@ -1281,6 +1285,7 @@ namespace Gen3Gui.Windows
                     AnimateWindow.ShowScreen(m_RunCompleteScreen);
                     break;
                 case ScreenType.DownloadData:
+                case ScreenType.DataExport:
                     AnimateWindow.ShowScreen(m_DownloadDataScreen);
                     break;
                 case ScreenType.AdministrationMenu:
@@ -1326,6 +1331,7 @@ namespace Gen3Gui.Windows
                     AnimateWindow.TopMost(m_WarningScreen, true);
                     break;
                 case ScreenType.MainMenu:
+                case ScreenType.Maintenance:
                     AnimateWindow.ShowScreen(this);
                     break;
                 case ScreenType.Service:

@@ -81,7 +81,7 @@ namespace Gen3Gui.Windows
             string err = "";
 
             StateType drawerState = clientGuiControl.IsDrawerOpen;
-            if (drawerState == StateType.No)
+            if (drawerState == StateType.UnKnown)
             {   //Check for error
                 err = clientGuiControl.Error;
                 string errTitle = GuiClientControl.StringResources.GetText(WorkflowType.Deposition, ControlElementType.ErrorTitle);

@@ -647,6 +647,10 @@ namespace Gen3Gui
             {
                 query.StatusFilter = RunStatusFilters.NotAbandoned;
             }
+            else if (m_WorkflowType == WorkflowType.ProcessRun)
+            {
+                query.StatusFilter = RunStatusFilters.Created;
+            }
             else if (m_DownloadType == DownloadLoadType.Results)
             {
                 query.StatusFilter = RunStatusFilters.Scans;
