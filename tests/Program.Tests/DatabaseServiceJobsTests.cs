@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services;
 using Xunit;
@@ -156,6 +157,23 @@ namespace Program.Tests
             Instrument[] instruments = dp.GetInstruments();
             Assert.True(instruments != null, dp.Error);
             Assert.Equal(InstrumentClassType.Gen3, instruments[0].InstrumentTypeInfo.HardwareType);
+        }
+
+        [Fact]
+        public void RunSelectionsForDownloadAndDeleteListTheEndedRunsAndTheScannedRuns()
+        {
+            // the GUI's run selection asks for RunsEnded (Delete Runs, Download Logs) and Scans (Download Results)
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                foreach (string run in new[] { "'EndedRun', 102", "'ScannedRun', 302", "'BusyRun', 201" })
+                    new System.Data.SqlClient.SqlCommand("INSERT INTO Runs (UserID, Name, StatusTypeID, RunTypeID, CreatedDate, UpdatedDate) VALUES ((SELECT UserID FROM Users WHERE Name = 'TalviTo'), " + run + ", 1, '2026-12-10 19:00:00', '2026-12-10 19:30:00')", conn).ExecuteNonQuery();
+            }
+            Func<RunStatusFilters, string[]> names = filter => m_Service.GetRunsByFilter(new RunQueryFilter { StatusFilter = filter, RecordsPerPage = 100, CurrentPageNumber = 1, SortType = RunSortFields.UpdatedDate })
+                .Runs.Select(x => x.Name).Where(x => x.EndsWith("edRun") || x == "BusyRun").OrderBy(x => x).ToArray();
+            Assert.Equal(new[] { "EndedRun" }, names(RunStatusFilters.RunsEnded));
+            Assert.Equal(new[] { "EndedRun", "ScannedRun" }, names(RunStatusFilters.Scans));
         }
 
         [Fact]

@@ -159,9 +159,6 @@ namespace Program.Tests
         }
     }
 
-    // RunQueue deletes a run only when it is not in progress: the run's ParentStatus, derived from its status as the
-    // paged run query's CASE WHEN does. The backup page's backup and restore, and the SSL page's job: the site's http
-    // binding taken off and put back in IIS.
     // HKLM\SOFTWARE\TalviTo, which the installation writes on an instrument and the backup saves
     // (SettingsHelper.saveRegistry): made where it is missing, and removed again
     sealed class InstalledRegistryKey : IDisposable
@@ -176,6 +173,9 @@ namespace Program.Tests
         public void Dispose() { if (m_Made) Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(Key); }
     }
 
+    // RunQueue deletes a run only when it is not in progress: the run's ParentStatus, derived from its status as the
+    // paged run query's CASE WHEN does. The backup page's backup and restore, and the SSL page's job: the site's http
+    // binding taken off and put back in IIS.
     public class WebAppModernRunAndSiteTests
     {
         static TalviTo.Gen3.Database.Run RunOfStatus(string status)

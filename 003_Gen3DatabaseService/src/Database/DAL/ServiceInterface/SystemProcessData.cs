@@ -611,9 +611,16 @@ namespace TalviTo.Gen3.Database
                                 StatusClassType.AnalysisComplete, StatusClassType.RunComplete);
                             break;
                         case RunStatusFilters.ResultsAvailable:
+                        case RunStatusFilters.Scans:
                             strList = string.Format("'{0}','{1}','{2}','{3}','{4}'", StatusClassType.ScanComplete, 
                                 StatusClassType.ScanAbort, StatusClassType.ScanError, 
                                 StatusClassType.AnalysisComplete, StatusClassType.RunComplete);
+                            break;
+                        case RunStatusFilters.RunsEnded:
+                            strList = string.Format("'{0}','{1}','{2}','{3}','{4}','{5}','{6}','{7}','{8}'",
+                                StatusClassType.RunComplete, StatusClassType.ServiceComplete, StatusClassType.PostHybAbort, StatusClassType.ScanAbort,
+                                StatusClassType.AnalysisError, StatusClassType.PostHybError, StatusClassType.ReportError,
+                                StatusClassType.ScanError, StatusClassType.ServiceError);
                             break;
                         case RunStatusFilters.LogsAvailable:
                             strList = string.Format("'{0}','{1}'", StatusClassType.RunRegistered, StatusClassType.PostHybProcessing);
