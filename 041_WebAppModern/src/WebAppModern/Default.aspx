@@ -13,4 +13,5 @@
       </ItemTemplate>
     </asp:FormView>
   </telerik:RadAjaxPanel>
+  <p><a href="RunQueue.aspx">Run Queue</a></p>
 </asp:Content>
