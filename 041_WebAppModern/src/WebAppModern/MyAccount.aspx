@@ -12,9 +12,9 @@
   <div><telerik:RadTextBox runat="server" ID="txtPassword" TextMode="Password" /></div>
   <div><asp:Label runat="server" ID="lblPasswordConfirm" Text="Password Confirm" /></div>
   <div><telerik:RadTextBox runat="server" ID="txtPasswordConfirm" TextMode="Password" /></div>
-  <div><asp:RegularExpressionValidator runat="server" ID="PasswordSymbolsValidator" ControlToValidate="txtPassword" ValidationExpression="\S+" ErrorMessage="PasswordSymbolsValidator" Display="Dynamic" /></div>
-  <div><asp:CompareValidator runat="server" ID="PasswordCompare" ControlToValidate="txtPasswordConfirm" ControlToCompare="txtPassword" ErrorMessage="PasswordCompare" Display="Dynamic" /></div>
-  <div><asp:CustomValidator runat="server" ID="PasswordCompareServer" ErrorMessage="PasswordCompareServer" Display="Dynamic" OnServerValidate="PasswordCompare_ServerValidate" /></div>
+  <div><asp:RegularExpressionValidator runat="server" ID="PasswordSymbolsValidator" ControlToValidate="txtPassword" ValidationExpression="\S+" ErrorMessage="The password may not hold spaces." Display="Dynamic" /></div>
+  <div><asp:CompareValidator runat="server" ID="PasswordCompare" ControlToValidate="txtPasswordConfirm" ControlToCompare="txtPassword" ErrorMessage="The passwords do not match." Display="Dynamic" /></div>
+  <div><asp:CustomValidator runat="server" ID="PasswordCompareServer" ErrorMessage="The passwords do not match." Display="Dynamic" OnServerValidate="PasswordCompare_ServerValidate" /></div>
   <div><asp:ValidationSummary runat="server" ID="valSummary" /></div>
   <div><asp:Panel runat="server" ID="StatusPanelWrapper" Visible="false"><asp:Label runat="server" ID="StatusLabel" /></asp:Panel></div>
   <div><asp:Button runat="server" ID="CloseButton" Text="Close Button" OnClick="CloseButton_Click" /></div>
