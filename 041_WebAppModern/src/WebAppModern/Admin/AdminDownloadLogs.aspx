@@ -1,6 +1,18 @@
 <%@ Page Title="Download Logs" Language="C#" MasterPageFile="~/Site.Master" AutoEventWireup="true" Inherits="WebAppModern.Admin.AdminDownloadLogs" %>
 <asp:Content runat="server" ContentPlaceHolderID="MainContent">
-  <telerik:RadCodeBlock runat="server" ID="ModalPopupCode" />
+  <telerik:RadCodeBlock runat="server" ID="ModalPopupCode">
+    <script type="text/javascript">
+      // the page marked to prepare posts back to zip the logs; once zipped ("download") the browser asks the page for the zip
+      window.onload = function () {
+        var step = document.getElementById('<%= hdnIsDownloading.ClientID %>'), file = document.getElementById('<%= hdnFileName.ClientID %>').value;
+        if (step.value == 'prepare' || step.value == 'prepareEmail' || step.value == 'email') document.forms[0].submit();
+        else if (step.value == 'download' && file) {
+          step.value = ''; window.location = 'AdminDownloadLogs.aspx?action=download&file=' + encodeURIComponent(file);
+          document.getElementById('<%= wndDownloadReady.ClientID %>').style.display = 'none';
+        }
+      };
+    </script>
+  </telerik:RadCodeBlock>
   <asp:HiddenField runat="server" ID="hdnIsDownloading" />
   <asp:HiddenField runat="server" ID="hdnFileName" />
   <telerik:RadAjaxLoadingPanel runat="server" ID="LoadingPanel" />
