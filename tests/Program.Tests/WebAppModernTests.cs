@@ -278,15 +278,48 @@ namespace Program.Tests
 
         public string BaseOf(string view) { return System.Web.Compilation.BuildManager.GetCompiledType(view).BaseType.FullName; }
 
-        // the validators of the view that refuse the boxes' values (given as id, value, id, value ...)
-        public string Refused(string view, string[] boxes, string[] validators)
+        static System.Web.UI.Page Filled(string view, string[] boxes)
         {
             var page = Content(view, null);
             for (int i = 0; i < boxes.Length; i += 2)
                 ((System.Web.UI.WebControls.TextBox)page.FindControl(boxes[i])).Text = boxes[i + 1];
+            return page;
+        }
+
+        static System.Collections.Generic.IEnumerable<System.Web.UI.WebControls.BaseValidator> Validators(System.Web.UI.Control c)
+        {
+            return c.Controls.Cast<System.Web.UI.Control>().SelectMany(Validators).Concat(new[] { c as System.Web.UI.WebControls.BaseValidator }.Where(v => v != null));
+        }
+
+        // the validators of the view that refuse the boxes' values (given as id, value, id, value ...)
+        public string Refused(string view, string[] boxes, string[] validators)
+        {
+            var page = Filled(view, boxes);
             return string.Join(" ", validators.Select(id => (System.Web.UI.WebControls.BaseValidator)page.FindControl(id))
                 .Where(v => { v.Validate(); return !v.IsValid; }).Select(v => v.ID));
         }
+
+        // the messages of all the view's validators that refuse the boxes' values, as the page's own validation runs them
+        public string Messages(string view, string[] boxes)
+        {
+            return string.Join("|", Validators(Filled(view, boxes)).Where(v => { v.Validate(); return !v.IsValid; }).Select(v => v.ErrorMessage));
+        }
+
+        public string Placeholders(string view)
+        {
+            return string.Join(" ", Validators(Content(view, null)).Where(v => v.ErrorMessage == v.ID).Select(v => v.ID));
+        }
+
+        // the view's content (or a part of it) as the browser gets it, then the client IDs of the controls named
+        public string[] Rendered(string view, string part, params string[] ids)
+        {
+            var page = Content(view, null);
+            var html = new StringWriter();
+            (part == null ? page.Controls[0] : page.FindControl(part)).RenderControl(new System.Web.UI.HtmlTextWriter(html));
+            return new[] { html.ToString() }.Concat(ids.Select(id => page.FindControl(id).ClientID)).ToArray();
+        }
+
+        public string[] AdminPages() { return Directory.GetFiles(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "Admin"), "*.aspx").Select(Path.GetFileName).ToArray(); }
 
         public string Choices(string view, string list)
         {
@@ -394,6 +427,35 @@ namespace Program.Tests
             string[] account = { "PasswordSymbolsValidator", "PasswordCompare", "PasswordCompareServer" };
             Assert.Equal("", m_Host.Refused("~/MyAccount.aspx", new[] { "txtPassword", "N3w-pw2", "txtPasswordConfirm", "N3w-pw2" }, account));
             Assert.Equal("PasswordSymbolsValidator PasswordCompare PasswordCompareServer", m_Host.Refused("~/MyAccount.aspx", new[] { "txtPassword", "a b", "txtPasswordConfirm", "a c" }, account));
+        }
+
+        [Fact]
+        public void AdministrationLinksEveryAdminPageButTheUserFormThatManageUsersOpens()
+        {
+            string home = m_Host.Rendered("~/AdministrationHome.aspx", null)[0];
+            Assert.Equal(new[] { "AdminAddEditUser.aspx" }, m_Host.AdminPages().Where(page => !home.Contains("href=\"Admin/" + page + "\"")));
+        }
+
+        [Fact]
+        public void AnEmptyUserNameGetsTheRequiredFieldMessageWithoutLookingTheNameUp()
+        {
+            Assert.Equal("Enter a user name.|Enter a password.", m_Host.Messages("~/Admin/AdminAddEditUser.aspx", new string[0]));
+        }
+
+        [Fact]
+        public void NoValidatorOfTheAccountPagesShowsItsIDAsItsMessage()
+        {
+            foreach (string view in new[] { "~/Admin/AdminAddEditUser.aspx", "~/ForgotPassword.aspx", "~/MyAccount.aspx", "~/ResetPassword.aspx", "~/ResetAdminPassword.aspx" })
+                Assert.Equal("", m_Host.Placeholders(view));
+        }
+
+        [Fact]
+        public void DownloadLogsScriptPostsBackToZipThenAsksThePageForTheZip()
+        {
+            string[] page = m_Host.Rendered("~/Admin/AdminDownloadLogs.aspx", "ModalPopupCode", "hdnIsDownloading", "hdnFileName");
+            Assert.Contains("getElementById('" + page[1] + "'), file = document.getElementById('" + page[2] + "').value", page[0]);
+            Assert.Contains("step.value == 'prepare'", page[0]);
+            Assert.Contains("'AdminDownloadLogs.aspx?action=download&file=' + encodeURIComponent(file)", page[0]);
         }
     }
 
