@@ -244,8 +244,8 @@ namespace SqlServer
             {
                 switch (request)
                 {
-                    case 5: // begin
-                        if (m_TranCount++ == 0) m_Tran = m_Conn.BeginTransaction();
+                    case 5: // begin: SQLite's transaction waits for the first write (Execute), so one that only reads blocks no writer
+                        m_TranCount++;
                         m_TranId++;
                         EnvChange(8, BitConverter.GetBytes(m_TranId), new byte[0]);
                         break;
@@ -287,6 +287,7 @@ namespace SqlServer
                 long mark = m_Out.Length;
                 try
                 {
+                    if (m_TranCount > 0 && m_Tran == null && !sql.TrimStart().StartsWith("SELECT", StringComparison.OrdinalIgnoreCase)) m_Tran = m_Conn.BeginTransaction();
                     using (SqliteCommand cmd = new SqliteCommand(sql, m_Conn, m_Tran))
                     {
                         // T-SQL names are case-insensitive: bind under the spelling the statement uses

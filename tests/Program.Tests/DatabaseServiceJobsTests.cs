@@ -105,6 +105,7 @@ namespace Program.Tests
                 Run created = m_Service.CreateRun(run);
                 Assert.True(created != null, m_Service.GetError());
                 Assert.Equal(StatusClassType.RunRegistered, m_Service.GetRun("RUN-1").Status);
+                Assert.Equal("Run registered", m_Service.GetRun("RUN-1").StatusInfo.Description);
                 Assert.Equal(new[] { "S1", "S2" }, Array.ConvertAll(m_Service.GetSamplesByRunName("RUN-1"), x => x.Name));
 
                 Assert.Null(m_Service.CreateRun(run));
@@ -156,6 +157,40 @@ namespace Program.Tests
             Instrument[] instruments = dp.GetInstruments();
             Assert.True(instruments != null, dp.Error);
             Assert.Equal(InstrumentClassType.Gen3, instruments[0].InstrumentTypeInfo.HardwareType);
+        }
+
+        [Fact]
+        public void FreshDatabaseHoldsTheDefaultAssayOfTheSettingsForANewRun()
+        {
+            string err = null;
+            string assay = TalviTo.Gen3.Core.SystemConfiguration.ReadSettings(ref err).UploadRLFInfo.DefaultAssay;
+            Assert.Contains(assay, Array.ConvertAll(m_Service.GetAssays(AssayFilterType.All), a => a.Name));
+        }
+
+        [Fact]
+        public void AnOpenTransactionThatOnlyReadBlocksNoWriteAndAPooledConnectionsResetEndsWhatItLeftOpen()
+        {
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            {
+                var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString);
+                conn.Open();
+                var tran = conn.BeginTransaction();
+                // the dashboard's run list read in a transaction left open
+                new System.Data.SqlClient.SqlCommand("SELECT COUNT(*) FROM Runs", conn, tran).ExecuteScalar();
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                Assert.True(m_Service.AddUserAccount(new UserAccount { Name = "gina", Password = "pw", RoleInfo = new Role { Name = "General" } }) != null, m_Service.GetError());
+                Assert.True(watch.Elapsed.TotalSeconds < 10);
+
+                // a write left open, its connection closed to the pool and handed out again
+                new System.Data.SqlClient.SqlCommand("UPDATE Users SET DisplayName = 'left' WHERE Name = 'gina'", conn, tran).ExecuteNonQuery();
+                conn.Close();
+                using (var again = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+                {
+                    again.Open();
+                    Assert.Equal(DBNull.Value, new System.Data.SqlClient.SqlCommand("SELECT DisplayName FROM Users WHERE Name = 'gina'", again).ExecuteScalar());
+                }
+                Assert.True(m_Service.UpdateUserAccount(m_Service.GetUserAccount("gina")) != null, m_Service.GetError());
+            }
         }
 
         [Fact]

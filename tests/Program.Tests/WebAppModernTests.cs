@@ -441,8 +441,8 @@ namespace Program.Tests
                     Assert.Empty(TalviTo.Gen3.Services.SampleTrackingMgr.CodesetList.LoadAllStatic());
 
                     string err = null;
+                    // the default assay, seeded in a fresh database
                     string assay = TalviTo.Gen3.Core.SystemConfiguration.ReadSettings(ref err).UploadRLFInfo.DefaultAssay;
-                    Assert.True(fixture.Service.AddAssay(new TalviTo.Gen3.Database.Assay { Name = assay, Title = assay }), fixture.Service.GetError());
                     var cs = new TalviTo.Gen3.Database.CodeSet { Name = "Lib1", AssayInfo = WebAppModern.AssayList.LoadByName(assay) };
                     string rlf = "[Header]\nVersion=3.0\nDate=20261210\nNSpot=6\nBackbone=DV1\nNBasePair=100\nClassCount=1\nClassKey0=1\nClassName0=Endogenous\nClassActive0=1\n"
                         + "[Content]\nColumnCount=8\nRecordCount=1\nColumns=Classification,TargetSeq,BarCode,GeneName,ProbeID,Species,Accession,Comments\n"
@@ -567,6 +567,34 @@ namespace Program.Tests
                 File.Delete(manifest);
                 File.Delete(@"c:\Talvito\Gen3\ArchiveWork.zip");
                 if (Directory.Exists(@"c:\Talvito\Gen3\ArchiveWork")) Directory.Delete(@"c:\Talvito\Gen3\ArchiveWork", true);
+            }
+        }
+
+        [Fact]
+        public void BackupOfTheShippedManifestZipsItsDataLogAndSettingsFolders()
+        {
+            // the manifest's folders under their Windows names: folder names in the working folder here
+            string manifest = Path.Combine(Folder("041_WebAppModern"), "ArchiveManifest.xml"), work = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+            string[] folders = System.Xml.Linq.XDocument.Load(manifest).Descendants("Default").Select(d => d.Value).ToArray();
+            string[] made = folders.Where(f => !Directory.Exists(f)).ToArray();
+            string file = "WebTest" + Guid.NewGuid().ToString("N") + ".txt";
+            // the settings saved beside them: the registry's TalviTo key
+            bool key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\TalviTo") == null;
+            try
+            {
+                foreach (string f in folders) { Directory.CreateDirectory(f); File.WriteAllText(Path.Combine(f, file), f); }
+                if (key) Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\TalviTo").Dispose();
+                string zip = TalviTo.Utility.ArchiveRestoreHelper.createArchive(manifest, TalviTo.Utility.SettingsHelper.Instrument.GetInstrument(), work);
+                using (var z = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
+                    Assert.Equal(folders.Length, z.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Count(e => e.Name.EndsWith(file)));
+            }
+            finally
+            {
+                foreach (string f in folders) File.Delete(Path.Combine(f, file));
+                foreach (string f in made) Directory.Delete(f);
+                if (key) Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\TalviTo", false);
+                if (Directory.Exists(work)) Directory.Delete(work, true);
+                File.Delete(work + ".zip");
             }
         }
 

@@ -340,17 +340,19 @@ CREATE TABLE BottleMonitor (
 SET IDENTITY_INSERT FileTypes ON;
 INSERT INTO FileTypes (FileTypeID, Type) VALUES (1, 'MTX'), (2, 'RCC'), (3, 'LOG'), (4, 'PDF'), (5, 'XML'), (6, 'RLF'), (7, 'ALF'), (8, 'XAML'), (9, 'ZIP'), (10, 'RunArchive'), (11, 'IvdDataFileDat'), (100, 'CSV'), (101, 'GeneralArchive');
 SET IDENTITY_INSERT FileTypes OFF;
+-- the default assay Gen3.xml names (UploadRLF DefaultAssay): the assay a new run, and an uploaded RLF's code set, is given
+INSERT INTO Assays (Name, Title) VALUES ('Gene Expression', 'Gene Expression');
 
 SET IDENTITY_INSERT StatusTypes ON;
-INSERT INTO StatusTypes (StatusTypeID, Name) VALUES (1, 'Created'), (2, 'Deleted'), (3, 'Archived'), (100, 'RunRegistered'), (101, 'RunInProgress'), (102, 'RunComplete'),
-    (103, 'SampleRegistered'), (200, 'PostHybPending'), (201, 'PostHybProcessing'), (202, 'PostHybComplete'), (203, 'PostHybError'), (204, 'PostHybAbort'), (300, 'ScanPending'), (301, 'ScanProcessing'),
-    (302, 'ScanComplete'), (303, 'ScanError'), (304, 'ScanAbort'), (400, 'AnalysisPending'), (401, 'AnalysisProcessing'),
-    (402, 'AnalysisComplete'), (403, 'AnalysisError'), (500, 'ReportPending'), (501, 'ReportProcessing'), (502, 'ReportComplete'),
-    (503, 'ReportError'), (504, 'ReportCompleteWithError'), (600, 'ServicePending'), (601, 'ServiceComplete'), (602, 'ServiceError'),
-    (701, 'SystemResetProcessing'), (702, 'SystemResetComplete'), (703, 'SystemResetError'), (801, 'FileDepricated'), (802, 'FileCurrent'), (803, 'SampleRescan'),
-    (10000, 'Acquisition'), (10001, 'Complete'), (10002, 'CompletedWithError'), (10003, 'CompletedWithErrorCode'), (10004, 'Error'), (10005, 'Hybridization'),
-    (10006, 'Imaging_needed'), (10007, 'Initialized'), (10008, 'NotCompletedWithError'), (10009, 'NotCompletedWithErrorCode'), (10010, 'Pending'), (10011, 'Prov'),
-    (10012, 'ProvAbort'), (10013, 'Ready'), (10014, 'Scanning'), (10015, 'Washing'), (10016, 'QC');
+INSERT INTO StatusTypes (StatusTypeID, Name, Description) VALUES (1, 'Created', 'Created'), (2, 'Deleted', 'Deleted'), (3, 'Archived', 'Archived'), (100, 'RunRegistered', 'Run registered'), (101, 'RunInProgress', 'Run in progress'), (102, 'RunComplete', 'Run complete'),
+    (103, 'SampleRegistered', 'Sample registered'), (200, 'PostHybPending', 'Post-hyb pending'), (201, 'PostHybProcessing', 'Post-hyb processing'), (202, 'PostHybComplete', 'Post-hyb complete'), (203, 'PostHybError', 'Post-hyb error'), (204, 'PostHybAbort', 'Post-hyb abort'), (300, 'ScanPending', 'Scan pending'), (301, 'ScanProcessing', 'Scan processing'),
+    (302, 'ScanComplete', 'Scan complete'), (303, 'ScanError', 'Scan error'), (304, 'ScanAbort', 'Scan abort'), (400, 'AnalysisPending', 'Analysis pending'), (401, 'AnalysisProcessing', 'Analysis processing'),
+    (402, 'AnalysisComplete', 'Analysis complete'), (403, 'AnalysisError', 'Analysis error'), (500, 'ReportPending', 'Report pending'), (501, 'ReportProcessing', 'Report processing'), (502, 'ReportComplete', 'Report complete'),
+    (503, 'ReportError', 'Report error'), (504, 'ReportCompleteWithError', 'Report complete with error'), (600, 'ServicePending', 'Service pending'), (601, 'ServiceComplete', 'Service complete'), (602, 'ServiceError', 'Service error'),
+    (701, 'SystemResetProcessing', 'System reset processing'), (702, 'SystemResetComplete', 'System reset complete'), (703, 'SystemResetError', 'System reset error'), (801, 'FileDepricated', 'File deprecated'), (802, 'FileCurrent', 'File current'), (803, 'SampleRescan', 'Sample rescan'),
+    (10000, 'Acquisition', 'Acquisition'), (10001, 'Complete', 'Complete'), (10002, 'CompletedWithError', 'Completed with error'), (10003, 'CompletedWithErrorCode', 'Completed with error code'), (10004, 'Error', 'Error'), (10005, 'Hybridization', 'Hybridization'),
+    (10006, 'Imaging_needed', 'Imaging needed'), (10007, 'Initialized', 'Initialized'), (10008, 'NotCompletedWithError', 'Not completed with error'), (10009, 'NotCompletedWithErrorCode', 'Not completed with error code'), (10010, 'Pending', 'Pending'), (10011, 'Prov', 'Prov'),
+    (10012, 'ProvAbort', 'Prov abort'), (10013, 'Ready', 'Ready'), (10014, 'Scanning', 'Scanning'), (10015, 'Washing', 'Washing'), (10016, 'QC', 'QC');
 SET IDENTITY_INSERT StatusTypes OFF;
 
 -- the roles RoleClassType names (Role.RoleType is read from the name); accounts are added under one of them
