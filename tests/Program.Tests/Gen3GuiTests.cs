@@ -80,6 +80,45 @@ namespace Program.Tests
             Assert.Equal(DataResolution.DefaultName, ig.QuickStartScreen.FOVList.Single().Name);
             Assert.Equal("TalviTo", ig.QuickStartInfo.User);
         }
+
+        // the settings the GUI reads in its own folder (App.config's ConfigurationPath)
+        static SystemConfiguration GuiSettings()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "046_Gen3Gui"))) dir = dir.Parent;
+            string gui = Path.Combine(dir.FullName, "046_Gen3Gui", "bin", "Debug");
+            string err = "";
+            return SystemConfiguration.ReadSettings(Path.Combine(gui, System.Configuration.ConfigurationManager.OpenExeConfiguration(Path.Combine(gui, "Gen3Gui.exe")).AppSettings.Settings["ConfigurationPath"].Value), ref err);
+        }
+
+        [Fact]
+        public void ReagentTimerTicksOncePerDayOfBottleAge()
+        {
+            // GuiClientControl.InitializeTimers: <Immobilization MonitorInterval> in ms; each tick adds a day to the bottle's age
+            Assert.Equal(TimeSpan.FromDays(1), new TimeSpan(0, 0, 0, 0, GuiSettings().InstrumentGuiInfo.BottleLevelInfo.ImmobilizationInfo.MonitorInterval));
+        }
+
+        [Fact]
+        public void AutoPrimeControllerStartsFromTheShippedSettings()
+        {
+            // MainWindow.Deposition creates it once the hardware is ready, whatever <AutoPrime IsEnabled> says
+            GuiClientControl.SysConfig = GuiSettings();
+            // the GUI's log (its timer logs when it starts) in a folder of this test
+            string logs = Path.Combine(Path.GetTempPath(), "autoprime_" + Guid.NewGuid().ToString("N"));
+            GuiClientControl.SysConfig.FolderInfo.LogFolder = Path.Combine(logs, "Logs");
+            try
+            {
+                // its windows are looked up only when its timer is due (RunAtHours, then daily)
+                new Gen3Gui.HelperClasses.AutoPrimeController(new Gen3Gui.HelperClasses.WindowController(null)).Stop();
+            }
+            finally
+            {
+                GuiClientControl.Instance.Dispose();
+                typeof(GuiClientControl).GetField("GuiLogger", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+                GuiClientControl.SysConfig = null;
+                if (Directory.Exists(logs)) Directory.Delete(logs, true);
+            }
+        }
     }
 
     // the service keeps the settings it read first in a static: this fixture's own stand-in is read afresh, and so is the next one
