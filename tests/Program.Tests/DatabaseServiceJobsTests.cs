@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using TalviTo.Gen3.Database;
 using TalviTo.Gen3.Services;
 using Xunit;
@@ -156,6 +157,58 @@ namespace Program.Tests
             Instrument[] instruments = dp.GetInstruments();
             Assert.True(instruments != null, dp.Error);
             Assert.Equal(InstrumentClassType.Gen3, instruments[0].InstrumentTypeInfo.HardwareType);
+        }
+
+        [Fact]
+        public void GuiStartFindsTheBottleMonitorsOfAFreshDatabase()
+        {
+            // GuiClientControl.InitializeTimers: the reagent life of the instrument named as this machine (the seeded one here)
+            string host = System.Net.Dns.GetHostName();
+            Action<string, string> rename = (from, to) =>
+            {
+                using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+                using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+                {
+                    conn.Open();
+                    new System.Data.SqlClient.SqlCommand("UPDATE Instruments SET Name = '" + to + "' WHERE Name = '" + from + "'", conn).ExecuteNonQuery();
+                }
+            };
+            var dp = new DatabaseProvider();
+            Assert.True(dp.Initialize(), dp.Error);
+            rename("Gen3", host);
+            try
+            {
+                Assert.True(dp.AdjustReagentLifeTime(BottleClassType.Immobilization), dp.Error);
+                // and the bottles Monitor Bottles, Empty Waste and Change Reagents look up
+                var bottles = dp.GetBottleMonitors(BottleClassType.All);
+                Assert.True(bottles != null, dp.Error);
+                Assert.Equal(new[] { BottleClassType.Waste, BottleClassType.Cleaning, BottleClassType.Elution, BottleClassType.Immobilization, BottleClassType.CYCLECLEANING },
+                    bottles.Select(b => b.BottleTypeInfo.Type).OrderBy(t => t).ToArray());
+            }
+            finally { rename(host, "Gen3"); }
+        }
+
+        [Fact]
+        public void FreshDatabaseRunsAsTheQuickStartUserAndHasAVersionForTheUpdater()
+        {
+            // RunDetailsWindow's Next creates the run as the system's default user while user management is off
+            var dp = new DatabaseProvider();
+            Assert.True(dp.Initialize(), dp.Error);
+            var info = dp.GetSystemInformation();
+            Assert.True(info != null, dp.Error);
+            string err = "";
+            Assert.Equal(TalviTo.Gen3.Core.SystemConfiguration.ReadSettings(ref err).InstrumentGuiInfo.QuickStartInfo.User, info.UserInfo.Name);
+            // the updater's Management reads it as a System.Version
+            Assert.Equal(new Version(1, 0, 0, 0), new Version(info.SoftwareVersion));
+        }
+
+        [Fact]
+        public void ScanTypesReadBackCarryTheirNames()
+        {
+            // the review and run complete screens show a sample's ScanInfo.Name as its scan mode
+            var dp = new DatabaseProvider();
+            Assert.True(dp.Initialize(), dp.Error);
+            Assert.Equal(new[] { "Standard", "Smart", "Fast" }, dp.GetScanTypes().OrderBy(s => s.ID).Select(s => s.Name));
         }
 
         [Fact]

@@ -37,6 +37,13 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void CycleCleaningBottleTypeCrossesTheDataContract()
+        {
+            // the service sends the CYCLECLEANING bottle monitor that Change Reagents resets
+            Assert.Equal(Client.BottleClassType.CYCLECLEANING, RoundTrip<BottleClassType, Client.BottleClassType>(BottleClassType.CYCLECLEANING));
+        }
+
+        [Fact]
         public void ServerUserAccountReadsAsClientUserAccount()
         {
             // the service sends TalviTo.Gen3.Database.UserAccount; the GUI's client reads its own proxy type

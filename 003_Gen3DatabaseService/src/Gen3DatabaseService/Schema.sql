@@ -363,10 +363,16 @@ INSERT INTO RunTypes (Name) VALUES ('PostHyb'), ('Service'), ('User'), ('UserUpl
 INSERT INTO ScanTypes (Name) VALUES ('Standard'), ('Smart'), ('Fast');
 INSERT INTO ScriptTypes (Name) VALUES ('General'), ('PostHyb'), ('BottlePressureCheck'), ('PreRun'), ('PostRun'), ('DiagnosticScripts'), ('InstrumentMaintenance'),
     ('BottlePressure'), ('CommandInfo'), ('EXECUTABLE'), ('Protocol'), ('RunTemplateGroups'), ('RunTemplateReport'), ('StandAlone'), ('stPreFlight');
-INSERT INTO SystemInformation (Name, Type) VALUES ('Gen3', 'Gen3');
+-- the default user (the shipped <QuickStart User>) creates the runs while user management is off; the updater reads the version
+INSERT INTO SystemInformation (Name, Type, DefaultUserID, SoftwareVersion) SELECT 'Gen3', 'Gen3', UserID, '1.0.0.0' FROM Users WHERE Name = 'TalviTo';
 INSERT INTO InstrumentTypes (Name) VALUES ('Gen3'), ('MAXdx');
 -- the instrument a new run is given (the web app takes the first)
 INSERT INTO Instruments (Name, InstrumentTypeID) SELECT 'Gen3', InstrumentTypeID FROM InstrumentTypes WHERE Name = 'Gen3';
+-- the instrument's bottle monitors the GUI reads (its reagent timer, Monitor Bottles, Empty Waste, Change Reagents), with
+-- the volumes and days of the shipped <BottleLevels> (none given) and the clock set now
+INSERT INTO BottleTypes (Name) VALUES ('Waste'), ('Cleaning'), ('Elution'), ('Immobilization'), ('CYCLECLEANING');
+INSERT INTO BottleMonitor (BottleTypeID, InstrumentID, VolumeLeft, VolumeLimit, VolumeAlert, DaysSinceReplaced, LifeTimeDaysLimit, InstrumentTime)
+    SELECT BottleTypeID, InstrumentID, 0, 0, 0, 0, 0, GETDATE() FROM BottleTypes, Instruments;
 GO
 
 -- called by name (CommandType.StoredProcedure) in Source/Tools/Database/SystemProcessData.cs

@@ -36,6 +36,7 @@ namespace TalviTo.Gen3.Database
 		BleachBottle = 9,
 		[EnumMember]
 		PrimeBottle = 10,
+		[EnumMember]
 		CYCLECLEANING,
 		[EnumMember]
 		MiddlePrismBuffer,

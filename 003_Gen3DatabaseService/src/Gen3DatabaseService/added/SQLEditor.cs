@@ -819,6 +819,7 @@ namespace TalviTo.Gen3.Database
             return new ScanTypeInfo
             {
                 ID = Int(Col(r, (int)SchemaTableScanTypes.ScanTypeID)),
+                Name = Str(Col(r, (int)SchemaTableScanTypes.Name)),
                 Type = ToEnum<ScanType>(Col(r, (int)SchemaTableScanTypes.Name)),
                 Description = Str(Col(r, (int)SchemaTableScanTypes.Description)),
             };
