@@ -64,5 +64,29 @@ namespace Program.Tests
             Assert.Equal("34", WorkflowConfiguration.ReadGeneral("WasteValve"));
             Assert.Throws<FormatException>(() => WorkflowConfiguration.Read(GeneralSectionBoolean.StatusLog));
         }
+
+        // CoreCalls.SetupSysLibObj (EvnoLia's Workflow Run, the service host's workflows) simulates the System Interface
+        // Board, camera and stage by SimulateSystem and SimulateImaging of the shipped Workflow.config
+        [Fact]
+        public void ShippedWorkflowConfigSimulatesTheSystemAndImaging()
+        {
+            var sections = (System.Collections.IDictionary)typeof(WorkflowConfiguration).GetField("m_Sections", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "014_FlowControl2", "config", "Workflow.config"))) dir = dir.Parent;
+            string config = Path.Combine(Path.GetFullPath(ConfigurationManager.AppSettings["ConfigurationPath"]), "Workflow.config");
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            File.Copy(Path.Combine(dir.FullName, "014_FlowControl2", "config", "Workflow.config"), config, true);
+            sections.Clear();
+            try
+            {
+                Assert.True(WorkflowConfiguration.Read(GeneralSectionBoolean.SimulateSystem));
+                Assert.True(WorkflowConfiguration.Read(GeneralSectionBoolean.SimulateImaging));
+            }
+            finally
+            {
+                sections.Clear();
+                File.Delete(config);
+            }
+        }
     }
 }
