@@ -46,8 +46,21 @@ namespace Program.Tests
             m_Host.Open();
         }
 
+        // the client (001 DatabaseProvider) to this service, connected once: Mono's listener can drop a connection that
+        // is opened while older ones of the same process close
+        DatabaseProvider m_Client;
+        public DatabaseProvider Client
+        {
+            get
+            {
+                if (m_Client == null && !(m_Client = new DatabaseProvider()).Initialize()) throw new InvalidOperationException(m_Client.Error);
+                return m_Client;
+            }
+        }
+
         public void Dispose()
         {
+            m_Client?.Disconnect();
             m_Host.Close();
             File.Delete(m_Settings);
             Server.Dispose();
@@ -118,8 +131,7 @@ namespace Program.Tests
         [Fact]
         public void ClientProviderStoresAndReadsThroughTheWcfService()
         {
-            var dp = new DatabaseProvider();
-            Assert.True(dp.Initialize(), dp.Error);
+            var dp = m_Fixture.Client;
             var added = dp.AddUserAccount(new TalviTo.Gen3.Services.SampleTrackingMgr.UserAccount { Name = "carol", Password = "pw",
                 RoleInfo = new TalviTo.Gen3.Services.SampleTrackingMgr.Role { Name = "General" } });
             Assert.True(added != null, dp.Error);
@@ -129,8 +141,7 @@ namespace Program.Tests
         [Fact]
         public void PostHybCompleteSetByTheWorkflowServiceIsStoredAndTheRunIsReadyForScan()
         {
-            var dp = new DatabaseProvider();
-            Assert.True(dp.Initialize(), dp.Error);
+            var dp = m_Fixture.Client;
             // a transaction another test left ambient on this runner thread is not the service's
             using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
             {
@@ -153,8 +164,7 @@ namespace Program.Tests
         [Fact]
         public void FreshDatabaseHasOneInstrumentForANewRun()
         {
-            var dp = new DatabaseProvider();
-            Assert.True(dp.Initialize(), dp.Error);
+            var dp = m_Fixture.Client;
             Instrument[] instruments = dp.GetInstruments();
             Assert.True(instruments != null, dp.Error);
             Assert.Equal(InstrumentClassType.Gen3, instruments[0].InstrumentTypeInfo.HardwareType);
@@ -225,8 +235,7 @@ namespace Program.Tests
                     new System.Data.SqlClient.SqlCommand("UPDATE Instruments SET Name = '" + to + "' WHERE Name = '" + from + "'", conn).ExecuteNonQuery();
                 }
             };
-            var dp = new DatabaseProvider();
-            Assert.True(dp.Initialize(), dp.Error);
+            var dp = m_Fixture.Client;
             rename("Gen3", host);
             try
             {
@@ -244,8 +253,7 @@ namespace Program.Tests
         public void FreshDatabaseRunsAsTheQuickStartUserAndHasAVersionForTheUpdater()
         {
             // RunDetailsWindow's Next creates the run as the system's default user while user management is off
-            var dp = new DatabaseProvider();
-            Assert.True(dp.Initialize(), dp.Error);
+            var dp = m_Fixture.Client;
             var info = dp.GetSystemInformation();
             Assert.True(info != null, dp.Error);
             string err = "";
@@ -258,8 +266,7 @@ namespace Program.Tests
         public void ScanTypesReadBackCarryTheirNames()
         {
             // the review and run complete screens show a sample's ScanInfo.Name as its scan mode
-            var dp = new DatabaseProvider();
-            Assert.True(dp.Initialize(), dp.Error);
+            var dp = m_Fixture.Client;
             Assert.Equal(new[] { "Standard", "Smart", "Fast" }, dp.GetScanTypes().OrderBy(s => s.ID).Select(s => s.Name));
         }
 
