@@ -284,7 +284,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 			NanoWorkflowFile file = new NanoWorkflowFile();
 
 			object updatePositionsOptions = new NanoUpdatePositionsOptions();
-			file.Read(NanoWorkflowType.UpdatePositions, ref updatePositionsOptions);
+			file.Read(NanoWorkflowType.UpdateWorkflowPositions, ref updatePositionsOptions);
 
 			UpdatePositionsWorkflowMenuItem.Enabled = ((NanoUpdatePositionsOptions)updatePositionsOptions).Config.Enable;
         }
@@ -455,7 +455,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     }
                     setupForm.Dispose();
                 }
-                else if (nWorkflow == NanoWorkflowType.UpdatePositions)
+                else if (nWorkflow == NanoWorkflowType.UpdateWorkflowPositions)
                 {
                     UpdatePositionsForm updPosForm = new UpdatePositionsForm();
 
@@ -509,7 +509,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 							return;
 						}
 
-						if (nWorkflow == NanoWorkflowType.SearchEmbeddedLogs && m_Workflow.SearchOptions.Config.DownloadToUSB && FindRemovableDrive() == null)
+						if (nWorkflow == NanoWorkflowType.Search && m_Workflow.SearchOptions.Config.DownloadToUSB && FindRemovableDrive() == null)
 						{
 							// disallow Embedded File Search if storage device is expected but is not connected
 							m_Workflow.Status.Type = NanoStatusType.Warning;
@@ -835,11 +835,11 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
                     if (workflow.Status.Type == NanoStatusType.Success)
                     {
-                        if (workflow.WorkflowType == NanoWorkflowType.SearchEmbeddedLogs)
+                        if (workflow.WorkflowType == NanoWorkflowType.Search)
                         {
                             OpenFile(workflow.SearchOptions.ResultsFilePath, "wordpad.exe");
                         }
-                        else if (workflow.WorkflowType != NanoWorkflowType.AutoCalibration && workflow.WorkflowType != NanoWorkflowType.PowerCycle && workflow.WorkflowType != NanoWorkflowType.UpdatePositions)
+                        else if (workflow.WorkflowType != NanoWorkflowType.AutoCalibration && workflow.WorkflowType != NanoWorkflowType.PowerCycle && workflow.WorkflowType != NanoWorkflowType.UpdateWorkflowPositions)
                         {
                             m_WorkflowForm.EnableButtons(true, false, true); // enable exit button
                             try
@@ -858,7 +858,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                                 status.Value = String.Format("UpdateResults: {0}", ex.Message);
                                 PostInfo(status);
                             }
-							if (workflow.WorkflowType == NanoWorkflowType.LaneAdjust)
+							if (workflow.WorkflowType == NanoWorkflowType.LaneCenters)
 							{
 								m_WorkflowForm.PopulateListView();
 							}
@@ -1065,7 +1065,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
         private void SearchEmbeddedLogsToolsMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.SearchEmbeddedLogs);
+            RunWorkflow(NanoWorkflowType.Search);
         }
 
         private void CmdWindowToolsMenuItem_Click(object sender, EventArgs e)
@@ -1141,17 +1141,17 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
 		private void APFAdjusterWorkflowMenuItem_Click( object sender, EventArgs e )
 		{
-			RunWorkflow( NanoWorkflowType.APFAdjust );
+			RunWorkflow( NanoWorkflowType.AutoCalAdj );
 		}
 
         private void BarcodeReadWorkflowMenuItem_Click(object sender, EventArgs e)
         {
-			RunWorkflow(NanoWorkflowType.AdminBarcodeRead);
+			RunWorkflow(NanoWorkflowType.BarcodeRead);
         }
 
         private void readBottleBarcodeToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.ReadBottleBarcode);
+            RunWorkflow(NanoWorkflowType.BarcodeReadBottle);
         }
 
         private void FilterSettlingWorkflowMenuItem_Click(object sender, EventArgs e)
@@ -1161,17 +1161,17 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
         private void FlatnessWorkflowMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.FlatnessTest);
+            RunWorkflow(NanoWorkflowType.MeasureFlatness);
         }
 
         private void FlatnessScanWorkflowMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.FlatnessScanTest);
+            RunWorkflow(NanoWorkflowType.FlatnessScan);
         }
 
         private void LaneCentersWorkflowMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.LaneAdjust);
+            RunWorkflow(NanoWorkflowType.LaneCenters);
         }
 
         private void MeasureBackgroundWorkflowMenuItem_Click(object sender, EventArgs e)
@@ -1201,7 +1201,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
        private void profileLEDTempToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.ProfileLEDTemp);
+            RunWorkflow(NanoWorkflowType.ProfileLedTemp);
         }
 
         private void ScanFromCDFWorkflowMenuItem_Click(object sender, EventArgs e)
@@ -1211,32 +1211,32 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
         private void uniformityTestToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.FocusSpotsUniformity);
+            RunWorkflow(NanoWorkflowType.UniformityTest);
         }
 
         private void UpdatePositionsWorkflowMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.UpdatePositions);
+            RunWorkflow(NanoWorkflowType.UpdateWorkflowPositions);
         }
 
         private void ZScanWorkflowMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.AFZScanSingle);
+            RunWorkflow(NanoWorkflowType.ZScan);
         }
 
         private void zScanMultiToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.FocusSpotsZScanMult);
+            RunWorkflow(NanoWorkflowType.ZScanMulti);
         }
 
         private void zScanSteelToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.SteelZScan);
+            RunWorkflow(NanoWorkflowType.ZScanSteel);
         }
 
         private void zScanQuartzToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            RunWorkflow(NanoWorkflowType.FocusSpotsZScanQuartz);
+            RunWorkflow(NanoWorkflowType.ZScanQuartz);
         }
 
         private void ZStabilityWorkflowMenuItem_Click(object sender, EventArgs e)

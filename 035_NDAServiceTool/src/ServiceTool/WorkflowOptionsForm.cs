@@ -88,40 +88,40 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
          ListViewItem item = null;
          ArrayList arrayList = null;
 
-         if (m_Workflow.WorkflowType == NanoWorkflowType.AutoCalibrationWorkflow)
+         if (m_Workflow.WorkflowType == NanoWorkflowType.AutoCalibration)
          {
             arrayList = m_Workflow.AutoCalibrationOptions.GetResultsForDisplay();
          }
-         else if (m_Workflow.WorkflowType == NanoWorkflowType.AutoCalAdjustWorkflow)
+         else if (m_Workflow.WorkflowType == NanoWorkflowType.AutoCalAdj)
          {
             arrayList = m_Workflow.AutoCalAdjOptions.GetResultsForDisplay();
          }
-         else if (m_Workflow.WorkflowType == NanoWorkflowType.BarcodeReadWorkflow)
+         else if (m_Workflow.WorkflowType == NanoWorkflowType.BarcodeRead)
          {
             arrayList = m_Workflow.BarcodeReadOptions.GetResultsForDisplay();
          }
-         else if (m_Workflow.WorkflowType == NanoWorkflowType.BottleReadWorkflow)
+         else if (m_Workflow.WorkflowType == NanoWorkflowType.BarcodeReadBottle)
          {
             arrayList = m_Workflow.BottleReadOptions.GetResultsForDisplay();
          }
-         else if (m_Workflow.WorkflowType == NanoWorkflowType.FlatnessWorkflow)
+         else if (m_Workflow.WorkflowType == NanoWorkflowType.MeasureFlatness)
          {
             arrayList = m_Workflow.FlatnessOptions.GetResultsForDisplay();
          }
-         else if (m_Workflow.WorkflowType == NanoWorkflowType.LaneCentersWorkflow)
+         else if (m_Workflow.WorkflowType == NanoWorkflowType.LaneCenters)
          {
             arrayList = m_Workflow.LaneCentersOptions.GetResultsForDisplay();
          }
-         else if (m_Workflow.WorkflowType == NanoWorkflowType.OffsetsWorkflow)
+         else if (m_Workflow.WorkflowType == NanoWorkflowType.MeasureOffsets)
          {
             arrayList = m_Workflow.OffsetsOptions.GetResultsForDisplay();
          }
-         else if (m_Workflow.WorkflowType == NanoWorkflowType.BackgroundWorkflow)
+         else if (m_Workflow.WorkflowType == NanoWorkflowType.MeasureBackground)
          {
             arrayList = m_Workflow.BackgroundOptions.GetResultsForDisplay();
          }
 
-         if (arrayList == null && m_Workflow.WorkflowType == NanoWorkflowType.BackgroundWorkflow)
+         if (arrayList == null && m_Workflow.WorkflowType == NanoWorkflowType.MeasureBackground)
          {
             m_Error = m_Workflow.BackgroundOptions.Error;
             return false;
@@ -135,7 +135,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                item.SubItems.Add(m_Workflow.WorkflowType.ToString());
 
                // Format a string displaying result value and specification
-               if (m_Workflow.WorkflowType != NanoWorkflowType.LaneCentersWorkflow)
+               if (m_Workflow.WorkflowType != NanoWorkflowType.LaneCenters)
                {
                   if (string.IsNullOrEmpty(result.ValueExpected))
                   {

@@ -121,14 +121,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool.Constants
         ProfileLedTemp = 25,
         MeasurePower = 26,
         ZScanSteel = 27,
-        // the tool's (035) names
-        Other = 0,
-        SearchEmbeddedLogs = Search, APFAdjust = AutoCalAdj, AdminBarcodeRead = BarcodeRead, ReadBottleBarcode = BarcodeReadBottle,
-        FlatnessTest = MeasureFlatness, FlatnessScanTest = FlatnessScan, LaneAdjust = LaneCenters, ProfileLEDTemp = ProfileLedTemp,
-        FocusSpotsUniformity = UniformityTest, UpdatePositions = UpdateWorkflowPositions, AFZScanSingle = ZScan,
-        FocusSpotsZScanMult = ZScanMulti, SteelZScan = ZScanSteel, FocusSpotsZScanQuartz = ZScanQuartz,
-        AutoCalibrationWorkflow = AutoCalibration, AutoCalAdjustWorkflow = AutoCalAdj, BarcodeReadWorkflow = BarcodeRead,
-        BottleReadWorkflow = BarcodeReadBottle, FlatnessWorkflow = MeasureFlatness, LaneCentersWorkflow = LaneCenters,
-        OffsetsWorkflow = MeasureOffsets, BackgroundWorkflow = MeasureBackground
+        // the tool's (035) name
+        Other = 0
     }
 }
