@@ -331,7 +331,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 				throw new Exception(@"//configuration/log4net/appender/file not found in " + appConfigPath);
 			}
 
-			string logFilePath = node.Attributes.GetNamedItem("value").Value.ToString();
+			string logFilePath = node.Attributes.GetNamedItem("value").Value.ToString().Replace('/', '\\');
 
 			string logFolder = Path.Combine(Path.GetDirectoryName(appConfigPath), logFilePath.Substring(0, logFilePath.LastIndexOf("\\")));
 			string logName = logFilePath.Substring(logFilePath.LastIndexOf("\\") + 1);

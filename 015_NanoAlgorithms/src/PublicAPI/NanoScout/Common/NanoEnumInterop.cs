@@ -62,6 +62,6 @@ namespace TalviTo.NanoScout.NanoAlgorithms
         AverageAccelerationMask1    = 0x04,
         Fast = 0x05,
         DFT = DFTCylLogMagWc,
-        Differential = SquareDifference, OverallMean = AverageIntensity, DistributionAndSpots = 0x06 // the service tool's (026) names
+        Differential = AverageAccelerationMask1, OverallMean = AverageIntensity, DistributionAndSpots = AverageAccelerationMask1 // the service tool's (026) names: its quadrant scorers read the ROI scores that only AverageAccelerationMask1 gives
     }
 }
