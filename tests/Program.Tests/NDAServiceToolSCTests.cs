@@ -40,6 +40,27 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void WorkflowSettingsAreFoundUnderTheWorkflowTypesName()
+        {
+            // NanoWorkflowFile.GetSubKeyPath: <tool's key>\<NanoWorkflowType as text>
+            NanoWorkflowConfigFile file = NanoWorkflowConfigFile.NewInstance;
+            string key = @"Software\TalviTo\nCounter\ServiceTool\" + TalviTo.DigitalAnalyzer.ServiceTool.Constants.NanoWorkflowType.AutoCalibration;
+
+            Assert.Same(file.WorkflowConfig.AutoCalibration, NanoConfigNavigator.GetPropertyByPath(file.RootConfig, key).Value);
+        }
+
+        [Fact]
+        public void ShippedFlatnessSettingsPassItsScoreSizeAndZScanChecks()
+        {
+            NanoFlatnessConfig config = NanoWorkflowConfigFile.NewInstance.WorkflowConfig.MeasureFlatness;
+
+            // NanoFlatnessLogic.CheckOptions, NanoZScanner.Scan, DoFlatness's positions
+            Assert.True(Enum.IsDefined(typeof(TalviTo.NanoScout.NanoAlgorithms.NanoDFTSize), config.MathOptions.ScoreSize.Width));
+            Assert.Equal(config.MathOptions.ScoreSize.Width, config.MathOptions.ScoreSize.Height);
+            Assert.True(config.ZPlaneCount > 0 && config.ZPlaneDelta > 0 && config.Positions.Count > 0);
+        }
+
+        [Fact]
         public void AnEditedValueIsAppliedToTheFileAndABackupRestoresTheEarlierOne()
         {
             // Configuration form: a hive per tree node, Apply writes the dirty items and the file; Backup/Restore

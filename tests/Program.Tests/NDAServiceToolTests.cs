@@ -40,6 +40,20 @@ namespace Program.Tests
             }
         }
 
+        [Theory]
+        [InlineData("n6_vDV1.apf")]
+        [InlineData("n6_vDV1_default.apf")]
+        public void ShippedSystemApfIsReadByTheAnalysisReader(string name)
+        {
+            // NanoAnalysisController.Initialize looks for <System>\APF\n6_vDV1.apf; Restore Default copies the default over it
+            string path = string.Format("{0}\\APF\\{1}", Path.Combine(@"C:\TalviTo\nCounter", "SystemData"), name);
+            using (var apf = new TalviTo.NanoIO.NanoAPFFile(path))
+            {
+                Assert.True(apf.Read(), apf.Error);
+                Assert.Equal(1.0, apf.Parameters.Registration.FocusFieldIntensityMultiplier);
+            }
+        }
+
         [Fact]
         public void SimulatedDoorStateIsReadFromTheShippedSimulationFile()
         {
