@@ -16,6 +16,24 @@ namespace Program.Tests
         {
             Assert.Equal(expected, StatusViewHelper.GetWorkflowViewStatus(status, cancelled));
         }
+
+        [Fact]
+        public void AnalysisControllerVersionLogListsTheLibraryReferences()
+        {
+            // NanoPipelineLogger.InitializeAndStartLogs (Scan from CDF): the library references WPF, which Mono lacks
+            string path = Path.GetTempFileName();
+            File.Delete(path);
+            try
+            {
+                var info = new TalviTo.Utilities.nCounterAssemblyInfo();
+                Assert.True(info.SaveVersionInfo(typeof(TalviTo.nCounter.Pipeline.NanoAnalysisController).Assembly, path), info.Error);
+                Assert.Contains("::PresentationCore,", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 
     // The analyzer start of the tool (MainForm.LinkScanController) with the tool's shipped configuration and SPF files.

@@ -91,7 +91,9 @@ namespace TalviTo.Utilities {
 						if (!versionsInfo.ContainsKey( key )) {
 							versionsInfo.Add( key, new nCounterVersionInfo( key, ver, "", "", "", "" ) );
 
-							Assembly refAssembly = Assembly.Load(reference.ToString());
+							Assembly refAssembly;
+							try { refAssembly = Assembly.Load(reference.ToString()); }
+							catch (FileNotFoundException) { continue; } // a framework assembly this runtime lacks (Mono has no WPF): listed without its references
 							AssemblyName[] referencedByRefAssemblies = refAssembly.GetReferencedAssemblies();
 							foreach (AssemblyName reference2 in referencedByRefAssemblies) {
 								refName = reference2.Name;
