@@ -223,9 +223,9 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     ret = IRESULT_CODE.R_FAILED;
                     String sBarcode = null;
 
-                    bool bUnlock = false;     
+                    bool bReadBarcode = true;     
 
-                    ret = Controller.SystemController.CloseDrawer(bUnlock, ref sBarcode);
+                    ret = Controller.SystemController.CloseDrawer(bReadBarcode, ref sBarcode);
                     if (ret == IRESULT_CODE.R_CANCELLED || (int)ret == -10)
                     { 
                         sBarcode = "";
