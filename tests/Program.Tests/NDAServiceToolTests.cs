@@ -16,6 +16,24 @@ namespace Program.Tests
         {
             Assert.Equal(expected, StatusViewHelper.GetWorkflowViewStatus(status, cancelled));
         }
+
+        [Fact]
+        public void AnalysisControllerVersionLogListsTheLibraryReferences()
+        {
+            // NanoPipelineLogger.InitializeAndStartLogs (Scan from CDF): the library references WPF, which Mono lacks
+            string path = Path.GetTempFileName();
+            File.Delete(path);
+            try
+            {
+                var info = new TalviTo.Utilities.nCounterAssemblyInfo();
+                Assert.True(info.SaveVersionInfo(typeof(TalviTo.nCounter.Pipeline.NanoAnalysisController).Assembly, path), info.Error);
+                Assert.Contains("::PresentationCore,", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 
     // The analyzer start of the tool (MainForm.LinkScanController) with the tool's shipped configuration and SPF files.
@@ -37,6 +55,20 @@ namespace Program.Tests
             finally
             {
                 File.Delete(Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"));
+            }
+        }
+
+        [Theory]
+        [InlineData("n6_vDV1.apf")]
+        [InlineData("n6_vDV1_default.apf")]
+        public void ShippedSystemApfIsReadByTheAnalysisReader(string name)
+        {
+            // NanoAnalysisController.Initialize looks for <System>\APF\n6_vDV1.apf; Restore Default copies the default over it
+            string path = string.Format("{0}\\APF\\{1}", Path.Combine(@"C:\TalviTo\nCounter", "SystemData"), name);
+            using (var apf = new TalviTo.NanoIO.NanoAPFFile(path))
+            {
+                Assert.True(apf.Read(), apf.Error);
+                Assert.Equal(1.0, apf.Parameters.Registration.FocusFieldIntensityMultiplier);
             }
         }
 
