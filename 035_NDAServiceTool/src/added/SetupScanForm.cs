@@ -42,6 +42,23 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             m_StatusHelper = statusHelper;
         }
 
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (DialogResult == DialogResult.OK && !Paused)
+            {
+                foreach (NanoCartridge cart in m_SetupControl.Cartridges)
+                {
+                    if (!m_ScanController.ScanAsyncAdd(cart))
+                    {
+                        MessageBox.Show(this, m_ScanController.Error, Text);
+                        e.Cancel = true;
+                        break;
+                    }
+                }
+            }
+            base.OnFormClosing(e);
+        }
+
         public void ClearScanState()
         {
             m_SetupControl.Cartridges = new NanoCartridge[0];
@@ -71,7 +88,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             set { m_Continuous.Checked = value; }
         }
 
-        // One cartridge, index 1, named by the ID typed in.
+        // One cartridge, index 1, named by the ID typed in, with lane 1 as SetupLaneControl sets it up by default.
         public NanoCartridge[] Cartridges
         {
             get
@@ -79,6 +96,11 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 NanoCartridge cart = new NanoCartridge();
                 cart.ID = m_CartridgeId.Text;
                 cart.Index = 1;
+                cart.Date = NanoDateTime.Now.Date;
+                NanoLane lane = new NanoLane { ID = 1, FovCount = 50, SampleID = "s1" };
+                lane.Sample.ID = "s1";
+                lane.Sample.GeneRLF = "n6_vDV1-pBBs-972c";
+                cart.LaneList.Add(lane.ID, lane);
                 return new NanoCartridge[] { cart };
             }
             set { m_CartridgeId.Text = (value != null && value.Length > 0) ? value[0].ID : string.Empty; }
