@@ -88,14 +88,14 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             set { m_Continuous.Checked = value; }
         }
 
-        // One cartridge, index 1, named by the ID typed in, with lane 1 as SetupLaneControl sets it up by default.
+        // One cartridge, slot 1 (index 0), named by the ID typed in, with lane 1 as SetupLaneControl sets it up by default.
         public NanoCartridge[] Cartridges
         {
             get
             {
                 NanoCartridge cart = new NanoCartridge();
                 cart.ID = m_CartridgeId.Text;
-                cart.Index = 1;
+                cart.Index = 0;
                 cart.Date = NanoDateTime.Now.Date;
                 NanoLane lane = new NanoLane { ID = 1, FovCount = 50, SampleID = "s1" };
                 lane.Sample.ID = "s1";
