@@ -261,7 +261,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
             finally
             {
                 Log("Reporting scan completion");
-                AsyncCompletedEventArgs args = new AsyncCompletedEventArgs(exception, isFaulted, null);
+                AsyncCompletedEventArgs args = new AsyncCompletedEventArgs(exception, ScanTask.m_CancellationPending, null);
                 ScanTask.ReportCompletion(args);
             }
         }

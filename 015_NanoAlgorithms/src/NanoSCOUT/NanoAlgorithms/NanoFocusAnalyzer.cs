@@ -237,6 +237,8 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 			try {
 				switch (m_FocusMethod) {
 				case NanoRoughFocusMethod.AbsoluteMax:
+				case NanoRoughFocusMethod.RmsStdDev: // the step focus scores (ConfirmFocusTypeStep) peak at focus
+				case NanoRoughFocusMethod.AvgKurtosis:
 					bestIndex = NanoMath.IndexOfMaxFloat(zScores);
 					break;
 				case NanoRoughFocusMethod.RelativeMax:

@@ -6,7 +6,8 @@ namespace TalviTo.IO.ConfigSC {
   // Class: SurfaceDetectionKey
   //=========================================================================================================
   public class SurfaceDetectionKey : AcquireSet {
-    public FocusSetImpl.NanoStep SettingsRF;
+    private FocusSetImpl.NanoStep m_SettingsRF;
+    public FocusSetImpl.NanoStep SettingsRF { get { return m_SettingsRF; } set { m_SettingsRF = value; m_SettingsRF.SetAcquireSet(this); } }
     public int BleachTime;
     public bool Enabled;
     public bool IgnoreResult;
