@@ -48,7 +48,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             {
                 foreach (NanoCartridge cart in m_SetupControl.Cartridges)
                 {
-                    if (!m_ScanController.ScanAsyncAdd(cart))
+                    if (cart != null && !m_ScanController.ScanAsyncAdd(cart))
                     {
                         MessageBox.Show(this, m_ScanController.Error, Text);
                         e.Cancel = true;
@@ -88,7 +88,8 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             set { m_Continuous.Checked = value; }
         }
 
-        // One cartridge, slot 1 (index 0), named by the ID typed in, with lane 1 as SetupLaneControl sets it up by default.
+        // One cartridge per stage slot (NanoScanLogic reads slots 0..5 on reruns): the one typed in, in slot 1 (index 0),
+        // with lane 1 as SetupLaneControl sets it up by default but for FOV count 8, the most the shipped default checkerboard holds.
         public NanoCartridge[] Cartridges
         {
             get
@@ -97,11 +98,13 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 cart.ID = m_CartridgeId.Text;
                 cart.Index = 0;
                 cart.Date = NanoDateTime.Now.Date;
-                NanoLane lane = new NanoLane { ID = 1, FovCount = 50, SampleID = "s1" };
+                NanoLane lane = new NanoLane { ID = 1, FovCount = 8, SampleID = "s1" };
                 lane.Sample.ID = "s1";
                 lane.Sample.GeneRLF = "n6_vDV1-pBBs-972c";
                 cart.LaneList.Add(lane.ID, lane);
-                return new NanoCartridge[] { cart };
+                NanoCartridge[] slots = new NanoCartridge[6];
+                slots[cart.Index] = cart;
+                return slots;
             }
             set { m_CartridgeId.Text = (value != null && value.Length > 0) ? value[0].ID : string.Empty; }
         }
