@@ -749,7 +749,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
         ScanErrorType IsDiskSpaceOK()
         {
-            string sDiskRoot = m_Settings.Folders.Scan.Substring(0, 3); // extract "C:\"
+            string sDiskRoot = Path.GetPathRoot(Path.GetFullPath(m_Settings.Folders.Scan));
             double dFreeDiskSpaceMB = SystemHelper.GetFreeDiskSpaceMB(sDiskRoot);
             if (!double.IsNaN(dFreeDiskSpaceMB))
             {
