@@ -58,6 +58,41 @@ namespace Program.Tests
             }
         }
 
+        [Fact]
+        public void ScanSetupsCartridgeIsScannedWithTheShippedSimulatedSettings()
+        {
+            // Scan from CDF, each (continuous) iteration: slot 1, lane 1 of 8 FOVs; the light engine is tried once, the lane
+            // holds the default checkerboard, autofocus has a z-range; surface/edge detection and dark image correction are off
+            Directory.CreateDirectory("DeviceConfig");
+            File.Copy(Path.Combine("NDAServiceToolConfig", "nCounterImagerConfig.xml"), Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"), true);
+            var controller = new NanoScanController();
+            var done = new System.Threading.ManualResetEvent(false);
+            System.ComponentModel.AsyncCompletedEventArgs result = null;
+            controller.StartupCompleted += (s, e) => { result = e; done.Set(); };
+            controller.ScanCompleted += (s, e) => { result = e; done.Set(); };
+            try
+            {
+                Assert.True(controller.Setup(false) && controller.StartupAsync(), controller.Error);
+                Assert.True(done.WaitOne(60000) && result.Error == null);
+                var cart = new TalviTo.IO.NanoCartridge { ID = "ScanSetup", Index = 0, Date = TalviTo.IO.NanoDateTime.Now.Date };
+                var lane = new TalviTo.IO.NanoLane { ID = 1, FovCount = 8, SampleID = "s1" };
+                lane.Sample.ID = "s1";
+                lane.Sample.GeneRLF = "n6_vDV1-pBBs-972c";
+                cart.LaneList.Add(lane.ID, lane);
+                done.Reset();
+
+                Assert.True(controller.ScanAsyncAdd(cart) && controller.ScanAsync(), controller.Error);
+
+                Assert.True(done.WaitOne(60000));
+                Assert.Null(result.Error);
+            }
+            finally
+            {
+                controller.Shutdown();
+                File.Delete(Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"));
+            }
+        }
+
         [Theory]
         [InlineData("n6_vDV1.apf")]
         [InlineData("n6_vDV1_default.apf")]
