@@ -91,6 +91,36 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void SearchWithTheShippedSettingsListsTheMatchingLineOfTheAnalyzersLog()
+        {
+            // Search Embedded Logs: HWLogFolder is the analyzer's Folders.Logs, where MainController writes its dated system log;
+            // the shipped search area is the tool's own log folder too (Logs/ of NDAServiceTool.exe.config's file appender)
+            string log = NanoFileHelper.GetDatedPath(NanoWorkflowConfigFile.NewInstance.ScannerConfig.Folders.Logs, "19991231") + @"\19991231_ScanController.log";
+            string temp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            bool toolLogs = !Directory.Exists("Logs");
+            NanoFileHelper.AssertFolderExists(log);
+            File.WriteAllText(log, "1999-12-31 23:59:59 Error Recovery Log Created...\n");
+            Directory.CreateDirectory("Logs");
+            Directory.CreateDirectory(temp);
+            try
+            {
+                NanoWorkflow workflow = new NanoWorkflow { LogFolderWorkflows = Path.Combine(temp, "Workflows") };
+                workflow.SearchOptions.Config = NanoWorkflowConfigFile.NewInstance.WorkflowConfig.Search; // NanoWorkflowKey.Update
+
+                NanoSearchLogic search = new NanoSearchLogic(new NanoWorkflowHelper(new NanoWorkflowPoster(), null));
+                Assert.Equal(TalviTo.DigitalAnalyzer.ServiceTool.Constants.NanoReturnState.Success, search.DoSearch(workflow));
+                NanoSearchFileTag tag = Assert.Single(workflow.SearchOptions.ResultsList, t => t.Filepath == new FileInfo(log).FullName);
+                Assert.Equal("1999-12-31 23:59:59 ERROR RECOVERY LOG CREATED...", Assert.Single(tag.Lines));
+            }
+            finally
+            {
+                File.Delete(log);
+                if (toolLogs) Directory.Delete("Logs");
+                Directory.Delete(temp, true);
+            }
+        }
+
+        [Fact]
         public void WithoutTheToolsConfigurationFileNothingIsRead()
         {
             File.Delete(Path.Combine("DeviceConfig", "NDAServiceToolConfig.xml"));
