@@ -61,8 +61,9 @@ namespace Program.Tests
         [Fact]
         public void ScanSetupsCartridgeIsScannedWithTheShippedSimulatedSettings()
         {
-            // Scan from CDF, each (continuous) iteration: slot 1, lane 1 of 8 FOVs; the light engine is tried once, the lane
-            // holds the default checkerboard, autofocus has a z-range; surface/edge detection and dark image correction are off
+            // Scan from CDF, each (continuous) iteration: slot 1, lane 1 of 8 FOVs; the light engine is tried once, surface
+            // detection focuses, edge detection finds no edge in the simulated images, the lane holds the default checkerboard,
+            // autofocus has a z-range; dark image correction is off
             Directory.CreateDirectory("DeviceConfig");
             File.Copy(Path.Combine("NDAServiceToolConfig", "nCounterImagerConfig.xml"), Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"), true);
             var controller = new NanoScanController();

@@ -20,6 +20,10 @@ namespace Program.Tests
 
             analyzer.FocusMethod = NanoRoughFocusMethod.RelativeMax;
             Assert.Equal(5, analyzer.DetermineBestZScore(new ArrayList(Scores)));
+
+            // the step focus of the scan's surface detection (FocusController.ConfirmFocusTypeStep) takes the peak score
+            analyzer.FocusMethod = NanoRoughFocusMethod.RmsStdDev;
+            Assert.Equal(9, analyzer.DetermineBestZScore(new ArrayList(Scores)));
         }
 
         [Fact]
