@@ -1,6 +1,8 @@
 // Stands in for the OpenCV 1.0 C API (cxcore/highgui) that the C++/CLI module "Module1" imported.
-// Keeps the images and matrices it is asked to create; functions it does not provide set the
-// error status CV_StsNotImplemented, which NanoCxCore.ThrowOnError turns into an exception.
+// Keeps the images and matrices it is asked to create; converts and scales images between depths
+// (cvConvertScale) and takes their Laplacian (NanoWrapper.cvLaplace), which the focus scores use.
+// Functions it does not provide set the error status CV_StsNotImplemented, which
+// NanoCxCore.ThrowOnError turns into an exception.
 using System;
 using System.Runtime.InteropServices;
 
@@ -102,7 +104,41 @@ public unsafe static class Module1
         }
     }
 
-    public static void cvConvertScale(void* src, void* dst, double scale, double shift) { s_ErrStatus = CV_StsNotImplemented; }
+    // dst = src * scale + shift, element by element, each in its own image's depth.
+    public static void cvConvertScale(void* src, void* dst, double scale, double shift)
+    {
+        _IplImage* from = (_IplImage*)src;
+        for (int y = 0; y < from->height; y++)
+            for (int i = 0; i < from->width * from->nChannels; i++)
+                SetPixel((_IplImage*)dst, y, i, GetPixel(from, y, i) * scale + shift);
+    }
+
+    // Element i of row y, in the depths the callers use: 8U, 16U, 32F and 32S.
+    internal static double GetPixel(_IplImage* image, int y, int i)
+    {
+        byte* row = (byte*)image->imageData.ToPointer() + y * image->widthStep;
+        switch (image->depth)
+        {
+            case 8: return row[i];
+            case 16: return ((ushort*)row)[i];
+            case 32: return ((float*)row)[i];
+            default: return ((int*)row)[i];
+        }
+    }
+
+    // Integer depths take the value rounded; 8U and 16U hold it to their range.
+    internal static void SetPixel(_IplImage* image, int y, int i, double value)
+    {
+        byte* row = (byte*)image->imageData.ToPointer() + y * image->widthStep;
+        switch (image->depth)
+        {
+            case 8: row[i] = (byte)Math.Max(0, Math.Min(255, Math.Round(value))); break;
+            case 16: ((ushort*)row)[i] = (ushort)Math.Max(0, Math.Min(65535, Math.Round(value))); break;
+            case 32: ((float*)row)[i] = (float)value; break;
+            default: ((int*)row)[i] = (int)Math.Round(value); break;
+        }
+    }
+
     public static void cvDFT(void* src, void* dst, int flags, int nonzeroRows) { s_ErrStatus = CV_StsNotImplemented; }
     public static double cvInvert(void* src, void* dst, int method) { s_ErrStatus = CV_StsNotImplemented; return 0.0; }
     public static int cvSaveImage(sbyte* filename, void* image) { s_ErrStatus = CV_StsNotImplemented; return 0; }
@@ -141,10 +177,43 @@ public struct CvMat
     [FieldOffset(24)] public IntPtr dataPtr;
 }
 
-// Stands in for the C++ NanoWrapper over the OpenCV 1.0 cv library (cv100.dll); none of these is provided here.
+// Stands in for the C++ NanoWrapper over the OpenCV 1.0 cv library (cv100.dll); only cvLaplace is provided here.
 public unsafe static class NanoWrapper
 {
-    public static void cvLaplace(void* src, void* dst, int apertureSize) { Module1.cvSetErrStatus(Module1.CV_StsNotImplemented); }
+    // Laplacian of a one-channel image: second difference along x plus along y. Aperture 1 takes
+    // [1 -2 1] unsmoothed; a larger odd aperture widens it (with [1 1]) to its size and smooths
+    // across with the binomial row of that size. Pixels beyond the border repeat the edge.
+    public static void cvLaplace(void* src, void* dst, int apertureSize)
+    {
+        _IplImage* from = (_IplImage*)src;
+        double[] diff = { 1, -2, 1 }, smooth = { 1 };
+        for (int k = 3; k < apertureSize; k++) diff = Widen(diff);
+        for (int k = 1; k < apertureSize; k++) smooth = Widen(smooth);
+        int n = diff.Length, r = n / 2, pad = (n - smooth.Length) / 2;
+        double[,] kernel = new double[n, n];
+        for (int j = 0; j < n; j++)
+            for (int i = 0; i < n; i++)
+                kernel[j, i] = diff[i] * (j >= pad && j < n - pad ? smooth[j - pad] : 0)
+                    + diff[j] * (i >= pad && i < n - pad ? smooth[i - pad] : 0);
+        for (int y = 0; y < from->height; y++)
+            for (int x = 0; x < from->width; x++)
+            {
+                double sum = 0;
+                for (int j = 0; j < n; j++)
+                    for (int i = 0; i < n; i++)
+                        sum += kernel[j, i] * Module1.GetPixel(from, Math.Max(0, Math.Min(from->height - 1, y + j - r)),
+                            Math.Max(0, Math.Min(from->width - 1, x + i - r)));
+                Module1.SetPixel((_IplImage*)dst, y, x, sum);
+            }
+    }
+
+    private static double[] Widen(double[] row)
+    {
+        double[] wide = new double[row.Length + 1];
+        for (int i = 0; i < row.Length; i++) { wide[i] += row[i]; wide[i + 1] += row[i]; }
+        return wide;
+    }
+
     public static void cvSmooth(void* src, void* dst, int smoothtype, int param1, int param2, double param3) { Module1.cvSetErrStatus(Module1.CV_StsNotImplemented); }
     public static void cvSub(void* src1, void* src2, void* dst, int mask) { Module1.cvSetErrStatus(Module1.CV_StsNotImplemented); }
     public static void cvWarpAffine(void* src, void* dst, void* mapMatrix, int flags, CvScalar fillval) { Module1.cvSetErrStatus(Module1.CV_StsNotImplemented); }

@@ -1,5 +1,9 @@
+using System;
 using System.Collections;
 using System.Linq;
+using System.Runtime.InteropServices;
+using TalviTo.NanoCore;
+using TalviTo.NanoIO.Constants;
 using TalviTo.NanoScout.NanoAlgorithms;
 using Xunit;
 
@@ -37,6 +41,29 @@ namespace Program.Tests
 
             Assert.Null(analyzer.DetermineBestZFocalScore(new ArrayList()));
             Assert.Contains("Best Focal-Score not found", analyzer.Error);
+        }
+
+        [Fact]
+        public void AccelerationScoreIsHigherForTheSharperImage()
+        {
+            // 64 x 64 16-bit images of vertical bars 8 pixels apart: sharp edges, or the same range as ramps
+            Func<Func<int, int>, double> score = bar =>
+            {
+                ushort[] pixels = Enumerable.Range(0, 64 * 64).Select(i => (ushort)(1000 + bar(i % 64 % 8))).ToArray();
+                GCHandle pin = GCHandle.Alloc(pixels, GCHandleType.Pinned);
+                try
+                {
+                    var image = new NanoImage(64, 64, NanoImageBitFormat._16U, 1, pin.AddrOfPinnedObject());
+                    var analyzer = new NanoFocusAnalyzer { ZScoreMethod = NanoZScoreMethod.AverageAccelerationMask1,
+                        ROILayout = NanoROIFocusLayout.SingleFullField, QuadrantSize = NanoDFTSize._64 };
+                    return analyzer.ComputeZFocalScore(image, 0).Score;
+                }
+                finally { pin.Free(); }
+            };
+
+            double sharp = score(x => x < 4 ? 0 : 2000);
+            double blurred = score(x => 500 * (x < 4 ? x : 8 - x));
+            Assert.True(sharp > 4 * blurred && blurred > 0, sharp + " vs " + blurred);
         }
     }
 }
