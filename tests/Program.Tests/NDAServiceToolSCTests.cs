@@ -61,6 +61,30 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ShippedFlatnessSettingsGiveTheTiltAndScrewTurnsAsNumbers()
+        {
+            // NanoFlatnessLogic.DoFlatness: the math set up with the shipped options and image; corner focus peaks NW 3, NE 5, SE 7, SW 5
+            NanoWorkflowConfigFile file = NanoWorkflowConfigFile.NewInstance;
+            NanoFlatnessMath math = new NanoFlatnessMath();
+            math.Setup(file.WorkflowConfig.MeasureFlatness.MathOptions, file.ScannerConfig.Fov.Image);
+            double[] peaks = { 3, 5, 7, 5 };
+            var slices = new System.Collections.Generic.List<NanoImageResults>();
+            for (int z = 0; z <= 10; z++)
+            {
+                NanoImageResults slice = new NanoImageResults { ZPosition = z };
+                for (int c = 0; c < 4; c++)
+                    slice.FocusScoreCorners[c] = 100 - (z - peaks[c]) * (z - peaks[c]);
+                slices.Add(slice);
+            }
+
+            NanoTiltResults tilt = math.ComputeTilt(slices);
+            NanoScrewAdjResults screws = math.ComputeScrewAdjustment(tilt);
+
+            foreach (double value in new[] { tilt.AngleXDegrees, tilt.AngleYDegrees, screws.Front.Turns, screws.BackLeft.Turns })
+                Assert.True(value != 0 && !double.IsNaN(value) && !double.IsInfinity(value), value.ToString());
+        }
+
+        [Fact]
         public void AnEditedValueIsAppliedToTheFileAndABackupRestoresTheEarlierOne()
         {
             // Configuration form: a hive per tree node, Apply writes the dirty items and the file; Backup/Restore

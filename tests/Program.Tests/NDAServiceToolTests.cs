@@ -114,5 +114,16 @@ namespace Program.Tests
             // every workflow first asks the door state (NanoWorkflowController.AssertHWSetup)
             Assert.Equal(TalviTo.Gen3.CC.ISTATE_CODE.NO, new TalviTo.Gen3.CC.OEMControllerSimulate().IsDrawerOpen());
         }
+
+        [Fact]
+        public void SimulatedBottleBarcodeIsReadFromTheShippedSimulationFile()
+        {
+            // Read Bottle Barcode (NanoBottleReadLogic) reads the bottle the tool names BOTTLE_TYPE_WELLION
+            var oem = new TalviTo.Gen3.CC.OEMControllerSimulate();
+            string barcode;
+
+            Assert.Equal(TalviTo.Gen3.CC.IRESULT_CODE.OK, oem.ReadBottleBarcode(nCounterHW.Shared.Types.BOTTLE_TYPE.BOTTLE_TYPE_WELLION, out barcode));
+            Assert.Equal("B1234CL", barcode);
+        }
     }
 }
