@@ -93,7 +93,7 @@ namespace Program.Tests
         }
 
         // the settings the GUI reads in its own folder (App.config's ConfigurationPath)
-        static SystemConfiguration GuiSettings()
+        internal static SystemConfiguration GuiSettings()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!Directory.Exists(Path.Combine(dir.FullName, "046_Gen3Gui"))) dir = dir.Parent;
@@ -217,6 +217,56 @@ namespace Program.Tests
             {
                 GuiClientControl.SysConfig = null;
             }
+        }
+
+        [Fact]
+        public void RunSavedByTheWebAppsNewRunIsListedToProcessAndAfterItsScanForDownloadResults()
+        {
+            AddCodeSet("WEB", "CS_WEB");
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO Privileges (Name) VALUES ('PH_WEB'); INSERT INTO ScriptGroups (Name, Version, PrivilegeID, ScriptTypeID) SELECT 'PH_WEB', '1', (SELECT PrivilegeID FROM Privileges WHERE Name = 'PH_WEB'), ScriptTypeID FROM ScriptTypes WHERE Name = 'PostHyb'", conn).ExecuteNonQuery();
+            }
+            // CreateEditRun's New Run and Save Run (user management off), through the web app's own client to this service
+            try
+            {
+                Run run = WebAppModern.RunList.CreateNewRun();
+                run.SampleList[0].Name = "S1";
+                run.SampleList[0].CodeSetInfo = TalviTo.Gen3.Services.SampleTrackingMgr.CodesetList.LoadByName("CS_WEB");
+                run.Name = "WEB-1";
+                run.UserInfo = WebAppModern.ServiceLocator.Instance.Database.GetUserAccount("administrator");
+                run.PostHybInfo = new PostHybProtocol { ProtocolScript = WebAppModern.ProtocolList.LoadByName("PH_WEB") };
+                run.SampleList = run.SampleList.Where(s => !WebAppModern.SampleList.IsSampleBlank(s)).ToArray();
+                run.SampleList[0].UserInfo = run.UserInfo;
+                WebAppModern.RunList.SaveSelectedRun(run);
+            }
+            finally
+            {
+                WebAppModern.ServiceLocator.Instance.Database.Disconnect();
+                typeof(WebAppModern.ServiceLocator).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+            }
+
+            // RunSelectViewModel.RunsQueryLogic's query (the view model's WPF types do not load under Mono), sent by the GUI's client
+            var dp = GuiClientControl.Instance.DBProvider;
+            Func<RunStatusFilters, string[]> listed = status =>
+            {
+                var query = new RunQueryFilter { RecordsPerPage = Gen3GuiTests.GuiSettings().InstrumentGuiInfo.MaxRunsToDisplay, CurrentPageNumber = 1,
+                    SortType = RunSortFields.UpdatedDate, SortDescending = true, RunTypeFilter = RunType.PostHyb, StatusFilter = status };
+                DateTime from = new DateTime(), to = new DateTime();
+                DateTimeExtensions.FilterByDateType(ref from, ref to, DateType.ThisWeek);
+                query.DateFromFilter = from;
+                query.DateToFilter = to;
+                RunQueryResults results = dp.GetRuns(query);
+                Assert.True(results != null, dp.Error);
+                return results.Runs.Select(r => r.Name).ToArray();
+            };
+            // Start Run's selection (ProcessRun: Created)
+            Assert.Equal(new[] { "WEB-1" }, listed(RunStatusFilters.Created));
+            // the cartridge's scan recorded as WorkflowController.UpdateRunStatus records it; Download Results (Scans)
+            Assert.True(dp.RunUpdate(dp.GetRunByFilter(TalviTo.Gen3.Services.FilterType.RunName, "WEB-1"), TalviTo.Gen3.Services.SampleTrackingMgr.StatusClassType.ScanComplete) != null, dp.Error);
+            Assert.Equal(new[] { "WEB-1" }, listed(RunStatusFilters.Scans));
         }
 
         [Fact]

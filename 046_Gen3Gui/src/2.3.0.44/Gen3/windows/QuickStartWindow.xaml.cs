@@ -202,7 +202,7 @@ namespace Gen3Gui.Windows
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mw = (MainWindow)Owner;
-            mw.ShowScreen(WorkflowType.RunSummary, ScreenType.RunReview);
+            mw.ShowScreen(WorkflowType.Maintenance, ScreenType.Maintenance);
             AnimateWindow.HideScreen(this);
         }
 

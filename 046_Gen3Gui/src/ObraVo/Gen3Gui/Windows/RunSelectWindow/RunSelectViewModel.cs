@@ -52,7 +52,7 @@ namespace Gen3Gui
         /// <summary>
         /// The private run type member variable
         /// </summary>
-        private RunType m_RunType = RunType.UserUploaded;
+        private RunType m_RunType = RunType.PostHyb;
         /// <summary>
         /// The private date type member variable
         /// </summary>
@@ -609,7 +609,7 @@ namespace Gen3Gui
             if (DownloadType == DownloadLoadType.Results)
             {
                 // force this case, if we are for Download and its the Results download type.
-                query.RunTypeFilter = RunType.UserUploaded;
+                query.RunTypeFilter = RunType.PostHyb;
             }
 
             // Select by Date
