@@ -224,6 +224,33 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void RestorePutsBackTheFilesOfAFolderNamedByAWindowsPath()
+        {
+            // the manifest's Windows path: one folder name in the working folder here
+            string folder = @"C:\TalviTo\WebTest" + Guid.NewGuid().ToString("N") + @"\Data", manifest = folder + ".xml", work = folder + "Work";
+            using (new InstalledRegistryKey())
+            try
+            {
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "a.rcc"), "one");
+                File.WriteAllText(manifest, "<ArchiveManifest><ArchiveDirectory><Default>" + folder + "</Default><Classification>Data</Classification></ArchiveDirectory></ArchiveManifest>");
+                var instrument = TalviTo.Utility.SettingsHelper.Instrument.GetInstrument();
+
+                string zip = TalviTo.Utility.ArchiveRestoreHelper.createArchive(manifest, instrument, work);
+                File.Delete(Path.Combine(folder, "a.rcc"));
+                Assert.Equal("Restore Successful: 1 files", TalviTo.Utility.ArchiveRestoreHelper.restoreArchive(manifest, instrument, work, zip, true, true, true));
+                Assert.Equal("one", File.ReadAllText(Path.Combine(folder, "a.rcc")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+                File.Delete(manifest);
+                if (Directory.Exists(work)) Directory.Delete(work, true);
+                File.Delete(work + ".zip");
+            }
+        }
+
+        [Fact]
         public void SslTakesTheHttpBindingOffTheSiteAndPutsItBack()
         {
             var ssl = new WebAppModern.SSL();
@@ -462,6 +489,13 @@ namespace Program.Tests
         {
             foreach (string view in new[] { "~/Admin/AdminAddEditUser.aspx", "~/ForgotPassword.aspx", "~/MyAccount.aspx", "~/ResetPassword.aspx", "~/ResetAdminPassword.aspx" })
                 Assert.Equal("", m_Host.Placeholders(view));
+        }
+
+        [Fact]
+        public void DifferingPasswordsOnTheEmailAndRemoteAccessPagesShowTheMismatchMessage()
+        {
+            foreach (string view in new[] { "~/Admin/AdminEmail.aspx", "~/Admin/AdminRemoteAccess.aspx" })
+                Assert.Equal("The passwords do not match.", m_Host.Messages(view, new[] { "PasswordOne", "a", "PasswordTwo", "b" }));
         }
 
         [Fact]

@@ -48,7 +48,7 @@ namespace TalviTo.Utility
                 {
                     string target = ((string)dir.Element(locationTag) ?? (string)dir.Element("Default") ?? "").Trim();
                     string classification = ((string)dir.Element("Classification") ?? "").Trim().ToLower();
-                    string source = Path.Combine(unpacked, Path.GetFileName(target.TrimEnd('\\', '/')));
+                    string source = Path.Combine(unpacked, target.TrimEnd('\\', '/').Split('\\', '/').Last());
                     if (target.Length == 0 || !Directory.Exists(source))
                         continue;
                     if ((classification.StartsWith("data") && !includeData) || (classification.StartsWith("setting") && !includeSettings))
@@ -103,7 +103,7 @@ namespace TalviTo.Utility
                             continue;
                         if (maxFiles > 0 && copied >= maxFiles)
                             break;
-                        string target = Path.Combine(archiveArea, Path.GetFileName(source.TrimEnd('\\', '/')), file.Substring(source.Length).TrimStart('\\', '/'));
+                        string target = Path.Combine(archiveArea, source.TrimEnd('\\', '/').Split('\\', '/').Last(), file.Substring(source.Length).TrimStart('\\', '/'));
                         Directory.CreateDirectory(Path.GetDirectoryName(target));
                         File.Copy(file, target, true);
                         copied++;

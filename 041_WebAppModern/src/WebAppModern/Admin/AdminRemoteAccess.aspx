@@ -15,7 +15,7 @@
   <div><asp:Label runat="server" ID="lblConfirmPassword" Text="Confirm Password" /></div>
   <div><telerik:RadTextBox runat="server" ID="PasswordTwo" TextMode="Password" /></div>
   <div><asp:Panel runat="server" ID="StatusPanelWrapper" Visible="false"><asp:Label runat="server" ID="StatusLabel" /></asp:Panel></div>
-  <div><asp:CompareValidator runat="server" ID="CompareValidator" ControlToValidate="PasswordTwo" ControlToCompare="PasswordOne" ErrorMessage="CompareValidator" Display="Dynamic" /></div>
+  <div><asp:CompareValidator runat="server" ID="CompareValidator" ControlToValidate="PasswordTwo" ControlToCompare="PasswordOne" ErrorMessage="The passwords do not match." Display="Dynamic" /></div>
   <div><asp:Button runat="server" ID="CancelButton" Text="Cancel Button" /></div>
   <div><asp:Button runat="server" ID="SaveButton" Text="Save Button" /></div>
   <div><input type="hidden" runat="server" id="PrevPass" /></div>
