@@ -67,17 +67,7 @@ namespace Program.Tests
             NanoWorkflowConfigFile file = NanoWorkflowConfigFile.NewInstance;
             NanoFlatnessMath math = new NanoFlatnessMath();
             math.Setup(file.WorkflowConfig.MeasureFlatness.MathOptions, file.ScannerConfig.Fov.Image);
-            double[] peaks = { 3, 5, 7, 5 };
-            var slices = new System.Collections.Generic.List<NanoImageResults>();
-            for (int z = 0; z <= 10; z++)
-            {
-                NanoImageResults slice = new NanoImageResults { ZPosition = z };
-                for (int c = 0; c < 4; c++)
-                    slice.FocusScoreCorners[c] = 100 - (z - peaks[c]) * (z - peaks[c]);
-                slices.Add(slice);
-            }
-
-            NanoTiltResults tilt = math.ComputeTilt(slices);
+            NanoTiltResults tilt = math.ComputeTilt(NDAServiceToolFlatnessTests.ZScan(3, 5, 7, 5));
             NanoScrewAdjResults screws = math.ComputeScrewAdjustment(tilt);
 
             foreach (double value in new[] { tilt.AngleXDegrees, tilt.AngleYDegrees, screws.Front.Turns, screws.BackLeft.Turns })
@@ -167,11 +157,9 @@ namespace Program.Tests
             return math;
         }
 
-        [Fact]
-        public void CornerFocusPeaksOfAZScanGiveTheTilt()
+        // a z-scan of 11 slices whose corner focus scores peak at the given z (NW, NE, SE, SW)
+        internal static System.Collections.Generic.List<NanoImageResults> ZScan(params double[] peaks)
         {
-            // corners NW, NE in focus at z 3, SE, SW at z 7 (the math flips both axes: image to stage)
-            double[] peaks = { 3, 3, 7, 7 };
             var slices = new System.Collections.Generic.List<NanoImageResults>();
             for (int z = 0; z <= 10; z++)
             {
@@ -180,8 +168,14 @@ namespace Program.Tests
                     slice.FocusScoreCorners[c] = 100 - (z - peaks[c]) * (z - peaks[c]);
                 slices.Add(slice);
             }
+            return slices;
+        }
 
-            NanoTiltResults tilt = SetupMath().ComputeTilt(slices);
+        [Fact]
+        public void CornerFocusPeaksOfAZScanGiveTheTilt()
+        {
+            // corners NW, NE in focus at z 3, SE, SW at z 7 (the math flips both axes: image to stage)
+            NanoTiltResults tilt = SetupMath().ComputeTilt(ZScan(3, 3, 7, 7));
 
             Assert.Equal(new[] { 7.0, 7.0, 3.0, 3.0 }, new[] { tilt.ZPos.NW, tilt.ZPos.NE, tilt.ZPos.SE, tilt.ZPos.SW });
             Assert.Equal(-4000, tilt.Tilt.X, 6);
