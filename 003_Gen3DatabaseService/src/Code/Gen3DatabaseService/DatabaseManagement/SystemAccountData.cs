@@ -154,7 +154,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (rollBack == true)
+                if (rollBack == true && trans != null)
                 {
                     try
                     {
@@ -323,7 +323,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (rollBack == true)
+                if (rollBack == true && trans != null)
                 {
                     try
                     {
@@ -502,7 +502,8 @@ namespace TalviTo.Gen3.Database
                 try
                 {
                     m_Error = String.Format("Failed to delete user account {0} - {1}", user.Name, ex.ToString());
-                    trans.Rollback();
+                    if (trans != null)
+                        trans.Rollback();
                 }
                 catch (SqlException ex2)
                 {
@@ -1555,7 +1556,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (rollBack == true)
+                if (rollBack == true && trans != null)
                 {
                     try
                     {
@@ -1613,7 +1614,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (rollBack == true)
+                if (rollBack == true && trans != null)
                 {
                     try
                     {
@@ -1671,6 +1672,7 @@ namespace TalviTo.Gen3.Database
             catch (Exception error)
             {
                 m_Error = error.Message;
+                ret = false;
             }
 
             return ret;
