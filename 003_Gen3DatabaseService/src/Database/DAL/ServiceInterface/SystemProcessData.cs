@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 using TalviTo.Gen3.Database;
 using System.Linq;
@@ -414,6 +415,8 @@ namespace TalviTo.Gen3.Database
             Run run = null;
             SqlDataReader r = null;
             StringBuilder sbStatement = new StringBuilder();
+            SqlParameter textParam = null;
+            SqlParameter typeParam = null;
             string selectClause;
             string fromClause;
             string whereClause;
@@ -546,7 +549,7 @@ namespace TalviTo.Gen3.Database
                 selectClause += fromClause;
 
                 //where clause template
-                whereClause = string.Format("WHERE runTbl.{0} BETWEEN '{1}' AND '{2}' ",
+                whereClause = string.Format(CultureInfo.InvariantCulture, "WHERE runTbl.{0} BETWEEN '{1:yyyy-MM-ddTHH:mm:ss}' AND '{2:yyyy-MM-ddTHH:mm:ss}' ",
                     SchemaTableRuns.UpdatedDate, runFilter.DateFromFilter, runFilter.DateToFilter);
 
                 //add clause for code set id
@@ -561,7 +564,7 @@ namespace TalviTo.Gen3.Database
                         SchemaTableRuns.Name, SchemaTableRuns.Comments,
                         SchemaTableProjects.Name, SchemaTableProjects.Comments);
 
-                    cmd.Parameters.Add("@" + SchemaTableRuns.Name.ToString(), System.Data.SqlDbType.VarChar, 64).Value =
+                    (textParam = cmd.Parameters.Add("@" + SchemaTableRuns.Name.ToString(), System.Data.SqlDbType.VarChar, 64)).Value =
                         string.Format("%{0}%", runFilter.RunTextFilter);
                 }
 
@@ -571,8 +574,8 @@ namespace TalviTo.Gen3.Database
                     whereClause += string.Format("AND runTypeTbl.{1} = @{0}{1} ",
                         SchemaTables.RunTypes, SchemaTableRunTypes.Name);
 
-                    cmd.Parameters.Add(string.Format("@{0}{1}", SchemaTables.RunTypes, SchemaTableRunTypes.Name),
-                        System.Data.SqlDbType.VarChar, 32).Value = runFilter.RunTypeFilter.ToString();
+                    (typeParam = cmd.Parameters.Add(string.Format("@{0}{1}", SchemaTables.RunTypes, SchemaTableRunTypes.Name),
+                        System.Data.SqlDbType.VarChar, 32)).Value = runFilter.RunTypeFilter.ToString();
                 }
 
                 //add and clause for status type
@@ -738,6 +741,10 @@ namespace TalviTo.Gen3.Database
             {
                 if ((r != null) && (!r.IsClosed))
                     r.Close();
+                if (textParam != null)
+                    cmd.Parameters.Remove(textParam);
+                if (typeParam != null)
+                    cmd.Parameters.Remove(typeParam);
             }
         }
 
