@@ -491,6 +491,7 @@ namespace TalviTo.Gen3.Database
     Scanning,
     [EnumMember]
     Washing,
+    [EnumMember]
     QC
   };
   #endregion status type enum class 
