@@ -650,6 +650,7 @@ namespace TalviTo.Gen3.Database
             {
                 m_Error = string.Format("Update Sample Fail: {0}", cmdex.ToString());
                 SampleTrackingMgr.RecordEvent(m_Error);
+                return null;
             }
             return newSample;
         }
