@@ -86,6 +86,7 @@ namespace TalviTo.Gen3.Database
 		BleachBottleRefBarcode = 8,
 		[EnumMember]
 		PrimeBottleRefBarcode = 9,
+		[EnumMember]
 		Cartridge,
 		[EnumMember]
 		CartridgeInitial,
@@ -108,6 +109,7 @@ namespace TalviTo.Gen3.Database
 		ProcessTime = 4,
 		[EnumMember]
 		CREATED = 5,
+		[EnumMember]
 		ByUploaded
 	}
 
