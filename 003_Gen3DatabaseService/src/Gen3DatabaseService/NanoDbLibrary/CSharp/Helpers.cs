@@ -71,7 +71,13 @@ namespace TalviTo.Gen3.Database
                 string service = "Win32_Service.Name='" + srvc + "'";
                 ManagementPath path = new ManagementPath(service);
                 ManagementObject managementObject = new ManagementObject(path);
-                managementObject.InvokeMethod("ChangeStartMode", new object[] { st.ToString() });
+                object result = managementObject.InvokeMethod("ChangeStartMode", new object[] { st.ToString() });
+                uint rc = Convert.ToUInt32(result);
+                if (rc != 0)
+                {
+                    err = string.Format("{0}, ChangeStartMode returned {1}", method, rc);
+                    return false;
+                }
                 return true;
             }
             catch (Exception ex)
