@@ -223,7 +223,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (runTransactionRollback)
+                if (runTransactionRollback && transaction != null)
                 {
                     try
                     {
@@ -282,7 +282,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (runTransactionRollback)
+                if (runTransactionRollback && transaction != null)
                 {
                     try
                     {
@@ -364,7 +364,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (runTransactionRollback)
+                if (runTransactionRollback && transaction != null)
                 {
                     try
                     {
@@ -605,7 +605,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (runTransactionRollback)
+                if (runTransactionRollback && transaction != null)
                 {
                     try
                     {
@@ -808,7 +808,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (runTransactionRollback)
+                if (runTransactionRollback && transaction != null)
                 {
                     try
                     {
@@ -1091,7 +1091,7 @@ namespace TalviTo.Gen3.Database
             }
             finally
             {
-                if (runTransactionRollback)
+                if (runTransactionRollback && transaction != null)
                 {
                     try
                     {
