@@ -66,7 +66,7 @@ namespace TalviTo.Gen3.Database
         /// <summary>
         /// The last error message;
         /// </summary>
-        private static string m_Error;
+        private string m_Error;
 
         /// <summary>
         /// Holds the assembly name
@@ -114,7 +114,7 @@ namespace TalviTo.Gen3.Database
         /// Get the system configuration information.
         /// </summary>
         /// <returns>member holding configuration information.</returns>
-        private static SystemConfiguration GetConfiguration()
+        private SystemConfiguration GetConfiguration()
         {
             if (m_SysConfigInfo == null)
             {
@@ -2423,6 +2423,7 @@ namespace TalviTo.Gen3.Database
                     {
                         m_Error = m_SystemProcessInfo.Error;
                         RecordEvent($"Sample={sample.Name}, Status={sample.CurrentStatus}, Error={m_Error}");
+                        return -1;
                     }
 
                     return 1;
@@ -6608,7 +6609,7 @@ namespace TalviTo.Gen3.Database
                     // Iterate over the script group assay types.
                     if (scriptGroup.AssayTypes.Count > 0)
                     {
-                        foreach (var assay in scriptAssayList)
+                        foreach (var assay in scriptGroup.AssayTypes.Select(t => assayList.First(s => s.Title == t)))
                         {
                             SQLEditor.BuildSqlCmdInsertScriptGroupAssay(cmd, sgData.ID, assay.ID, false);
                             try
