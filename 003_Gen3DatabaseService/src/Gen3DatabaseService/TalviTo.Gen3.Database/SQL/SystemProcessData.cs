@@ -1114,7 +1114,7 @@ namespace TalviTo.Gen3.Database
                         m_Error = "Unable to get status type - no fields returned.";
                         return null;
                     }
-                    if (r.FieldCount != Enum.GetNames(typeof(SchemaTableFileTypes)).Length)
+                    if (r.FieldCount != Enum.GetNames(typeof(SchemaTableStatusTypes)).Length)
                     {
                         m_Error = "Unable to get status type- invalid number of fields returned.";
                         return null;
@@ -1176,7 +1176,7 @@ namespace TalviTo.Gen3.Database
                         m_Error = "Unable to get status type - no fields returned.";
                         return null;
                     }
-                    if (r.FieldCount != Enum.GetNames(typeof(SchemaTableFileTypes)).Length)
+                    if (r.FieldCount != Enum.GetNames(typeof(SchemaTableStatusTypes)).Length)
                     {
                         m_Error = "Unable to get status type- invalid number of fields returned.";
                         return null;
