@@ -303,6 +303,8 @@ namespace TalviTo.Gen3.Database
 
 
                 // use string formatting such that 10% does not throw an exception since % is a format character
+                if (cmd.Parameters.Contains("runPrefix"))
+                    cmd.Parameters.RemoveAt("runPrefix");
                 cmd.Parameters.Add("runPrefix", SqlDbType.VarChar, runPrefix.Length).Value = runPrefix;
 
                 // execute
@@ -428,7 +430,8 @@ namespace TalviTo.Gen3.Database
                 try
                 {
                     m_Error = string.Format("Failed to update sample id {0} - {1}", sample.ID, x.ToString());
-                    transaction.Rollback();
+                    if (transaction != null && transaction.Connection != null)
+                        transaction.Rollback();
                 }
                 catch (SqlException ex)
                 {
