@@ -50,6 +50,8 @@ namespace TalviTo.Gen3.Database
             catch (Exception)
             {
                 sqlFileStream = null;
+                Dispose(true);
+                throw;
             }
         }
 
