@@ -63,7 +63,10 @@ namespace TalviTo.Gen3.Database
                 try
                 {
                     m_Error = string.Format("Failed to delete assay {0} - {1}", name, ex.ToString());
-                    sqlTransaction.Rollback();
+                    if (sqlTransaction != null)
+                    {
+                        sqlTransaction.Rollback();
+                    }
                 }
                 catch (System.Data.SqlClient.SqlException ex2)
                 {
@@ -138,7 +141,10 @@ namespace TalviTo.Gen3.Database
                 {
                     m_Error = string.Format("Failed to add assay {0} - {1}", asyAdd.Name, ex.ToString());
                     SampleTrackingMgr.RecordEvent(m_Error);
-                    sqlTransaction.Rollback();
+                    if (sqlTransaction != null)
+                    {
+                        sqlTransaction.Rollback();
+                    }
                 }
                 catch (System.Data.SqlClient.SqlException ex2)
                 {
@@ -548,9 +554,10 @@ namespace TalviTo.Gen3.Database
                                           SchemaTableAssayAttributes.AttributeName, SqlQuote(asyAtt.Name));
 
 
-                cmdText += string.Format("INNER JOIN {0} asy ON asy.{1} = {2}",
+                cmdText += string.Format("INNER JOIN {0} asy ON asy.{1} = {2} AND aa.{3} = asy.{1}",
                                           SchemaTables.Assays,
-                                          SchemaTableAssays.AssayID, asyAtt.AssayID);
+                                          SchemaTableAssays.AssayID, asyAtt.AssayID,
+                                          SchemaTableAssayAttributes.AssayID);
 
 
                 SampleTrackingMgr.RecordEvent(cmdText);
@@ -671,7 +678,10 @@ namespace TalviTo.Gen3.Database
                 try
                 {
                     m_Error = string.Format("Failed to update codeset {0} - {1}", name, ex.ToString());
-                    sqlTransaction.Rollback();
+                    if (sqlTransaction != null)
+                    {
+                        sqlTransaction.Rollback();
+                    }
                 }
                 catch (System.Data.SqlClient.SqlException ex2)
                 {
@@ -817,7 +827,10 @@ namespace TalviTo.Gen3.Database
                 try
                 {
                     m_Error = string.Format("Failed to update codeset id {0} - {1}", csNew.ID, ex.ToString());
-                    sqlTransaction.Rollback();
+                    if (sqlTransaction != null)
+                    {
+                        sqlTransaction.Rollback();
+                    }
                 }
                 catch (System.Data.SqlClient.SqlException ex2)
                 {
