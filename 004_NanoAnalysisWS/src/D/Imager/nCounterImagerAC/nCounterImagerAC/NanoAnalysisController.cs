@@ -518,7 +518,10 @@ namespace TalviTo.nCounter.Pipeline
 
             //--------------------
             // add to job manifest
-            m_CartridgeJobs.Add(cartTag, cartJob);
+            lock (m_CartridgeJobs)
+            {
+                m_CartridgeJobs.Add(cartTag, cartJob);
+            }
              
             return cartJob;
         }
@@ -674,9 +677,12 @@ namespace TalviTo.nCounter.Pipeline
 
             //-------------------
             // check for outbox             
-            var cartJob = this.GetCartridgeJob(e.Tag);
-            if (this.IsCartridgeComplete(cartJob))
-                this.OnCartridgeProcessed(cartJob);
+            lock (m_CartridgeJobs)
+            {
+                var cartJob = this.GetCartridgeJob(e.Tag);
+                if (this.IsCartridgeComplete(cartJob))
+                    this.OnCartridgeProcessed(cartJob);
+            }
         }
 
         // events -------------------------------------------------------------
