@@ -390,12 +390,18 @@ namespace TalviTo.nCounter.Pipeline
 
 				//--update the lane for representation of FOV data in RCC
 				m_Lane.Lock();
-				m_Lane.FovList.Add(aargs.FovID, aargs.FovMetrics);
+				try
+				{
+					m_Lane.FovList.Add(aargs.FovID, aargs.FovMetrics);
 
-				if (m_SimulateIP && m_SimLane != null) {
-					AssertSimulatedCodeCounts();   //hack the sim scanner to pretend it can count uknowns...
+					if (m_SimulateIP && m_SimLane != null) {
+						AssertSimulatedCodeCounts();   //hack the sim scanner to pretend it can count uknowns...
+					}
 				}
-				m_Lane.UnLock();
+				finally
+				{
+					m_Lane.UnLock();
+				}
 
 				bSuccess = ProcessCore(aargs, imageTag.Info.FullName);
 
