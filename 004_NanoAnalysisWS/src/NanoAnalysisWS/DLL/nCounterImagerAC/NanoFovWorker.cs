@@ -138,13 +138,17 @@ namespace TalviTo.nCounter.Pipeline
 		/// </summary>
 		private void Listen()
 		{
-			while (!m_StopPending)
+			while (true)
 			{
 				NanoFovImageTag imageTag = GetNextFov();
 
 				if (imageTag != null)
 				{
 					ProcessFov(imageTag);
+				}
+				else if (m_StopPending)
+				{
+					break;
 				}
 			}
 
