@@ -265,20 +265,21 @@ namespace TalviTo.nCounter.Pipeline
             }
             finally
             {
-                m_LaneJob.Processed = true;
-                ReportLaneProcessed(m_LaneJob.Tag, error);
-            }
+                NanoLaneJob laneJob = m_LaneJob;
+                laneJob.Processed = true;
 
-            // we only get here when we are done.
-            try
-            {
-                StopFovWorkers();
-                m_LaneJob = null;
-                m_FovProcessor = null;
-            }
-            catch
-            {
-                // swallow job exception
+                // we only get here when we are done.
+                try
+                {
+                    StopFovWorkers();
+                    m_LaneJob = null;
+                    m_FovProcessor = null;
+                }
+                catch
+                {
+                    // swallow job exception
+                }
+                ReportLaneProcessed(laneJob.Tag, error);
             }
         }
         private NanoFovWorker GetReadyWorker()
@@ -462,7 +463,8 @@ namespace TalviTo.nCounter.Pipeline
             }
 
             // do lane level metrics and serialize to disk
-            ApplyLaneLevelMetrics();
+            if (!ApplyLaneLevelMetrics())
+                return false;
             
             return true;
         }
