@@ -174,8 +174,15 @@ namespace TalviTo.nCounter.Pipeline
                 
                 m_Started = true;
             }
-            catch (Exception) {
-                
+            catch (Exception ex) {
+                m_CheckTimer.Enabled = false;
+                m_FileWatcher.EnableRaisingEvents = false;
+                if (m_CreatedFiles != null) {
+                    m_CreatedFiles.CompleteAdding();
+                }
+                if (m_Controller != null) {
+                    m_Controller.LogSystem("OnStart: " + ex.ToString());
+                }
             }
             return;
         }
