@@ -215,6 +215,8 @@ namespace TalviTo.Net
                                 List<string> DNSServerAddresses = new List<string>();
                                 foreach (IPAddress DNSIP in adapterProperties.DnsAddresses)
                                 {
+                                    if (DNSIP.AddressFamily != AddressFamily.InterNetwork && !DNSIP.IsIPv4MappedToIPv6)
+                                        continue;
                                     String DNSServerIP = DNSIP.MapToIPv4().ToString();
                                     if (DNSServerIP.Length <= 15)
                                     {
@@ -407,8 +409,18 @@ namespace TalviTo.Net
             return logName;
         }
 
+        private static bool Succeeded(ManagementBaseObject outParams)
+        {
+            if (outParams == null) return false;
+            uint ret = Convert.ToUInt32(outParams["ReturnValue"]);
+            return (ret == 0 || ret == 1);
+        }
+
         public bool EnableDHCP(string nicName)
         {
+            bool fUpdated = false;
+            bool fFailed = false;
+
             WriteEvent("Enabling DHCP for: " + nicName);
 
             // Query enabled network adapters
@@ -445,13 +457,27 @@ namespace TalviTo.Net
                         // http://support.microsoft.com/default.aspx?scid=KB;EN-US;q241662
                         mbo["DNSServerSearchOrder"] = (object)null;
 
-                        mo.InvokeMethod("EnableDHCP", null, null);
-                        mo.InvokeMethod("SetDNSServerSearchOrder", mbo, null);
+                        bool fDhcp = Succeeded(mo.InvokeMethod("EnableDHCP", null, null));
+                        bool fDns = Succeeded(mo.InvokeMethod("SetDNSServerSearchOrder", mbo, null));
+                        fUpdated = true;
+                        if (!(fDhcp && fDns))
+                        {
+                            fFailed = true;
+                        }
                     }
                 }
             }
 
-            return true;
+            if (fUpdated == false)
+            {
+                m_Error = "There are no enabled network adapters.";
+            }
+            else if (fFailed)
+            {
+                m_Error = "Failed to enable DHCP.";
+            }
+
+            return fUpdated && !fFailed;
         }
 
         public bool SetStaticIP(string nicName, string IPAddress, string SubnetMask, string Gateway, string DnsSearchOrder)
@@ -509,9 +535,14 @@ namespace TalviTo.Net
                         // DNS search order array is comma separated string
                         mbo_SetDNS["DNSServerSearchOrder"] = DnsSearchOrder.Split(new char[] { ',' });
 
-                        mo.InvokeMethod("EnableStatic", mbo, null);
-                        mo.InvokeMethod("SetGateways", mboSetGateway, null);
-                        mo.InvokeMethod("SetDNSServerSearchOrder", mbo_SetDNS, null);
+                        bool fStatic = Succeeded(mo.InvokeMethod("EnableStatic", mbo, null));
+                        bool fGateway = Succeeded(mo.InvokeMethod("SetGateways", mboSetGateway, null));
+                        bool fDns = Succeeded(mo.InvokeMethod("SetDNSServerSearchOrder", mbo_SetDNS, null));
+                        if (!(fStatic && fGateway && fDns))
+                        {
+                            m_Error = "Failed to set static IP configuration.";
+                            return false;
+                        }
 
                         break;
                     }
@@ -569,8 +600,8 @@ namespace TalviTo.Net
                                 netInfo.SubnetMasks = (string[])mo["IPSubnet"];
                                 netInfo.DefaultGateways = (string[])mo["DefaultIPGateway"];
                                 netInfo.DNSServers = (string[])mo["DNSServerSearchOrder"];
-                                netInfo.DHCPServer = mo["DHCPServer"].ToString();
-                                netInfo.WINSPrimaryServer = mo["WINSPrimaryServer"].ToString();
+                                netInfo.DHCPServer = Convert.ToString(mo["DHCPServer"]);
+                                netInfo.WINSPrimaryServer = Convert.ToString(mo["WINSPrimaryServer"]);
 
                                 netList.Add(netInfo);
                             }
