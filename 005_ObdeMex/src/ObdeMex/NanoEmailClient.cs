@@ -192,7 +192,9 @@ namespace TalviTo.Net
                 }
 
                 /////////////////////////////////////////////////////////////////////////////
-                using (MailMessage oMail = new MailMessage() )
+                MailMessage oMail = new MailMessage();
+                bool bMailHandedOff = false;
+                try
                 {                    
                     //Add To Addresses                 
                     if (toAddresses != null)
@@ -278,12 +280,28 @@ namespace TalviTo.Net
 
                     if (m_SendAsync)
                     {
+                        smtpClient.SendCompleted += (sender, e) =>
+                        {
+                            if (e.Error != null)
+                            {
+                                m_Error = String.Format("Failed to send email - {0}", e.Error.Message);
+                            }
+                            oMail.Dispose();
+                        };
                         smtpClient.SendAsync(oMail, null);
+                        bMailHandedOff = true;
                     }
                     else
                     {
                         smtpClient.Timeout = m_TimeOut;
                         smtpClient.Send(oMail);
+                    }
+                }
+                finally
+                {
+                    if (!bMailHandedOff)
+                    {
+                        oMail.Dispose();
                     }
                 }
                 return true;
