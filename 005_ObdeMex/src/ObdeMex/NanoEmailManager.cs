@@ -271,7 +271,14 @@ namespace TalviTo.Net
                     return false;
                 }
                 m_SmtpClient.Timeout = m_TimeOut;
-                m_SmtpClient.Send(nmm.MailMessage);
+                try
+                {
+                    m_SmtpClient.Send(nmm.MailMessage);
+                }
+                finally
+                {
+                    nmm.MailMessage.Dispose();
+                }
 
                 return true;
             }
