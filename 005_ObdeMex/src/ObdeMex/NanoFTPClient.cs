@@ -82,6 +82,7 @@ namespace TalviTo.Net
             set
             {
                 m_UserID = value;
+                m_Credentials = new NetworkCredential(m_UserID, m_Password);
             }
         }
 
@@ -94,6 +95,7 @@ namespace TalviTo.Net
             set
             {
                 m_Password = value;
+                m_Credentials = new NetworkCredential(m_UserID, m_Password);
             }
         }
         //--------------------------------------------------------------
@@ -118,7 +120,7 @@ namespace TalviTo.Net
                 return false;
             }
             /* Create FTP Request */
-            FtpWebRequest ftpRequest = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + m_ServerIP + "/" + fileInfo.Name));
+            FtpWebRequest ftpRequest = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + m_ServerIP + "/" + targetFilename));
             /* Log in to the ftp server with the given user and password. */
             ftpRequest.Credentials = new NetworkCredential(m_UserID, m_Password);
             /* When in doubt, use these options */
@@ -151,6 +153,10 @@ namespace TalviTo.Net
             {
                 m_Error = String.Format("Failed to upload file {0} - {1}", localFilename, ex.Message); return false;
             }
+            finally
+            {
+                fileStream.Close();
+            }
             return true;
         }
         
@@ -162,6 +168,7 @@ namespace TalviTo.Net
         /// <returns>true for success, false for failure</returns>
         public bool Download(string remoteFileName, string localFileName)
         {
+            FileStream outputStream = null;
             try
             {
                 /* Create an FTP Request */
@@ -171,7 +178,6 @@ namespace TalviTo.Net
                     return false;
                 }
 
-                FileStream outputStream = new FileStream(localFileName, FileMode.Create);
                 FtpWebRequest ftpRequest = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + m_ServerIP + remoteFileName));
                 ftpRequest.Method = WebRequestMethods.Ftp.DownloadFile;
                 /* When in doubt, use these options */
@@ -182,6 +188,7 @@ namespace TalviTo.Net
                 FtpWebResponse ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
                 /* Get the Stream returned from the response */
                 Stream ftpStream = ftpResponse.GetResponseStream();
+                outputStream = new FileStream(localFileName, FileMode.Create);
 
                 int bufferSize = 2048;
                 int readCount;
@@ -200,6 +207,11 @@ namespace TalviTo.Net
             {
                 m_Error = String.Format("Failed to download file {0} - {1}", remoteFileName, ex.StackTrace);
                 return false;
+            }
+            finally
+            {
+                if (outputStream != null)
+                    outputStream.Close();
             }
             return true;
         }
@@ -222,7 +234,7 @@ namespace TalviTo.Net
                     return null;
                 }
 
-                FtpWebRequest ftpRequest = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + m_ServerIP + remoteLocation + fileExt));
+                FtpWebRequest ftpRequest = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + m_ServerIP + remoteLocation));
                 /* When in doubt, use these options */                
                 ftpRequest.UseBinary = true;
                 /* Log in to the FTP Server with the User Name and Password Provided */
@@ -235,7 +247,8 @@ namespace TalviTo.Net
                 string file = streamReader.ReadLine();
                 while (file != null)
                 {
-                    listFiles.Add(file);
+                    if (String.IsNullOrEmpty(fileExt) || file.EndsWith(fileExt, StringComparison.OrdinalIgnoreCase))
+                        listFiles.Add(file);
                     file = streamReader.ReadLine();
                 }
                 streamReader.Close();
