@@ -104,7 +104,7 @@ namespace TalviTo.Gen3.RC
             else
             {
                 m_Error = string.Format("No {0} assay attributes for sample {1}.",
-                                        sample.CodeSetInfo.Name, sample.Name);
+                                        sample.CodeSetInfo != null ? sample.CodeSetInfo.Name : string.Empty, sample.Name);
                 m_fileLogger.LogMessage(MessageType.WARNING, m_Error, methodName);
             }
 
