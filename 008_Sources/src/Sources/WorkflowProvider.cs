@@ -1249,7 +1249,19 @@ namespace TalviTo.Gen3.Services
 
         public bool EmailRunUpdated(string run)
         {
-            return m_WorkflowClient.EmailRunUpdated(run);
+            if (!this.IsConnected())
+                return false;
+
+            try
+            {
+                return m_WorkflowClient.EmailRunUpdated(run);
+            }
+            catch (Exception ex)
+            {
+                m_Error = GetInnerException(ex);
+                LogMessage(MessageType.Error, m_Error);
+                return false;
+            }
         }
         #endregion
 
