@@ -212,6 +212,9 @@ namespace TalviTo.Gen3.Services.WorkflowMgr
             this.EstimatedTimeComplete = input.EstimatedTimeComplete;
             this.PercentComplete = input.PercentComplete;
             this.TimeRemaining = input.TimeRemaining;
+            this.TotalPostHybPercent = input.TotalPostHybPercent;
+            this.TotalScanPercent = input.TotalScanPercent;
+            this.TotalSystemResetPercent = input.TotalSystemResetPercent;
         }
     }
 }
