@@ -234,6 +234,11 @@ namespace EvnoLia
     /// <param name="e">Information about the changed tab index</param>
     private void TabControlSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
+      if (e.OriginalSource != sender)
+      {
+        return;
+      }
+
       if (e.AddedItems.Count == 1)
       {
         this.RaiseTabSwitched(e.AddedItems[0] as NanoTabItem);
