@@ -442,6 +442,7 @@ namespace EvnoLia
 
                                 specification.ScriptType = details.ScriptType;
                                 specification.Privilege = details.Privilege;
+                                specification.Assays.Clear();
                                 foreach (string assay in details.Assays)
                                 {
                                     specification.Assays.Add(assay);
