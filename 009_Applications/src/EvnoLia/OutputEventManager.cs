@@ -112,6 +112,11 @@ namespace EvnoLia
                 finally
                 {
                     Monitor.Exit(m_QueueWorkLocker);
+                    lock (m_Queue)
+                    {
+                        if (m_Queue.Count > 0)
+                            Task.Factory.StartNew(() => this.Process());
+                    }
                 }
             }
         }
