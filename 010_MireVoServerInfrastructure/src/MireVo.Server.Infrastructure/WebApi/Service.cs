@@ -17,6 +17,7 @@ namespace MireVo.Server.Infrastructure.WebApi
         private ServiceType _serviceType;
         private ITokenManager<T> _authTokenManager;
         private Uri _baseUri;
+        private readonly SemaphoreSlim _headerLock = new SemaphoreSlim(1, 1);
         #endregion Fields
 
         #region Constructors
@@ -99,22 +100,31 @@ namespace MireVo.Server.Infrastructure.WebApi
                 throw new WebApiParameterException("BaseUri not specified");
             }
 
-            _client.DefaultRequestHeaders.Clear();
+            HttpResponseMessage responseMessage;
+            await _headerLock.WaitAsync();
+            try
+            {
+                _client.DefaultRequestHeaders.Clear();
 
-            // Define Accept header for json data
-            _client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
+                // Define Accept header for json data
+                _client.DefaultRequestHeaders.Accept.Add(
+                    new MediaTypeWithQualityHeaderValue("application/json"));
 
-            // Setup authentication if an auth token manager has been defined
-            if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
-            {    
-                // Add the authentication token if we have one
-                T authToken = await _authTokenManager.GetAuthenticationToken();
-                _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                // Setup authentication if an auth token manager has been defined
+                if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
+                {    
+                    // Add the authentication token if we have one
+                    T authToken = await _authTokenManager.GetAuthenticationToken();
+                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                }
+
+                responseMessage = 
+                    await _client.GetAsync(requestUri);
             }
-
-            HttpResponseMessage responseMessage = 
-                await _client.GetAsync(requestUri);
+            finally
+            {
+                _headerLock.Release();
+            }
             if (!responseMessage.IsSuccessStatusCode)
             {
                 // Get the status and description
@@ -148,23 +158,32 @@ namespace MireVo.Server.Infrastructure.WebApi
                 throw new WebApiParameterException("BaseUri not specified");
             }
 
-            _client.DefaultRequestHeaders.Clear();
+            HttpResponseMessage responseMessage;
+            await _headerLock.WaitAsync();
+            try
+            {
+                _client.DefaultRequestHeaders.Clear();
 
-            // Define Accept header for json data
-            _client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
+                // Define Accept header for json data
+                _client.DefaultRequestHeaders.Accept.Add(
+                    new MediaTypeWithQualityHeaderValue("application/json"));
 
-            // Setup authentication if an auth token manager has been defined
-            if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
-            {    
-                // Add the authentication token if we have one
-                T authToken = await _authTokenManager.GetAuthenticationToken();
-                _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                // Setup authentication if an auth token manager has been defined
+                if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
+                {    
+                    // Add the authentication token if we have one
+                    T authToken = await _authTokenManager.GetAuthenticationToken();
+                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                }
+
+                // Make the post call
+                responseMessage = 
+                    await _client.PostAsJsonAsync(requestUri, objectToPost);
             }
-
-            // Make the post call
-            HttpResponseMessage responseMessage = 
-                await _client.PostAsJsonAsync(requestUri, objectToPost);
+            finally
+            {
+                _headerLock.Release();
+            }
 
             if (!responseMessage.IsSuccessStatusCode)
             {
@@ -201,23 +220,32 @@ namespace MireVo.Server.Infrastructure.WebApi
                 throw new WebApiParameterException("BaseUri not specified");
             }
 
-            _client.DefaultRequestHeaders.Clear();
+            HttpResponseMessage responseMessage;
+            await _headerLock.WaitAsync();
+            try
+            {
+                _client.DefaultRequestHeaders.Clear();
 
-            // Define Accept header for json data
-            _client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
+                // Define Accept header for json data
+                _client.DefaultRequestHeaders.Accept.Add(
+                    new MediaTypeWithQualityHeaderValue("application/json"));
 
-            // Setup authentication if an auth token manager has been defined
-            if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
-            {    
-                // Add the authentication token if we have one
-                T authToken = await _authTokenManager.GetAuthenticationToken();
-                _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                // Setup authentication if an auth token manager has been defined
+                if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
+                {    
+                    // Add the authentication token if we have one
+                    T authToken = await _authTokenManager.GetAuthenticationToken();
+                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                }
+
+                // Make the post call
+                responseMessage = 
+                    await _client.PostAsJsonAsync(requestUri, objectToPost);
             }
-
-            // Make the post call
-            HttpResponseMessage responseMessage = 
-                await _client.PostAsJsonAsync(requestUri, objectToPost);
+            finally
+            {
+                _headerLock.Release();
+            }
             if (!responseMessage.IsSuccessStatusCode)
             {
                 // Get the status and description
@@ -251,23 +279,32 @@ namespace MireVo.Server.Infrastructure.WebApi
                 throw new WebApiParameterException("BaseUri not specified");
             }
 
-            _client.DefaultRequestHeaders.Clear();
+            HttpResponseMessage responseMessage;
+            await _headerLock.WaitAsync();
+            try
+            {
+                _client.DefaultRequestHeaders.Clear();
 
-            // Define Accept header for json data
-            _client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
+                // Define Accept header for json data
+                _client.DefaultRequestHeaders.Accept.Add(
+                    new MediaTypeWithQualityHeaderValue("application/json"));
 
-            // Setup authentication if an auth token manager has been defined
-            if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
-            {    
-                // Add the authentication token if we have one
-                T authToken = await _authTokenManager.GetAuthenticationToken();
-                _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                // Setup authentication if an auth token manager has been defined
+                if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
+                {    
+                    // Add the authentication token if we have one
+                    T authToken = await _authTokenManager.GetAuthenticationToken();
+                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                }
+
+                // Make the put call
+                responseMessage = 
+                    await _client.PutAsJsonAsync(requestUri, objectToPut);
             }
-
-            // Make the put call
-            HttpResponseMessage responseMessage = 
-                await _client.PutAsJsonAsync(requestUri, objectToPut);
+            finally
+            {
+                _headerLock.Release();
+            }
 
             if (!responseMessage.IsSuccessStatusCode)
             {
@@ -300,23 +337,32 @@ namespace MireVo.Server.Infrastructure.WebApi
                 throw new WebApiParameterException("BaseUri not specified");
             }
 
-            _client.DefaultRequestHeaders.Clear();
+            HttpResponseMessage responseMessage;
+            await _headerLock.WaitAsync();
+            try
+            {
+                _client.DefaultRequestHeaders.Clear();
 
-            // Define Accept header for json data
-            _client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
+                // Define Accept header for json data
+                _client.DefaultRequestHeaders.Accept.Add(
+                    new MediaTypeWithQualityHeaderValue("application/json"));
 
-            // Setup authentication if an auth token manager has been defined
-            if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
-            {    
-                // Add the authentication token if we have one
-                T authToken = await _authTokenManager.GetAuthenticationToken();
-                _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                // Setup authentication if an auth token manager has been defined
+                if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
+                {    
+                    // Add the authentication token if we have one
+                    T authToken = await _authTokenManager.GetAuthenticationToken();
+                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                }
+
+                // Make the put call
+                responseMessage = 
+                    await _client.PutAsJsonAsync(requestUri, objectToPut);
             }
-
-            // Make the put call
-            HttpResponseMessage responseMessage = 
-                await _client.PutAsJsonAsync(requestUri, objectToPut);
+            finally
+            {
+                _headerLock.Release();
+            }
 
             if (!responseMessage.IsSuccessStatusCode)
             {
@@ -342,22 +388,31 @@ namespace MireVo.Server.Infrastructure.WebApi
                 throw new WebApiParameterException("requestUri not specified");
             }
 
-            _client.DefaultRequestHeaders.Clear();
+            HttpResponseMessage responseMessage;
+            await _headerLock.WaitAsync();
+            try
+            {
+                _client.DefaultRequestHeaders.Clear();
 
-            // Define Accept header for json data
-            _client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
+                // Define Accept header for json data
+                _client.DefaultRequestHeaders.Accept.Add(
+                    new MediaTypeWithQualityHeaderValue("application/json"));
 
-            // Setup authentication if an auth token manager has been defined
-            if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
-            {    
-                // Add the authentication token if we have one
-                T authToken = await _authTokenManager.GetAuthenticationToken();
-                _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                // Setup authentication if an auth token manager has been defined
+                if (_authTokenManager != null && await _authTokenManager.IsAuthenticated())
+                {    
+                    // Add the authentication token if we have one
+                    T authToken = await _authTokenManager.GetAuthenticationToken();
+                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                }
+
+                // Make the delete call
+                responseMessage = await _client.DeleteAsync(requestUri);
             }
-
-            // Make the delete call
-            HttpResponseMessage responseMessage = await _client.DeleteAsync(requestUri);
+            finally
+            {
+                _headerLock.Release();
+            }
 
             if (!responseMessage.IsSuccessStatusCode)
             {
