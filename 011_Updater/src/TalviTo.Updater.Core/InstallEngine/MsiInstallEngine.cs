@@ -254,10 +254,15 @@ namespace TalviTo.Updater.Core.InstallEngine
                             patchrun.WaitForExit(30000);
                         }
                         _bScriptInProgress = false;
+                        int exitCode = patchrun.ExitCode;
                         patchrun.Close();
+                        if (exitCode != 0 && exitCode != 3010 && exitCode != 2359302) // 3010: reboot required, 2359302: already installed
+                        {
+                            CommonHelper.Logger.LogMessage(MessageType.Error, string.Format("OS patch {0} failed with exit code {1}", n, exitCode), "MsiInstallEngine");
+                            return UpdateResult.Fail;
+                        }
                     }
                     _currentProgressInfo.Message = "";
-                    return UpdateResult.SuccessRebootPending;
                 }
 
                 //Only run the transaction for MSP patches
@@ -308,7 +313,7 @@ namespace TalviTo.Updater.Core.InstallEngine
                     }
                 }
 
-                if (Installer.RebootRequired)
+                if (Installer.RebootRequired || msuPatches.Count > 0)
                 {
                     return UpdateResult.SuccessRebootPending;
                 }
