@@ -271,7 +271,6 @@ namespace TalviTo.Updater.Core.Management
                 catch (Exception ex)
                 {
                     WriteError(ex, sbLogger.ToString());
-                    throw ex;
                 }
             }
             catch (Exception ex)
