@@ -72,13 +72,19 @@ namespace TalviTo.Updater.Core.Management
                                     }
                                 }
 
-                                CurrentPatchStatus = PatchStatus.NewPatch;
+                                if (CurrentPatchStatus != PatchStatus.FuturePatch)
+                                    CurrentPatchStatus = PatchStatus.NewPatch;
                                 if (vCurrentVersion < maxVersion)
                                 {
                                     vCurrentVersion = maxVersion;
                                     foreach (var u in updPatches)
                                     {
                                         u.File.FilePath = FilePath + u.File.FilePath;
+                                    }
+                                    foreach (var p in patches)
+                                    {
+                                        if (p is MsuPatch)
+                                            updPatches.Add(p);
                                     }
                                     patches = updPatches;
                                 }
