@@ -240,6 +240,13 @@ namespace TalviTo.AnalyzerLib
                         return result;
                     }
 
+                    result = xyzWaitTask.Result;
+                    if (result != RESULT.SUCCESS)
+                    {
+                        _logger.ErrorFormat("XYZ Wait task failed - Result Code = {0}", result);
+                        return result;
+                    }
+
                     result = acquireSetupTask.Result;
                     if (result != RESULT.SUCCESS)
                     {
