@@ -245,7 +245,10 @@ namespace TalviTo.AnalyzerLib
         /// <returns></returns>
         internal static RESULT EnablePower(Boolean enable)
         {
-            SystemInterface = new SystemInterfaceCreator().Create();
+            if (SystemInterface == null)
+            {
+                SystemInterface = new SystemInterfaceCreator().Create();
+            }
    
             RESULT result = SystemInterface.EnablePower(DEVICES.CLAMP_MOTOR_POWER, enable);
             if (result == RESULT.R_OK)
