@@ -10,7 +10,7 @@ namespace TalviTo.AnalyzerLib
         private unsafe static void ScoreMethod1(ChannelResults autofocusResults, Int32 height, Int32 width, AFSliceResults slice)
         {
             UInt16* image = (UInt16*)autofocusResults.destination.ToPointer();
-            UInt32 sum = 0;
+            Int64 sum = 0;
             UInt64 sof3x3 = 0;
             UInt16 localMin = UInt16.MaxValue;
             UInt16 localMax = 0;
@@ -46,7 +46,7 @@ namespace TalviTo.AnalyzerLib
         private unsafe static void ScoreMethod2(ChannelResults autofocusResults, Int32 height, Int32 width, AFSliceResults slice)
         {
             UInt16* image = (UInt16*)autofocusResults.destination.ToPointer();
-            UInt32 sum = 0;
+            Int64 sum = 0;
             UInt64 sof3x3 = 0;
             Int32 regionSize = 8;
             Int32 regionArraySize = regionSize * regionSize;
@@ -57,12 +57,12 @@ namespace TalviTo.AnalyzerLib
             UInt16 localMax = 0;
             for (int yy = 2; yy < height - 2; yy++)
             {
-                Int32 regy = yy / regionRowSize;
+                Int32 regy = Math.Min(yy / regionRowSize, regionSize - 1);
                 UInt16* row = image;
                 row += width * yy + 2;
                 for (int xx = 2; xx < width - 2; xx++)
                 {
-                    Int32 regx = xx / regionColSize;
+                    Int32 regx = Math.Min(xx / regionColSize, regionSize - 1);
                     UInt16 p = *row;
                     sum += p;
                     UInt32 result = 0;
