@@ -10,7 +10,7 @@ namespace TalviTo.AnalyzerLib
 
         public object Clone()
         {
-            return new CameraParams();
+            return new CameraParams { binning = this.binning };
         }
 
         public Int16 binning { get; set; }       
