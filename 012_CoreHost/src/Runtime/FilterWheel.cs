@@ -475,6 +475,7 @@ namespace TalviTo.AnalyzerLib
                 if (rslt != RESULT.SUCCESS)
                 {
                     Logger.ErrorFormat("Filter Wheel position Read Failure after Move to slot index {0}", _lastCommandedFilterWheelPosition);
+                    _currentFilterWheelPosition = -1;
                     return rslt;
                 }
                 if (_currentFilterWheelPosition != _lastCommandedFilterWheelPosition)
