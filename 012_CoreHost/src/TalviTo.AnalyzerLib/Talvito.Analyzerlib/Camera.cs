@@ -628,10 +628,12 @@ namespace TalviTo.AnalyzerLib
                     if (_cameraInstance != null)
                     {
                         _cameraInstance.Dispose();
+                        _cameraInstance = null;
                     }
                     if (_busMgr != null)
                     {
                         _busMgr.Dispose();
+                        _busMgr = null;
                     }
 
                 }
