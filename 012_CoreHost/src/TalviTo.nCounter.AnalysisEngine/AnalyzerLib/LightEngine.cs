@@ -207,7 +207,7 @@ namespace TalviTo.AnalyzerLib
             {
                 if (!_simulate)
                 {
-                    GetLightEngineTemperature(out temperature);
+                    return GetLightEngineTemperature(out temperature);
                 }
                 else
                 {
@@ -230,7 +230,7 @@ namespace TalviTo.AnalyzerLib
             {
                 if (!_simulate)
                 {
-                    GetLedTemperature(color, out temperature);
+                    return GetLedTemperature(color, out temperature);
                 }
             }
             catch (Exception)
@@ -692,8 +692,8 @@ namespace TalviTo.AnalyzerLib
                     {
                         if (responseParam.HasCompleted)
                         {
-                            bComplete = true;
                             response = responseParam;
+                            bComplete = true;
                         }
                     },
                     ledColorState);
@@ -769,8 +769,8 @@ namespace TalviTo.AnalyzerLib
                         {
                             if (responseParam.HasCompleted)
                             {
-                                bComplete = true;
                                 response = responseParam;
+                                bComplete = true;
                             }
                         },
                         SystemInterfaceBoardDriver.LED_COLOR.OFF);
@@ -826,8 +826,8 @@ namespace TalviTo.AnalyzerLib
                     {
                         if (responseParam.HasCompleted)
                         {
-                            bComplete = true;
                             response = responseParam;
+                            bComplete = true;
                         }
                     },
                     SYSTEM_MODULE.LIGHT_ENGINE);
@@ -900,8 +900,8 @@ namespace TalviTo.AnalyzerLib
                     {
                         if (responseParam.HasCompleted)
                         {
-                            bComplete = true;
                             response = responseParam;
+                            bComplete = true;
                         }
                     });
                 while (!bComplete)
@@ -1017,6 +1017,7 @@ namespace TalviTo.AnalyzerLib
                 {
                     return RESULT.EXCITATION_FILTER_SWITCH_INVALID_STATE;
                 }
+                return RESULT.ERROR_SIB_SET_LIGHT_ENGINE_LED;
             }
 
             return RESULT.NO_ERROR;
