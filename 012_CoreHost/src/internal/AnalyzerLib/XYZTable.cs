@@ -1153,6 +1153,7 @@ namespace TalviTo.AnalyzerLib
                 {
                     return RESULT.SYSTEM_INTERFACE_BOARD_UNKNOWN_ERROR;
                 }
+                return RESULT.SYSTEM_INTERFACE_BOARD_UNKNOWN_ERROR;
             }
 
             return RESULT.OK;
@@ -1170,6 +1171,7 @@ namespace TalviTo.AnalyzerLib
                 {
                     return RESULT.STAGE_OVERTEMPERATURE_ERROR;
                 }
+                return RESULT.STAGE_OVERTEMPERATURE_ERROR;
             }
 
             return RESULT.OK;
@@ -1187,6 +1189,7 @@ namespace TalviTo.AnalyzerLib
                 {
                     return RESULT.SYSTEM_INTERFACE_BOARD_UNKNOWN_ERROR;
                 }
+                return RESULT.SYSTEM_INTERFACE_BOARD_UNKNOWN_ERROR;
             }
 
             return RESULT.OK;
@@ -1204,6 +1207,7 @@ namespace TalviTo.AnalyzerLib
                 {
                     return RESULT.STAGE_OVERTEMPERATURE_ERROR;
                 }
+                return RESULT.STAGE_OVERTEMPERATURE_ERROR;
             }
             return RESULT.OK;
         }
