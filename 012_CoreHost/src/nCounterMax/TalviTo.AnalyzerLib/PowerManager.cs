@@ -118,6 +118,8 @@ namespace TalviTo.AnalyzerLib
                     this._systemInterface.GetPower(
                             response =>
                             {
+                                localDevices = response.Enabled;
+                                Thread.MemoryBarrier();
                                 switch (response.CurrentState)
                                 {
                                     case AsyncResponse.State.Completed:
@@ -128,7 +130,6 @@ namespace TalviTo.AnalyzerLib
                                         completedFailed = true;
                                         break;
                                 }
-                                localDevices = response.Enabled;
                             });
 
                     while (!completedSuccessfully && !completedFailed)
