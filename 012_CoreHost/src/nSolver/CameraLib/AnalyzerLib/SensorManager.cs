@@ -111,8 +111,16 @@ namespace TalviTo.AnalyzerLib
 
         internal RESULT ResetCardJamSensor()
         {
-            int jamreading = SystemInterface.CheckCardSensorTiltValue();
-            Logger.InfoFormat("Jam sensor reading before reset = {0}", jamreading);
+            try
+            {
+                int jamreading = SystemInterface.CheckCardSensorTiltValue();
+                Logger.InfoFormat("Jam sensor reading before reset = {0}", jamreading);
+            }
+            catch (System.Exception ex)
+            {
+                Log(ex, "Exception occurred reading card jam Sensor value.");
+                return RESULT.RESULT_SYSTEM_FAULT;
+            }
             return SetupCardJamSensor();
         }
     }
