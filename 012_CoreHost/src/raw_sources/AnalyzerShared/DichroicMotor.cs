@@ -223,6 +223,7 @@ namespace TalviTo.AnalyzerLib
                 {
                     result = ((CopleyStepnet)_motor).Home();
                 }
+                _currentDichroicPosition = -1;
 
                 return result;
             }
