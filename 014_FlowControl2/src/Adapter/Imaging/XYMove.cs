@@ -40,7 +40,7 @@ namespace EvnoLiaActivities.Imaging
                 this._Context = context;
                 base.OutputStatus(base.ActivityInfo());
 
-                if (XValue != null)
+                if (XValue != null && XValue.Get(this._Context).HasValue)
                 {
                     // Do the X-axis move
                     RESULT eRes;
@@ -51,7 +51,7 @@ namespace EvnoLiaActivities.Imaging
                     }
                 }
 
-                if (YValue != null)
+                if (YValue != null && YValue.Get(this._Context).HasValue)
                 {
                     RESULT eRes;
                     // Do the Y-axis move
