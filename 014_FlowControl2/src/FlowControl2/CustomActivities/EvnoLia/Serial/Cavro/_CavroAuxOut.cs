@@ -14,7 +14,7 @@ namespace EvnoLiaActivities.Cavro
         {
             try
             {
-                this.CommandText = "J" + TTLOutput.Expression.ToString();
+                this.CommandText = "J" + TTLOutput.Get(context).ToString();
                 base.Execute(context);
             }
             catch (Exception ex)
