@@ -14,7 +14,7 @@ namespace EvnoLiaActivities.Cavro
         {
             try
             {
-                this.CommandText = "M" + Milliseconds.Expression.ToString();
+                this.CommandText = "M" + Milliseconds.Get(context).ToString();
                 base.Execute(context);
             }
             catch (Exception ex)
