@@ -14,7 +14,7 @@ namespace EvnoLiaActivities.Cavro
             try
             {
                 IsGenericCommand = true;
-                CommandText = Command.Expression.ToString();
+                CommandText = Command.Get(context);
                 base.Execute(context);
             }
             catch (Exception ex)
