@@ -13,7 +13,7 @@ namespace EvnoLiaActivities.Cavro
         {
             try
             {
-                this.CommandText = "S" + Speed.Expression.ToString();
+                this.CommandText = "S" + Speed.Get(context).ToString();
                 base.Execute(context);
             }
             catch (Exception ex)
