@@ -136,6 +136,12 @@ namespace EvnoLiaActivities
 
                     //Function expects a byte array to write and a byte array in which to return the response:
                     BuildMessage(address, 3, start, ref query);
+                    query[4] = (byte)(registers >> 8);
+                    query[5] = (byte)(registers);
+                    byte[] CRC = new byte[2];
+                    GetCRC(query, ref CRC);
+                    query[query.Length - 2] = CRC[0];
+                    query[query.Length - 1] = CRC[1];
 
                     try
                     {
