@@ -15,7 +15,7 @@ namespace EvnoLiaActivities.General
             {
                 Data = 
                 { 
-                    {"Lane", Lane }
+                    {"Lane", Lane.Get(context) }
                 }
             };
             context.Track(record);
