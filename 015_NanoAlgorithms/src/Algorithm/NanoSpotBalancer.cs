@@ -617,7 +617,8 @@ namespace TalviTo.NanoScout.StringCalling
                     maxPixelY = y;
                 }
 
-                m_MixPxIbs[ii] = (float)((ushort)(imgData[((pixelIndices[ii] - (int)spot.m_PixelIndicesRegOffset))])) - originalBackground;
+                int mixPxIndex = Math.Max(0, Math.Min(width * height - 1, (int)(pixelIndices[ii] - (int)spot.m_PixelIndicesRegOffset)));
+                m_MixPxIbs[ii] = (float)((ushort)(imgData[mixPxIndex])) - originalBackground;
             }
 
             int spotSpanX = minPixelX - maxPixelX;
@@ -854,7 +855,7 @@ namespace TalviTo.NanoScout.StringCalling
                                 dualIndexedValues.Add(biValue);
                             }
 
-                            spIdx = nipCh.Spots.Count;
+                            spIdx = nipCh.Spots.Count + 1;
                             int* ch3idp = (int*)nipCh.ImageBinary.ImageDataPtr;
                             List<int>[] affectedPixels = new List<int>[surrogateCnt];
 
