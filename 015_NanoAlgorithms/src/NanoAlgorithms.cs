@@ -213,7 +213,7 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 				// 7		.csv		
 				
 				writer = new StreamWriter(m_FidPopFileDst, false);
-				string titles = "Fov#,String#,Focus,IbsB,IbsG,IbsY,IbsR,IbsBAdj,IbsGAdj,IbsYAdj,IbsRAdj";
+				string titles = "Fov#,String#,IbsB,IbsY,IbsR,IbsG";
 				writer.WriteLine(titles);
 				
 				fileList = GetFovFiles(m_DotStatsDir, m_DotStatsLaneKey);
