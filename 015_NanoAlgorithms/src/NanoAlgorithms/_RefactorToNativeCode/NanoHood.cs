@@ -117,7 +117,7 @@ namespace TalviTo.NanoScout.StringCalling
                 m_RoiWidth = width + upperLeftX;
                 upperLeftX = 0;
             }
-            else if (upperLeftX + width >= m_Width)
+            if (upperLeftX + m_RoiWidth >= m_Width)
             {
                 m_RoiWidth = m_Width-upperLeftX;
             }
@@ -127,7 +127,7 @@ namespace TalviTo.NanoScout.StringCalling
                 m_RoiHeight = height + upperLeftY;
                 upperLeftY = 0;
             }
-            else if (upperLeftY + height >= m_Height)
+            if (upperLeftY + m_RoiHeight >= m_Height)
             {
                 m_RoiHeight = m_Height - upperLeftY;
             }
