@@ -33,6 +33,7 @@ namespace TalviTo.NanoScout.StringCalling
         public NipSpot(NipSpot nanospot)
         {
             m_ID = nanospot.m_ID;
+            m_ClassID = nanospot.m_ClassID;
             m_ReporterID = nanospot.m_ReporterID;
             m_ChannelIndex = nanospot.m_ChannelIndex;
             m_Intensity = nanospot.m_Intensity;
@@ -44,6 +45,7 @@ namespace TalviTo.NanoScout.StringCalling
             m_PreRegCentroidY = nanospot.m_PreRegCentroidY;
             m_SigmaX = nanospot.m_SigmaX;
             m_SigmaY = nanospot.m_SigmaY;
+            m_MMFNormalizedResidual = nanospot.m_MMFNormalizedResidual;
             m_PixelIndicesRegOffset = nanospot.m_PixelIndicesRegOffset;
 
             m_Neighbors = null;
