@@ -1762,7 +1762,7 @@ namespace TalviTo.NanoScout.StringCalling
             { // i
                 float ratio = (float)((double)(float)fidSpots[i].GetIntensityBS() / (double)sum);
                 float expected = m_Settings.m_FiducialIntensityRatio[i];
-                if (ratio > (double)expected + (double)tolerance || ratio < (double)tolerance - (double)expected)
+                if (ratio > (double)expected + (double)tolerance || ratio < (double)expected - (double)tolerance)
                 {
                     return false;
                 }
@@ -3618,6 +3618,7 @@ namespace TalviTo.NanoScout.StringCalling
             NanoResultsFile writer = null;
             NanoFOV fov = null;
             NanoResultsHeader rh = null;
+            bool bReturn = false;
             try
             { // results writer
                 fov = GetFOV();
@@ -3631,6 +3632,7 @@ namespace TalviTo.NanoScout.StringCalling
                         writer.SetHeader(rh);
                         writer.SetFOV(fov);
                         bool ok = writer.Write();
+                        bReturn = ok;
                         if (!ok)
                         { // failed write
                             m_Error = writer.GetError();
@@ -3665,7 +3667,7 @@ namespace TalviTo.NanoScout.StringCalling
                     ((IDisposable)rh).Dispose();
                 }
             } // cleanup
-            return true;
+            return bReturn;
         }
         private NanoResultsHeader GetResultsHeader(NanoFOV fov)
         {
@@ -4131,7 +4133,7 @@ namespace TalviTo.NanoScout.StringCalling
                     flag = TabulateFovResults(args);
                     if (args.WriteResults)
                     { // write_results
-                        flag = WriteResults(args);
+                        flag = WriteResults(args) && flag;
                     } // write_results
                 }
                 NipSettings ipm = m_Settings;
