@@ -461,7 +461,7 @@ namespace TalviTo.NanoScout.StringCalling
 
 					for(spot = 0; spot < oldGroup.Count; spot++)
 					{
-						newsap += Convert.ToString(oldGroup[spot].GetChannelID());
+						newsap += (char)m_ChannelToCodeMap[oldGroup[spot].m_ChannelIndex];
 						newGroup.Add(oldGroup[spot]);
 					}
 					rep.SetSpots(newGroup);
@@ -887,7 +887,7 @@ namespace TalviTo.NanoScout.StringCalling
 			// Well stretched reporters of the expected spot count get relaxed thresholds.
 			if(m_Nip.m_Settings.m_FavorWellStretchedReps && spotCount == m_Nip.m_Settings.m_NSpotType)
 			{
-				float lengthDeviation = Math.Abs(dSpotDistSq_head_tail - m_RepLenExp);
+				float lengthDeviation = Math.Abs((float)Math.Sqrt(dSpotDistSq_head_tail) - m_RepLenExp);
 				if(lengthDeviation < m_RepLenVarExp)
 				{
 					spotToSpotMin = (float)(spotToSpotMin * (double)0.9f);
