@@ -494,11 +494,14 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 						ok = false;
 						break;
 					}
+					maxFScore.Score += fScore.Score;
 				}
 
 				convOut.Close();
 				if (ok == false) {
 					maxFScore = null;
+				} else {
+					maxFScore.Score = maxFScore.Score / roiCount;
 				}
 
 				return maxFScore;
