@@ -256,6 +256,11 @@ namespace TalviTo.NanoScout.NanoAlgorithms
                 m_IterParams.Clear();
                 // normalize points(y into [0:1], x into [-xrange/2:xrange:2])
                 NormalizeInputY();
+                if (m_AutoSetBackground && m_InputMaxY <= m_InputMinY)
+                {
+                    m_Error = "No spread in Y detected";
+                    return null;
+                }
                 gpCur = GetInitParamsX();
                 gpCur.m_EstAmp = 1.0f;            // normalized y range
                 NormalizeInputX(gpCur);
