@@ -95,7 +95,7 @@ namespace TalviTo.NanoScout.NanoAlgorithms
             float y = 0.0f;
 
             int pntCnt = coords.Count;
-            if (pntCnt < 3)
+            if (pntCnt < 5)
             {
                 m_Error = "Too few input points";
                 return false;
@@ -221,7 +221,8 @@ namespace TalviTo.NanoScout.NanoAlgorithms
         {
             using (NanoMVLR reg = new NanoMVLR(3))
             {
-                reg.EstimatePlaneXYZ(coords, weights);
+                if (!reg.EstimatePlaneXYZ(coords, weights))
+                    return null;
                 return reg.m_ArrOut;
             }
         }
@@ -240,7 +241,8 @@ namespace TalviTo.NanoScout.NanoAlgorithms
         {
             using (NanoMVLR reg = new NanoMVLR(5))
             {
-                reg.EstimateQuadraticXYZ(coords);
+                if (!reg.EstimateQuadraticXYZ(coords))
+                    return null;
                 return reg.m_ArrOut;
             }
         }
