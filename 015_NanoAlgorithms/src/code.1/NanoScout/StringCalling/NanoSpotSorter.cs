@@ -42,13 +42,13 @@ namespace TalviTo.NanoScout.StringCalling
 
 		public static int Normalize(int orientation)
 		{
-			orientation = Math.Abs(orientation) % 360;
+			orientation = ((orientation % 360) + 360) % 360;
 			int result = 0;
 			int bestDistance = int.MaxValue;
 			int angle = 0;
 			while (angle < 360)
 			{
-			    int distance            = Math.Abs(-orientation);
+			    int distance            = Math.Min(Math.Abs(orientation), 360 - Math.Abs(orientation));
 			    if (distance < bestDistance)
 				{
 					bestDistance     = distance;
