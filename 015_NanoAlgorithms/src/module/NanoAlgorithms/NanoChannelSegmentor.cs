@@ -221,6 +221,7 @@ namespace TalviTo.NanoScout.StringCalling
 				uint lcnt = 0;
 				for( cnt = cnt - 2; cnt != 0; --cnt ) {
 					// process one pixel
+					x2 = (uint)( *(pixel + 1) + offset );
 					val = (uint)( *(pixel++) + offset );
 
 					// NOTE ------  histogram bin is equal to the value + offset ---------------------
@@ -229,14 +230,7 @@ namespace TalviTo.NanoScout.StringCalling
 						++hist[ val ];
 
 					// swap in the new values
-					if( lcnt == 0 ) {
-						x1 = val;
-						lcnt = 1;
-					}
-					else {
-						x2 = val;
-						lcnt = 0;
-					}
+					x1 = val;
 				}
 			}
 
