@@ -281,7 +281,7 @@ namespace TalviTo.NanoScout.StringCalling {
 			for( ; i != 0; --i ) {
 				i_img--;
 				val = *i_img;
-				if( val != 0 ) {
+				if( val > 0 ) {
 					aVals[ index ] = val;
 					aInds[ index ] = i - 1;
 					++index;
