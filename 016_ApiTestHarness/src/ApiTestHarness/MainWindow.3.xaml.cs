@@ -623,7 +623,7 @@ namespace ApiTestHarness
         {
             double vel;
             double.TryParse(Magnet1Velocity.Text, out vel);
-            _magnet1.MaxVelocity = vel;
+            if (_magnet1 != null) _magnet1.MaxVelocity = vel;
         }
 
         private void Magnet2CreateButton_Click(object sender, RoutedEventArgs e)
@@ -707,7 +707,7 @@ namespace ApiTestHarness
         {
             double vel;
             double.TryParse(Magnet2Velocity.Text, out vel);
-            _magnet2.MaxVelocity = vel;
+            if (_magnet2 != null) _magnet2.MaxVelocity = vel;
         }
 
         private void InitializeOpmTab()
