@@ -278,7 +278,9 @@ namespace ApiTestHarness
             if (result != null && result.Length >= 8 &&
                 int.TryParse(result.Substring(0,4), out year) && 
                 int.TryParse(result.Substring(4,2), out month) &&
-                int.TryParse(result.Substring(6,2), out day))
+                int.TryParse(result.Substring(6,2), out day) &&
+                year >= 1 && month >= 1 && month <= 12 &&
+                day >= 1 && day <= DateTime.DaysInMonth(year, month))
             { 
                 OpmConfigDatePicker.SelectedDate = new DateTime(year,month,day);
             }
