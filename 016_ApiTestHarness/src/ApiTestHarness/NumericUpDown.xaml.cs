@@ -102,7 +102,7 @@ namespace ApiTestHarness
         {
             if (string.IsNullOrEmpty(txtNum.Text) || txtNum.Text.Equals("0"))
             {
-                Value = MinValue;
+                Value = txtNum.Text.Equals("0") && IsValueValid(0) ? 0 : MinValue;
                 return;
             }
 
