@@ -309,7 +309,14 @@ namespace ApiTestHarness
 		/// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
 		private void PressurePumpInitButton_Click(object sender, RoutedEventArgs e)
 		{
-            _pressurePump.Init();
+			try
+			{
+                _pressurePump.Init();
+			}
+			catch (Exception exception)
+			{
+				UpdateStatus(exception.Message);
+			}
         }
 
         /// <summary>
@@ -373,7 +380,8 @@ namespace ApiTestHarness
 			int newHeight = ImageHeight / binning;
 			int rawDataLength = newWidth * newHeight;
 
-			Marshal.Copy(bufferIntPtr, _managedArray, 0, rawDataLength);
+			var pixels = new short[rawDataLength];
+			Marshal.Copy(bufferIntPtr, pixels, 0, rawDataLength);
 
 			var bitmap = new Bitmap(newWidth, newHeight, PixelFormat.Format24bppRgb);
 
@@ -398,7 +406,7 @@ namespace ApiTestHarness
 				int d = 0;
 				while (w < newWidth)
 				{
-					UInt16 val = _managedArray[h * newWidth + w];
+					UInt16 val = (UInt16)pixels[h * newWidth + w];
 
 					double pixelValue = (double)val / 65535.0;
 					double ret = pixelValue * 255;
@@ -487,15 +495,18 @@ namespace ApiTestHarness
 			if (double.TryParse(afMinTextBox.Text, out mn) == false)
 			{
 				System.Windows.MessageBox.Show("Invalid range (MIN).", "API Test Harness");
+				return;
 			}
 			double mx;
 			if (double.TryParse(afMaxTextBox.Text, out mx) == false)
 			{
 				System.Windows.MessageBox.Show("Invalid range (MAX).", "API Test Harness");
+				return;
 			}
 			if (mn >= mx)
 			{
 				System.Windows.MessageBox.Show("Invalid range.", "API Test Harness");
+				return;
 			}
 
 			RESULT ret = _analyzerLib.AutoFocus(mn, mx, results);
@@ -518,6 +529,7 @@ namespace ApiTestHarness
 			if (double.TryParse(afRangeTextBox.Text, out rnge) == false || rnge<=0)
 			{
 				System.Windows.MessageBox.Show("Invalid range.", "API Test Harness");
+				return;
 			}
 
 			RESULT ret = _analyzerLib.AutoFocus(rnge, results);
