@@ -66,6 +66,12 @@ namespace ApiTestHarness
 
         private void JamSensorRead_Click(object sender, RoutedEventArgs e)
         {
+            if (_analyzerLib == null)
+            {
+                UpdateStatus("Analyzer library not initialized.");
+                return;
+            }
+
             UpdateStatus("Checking card jam sensor status.");
 
             bool status;
@@ -76,6 +82,12 @@ namespace ApiTestHarness
 
         private void JamSensorTare_Click(object sender, RoutedEventArgs e)
         {
+            if (_analyzerLib == null)
+            {
+                UpdateStatus("Analyzer library not initialized.");
+                return;
+            }
+
             UpdateStatus("Resetting (taring) card jam sensor.");
 
             bool status;
