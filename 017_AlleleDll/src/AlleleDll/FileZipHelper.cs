@@ -59,7 +59,7 @@ namespace TalviTo.Utility
                         continue;
                     }
 
-                    string entryStr = file.FullName.Remove(0, dirToZip.Length + 1);
+                    string entryStr = file.FullName.Substring(dirToZip.Length).TrimStart('\\', '/');
                     ZipEntry entry = new ZipEntry(entryStr);
                     entry.DateTime = DateTime.Now;
                     entry.Size = bytes.Length;
@@ -137,6 +137,8 @@ namespace TalviTo.Utility
                     {
                         string fullname = directory + "\\" + theEntry.Name;
                         fullname = fullname.Replace("\\ ", "\\");
+                        fullname = Path.GetFullPath(fullname);
+                        if (!fullname.StartsWith(Path.GetFullPath(directory + "\\"), StringComparison.OrdinalIgnoreCase)) continue;
                         string dir = Path.GetDirectoryName(fullname);
                         if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
                         FileStream p = File.Create(fullname);
