@@ -82,7 +82,7 @@ namespace TalviTo.Utility
                         {
                             if (filterRegEx.IsMatch(Path.GetFileName(entry.FileName)))
                             {
-                                entry.Extract("C:\\", mode);
+                                entry.Extract(destination, mode);
                             }
                         }
                     }
@@ -97,14 +97,14 @@ namespace TalviTo.Utility
                     {
                         if (filterRegEx.IsMatch(Path.GetFileName(fileName)))
                         {
-                            entry.Extract("C:\\", mode);
+                            entry.Extract(destination, mode);
                         }
                     }
                 }
             } else
             {
                 filter = "name = " + filter;
-                zipedArchive.ExtractSelectedEntries(filter, filterSrcPath, "C:\\", mode);
+                zipedArchive.ExtractSelectedEntries(filter, filterSrcPath, destination, mode);
             }
         }
     }
