@@ -78,7 +78,7 @@ namespace TalviTo.Utility
             public string MachineLocation(SettingsHelper.Instrument instrument)
             {
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.unknown) { return string.Empty; }
-                if (instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoPassMerge || instrument.Type == SettingsHelper.Instrument.InstrumentType.Life || instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoGoogle) { return DuoLocation; }
+                if (instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoPassMerge || instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoGoogle) { return DuoLocation; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.Oem1 || instrument.Type == SettingsHelper.Instrument.InstrumentType.Oem2) { return OemLocation; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.RuoSystem || instrument.Type == SettingsHelper.Instrument.InstrumentType.Ruo3D || instrument.Type == SettingsHelper.Instrument.InstrumentType.SphereX) { return RuoLocation; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.Life) { return LifeLocation; }
@@ -250,7 +250,7 @@ namespace TalviTo.Utility
             public string MachineLocation(SettingsHelper.Instrument instrument)
             {
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.unknown) { return string.Empty; }
-                if (instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoPassMerge || instrument.Type == SettingsHelper.Instrument.InstrumentType.Life || instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoGoogle) { return DuoLocation; }
+                if (instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoPassMerge || instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoGoogle) { return DuoLocation; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.Oem1 || instrument.Type == SettingsHelper.Instrument.InstrumentType.Oem2) { return OemLocation; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.RuoSystem || instrument.Type == SettingsHelper.Instrument.InstrumentType.Ruo3D) { return RuoLocation; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.Life) { return LifeLocation; }
@@ -361,7 +361,7 @@ namespace TalviTo.Utility
                 XDocument doc = XDocument.Load(mf);
 
                 // directory backstop for relative paths.
-                Directory.SetCurrentDirectory(currentDirectory);
+                if (!string.IsNullOrEmpty(currentDirectory)) Directory.SetCurrentDirectory(currentDirectory);
 
 
                 foreach (XElement element in doc.Element("ArchiveManifest").Elements())
@@ -514,7 +514,7 @@ namespace TalviTo.Utility
                 XDocument doc = XDocument.Load(mf);
 
                 // directory backstop for relative paths.
-                Directory.SetCurrentDirectory(currentDirectory);
+                if (!string.IsNullOrEmpty(currentDirectory)) Directory.SetCurrentDirectory(currentDirectory);
                 
                 foreach (XElement element in doc.Element("ManifestList").Elements())
                 {
