@@ -89,7 +89,7 @@ namespace TalviTo.Utility
                 bool succeeded = uint.TryParse(value, hexStyle, null, out convertedValue);
                 if (succeeded)
                 {
-                    subKey.SetValue(valueName, convertedValue, RegistryValueKind.DWord);
+                    subKey.SetValue(valueName, unchecked((int)convertedValue), RegistryValueKind.DWord);
                 }
                 else
                 {
@@ -236,6 +236,11 @@ namespace TalviTo.Utility
             foreach (KeyValuePair<string, Dictionary<string, string>> templateGroup in templateSettings)
             {
                 Dictionary<string, string> machineRegistry = ReadRegistryValues(templateGroup.Key);
+                if (machineRegistry == null)
+                {
+                    logInfo.Add(string.Format("{0} not found", templateGroup.Key));
+                    continue;
+                }
                 Dictionary<string, string> machineRegistryItems = new Dictionary<string, string>();
                 foreach (KeyValuePair<string, string> templateValue in templateGroup.Value)
                 {
@@ -294,11 +299,11 @@ namespace TalviTo.Utility
                 switch (subKey.GetValueKind(regValueName))
                 {
                     case RegistryValueKind.String:
-                        regValues.Add("\"" + regValueName + "\"", "\"" + subKey.GetValue(regValueName).ToString() + "\"");
+                        regValues.Add("\"" + regValueName + "\"", "\"" + subKey.GetValue(regValueName).ToString().Replace(@"\", @"\\") + "\"");
                         break;
                     case RegistryValueKind.DWord:
                         regValues.Add("\"" + regValueName + "\"", subKey.GetValueKind(regValueName).ToString().ToLower()
-                                        + ":" + Convert.ToUInt32(subKey.GetValue(regValueName)).ToString("X8"));
+                                        + ":" + unchecked((uint)Convert.ToInt32(subKey.GetValue(regValueName))).ToString("X8"));
                         break;
                     case RegistryValueKind.Binary:
                         regValues.Add("\"" + regValueName + "\"", BinaryKeyToRegString(regValueName, (Byte[])subKey.GetValue(regValueName)));
@@ -457,7 +462,7 @@ namespace TalviTo.Utility
             try
             {
                 if (update)
-                { tempFile = new StreamWriter(File.OpenWrite(tempFileName)); }
+                { tempFile = new StreamWriter(File.Create(tempFileName)); }
                 instrumentSettings = new StreamReader(File.OpenRead(instrumentSettingsFileName));
                 Dictionary<string, string> goldGroup = null;
                 Dictionary<string, string> passFilterGroup = null;
