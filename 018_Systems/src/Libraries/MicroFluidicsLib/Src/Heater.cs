@@ -319,7 +319,7 @@ namespace TalviTo.MicroFluidicsLib
 
         public DEVICE_RESULT GetHeaterBoardTemperature(out double temperatureInCelsius)
         {
-            var systemInterface = new SystemInterfaceCreator().Create();
+            var systemInterface = _simulate ? new MockSystemInterfaceCreator().Create() : new SystemInterfaceCreator().Create();
 
             var result = DEVICE_RESULT.GENERIC;
             temperatureInCelsius = 0.0;
@@ -390,7 +390,7 @@ namespace TalviTo.MicroFluidicsLib
 
         internal static void EnablePower(bool enable)
         {
-            SystemInterface = new SystemInterfaceCreator().Create();
+            if (SystemInterface == null) SystemInterface = new SystemInterfaceCreator().Create();
 
             var result = SystemInterface.EnablePower(DEVICES.HEATER, enable);
             if (result == nCounterHW.Shared.Types.RESULT.SUCCESS)
