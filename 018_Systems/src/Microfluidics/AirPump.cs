@@ -181,7 +181,9 @@ namespace TalviTo.MicroFluidicsLib {
         }
 
         internal static void EnablePower(bool enable) {
-            SystemInterface = new SystemInterfaceBoardDriver.SystemInterfaceCreator().Create();
+            if (SystemInterface == null) {
+                SystemInterface = new SystemInterfaceBoardDriver.SystemInterfaceCreator().Create();
+            }
 
             var ret = SystemInterface.EnablePower(DEVICES.MANIFOLD_PUMP, enable);
             if (ret == RESULT.SUCCEEDED) {
@@ -209,7 +211,7 @@ namespace TalviTo.MicroFluidicsLib {
 
         public DEVICE_RESULT GetPumpManifoldTemperature(out double temperatureInCelsius) {
             DEVICE_RESULT ret;
-            ISystemInterface SystemInterface = new SystemInterfaceBoardDriver.SystemInterfaceCreator().Create();
+            ISystemInterface SystemInterface = _simulate ? new SystemInterfaceBoardDriver.MockSystemInterfaceCreator().Create() : new SystemInterfaceBoardDriver.SystemInterfaceCreator().Create();
             ret = DEVICE_RESULT.SUCCEEDED;
             temperatureInCelsius = 0;
             var validTemperature = false;
