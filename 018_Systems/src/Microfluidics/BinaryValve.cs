@@ -306,7 +306,7 @@ namespace TalviTo.MicroFluidicsLib {
         }
 
         internal static void EnablePower(bool enable) {
-            SystemInterface = new SystemInterfaceBoardDriver.SystemInterfaceCreator().Create();
+            if (SystemInterface == null) SystemInterface = new SystemInterfaceBoardDriver.SystemInterfaceCreator().Create();
 
             var ret = SystemInterface.EnablePower(DEVICES.MANIFOLD_PUMP, enable);
             if (ret != RESULT.SUCCEEDED) {
