@@ -79,6 +79,7 @@ namespace TalviTo.MicroFluidicsLib
                 bool completedFailed = false;
                 devicesOn = new Dictionary<FLUIDICS_DEVICE, bool>();
                 Dictionary<DEVICES, bool> localDevices = new Dictionary<DEVICES, bool>();
+                object sync = new object();
 
                 ISystemInterface driver;
                 if (_simulate)
@@ -93,21 +94,43 @@ namespace TalviTo.MicroFluidicsLib
                 }
                 driver.GetPower(response =>
                 {
-                    switch (response.CurrentState)
+                    lock (sync)
                     {
-                        case AsyncResponse.State.Succeeded:
-                            completedSuccessfully = true;
-                            break;
-                        case AsyncResponse.State.Cancelled:
-                        case AsyncResponse.State.FailedError:
-                            completedFailed = true;
-                            break;
-                        case AsyncResponse.State.StaleResponse:
-                        case AsyncResponse.State.Waiting:
-                            break;
+                        switch (response.CurrentState)
+                        {
+                            case AsyncResponse.State.Succeeded:
+                                completedSuccessfully = true;
+                                break;
+                            case AsyncResponse.State.Cancelled:
+                            case AsyncResponse.State.FailedError:
+                                completedFailed = true;
+                                break;
+                            case AsyncResponse.State.StaleResponse:
+                            case AsyncResponse.State.Waiting:
+                                break;
+                        }
+                        localDevices = response.Enabled;
                     }
-                    localDevices = response.Enabled;
                 });
+
+                var deadline = DateTime.UtcNow.AddMilliseconds(PowerReadyTimeoutMs);
+                while (true)
+                {
+                    lock (sync)
+                    {
+                        if (completedSuccessfully || completedFailed) break;
+                    }
+                    if (DateTime.UtcNow >= deadline)
+                    {
+                        throw new TimeoutException("Timed out getting power.");
+                    }
+                    Thread.Sleep(1);
+                }
+                if (completedFailed)
+                {
+                    devicesOn = new Dictionary<FLUIDICS_DEVICE, bool>();
+                    throw new Exception("Failed Getting power.");
+                }
 
                 bool enabled;
                 if (localDevices.TryGetValue(DEVICES.BP, out enabled))
@@ -129,15 +152,6 @@ namespace TalviTo.MicroFluidicsLib
                     devicesOn.Add(FLUIDICS_DEVICE.PressurePump, true);
                     devicesOn.Add(FLUIDICS_DEVICE.PumpManifoldValves, true);
                     devicesOn.Add(FLUIDICS_DEVICE.VacuumPump, true);
-                }
-                while (!completedSuccessfully && !completedFailed)
-                {
-                    Thread.Sleep(1);
-                }
-                if (completedFailed)
-                {
-                    devicesOn = new Dictionary<FLUIDICS_DEVICE, bool>();
-                    throw new Exception("Failed Getting power.");
                 }
             }
             catch (Exception e)
