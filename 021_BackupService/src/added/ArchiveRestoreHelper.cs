@@ -41,6 +41,8 @@ namespace TalviTo.Utility
                 if (string.IsNullOrEmpty(manifestFile) || !File.Exists(manifestFile))
                     return "Manifest File does not exist";
                 string unpacked = Path.Combine(archiveArea, Path.GetFileNameWithoutExtension(zipFile));
+                if (Directory.Exists(unpacked))
+                    Directory.Delete(unpacked, true);
                 new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(zipFile, unpacked, null);
                 string locationTag = LocationTag(instrument);
                 int restored = 0;
