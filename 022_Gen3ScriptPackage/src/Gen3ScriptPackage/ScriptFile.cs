@@ -1,6 +1,7 @@
 using Ionic.Zip;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -337,6 +338,10 @@ namespace Gen3ScriptPackage
                 {
                     if (var.Attribute("Name").Value == VariableName)
                     {
+                        if (var.Attribute("Default") == null)
+                        {
+                            return null;
+                        }
                         object retVal;
                         // We only parse this for easy type comparison. An example is: "x:Boolean"
                         Type parameterType = Type.GetType("System." + var.Attribute(xaml + "TypeArguments").Value.Substring(2));
@@ -508,8 +513,8 @@ namespace Gen3ScriptPackage
 
             writer.WriteAttributeString("Name", m_Name);
             writer.WriteAttributeString("File", m_FileName);
-            writer.WriteAttributeString("CreatedDate", m_CreatedDate.ToString("MM-dd-yyyy HH:mm:ss"));
-            writer.WriteAttributeString("UpdatedDate", m_UpdatedDate.ToString("MM-dd-yyyy HH:mm:ss"));
+            writer.WriteAttributeString("CreatedDate", m_CreatedDate.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("UpdatedDate", m_UpdatedDate.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture));
             writer.WriteAttributeString("ProcessTime", Math.Round(m_ProcessTime.TotalSeconds, 0).ToString());
             writer.WriteAttributeString("Hash", m_Hash);
 
@@ -525,8 +530,14 @@ namespace Gen3ScriptPackage
             Int32.TryParse(reader.GetAttribute("ScriptFileId"), out m_ScriptFileId);
             m_Name = reader.GetAttribute("Name");
             m_FileName = reader.GetAttribute("File");
-            DateTime.TryParse(reader.GetAttribute("CreatedDate"), out m_CreatedDate);
-            DateTime.TryParse(reader.GetAttribute("UpdatedDate"), out m_UpdatedDate);
+            if (!DateTime.TryParseExact(reader.GetAttribute("CreatedDate"), "MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out m_CreatedDate))
+            {
+                DateTime.TryParse(reader.GetAttribute("CreatedDate"), out m_CreatedDate);
+            }
+            if (!DateTime.TryParseExact(reader.GetAttribute("UpdatedDate"), "MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out m_UpdatedDate))
+            {
+                DateTime.TryParse(reader.GetAttribute("UpdatedDate"), out m_UpdatedDate);
+            }
             double processTime;
             Double.TryParse(reader.GetAttribute("ProcessTime"), out processTime);
             m_ProcessTime = TimeSpan.FromSeconds(processTime);
