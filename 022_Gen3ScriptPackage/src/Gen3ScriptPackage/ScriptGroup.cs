@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -305,8 +306,8 @@ namespace Gen3ScriptPackage
             writer.WriteAttributeString("Version", m_Version);
             writer.WriteAttributeString("Active", m_Active.ToString());
             writer.WriteAttributeString("Privilege", m_Privilege);
-            writer.WriteAttributeString("CreatedDate", m_CreatedDate.ToString("MM-dd-yyyy HH:mm:ss"));
-            writer.WriteAttributeString("UpdatedDate", m_UpdatedDate.ToString("MM-dd-yyyy HH:mm:ss"));
+            writer.WriteAttributeString("CreatedDate", m_CreatedDate.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("UpdatedDate", m_UpdatedDate.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture));
             writer.WriteAttributeString("ScriptType", m_ScriptType);
 
             Version w = ScriptPackageSettings.Instance.CurrentSchemaVersion;
@@ -378,8 +379,10 @@ namespace Gen3ScriptPackage
             m_Version = reader.GetAttribute("Version");
             Boolean.TryParse(reader.GetAttribute("Active"), out m_Active);
             m_Privilege = reader.GetAttribute("Privilege");
-            DateTime.TryParse(reader.GetAttribute("CreatedDate"), out m_CreatedDate);
-            DateTime.TryParse(reader.GetAttribute("UpdatedDate"), out m_UpdatedDate);
+            if (!DateTime.TryParseExact(reader.GetAttribute("CreatedDate"), "MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out m_CreatedDate))
+                DateTime.TryParse(reader.GetAttribute("CreatedDate"), out m_CreatedDate);
+            if (!DateTime.TryParseExact(reader.GetAttribute("UpdatedDate"), "MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out m_UpdatedDate))
+                DateTime.TryParse(reader.GetAttribute("UpdatedDate"), out m_UpdatedDate);
             m_ScriptType = reader.GetAttribute("ScriptType");
             bool wasEmpty;
 
