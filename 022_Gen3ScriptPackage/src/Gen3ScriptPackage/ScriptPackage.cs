@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Globalization;
 
 namespace Gen3ScriptPackage
 {
@@ -100,8 +101,10 @@ namespace Gen3ScriptPackage
             int.TryParse(reader.GetAttribute("ScriptPackageId"), out m_ScriptPackageId);
             this.m_Name = reader.GetAttribute("Name");
             this.m_Version = reader.GetAttribute("Version");
-            DateTime.TryParse(reader.GetAttribute("CreatedDate"), out m_CreatedDate);
-            DateTime.TryParse(reader.GetAttribute("UpdatedDate"), out m_UpdatedDate);
+            if (!DateTime.TryParseExact(reader.GetAttribute("CreatedDate"), "MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out m_CreatedDate))
+                DateTime.TryParse(reader.GetAttribute("CreatedDate"), out m_CreatedDate);
+            if (!DateTime.TryParseExact(reader.GetAttribute("UpdatedDate"), "MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out m_UpdatedDate))
+                DateTime.TryParse(reader.GetAttribute("UpdatedDate"), out m_UpdatedDate);
             
             reader.Read();
             // Parse all ScriptFiles
@@ -151,8 +154,8 @@ namespace Gen3ScriptPackage
             }
             writer.WriteAttributeString("Name", this.m_Name);
             writer.WriteAttributeString("Version", this.m_Version);
-            writer.WriteAttributeString("CreatedDate", m_CreatedDate.ToString("MM-dd-yyyy HH:mm:ss"));
-            writer.WriteAttributeString("UpdatedDate", m_UpdatedDate.ToString("MM-dd-yyyy HH:mm:ss"));
+            writer.WriteAttributeString("CreatedDate", m_CreatedDate.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("UpdatedDate", m_UpdatedDate.ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture));
 
             // Write script file elements
             writer.WriteStartElement("ScriptFiles");
