@@ -78,8 +78,10 @@ namespace Gen3ScriptPackage
             m_Name = reader.GetAttribute("Name");
             m_Type = Type.GetType(reader.GetAttribute("Type"));
             m_DefaultValue = Convert.ChangeType(reader.GetAttribute("DefaultValue"), m_Type);
+            bool isEmpty = reader.IsEmptyElement;
             reader.ReadStartElement();
-            reader.ReadEndElement();
+            if (!isEmpty)
+                reader.ReadEndElement();
         }
         #endregion
     }
