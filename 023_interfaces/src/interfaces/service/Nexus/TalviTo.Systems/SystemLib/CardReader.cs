@@ -123,7 +123,7 @@ namespace TalviTo.SystemLib {
         }
 
         public RESULT GetCardReaderTemperature (out double temperatureInCelsius) {
-            var systemInterface = new SystemInterfaceCreator().Create();
+            var systemInterface = _simulate ? new MockSystemInterfaceCreator().Create() : new SystemInterfaceCreator().Create();
             temperatureInCelsius = 0;
             var validTemperature = false;
             double dummyTemperature = 0;
