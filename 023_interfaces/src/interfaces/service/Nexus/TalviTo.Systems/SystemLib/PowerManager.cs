@@ -46,7 +46,7 @@ namespace TalviTo.SystemLib {
 
                 return RESULT.INVALID_DATA;
             }
-            return RESULT.E_INTERNAL_ERROR;
+            return RESULT.INVALID_DATA;
         }
 
         public void GetPower (out Dictionary<SystemLibrary.SYSTEM_DEVICE, bool> devicesOn) {
@@ -206,6 +206,7 @@ namespace TalviTo.SystemLib {
                 Thread.Sleep(PowerSettleDelayMs);
             } catch (Exception e) {
                 _logger.DebugFormat("Exception during Enable Power: {0} " + e.Message, device);
+                rs = RESULT.E_INTERNAL_ERROR;
             }
             return rs;
         }
