@@ -55,7 +55,13 @@ namespace TalviTo.Gen3.Core
 
                 object[] parms = new object[1];
                 parms[0] = st.ToString();
-                man.InvokeMethod("ChangeStartMode", parms);
+                object ret = man.InvokeMethod("ChangeStartMode", parms);
+                uint rc = Convert.ToUInt32(ret);
+                if (rc != 0)
+                {
+                    err = string.Format("{0}, ChangeStartMode returned {1}", method, rc);
+                    return false;
+                }
                 return true;
             }
             catch (Exception e)
