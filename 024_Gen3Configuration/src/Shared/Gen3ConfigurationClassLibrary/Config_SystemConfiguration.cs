@@ -550,7 +550,9 @@ namespace TalviTo.Gen3.Core
         string fileName = string.Format("{0}\\{1}", path, Gen3ConfigName);
         XmlDocument doc = new XmlDocument();
         doc.XmlResolver = null;
-        doc.Load(fileName);
+        // opened as Deserialize opens it (Load takes a name as a URI, whose '\' Mono on Linux turns into '/')
+        using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+          doc.Load(fs);
 
         XmlNode node = doc.SelectSingleNode(nodePath);
         return node.Attributes[attribute].Value;
