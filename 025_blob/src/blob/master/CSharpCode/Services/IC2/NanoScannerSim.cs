@@ -503,7 +503,7 @@ namespace TalviTo.DigitalAnalyzer.IC2
 			
 			m_StageSim.Now.X		= x;
 			m_StageSim.Now.Y		= y;
-			m_StageSim.Now.Z		= z;
+			m_StageSim.Now.Z		= Double.IsNaN(z) ? m_StageSim.Now.Z : z;
 			
 			return IRESULT.OK;
 		}
