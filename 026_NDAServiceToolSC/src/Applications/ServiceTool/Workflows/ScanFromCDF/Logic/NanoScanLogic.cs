@@ -53,7 +53,11 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                                  iteration));
             }
 
-            m_ReturnState = ScanStage(iteration);
+            n.NanoReturnState stageState = ScanStage(iteration);
+            if (stageState != n.NanoReturnState.Success)
+            {
+              m_ReturnState = stageState;
+            }
             iteration++;
 
             if (m_Options.ScanContinuously == false)
