@@ -115,7 +115,10 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 				{
 					Post(string.Format("Acquiring channel image {0}/{1}...", i+1, total));
 
-					SetChannelState(i, false);
+					if (! SetChannelState(i, false)) 
+					{
+						return NanoReturnState.Failure;
+					}
 					results	 =	m_Helper.Controller.ImageController.CaptureChannel(finalPosition);
 					if (results == null) 
 					{
