@@ -195,12 +195,13 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     message = string.Format("Start Cycle {0}", iter);
                     LogResults(message);
                     Post(message);
-                    if (Start(options) != NanoReturnState.Success)
+                    NanoReturnState cycleState = Start(options);
+                    if (cycleState != NanoReturnState.Success)
                     {
                         message = string.Format("End Cycle {0}", iter);
                         LogResults(message);
                         Post(message);
-                        return NanoReturnState.Failure;
+                        return cycleState;
                     }
                     options.Status.Type = NanoStatusType.Message;
                     message = string.Format("End Cycle {0}", iter);
