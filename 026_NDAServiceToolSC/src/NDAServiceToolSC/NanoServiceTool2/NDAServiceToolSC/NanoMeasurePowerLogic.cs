@@ -121,6 +121,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     return NanoReturnState.Failure;
                 }
                 double[,] power = new double[m_Options.Iterations, 3];
+                int done = 0;
                 for (int it = 0; it < m_Options.Iterations; ++it)
                 {
                     Post(String.Format("Starting iteration {0}/{1}...", it + 1, m_Options.Iterations));
@@ -165,6 +166,10 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                         Post(String.Format("Power = {0:0.00} milliWatts", dVal));
 
                         power[it, i] = dVal;
+                        if (i == allColors.Length - 1)
+                        {
+                            done = it + 1;
+                        }
 
                         if (true == Poster.CancellationPending)
                         {
@@ -176,7 +181,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                         break;
                     }
                 }
-                for (int it = 0; it < m_Options.Iterations; ++it)
+                for (int it = 0; it < done; ++it)
                 {
                     string str = String.Format("Iteration {0}: {1} = {2:0.00} mW, {3} = {4:0.00} mW, {5} = {6:0.00} mW",
                         it+1,allColors[0], power[it,0], allColors[1],power[it,1], allColors[2],power[it,2]);
@@ -187,7 +192,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 {
                     new IncStat(), new IncStat(), new IncStat()
                 };
-                for (int it = 0; it < m_Options.Iterations; ++it)
+                for (int it = 0; it < done; ++it)
                 {
                     for (int i = 0; i < 3; ++i)
                     {
