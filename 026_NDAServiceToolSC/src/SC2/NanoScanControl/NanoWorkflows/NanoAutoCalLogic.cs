@@ -711,7 +711,8 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             {
                 Post(string.Format("Processing GY-ratio {0:0.00} (iteration #{1})", ratio, index + 1));
                 int iCounts = 0;
-                this.ProcessRatio(index, ratio, out iCounts);
+                TalviTo.DigitalAnalyzer.ServiceTool.Constants.NanoReturnState returnStateRatio = this.ProcessRatio(index, ratio, out iCounts);
+                if (returnStateRatio != TalviTo.DigitalAnalyzer.ServiceTool.Constants.NanoReturnState.Success) return returnStateRatio;
                 if (Poster.CancellationPending) return TalviTo.DigitalAnalyzer.ServiceTool.Constants.NanoReturnState.Cancel; ;
                 counts.Add(iCounts);
                 ratios.Add(ratio);
