@@ -92,7 +92,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool {
 
             // execution
             try {
-                Setup();
+                if (!Setup()) return NanoReturnState.Failure;
                 Poster.PostProgress(0, "", 0);
                 Poster.ClearImageInfo();
                 ClearResults();
