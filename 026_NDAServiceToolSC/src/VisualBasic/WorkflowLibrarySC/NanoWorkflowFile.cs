@@ -83,6 +83,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             NanoGeneralOptions config = null;
             try
             {
+                m_Error = null;
                 string SubKeyPath = string.Format("{0}\\{1}", m_ConfigKey,"General");
                 config = (NanoGeneralOptions)Open(false,SubKeyPath).Value;
                 if (config == null)
