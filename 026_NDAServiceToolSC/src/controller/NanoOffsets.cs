@@ -642,6 +642,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
         {
             m_Workflow = options;
             m_Options = options.OffsetsOptions;
+            double zRangeFull = m_Options.Config.FocusSettingsOEM.ZRange;
 
             try
             {
@@ -722,6 +723,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             }
             finally
             {
+                m_Options.Config.FocusSettingsOEM.ZRange = zRangeFull;
                 CloseLog();
             }
             return NanoReturnState.Success;
