@@ -377,7 +377,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     attempt++;
                     POS.Add(m_Options.Config.DeltaPosition);
 
-                    NanoAcquireResults results = m_Helper.Controller.ImageController.CaptureMultiChannel(POS);
+                    NanoAcquireResults results = m_Helper.Controller.ImageController.CaptureMultiChannel(curpos);
 					if (null == results)
 					{
 						m_Error = m_Helper.Controller.ImageController.Error;
