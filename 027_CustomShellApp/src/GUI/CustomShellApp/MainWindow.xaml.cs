@@ -332,6 +332,12 @@ namespace Gen3CustomShell
             string msg = string.Format("Starting timer to check services state. IsPaused={0}", isPaused);
             Log.LogMessage(MessageType.Event, msg);
 
+            if (m_scannerConfig == null)
+            {
+                EnableAlert(true, m_Error);
+                return;
+            }
+
             if (m_scannerConfig.State.BuildProcess != HardwareBuildProcess.Complete)
             {
                 string[] strs = { m_scannerConfig.State.BuildProcess.ToString() };
