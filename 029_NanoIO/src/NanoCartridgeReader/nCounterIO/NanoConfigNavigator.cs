@@ -176,7 +176,8 @@ namespace TalviTo.IO
                         manConfigProps.SerializeAs = ConfigPropertyInfo.SerializeTarget.Attribute;
 
                         XmlAttributeAttribute xmlAsTag = (XmlAttributeAttribute)manMemberInfo.GetCustomAttributes(typeof(XmlAttributeAttribute), false).First();
-                        manConfigProps.SerializeAsName = xmlAsTag.AttributeName;
+                        if (!String.IsNullOrEmpty(xmlAsTag.AttributeName))
+                            manConfigProps.SerializeAsName = xmlAsTag.AttributeName;
                         if (xmlAsTag.Type != null)
                             manConfigProps.SerializeAsType = xmlAsTag.Type;
                     }
@@ -187,7 +188,8 @@ namespace TalviTo.IO
                         manConfigProps.SerializeAs = ConfigPropertyInfo.SerializeTarget.Element;
 
                         XmlElementAttribute xmlAsTag = (XmlElementAttribute)manMemberInfo.GetCustomAttributes(typeof(XmlElementAttribute), false).First();
-                        manConfigProps.SerializeAsName = xmlAsTag.ElementName;
+                        if (!String.IsNullOrEmpty(xmlAsTag.ElementName))
+                            manConfigProps.SerializeAsName = xmlAsTag.ElementName;
                         if (xmlAsTag.Type != null)
                             manConfigProps.SerializeAsType = xmlAsTag.Type;
 
@@ -257,9 +259,17 @@ namespace TalviTo.IO
             object convertedValue = null;
             if (IsEnum)
             {
-                if (Enum.IsDefined(PropertyType, NewValue) && NewValue.GetType() == typeof(string))
+                if (NewValue is string && Enum.IsDefined(PropertyType, NewValue))
                 {
                     convertedValue = Enum.Parse(PropertyType, NewValue.ToString());
+                }
+                else if (NewValue != null && NewValue.GetType() == PropertyType)
+                {
+                    convertedValue = NewValue;
+                }
+                else
+                {
+                    return;
                 }
             }
             else if (IsValue)
