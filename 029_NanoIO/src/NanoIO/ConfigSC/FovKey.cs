@@ -21,7 +21,7 @@ namespace TalviTo.IO.ConfigSC {
       MaxEmptyFQ = 0.15;
       MinGoodFQ = 0.5;
       OverheadTimePerAcquisition = 1250;
-      OverheadTimePerFocusSlice = 200;
+      OverheadTimePerAcqSwitch = 200;
       OverheadTimePerFocusSlice = 180;
     }
 
