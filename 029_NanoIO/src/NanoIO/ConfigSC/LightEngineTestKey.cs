@@ -24,6 +24,8 @@ namespace TalviTo.IO.ConfigSC {
       m_Logging = src.m_Logging;
       m_RetryCount = src.m_RetryCount;
       m_HWRetryCount = src.m_HWRetryCount;
+      m_Bias = src.m_Bias;
+      m_Channels = src.m_Channels == null ? null : new List<AcquireSetLET>(src.m_Channels);
     }
 
     //--------------------------------------------------------
