@@ -60,7 +60,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
         {
             try
             {
-                return Convert.ToDouble(value);
+                return Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
