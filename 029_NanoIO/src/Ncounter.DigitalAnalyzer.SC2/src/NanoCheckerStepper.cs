@@ -94,7 +94,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
         public bool HasNextItemInBlock()
         {
-            return ((m_BlockCurrent != null) && ((m_ItemIndex + 1) < m_BlockCurrent.Items.Count));
+            return ((m_BlockCurrent != null) && ((m_ItemIndex + 1) < (m_ErrorBlock ? m_BlockCurrent.ErrorItems.Count : m_BlockCurrent.Items.Count)));
         }
 
 
@@ -152,8 +152,8 @@ namespace TalviTo.DigitalAnalyzer.SC2
         {
             if (m_ErrorBlock != bErrorType)
             {
-                m_ItemNext   = this.GetNextItem();
                 m_ErrorBlock = bErrorType;
+                m_ItemNext   = this.GetNextItem();
             }
         }
 
