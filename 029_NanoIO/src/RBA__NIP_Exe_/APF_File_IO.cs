@@ -95,7 +95,7 @@ namespace TalviTo.NanoIO
                 int colIndex = channels.IndexOf(sBleedChannel);
                 if (rowIndex >= 0 && colIndex >= 0 && rowIndex != colIndex)
                 {
-                    float val = System.Convert.ToSingle((String)entry.Value);
+                    float val = System.Convert.ToSingle((String)entry.Value, System.Globalization.CultureInfo.InvariantCulture);
                     matrix[rowIndex, colIndex] = val;
                 }
             }
@@ -127,7 +127,7 @@ namespace TalviTo.NanoIO
                 int rowIndex = channels.IndexOf(sChannel);
                 int colIndex = (System.Convert.ToInt32(sEntryIndex) - 1); // convert elementIndex to a zero-based index value
 
-                float val = System.Convert.ToSingle((String)entry.Value);
+                float val = System.Convert.ToSingle((String)entry.Value, System.Globalization.CultureInfo.InvariantCulture);
                 matrix[rowIndex, colIndex] = val;
             }
 
@@ -216,9 +216,9 @@ namespace TalviTo.NanoIO
                             case 6:
                                 this.m_Parameters.SetFilterBleedThrough(System.Convert.ToInt32(System.Convert.ToBoolean(val))); break;
                             case 7:
-                                this.m_Parameters.SetSpotToSpotMin(System.Convert.ToSingle(val)); break;
+                                this.m_Parameters.SetSpotToSpotMin(System.Convert.ToSingle(val, System.Globalization.CultureInfo.InvariantCulture)); break;
                             case 8:
-                                this.m_Parameters.SetSpotToSpotMax(System.Convert.ToSingle(val)); break;
+                                this.m_Parameters.SetSpotToSpotMax(System.Convert.ToSingle(val, System.Globalization.CultureInfo.InvariantCulture)); break;
                             case 26:
                                 this.m_Parameters.SetSoftwareName(val); break;
                             case 27:
@@ -401,10 +401,10 @@ namespace TalviTo.NanoIO
                 key.DynamicSpikeMathMode = (IO.Constants.InvEstMathMode)System.Convert.ToInt32(value);
 
                 value = items["FlatInverseRate"];
-                key.FlatInverseRate = Convert.ToDouble(value);
+                key.FlatInverseRate = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
 
                 value = items["InverseRateMax"];
-                key.InverseRateMax = Convert.ToDouble(value);
+                key.InverseRateMax = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
 
                 value = items["LimitInverseRate"];
                 key.LimitInverseRate = Convert.ToBoolean(value);
@@ -436,19 +436,19 @@ namespace TalviTo.NanoIO
                 key.EnableResearch = Convert.ToBoolean(value);
 
                 value = items["PassRadiusCleanup"];
-                key.PassRadiusCleanup = Convert.ToDouble(value);
+                key.PassRadiusCleanup = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
 
                 value = items["SearchRadiusCleanup"];
-                key.SearchRadiusCleanup = Convert.ToDouble(value);
+                key.SearchRadiusCleanup = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
 
                 value = items["SearchRadiusInitial"];
-                key.SearchRadiusInitial = Convert.ToDouble(value);
+                key.SearchRadiusInitial = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
 
                 value = items["SearchRadiusMax"];
-                key.SearchRadiusMax = Convert.ToDouble(value);
+                key.SearchRadiusMax = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
 
                 value = items["FocusFieldIntensityMultiplier"];
-                key.FocusFieldIntensityMultiplier = Convert.ToDouble(value);
+                key.FocusFieldIntensityMultiplier = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
 
                 // "pre_def" value is present in the NIP.INI file, and should be
                 // present in the APF.  This written out version of it doesn't have
@@ -497,7 +497,7 @@ namespace TalviTo.NanoIO
                 key.SkipRemainingChannels = Convert.ToBoolean(value);
 
                 value = items["ValuePerSquareUM"];
-                key.ValuePerSquareUM = Convert.ToDouble(value);
+                key.ValuePerSquareUM = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception ae)
             {
