@@ -351,7 +351,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
             // set zSlope to 0 to indicate a flat plane was used
             m_ZPlane.aX = 0;
-            m_ZPlane.aX = 0;
+            m_ZPlane.bY = 0;
 
             m_ZPlane.c = zPos;
         }
