@@ -34,8 +34,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
         public double GetNext()
             {
             double nextZ = m_Initial + m_StepIndex * m_Delta;
-            if (++m_StepIndex < m_Steps)
-                m_StepIndex++;
+            m_StepIndex++;
             return nextZ;
             }
         }
