@@ -529,7 +529,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
         private bool SetError(ScanErrorType errorType)
         {
             m_ErrorType = errorType;
-            return errorType > ScanErrorType.OK;
+            return errorType == ScanErrorType.OK;
         }
     }
 }
