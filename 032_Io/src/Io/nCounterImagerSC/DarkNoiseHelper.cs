@@ -207,16 +207,31 @@ namespace TalviTo.DigitalAnalyzer.SC2
                   {
                     int t = *(pRaw);
                     pRaw++;
-                    if (t >= k)
+                    if (t > k || (t == k && j < topN))
                       {
                         NanoPixel pixel = new NanoPixel(ix, iy, t);
-                        pixels[j] = pixel;
-                        values[j] = t;
-                        if (++j == topN)
+                        int m = j;
+                        if (j == topN)
                           {
-                            iy = m_H;
-                            ix = m_W;
+                            m = 0;
+                            for ( int q = 1; q < topN; q++ )
+                              {
+                                if (values[q] < values[m])
+                                  {
+                                    m = q;
+                                  }
+                              }
+                            if (t <= values[m])
+                              {
+                                continue;
+                              }
                           }
+                        else
+                          {
+                            j++;
+                          }
+                        pixels[m] = pixel;
+                        values[m] = t;
                       }
                   }
               }
