@@ -182,7 +182,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
     private bool CreateSTE()
     {
-      string columnHeaders = "SlotPos, CartTimeLeft(ms), RunTimeLeft(ms), Progress(pct)";
+      string columnHeaders = "Time, SlotPos, CartTimeLeft(ms), RunTimeLeft(ms), Progress(pct)";
       m_LogFileSTE = CreateLogFile("STE", columnHeaders);
       if (m_LogFileSTE == null)
       {
