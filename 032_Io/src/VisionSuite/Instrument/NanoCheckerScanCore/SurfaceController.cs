@@ -766,7 +766,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
       {
       m_ErrorType = errorType;
 
-      return (int) errorType > (int) ScanErrorType.OK;
+      return errorType == ScanErrorType.OK;
       }
 
     private bool SetupZPlane (LaneFov firstFov)
@@ -796,7 +796,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
           {
           double zAvg             = GetZTriggered ();
 
-          if (m_BlockPrev.m_Skipped && m_Model.m_SurfaceFound)
+          if (m_BlockPrev.m_Skipped && m_Model.m_SurfaceFound && m_BlockPrev.FovList.Count > 0)
             {
             zAvg                  = m_BlockPrev.FovList [0].Coords.Z ;            
             }
