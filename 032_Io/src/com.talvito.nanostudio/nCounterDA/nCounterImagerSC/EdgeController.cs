@@ -254,6 +254,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
             {
                 bRetVal = false;
                 m_Error = ex.Message;
+                return null;
             }
             finally
             {
@@ -886,7 +887,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
                     {
                         limits.XLimit.Lower = coord.X;
                     }
-                    else if (coord.X > limits.XLimit.Upper)
+                    if (coord.X > limits.XLimit.Upper)
                     {
                         limits.XLimit.Upper = coord.X;
                     }
@@ -895,7 +896,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
                     {
                         limits.YLimit.Lower = coord.Y;
                     }
-                    else if (coord.Y > limits.YLimit.Upper)
+                    if (coord.Y > limits.YLimit.Upper)
                     {
                         limits.YLimit.Upper = coord.Y;
                     }
