@@ -271,6 +271,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
       try
       {
+        m_Stop = false;
         m_ActiveThread = new Thread(RunAsync);
         m_ActiveThread.IsBackground = true;
         m_ActiveThread.Name = "CaptureFeedback";
