@@ -88,7 +88,7 @@ namespace SystemInterfaceBoardDriver
         #region ICopleyErrorsInterface methods
         
          
-        private static CopleyErrors CopleyErrors { get; set; }
+        private static CopleyErrors CopleyErrors { get; set; } = new CopleyErrors(new List<COPLEY_DEVICE>());
         private static object CopleyLockObject { get; set; } = new object();
 
         public CopleyErrors GetCopleyErrors()
