@@ -194,7 +194,7 @@ namespace SystemInterfaceBoardDriver
               }
 
               // retrieve the read args from the returned string.
-              string returnedParams = msg.Substring(paramsIndexStart, numCharsToParse).Trim();
+              string returnedParams = msg.Substring(paramsIndexStart, Math.Max(0, numCharsToParse)).Trim();
 
               // parse out the params from returned string
               if (returnedParams.Length > 0)
