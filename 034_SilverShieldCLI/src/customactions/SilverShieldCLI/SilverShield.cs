@@ -101,7 +101,10 @@ namespace TalviTo.Deployment
             psi.RedirectStandardOutput = true;
             Process proc = Process.Start(psi);
             LogMessage(MessageType.Information, proc.StandardOutput.ReadToEnd());
-            proc.WaitForExit(ssh.Timeout);
+            if (proc.WaitForExit(ssh.Timeout) == false || proc.ExitCode != 0)
+            {
+                throw new Exception(string.Format("SSH command line tool did not complete successfully. '{0}'", ssh.CLI));
+            }
         }
 
         //------------------------------------------------------------------
