@@ -40,7 +40,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 				{
 					//Make sure that the process is running from the exe file.
 					if (Assembly.GetExecutingAssembly().
-						 Location.Replace("/", "\\") == current.MainModule.FileName)
+						 Location.Replace("/", "\\") == process.MainModule.FileName)
 					{
 						//Return the other process instance.
 						return process;
