@@ -270,6 +270,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             if (!this.m_WorkflowConfigFile.WriteBackupFile(this.m_ConfigFileNameBackup))
             {
                 this.m_Error = string.Format("Failed to backup the configuration - {0}.", this.m_WorkflowConfigFile.Error);
+                System.Windows.Forms.MessageBox.Show(this.m_Error, this.m_AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -295,6 +296,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             if (!this.m_WorkflowConfigFile.RestoreBackupFile(this.m_ConfigFileNameRestore))
             {
                 this.m_Error = string.Format("Failed to restore the configuration - {0}.", this.m_WorkflowConfigFile.Error);
+                System.Windows.Forms.MessageBox.Show(this.m_Error, this.m_AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
