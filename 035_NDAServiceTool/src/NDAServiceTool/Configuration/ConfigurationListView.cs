@@ -265,12 +265,15 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
 		private string BrowseForFile(string currentFile, string sName)
 		{
-			System.IO.FileInfo fileInfo = new System.IO.FileInfo(currentFile);
+			System.IO.FileInfo fileInfo = string.IsNullOrEmpty(currentFile) ? null : new System.IO.FileInfo(currentFile);
 			System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
-			openFileDialog.InitialDirectory = fileInfo.DirectoryName;
+			openFileDialog.InitialDirectory = fileInfo != null ? fileInfo.DirectoryName : string.Empty;
 			openFileDialog.Multiselect = false;
 			openFileDialog.Title = "Please select a new file";
-			openFileDialog.Filter = string.Format("{0} (*.{0})|*.{0}", fileInfo.Extension.Remove(0, 1));
+			if (fileInfo != null)
+			{
+				openFileDialog.Filter = string.Format("{0} (*.{0})|*.{0}", fileInfo.Extension.Remove(0, 1));
+			}
 			string result;
 			if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
