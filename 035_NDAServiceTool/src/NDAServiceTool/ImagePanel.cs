@@ -292,8 +292,19 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     !m_RawBitmap)
                 {
                     //  Remove Bitmap for reallocation
-                    m_Bitmap.Dispose();
-                    SetRawBitmap(image.Height, image.Width);
+                    MethodInvoker realloc = () =>
+                    {
+                        m_Bitmap.Dispose();
+                        SetRawBitmap(image.Height, image.Width);
+                    };
+                    if (InvokeRequired)
+                    {
+                        Invoke(realloc);
+                    }
+                    else
+                    {
+                        realloc();
+                    }
                 }
 
                 //  Grab all the information we need out of the interop and stretch the
@@ -341,16 +352,18 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     return;
                 }
 
-                if (m_Bitmap != null)
-                {
-                    m_Bitmap.Dispose();
-                }
+                Bitmap bmpOld = m_Bitmap;
 
                 using (Bitmap bmpOriginal = new Bitmap(strFileName))
                 {
                     //  This makes the Bitmap for rendering
                     m_Bitmap = new Bitmap(bmpOriginal);
                     AssertCorrectDisplaySize();
+                }
+
+                if (bmpOld != null)
+                {
+                    bmpOld.Dispose();
                 }
 
                 m_RawBitmap = false;
