@@ -244,6 +244,7 @@ namespace ChainerRun
                     {
                         m_Error     = SilverShield.Error;
                         LogMessage(MessageType.error, m_Error);
+                        return ActionResult.Failure;
                     }
                     else
                     {
@@ -257,6 +258,8 @@ namespace ChainerRun
                     //	Log message
                     message     = String.Format("Cannot configure {0}. Invalid SSHServer settings object.", msiFile.DisplayName);
                     LogMessage(MessageType.error, message);
+                    m_Error     = message;
+                    return ActionResult.Failure;
                 }
             }    
    
