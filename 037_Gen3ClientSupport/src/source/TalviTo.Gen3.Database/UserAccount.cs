@@ -212,6 +212,9 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
             this.Active = input.Active;
             this.CreatedDate = input.CreatedDate;
             this.UpdatedDate = input.UpdatedDate;
+			this.DisplayName = input.DisplayName;
+			this.Alerts = input.Alerts;
+			this.Privileges = input.Privileges;
 			this.RoleInfo = new Role(input.RoleInfo);
 		}
 		// Remember the ID of the deserialized object
@@ -371,6 +374,8 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
 			this.Name = input.Name;
 			this.Description = input.Description;
 			this.RoleType = input.RoleType;
+			this.Active = input.Active;
+			this.Privileges = input.Privileges;
 		}
 
 		// Remember the ID of the deserialized object
