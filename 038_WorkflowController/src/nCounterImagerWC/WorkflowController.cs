@@ -112,7 +112,11 @@ namespace TalviTo.Gen3.WC
                 }
 
                 // Initialize analysis controller
-                InitializeAnalysisController(m_NanoScanConfig, wcfSysInfo);
+                result = InitializeAnalysisController(m_NanoScanConfig, wcfSysInfo);
+                if (result == false)
+                {
+                    return false;
+                }
 
                 // Initialize report controller
                 InitializeReportController();
