@@ -43,6 +43,7 @@ namespace TalviTo.Gen3.Instrument
                     WorkflowMgr.LogMessage(MessageType.Warning,
                         "Instrument Mobile Service requires User Logons to be enabled.");
                     _sysCon.InstrumentMobileService.IsEnabled = false;
+                    configuration.IsEnabled = false;
                 }
 
                 if (configuration.IsEnabled == _sysCon.InstrumentMobileService.IsEnabled &&
@@ -67,6 +68,14 @@ namespace TalviTo.Gen3.Instrument
                     throw new Exception("Failed to save IsEnabled: " + _error);
 
                 _sysCon = nCounterServiceClient.GetConfiguration(ref _error, true);
+
+                _isEnabled = configuration.IsEnabled;
+
+                if (_pollTimer != null)
+                {
+                    _pollTimer.Dispose();
+                    _pollTimer = null;
+                }
 
                 if (configuration.IsEnabled)
                 {
@@ -197,7 +206,7 @@ namespace TalviTo.Gen3.Instrument
 
                 WorkflowMgr.LogMessage(MessageType.Information, string.Format("Instrument Mobile Service Enabled: {0}", _isEnabled));
 
-                if (_isEnabled)
+                if (_isEnabled && _pollTimer == null)
                 {
                     // Check if push or publishing is enabled
                     if (_sysCon.InstrumentMobileService.PushNotifications ||
