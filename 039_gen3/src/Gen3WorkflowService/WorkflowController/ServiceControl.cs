@@ -1706,10 +1706,14 @@ namespace TalviTo.Gen3.Instrument
                 logMsg = string.Format("Updating {0} status from {1} to {2}", m_theRun.Name, wcfRun.Status, m_theRun.StatusType);
                 LogRunMessage(logMsg, method);
 
-                wcfRun = m_DBProvider.RunUpdate(wcfRun, m_theRun.StatusType);
-                if (wcfRun == null)
+                SampleTrackingMgr.Run updatedRun = m_DBProvider.RunUpdate(wcfRun, m_theRun.StatusType);
+                if (updatedRun == null)
                 {
                     LogRunError(m_DBProvider.Error, method);
+                }
+                else
+                {
+                    wcfRun = updatedRun;
                 }
 
                 //Although the Ending event for Systen Reset is from the Fluidics Script Event, refer to the bug# 8718 in JIRA
@@ -1734,6 +1738,11 @@ namespace TalviTo.Gen3.Instrument
                     logMsg = string.Format("Sending {0} results for Run={1}, CartridgeID={2}.", SampleTrackingMgr.FileType.RCC, m_theRun.Name, m_theRun.CardInfo.ID);
                     LogRunMessage(logMsg, method);
 
+                    if (wcfRun == null)
+                    {
+                        wcfRun = new SampleTrackingMgr.Run(m_theRun.Name);
+                        wcfRun.ID = m_theRun.ID;
+                    }
                     wcfRun.CartridgeID = m_theRun.CardInfo.ID;
                     RecordRunLogFile(wcfRun);
 
@@ -2764,11 +2773,11 @@ namespace TalviTo.Gen3.Instrument
 
         private bool DecreaseBottleMonitors(int scriptID, ResultType scriptResult)
         {
-            bool success = true;
+            bool success = (scriptResult == ResultType.Success);
             if (success || (scriptResult == ResultType.Success))
             {
                 // normal protocol completion
-                return m_DBProvider.DecreaseBottleMonitors(m_RunStatus.ScriptID);
+                return m_DBProvider.DecreaseBottleMonitors(scriptID);
             }
             else
             {   // we might not know the exact reagent volumes used for the operation
