@@ -41,9 +41,9 @@ namespace TalviTo.Net
                 {
                     client.HostKeyReceived += (s, e) =>
                     {
-                        e.CanTrust = string.IsNullOrEmpty(args.Fingerprint) ||
-                            string.Equals(e.FingerPrintSHA256, args.Fingerprint.Replace("SHA256:", ""), StringComparison.Ordinal) ||
-                            string.Equals(BitConverter.ToString(e.FingerPrint).Replace("-", ":"), args.Fingerprint, StringComparison.OrdinalIgnoreCase);
+                        e.CanTrust = !string.IsNullOrEmpty(args.Fingerprint) &&
+                            (string.Equals(e.FingerPrintSHA256, args.Fingerprint.Replace("SHA256:", ""), StringComparison.Ordinal) ||
+                            string.Equals(BitConverter.ToString(e.FingerPrint).Replace("-", ":"), args.Fingerprint, StringComparison.OrdinalIgnoreCase));
                     };
                     client.Connect();
                     string folder = string.IsNullOrEmpty(remoteRoot) ? "." : remoteRoot.Replace('\\', '/');
