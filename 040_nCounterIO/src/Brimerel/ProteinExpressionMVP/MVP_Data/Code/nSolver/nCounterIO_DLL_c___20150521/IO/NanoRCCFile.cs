@@ -866,6 +866,7 @@ namespace TalviTo.IO
             m_ValidCount = info.ValidCount;
             m_QualityScore = info.m_QualityScore;
             m_ClassCountList = (SortedList)info.m_ClassCountList.Clone();
+            m_ValidCountsPerFov = info.m_ValidCountsPerFov == null ? null : new SortedList<int, int>(info.m_ValidCountsPerFov);
         }
         public object Clone()
         {
