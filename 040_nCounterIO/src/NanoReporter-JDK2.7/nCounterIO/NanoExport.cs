@@ -18,9 +18,9 @@ namespace TalviTo.IO
 		public static string ToBareCSV(NanoCoordinate coord)
 		{
 			string sResult = "";
-			sResult += string.Format("{0:0.0}" + ",", coord.X);
-			sResult += string.Format("{0:0.0}" + ",", coord.Y);
-			sResult += string.Format("{0:0.00}" + ",", coord.Z);
+			sResult += string.Format(CultureInfo.InvariantCulture, "{0:0.0}" + ",", coord.X);
+			sResult += string.Format(CultureInfo.InvariantCulture, "{0:0.0}" + ",", coord.Y);
+			sResult += string.Format(CultureInfo.InvariantCulture, "{0:0.00}" + ",", coord.Z);
 			return sResult;
 		}
 
@@ -245,7 +245,7 @@ namespace TalviTo.IO.Filtering
 
 		protected virtual string ToQuerySelect(bool bXML)
 		{
-			string[] parts = {ToQueryLevel(), ToQueryAge(bXML)};
+			string[] parts = (DateRange == TimeSpan.Zero) ? new string[] {ToQueryLevel()} : new string[] {ToQueryLevel(), ToQueryAge(bXML)};
 			return "*[" + string.Join(" and ", parts) + "]";
 		}
 
@@ -445,7 +445,7 @@ namespace TalviTo.IO
 		public string Product
 		{
 			get { return m_Product; }
-			set { m_Product = value; }
+			set { m_Product = value; m_EventLog.Source = value; }
 		}
 
 		public bool ExportDateRange
@@ -475,7 +475,7 @@ namespace TalviTo.IO
 			{
 				swriter.WriteLine("Type, DateTime, Source, Message");
 
-				DateTime oldestAllowed = DateTime.Now - filter.DateRange;
+				DateTime oldestAllowed = (filter.DateRange == TimeSpan.Zero) ? DateTime.MinValue : DateTime.Now - filter.DateRange;
 				int iLoop = GetStartingIndex(eventLog.Entries, oldestAllowed);
 
 				for (int i = iLoop; i < eventLog.Entries.Count; i++)
@@ -1269,7 +1269,8 @@ namespace TalviTo.IO
 		{
 			NanoFovImageTag tag = null;
 			Match match = m_Rx.Match(info.Name);
-			if (match.Success)
+			int fovId;
+			if (match.Success && int.TryParse(match.Groups[4].Value, out fovId))
 			{
 				tag = new NanoFovImageTag();
 				tag.Date = Convert.ToInt32(match.Groups[1].Value);
