@@ -197,6 +197,19 @@ namespace TalviTo.IO
 
 			Boolean bret = Write_1_3();
 
+			if (bret)
+			{
+				try
+				{
+					m_out.Flush();
+				}
+				catch(Exception e)
+				{
+					m_Error = e.Message;
+					bret = false;
+				}
+			}
+
 			Close();
 
 			return bret;
@@ -1177,7 +1190,8 @@ namespace TalviTo.IO
 					al.Add(String.Format("{0},{1}", "CartridgeBarcode", (m_Cartridge.Barcode)));
 				}
 
-				AppendSection(Constants.CDFSectionTags.Header.ToString(), al);
+				if (!AppendSection(Constants.CDFSectionTags.Header.ToString(), al))
+					return false;
 				al.Clear();
 
 				//
@@ -1208,7 +1222,8 @@ namespace TalviTo.IO
 					al.Add(s);
 				}
 
-				AppendSection(Constants.CDFSectionTags.Samples.ToString(), al);
+				if (!AppendSection(Constants.CDFSectionTags.Samples.ToString(), al))
+					return false;
 				al.Clear();
 			}
 			catch(Exception e)
