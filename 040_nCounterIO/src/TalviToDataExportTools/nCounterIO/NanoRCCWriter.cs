@@ -39,6 +39,7 @@ namespace TalviTo.IO
         public bool Write(LaneFileType fileType, string fileVersion)
         {
             bool retval = true;
+            bool locked = false;
             try
             {
                 if (string.IsNullOrEmpty(fileVersion))
@@ -54,6 +55,7 @@ namespace TalviTo.IO
                 }
 
                 m_FileObj.Lane.Lock();
+                locked = true;
 
                 string path = m_FileObj.FilePath.Substring(0, m_FileObj.FilePath.Length - ".RCI".Length);
                 if (fileType == LaneFileType.RCC)
@@ -70,6 +72,7 @@ namespace TalviTo.IO
                         retval = Write_MTX(fileVersion);
                     }
                 }
+                m_out.Flush();
             }
             catch (Exception e)
             {
@@ -78,7 +81,10 @@ namespace TalviTo.IO
             }
             finally
             {
-                m_FileObj.Lane.UnLock();
+                if (locked)
+                {
+                    m_FileObj.Lane.UnLock();
+                }
                 Close();
             }
 
@@ -100,7 +106,7 @@ namespace TalviTo.IO
             catch (Exception e)
             {
                 m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), e.Message);
-                return false;
+                throw;
             }
             return true;
         }
