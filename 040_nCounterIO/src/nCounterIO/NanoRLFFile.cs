@@ -552,6 +552,7 @@ namespace TalviTo.IO
             {
                 // reset
                 Dispose();
+                this.disposed = false;
 
                 // create reader
                 m_in = new NanoSSVReader(stream, Constants.SSVBracketType.Square);
@@ -576,6 +577,7 @@ namespace TalviTo.IO
             {
                 // reset
                 Dispose();
+                this.disposed = false;
 
                 // create reader
                 m_in = new NanoSSVReader(m_FilePath, Constants.SSVBracketType.Square);
