@@ -43,9 +43,11 @@ namespace TalviTo.IO
                 processInfo.Arguments = sCmdLineParam;
                 processInfo.UseShellExecute = false;
                 Process process = Process.Start(processInfo);
-                process.WaitForExit(m_TimeoutMS);
+                bool bDone = process.WaitForExit(m_TimeoutMS) && process.ExitCode == 0;
                 process.Close();
-                return true;
+                if (!bDone)
+                    m_Error = "Failed to backup the registry: export did not complete.";
+                return bDone;
             }
             catch (Exception ex)
             {
