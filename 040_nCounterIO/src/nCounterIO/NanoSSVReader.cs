@@ -202,7 +202,7 @@ namespace TalviTo.IO
 			
 			if(!(string.IsNullOrEmpty(line)))
 			{
-				Match m = Regex.Match(line, @"^([^=]+)=([^=]*)$");
+				Match m = Regex.Match(line, @"^([^=]+)=(.*)$");
 				if(m.Success)
 				{
 					entry.Key = m.Groups[1].Value;
@@ -225,7 +225,7 @@ namespace TalviTo.IO
 			{
 				string line = (string) section[i];
 				DictionaryEntry entry = NanoSSVReader.ConvertINILineToEntry(line);
-				sortedList.Add(entry.Key, entry.Value);
+				if(entry.Key != null) sortedList.Add(entry.Key, entry.Value);
 			}// for
 			return sortedList;
 		}// ConvertINISectionToSortedList
@@ -297,6 +297,15 @@ namespace TalviTo.IO
 		
 		private void Open(FileShare shareMode)
 		{
+			if(m_Filepath == null && m_StreamReader != null)
+			{
+				StreamReader reader = m_StreamReader;
+				reader.BaseStream.Seek(0, SeekOrigin.Begin);
+				reader.DiscardBufferedData();
+				this.Initialize();
+				m_StreamReader = reader;
+				return;
+			}
 			if(m_StreamReader != null)
 			{
 				this.Close();
