@@ -49,7 +49,7 @@ namespace WebAppModern.Admin
 
 			var Instrument = TalviTo.Utility.SettingsHelper.Instrument.GetInstrument();
 			string fileName = e.UploadResult.FileName;
-			fileName = @"c:\Talvito\Gen3\ArchiveWork\" + e.File.FileName;
+			fileName = @"c:\Talvito\Gen3\ArchiveWork\" + Path.GetFileName(e.File.FileName);
 			e.File.SaveAs(fileName, true);
 			String results = ArchiveRestoreHelper.restoreArchive(ArchiveManifest, Instrument, ArchiveArea, fileName, true, true, true);
 			StatusInfo.Text = results;
