@@ -102,7 +102,7 @@ namespace WebAppModern.Admin
             }
             if (SysInfo.SmtpPassword != NewValues.SmtpPassword)
             {   // update
-                PrevPass.Value = NewValues.SmtpPassword;
+                Session["AdminEmailPrevPass"] = NewValues.SmtpPassword;
             }
             SysInfo = NewValues;                                // save the settings the user changed
             SmtpClientManager Mgr = new SmtpClientManager();
@@ -206,17 +206,19 @@ namespace WebAppModern.Admin
                 SecurityProtocol = (1 == EncryptProtocol.SelectedIndex) ? SecurityProtocolType.Ssl3 : SecurityProtocolType.Tls
             };
             if (string.IsNullOrWhiteSpace(NewSettings.SmtpPassword))
-            {   // there wasn't one, so set it to what it was before by storing it in the hidden display control
-                if(string.IsNullOrWhiteSpace(PrevPass.Value))
+            {   // there wasn't one, so set it to what it was before by storing it in the session
+                string PrevPassword = Session["AdminEmailPrevPass"] as string;
+                if(string.IsNullOrWhiteSpace(PrevPassword))
                 {
                     NewSettings.SmtpPassword = SysInfo.SmtpPassword;
                 }
                 else
                 {
-                    NewSettings.SmtpPassword = PrevPass.Value;
+                    NewSettings.SmtpPassword = PrevPassword;
                 }
             }
-            // clear the PrevPass hidden control - for another uses
+            // clear the stored previous password - for another uses
+            Session.Remove("AdminEmailPrevPass");
             PrevPass.Value = string.Empty;
             return NewSettings;
         }
