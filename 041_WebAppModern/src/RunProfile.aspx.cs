@@ -446,6 +446,10 @@ namespace WebAppModern
                     {
                         lblEmailResult.Text = "Failed to send message: " + em.Message;
                     }
+                    finally
+                    {
+                        m.Dispose();
+                    }
 
                     try
                     {
