@@ -27,7 +27,7 @@ namespace WebAppModern
         protected void ResetButton_Click(object sender, EventArgs e)
         {
             string err;
-            if (UserList.AdminPasswordIsBlank())
+            if (this.Page.IsValid && UserList.AdminPasswordIsBlank())
             {
                 UserAccount acc = UserList.LoadSingleStatic("administrator");
                 if (acc != null)
