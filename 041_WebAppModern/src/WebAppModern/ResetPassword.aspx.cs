@@ -34,7 +34,7 @@ namespace WebAppModern
         protected void ResetButton_Click(object sender, EventArgs e)
         {
             //This check has to be there, due to the use of querystring parameters
-            if (Request.QueryString["id"] != null)
+            if (this.Page.IsValid && Request.QueryString["id"] != null)
             {
                 //if the cache has the guid as a key, and the user exists
                 if (Cache[Request.QueryString["id"]] != null
@@ -43,6 +43,7 @@ namespace WebAppModern
                     UserList.SelectedUser = UserList.LoadSingleStatic(Cache[Request.QueryString["id"]].ToString());
                     UserList.SelectedUser.Password = this.txtPassword.Text;
                     UserList.UpdateUser();
+                    Cache.Remove(Request.QueryString["id"]);
                     Response.Redirect("/Login.aspx");
                 }
             }
