@@ -429,7 +429,7 @@ namespace WebAppModern
             {
                 if (update)
                 {
-                    outputFile = new StreamWriter(File.OpenWrite(tempFile));
+                    outputFile = new StreamWriter(File.Create(tempFile));
                 } // if update
 
                     instrumentFile = new StreamReader(File.OpenRead(instrumentSettingsFileName));
