@@ -121,7 +121,7 @@ namespace WebAppModern
             X509Certificate2 cert;
             if (!String.IsNullOrEmpty(Password))
             {
-                cert = new X509Certificate2(certBytes, Password);
+                cert = new X509Certificate2(certBytes, Password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
             }
             else
             {
@@ -142,6 +142,7 @@ namespace WebAppModern
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
     }
