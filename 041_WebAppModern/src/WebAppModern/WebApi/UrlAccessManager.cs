@@ -48,7 +48,7 @@ namespace WebAppModern
             string accessLevel = null;
             string requestPath = GetRequestPath(url);
 
-            foreach (string key in urlsToAccessLevels.Keys)
+            foreach (string key in urlsToAccessLevels.Keys.OrderByDescending(k => k.Length))
             {
                 if (requestPath.StartsWith(key, StringComparison.OrdinalIgnoreCase))
                 {
