@@ -207,7 +207,10 @@ namespace WebAppModern
                                 innerWhere => innerWhere.Checked == true).Select(
                                     innerSel => innerSel.Text.Trim()).ToArray());
                     ((SiteMaster) Master).SelectedRun.PostHybInfo = new PostHybProtocol();
-                    ((SiteMaster) Master).SelectedRun.PostHybInfo.ProtocolScript = ProtocolList.LoadByID(Convert.ToInt32(cmbProtocol.SelectedItem.Value));
+                    if (cmbProtocol.SelectedItem != null)
+                    {
+                        ((SiteMaster) Master).SelectedRun.PostHybInfo.ProtocolScript = ProtocolList.LoadByID(Convert.ToInt32(cmbProtocol.SelectedItem.Value));
+                    }
                     var samples = ((SiteMaster) Master).SelectedRun.SampleList.ToList();
                     for(int i=0; i<12; i++){
                         Sample s = ((SiteMaster)Master).SelectedRun.SampleList[i];
