@@ -54,7 +54,9 @@ namespace WebAppModern
 					bool b = db.Initialize();
 					if (!b)
 					{
-						throw new Exception("Data Service Not Available: " + db.Error);
+						string err = db.Error;
+						db = null;
+						throw new Exception("Data Service Not Available: " + err);
 					}
 				}
 				return db;
@@ -72,7 +74,9 @@ namespace WebAppModern
 					bool b = workflow.Initialize();
 					if (!b)
 					{
-						throw new Exception("Workflow Service Not Available: " + workflow.Error);
+						string err = workflow.Error;
+						workflow = null;
+						throw new Exception("Workflow Service Not Available: " + err);
 					}
 				}
 				return workflow;
