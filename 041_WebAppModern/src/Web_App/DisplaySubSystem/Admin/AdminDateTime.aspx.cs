@@ -168,7 +168,7 @@ namespace WebAppModern.Admin
 
             DateTime t = DateTime.MinValue;
 
-            DateTime.TryParse(dateTime, out t);
+            DateTime.TryParse(dateTime, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out t);
 
             return t;
         }
