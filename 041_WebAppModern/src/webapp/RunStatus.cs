@@ -498,7 +498,7 @@ namespace WebAppModern
                     // This is post hyb, we use the post hyb percent.
                     if (run.CurrentProcess.Trim().ToUpper() == POST_HYB)
                     {
-                        status.SampleWidths[i] = Math.Round(Convert.ToDouble(maxWidth * (Convert.ToDouble(status.Percent) / 100.0)), 0, MidpointRounding.AwayFromZero) + "px";
+                        status.SampleWidths[i] = Math.Round(Convert.ToDouble(maxWidth * (Convert.ToDouble(status.PostHybPercent) / 100.0)), 0, MidpointRounding.AwayFromZero) + "px";
                     }
                     else
                     {
