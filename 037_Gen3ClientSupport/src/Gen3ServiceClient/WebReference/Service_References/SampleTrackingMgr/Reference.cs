@@ -431,6 +431,7 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
         Scanning,
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Washing,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         QC // read by Helpers.IsRunComplete; the database service sets no such status
     }
 
