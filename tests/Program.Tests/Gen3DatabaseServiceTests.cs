@@ -44,6 +44,29 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LastAddedStatusConsumableAndDateFilterValuesCrossTheDataContract()
+        {
+            // a run's QC status and a Cartridge consumable sent to the client; the GUI's ByUploaded filter sent to the service
+            Assert.Equal(Client.StatusClassType.QC, RoundTrip<StatusClassType, Client.StatusClassType>(StatusClassType.QC));
+            Assert.Equal(Client.ConsumableClassType.Cartridge, RoundTrip<ConsumableClassType, Client.ConsumableClassType>(ConsumableClassType.Cartridge));
+            Assert.Equal(DateFilterType.ByUploaded, RoundTrip<Client.DateFilterType, DateFilterType>(Client.DateFilterType.ByUploaded));
+        }
+
+        [Fact]
+        public void AFailureBeforeTheTransactionIsBegunReturnsTheError()
+        {
+            // no connection: the transaction is never begun
+            var account = new SystemAccountData(null);
+            Assert.Null(account.ActivateSystemAccount(new System.Data.SqlClient.SqlCommand(), "tech", true));
+            Assert.StartsWith("Failed to activate user tech", account.Error);
+
+            // a sample with no code set fails before its transaction is begun
+            var process = new SystemProcessData(null);
+            Assert.Null(process.RegisterSystemSample(new System.Data.SqlClient.SqlCommand(), new Sample { Name = "S1" }));
+            Assert.StartsWith("Failed to insert sample S1", process.Error);
+        }
+
+        [Fact]
         public void ServerUserAccountReadsAsClientUserAccount()
         {
             // the service sends TalviTo.Gen3.Database.UserAccount; the GUI's client reads its own proxy type
