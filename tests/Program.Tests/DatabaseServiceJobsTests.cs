@@ -188,6 +188,28 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void RunsOfTheChosenDaysAreListedUnderAGermanCulture()
+        {
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+            using (var conn = new System.Data.SqlClient.SqlConnection(m_Fixture.Server.ConnectionString))
+            {
+                conn.Open();
+                new System.Data.SqlClient.SqlCommand("INSERT INTO Runs (UserID, Name, StatusTypeID, RunTypeID, CreatedDate, UpdatedDate) VALUES ((SELECT UserID FROM Users WHERE Name = 'TalviTo'), 'RunOfTenDecember', 102, 1, '2026-12-10 19:00:00', '2026-12-10 19:30:00')", conn).ExecuteNonQuery();
+            }
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                // the run selection's date range: 10 to 11 December
+                RunQueryResults results = m_Service.GetRunsByFilter(new RunQueryFilter { StatusFilter = RunStatusFilters.All, RecordsPerPage = 100, CurrentPageNumber = 1,
+                    SortType = RunSortFields.UpdatedDate, DateFromFilter = new DateTime(2026, 12, 10), DateToFilter = new DateTime(2026, 12, 11) });
+                Assert.True(results != null, m_Service.GetError());
+                Assert.Contains("RunOfTenDecember", results.Runs.Select(x => x.Name));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void FreshDatabaseHoldsTheDefaultAssayOfTheSettingsForANewRun()
         {
             string err = null;
