@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using TalviTo.IO;
 using TalviTo.IO.ConfigIP;
 using TalviTo.IO.Constants;
@@ -48,6 +49,24 @@ namespace Program.Tests
 
             Assert.Null(NanoAnalysisController.GetRLFDocument("20261210", ref err));
             Assert.Equal("Invalid database provider.", err);
+        }
+
+        [Fact]
+        public void FovsQueuedWhenTheWorkerIsStoppedAreStillReported()
+        {
+            var worker = new NanoFovWorker(new NanoFovProcessor(new NanoLane()));
+            int reported = 0;
+            worker.FovProcessed += (sender, e) => Interlocked.Increment(ref reported);
+            for (int fov = 1; fov <= 3; fov++)
+                worker.PostWork(new NanoFovImageTag { Fov = fov.ToString() });
+
+            SynchronizationContext.SetSynchronizationContext(null);   // as in the service: reports go to the thread pool
+            worker.Start();
+            worker.Stop();   // stops when the queue is empty
+
+            for (int wait = 0; wait < 100 && reported < 3; wait++)
+                Thread.Sleep(50);
+            Assert.Equal(3, reported);
         }
 
         [Fact]
