@@ -70,6 +70,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AFovProcessedTwiceLeavesTheLaneFreeForTheOtherWorkers()
+        {
+            var lane = new NanoLane();
+            var processor = new NanoFovProcessor(lane);
+            string image = Path.Combine(m_Dir, "F1.tif");
+            File.WriteAllText(image, "");
+            lane.FovList.Add(1, new NanoFovMetrix());   // FOV 1 already in the lane
+
+            Assert.False(processor.Process(new NanoFovImageTag { Fov = "1", Info = new FileInfo(image) }));
+
+            var other = new Thread(() => { lane.Lock(); lane.UnLock(); }) { IsBackground = true };
+            other.Start();
+            Assert.True(other.Join(5000));
+        }
+
+        [Fact]
         public void FlatRateIcccTakesTheInverseShareOffTheReverseCode()
         {
             var lane = new NanoLane();
