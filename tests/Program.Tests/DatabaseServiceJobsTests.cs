@@ -299,5 +299,16 @@ namespace Program.Tests
             Assert.False(rc.CreateReports("NO-SUCH-CARD", "1"));
             Assert.StartsWith("Run with card barcode NO-SUCH-CARD does n", rc.Error);
         }
+
+        [Fact]
+        public void SampleWithoutAttributesOrCodeSetStillGetsItsReportAttributes()
+        {
+            // the report's attributes of a sample that holds no assay attributes and no code set
+            var provider = new TalviTo.Gen3.RC.SampleAttributesProvider(m_Fixture.Client, new TalviTo.Gen3.Core.Logger());
+            var attributes = provider.GetSampleAttributes("C1", new Run("run1"), new Sample { Name = "S1" });
+            Assert.True(attributes != null, provider.Error);
+            Assert.Equal("S1", attributes.Single(a => a.AttributeInfo.Name == "Sample ID").Value);
+            Assert.Equal("", attributes.Single(a => a.AttributeInfo.Name == "CodeSet").Value);
+        }
     }
 }
