@@ -94,6 +94,13 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void EmailRunUpdatedWithoutTheServiceFailsInsteadOfThrowing()
+        {
+            var provider = new TalviTo.Gen3.Services.WorkflowProvider();   // not connected
+            Assert.False(provider.EmailRunUpdated("run1"));
+        }
+
+        [Fact]
         public void RunIdChangedOnClientIsRefusedWhenSentBack()
         {
             var ser = new DataContractSerializer(typeof(Run));
