@@ -7,9 +7,8 @@ namespace Program.Tests
 {
     public class CoreHostTests
     {
-        static AFSliceResults ScoreImage(Func<int, int, ushort> pixel, int method, out bool scored)
+        static AFSliceResults ScoreImage(Func<int, int, ushort> pixel, int method, out bool scored, int size = 16)
         {
-            const int size = 16;
             IntPtr buffer = Marshal.AllocHGlobal(size * size * 2);
             try
             {
@@ -39,6 +38,28 @@ namespace Program.Tests
             Assert.Equal(50, sharp.minIntensity);
             Assert.Equal(150, sharp.maxIntensity);
             Assert.Equal(100, flat.avgIntensity);
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void AutofocusAverageOfALargeBrightImageIsFullIntensity(int method)
+        {
+            bool scored;
+            var bright = ScoreImage((x, y) => ushort.MaxValue, method, out scored, 296);
+
+            Assert.True(scored);
+            Assert.Equal(ushort.MaxValue, bright.avgIntensity);
+        }
+
+        [Fact]
+        public void AutofocusMethod2ScoresAnImageWhoseSizeIsNotAMultipleOf8()
+        {
+            bool scored;
+            var sharp = ScoreImage((x, y) => (ushort)((x + y) % 2 == 0 ? 50 : 150), 2, out scored, 19);
+
+            Assert.True(scored);
+            Assert.True(sharp.score > 0);
         }
 
         [Fact]
