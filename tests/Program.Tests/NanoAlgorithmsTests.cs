@@ -65,5 +65,26 @@ namespace Program.Tests
             double blurred = score(x => 500 * (x < 4 ? x : 8 - x));
             Assert.True(sharp > 4 * blurred && blurred > 0, sharp + " vs " + blurred);
         }
+
+        [Fact]
+        public void QuadrantAccelerationScoreIsTheMeanOfTheCornerScores()
+        {
+            // 128 x 128 16-bit image of sharp vertical bars, scored in the four far-corner 64 x 64 quadrants
+            ushort[] pixels = Enumerable.Range(0, 128 * 128).Select(i => (ushort)(i % 128 % 8 < 4 ? 1000 : 3000)).ToArray();
+            GCHandle pin = GCHandle.Alloc(pixels, GCHandleType.Pinned);
+            try
+            {
+                var image = new NanoImage(128, 128, NanoImageBitFormat._16U, 1, pin.AddrOfPinnedObject());
+                var analyzer = new NanoFocusAnalyzer { ZScoreMethod = NanoZScoreMethod.AverageAccelerationMask1,
+                    ROILayout = NanoROIFocusLayout.FarCornerQuadrantSquares, QuadrantSize = NanoDFTSize._64 };
+                NanoFocalScore score = analyzer.ComputeZFocalScore(image, 0);
+
+                Assert.Equal(4, score.ROIScores.Count);
+                double mean = score.ROIScores.Cast<NanoFocalScore>().Average(r => r.Score);
+                Assert.True(mean > 0);
+                Assert.Equal(mean, score.Score, 6);
+            }
+            finally { pin.Free(); }
+        }
     }
 }
