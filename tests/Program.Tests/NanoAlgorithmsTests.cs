@@ -86,5 +86,15 @@ namespace Program.Tests
             }
             finally { pin.Free(); }
         }
+
+        [Theory]
+        [InlineData(-90, 270)]
+        [InlineData(330, 0)]
+        [InlineData(100, 90)]
+        public void SpotSorterTakesTheNearestQuarterTurn(int orientation, int expected)
+        {
+            var normalize = typeof(NanoFocusAnalyzer).Assembly.GetType("TalviTo.NanoScout.StringCalling.NanoSpotSorter").GetMethod("Normalize");
+            Assert.Equal(expected, normalize.Invoke(null, new object[] { orientation }));
+        }
     }
 }
