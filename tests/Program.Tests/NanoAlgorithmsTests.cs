@@ -96,5 +96,18 @@ namespace Program.Tests
             var normalize = typeof(NanoFocusAnalyzer).Assembly.GetType("TalviTo.NanoScout.StringCalling.NanoSpotSorter").GetMethod("Normalize");
             Assert.Equal(expected, normalize.Invoke(null, new object[] { orientation }));
         }
+
+        [Fact]
+        public void HoodRegionIsClippedToTheImage()
+        {
+            // in a 4 x 8 image, a 12-pixel wide row starting 2 pixels left holds the first row's 8 pixels, none of the next row;
+            // a 6-pixel high column starting 1 pixel above holds the first column's 4 pixels, none past the image end
+            var hoodType = typeof(NanoFocusAnalyzer).Assembly.GetType("TalviTo.NanoScout.StringCalling.NanoHood");
+            object hood = Activator.CreateInstance(hoodType, 4, 8);
+            Assert.True((bool)hoodType.GetMethod("SetROI").Invoke(hood, new object[] { -2, 0, 1, 12 }));
+            Assert.Equal(Enumerable.Range(0, 8), (int[])hoodType.GetMethod("GetROIIndexArray").Invoke(hood, null));
+            Assert.True((bool)hoodType.GetMethod("SetROI").Invoke(hood, new object[] { 0, -1, 6, 1 }));
+            Assert.Equal(new[] { 0, 8, 16, 24 }, (int[])hoodType.GetMethod("GetROIIndexArray").Invoke(hood, null));
+        }
     }
 }
