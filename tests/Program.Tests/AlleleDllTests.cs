@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using Microsoft.Win32;
 using TalviTo.Utility;
 using Xunit;
 
@@ -23,6 +25,51 @@ namespace Program.Tests
             // UnZipFiles joins the output folder and entry name with a backslash, as on the instrument
             Assert.Equal("lane 1", File.ReadAllText(outDir + "\\" + "run.txt"));
             Assert.False(File.Exists(outDir + "\\" + "setup.ini"));
+        }
+
+        [Fact]
+        public void ZipOfAFolderNamedWithATrailingSeparatorKeepsWholeEntryNames()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "allele_" + Path.GetRandomFileName());
+            string src = Path.Combine(root, "src");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "run.txt"), "lane 1");
+
+            string zip = Path.Combine(root, "pack.zip");
+            FileZipHelper.CreateZip(zip, src + Path.DirectorySeparatorChar, "*.*", false, false);
+
+            using (var z = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
+                Assert.Equal("run.txt", z[0].Name);
+        }
+
+        [Fact]
+        public void SavedRegistryRestoresAShareAndADwordWithTheHighBitSet()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "allele_" + Path.GetRandomFileName());
+            Directory.CreateDirectory(root);
+            string node = @"SOFTWARE\TalviTo\AlleleTest" + Guid.NewGuid().ToString("N");
+            string saved = Path.Combine(root, "registry.txt"), filter = Path.Combine(root, "filter.txt");
+            using (new InstalledRegistryKey())
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(node))
+                {
+                    key.SetValue("Share", @"\\server\share");
+                    key.SetValue("Mask", -1, RegistryValueKind.DWord);
+                }
+                SettingsHelper.saveRegistry(saved, SettingsHelper.Instrument.GetDefault());
+                Registry.LocalMachine.DeleteSubKeyTree(node);
+                File.WriteAllText(filter, "[HKEY_LOCAL_MACHINE\\" + node + "]\r\n\"Share\"=\r\n\"Mask\"=\r\n");
+
+                SettingsHelper.restoreRegistry(saved, filter);
+
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(node))
+                {
+                    Assert.Equal(@"\\server\share", key.GetValue("Share"));
+                    Assert.Equal(-1, key.GetValue("Mask"));
+                }
+            }
+            finally { Registry.LocalMachine.DeleteSubKeyTree(node, false); }
         }
     }
 }
