@@ -1,6 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Xml;
 using Gen3ScriptPackage;
 using Gen3ScriptPackage.Factories;
 using Ionic.Zip;
@@ -20,10 +23,10 @@ namespace Program.Tests
 
         public void Dispose() { Directory.Delete(dir, true); }
 
-        Manifest Build(out string keyBase)
+        Manifest Build(out string keyBase, string xaml = Xaml)
         {
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "Main.xaml"), Xaml);
+            File.WriteAllText(Path.Combine(dir, "Main.xaml"), xaml);
             keyBase = Path.Combine(dir, "keys");
             Directory.CreateDirectory(keyBase);
             Helpers.GenerateKeyPair(keyBase); // writes keyBase + "\\public_key.xml" and "\\private_key.xml"
@@ -71,6 +74,59 @@ namespace Program.Tests
 
             Assert.False(read.IsValid(keyBase + "\\public_key.xml"));
             Assert.Contains("hash verification failed", read.ScriptPackage.ScriptFiles[0].ErrorMessage);
+        }
+
+        [Fact]
+        public void PackageDatesReadBackOnADayFirstMachine()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                Manifest manifest = Build(out string keyBase);
+                var date = new DateTime(2020, 3, 25, 14, 5, 6, DateTimeKind.Utc);
+                manifest.ScriptPackage.CreatedDate = date;
+                manifest.ScriptPackage.ScriptFiles[0].CreatedDate = date;
+                manifest.ScriptPackage.ScriptGroups[0].CreatedDate = date;
+                string zip = Path.Combine(dir, "Pkg.zip");
+                manifest.ToZipFile(zip);
+
+                Manifest read = ManifestFactory.Create(zip);
+
+                Assert.Equal(date, read.ScriptPackage.CreatedDate);
+                Assert.Equal(date, read.ScriptPackage.ScriptFiles[0].CreatedDate);
+                Assert.Equal(DateTimeKind.Utc, read.ScriptPackage.ScriptFiles[0].CreatedDate.Kind);
+                Assert.Equal(date, read.ScriptPackage.ScriptGroups[0].CreatedDate);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
+        public void ScriptVariablesWithoutADefaultLoadAndASavedParameterReadsBack()
+        {
+            // TotalTime declared without a Default; Cycles read as a parameter
+            string xaml = Xaml.Replace(" Default=\"00:10:00\"", "")
+                .Replace("</Sequence.Variables>", "<Variable x:TypeArguments=\"x:Int32\" Name=\"Cycles\" Default=\"3\" /></Sequence.Variables>")
+                .Replace("<g:MetaData", "<g:ReadParameters VariableName=\"Cycles\" /><g:MetaData");
+            ScriptFile file = Build(out string keyBase, xaml).ScriptPackage.ScriptFiles.Single();
+            Assert.Equal(TimeSpan.Zero, file.Processtime);
+
+            ScriptParameter parameter = file.GetParameters().Single();
+            var text = new StringWriter();
+            using (XmlWriter writer = XmlWriter.Create(text))
+            {
+                writer.WriteStartElement("ScriptParameter");
+                parameter.WriteXml(writer);
+                writer.WriteEndElement();
+            }
+            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                reader.MoveToContent();
+                parameter.ReadXml(reader);
+            }
+
+            Assert.Equal("Cycles", parameter.Name);
+            Assert.Equal(3, parameter.DefaultValue);
         }
     }
 }
