@@ -49,6 +49,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void SimulatedAcquireWithoutAZKeepsTheStageZ()
+        {
+            NanoScanner scanner = new NanoScannerSim(string.Empty, string.Empty);
+
+            Assert.Equal(IRESULT.OK, scanner.MoveAbsolute(MoveAxisType.ALL_AXES, 100, 200, 30));
+            // NaN z: no Z given
+            Assert.Equal(IRESULT.OK, scanner.Acquire(5, 6, double.NaN, new TalviTo.AnalyzerLib.AcquireResults()));
+            NanoCoordinate now = scanner.GetStagePosition();
+
+            Assert.Equal(new[] { 5.0, 6.0, 30.0 }, new[] { now.X, now.Y, now.Z });
+        }
+
+        [Fact]
         public void DeviceScannerRefusesCommandsUntilConnected()
         {
             var device = new NanoScannerIC(string.Empty, string.Empty);
