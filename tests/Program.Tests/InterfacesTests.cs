@@ -22,5 +22,18 @@ namespace Program.Tests
             Assert.Equal(RESULT.SUCCESS, lib.IsWasteBottleFull(out bool full));
             Assert.False(full);
         }
+
+        [Fact]
+        public void PowerOfADeviceThatIsOffReadsAsInvalidData()
+        {
+            var lib = new SystemLibrary(new SystemLibrary.LibraryOptions
+            {
+                simulatingBottleManager = true, simulatingBottleReader = true, simulatingCardReader = true,
+                simulatingDrawer = true, simulatingFanControl = true, simulatingPowerManager = true
+            });
+
+            // the simulated board reports no device powered
+            Assert.Equal(RESULT.INVALID_DATA, lib.GetPower(SystemLibrary.SYSTEM_DEVICE.CardReader));
+        }
     }
 }
