@@ -224,16 +224,31 @@ namespace TalviTo.Imaging
                 for (int x = 0; x < m_W; x++)
                 {
                     int val = *data++;
-                    if (val >= intTh)
+                    if (val > intTh || (val == intTh && n < topN))
                     {
                         NanoPixel np = new NanoPixel(x, y, val);
-                        pixels[n] = np;
-                        uints[n] = val;
-                        if (++n == topN)
+                        int m = n;
+                        if (n == topN)
                         {
-                            y = m_H;
-                            break;
+                            m = 0;
+                            for (int q = 1; q < topN; q++)
+                            {
+                                if (uints[q] < uints[m])
+                                {
+                                    m = q;
+                                }
+                            }
+                            if (val <= uints[m])
+                            {
+                                continue;
+                            }
                         }
+                        else
+                        {
+                            n++;
+                        }
+                        pixels[m] = np;
+                        uints[m] = val;
                     }
                 }
             }
