@@ -30,6 +30,39 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void FocusStepperVisitsEveryPosition()
+        {
+            var stepper = new NanoFocusStepper(10, 0.5, 4);
+            var positions = new System.Collections.Generic.List<double>();
+            while (stepper.HasNext())
+                positions.Add(stepper.GetNext());
+
+            Assert.Equal(new[] { 10, 10.5, 11, 11.5 }, positions);
+        }
+
+        [Fact]
+        public void HotPixelsAreTheBrightestEvenWhenThresholdPixelsComeFirst()
+        {
+            // dark image 4x1: two pixels at the threshold intensity 5 before the brightest (9); top 2 = 9 and one 5
+            ushort[] raw = { 5, 5, 9, 1 };
+            int[] hist = new int[16];
+            foreach (ushort v in raw)
+                hist[v]++;
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(raw, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try
+            {
+                NanoPixel[] top = new DarkNoiseHelper(1, 4).GetHotPixels(handle.AddrOfPinnedObject(), hist, 2);
+
+                Assert.Equal(new[] { 5, 9 }, top.Select(p => p.ADU));
+                Assert.Equal(2, top[1].X);
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        [Fact]
         public void ScannerSetupWithoutTheDefaultCheckerboardIsRefused()
         {
             var config = new NanoScannerConfig();

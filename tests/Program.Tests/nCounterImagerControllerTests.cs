@@ -47,6 +47,29 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void HotPixelsAreTheBrightestEvenWhenThresholdPixelsComeFirst()
+        {
+            // dark image 4x1: two pixels at the threshold intensity 5 before the brightest (9); top 2 = 9 and one 5
+            ushort[] raw = { 5, 5, 9, 1 };
+            int[] hist = new int[16];
+            foreach (ushort v in raw)
+                hist[v]++;
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(raw, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try
+            {
+                NanoPixel[] top = new TalviTo.Imaging.DarkNoiseHelper(1, 4).GetHotPixels(handle.AddrOfPinnedObject(), hist, 2);
+
+                Assert.Equal(5, top[0].ADU);
+                Assert.Equal(9, top[1].ADU);
+                Assert.Equal(2, top[1].X);
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        [Fact]
         public void CaptureBeforeInitializeIsRefused()
         {
             ImagingController.Instance.InitObjects();
