@@ -115,7 +115,7 @@ namespace TalviTo.IO
             string ret = "";
             for (int i = 0; i < this.Count; i++)
             {
-                ret += m_Values[i].ToString(numFormat) + ",";
+                ret += m_Values[i].ToString(numFormat, System.Globalization.CultureInfo.InvariantCulture) + ",";
             }
 
             return ret;
