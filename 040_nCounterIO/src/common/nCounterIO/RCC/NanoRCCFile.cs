@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Globalization;
 using TalviTo.IO.Constants;
 using TalviTo.Utilities;
 
@@ -242,195 +243,195 @@ namespace TalviTo.IO
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FocusQuality = Convert.ToSingle(vals[ndx]);
+                            thisFov.FocusQuality = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialLocalizationPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialLocalizationPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialNIRPctAvgDevPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialNIRPctAvgDevPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialNIRPctStdDevPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialNIRPctStdDevPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialPreLocalizationPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialPreLocalizationPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.Coords.X = Convert.ToSingle(vals[ndx]);
+                            thisFov.Coords.X = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.Coords.Y = Convert.ToSingle(vals[ndx]);
+                            thisFov.Coords.Y = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.Coords.Z = Convert.ToSingle(vals[ndx]);
+                            thisFov.Coords.Z = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundLaplacianStd[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundLaplacianStd[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundLaplacianStd[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundLaplacianStd[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundLaplacianStd[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundLaplacianStd[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundLaplacianStd[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundLaplacianStd[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityStd[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityStd[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityStd[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityStd[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityStd[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityStd[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityStd[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityStd[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.AIMObserved[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.AIMObserved[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.AIMObserved[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.AIMObserved[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.AIMObserved[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.AIMObserved[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.AIMObserved[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.AIMObserved[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialX[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialX[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialX[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialX[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialX[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialX[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialX[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialX[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialY[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialY[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialY[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialY[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialY[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialY[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialY[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialY[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityStd[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityStd[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityStd[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityStd[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityStd[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityStd[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityStd[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityStd[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityStd[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityStd[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityStd[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityStd[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityStd[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityStd[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityStd[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityStd[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                     }
                     catch (Exception e)
@@ -524,19 +525,19 @@ namespace TalviTo.IO
                         }
                         if ((ndx = mapping[ctr++]) > -1)   
                         {
-                            thisFov.Coords.X = Convert.ToSingle(vals[ndx]);
+                            thisFov.Coords.X = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         } 
                         if ((ndx = mapping[ctr++]) > -1)   
                         {
-                            thisFov.Coords.Y = Convert.ToSingle(vals[ndx]);
+                            thisFov.Coords.Y = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)   
                         {
-                            thisFov.Coords.Z = Convert.ToSingle(vals[ndx]);
+                            thisFov.Coords.Z = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FocusQuality = Convert.ToSingle(vals[ndx]);
+                            thisFov.FocusQuality = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
 
                         if ((ndx = mapping[ctr++]) > -1)
@@ -553,187 +554,187 @@ namespace TalviTo.IO
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialLocalizationPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialLocalizationPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialPreLocalizationPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialPreLocalizationPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialNIRPctAvgDevPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialNIRPctAvgDevPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialNIRPctStdDevPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialNIRPctStdDevPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterLengthPopAvg = Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterLengthPopAvg = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterLengthPopStd = Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterLengthPopStd = Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.AIMObserved[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.AIMObserved[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.AIMObserved[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.AIMObserved[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.AIMObserved[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.AIMObserved[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.AIMObserved[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.AIMObserved[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.FiducialIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)   
                         {
-                            thisFov.FiducialIntensityStd[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityStd[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)   
                         {
-                            thisFov.FiducialIntensityStd[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityStd[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)   
                         {
-                            thisFov.FiducialIntensityStd[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityStd[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)  
                         {
-                            thisFov.FiducialIntensityStd[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.FiducialIntensityStd[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityStd[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityStd[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityStd[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityStd[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityStd[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityStd[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.ReporterIntensityStd[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.ReporterIntensityStd[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundLaplacianStd[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundLaplacianStd[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundLaplacianStd[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundLaplacianStd[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundLaplacianStd[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundLaplacianStd[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundLaplacianStd[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundLaplacianStd[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityAvg[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityAvg[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityAvg[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityAvg[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityStd[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityStd[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityStd[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityStd[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityStd[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityStd[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.BackgroundIntensityStd[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.BackgroundIntensityStd[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialX[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialX[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialX[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialX[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialX[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialX[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialX[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialX[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialY[0] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialY[0] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialY[1] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialY[1] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialY[2] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialY[2] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                         if ((ndx = mapping[ctr++]) > -1)
                         {
-                            thisFov.PixelShiftInitialY[3] = (object)Convert.ToSingle(vals[ndx]);
+                            thisFov.PixelShiftInitialY[3] = (object)Convert.ToSingle(vals[ndx], CultureInfo.InvariantCulture);
                         }
                     }
                     catch (Exception e)
