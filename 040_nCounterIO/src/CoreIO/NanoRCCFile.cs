@@ -6,6 +6,7 @@ using TalviTo.Utilities;
 using System.Collections.Generic;
 using ICSharpCode.SharpZipLib.Tar;
 using System.Reflection;
+using System.Globalization;
 using ICSharpCode.SharpZipLib;
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
@@ -110,19 +111,19 @@ namespace TalviTo.IO
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.Coords.X = Convert.ToSingle(fields[xref]);
+                                fm.Coords.X = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.Coords.Y = Convert.ToSingle(fields[xref]);
+                                fm.Coords.Y = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.Coords.Z = Convert.ToSingle(fields[xref]);
+                                fm.Coords.Z = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FocusQuality = Convert.ToSingle(fields[xref]);
+                                fm.FocusQuality = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
@@ -142,27 +143,27 @@ namespace TalviTo.IO
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialLocalizationPopAvg = Convert.ToSingle(fields[xref]);
+                                fm.FiducialLocalizationPopAvg = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialPreLocalizationPopAvg = Convert.ToSingle(fields[xref]);
+                                fm.FiducialPreLocalizationPopAvg = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialNIRPctAvgDevPopAvg = Convert.ToSingle(fields[xref]);
+                                fm.FiducialNIRPctAvgDevPopAvg = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialNIRPctStdDevPopAvg = Convert.ToSingle(fields[xref]);
+                                fm.FiducialNIRPctStdDevPopAvg = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterLengthPopAvg = Convert.ToSingle(fields[xref]);
+                                fm.ReporterLengthPopAvg = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterLengthPopStd = Convert.ToSingle(fields[xref]);
+                                fm.ReporterLengthPopStd = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
@@ -179,163 +180,163 @@ namespace TalviTo.IO
 
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.AIMObserved[0] = Convert.ToSingle(fields[xref]);
+                                fm.AIMObserved[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.AIMObserved[1] = Convert.ToSingle(fields[xref]);
+                                fm.AIMObserved[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.AIMObserved[2] = Convert.ToSingle(fields[xref]);
+                                fm.AIMObserved[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.AIMObserved[3] = Convert.ToSingle(fields[xref]);
+                                fm.AIMObserved[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialIntensityAvg[0] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialIntensityAvg[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialIntensityAvg[1] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialIntensityAvg[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialIntensityAvg[2] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialIntensityAvg[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialIntensityAvg[3] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialIntensityAvg[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialIntensityStd[0] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialIntensityStd[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialIntensityStd[1] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialIntensityStd[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialIntensityStd[2] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialIntensityStd[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialIntensityStd[3] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialIntensityStd[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterIntensityAvg[0] = Convert.ToSingle(fields[xref]);
+                                fm.ReporterIntensityAvg[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterIntensityAvg[1] = Convert.ToSingle(fields[xref]);
+                                fm.ReporterIntensityAvg[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterIntensityAvg[2] = Convert.ToSingle(fields[xref]);
+                                fm.ReporterIntensityAvg[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterIntensityAvg[3] = Convert.ToSingle(fields[xref]);
+                                fm.ReporterIntensityAvg[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterIntensityStd[0] = Convert.ToSingle(fields[xref]);
+                                fm.ReporterIntensityStd[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterIntensityStd[1] = Convert.ToSingle(fields[xref]);
+                                fm.ReporterIntensityStd[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterIntensityStd[2] = Convert.ToSingle(fields[xref]);
+                                fm.ReporterIntensityStd[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ReporterIntensityStd[3] = Convert.ToSingle(fields[xref]);
+                                fm.ReporterIntensityStd[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundLaplacianStd[0] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundLaplacianStd[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundLaplacianStd[1] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundLaplacianStd[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundLaplacianStd[2] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundLaplacianStd[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundLaplacianStd[3] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundLaplacianStd[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundIntensityAvg[0] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundIntensityAvg[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundIntensityAvg[1] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundIntensityAvg[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundIntensityAvg[2] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundIntensityAvg[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundIntensityAvg[3] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundIntensityAvg[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundIntensityStd[0] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundIntensityStd[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundIntensityStd[1] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundIntensityStd[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundIntensityStd[2] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundIntensityStd[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.BackgroundIntensityStd[3] = Convert.ToSingle(fields[xref]);
+                                fm.BackgroundIntensityStd[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.PixelShiftInitialX[0] = Convert.ToSingle(fields[xref]);
+                                fm.PixelShiftInitialX[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.PixelShiftInitialX[1] = Convert.ToSingle(fields[xref]);
+                                fm.PixelShiftInitialX[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.PixelShiftInitialX[2] = Convert.ToSingle(fields[xref]);
+                                fm.PixelShiftInitialX[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.PixelShiftInitialX[3] = Convert.ToSingle(fields[xref]);
+                                fm.PixelShiftInitialX[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.PixelShiftInitialY[0] = Convert.ToSingle(fields[xref]);
+                                fm.PixelShiftInitialY[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.PixelShiftInitialY[1] = Convert.ToSingle(fields[xref]);
+                                fm.PixelShiftInitialY[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.PixelShiftInitialY[2] = Convert.ToSingle(fields[xref]);
+                                fm.PixelShiftInitialY[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.PixelShiftInitialY[3] = Convert.ToSingle(fields[xref]);
+                                fm.PixelShiftInitialY[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
@@ -355,115 +356,115 @@ namespace TalviTo.IO
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialEPMS[0] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialEPMS[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialEPMS[1] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialEPMS[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialEPMS[2] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialEPMS[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.FiducialEPMS[3] = Convert.ToSingle(fields[xref]);
+                                fm.FiducialEPMS[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm1[0] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm1[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm1[1] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm1[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm1[2] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm1[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm1[3] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm1[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm2[0] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm2[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm2[1] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm2[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm2[2] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm2[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm2[3] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm2[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm3[0] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm3[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm3[1] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm3[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm3[2] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm3[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm3[3] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm3[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm4[0] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm4[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm4[1] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm4[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm4[2] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm4[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm4[3] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm4[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm5[0] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm5[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm5[1] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm5[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm5[2] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm5[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm5[3] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm5[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm6[0] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm6[0] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm6[1] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm6[1] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm6[2] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm6[2] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                             if ((xref = idx_xref[field_count++]) > -1) //convert string to int .. position index
                             {
-                                fm.ChTForm6[3] = Convert.ToSingle(fields[xref]);
+                                fm.ChTForm6[3] = Convert.ToSingle(fields[xref], CultureInfo.InvariantCulture);
                             }
                         }
                         //catch all exceptions and store last error message
