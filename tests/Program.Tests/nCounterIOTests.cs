@@ -83,6 +83,65 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void RlfReadTwiceBySameObjectReadsTheSameCodes()
+        {
+            var rlf = Rlf("Record1=1,ACGT,BGYRBG,ACTB,P1,Hs,NM_1,c", "Record2=1,ACGT,RYBGRY,GAPDH,P2,Hs,NM_2,c");
+
+            Assert.True(rlf.Read(), rlf.Error);
+            Assert.True(rlf.Read(), rlf.Error);
+            Assert.Equal(new[] { "BGYRBG", "RYBGRY" }, rlf.CodeList.Keys.Cast<string>());
+        }
+
+        [Fact]
+        public void IniSectionKeepsAValueHoldingAnEqualsSignAndSkipsALineWithout()
+        {
+            var list = NanoSSVReader.ConvertINISectionToSortedList(new System.Collections.ArrayList { "Comments=a=b", "no value", "Date=20261210" });
+
+            Assert.Equal("a=b", list["Comments"]);
+            Assert.Equal("20261210", list["Date"]);
+            Assert.Equal(2, list.Count);
+        }
+
+        [Fact]
+        public void MtxFovMetricsAreReadAsWrittenUnderACommaDecimalCulture()
+        {
+            var lane = new NanoLane { ID = 1, FovCount = 1 };
+            lane.Sample.ID = "S-1";
+            lane.CodeClassList.Add(1, new NanoCodeClass { Key = 1, Name = "Endogenous", Active = 1 });
+            lane.CodeList.Add("BGYRBG", new NanoCode { Code = "BGYRBG", ClassKey = 1, GeneName = "ACTB", ValidCount = 42 });
+            var fov = new NanoFovMetrix { ID = 1 };
+            fov.Coords.X = 1.5f;
+            fov.FocusQuality = 0.25f;
+            lane.FovList.Add(fov.ID, fov);
+            var writer = new NanoRCCFile(Path.Combine(m_Dir, "lane01.RCI")) { Lane = lane };
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+                Assert.True(writer.Write(LaneFileType.MTX, "1.3"), writer.Error);
+
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var reader = new NanoRCCFile(Path.Combine(m_Dir, "lane01.MTX"));
+                Assert.True(reader.Read(), reader.Error);
+                var read = (NanoFovMetrix)reader.Lane.FovList[1];
+                Assert.Equal(1.5f, read.Coords.X);
+                Assert.Equal(0.25f, read.FocusQuality);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
+        public void FovImageWithANonNumericFovPartIsSkippedByTheFolderScan()
+        {
+            File.WriteAllText(Path.Combine(m_Dir, "20261210_C1_L1_F012.TIF"), "");
+            File.WriteAllText(Path.Combine(m_Dir, "20261210_C1_L1_Fx12.TIF"), "");
+
+            var tags = new NanoFovImageTagParser().GetTags(m_Dir);
+
+            Assert.Equal(12, Assert.Single(tags).FovID);
+        }
+
+        [Fact]
         public void RlfWithACodeOfTheWrongLengthIsRefused()
         {
             var rlf = Rlf("Record1=1,ACGT,BGYRBG,ACTB,P1,Hs,NM_1,c", "Record2=1,ACGT,BGY,SHORT,P3,Hs,NM_3,c");
