@@ -40,5 +40,24 @@ namespace Program.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        // A CLI that ends with a failure exit code makes the call fail.
+        [Fact]
+        public void AddUserFailsWhenTheCliExitsWithAnError()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "silvershield_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string cli = Path.Combine(dir, "cli.sh");
+                File.WriteAllText(cli, "#!/bin/sh\necho user exists\nexit 3\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + cli).WaitForExit();
+                var ssh = new SSHServer { CLI = cli, LocalHost = "127.0.0.1", Timeout = 5000, HomeDir = Path.Combine(dir, "home") };
+
+                Assert.False(SilverShield.AddUser(ssh, "sprint user", "pw"));
+                Assert.StartsWith("Exception adding SFTP user sprint user", SilverShield.Error);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
     }
 }
