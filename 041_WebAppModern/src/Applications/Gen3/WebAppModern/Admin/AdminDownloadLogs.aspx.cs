@@ -426,12 +426,15 @@ namespace WebAppModern.Admin
                         try
                         {
                             client.Client.Send(msg);
-                            data.Dispose();
                             lblEmailResult.Text = "Sent message to " + msg.To[0].Address + " and " + msg.To[1].Address;
                         }
                         catch (Exception ex)
                         {
                             lblEmailResult.Text = "Failed to send message: " + ex.Message;
+                        }
+                        finally
+                        {
+                            msg.Dispose();
                         }
 
                         // try to clear out mail attachments
