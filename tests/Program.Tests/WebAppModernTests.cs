@@ -294,6 +294,52 @@ namespace Program.Tests
 
 namespace Program.Tests
 {
+    // The date and time page's date as it is saved, whatever the server's culture, and the dashboard's lane bars of a
+    // run in post hybridization (pages not started, as the run definition page's check above).
+    public class WebAppModernDateAndStatusTests
+    {
+        const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
+        // the page's boxes: month, day, year, hour, minute, AM/PM
+        static DateTime ChangedDate(string culture, params string[] boxes)
+        {
+            var page = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(AdminDateTime));
+            string[] ids = { "MonthTxt", "DayTxt", "YearTxt", "HourTxt", "MinuteTxt", "AmPmTxt" };
+            for (int i = 0; i < ids.Length; i++)
+            {
+                var box = i < 5 ? (System.Web.UI.WebControls.TextBox)new Telerik.Web.UI.RadNumericTextBox() : new Telerik.Web.UI.RadTextBox();
+                box.Text = boxes[i];
+                typeof(AdminDateTime).GetField(ids[i], Own).SetValue(page, box);
+            }
+            var was = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
+            try { return (DateTime)typeof(AdminDateTime).GetMethod("GetChangedDate", Own).Invoke(page, null); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = was; }
+        }
+
+        [Fact]
+        public void TheDateAndTimePageSavesTheMonthAndDayTypedOnADayFirstServer()
+        {
+            foreach (string culture in new[] { "en-US", "en-GB", "de-DE" })
+                Assert.Equal(new DateTime(2026, 3, 4, 22, 15, 0), ChangedDate(culture, "03", "04", "2026", "10", "15", "PM"));
+        }
+
+        [Fact]
+        public void LaneBarsOfARunInPostHybridizationShowThePostHybPercent()
+        {
+            var run = new TalviTo.Gen3.Database.Run { Status = TalviTo.Gen3.Database.StatusClassType.PostHybProcessing,
+                SampleList = new[] { 1, 7 }.Select(lane => new TalviTo.Gen3.Database.Sample { LaneID = lane }).ToArray() };
+            var status = new WebAppModern.RunStatus { Percent = 30, PostHybPercent = 50, MaxPostHybPercent = 60 };
+            typeof(WebAppModern.RunStatus).GetMethod("setSamples", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { run, status });
+            // half of each lane's bar: 285 px for lanes 1 to 6, 263 px for 7 to 12
+            Assert.Equal("143px", status.SampleWidths[0]);
+            Assert.Equal("132px", status.SampleWidths[6]);
+        }
+    }
+}
+
+namespace Program.Tests
+{
     // The site's views as Mono's ASP.NET compiles and builds them: a copy of the site folder (views, Web.config, bin,
     // this assembly added to its bin) hosted in an application domain of its own (ApplicationHost); a view's content is
     // built into its page as its master would place it, the master's selected run set by the test. (A class of its own:
