@@ -150,6 +150,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheDataServiceIsReachedOnceItIsUpAfterAFailedFirstTry()
+        {
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            AppDomain.CreateDomain("WebAppModernRetry", null, setup).DoCallBack(ConnectAfterAFailedTry);
+        }
+
+        static void ConnectAfterAFailedTry()
+        {
+            try
+            {
+                // no service (nor its settings) yet: the first try fails, the next one, with the service up, connects
+                Assert.Throws<Exception>(() => WebAppModern.ServiceLocator.Instance.Database);
+                using (new DatabaseServiceFixture())
+                    Assert.NotNull(WebAppModern.ServiceLocator.Instance.Database.GetUserAccount("administrator"));
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
         public void DashboardRefreshesAtATenthOfTheRunTimeButNotOftenerThanEveryFifteenSeconds()
         {
             var start = new DateTime(2020, 1, 1, 10, 0, 0);
