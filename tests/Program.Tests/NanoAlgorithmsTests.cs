@@ -65,5 +65,49 @@ namespace Program.Tests
             double blurred = score(x => 500 * (x < 4 ? x : 8 - x));
             Assert.True(sharp > 4 * blurred && blurred > 0, sharp + " vs " + blurred);
         }
+
+        [Fact]
+        public void QuadrantAccelerationScoreIsTheMeanOfTheCornerScores()
+        {
+            // 128 x 128 16-bit image of sharp vertical bars, scored in the four far-corner 64 x 64 quadrants
+            ushort[] pixels = Enumerable.Range(0, 128 * 128).Select(i => (ushort)(i % 128 % 8 < 4 ? 1000 : 3000)).ToArray();
+            GCHandle pin = GCHandle.Alloc(pixels, GCHandleType.Pinned);
+            try
+            {
+                var image = new NanoImage(128, 128, NanoImageBitFormat._16U, 1, pin.AddrOfPinnedObject());
+                var analyzer = new NanoFocusAnalyzer { ZScoreMethod = NanoZScoreMethod.AverageAccelerationMask1,
+                    ROILayout = NanoROIFocusLayout.FarCornerQuadrantSquares, QuadrantSize = NanoDFTSize._64 };
+                NanoFocalScore score = analyzer.ComputeZFocalScore(image, 0);
+
+                Assert.Equal(4, score.ROIScores.Count);
+                double mean = score.ROIScores.Cast<NanoFocalScore>().Average(r => r.Score);
+                Assert.True(mean > 0);
+                Assert.Equal(mean, score.Score, 6);
+            }
+            finally { pin.Free(); }
+        }
+
+        [Theory]
+        [InlineData(-90, 270)]
+        [InlineData(330, 0)]
+        [InlineData(100, 90)]
+        public void SpotSorterTakesTheNearestQuarterTurn(int orientation, int expected)
+        {
+            var normalize = typeof(NanoFocusAnalyzer).Assembly.GetType("TalviTo.NanoScout.StringCalling.NanoSpotSorter").GetMethod("Normalize");
+            Assert.Equal(expected, normalize.Invoke(null, new object[] { orientation }));
+        }
+
+        [Fact]
+        public void HoodRegionIsClippedToTheImage()
+        {
+            // in a 4 x 8 image, a 12-pixel wide row starting 2 pixels left holds the first row's 8 pixels, none of the next row;
+            // a 6-pixel high column starting 1 pixel above holds the first column's 4 pixels, none past the image end
+            var hoodType = typeof(NanoFocusAnalyzer).Assembly.GetType("TalviTo.NanoScout.StringCalling.NanoHood");
+            object hood = Activator.CreateInstance(hoodType, 4, 8);
+            Assert.True((bool)hoodType.GetMethod("SetROI").Invoke(hood, new object[] { -2, 0, 1, 12 }));
+            Assert.Equal(Enumerable.Range(0, 8), (int[])hoodType.GetMethod("GetROIIndexArray").Invoke(hood, null));
+            Assert.True((bool)hoodType.GetMethod("SetROI").Invoke(hood, new object[] { 0, -1, 6, 1 }));
+            Assert.Equal(new[] { 0, 8, 16, 24 }, (int[])hoodType.GetMethod("GetROIIndexArray").Invoke(hood, null));
+        }
     }
 }
