@@ -217,6 +217,9 @@ namespace UpdaterGui
             catch (Exception ex)
             {
                 CommonHelper.Logger.LogMessage(Gen3.Core.MessageType.Error, "Exception " + ex.ToString());
+                Instruction.Text = stringResources.GetErrorText(ErrorID.NetworkFail);
+                currentState = patchState.findUpates;
+                BtnEnabled = true;
             }
         }
 
