@@ -106,7 +106,10 @@ namespace TalviTo.Utility
             foreach (SettingsProperty property in settings.Properties)
             {
                 string newValue = GetProperty(property.Name);
-                property.DefaultValue = newValue;
+                if (newValue != null)
+                {
+                    property.DefaultValue = newValue;
+                }
             }
             //reset settings file to match the new values.
             settings.Reset();
