@@ -119,7 +119,10 @@ namespace Gen3Gui.Windows
 
             if (string.IsNullOrEmpty(src)) {
                 clientGuiControl.Log.LogMessage(MessageType.Error, clientGuiControl.Error, "");
-                return true;
+                string[] noFileArgs = { run };
+                err = StringResources.GetText(WorkflowType.Common,
+                ErrorID.RunFileMoveFailed.ToString(), noFileArgs);
+                return false;
             }
 
             // verify file does not exist already on USB (or fixed disk location)
