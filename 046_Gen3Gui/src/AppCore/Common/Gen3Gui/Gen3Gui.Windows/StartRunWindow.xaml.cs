@@ -337,7 +337,7 @@ namespace Gen3Gui.Windows
 
         private void HelpButton_Click(object sender, RoutedEventArgs e)
         {
-            ScreenType st = ScreenType.stRemoveReagents;
+            ScreenType st = m_ScreenType;
 
             string error = "";
             VideoItem v = Helpers.GetVideoByScreenType(st, ref error);
