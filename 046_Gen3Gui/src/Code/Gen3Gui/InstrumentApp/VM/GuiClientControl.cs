@@ -503,12 +503,12 @@ namespace Gen3Gui
 
                 if (tempBM.BottleTypeInfo.Type != BottleClassType.Wash)
                 {
-                    if (barcode.IsValid == ValidateBarcodeType.BarcodeUnknown)
+                    if (barcode != null && barcode.IsValid == ValidateBarcodeType.BarcodeUnknown)
                     {
                         return StateType.Warning;
                     }
 
-                    if (barcode.IsValid == ValidateBarcodeType.BarcodeInvalid)
+                    if (barcode != null && barcode.IsValid == ValidateBarcodeType.BarcodeInvalid)
                     {
                         return StateType.Warning;
                     }
