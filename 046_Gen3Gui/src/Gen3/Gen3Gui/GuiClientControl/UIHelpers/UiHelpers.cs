@@ -54,7 +54,7 @@ namespace Gen3Gui
             while(true)
             {
                 parentWindow = parent as Window; 
-                if (parentWindow != null)
+                if (parentWindow != null || parent == null)
                 {
                     break; 
                 }
