@@ -36,8 +36,10 @@ namespace Gen3Gui
                 theAppController = AppController.Instance;
                 theAppController.Initialize();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                AppController.FatalErrorMessage(ex);
+                Shutdown();
             }
         }
 
