@@ -557,7 +557,7 @@ namespace Gen3Gui
       int daysLeft = this.m_DaysLeft;
       int formattedDaysLeft;
 
-      if (bm.BarcodeInfo.IsValid == ValidateBarcodeType.ReagentsNotDefined)
+      if (bm.BarcodeInfo != null && bm.BarcodeInfo.IsValid == ValidateBarcodeType.ReagentsNotDefined)
       {
         msg = MessageID.ReagentNotDefined;
         formatList = null;
@@ -632,7 +632,7 @@ namespace Gen3Gui
           {
             msg = MessageID.BottleStabilityExpired;
           }
-          else if (bm.BarcodeInfo.IsValid == ValidateBarcodeType.ReagentsExpired)
+          else if (bm.BarcodeInfo != null && bm.BarcodeInfo.IsValid == ValidateBarcodeType.ReagentsExpired)
           {
             msg = MessageID.ReagentExpired;
             if (bctType == BottleClassType.StandardSample)
