@@ -221,7 +221,7 @@ namespace Gen3Gui.DataModels
 
       RemoveScriptEventHandlers();
 
-      if (edt.EventResult == ResultType.Success)
+      if (edt != null && edt.EventResult == ResultType.Success)
       {
         SetStage(Stage.Complete);
         RaiseComplete(true, string.Empty);
@@ -229,7 +229,7 @@ namespace Gen3Gui.DataModels
       else
       {
         SetStage(Stage.Failed);
-        RaiseComplete(false, edt.EventMessage);
+        RaiseComplete(false, edt != null ? edt.EventMessage : string.Empty);
       }
     }
 
