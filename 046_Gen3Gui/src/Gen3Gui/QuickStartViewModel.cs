@@ -259,12 +259,16 @@ namespace Gen3Gui {
 
         #region Methods
         private void ResetProtocolModel() {
-            m_ProtocolModel.Clear();
+            lock (m_ProtocolItemsLock) {
+                m_ProtocolModel.Clear();
+            }
             IsProtocolSelected = false;
         }
 
         private void ResetCodeSetsModel() {
-            m_CodeSetModel.Data.Clear();
+            lock (m_CodeSetItemsLock) {
+                m_CodeSetModel.Data.Clear();
+            }
             IsCodeSetSelected = false;
             CodeSetListVisible = Visibility.Hidden;
             NoCodeSetsVisible = Visibility.Hidden;
@@ -351,11 +355,13 @@ namespace Gen3Gui {
 
             if (codeSets != null) {
                 DataItem item = null;
-                foreach (CodeSet codeset in codeSets) {
-                    item = DataItem.CreateNewDataItem();
-                    item.Name = codeset.Name;
-                    item.Value = codeset.Name;
-                    m_CodeSetModel.Data.Add(item);
+                lock (m_CodeSetItemsLock) {
+                    foreach (CodeSet codeset in codeSets) {
+                        item = DataItem.CreateNewDataItem();
+                        item.Name = codeset.Name;
+                        item.Value = codeset.Name;
+                        m_CodeSetModel.Data.Add(item);
+                    }
                 }
             }
 
@@ -374,8 +380,10 @@ namespace Gen3Gui {
                     return;
                 }
                 visibility = sgs.Length == 1 ? Visibility.Hidden : Visibility.Visible;
-                foreach (ScriptGroup sg in sgs) {
-                    m_ProtocolModel.Add(ScriptGroupItem.CreateNewItem(sg));
+                lock (m_ProtocolItemsLock) {
+                    foreach (ScriptGroup sg in sgs) {
+                        m_ProtocolModel.Add(ScriptGroupItem.CreateNewItem(sg));
+                    }
                 }
                 // if there is one selection don't force user to make a selection
                 if (m_ProtocolModel.Count == 1) {
@@ -398,8 +406,10 @@ namespace Gen3Gui {
                     sampleResults.Add(i);
                 }
 
-                foreach (int cnt in sampleResults) {
-                    m_SampleCountModel.Add(cnt);
+                lock (m_SampleCountItemsLock) {
+                    foreach (int cnt in sampleResults) {
+                        m_SampleCountModel.Add(cnt);
+                    }
                 }
             }
             SelectedSampleCountIndex = m_SampleCountModel.Count - 1;
@@ -414,7 +424,9 @@ namespace Gen3Gui {
                 for (int i = 0; i < resolutions.Count; ++i) {
                     item = DataResolutionItem.CreateNewItem();
                     item.DataResolution = resolutions[i];
-                    m_FovModel.Add(item);
+                    lock (m_FovItemsLock) {
+                        m_FovModel.Add(item);
+                    }
                     if ((resolutions[i].Name == TalviTo.Gen3.Core.DataResolution.DefaultName))
                     {
                         m_DefaultResolutionIndex = i;
