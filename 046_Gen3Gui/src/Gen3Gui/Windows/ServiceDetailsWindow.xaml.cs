@@ -36,6 +36,7 @@ namespace Gen3Gui.Windows
             m_WorkflowItem = WorkflowItem;
             this.DataContext = m_WorkflowItem;
             m_WorkflowItem.WorkflowError += m_WorkflowItem_WorkflowError;
+            this.Closed += (s, args) => m_WorkflowItem.WorkflowError -= m_WorkflowItem_WorkflowError;
             ParametersButton.DataContext = ButtonImageItem.CreateNewItem(ButtonImageItem.IconType.Parameters);
             TalviTo.Gen3.Services.WorkflowMgr.StateType DrawerState = clientGuiControl.WFProvider.IsDrawerOpen();
             IsDrawerOpen = ( DrawerState == TalviTo.Gen3.Services.WorkflowMgr.StateType.Opened );
