@@ -24,6 +24,7 @@ namespace Gen3Gui.HelperClasses
     private AutoPrimeChecker m_APChecker;
     private AutoPrimeTimer m_APTimer;
     GuiClientControl m_CGC;
+    private Dispatcher m_Dispatcher;
 
 
     private TimeSpan m_GuiIdleTimeMinimum;
@@ -37,6 +38,7 @@ namespace Gen3Gui.HelperClasses
     /// </summary>
     public AutoPrimeController( WindowController winController ) {
       m_WinController = winController;
+      m_Dispatcher = Dispatcher.CurrentDispatcher;
 
       m_CGC = GuiClientControl.Instance;
       AutoPrime cfgAuto = GuiClientControl.SysConfig.AutoPrime;
@@ -107,6 +109,10 @@ namespace Gen3Gui.HelperClasses
     }
 
     void OnCheckDue(object sender, EventArgs e) {
+      if (!m_Dispatcher.CheckAccess()) {
+        m_Dispatcher.BeginInvoke((Action)(() => OnCheckDue(sender, e)));
+        return;
+      }
       
       TalviToWindow eligableWindow = GetEligableWindow();
       if (null == eligableWindow){
