@@ -134,7 +134,10 @@ namespace Gen3Gui
                 clientGuiControl.SyncRunInfo();
 
                 // update the data model to display
-                m_DataModel.Data.Clear();
+                lock (m_ItemsLock)
+                {
+                    m_DataModel.Data.Clear();
+                }
 
                 // Spawn up a thread to handle the work of gathering the data
                 var token = m_tokenSource.Token;
@@ -213,79 +216,81 @@ namespace Gen3Gui
                     }
                 }
 
-                DataItem runItem = null;
-                ControlElementType idx = ControlElementType.RunCompleteRunName;
-                runItem = DataItem.CreateNewDataItem();
-                runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                runItem.Value = wcfRun.Name;
-                m_DataModel.Data.Add(runItem);
-
-                idx = ControlElementType.RunCompleteRunState;
-                runItem = DataItem.CreateNewDataItem();
-                runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                runItem.Value = wcfRun.StatusInfo.Description;
-                runItem.ForegroundColor = DataItem.MapRunStatusToColor(wcfRun.StatusInfo.Type);
-                m_DataModel.Data.Add(runItem);
-
-                idx = ControlElementType.RunCompleteRunProtocol;
-                string protocolName = Path.GetFileNameWithoutExtension(wcfRun.PostHybInfo.ProtocolScript.Name);
-                runItem = DataItem.CreateNewDataItem();
-                runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                runItem.Value = protocolName;
-                m_DataModel.Data.Add(runItem);
-
-                idx = ControlElementType.RunCompleteRunScanName;
-                runItem = DataItem.CreateNewDataItem();
-                runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                runItem.Value = scanName;
-                m_DataModel.Data.Add(runItem);
-
-                string instrument = Environment.MachineName;
-                idx = ControlElementType.RunCompleteRunComputerName;
-                runItem = DataItem.CreateNewDataItem();
-                runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                if (wcfRun.InstrumentInfo != null && !string.IsNullOrEmpty(wcfRun.InstrumentInfo.Name))
+                lock (m_ItemsLock)
                 {
-                    instrument = wcfRun.InstrumentInfo.Name;
-                }
-                runItem.Value = instrument;
-                m_DataModel.Data.Add(runItem);
-
-                idx = ControlElementType.RunCompleteRunCreated;
-                runItem = DataItem.CreateNewDataItem();
-                runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                runItem.Value = createDate.ToString("M/dd/yyyy   hh:mm:ss tt");
-                m_DataModel.Data.Add(runItem);
-
-                idx = ControlElementType.RunCompleteRunUpdated;
-                runItem = DataItem.CreateNewDataItem();
-                runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                runItem.Value = updateDate.ToString("M/dd/yyyy   hh:mm:ss tt");
-                m_DataModel.Data.Add(runItem);
-
-                if (m_DataModel.Data.Count == 9)
-                {
-                    m_DataModel.Data.RemoveAt(8);
-                    m_DataModel.Data.RemoveAt(7);
-                }
-
-                // Session info and call sign are shown only when the system has no user information.
-                if (sysinfo.UserInfo == null)
-                {
-                    idx = ControlElementType.RunCompleteSessionInfo;
+                    DataItem runItem = null;
+                    ControlElementType idx = ControlElementType.RunCompleteRunName;
                     runItem = DataItem.CreateNewDataItem();
                     runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                    runItem.Value = wcfRun.UserInfo.Name;
+                    runItem.Value = wcfRun.Name;
                     m_DataModel.Data.Add(runItem);
 
-                    idx = ControlElementType.RunCompleteCallSign;
+                    idx = ControlElementType.RunCompleteRunState;
                     runItem = DataItem.CreateNewDataItem();
                     runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
-                    runItem.Value = userName;
+                    runItem.Value = wcfRun.StatusInfo.Description;
+                    runItem.ForegroundColor = DataItem.MapRunStatusToColor(wcfRun.StatusInfo.Type);
                     m_DataModel.Data.Add(runItem);
 
-                }
+                    idx = ControlElementType.RunCompleteRunProtocol;
+                    string protocolName = Path.GetFileNameWithoutExtension(wcfRun.PostHybInfo.ProtocolScript.Name);
+                    runItem = DataItem.CreateNewDataItem();
+                    runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
+                    runItem.Value = protocolName;
+                    m_DataModel.Data.Add(runItem);
 
+                    idx = ControlElementType.RunCompleteRunScanName;
+                    runItem = DataItem.CreateNewDataItem();
+                    runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
+                    runItem.Value = scanName;
+                    m_DataModel.Data.Add(runItem);
+
+                    string instrument = Environment.MachineName;
+                    idx = ControlElementType.RunCompleteRunComputerName;
+                    runItem = DataItem.CreateNewDataItem();
+                    runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
+                    if (wcfRun.InstrumentInfo != null && !string.IsNullOrEmpty(wcfRun.InstrumentInfo.Name))
+                    {
+                        instrument = wcfRun.InstrumentInfo.Name;
+                    }
+                    runItem.Value = instrument;
+                    m_DataModel.Data.Add(runItem);
+
+                    idx = ControlElementType.RunCompleteRunCreated;
+                    runItem = DataItem.CreateNewDataItem();
+                    runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
+                    runItem.Value = createDate.ToString("M/dd/yyyy   hh:mm:ss tt");
+                    m_DataModel.Data.Add(runItem);
+
+                    idx = ControlElementType.RunCompleteRunUpdated;
+                    runItem = DataItem.CreateNewDataItem();
+                    runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
+                    runItem.Value = updateDate.ToString("M/dd/yyyy   hh:mm:ss tt");
+                    m_DataModel.Data.Add(runItem);
+
+                    if (m_DataModel.Data.Count == 9)
+                    {
+                        m_DataModel.Data.RemoveAt(8);
+                        m_DataModel.Data.RemoveAt(7);
+                    }
+
+                    // Session info and call sign are shown only when the system has no user information.
+                    if (sysinfo.UserInfo == null)
+                    {
+                        idx = ControlElementType.RunCompleteSessionInfo;
+                        runItem = DataItem.CreateNewDataItem();
+                        runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
+                        runItem.Value = wcfRun.UserInfo.Name;
+                        m_DataModel.Data.Add(runItem);
+
+                        idx = ControlElementType.RunCompleteCallSign;
+                        runItem = DataItem.CreateNewDataItem();
+                        runItem.Name = GuiClientControl.StringResources.GetText(wtype, idx);
+                        runItem.Value = userName;
+                        m_DataModel.Data.Add(runItem);
+
+                    }
+                }
             }
             catch (Exception e)
             {
