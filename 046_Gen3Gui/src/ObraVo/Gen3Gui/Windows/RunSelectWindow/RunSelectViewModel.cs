@@ -453,10 +453,15 @@ namespace Gen3Gui
         /// </summary>
         private void UpdateModel()
         {
+            if (m_tokenSource != null)
+            {
+                m_tokenSource.Cancel();
+            }
             m_tokenSource = new CancellationTokenSource();
+            var token = m_tokenSource.Token;
             Task.Factory.StartNew(() =>
             {
-                PopulateModel();
+                PopulateModel(token);
             });
         }
         /// <summary>
@@ -472,14 +477,17 @@ namespace Gen3Gui
             }
             else
             {
-                m_DataModel.Runs.Clear();
+                lock (m_ItemsLock)
+                {
+                    m_DataModel.Runs.Clear();
+                }
             }
         }
         /// <summary>
         /// Method that performs the database query for run information
         /// and then updates the list box.
         /// </summary>
-        private void PopulateModel()
+        private void PopulateModel(CancellationToken token)
         {
             try
             {
@@ -506,13 +514,17 @@ namespace Gen3Gui
 
                 // Add artificial delay so the user does not see whole delay building list
                 // So he doesn't clear filter and think filter failed
-                m_DataModel.Runs.Clear();
+                lock (m_ItemsLock)
+                {
+                    m_DataModel.Runs.Clear();
+                }
                 Thread.Sleep(350);
+                token.ThrowIfCancellationRequested();
 
                 // update the runs list
                 RunsQueryLogic();
 
-                var token = m_tokenSource.Token;
+                token.ThrowIfCancellationRequested();
                 var tasks = new List<Task>()
                     {
                         Task.Factory.StartNew(() =>
@@ -571,14 +583,21 @@ namespace Gen3Gui
                     status = run.StatusInfo.Description;
                 }
 
-                m_DataModel.Runs.Add(new RunItem
+                lock (m_ItemsLock)
                 {
-                    Name = run.Name,
-                    Date = date,
-                    SampleCount = count,
-                    Owner = user,
-                    Status = status
-                });
+                    if (token.IsCancellationRequested)
+                    {
+                        return;
+                    }
+                    m_DataModel.Runs.Add(new RunItem
+                    {
+                        Name = run.Name,
+                        Date = date,
+                        SampleCount = count,
+                        Owner = user,
+                        Status = status
+                    });
+                }
             }
         }
         /// <summary>
@@ -667,7 +686,10 @@ namespace Gen3Gui
             if (results == null) // did we get data back
             {
                 m_RunsList = null;
-                m_DataModel.Runs.Clear();
+                lock (m_ItemsLock)
+                {
+                    m_DataModel.Runs.Clear();
+                }
                 return false;
             }
 
