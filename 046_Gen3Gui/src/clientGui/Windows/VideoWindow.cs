@@ -241,6 +241,7 @@ namespace Gen3Gui.Windows
             else
             {
                 clientGuiControl.Log.LogMessage(MessageType.Error, "Video does not exist.");
+                Close();
             }
 		}
 		#endregion
