@@ -360,7 +360,12 @@ namespace Gen3Gui
                     m_ScriptRun.Name = m_GuiClientControl.GetNextServiceRunName(Name);
                     m_ScriptRun.User = m_User.Name;
                     m_ScriptRun.ScriptInfo = new TalviTo.Gen3.Services.WorkflowMgr.Script(ScriptGroup.ID, scriptParameters);
-                    m_GuiClientControl.WFProvider.StartServiceRun(m_ScriptRun);
+                    if (!m_GuiClientControl.WFProvider.StartServiceRun(m_ScriptRun))
+                    {
+                        State = GuiClientControl.StringResources.GetText(WorkflowType.Core, ((int)MessageID.Running_Status_Error).ToString());
+                        if (WorkflowError != null) WorkflowError(m_GuiClientControl.WFProvider.Error);
+                        AfterWorkflowCleanUp();
+                    }
 
             }
             catch (Exception ex)
@@ -384,6 +389,7 @@ namespace Gen3Gui
 
         public void AbortWorkflow()
         {
+            if (m_NotifyTimer != null) m_NotifyTimer.Stop();
             m_NotifyTimer = new System.Windows.Threading.DispatcherTimer(new TimeSpan(0, 0, 1),
                 System.Windows.Threading.DispatcherPriority.ApplicationIdle,
                 m_NotifyTimer_Tick,
@@ -404,6 +410,10 @@ namespace Gen3Gui
             m_NumberOfRuns = 1;
             m_RunsCompleted = 0;
             m_LogNames.Clear();
+            NotifyPropertyChanged("NumberOfRuns");
+            NotifyPropertyChanged("NumberOfRunsEnabled");
+            NotifyPropertyChanged("DownloadLogsVisible");
+            NotifyPropertyChanged("NextButtonLabel");
 
             if (m_HasSubscribed)
             {
@@ -534,7 +544,15 @@ namespace Gen3Gui
                         m_ScriptRun.Name = m_GuiClientControl.GetNextServiceRunName(Name);
                         Task.Factory.StartNew(() =>
                         {
-                            m_GuiClientControl.WFProvider.StartServiceRun(m_ScriptRun);
+                            if (!m_GuiClientControl.WFProvider.StartServiceRun(m_ScriptRun))
+                            {
+                                m_UiDispatcher.BeginInvoke(new Action(() =>
+                                {
+                                    State = GuiClientControl.StringResources.GetText(WorkflowType.Core, ((int)MessageID.Running_Status_Error).ToString());
+                                    if (WorkflowError != null) WorkflowError(m_GuiClientControl.WFProvider.Error);
+                                    AfterWorkflowCleanUp();
+                                }));
+                            }
                         });
                     }
                     break;
