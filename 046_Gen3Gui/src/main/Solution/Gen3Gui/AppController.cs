@@ -151,7 +151,7 @@ namespace Gen3Gui
 
             if (restart == true)
             {
-                AppGuiControl.Log.LogMessage("<APPLICATION AND SERVICES WILL RESTART>", true);
+                if ((AppGuiControl != null) && (AppGuiControl.Log != null)) AppGuiControl.Log.LogMessage("<APPLICATION AND SERVICES WILL RESTART>", true);
                 System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
                 Application.Current.Shutdown();
             }
