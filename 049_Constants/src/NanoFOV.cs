@@ -12,6 +12,14 @@ namespace TalviTo.NanoCore
 			this.m_FiducialCount = nanofov.m_FiducialCount;
 			this.m_Registered = nanofov.m_Registered;
 			this.m_Tag = nanofov.m_Tag;
+			this.m_AlgOptions = nanofov.m_AlgOptions;
+			this.m_BaseChannelIndex = nanofov.m_BaseChannelIndex;
+			this.m_InitialGroupCount = nanofov.m_InitialGroupCount;
+			this.m_FinalGroupCount = nanofov.m_FinalGroupCount;
+			this.m_InitialFiducialCount = nanofov.m_InitialFiducialCount;
+			this.m_FinalFiducialCount = nanofov.m_FinalFiducialCount;
+			this.m_Fiducials = (nanofov.m_Fiducials != null) ? new ArrayList(nanofov.m_Fiducials) : new ArrayList();
+			this.m_Groups = (nanofov.m_Groups != null) ? new ArrayList(nanofov.m_Groups) : new ArrayList();
 			ArrayList channels = nanofov.m_Channels;
 			ArrayList arrayList = new ArrayList();
 			this.m_Channels = arrayList;
