@@ -307,7 +307,12 @@ namespace TalviTo.NanoIO
 						nanoImageFile3.AddPage(nanoImage);
 					}
 					nanoImageFile3.m_WriteMode = NanoImageFileWriteMode.WriteNewOnly;
-					nanoImageFile3.Write();
+					if (!nanoImageFile3.Write())
+					{
+						NanoImageFile.m_StaticError = nanoImageFile3.Error;
+						nanoImageFile3.Dispose();
+						return false;
+					}
 					nanoImageFile3.Dispose();
 				}
 				return true;
@@ -420,7 +425,12 @@ namespace TalviTo.NanoIO
 							}
 							nanoImageFile3.AddPage(nanoImage);
 						}
-						nanoImageFile3.Write();
+						if (!nanoImageFile3.Write())
+						{
+							NanoImageFile.m_StaticError = nanoImageFile3.Error;
+							nanoImageFile3.Dispose();
+							return false;
+						}
 						nanoImageFile3.Dispose();
 					}
 					return true;
@@ -586,7 +596,7 @@ namespace TalviTo.NanoIO
 			NanoImageWriter.SetFilename(this.m_FilePath);
 			NanoImageWriter.SetFileType(this.m_FileType);
 			NanoImageWriter.SetPageBuffer(this.m_BufferedPages);
-			NanoImageWriter.SetWriteMode(NanoImageFileWriteMode.Overwrite);
+			NanoImageWriter.SetWriteMode(this.m_WriteMode);
 			bool flag = NanoImageWriter.Write();
 			if (!flag)
 			{
