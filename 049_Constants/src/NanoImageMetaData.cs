@@ -1,6 +1,7 @@
 using System;
 using TalviTo.IO.Constants;
 using System.Collections;
+using System.Globalization;
 using TalviTo.NanoIO.Constants;
 using TalviTo.NanoIO.Utilities;
 
@@ -84,13 +85,13 @@ namespace TalviTo.NanoCore
         {
             get
             {
-                return Convert.ToDouble(Find(ScanInputTags.X).Value);
+                return Convert.ToDouble(Find(ScanInputTags.X).Value, CultureInfo.InvariantCulture);
             }
             set
             {
                 string format = "0.###";
 
-                Set(ScanInputTags.X, value.ToString(format), ParameterType.Float);
+                Set(ScanInputTags.X, value.ToString(format, CultureInfo.InvariantCulture), ParameterType.Float);
             }
         }
 
@@ -98,14 +99,14 @@ namespace TalviTo.NanoCore
         {
             get
             {
-                return Convert.ToDouble(Find(ScanInputTags.Y).Value);
+                return Convert.ToDouble(Find(ScanInputTags.Y).Value, CultureInfo.InvariantCulture);
             }
 
             set
             {
                 string format = "0.###";
 
-                Set(ScanInputTags.Y, value.ToString(format), ParameterType.Float);
+                Set(ScanInputTags.Y, value.ToString(format, CultureInfo.InvariantCulture), ParameterType.Float);
             }
         }
 
@@ -113,13 +114,13 @@ namespace TalviTo.NanoCore
         {
             get
             {
-                return Convert.ToDouble(Find(ScanInputTags.Z).Value);
+                return Convert.ToDouble(Find(ScanInputTags.Z).Value, CultureInfo.InvariantCulture);
             }
             set
             {
                 string format = "0.###";
 
-                Set(ScanInputTags.Z, value.ToString(format), ParameterType.Float);
+                Set(ScanInputTags.Z, value.ToString(format, CultureInfo.InvariantCulture), ParameterType.Float);
             }
         }
 
@@ -189,14 +190,14 @@ namespace TalviTo.NanoCore
         {
             get
             {
-                return Convert.ToDouble(Find(ScanInputTags.PixelSize).Value);
+                return Convert.ToDouble(Find(ScanInputTags.PixelSize).Value, CultureInfo.InvariantCulture);
             }
 
             set
             {
                 string format = "0.##";
 
-                Set(ScanInputTags.PixelSize, value.ToString(format), ParameterType.Float);
+                Set(ScanInputTags.PixelSize, value.ToString(format, CultureInfo.InvariantCulture), ParameterType.Float);
             }
         }
 
@@ -260,7 +261,7 @@ namespace TalviTo.NanoCore
 
         private void Set(ScanInputTags scanTag, double dValue, string sFormat)
         {
-            Set(scanTag, dValue.ToString(sFormat), ParameterType.Float);
+            Set(scanTag, dValue.ToString(sFormat, CultureInfo.InvariantCulture), ParameterType.Float);
         }
 
 
