@@ -346,12 +346,12 @@ namespace TalviTo.NanoIO {
                     break;
                 }
                 case TiffDE_Type.RATIONAL: {
-                    byteCount = (count << 3);
+                    byteCount = (value is ArrayList) ? (((ArrayList)value).Count << 2) : (count << 3);
                     break;
                 }
             }
             if ((count == 1) && (byteCount <= 4)) {
-                m_BinaryWriter.Write((uint)value);
+                m_BinaryWriter.Write((value is ArrayList) ? (uint)((ArrayList)value)[0] : (uint)value);
             }
             else {
                 if (byteCount > 4) {
