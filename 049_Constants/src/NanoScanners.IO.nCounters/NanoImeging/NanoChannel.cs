@@ -39,6 +39,16 @@ namespace TalviTo.NanoCore
             m_ID = nanochannel.m_ID;
             m_ClassID = nanochannel.m_ClassID;
             m_ChannelID = nanochannel.m_ChannelID;
+            m_ChannelIndex = nanochannel.m_ChannelIndex;
+            m_BackgroundMean = nanochannel.m_BackgroundMean;
+            m_BackgroundLaplacianStd = nanochannel.m_BackgroundLaplacianStd;
+            m_BackgroundLaplacianThreshold = nanochannel.m_BackgroundLaplacianThreshold;
+            m_BackgroundArea = nanochannel.m_BackgroundArea;
+            m_BackgroundMode = nanochannel.m_BackgroundMode;
+            m_BackgroundModeCount = nanochannel.m_BackgroundModeCount;
+            m_SaturationCount = nanochannel.m_SaturationCount;
+            m_InitialDotCount = nanochannel.m_InitialDotCount;
+            m_TransformVector = nanochannel.m_TransformVector;
             m_ImageOriginal = nanochannel.m_ImageOriginal;
             m_ImageTopHat = nanochannel.m_ImageTopHat;
             m_ImageBinary = nanochannel.m_ImageBinary;
