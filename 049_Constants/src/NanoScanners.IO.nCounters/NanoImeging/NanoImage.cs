@@ -163,7 +163,7 @@ namespace TalviTo.NanoCore
             }
 
             numberOfPixels = m_IplImage.width*m_IplImage.height;
-            minValue = 4095;
+            minValue = ushort.MaxValue;
             maxValue = 0;
             srcPtr = (ushort*)m_IplImage.imageData;
             int n = numberOfPixels;
@@ -171,7 +171,7 @@ namespace TalviTo.NanoCore
             {
                 currentValue = (ushort)(*srcPtr++);
                 if (currentValue < minValue) minValue = currentValue;
-                else if (currentValue > maxValue) maxValue = currentValue;
+                if (currentValue > maxValue) maxValue = currentValue;
             }
             m_Min = (int)minValue;
             m_Max = (int)maxValue;
@@ -236,13 +236,14 @@ namespace TalviTo.NanoCore
 
             int width = m_IplImage.width;
 
-            SafeIplImage dstImage = SafeIplImage.CreateNew(width, height, 16, 1);
+            SafeIplImage dstImage = SafeIplImage.CreateNew(m_IplImage, m_IplImage.depth, m_IplImage.nChannels);
 
-            ushort* srcPtr = (ushort*)m_IplImage.imageData;
-            ushort* dstPtr = (ushort*)dstImage.imageData;
+            byte* srcPtr = (byte*)m_IplImage.imageData;
+            byte* dstPtr = (byte*)dstImage.imageData;
 
             int numberOfPixels = width * height;
-            for (int i = 0; i < numberOfPixels; ++i)
+            int numberOfBytes = numberOfPixels * m_IplImage.nChannels * ((m_IplImage.depth & 0xFF) / 8);
+            for (int i = 0; i < numberOfBytes; ++i)
             {
                 *dstPtr++ = *srcPtr++;
             }
