@@ -109,7 +109,7 @@ namespace TalviTo.NanoCore
         {
             if (m_Spots != null && index < m_Spots.Count)
             {
-                return (NanoSpot)m_Spots[index];
+                return (NanoSpot)m_Spots.GetByIndex(index);
             }
             return null;
         }
