@@ -33,7 +33,7 @@ namespace TalviTo.NanoIO
             t_ParameterName = Constants.NIPParameterTags.ImagingTimeout.ToString();
             t_DefaultValue = "20000";
             t_NanoParameter = new NanoParameter(Constants.ParameterType.INTEGER, t_Section, t_ParameterName,
-                                                        t_ParameterName, "1", t_DefaultValue,
+                                                        t_ParameterName, t_DefaultValue, t_DefaultValue,
                                                         "1", t_DefaultValue, false);
 
             m_Tags.Add(t_NanoParameter);
