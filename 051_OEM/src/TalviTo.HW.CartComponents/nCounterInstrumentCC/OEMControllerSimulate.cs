@@ -315,7 +315,8 @@ namespace TalviTo.Gen3.CC
             else
             {
                 IRESULT_CODE result = IRESULT_CODE.DrawerOpenError;
-                Enum.TryParse<IRESULT_CODE>(sim.DrawerInfo.ErrorCode, out result);
+                if (!Enum.TryParse<IRESULT_CODE>(sim.DrawerInfo.ErrorCode, out result))
+                    result = IRESULT_CODE.DrawerOpenError;
                 return result;
             }
         }
@@ -350,7 +351,8 @@ namespace TalviTo.Gen3.CC
             else
             {
                 IRESULT_CODE result = IRESULT_CODE.DrawerCloseError;
-                Enum.TryParse<IRESULT_CODE>(sim.DrawerInfo.ErrorCode, out result);
+                if (!Enum.TryParse<IRESULT_CODE>(sim.DrawerInfo.ErrorCode, out result))
+                    result = IRESULT_CODE.DrawerCloseError;
                 return result;
             } 
         }
@@ -389,7 +391,8 @@ namespace TalviTo.Gen3.CC
             {
                 m_Error = "Failed to close drawer.";
                 ret = IRESULT_CODE.DrawerCloseError;
-                Enum.TryParse<IRESULT_CODE>(sim.DrawerInfo.ErrorCode, out ret);
+                if (!Enum.TryParse<IRESULT_CODE>(sim.DrawerInfo.ErrorCode, out ret))
+                    ret = IRESULT_CODE.DrawerCloseError;
                 return ret;
             }
 
