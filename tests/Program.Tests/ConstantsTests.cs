@@ -52,6 +52,37 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void FovCoordinatesWrittenOnADayFirstMachineReadBackWithTheirDecimals()
+        {
+            // LaneController puts the FOV's stage position in each page's metadata; the analysis may read the file on another machine
+            string path = Path.Combine(m_Dir, "fov.tif");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                NanoImage page = Page(4, 6, 20);
+                page.MetaData.X = 12.5;
+                page.MetaData.Z = -0.25;
+                var writer = new NanoImageWriter();
+                writer.SetFilename(path);
+                writer.SetFileType(NanoImageFileType.TIF);
+                writer.SetPageBuffer(new ArrayList { page });
+                Assert.True(writer.Write(), writer.GetError());
+                writer.Dispose();
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+
+            using (var file = new NanoImageFile(path))
+            {
+                Assert.True(file.Read(), file.Error);
+                NanoImageMetaData info = file.GetNanoImageInfo(0);
+                Assert.Equal(12.5, info.X);
+                Assert.Equal(-0.25, info.Z);
+                Assert.Equal(0.5, info.PixelSize);
+            }
+        }
+
+        [Fact]
         public void NanoImageFileReportsAFileThatIsNotTiff()
         {
             string path = Path.Combine(m_Dir, "notes.tif");
