@@ -101,7 +101,10 @@ namespace Gen3Gui.ViewModels
                         item.Name = Path.GetFileNameWithoutExtension(currentFile);
                         item.Path = currentFile;
                         item.PropertyChanged += this.UploadableItem_PropertyChanged;
-                        m_DataModel.Items.Add(item);
+                        lock (m_ItemsLock)
+                        {
+                            m_DataModel.Items.Add(item);
+                        }
                     }
                 }
             }
@@ -122,7 +125,10 @@ namespace Gen3Gui.ViewModels
             Assay[] RLFcompatibleAssays = clientGuiControl.DBProvider.GetAssays(AssayFilterType.Base);
             if (RLFcompatibleAssays != null)
             {
-                RLFcompatibleAssays.Select(item => item.Name).ToList().ForEach(m_AssaysOrTypes.Add);
+                lock (m_AssaysOrTypesLock)
+                {
+                    RLFcompatibleAssays.Select(item => item.Name).ToList().ForEach(m_AssaysOrTypes.Add);
+                }
             }
         }
 

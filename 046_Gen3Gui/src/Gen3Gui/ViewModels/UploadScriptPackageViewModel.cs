@@ -135,7 +135,10 @@ namespace Gen3Gui.ViewModels
                             item.Message = warn;
                             item.IsEnabled = bSigned ? true : AllowUnsignedScriptPackages;
                             item.PropertyChanged += this.UploadableItem_PropertyChanged;
-                            m_DataModel.Items.Add(item);
+                            lock (m_ItemsLock)
+                            {
+                                m_DataModel.Items.Add(item);
+                            }
                         }
                     }
                 }

@@ -18,8 +18,8 @@ namespace Gen3Gui.ViewModels
 {
     public abstract class UploadViewModel : ObservableObject, IUploadViewModel
     {
-        private readonly object m_ItemsLock = new object();
-        private readonly object m_AssaysOrTypesLock = new object();
+        protected readonly object m_ItemsLock = new object();
+        protected readonly object m_AssaysOrTypesLock = new object();
         private CancellationTokenSource m_tokenSource;
         private Visibility m_windowIsVisible = Visibility.Hidden;
         private Window m_Owner;
@@ -224,8 +224,14 @@ namespace Gen3Gui.ViewModels
             try
             {
                 m_FilesFound = false;
-                m_DataModel.Items.Clear();
-                m_AssaysOrTypes.Clear();
+                lock (m_ItemsLock)
+                {
+                    m_DataModel.Items.Clear();
+                }
+                lock (m_AssaysOrTypesLock)
+                {
+                    m_AssaysOrTypes.Clear();
+                }
 
                 m_BackCommand.AllowExecute = true;
 
