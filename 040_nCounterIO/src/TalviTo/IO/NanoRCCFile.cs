@@ -1,1021 +1,2082 @@
+using TalviTo.nCounter.Pipeline;
 namespace TalviTo.IO
 {
     using System;
-    using System.IO;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Globalization;
     using System.Reflection;
-    using Utilities;
-    using Constants;
+    using TalviTo.Utilities;
 
-    public partial class NanoRCCFile: IDisposable
+    /// <summary>
+    /// Provides file path to access NanoRCC file attributes 
+    /// </summary>
+    /// <remarks>
+    /// <para>
+    /// When reading a file a few pieces of information may not be populated within the NanoLane object 
+    /// until called by specifically reading only a portion of the file.
+    /// </para>
+    /// </remarks>
+    public partial class NanoRCCFile : IDisposable
     {
-        #region Private Methods
-        
-        #region Version 1.0 File Format Methods
+        private bool disposed = false;
+        private NanoSSVReader m_in;
+        private ArrayList m_ReaderHeaderEntries;
+        private string m_Error;
+        private string m_FilePath;
+        private string m_Version;
+        private string m_SoftwareVersion;
+        private string m_SystemType;
+        private NanoLane m_Lane;
+        private ArrayList m_Messages;
+        private int m_FovCounted;
 
         /// <summary>
-        /// Read the [Lane_Attributes] section for file format 1.0
+        /// Initializes a new instance of the <see cref="NanoRCCFile"/> class.
         /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneSection_1_0()
+        public NanoRCCFile(string filepath)
         {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Lane_Attributes.ToString();
-            string[] line = null;     // the line of string values to return
+            this.m_in = null;
+            this.m_ReaderHeaderEntries = null;
+            this.m_Error = "";
+
+            this.m_Version = "";
+            this.m_SoftwareVersion = "";
+            this.m_SystemType = "";
+            this.m_FilePath = filepath;
+            this.m_Lane = null;
+            this.m_Messages = new ArrayList();
+            this.m_FovCounted = 0;
+        }
+
+        /// <summary>
+        /// Method to Dispose on exit
+        /// </summary>
+        /// <param name="disposing"></param>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!this.disposed)
+            {
+                this.disposed = true;
+            }
+        }
+
+        /// <summary>
+        /// Method to Dispose on exit
+        /// </summary>
+        public void Dispose()
+        {
+            this.Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+
+        #region Properties
+
+        /// <summary>
+        /// Gets the error message.
+        /// </summary>
+        public string Error
+        {
+            get
+            {
+                return this.m_Error;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the FilePath.
+        /// </summary>
+        public string FilePath
+        {
+            get
+            {
+                return this.m_FilePath;
+            }
+
+            set
+            {
+                this.m_FilePath = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the version of the file.
+        /// </summary>
+        public string FileVersion
+        {
+            get
+            {
+                return this.m_Version;
+            }
+
+            set
+            {
+                this.m_Version = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the software version
+        /// </summary>
+        public string SoftwareVersion
+        {
+            get
+            {
+                return this.m_SoftwareVersion;
+            }
+
+            set
+            {
+                this.m_SoftwareVersion = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the system name
+        /// </summary>
+        public string SystemType
+        {
+            get
+            {
+                return this.m_SystemType;
+            }
+
+            set
+            {
+                this.m_SystemType = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the the NanoLane
+        /// </summary>
+        public NanoLane Lane
+        {
+            get
+            {
+                return this.m_Lane;
+            }
+
+            set
+            {
+                this.m_Lane = (NanoLane)value.Clone();
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the Messages
+        /// </summary>
+        public ArrayList Messages
+        {
+            get
+            {
+                return this.m_Messages;
+            }
+
+            set
+            {
+                this.m_Messages = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the FOV calculated
+        /// </summary>
+        /// <value> The FOV counted. </value>
+        public int FovCounted
+        {
+            get
+            {
+                if (IsFovListPopulated() == true)
+                {
+                    return this.m_Lane.DetermineFovCounted();
+                }
+                else
+                {
+                    return this.m_FovCounted;
+                }
+            }
+        }
+        #endregion
+
+        #region Read lane data from file
+
+        /// <summary>
+        /// Method to read lane data
+        /// </summary>
+        /// <param name="stream"></param>
+        /// <returns></returns>
+        public bool Read(System.IO.Stream stream)
+        {
+            if (stream == null)
+            {
+                this.m_Error = "Invalid file stream.";
+                return false;
+            }
+            try
+            {
+                this.m_in = new NanoSSVReader(stream, Constants.SSVBracketType.Angled);
+                this.m_Lane = new NanoLane();
+
+                return this.ReadBase();
+            }
+            catch (System.Exception e)
+            {
+                this.m_Error = e.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Read a file 
+        /// </summary>
+        /// <returns> True if file read completely. </returns>
+        public bool Read()
+        {
+            if (String.IsNullOrEmpty(m_FilePath) == true)
+            {
+                m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("Filepath cannot be empty"));
+                return false;
+            }
+
+            System.IO.FileInfo fi = new System.IO.FileInfo(m_FilePath);
+
+            if (fi.Exists == false)
+            {
+                m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("File '{0}' does not exist.", fi.Name));
+                return false;
+            }
 
             try
             {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
+                this.m_in = new NanoSSVReader(m_FilePath, Constants.SSVBracketType.Angled);
+                this.m_Lane = new NanoLane();
 
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the third section tag");
-                    return false;
-                }
-
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags)).Length;
-
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
-                    return false;
-                }
-
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
-                m_Lane.QualityScore = Convert.ToDouble(line[1]);
+                return this.ReadBase();
             }
-            catch (Exception ex)
+            catch (System.Exception e)
             {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
+                this.m_Error = e.Message;
+                return false;
+            }
+        }
+
+        private bool ReadBase()
+        {
+            bool tf = true;
+
+            try
+            {
+                tf = this.Read_HeaderSection_Peek();
+
+                if (tf == false)
+                {
+                    return false;
+                }
+
+                bool isRCC_File = m_FilePath.EndsWith(".RCC", true, CultureInfo.InvariantCulture);
+
+                if (isRCC_File == true)
+                {
+                    if (this.m_Version.Equals("1.0") == true)
+                    {
+                        return this.Read_RCC_1_0();
+                    }
+
+                    if (this.m_Version.Equals("1.1") == true)
+                    {
+                        return this.Read_RCC_1_1();
+                    }
+
+                    if (this.m_Version.Equals("1.2") == true)
+                    {
+                        return this.Read_RCC_1_2();
+                    }
+
+                    if (this.m_Version.Equals("1.3") == true)
+                    {
+                        return this.Read_RCC_1_3();
+                    }
+
+                    if (this.m_Version.Equals("1.4") == true)
+                    {
+                        return this.Read_RCC_1_4();
+                    }
+
+                    if (this.m_Version.Equals("1.5") == true)
+                    {
+                        return this.Read_RCC_1_5();
+                    }
+
+                    if (this.m_Version.Equals("1.6") == true)
+                    {
+                        return this.Read_RCC_1_6();
+                    }
+
+                    if (this.m_Version.Equals("1.7") == true)
+                    {
+                        return this.Read_RCC_1_7();
+                    }
+
+                    if (this.m_Version.Equals("2.0") == true)
+                    {
+                        return this.Read_RCC_2_0();
+                    }
+
+                    if (this.m_Version.Equals("2.1") == true)
+                    {
+                        return this.Read_RCC_2_1_RCI();
+                    }
+
+                    m_Error = string.Format("Invalid FileVersion: {0}", this.m_Version);
+                    return false;
+                }
+                else
+                {
+                    if (this.m_Version.Equals("1.0") == true)
+                    {
+                        return this.Read_MTX_1_0();
+                    }
+
+                    if (this.m_Version.Equals("1.1") == true)
+                    {
+                        return this.Read_MTX_1_1();
+                    }
+
+                    if (this.m_Version.Equals("1.2") == true)
+                    {
+                        return this.Read_MTX_1_2();
+                    }
+
+                    if (this.m_Version.Equals("1.3") == true)
+                    {
+                        return this.Read_MTX_1_3();
+                    }
+
+                    if (this.m_Version.Equals("1.4") == true)
+                    {
+                        return this.Read_MTX_1_4();
+                    }
+
+                    if (this.m_Version.Equals("1.5") == true)
+                    {
+                        return this.Read_MTX_1_5();
+                    }
+
+                    if (this.m_Version.Equals("1.6") == true)
+                    {
+                        return this.Read_MTX_1_6();
+                    }
+
+                    if (this.m_Version.Equals("1.7") == true)
+                    {
+                        return this.Read_MTX_1_7();
+                    }
+
+                    if (this.m_Version.Equals("1.8") == true)
+                    {
+                        return this.Read_MTX_1_8();
+                    }
+
+                    if (this.m_Version.Equals("1.9") == true)
+                    {
+                        return this.Read_MTX_1_9();
+                    }
+
+                    if (this.m_Version.Equals("2.0") == true)
+                    {
+                        return this.Read_MTX_2_0();
+                    }
+
+                    if (this.m_Version.Equals("2.1") == true)
+                    {
+                        return this.Read_MTX_2_1();
+                    }
+
+                    this.m_Error = string.Format("Invalid FileVersion: {0}", this.m_Version);
+                    return false;
+                }
+            }
+            catch (System.Exception e)
+            {
+                m_Error = e.Message;
+                return false;
+            }
+            finally
+            {
+                if (this.m_in != null)
+                {
+                    this.m_in.Close();
+                }
+            }
+        }
+        #endregion
+
+        #region Write lane data to file
+
+        /// <summary>
+        /// Write the object to a file
+        /// </summary>
+        /// <param name="fileType"></param>
+        /// <returns></returns>
+        public bool Write(Constants.LaneFileType fileType)
+        {
+            bool tf = true;
+            NanoRCCWriter fwriter = new NanoRCCWriter(this);
+
+            if (fileType == Constants.LaneFileType.MTX)
+            {
+                tf = fwriter.Write(fileType, "2.0");
+            }
+            else
+            {
+                tf = fwriter.Write(fileType, "2.1");
+            }
+
+            if (tf == false)
+            {
+                this.m_Error = fwriter.Error;
+            }
+
+            return tf;
+        }
+
+        /// <summary>
+        /// Writes file to a file and file version 
+        /// </summary>
+        /// <param name="fileType">File type (RCC or MTX)</param>
+        /// <param name="fileVersion">File versions 'v1_0...v2_1' for MTX, 'v1_0...v2_1' for RCC</param>
+        /// <returns> True if write complete </returns>
+        public bool Write(Constants.LaneFileType fileType, string fileVersion)
+        {
+            bool tf = true;
+            NanoRCCWriter fwriter = new NanoRCCWriter(this);
+
+            if (fileType == Constants.LaneFileType.MTX)
+            {
+                tf = fwriter.Write(fileType, fileVersion);
+            }
+            else
+            {
+                tf = fwriter.Write(fileType, fileVersion);
+            }
+
+            if (tf == false)
+            {
+                this.m_Error = fwriter.Error;
+            }
+
+            return tf;
+        }
+        #endregion
+
+        #region Utility Method(s)
+
+        /// <summary>
+        /// Check that all 972 codes are recorded and add any missing codes as a new code class called 'Extended'
+        /// </summary>
+        /// <param name="lane">NanoLane object (Must have CodeList and CodeClassList populated first)</param>
+        /// <returns></returns>
+        public static bool AssertRecordingOfAll972(NanoLane lane)
+        {
+            if (lane == null)
+            {
+                return false;
+            }
+
+            if (lane.CodeList.Count == 972)
+            {
+                // there are 972 codes already recorded, so nothing to do!
+                return false;
+            }
+
+            List<string> Codes972 = NanoBarcodeList972.GetCodes();
+
+            for (int i = 0; i < lane.CodeList.Count; i++)
+			{
+                NanoCode nc = (NanoCode)lane.CodeList.GetByIndex(i);
+
+                int foundIndex = Codes972.IndexOf(nc.Code);
+
+                if (foundIndex > -1)
+                {
+                    Codes972[foundIndex] = "";
+                }
+            }
+
+            //====================================================
+            // GET THE CODE CLASS OR MAKE ONE IF NOT FOUND 
+            //====================================================
+
+            NanoCodeClass Extended = null;
+            string Name = "Extended";
+
+            for (int i = 0; i < lane.CodeClassList.Count; i++)
+            {
+                NanoCodeClass nc = (NanoCodeClass)lane.CodeClassList.GetByIndex(i);
+
+                if (nc.Name.Equals(Name, StringComparison.OrdinalIgnoreCase) == true)
+                {
+                    Extended = nc;
+                }
+            }
+
+            if (Extended == null)
+            {
+                Extended = new NanoCodeClass();
+                Extended.Active = 1;
+                Extended.Date = "20150214";
+                Extended.Key = 972;
+                Extended.Name = Name;
+                Extended.Preparer = "nCounter";
+                Extended.Source = "NA";
+                lane.CodeClassList.Add(Extended.Key, Extended);
+            }
+
+            //====================================================
+            // ADD CODES THAT ARE STILL MISSING
+            //====================================================
+
+            // make a string sorted list for counts needed for NanoCode constructor
+            SortedList Counts = new SortedList();
+
+            // make sure all the counts are set to 0
+            foreach (int item in Enum.GetValues(typeof(Constants.StringClass)))
+            {
+                Counts.Add(item, 0);
+            }
+
+            for (int i = 0; i < Codes972.Count; i++)
+            {
+                string s = Codes972[i];
+
+                if (String.IsNullOrEmpty(s) == false)
+                {
+                    NanoCode ne = new NanoCode((SortedList)Counts.Clone());
+
+                    ne.Accession = "NA";
+                    ne.ClassKey = Extended.Key;
+                    ne.Code = s;
+                    ne.Comments = Name;
+                    ne.GeneName = "extended_code";
+                    ne.Key = lane.CodeList.Count;
+                    ne.ProbeID = "NA";
+                    ne.Species = "NA";
+                    ne.TargetSequence = "NA";
+                    lane.CodeList.Add(ne.Code, ne);
+                }
+            }
+
+            return true;
+        }
+        #endregion
+
+        #region Private methods
+
+        #region Read MTX
+        //=======================================================
+        // METHODS MTX 1
+        //=======================================================
+        private bool Read_MTX_1_0()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_0();
+
+            if (tf == false)
+            {
                 return false;
             }
 
             return true;
         }
 
-        #endregion
-
-        #region Version 1.1 File Format Methods
-
-        /// <summary>
-        /// Read the [Lane_Attributes] section for file format 1.1
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneSection_1_1()
+        private bool Read_MTX_1_1()
         {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Lane_Attributes.ToString();
-            string[] line = null;     // the line of string values to return
+            bool tf = true;
 
-            try
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
             {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
-
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the third section tag");
-                    return false;
-                }
-
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_1)).Length;
-
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
-                    return false;
-                }
-
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.FovCount = Convert.ToInt32(line[1]);
+                return false;
             }
-            catch (Exception ex)
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
             {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            ////Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_1();
+
+            if (tf == false)
+            {
                 return false;
             }
 
             return true;
         }
 
+        private bool Read_MTX_1_2()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_2();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            ////Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_MTX_1_3()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+
+            //Section 3
+            tf = this.Read_LaneSection_1_2();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            ////Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_3();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_MTX_1_4()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+
+            //Section 3
+            tf = this.Read_LaneSection_1_3();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            // Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_MTX_1_5()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+
+            //Section 3
+            tf = this.Read_LaneSection_1_3();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            // Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 8
+            tf = this.Read_LaneMetricsSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_MTX_1_6()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            // Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 8
+            tf = this.Read_LaneMetricsSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_MTX_1_7()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            // Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 8
+            tf = this.Read_LaneMetricsSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_MTX_1_8()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_6();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            // Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 8
+            tf = this.Read_LaneMetricsSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_MTX_1_9()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_7();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            // Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_6();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 8
+            tf = this.Read_LaneMetricsSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+        #region MTX 2
+        private bool Read_MTX_2_0()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_2();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_7();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            // Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_1_6();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 8
+            tf = this.Read_LaneMetricsSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_MTX_2_1()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_2();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_7();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            // Section 4 - Skip - Code Summary has been depricated
+
+            //Section 5
+            tf = this.Read_FovMetricsSection_2_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_FovClassesSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 7
+            tf = this.Read_CodeClassesSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 8
+            tf = this.Read_LaneMetricsSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+        #endregion
         #endregion
 
-        #region Version 1.2 File Format Methods
-
-        /// <summary>
-        /// Read the [Lane_Attributes] section for file format 1.2
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneSection_1_2()
+        #region Read RCC
+        //=======================================================
+        // METHODS RCC
+        //=======================================================
+        private bool Read_RCC_1_0()
         {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Lane_Attributes.ToString();
-            string[] line = null;     // the line of string values to return
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_RCC_1_1()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_RCC_1_2()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_2();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_RCC_1_3()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+
+            //Section 3
+            tf = this.Read_LaneSection_1_3();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_3();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_RCC_1_4()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+
+            //Section 3
+            tf = this.Read_LaneSection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_RCC_1_5()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+
+            //Section 3
+            tf = this.Read_LaneSection_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_RCC_1_6()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+
+            //Section 3
+            tf = this.Read_LaneSection_1_6();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_RCC_1_7()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_1();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+
+            //Section 3
+            tf = this.Read_LaneSection_1_7();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+
+        private bool Read_RCC_2_0()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_2();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_7();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+
+        private bool Read_RCC_2_1_RCI()
+        {
+            bool tf = true;
+
+            //Section 1
+            tf = this.Read_HeaderSection_RCC_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 2
+            tf = this.Read_SampleSection_1_2();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 3
+            tf = this.Read_LaneSection_1_7();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 4
+            tf = this.Read_CodeSummarySection_1_4();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 5
+            tf = this.Read_Messages_1_5();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            //Section 6
+            tf = this.Read_CodeSummaryPerFov_1_0();
+
+            if (tf == false)
+            {
+                return false;
+            }
+
+            return tf;
+        }
+        #endregion
+
+        #region Read Headers
+
+        private bool Read_HeaderSection_Peek()
+        {
+            string section = null;
+
+            string expectedSectionTag = Constants.RCCSectionTags.Header.ToString();
+
+            string[] s = null;
 
             try
             {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
+                //tag
+                section = this.m_in.MoveToNextSection();
 
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
+                if (string.IsNullOrEmpty(section) == true)
                 {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the third section tag");
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("No section tags found"));
                     return false;
                 }
 
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_2)).Length;
-
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (section.Equals(expectedSectionTag) == false)
                 {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] should be the first section tag", expectedSectionTag));
                     return false;
                 }
 
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
-                m_Lane.ScannerID = line[1];
+                ArrayList al = this.m_in.ReadSection();
+                Array kvp = Enum.GetNames(typeof(Constants.RCCHeaderTags));
+
+                if (al.Count < 1)
+                {
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] section should have at least 1 value", expectedSectionTag));
+                    return false;
+                }
+
+                // save for later parsing
+                this.m_ReaderHeaderEntries = al;
+
+                // Format and version
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[0]);
+                this.m_Version = s[1];
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
+                this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("Error reading [{0}] section - {1}", expectedSectionTag, e.Message));
                 return false;
             }
 
             return true;
         }
 
-        #endregion
-
-        #region Version 1.3 File Format Methods
-
-        /// <summary>
-        /// Read the [Lane_Attributes] section for file format 1.3
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneSection_1_3()
+        private bool Read_HeaderSection_RCC_1_0()
         {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Lane_Attributes.ToString();
-            string[] line = null;     // the line of string values to return
+            string expectedSectionTag = "Header";
+            // Header
+            Array kvp = Enum.GetNames(typeof(Constants.RCCHeaderTags));
 
-            try
+            if (m_ReaderHeaderEntries.Count != kvp.Length)
             {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
-
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the third section tag");
-                    return false;
-                }
-
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_3)).Length;
-
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
-                    return false;
-                }
-
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
-                m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
-                m_Lane.ScannerID = line[1];
-            }
-            catch (Exception ex)
-            {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
+                this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] section should have {1} value(s)", expectedSectionTag, kvp.Length));
                 return false;
             }
 
             return true;
         }
 
-        #endregion
-
-        #region Version 1.4 File Format Methods
-
-        /// <summary>
-        /// Read the [Lane_Attributes] section for file format 1.4
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneSection_1_4()
+        private bool Read_HeaderSection_RCC_1_4()
         {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Lane_Attributes.ToString();
-            string[] line = null;     // the line of string values to return
+            string expectedSectionTag = Constants.RCCSectionTags.Header.ToString();
+            string[] s = null;
 
             try
             {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
+                Array kvp = Enum.GetNames(typeof(Constants.RCCHeaderTags_1_4));
 
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
+                if (m_ReaderHeaderEntries.Count != kvp.Length)
                 {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the third section tag");
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] section should have {1} value(s)", expectedSectionTag, kvp.Length));
                     return false;
                 }
 
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_4)).Length;
-
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
-                    return false;
-                }
-
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
-                m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
-                m_Lane.ScannerID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[4]);
-                m_Lane.StagePosition = Convert.ToInt32(line[1]);
+                // SoftwareVersion
+                s = NanoSSVReader.ConvertCSVLineToArray((string)m_ReaderHeaderEntries[1]);
+                this.m_SoftwareVersion = s[1];
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
+                this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("Error reading [{0}] section - {1}", expectedSectionTag, e.Message));
                 return false;
             }
 
             return true;
         }
 
-        #endregion
-
-        #region Version 1.5 File Format Methods
-
-        /// <summary>
-        /// Read the [Lane_Attributes] section for file format 1.5
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneSection_1_5()
+        private bool Read_HeaderSection_RCC_1_5()
         {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Lane_Attributes.ToString();
-            string[] line = null;     // the line of string values to return
+            string expectedSectionTag = Constants.RCCSectionTags.Header.ToString();
+            string[] s = null;
 
             try
             {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
+                Array kvp = Enum.GetNames(typeof(Constants.RCCHeaderTags_1_5));
 
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
+                if (m_ReaderHeaderEntries.Count != kvp.Length)
                 {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the third section tag");
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] section should have {1} value(s)", expectedSectionTag, kvp.Length));
                     return false;
                 }
 
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_5)).Length;
+                // SoftwareVersion
+                s = NanoSSVReader.ConvertCSVLineToArray((string)m_ReaderHeaderEntries[1]);
+                this.m_SoftwareVersion = s[1];
 
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
-                    return false;
-                }
-
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
-                m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
-                m_Lane.ScannerID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[4]);
-                m_Lane.StagePosition = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[5]);
-                m_Lane.BindingDensity = Convert.ToDouble(line[1]);
+                // SystemType
+                s = NanoSSVReader.ConvertCSVLineToArray((string)m_ReaderHeaderEntries[2]);
+                this.m_SystemType = s[1];
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
+                this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("Error reading [{0}] section - {1}", expectedSectionTag, e.Message));
+                return false;
+            }
+
+            return true;
+        }
+        #endregion
+
+        #region Read Sections
+
+        #region Sample sections
+        private bool Read_SampleSection_1_0()
+        {
+            string section = null;
+
+            string expectedSectionTag = Constants.RCCSectionTags.Sample_Attributes.ToString();
+
+            string[] s = null;
+
+            try
+            {
+                //tag
+                section = this.m_in.MoveToNextSection();
+
+                if (string.IsNullOrEmpty(section) == true)
+                {
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("No section tags found"));
+                    return false;
+                }
+
+                if (section.Equals(expectedSectionTag) == false)
+                {
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] should be the second section tag", expectedSectionTag));
+                    return false;
+                }
+
+                ArrayList al = this.m_in.ReadSection();
+                Array kvp = Enum.GetNames(typeof(Constants.RCCSample_AttributesTags));
+
+                if (al.Count != kvp.Length)
+                {
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] section should have {1} values", expectedSectionTag, kvp.Length));
+                    return false;
+                }
+
+                // "ID="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[0]);
+                this.m_Lane.Sample.ID = s[1];
+
+                // "Owner="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[1]);
+                this.m_Lane.Sample.Owner = s[1];
+
+                // "Comments="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[2]);
+                this.m_Lane.Sample.Comments = s[1];
+
+                // "Date="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[3]);
+                this.m_Lane.Sample.Date = s[1];
+
+                // "GeneRLF="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[4]);
+                this.m_Lane.Sample.GeneRLF = s[1];
+            }
+            catch (Exception e)
+            {
+                this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("Error reading [{0}] section - {1}", expectedSectionTag, e.Message));
                 return false;
             }
 
             return true;
         }
 
-        #endregion
-
-        #region Version 1.6 File Format Methods
-
-        /// <summary>
-        /// Read the [Lane_Attributes] section for file format 1.6
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneSection_1_6()
+        private bool Read_SampleSection_1_1()
         {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Lane_Attributes.ToString();
-            string[] line = null;     // the line of string values to return
+            string section = null;
+
+            string expectedSectionTag = Constants.RCCSectionTags.Sample_Attributes.ToString();
+
+            string[] s = null;
 
             try
             {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
+                //tag
+                section = this.m_in.MoveToNextSection();
 
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
+                if (string.IsNullOrEmpty(section) == true)
                 {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the third section tag");
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("No section tags found"));
                     return false;
                 }
 
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_6)).Length;
-
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (section.Equals(expectedSectionTag) == false)
                 {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] should be the second section tag", expectedSectionTag));
                     return false;
                 }
 
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
-                m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
-                m_Lane.ScannerID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[4]);
-                m_Lane.StagePosition = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[5]);
-                m_Lane.BindingDensity = Convert.ToDouble(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[6]);
-                m_Lane.CartridgeID = line[1];
+                ArrayList al = this.m_in.ReadSection();
+                Array kvp = Enum.GetNames(typeof(Constants.RCCSample_AttributesTags_1_1));
+
+                if (al.Count != kvp.Length)
+                {
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] section should have {1} values", expectedSectionTag, kvp.Length));
+                    return false;
+                }
+
+                // "ID="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[0]);
+                this.m_Lane.Sample.ID = s[1];
+
+                // "Owner="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[1]);
+                this.m_Lane.Sample.Owner = s[1];
+
+                // "Comments="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[2]);
+                this.m_Lane.Sample.Comments = s[1];
+
+                // "Date="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[3]);
+                this.m_Lane.Sample.Date = s[1];
+
+                // "GeneRLF="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[4]);
+                this.m_Lane.Sample.GeneRLF = s[1];
+
+                // "SystemAPF="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[5]);
+                this.m_Lane.Sample.SystemAPF = s[1];
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
+                this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("Error reading [{0}] section - {1}", expectedSectionTag, e.Message));
                 return false;
             }
 
             return true;
         }
 
-        #endregion
-
-        #region Version 1.7 File Format Methods
-
-        /// <summary>
-        /// Read the [Lane_Attributes] section for file format 1.7
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneSection_1_7()
+        private bool Read_SampleSection_1_2()
         {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Lane_Attributes.ToString();
-            string[] line = null;     // the line of string values to return
+            string section = null;
+
+            string expectedSectionTag = Constants.RCCSectionTags.Sample_Attributes.ToString();
+
+            string[] s = null;
 
             try
             {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
+                //tag
+                section = this.m_in.MoveToNextSection();
 
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
+                if (string.IsNullOrEmpty(section) == true)
                 {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the third section tag");
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("No section tags found"));
                     return false;
                 }
 
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_7)).Length;
-
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (section.Equals(expectedSectionTag) == false)
                 {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] should be the second section tag", expectedSectionTag));
                     return false;
                 }
 
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
-                m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
-                m_Lane.ScannerID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[4]);
-                m_Lane.StagePosition = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[5]);
-                m_Lane.BindingDensity = Convert.ToDouble(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[6]);
-                m_Lane.CartridgeID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[7]);
-                m_Lane.CartridgeBarcode = line[1];
+                ArrayList al = this.m_in.ReadSection();
+                Array kvp = Enum.GetNames(typeof(Constants.RCCSample_AttributesTags_1_2));
+
+                if (al.Count != kvp.Length)
+                {
+                    this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("[{0}] section should have {1} values", expectedSectionTag, kvp.Length));
+                    return false;
+                }
+
+                // "ID="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[0]);
+                this.m_Lane.Sample.ID = s[1];
+
+                // "Owner="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[1]);
+                this.m_Lane.Sample.Owner = s[1];
+
+                // "Comments="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[2]);
+                this.m_Lane.Sample.Comments = s[1];
+
+                // "Date="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[3]);
+                this.m_Lane.Sample.Date = s[1];
+
+                // "GeneRLF="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[4]);
+                this.m_Lane.Sample.GeneRLF = s[1];
+
+                // "SystemAPF="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[5]);
+                this.m_Lane.Sample.SystemAPF = s[1];
+
+                // "AssayType="
+                s = NanoSSVReader.ConvertCSVLineToArray((string)al[6]);
+                this.m_Lane.Sample.AssayType = s[1];
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
+                this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), string.Format("Error reading [{0}] section - {1}", expectedSectionTag, e.Message));
                 return false;
             }
 
             return true;
         }
-
         #endregion
-
-        #region LaneMetricsSection
-
-        /// <summary>
-        /// Read the [Lane_Metrics] section for file format 1.5
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_LaneMetricsSection_1_5()
-        {
-            // local variables
-            string tag;
-            string SectionTagName = MTXSectionTags.Lane_Metrics.ToString();
-            string[] line = null;     // the line of string values to return
-
-            try
-            {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
-
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the 7th section tag");
-                    return false;
-                }
-
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(MTXLane_MetricsTags_1_5)).Length;
-
-                // check the structure
-                if (tmp.Count != ExpectedLineCount)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
-                    return false;
-                }
-
-                // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
-                m_Lane.LaneMetrics.InverseRateObs = Convert.ToDouble(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
-                m_Lane.LaneMetrics.InverseRateApplied = Convert.ToDouble(line[1]);
-
-            }
-            catch (Exception ex)
-            {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
-                return false;
-            }
-
-            return true;
-        }
-
-        #endregion
-
-        #region Version 1.0 File Format Methods
-
-        /// <summary>
-        /// Read the [Code_Summary] section for file format 1.0
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_CodeSummarySection_1_0()
-        {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Code_Summary.ToString();
-            string[] line = null;     // the line of string values to return
-            NanoCodeClass codeClass = null;
-
-            // This section only has one class at this time
-            try
-            {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
-
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the fourth section tag");
-                    return false;
-                }
-
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCCode_SummaryTags)).Length;
-
-                // make sure there is more than just a header line
-                if (tmp.Count == 0)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section has " +
-                            "no data", SectionTagName));
-                    return false;
-                }
-
-                // Create our class
-                codeClass = new NanoCodeClass();
-                codeClass.Active = 3;
-                codeClass.Date = "NA";
-                codeClass.Key = 0;
-                codeClass.Name = "CodeSummarySection";
-                codeClass.Preparer = "NanoIO RCC Reader";
-                m_Lane.CodeClassList.Add(codeClass.Key, codeClass);
-
-                // check the structure
-                int ExpectedValueCount = ExpectedLineCount;
-                for (int i = 1; i < tmp.Count; i++)
-                {
-                    line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[i]);
-                    if (line.Length != ExpectedValueCount)
-                    {
-                        m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " +
-                            "have {1} values", SectionTagName, ExpectedValueCount));
-                        return false;
-                    }
-
-                    // set all values
-                    NanoCode code = new NanoCode();
-                    code.Key = 0;
-                    code.Code = line[(int)RCCCode_SummaryTags.Code];
-                    code.GeneName = line[(int)RCCCode_SummaryTags.GeneName];
-                    try
-                    {
-                        code.QualityScore = Convert.ToSingle(line[(int)RCCCode_SummaryTags.QualityScore]);
-                        code.ValidCount = Convert.ToInt32(line[(int)RCCCode_SummaryTags.Count]);
-                    }
-                    catch (Exception ex)
-                    {
-                        m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                            String.Format("[{0}] section line #{1} - {2}", SectionTagName,
-                            i.ToString(), ex.Message));
-                        return false;
-                    }
-
-                    // add to the dictionary.  Can trap duplicate codes
-                    m_Lane.CodeList.Add(code.Code, code.Clone());
-                }
-            }
-            catch (Exception ex)
-            {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
-                return false;
-            }
-
-            return true;
-        }
-
-        #endregion
-
-        #region Version 1.1 File Format Methods
-
-        /// <summary>
-        /// Read the [Code_Summary] section for file format 1.1
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_CodeSummarySection_1_1()
-        {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Code_Summary.ToString();
-            string[] line = null;     // the line of string values to return
-            NanoCodeClass codeClass = null;
-
-            // This section only has one class at this time
-            try
-            {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
-
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the fourth section tag");
-                    return false;
-                }
-
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCCode_SummaryTags_1_1)).Length;
-
-                // make sure there is more than just a header line
-                if (tmp.Count == 0)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section has " +
-                            "no data", SectionTagName));
-                    return false;
-                }
-
-                // Create our class
-                codeClass = new NanoCodeClass();
-                codeClass.Active = 3;
-                codeClass.Date = "NA";
-                codeClass.Key = 0;
-                codeClass.Name = "ActiveCodes";
-                codeClass.Preparer = "NanoIO RCC Reader";
-                m_Lane.CodeClassList.Add(codeClass.Key, codeClass);
-
-                // check the structure
-                int ExpectedValueCount = ExpectedLineCount;
-                for (int i = 1; i < tmp.Count; i++)
-                {
-                    line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[i]);
-                    if (line.Length != ExpectedValueCount)
-                    {
-                        m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " +
-                            "have {1} values", SectionTagName, ExpectedValueCount));
-                        return false;
-                    }
-
-                    // set all values
-                    NanoCode code = new NanoCode();
-                    code.Key = m_Lane.CodeList.Count;
-                    code.ClassKey = 0;
-                    code.Code = line[(int)RCCCode_SummaryTags_1_1.Code];
-                    code.GeneName = line[(int)RCCCode_SummaryTags_1_1.GeneName];
-                    code.Accession = line[(int)RCCCode_SummaryTags_1_1.Accession];
-                    try
-                    {
-                        code.ValidCount = Convert.ToInt32(line[(int)RCCCode_SummaryTags_1_1.Count]);
-                    }
-                    catch (Exception ex)
-                    {
-                        m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                            String.Format("[{0}] section line #{1} - {2}", SectionTagName,
-                            i.ToString(), ex.Message));
-                        return false;
-                    }
-
-                    // add to the dictionary.  Can trap duplicate codes
-                    m_Lane.CodeList.Add(code.Code, code.Clone());
-                }
-            }
-            catch (Exception ex)
-            {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
-                return false;
-            }
-
-            return true;
-        }
-
-        #endregion
-
-        #region Version 1.3 File Format Methods
-
-        /// <summary>
-        /// Read the [Code_Summary] section for file format 1.3
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_CodeSummarySection_1_3()
-        {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Code_Summary.ToString();
-            string[] line = null;     // the line of string values to return
-            NanoCodeClass codeClass = null;
-
-            try
-            {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
-
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the fourth section tag");
-                    return false;
-                }
-
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCCode_SummaryTags_1_3)).Length;
-
-                // make sure there is more than just a header line
-                if (tmp.Count == 0)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section has " +
-                            "no data", SectionTagName));
-                    return false;
-                }
-
-                // check the structure
-                // Moving codeclass back to within the loop so that we get all the codeclasses in
-                int ExpectedValueCount = ExpectedLineCount;
-                for (int i = 1; i < tmp.Count; i++)
-                {
-                    line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[i]);
-                    if (line.Length != ExpectedValueCount)
-                    {
-                        m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " +
-                            "have {1} values", SectionTagName, ExpectedValueCount));
-                        return false;
-                    }
-
-                    // Check for name.
-                    string name = line[0];
-                    codeClass = null;
-                    NanoCodeClass codeClassTemp = null;
-                    for (int k = 0; k < m_Lane.CodeClassList.Count; k++)
-                    {
-                        // Check for match
-                        codeClassTemp = (NanoCodeClass)m_Lane.CodeClassList.GetByIndex(k);
-                        if (codeClassTemp.Name.Equals(name))
-                        {
-                            codeClass = codeClassTemp;
-                            break;
-                        }
-                    }
-
-                    // Create our class
-                    if (codeClass == null)
-                    {
-                        codeClass = new NanoCodeClass();
-                        codeClass.Active = 3;
-                        codeClass.Date = "NA";
-                        codeClass.Key = m_Lane.CodeClassList.Count;
-                        codeClass.Name = name;
-                        codeClass.Preparer = "NanoIO RCC Reader";
-                        m_Lane.CodeClassList.Add(codeClass.Key, codeClass);
-                    }
-
-                    // set all values
-                    NanoCode code = new NanoCode();
-                    code.Key = m_Lane.CodeList.Count;
-                    code.ClassKey = codeClass.Key;
-                    code.Code = line[(int)RCCCode_SummaryTags_1_3.Code];
-                    code.GeneName = line[(int)RCCCode_SummaryTags_1_3.Name];
-                    code.Accession = line[(int)RCCCode_SummaryTags_1_3.Accession];
-                    try
-                    {
-                        code.ValidCount = Convert.ToInt32(line[(int)RCCCode_SummaryTags_1_3.Count]);
-                    }
-                    catch (Exception ex)
-                    {
-                        m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                            String.Format("[{0}] section line #{1} - {2}", SectionTagName,
-                            i.ToString(), ex.Message));
-                        return false;
-                    }
-
-                    // add to the dictionary.  Can trap duplicate codes
-                    m_Lane.CodeList.Add(code.Code, code.Clone());
-                }
-            }
-            catch (Exception ex)
-            {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
-                return false;
-            }
-
-            return true;
-        }
-
-        #endregion
-
-        #region Version 1.4 File Format Methods
-
-        /// <summary>
-        /// Read the [Code_Summary] section for file format 1.4
-        /// </summary>
-        /// <returns>True on success.</returns>
-        private bool Read_CodeSummarySection_1_4()
-        {
-            // local variables
-            string tag;
-            string SectionTagName = RCCSectionTags.Code_Summary.ToString();
-            string[] line = null;     // the line of string values to return
-            NanoCodeClass codeClass = null;
-
-            try
-            {
-                // first make sure this is the right section
-                tag = m_in.MoveToNextSection();
-                if (string.IsNullOrEmpty(tag))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "No section tags found");
-
-                    return false;
-                }
-                else if (!tag.Equals(SectionTagName))
-                {
-                    this.m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), "[" + SectionTagName + "] should be the fourth section tag");
-                    return false;
-                }
-
-                // initialize working variables.
-                var tmp = m_in.ReadSection();
-                var ExpectedLineCount = Enum.GetNames(typeof(RCCCode_SummaryTags_1_4)).Length;
-
-                // make sure there is more than just a header line
-                if (tmp.Count == 0)
-                {
-                    m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section has " +
-                            "no data", SectionTagName));
-                    return false;
-                }
-
-                // check the structure
-                // Moving codeclass back to within the loop so that we get all the codeclasses in
-                int ExpectedValueCount = ExpectedLineCount;
-                for (int i = 1; i < tmp.Count; i++)
-                {
-                    line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[i]);
-                    if (line.Length != ExpectedValueCount)
-                    {
-                        m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " +
-                            "have {1} values", SectionTagName, ExpectedValueCount));
-                        return false;
-                    }
-
-                    // Check for name.
-                    string name = line[(int)RCCCode_SummaryTags_1_4.CodeClass];
-                    codeClass = null;
-                    NanoCodeClass codeClassTemp = null;
-                    for (int k = 0; k < m_Lane.CodeClassList.Count; k++)
-                    {
-                        // Check for match
-                        codeClassTemp = (NanoCodeClass)m_Lane.CodeClassList.GetByIndex(k);
-                        if (codeClassTemp.Name.Equals(name))
-                        {
-                            codeClass = codeClassTemp;
-                            break;
-                        }
-                    }
-
-                    // Create our class
-                    if (codeClass == null)
-                    {
-                        codeClass = new NanoCodeClass();
-                        codeClass.Active = 3;
-                        codeClass.Date = "NA";
-                        codeClass.Key = m_Lane.CodeClassList.Count;
-                        codeClass.Name = name;
-                        codeClass.Preparer = "NanoIO RCC Reader";
-                        m_Lane.CodeClassList.Add(codeClass.Key, codeClass);
-                    }
-
-                    // set all values
-                    NanoCode code = new NanoCode();
-                    code.Key = m_Lane.CodeList.Count;
-                    code.ClassKey = codeClass.Key;
-                    code.Code = "#" + String.Format("{0:00000}", code.Key);
-                    code.GeneName = line[(int)RCCCode_SummaryTags_1_4.Name];
-                    code.Accession = line[(int)RCCCode_SummaryTags_1_4.Accession];
-                    try
-                    {
-                        code.ValidCount = Convert.ToInt32(line[(int)RCCCode_SummaryTags_1_4.Count]);
-                    }
-                    catch (Exception ex)
-                    {
-                        m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                            String.Format("[{0}] section line #{1} - {2}", SectionTagName,
-                            i.ToString(), ex.Message));
-                        return false;
-                    }
-
-                    // add to the dictionary.  Can trap duplicate codes
-                    m_Lane.CodeList.Add(code.Code, code);
-                }
-            }
-            catch (Exception ex)
-            {
-                m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(),
-                    String.Format("Error reading [{0}] section - {1}", SectionTagName, ex.Message));
-                return false;
-            }
-
-            return true;
-        }
-
-        #endregion
-
-        #region CodeSummaryPerFOV
-
-        private bool Read_CodeSummaryPerFov_1_0()
-        {
-
-            return true;
-        }
-
         #endregion
 
         #endregion
