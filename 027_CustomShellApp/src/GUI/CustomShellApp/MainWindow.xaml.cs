@@ -133,10 +133,10 @@ namespace Gen3CustomShell
 
                     m_scannerConfig = configFile.ScannerConfig;
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     m_Error = "An exception occurred attempting to read the system configuration file.";
-                    Log.LogMessage(MessageType.Error, ex1.ToString());
+                    Log.LogMessage(MessageType.Error, ex.ToString());
                     return false;
                 }
 
@@ -176,9 +176,9 @@ namespace Gen3CustomShell
         {
             // Set the new background image.
             var imageResource = (System.Windows.Media.Imaging.BitmapImage)Application.Current.FindResource(resName);
-            var ib1 = new System.Windows.Media.ImageBrush();
-            ib1.ImageSource = imageResource;
-            this.Background = ib1;
+            var imageBrush = new System.Windows.Media.ImageBrush();
+            imageBrush.ImageSource = imageResource;
+            this.Background = imageBrush;
             MainGrid.Visibility = Visibility.Hidden;
         }
 
@@ -222,17 +222,17 @@ namespace Gen3CustomShell
         public static string GetTotalElapsedTime3(TimeSpan elapsedTime)
         {
             string s = "";
-            string s2 = string.Empty;
+            string minutes = string.Empty;
             if (elapsedTime.Minutes == 0)
-                s2 = string.Empty;
+                minutes = string.Empty;
             else if (elapsedTime.Minutes == 1)
-                s2 = string.Format("{0} Minute, ", elapsedTime.Minutes);
+                minutes = string.Format("{0} Minute, ", elapsedTime.Minutes);
             else
-                s2 = string.Format("{0} Minutes, ", elapsedTime.Minutes);
+                minutes = string.Format("{0} Minutes, ", elapsedTime.Minutes);
 
-            string s3 = elapsedTime.Seconds == 1 ? string.Format("{0} Second", elapsedTime.Seconds) : string.Format("{0} Seconds", elapsedTime.Seconds);
+            string seconds = elapsedTime.Seconds == 1 ? string.Format("{0} Second", elapsedTime.Seconds) : string.Format("{0} Seconds", elapsedTime.Seconds);
 
-            s = string.Format("{0}{1}", s2, s3);
+            s = string.Format("{0}{1}", minutes, seconds);
 
             return s;
         }
@@ -259,10 +259,10 @@ namespace Gen3CustomShell
                     var imageResource = (System.Windows.Media.Imaging.BitmapImage)Application.Current.FindResource(resName);
                     Wallpaper.Set(imageResource, Wallpaper.Style.Stretched, Wallpaper.BitmapType.Png, resName);
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     m_Error = "An exception occurred attempting to set the desktop wallpaper.";
-                    Log.LogMessage(MessageType.Error, ex1.ToString());
+                    Log.LogMessage(MessageType.Error, ex.ToString());
                     return false;
                 }
             }
