@@ -566,15 +566,15 @@ private bool? DisplayBarcodeExpired(string msg)
         workflowType,
         ControlElementType.ALERT);
 
-    string btn0 = GuiClientControl.StringResources.GetText(
+    string retryText = GuiClientControl.StringResources.GetText(
         workflowType,
         ControlElementType.RETRY);
 
-    string btn1 = GuiClientControl.StringResources.GetText(
+    string overrideText = GuiClientControl.StringResources.GetText(
         workflowType,
         ControlElementType.OVERRIDE);
 
-    result = MainWindow.ShowConfirm(this, strOut, msg, btn0, btn1, InfoWindow.ButtonResultType.Back);
+    result = MainWindow.ShowConfirm(this, strOut, msg, retryText, overrideText, InfoWindow.ButtonResultType.Back);
 
     return result;
 }

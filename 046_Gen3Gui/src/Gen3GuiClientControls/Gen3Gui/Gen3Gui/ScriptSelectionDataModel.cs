@@ -99,8 +99,8 @@ namespace Gen3Gui
         private static void AddWorkFlowFiles(ref ServiceWorkflowDataModel NewDataModel, UserAccount User)
         {
           
-            String Ignored1 = ScriptType.RunTemplateGroups.ToString();
-            String Ignored2 = ScriptType.RunTemplateReport.ToString();
+            String IgnoredTemplateGroups = ScriptType.RunTemplateGroups.ToString();
+            String IgnoredTemplateReport = ScriptType.RunTemplateReport.ToString();
 
             Privilege[] Role = GuiClientControl.Instance.DBProvider.GetRolePrivileges(User.RoleInfo);
             Privilege[] UserSpecific = GuiClientControl.Instance.DBProvider.GetUserPrivileges(User);
@@ -136,7 +136,7 @@ namespace Gen3Gui
                     NewDataModel.m_ScriptTypeFilters.Add(FILTER_ALL);
                     foreach (var scriptType in scriptTypes)
                     {
-                        if (scriptType.Name != Ignored1 && scriptType.Name != Ignored2)
+                        if (scriptType.Name != IgnoredTemplateGroups && scriptType.Name != IgnoredTemplateReport)
                         {
                             NewDataModel.m_ScriptTypeFilters.Add(scriptType.Name);
                         }
@@ -149,7 +149,7 @@ namespace Gen3Gui
                             if (privilegeIds.Contains(scriptGroup.PrivilegeInfo.ID))
                             {
                                 var scriptType = scriptTypes.Where(st => st.ID == scriptGroup.ScriptTypeID).Single();
-                                if (scriptType.Name != Ignored1 && scriptType.Name != Ignored2)
+                                if (scriptType.Name != IgnoredTemplateGroups && scriptType.Name != IgnoredTemplateReport)
                                 {
                                     NewDataModel.Add(ServiceWorkflowItem.Create(scriptGroup, scriptType, NewDataModel.m_User));
                                 }

@@ -1937,7 +1937,7 @@ namespace Gen3Gui
                 NanoEventLog.ExportViaQuery(NanoEventLogType.Application, eventLog, exApp);
                 arrFiles[0] = eventLog;
 
-                string eventLog2 = Path.Combine(sTempFolder, SystemSettings.ExportEventLog.ExportFileNameSys);
+                string systemEventLog = Path.Combine(sTempFolder, SystemSettings.ExportEventLog.ExportFileNameSys);
 
                 NanoEventIdExcluder exSys = new NanoEventIdExcluder();
 
@@ -1945,8 +1945,8 @@ namespace Gen3Gui
                 exSys.DetailLevel = SystemSettings.ExportEventLog.DetailLevel;
                 exSys.EventIDsToExclude = new List<int>(SystemSettings.ExportEventLog.ExcludeSystemIds);
 
-                NanoEventLog.ExportViaQuery(NanoEventLogType.System, eventLog2, exSys);
-                arrFiles[1] = eventLog2;
+                NanoEventLog.ExportViaQuery(NanoEventLogType.System, systemEventLog, exSys);
+                arrFiles[1] = systemEventLog;
 
                 List<SystemLog> sLogs = new List<SystemLog>();
                 SystemLog.WrapEventLogsInto(arrFiles, sLogs);
