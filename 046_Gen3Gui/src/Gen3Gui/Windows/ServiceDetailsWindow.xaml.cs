@@ -42,8 +42,8 @@ namespace Gen3Gui.Windows
             IsDrawerOpen = ( DrawerState == TalviTo.Gen3.Services.WorkflowMgr.StateType.Opened );
             clientGuiControl.WFProvider.WorkflowClient.OpenDrawerCompleteReceived += WorkflowClient_OpenDrawerCompleteReceived;
             clientGuiControl.WFProvider.WorkflowClient.CloseDrawerCompleteReceived += WorkflowClient_CloseDrawerCompleteReceived;
-            var task1 = Task.Factory.StartNew(() => { m_WorkflowItem.ReadParameters(); } );
-            var task2 = Task.Factory.StartNew(() => { m_WorkflowItem.EstimateRunTime(); } );
+            Task.Factory.StartNew(() => { m_WorkflowItem.ReadParameters(); } );
+            Task.Factory.StartNew(() => { m_WorkflowItem.EstimateRunTime(); } );
         }
 
         private void WorkflowClient_CloseDrawerCompleteReceived(object sender, WorkflowMgrClient.CloseDrawerCompleteReceivedEventArgs e)

@@ -1237,8 +1237,7 @@ namespace Gen3Gui.Windows
 
         public bool ShowScreen(WorkflowType wt, ScreenType st)
         {
-            bool rv = ShowNextScreen(null, wt, st);
-            return rv;
+            return ShowNextScreen(null, wt, st);
         }
 
         private void HideStatusScreen()
