@@ -71,14 +71,14 @@ namespace UpdaterGui
         {
             try
             {
-                var ndcf = NanoScannerConfigFile.NewInstance;
-                var nsc = ndcf.ScannerConfig;
-                CommonHelper.Logger.LogMessage(Gen3.Core.MessageType.Message, string.Format("Startup Mode: {0}", nsc.State.StartupMode));
-                if (nsc.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress)
+                var configFile = NanoScannerConfigFile.NewInstance;
+                var scannerConfig = configFile.ScannerConfig;
+                CommonHelper.Logger.LogMessage(Gen3.Core.MessageType.Message, string.Format("Startup Mode: {0}", scannerConfig.State.StartupMode));
+                if (scannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress)
                 {
                     CommonHelper.Logger.LogMessage(Gen3.Core.MessageType.Message, "Continuing update in progress.");
-                    nsc.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.Normal;
-                    ndcf.WriteConfigFile();
+                    scannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.Normal;
+                    configFile.WriteConfigFile();
                     _isContinuingUpdate = true;
                 }
                 currentState = patchState.findUpates;

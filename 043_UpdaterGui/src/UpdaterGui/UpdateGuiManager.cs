@@ -46,16 +46,16 @@ namespace UpdaterGui
         {
             if (resumeUpdate)
             {
-                var ndcf = NanoScannerConfigFile.NewInstance;
-                if (ndcf.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress)
+                var configFile = NanoScannerConfigFile.NewInstance;
+                if (configFile.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress)
                 {
-                    ndcf.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.Normal;
+                    configFile.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.Normal;
                 }
-                else if (ndcf.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.Normal)
+                else if (configFile.ScannerConfig.State.StartupMode == ConfigNDA.StateKey.HardwareStartupMode.Normal)
                 {
-                    ndcf.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress;
+                    configFile.ScannerConfig.State.StartupMode = ConfigNDA.StateKey.HardwareStartupMode.UpdateInProgress;
                 }
-                ndcf.WriteConfigFile();
+                configFile.WriteConfigFile();
             }
 
             using (NanoServiceMgr servMgr = new NanoServiceMgr())
