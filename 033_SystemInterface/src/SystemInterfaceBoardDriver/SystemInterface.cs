@@ -174,7 +174,7 @@ namespace SystemInterfaceBoardDriver
 
         public RESULT EnablePower(DEVICES device, bool enable)
         {
-            var resultNegative = enable ? unchecked((RESULT)(-9861)) : unchecked((RESULT)(-9860));
+            var resultNegative = enable ? RESULT.POWER_ON_ERROR : RESULT.POWER_OFF_ERROR;
             var desiredState = enable ? "on" : "off";
             try
             {
@@ -442,7 +442,7 @@ namespace SystemInterfaceBoardDriver
 
         public RESULT EnableCopleyController(COPLEY_DEVICE device, bool enable)
         {
-            var resultNegative = unchecked((RESULT)(-9991));
+            var resultNegative = RESULT.UNKNOWN_ERROR;
             var enableStr = enable ? "enable" : "disable";
             Func<string, string> errorMsg = sDetails =>
             {
