@@ -332,20 +332,20 @@ namespace SystemInterfaceBoardDriver
               //  Get the response message. Check to see if response has errors first 
               //  If there is an error, then the returned value is between the command and the startError
 
-              int hasErrors = msg.IndexOf(StartError);
+              int errorIndex = msg.IndexOf(StartError);
 
-              bool responseHasErrors = hasErrors > 0;
+              bool responseHasErrors = errorIndex > 0;
               int numChars;
 
               // successful commands always start with the response character and the command, e.g. "<C4"
               int responseMinimumLength = StartCommand.Length + CommandStringLength;
               if (responseHasErrors)
               {
-                numChars = hasErrors - responseMinimumLength;
+                numChars = errorIndex - responseMinimumLength;
 
                 // retrieve the errors from the returned string.
-                int numCharsErrorsToParse = msg.Length - SystemInterfaceBoardResponseTerminator.Length - hasErrors;
-                string errorsStripped = msg.Substring(hasErrors, numCharsErrorsToParse);
+                int numCharsErrorsToParse = msg.Length - SystemInterfaceBoardResponseTerminator.Length - errorIndex;
+                string errorsStripped = msg.Substring(errorIndex, numCharsErrorsToParse);
                 var errors = new List<string>(errorsStripped.Split(ErrorSeparator));
 
                 foreach (var error in errors)
@@ -484,8 +484,7 @@ namespace SystemInterfaceBoardDriver
           // if we have read enough for the terminator sequence, look for termination
           if (returnString.Length >= terminator.Length)
           {
-            var currentEndOfString = returnString;
-            bool endCondition = currentEndOfString.Contains(terminator);
+            bool endCondition = returnString.Contains(terminator);
             if (endCondition)
             {
               break;
