@@ -47,7 +47,7 @@ namespace SystemInterfaceBoardDriver.Response
 
         public override string GetDataOverview()
         {
-            var mt = new ValveStateMachine();
+            var stateMachine = new ValveStateMachine();
 
             string sManifold;
             bool bManifoldStatus;
@@ -55,32 +55,32 @@ namespace SystemInterfaceBoardDriver.Response
             {
                 sManifold = "Card";
                 bManifoldStatus = true;
-                mt.ApplyCardSets( byte1, byte2, byte3 );
+                stateMachine.ApplyCardSets( byte1, byte2, byte3 );
             }
             else if ( module == SYSTEM_MODULE.PUMP_MANIFOLD )
             {
                 sManifold = "Pump";
                 bManifoldStatus = false;
-                mt.ApplyPumpSets( byte1, byte2 );
+                stateMachine.ApplyPumpSets( byte1, byte2 );
             }
             else
             {
                 return string.Format( "Manifold={0}, byte1={1}, byte2={2}, byte3={3}", "NA", byte1, byte2, byte3 );
             }
 
-            var aStb = new StringBuilder( 32 );
-            var cStb = new StringBuilder( 32 );
+            var openValves = new StringBuilder( 32 );
+            var closedValves = new StringBuilder( 32 );
 
-            for ( int valveId = 1; valveId <= 34; ++valveId )
+            for ( int valveId = 1; valveId <= ValveStateMachine.MAX_VALVES; ++valveId )
             {
                 if ( ValveStateMachine.IsCardValve( valveId ) != bManifoldStatus )
                     continue;
-                StringBuilder intoStb = mt.IsOpen( valveId ) ? aStb : cStb;
-                if ( intoStb.Length > 0 )
-                    intoStb.Append( "," );
-                intoStb.Append( valveId );
+                StringBuilder valveList = stateMachine.IsOpen( valveId ) ? openValves : closedValves;
+                if ( valveList.Length > 0 )
+                    valveList.Append( "," );
+                valveList.Append( valveId );
             }
-            return string.Format( "Manifold={0}, Open={1}, Closed={2}", sManifold, aStb, cStb );
+            return string.Format( "Manifold={0}, Open={1}, Closed={2}", sManifold, openValves, closedValves );
         }
     }
 

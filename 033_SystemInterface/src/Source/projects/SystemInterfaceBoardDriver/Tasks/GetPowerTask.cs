@@ -60,18 +60,18 @@ namespace SystemInterfaceBoardDriver.Tasks
             var enabled = Response.Enabled;
 
             string sValue = response.Parameters[0];
-            int iGo;
-            if (!int.TryParse(sValue, out iGo))
+            int encodedValue;
+            if (!int.TryParse(sValue, out encodedValue))
             {
                 LogAndThrowException("Invalid PowerTask response. Value: " + sValue);
             }
 
             foreach (var val in Enum.GetValues(typeof(DEVICES)))
             {
-                var dd = (DEVICES)val;
-                if (dd != DEVICES.ALL_SYSTEM_DEVICES)
+                var device = (DEVICES)val;
+                if (device != DEVICES.ALL_SYSTEM_DEVICES)
                 {
-                    enabled.Add(dd, Decode(iGo, dd));
+                    enabled.Add(device, Decode(encodedValue, device));
                 }
             }
         }
