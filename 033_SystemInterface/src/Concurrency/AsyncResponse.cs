@@ -84,31 +84,30 @@ namespace SystemInterfaceBoardDriver.Concurrency
                 {
                     foreach ( var error in _errors )
                     {
-                        var errorInt = (int)error;
-                        switch ( errorInt )
+                        switch ( error )
                         {
-                            case 70:
+                            case (int)SystemInterfaceErrors.ErrorCode.Copley1DisableStageXAxis:
                                 copleyErrorsList.Add( COPLEY_DEVICE.STAGE_X );
                                 break;
-                            case 71:
+                            case (int)SystemInterfaceErrors.ErrorCode.Copley2DisableStageYAxis:
                                 copleyErrorsList.Add( COPLEY_DEVICE.STAGE_Y );
                                 break;
-                            case 72:
+                            case (int)SystemInterfaceErrors.ErrorCode.Copley3DisableMagnet1Axis:
                                 copleyErrorsList.Add( COPLEY_DEVICE.MAGNET_1 );
                                 break;
-                            case 73:
+                            case (int)SystemInterfaceErrors.ErrorCode.Copley4DisableMagnet2Axis:
                                 copleyErrorsList.Add( COPLEY_DEVICE.MAGNET_2 );
                                 break;
-                            case 74:
+                            case (int)SystemInterfaceErrors.ErrorCode.Copley5DisableBufferPump:
                                 copleyErrorsList.Add( COPLEY_DEVICE.BUFFER_PUMP );
                                 break;
-                            case 75:
+                            case (int)SystemInterfaceErrors.ErrorCode.Copley6DisableImmobilizePump:
                                 copleyErrorsList.Add( COPLEY_DEVICE.IMMOBILIZE );
                                 break;
-                            case 76:
+                            case (int)SystemInterfaceErrors.ErrorCode.Copley7DisableFilterWheel:
                                 copleyErrorsList.Add( COPLEY_DEVICE.FILTER_WHEEL );
                                 break;
-                            case 77:
+                            case (int)SystemInterfaceErrors.ErrorCode.Copley8DisablePolychroicSwitcher:
                                 copleyErrorsList.Add( COPLEY_DEVICE.DICHROIC );
                                 break;
                             default:
