@@ -193,7 +193,7 @@ namespace TalviTo.IO
 		/// <returns>String[]: actual values</returns>
 		public static string[] ConvertCSVLineToArray(string line)
 		{
-			return line.Split(new Char[] { (Char)','});
+			return line.Split(new Char[] { ','});
 		}// ConvertCSVLineToArray
 		
 		public static DictionaryEntry ConvertINILineToEntry(string line)

@@ -30,7 +30,7 @@ namespace SystemInterfaceBoardDriver.MockTask
 
         public int DoWorkTask()
         {
-            return (int) (0x7);
+            return 0x7;
         }
         #endregion
     }

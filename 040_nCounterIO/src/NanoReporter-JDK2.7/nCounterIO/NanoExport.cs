@@ -321,7 +321,7 @@ namespace TalviTo.IO.Filtering
 			{
 				foreach (int id in EventIDsToExclude)
 				{
-					if ((int)eventId == id)
+					if (eventId == id)
 					{
 						return false;
 					}
