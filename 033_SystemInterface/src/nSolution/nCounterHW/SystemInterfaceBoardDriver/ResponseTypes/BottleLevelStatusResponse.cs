@@ -45,8 +45,7 @@ namespace SystemInterfaceBoardDriver.Response
 
         public bool FluidIsTooLow()
         {
-            var bit = ((BottleLevelSensors & NonWasteLevelMask) != 0);
-            return bit;
+            return ((BottleLevelSensors & NonWasteLevelMask) != 0);
         }
 
         public bool BottleAbsent(BottleSensorMask bottleToCheck)
@@ -68,8 +67,7 @@ namespace SystemInterfaceBoardDriver.Response
 
         public bool BottleAbsent()
         {
-            var bit = ((BottleLevelSensors & BottlePresenceMask) != 0);
-            return bit;
+            return ((BottleLevelSensors & BottlePresenceMask) != 0);
         }
 
         /// <summary>
