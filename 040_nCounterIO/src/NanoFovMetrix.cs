@@ -166,8 +166,7 @@ namespace TalviTo.IO
 
 		public object Clone()
 		{
-			NanoFovMetrix clone = new NanoFovMetrix(this);
-			return clone;
+			return new NanoFovMetrix(this);
 		}
 
 		#endregion ICloneable Members

@@ -69,8 +69,7 @@ namespace TalviTo.IO
 
 		public object Clone()
 		{
-			NanoLane clone = new NanoLane(this);
-			return clone;
+			return new NanoLane(this);
 		}
 
 		public int ID
@@ -367,8 +366,7 @@ namespace TalviTo.IO
 
 		public object Clone()
 		{
-			NanoLaneMetrix clone = new NanoLaneMetrix(this);
-			return clone;
+			return new NanoLaneMetrix(this);
 		}
 
 		#endregion ICloneable Members
@@ -441,8 +439,7 @@ namespace TalviTo.IO
 
 		public object Clone()
 		{
-			NanoSample clone = new NanoSample(this);
-			return clone;
+			return new NanoSample(this);
 		}
 
 		#endregion

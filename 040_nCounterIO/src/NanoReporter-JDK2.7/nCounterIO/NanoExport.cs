@@ -862,8 +862,7 @@ namespace TalviTo.IO
 
 		static public string ToCartridgeKey(ICartridgeTag iTag)
 		{
-			string sKey = iTag.Date + "_" + iTag.CartridgeID;
-			return sKey;
+			return iTag.Date + "_" + iTag.CartridgeID;
 		}
 		#endregion
 	}

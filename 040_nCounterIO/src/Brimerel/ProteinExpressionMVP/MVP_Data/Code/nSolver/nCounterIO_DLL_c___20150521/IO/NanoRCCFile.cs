@@ -756,8 +756,7 @@ namespace TalviTo.IO
         }
         public object Clone()
         {
-            NanoCodeClass info = new NanoCodeClass(this);
-            return info;
+            return new NanoCodeClass(this);
         }
 
         public int Key
@@ -870,8 +869,7 @@ namespace TalviTo.IO
         }
         public object Clone()
         {
-            NanoCode info = new NanoCode(this);
-            return info;
+            return new NanoCode(this);
         }
 
         public int Key
