@@ -40,22 +40,22 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[2]);
                 m_Lane.QualityScore = Convert.ToDouble(line[1]);
             }
             catch (Exception ex)
@@ -100,20 +100,20 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_1)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
             }
             catch (Exception ex)
@@ -158,22 +158,22 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_2)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[2]);
                 m_Lane.ScannerID = line[1];
             }
             catch (Exception ex)
@@ -218,24 +218,24 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_3)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[2]);
                 m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[3]);
                 m_Lane.ScannerID = line[1];
             }
             catch (Exception ex)
@@ -280,26 +280,26 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_4)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[2]);
                 m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[3]);
                 m_Lane.ScannerID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[4]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[4]);
                 m_Lane.StagePosition = Convert.ToInt32(line[1]);
             }
             catch (Exception ex)
@@ -344,28 +344,28 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_5)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[2]);
                 m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[3]);
                 m_Lane.ScannerID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[4]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[4]);
                 m_Lane.StagePosition = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[5]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[5]);
                 m_Lane.BindingDensity = Convert.ToDouble(line[1]);
             }
             catch (Exception ex)
@@ -410,30 +410,30 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_6)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[2]);
                 m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[3]);
                 m_Lane.ScannerID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[4]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[4]);
                 m_Lane.StagePosition = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[5]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[5]);
                 m_Lane.BindingDensity = Convert.ToDouble(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[6]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[6]);
                 m_Lane.CartridgeID = line[1];
             }
             catch (Exception ex)
@@ -478,32 +478,32 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCLane_AttributesTags_1_7)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.ID = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[2]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[2]);
                 m_FovCounted = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[3]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[3]);
                 m_Lane.ScannerID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[4]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[4]);
                 m_Lane.StagePosition = Convert.ToInt32(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[5]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[5]);
                 m_Lane.BindingDensity = Convert.ToDouble(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[6]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[6]);
                 m_Lane.CartridgeID = line[1];
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[7]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[7]);
                 m_Lane.CartridgeBarcode = line[1];
             }
             catch (Exception ex)
@@ -548,20 +548,20 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(MTXLane_MetricsTags_1_5)).Length;
 
                 // check the structure
-                if (tmp.Count != ExpectedLineCount)
+                if (sectionLines.Count != ExpectedLineCount)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " + "have {1} values", SectionTagName, ExpectedLineCount));
                     return false;
                 }
 
                 // set all values
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[0]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
                 m_Lane.LaneMetrics.InverseRateObs = Convert.ToDouble(line[1]);
-                line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[1]);
+                line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.LaneMetrics.InverseRateApplied = Convert.ToDouble(line[1]);
 
             }
@@ -609,11 +609,11 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCCode_SummaryTags)).Length;
 
                 // make sure there is more than just a header line
-                if (tmp.Count == 0)
+                if (sectionLines.Count == 0)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section has " +
                             "no data", SectionTagName));
@@ -631,9 +631,9 @@ namespace TalviTo.IO
 
                 // check the structure
                 int ExpectedValueCount = ExpectedLineCount;
-                for (int i = 1; i < tmp.Count; i++)
+                for (int i = 1; i < sectionLines.Count; i++)
                 {
-                    line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[i]);
+                    line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[i]);
                     if (line.Length != ExpectedValueCount)
                     {
                         m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " +
@@ -707,11 +707,11 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCCode_SummaryTags_1_1)).Length;
 
                 // make sure there is more than just a header line
-                if (tmp.Count == 0)
+                if (sectionLines.Count == 0)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section has " +
                             "no data", SectionTagName));
@@ -729,9 +729,9 @@ namespace TalviTo.IO
 
                 // check the structure
                 int ExpectedValueCount = ExpectedLineCount;
-                for (int i = 1; i < tmp.Count; i++)
+                for (int i = 1; i < sectionLines.Count; i++)
                 {
-                    line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[i]);
+                    line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[i]);
                     if (line.Length != ExpectedValueCount)
                     {
                         m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " +
@@ -805,11 +805,11 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCCode_SummaryTags_1_3)).Length;
 
                 // make sure there is more than just a header line
-                if (tmp.Count == 0)
+                if (sectionLines.Count == 0)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section has " +
                             "no data", SectionTagName));
@@ -819,9 +819,9 @@ namespace TalviTo.IO
                 // check the structure
                 // Moving codeclass back to within the loop so that we get all the codeclasses in
                 int ExpectedValueCount = ExpectedLineCount;
-                for (int i = 1; i < tmp.Count; i++)
+                for (int i = 1; i < sectionLines.Count; i++)
                 {
-                    line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[i]);
+                    line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[i]);
                     if (line.Length != ExpectedValueCount)
                     {
                         m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " +
@@ -922,11 +922,11 @@ namespace TalviTo.IO
                 }
 
                 // initialize working variables.
-                var tmp = m_in.ReadSection();
+                var sectionLines = m_in.ReadSection();
                 var ExpectedLineCount = Enum.GetNames(typeof(RCCCode_SummaryTags_1_4)).Length;
 
                 // make sure there is more than just a header line
-                if (tmp.Count == 0)
+                if (sectionLines.Count == 0)
                 {
                     m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section has " +
                             "no data", SectionTagName));
@@ -936,9 +936,9 @@ namespace TalviTo.IO
                 // check the structure
                 // Moving codeclass back to within the loop so that we get all the codeclasses in
                 int ExpectedValueCount = ExpectedLineCount;
-                for (int i = 1; i < tmp.Count; i++)
+                for (int i = 1; i < sectionLines.Count; i++)
                 {
-                    line = NanoSSVReader.ConvertCSVLineToArray((string)tmp[i]);
+                    line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[i]);
                     if (line.Length != ExpectedValueCount)
                     {
                         m_Error = NanoFormat.ErrorMessage(MethodInfo.GetCurrentMethod(), String.Format("[{0}] section should " +
