@@ -263,13 +263,13 @@ namespace TalviTo.IO
 
         private bool ReadBase()
         {
-            bool tf = true;
+            bool success = true;
 
             try
             {
-                tf = this.Read_HeaderSection_Peek();
+                success = this.Read_HeaderSection_Peek();
 
-                if (tf == false)
+                if (success == false)
                 {
                     return false;
                 }
@@ -421,24 +421,24 @@ namespace TalviTo.IO
         /// <returns></returns>
         public bool Write(Constants.LaneFileType fileType)
         {
-            bool tf = true;
+            bool success = true;
             NanoRCCWriter fwriter = new NanoRCCWriter(this);
 
             if (fileType == Constants.LaneFileType.MTX)
             {
-                tf = fwriter.Write(fileType, "2.0");
+                success = fwriter.Write(fileType, "2.0");
             }
             else
             {
-                tf = fwriter.Write(fileType, "2.1");
+                success = fwriter.Write(fileType, "2.1");
             }
 
-            if (tf == false)
+            if (success == false)
             {
                 this.m_Error = fwriter.Error;
             }
 
-            return tf;
+            return success;
         }
 
         /// <summary>
@@ -449,24 +449,24 @@ namespace TalviTo.IO
         /// <returns> True if write complete </returns>
         public bool Write(Constants.LaneFileType fileType, string fileVersion)
         {
-            bool tf = true;
+            bool success = true;
             NanoRCCWriter fwriter = new NanoRCCWriter(this);
 
             if (fileType == Constants.LaneFileType.MTX)
             {
-                tf = fwriter.Write(fileType, fileVersion);
+                success = fwriter.Write(fileType, fileVersion);
             }
             else
             {
-                tf = fwriter.Write(fileType, fileVersion);
+                success = fwriter.Write(fileType, fileVersion);
             }
 
-            if (tf == false)
+            if (success == false)
             {
                 this.m_Error = fwriter.Error;
             }
 
-            return tf;
+            return success;
         }
         #endregion
 
@@ -579,60 +579,60 @@ namespace TalviTo.IO
         //=======================================================
         private bool Read_MTX_1_0()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_0();
+            success = this.Read_LaneSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_0();
+            success = this.Read_CodeSummarySection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_0();
+            success = this.Read_FovMetricsSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_0();
+            success = this.Read_CodeClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -642,28 +642,28 @@ namespace TalviTo.IO
 
         private bool Read_MTX_1_1()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_1();
+            success = this.Read_LaneSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -671,25 +671,25 @@ namespace TalviTo.IO
             ////Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_1();
+            success = this.Read_FovMetricsSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_1();
+            success = this.Read_CodeClassesSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -699,28 +699,28 @@ namespace TalviTo.IO
 
         private bool Read_MTX_1_2()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_2();
+            success = this.Read_LaneSection_1_2();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -728,57 +728,57 @@ namespace TalviTo.IO
             ////Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_1();
+            success = this.Read_FovMetricsSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_1();
+            success = this.Read_CodeClassesSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_MTX_1_3()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
 
             //Section 3
-            tf = this.Read_LaneSection_1_2();
+            success = this.Read_LaneSection_1_2();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -786,57 +786,57 @@ namespace TalviTo.IO
             ////Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_3();
+            success = this.Read_FovMetricsSection_1_3();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_1();
+            success = this.Read_CodeClassesSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_MTX_1_4()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
 
             //Section 3
-            tf = this.Read_LaneSection_1_3();
+            success = this.Read_LaneSection_1_3();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -844,57 +844,57 @@ namespace TalviTo.IO
             // Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_4();
+            success = this.Read_FovMetricsSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_4();
+            success = this.Read_CodeClassesSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_MTX_1_5()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
 
             //Section 3
-            tf = this.Read_LaneSection_1_3();
+            success = this.Read_LaneSection_1_3();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -902,64 +902,64 @@ namespace TalviTo.IO
             // Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_4();
+            success = this.Read_FovMetricsSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_4();
+            success = this.Read_CodeClassesSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 8
-            tf = this.Read_LaneMetricsSection_1_5();
+            success = this.Read_LaneMetricsSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_MTX_1_6()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_4();
+            success = this.Read_HeaderSection_RCC_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_4();
+            success = this.Read_LaneSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -967,64 +967,64 @@ namespace TalviTo.IO
             // Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_4();
+            success = this.Read_FovMetricsSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_4();
+            success = this.Read_CodeClassesSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 8
-            tf = this.Read_LaneMetricsSection_1_5();
+            success = this.Read_LaneMetricsSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_MTX_1_7()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_4();
+            success = this.Read_HeaderSection_RCC_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_5();
+            success = this.Read_LaneSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -1032,64 +1032,64 @@ namespace TalviTo.IO
             // Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_4();
+            success = this.Read_FovMetricsSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_4();
+            success = this.Read_CodeClassesSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 8
-            tf = this.Read_LaneMetricsSection_1_5();
+            success = this.Read_LaneMetricsSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_MTX_1_8()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_4();
+            success = this.Read_HeaderSection_RCC_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_1();
+            success = this.Read_SampleSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_6();
+            success = this.Read_LaneSection_1_6();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -1097,64 +1097,64 @@ namespace TalviTo.IO
             // Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_5();
+            success = this.Read_FovMetricsSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_4();
+            success = this.Read_CodeClassesSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 8
-            tf = this.Read_LaneMetricsSection_1_5();
+            success = this.Read_LaneMetricsSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_MTX_1_9()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_4();
+            success = this.Read_HeaderSection_RCC_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_1();
+            success = this.Read_SampleSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_7();
+            success = this.Read_LaneSection_1_7();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -1162,64 +1162,64 @@ namespace TalviTo.IO
             // Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_6();
+            success = this.Read_FovMetricsSection_1_6();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_4();
+            success = this.Read_CodeClassesSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 8
-            tf = this.Read_LaneMetricsSection_1_5();
+            success = this.Read_LaneMetricsSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
         #region MTX 2
         private bool Read_MTX_2_0()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_5();
+            success = this.Read_HeaderSection_RCC_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_2();
+            success = this.Read_SampleSection_1_2();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_7();
+            success = this.Read_LaneSection_1_7();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -1227,64 +1227,64 @@ namespace TalviTo.IO
             // Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_1_6();
+            success = this.Read_FovMetricsSection_1_6();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_4();
+            success = this.Read_CodeClassesSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 8
-            tf = this.Read_LaneMetricsSection_1_5();
+            success = this.Read_LaneMetricsSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_MTX_2_1()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_5();
+            success = this.Read_HeaderSection_RCC_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_2();
+            success = this.Read_SampleSection_1_2();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_7();
+            success = this.Read_LaneSection_1_7();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
@@ -1292,38 +1292,38 @@ namespace TalviTo.IO
             // Section 4 - Skip - Code Summary has been depricated
 
             //Section 5
-            tf = this.Read_FovMetricsSection_2_1();
+            success = this.Read_FovMetricsSection_2_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_FovClassesSection_1_0();
+            success = this.Read_FovClassesSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 7
-            tf = this.Read_CodeClassesSection_1_4();
+            success = this.Read_CodeClassesSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 8
-            tf = this.Read_LaneMetricsSection_1_5();
+            success = this.Read_LaneMetricsSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
         #endregion
         #endregion
@@ -1334,414 +1334,414 @@ namespace TalviTo.IO
         //=======================================================
         private bool Read_RCC_1_0()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_0();
+            success = this.Read_LaneSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_0();
+            success = this.Read_CodeSummarySection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_RCC_1_1()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_1();
+            success = this.Read_LaneSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_1();
+            success = this.Read_CodeSummarySection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_RCC_1_2()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_2();
+            success = this.Read_LaneSection_1_2();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_1();
+            success = this.Read_CodeSummarySection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_RCC_1_3()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_0();
+            success = this.Read_HeaderSection_RCC_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
 
             //Section 3
-            tf = this.Read_LaneSection_1_3();
+            success = this.Read_LaneSection_1_3();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_3();
+            success = this.Read_CodeSummarySection_1_3();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_RCC_1_4()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_4();
+            success = this.Read_HeaderSection_RCC_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
 
             //Section 3
-            tf = this.Read_LaneSection_1_4();
+            success = this.Read_LaneSection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_4();
+            success = this.Read_CodeSummarySection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_RCC_1_5()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_4();
+            success = this.Read_HeaderSection_RCC_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_0();
+            success = this.Read_SampleSection_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
 
             //Section 3
-            tf = this.Read_LaneSection_1_5();
+            success = this.Read_LaneSection_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_4();
+            success = this.Read_CodeSummarySection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_RCC_1_6()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_4();
+            success = this.Read_HeaderSection_RCC_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_1();
+            success = this.Read_SampleSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
 
             //Section 3
-            tf = this.Read_LaneSection_1_6();
+            success = this.Read_LaneSection_1_6();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_4();
+            success = this.Read_CodeSummarySection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_RCC_1_7()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_4();
+            success = this.Read_HeaderSection_RCC_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_1();
+            success = this.Read_SampleSection_1_1();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
 
             //Section 3
-            tf = this.Read_LaneSection_1_7();
+            success = this.Read_LaneSection_1_7();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_4();
+            success = this.Read_CodeSummarySection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
 
         private bool Read_RCC_2_0()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_5();
+            success = this.Read_HeaderSection_RCC_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_2();
+            success = this.Read_SampleSection_1_2();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_7();
+            success = this.Read_LaneSection_1_7();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_4();
+            success = this.Read_CodeSummarySection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
 
         private bool Read_RCC_2_1_RCI()
         {
-            bool tf = true;
+            bool success = true;
 
             //Section 1
-            tf = this.Read_HeaderSection_RCC_1_5();
+            success = this.Read_HeaderSection_RCC_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 2
-            tf = this.Read_SampleSection_1_2();
+            success = this.Read_SampleSection_1_2();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 3
-            tf = this.Read_LaneSection_1_7();
+            success = this.Read_LaneSection_1_7();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 4
-            tf = this.Read_CodeSummarySection_1_4();
+            success = this.Read_CodeSummarySection_1_4();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 5
-            tf = this.Read_Messages_1_5();
+            success = this.Read_Messages_1_5();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
             //Section 6
-            tf = this.Read_CodeSummaryPerFov_1_0();
+            success = this.Read_CodeSummaryPerFov_1_0();
 
-            if (tf == false)
+            if (success == false)
             {
                 return false;
             }
 
-            return tf;
+            return success;
         }
         #endregion
 
