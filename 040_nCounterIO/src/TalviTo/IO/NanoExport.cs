@@ -321,7 +321,7 @@ namespace TalviTo.IO.Filtering
 			{
 				foreach (int id in EventIDsToExclude)
 				{
-					if ((int)eventId == id)
+					if (eventId == id)
 					{
 						return false;
 					}
@@ -862,8 +862,7 @@ namespace TalviTo.IO
 
 		static public string ToCartridgeKey(ICartridgeTag iTag)
 		{
-			string sKey = iTag.Date + "_" + iTag.CartridgeID;
-			return sKey;
+			return iTag.Date + "_" + iTag.CartridgeID;
 		}
 		#endregion
 	}
