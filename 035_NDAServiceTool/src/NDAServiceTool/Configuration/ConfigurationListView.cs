@@ -142,27 +142,27 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 		{
 			add
 			{
-				System.EventHandler eventHandler = this.eItemChanged;
-				System.EventHandler eventHandler2;
+				System.EventHandler currentHandler = this.eItemChanged;
+				System.EventHandler previousHandler;
 				do
 				{
-					eventHandler2 = eventHandler;
-					System.EventHandler value2 = (System.EventHandler)System.Delegate.Combine(eventHandler2, value);
-					eventHandler = Interlocked.CompareExchange<System.EventHandler>(ref this.eItemChanged, value2, eventHandler2);
+					previousHandler = currentHandler;
+					System.EventHandler newHandler = (System.EventHandler)System.Delegate.Combine(previousHandler, value);
+					currentHandler = Interlocked.CompareExchange<System.EventHandler>(ref this.eItemChanged, newHandler, previousHandler);
 				}
-				while (eventHandler != eventHandler2);
+				while (currentHandler != previousHandler);
 			}
 			remove
 			{
-				System.EventHandler eventHandler = this.eItemChanged;
-				System.EventHandler eventHandler2;
+				System.EventHandler currentHandler = this.eItemChanged;
+				System.EventHandler previousHandler;
 				do
 				{
-					eventHandler2 = eventHandler;
-					System.EventHandler value2 = (System.EventHandler)System.Delegate.Remove(eventHandler2, value);
-					eventHandler = Interlocked.CompareExchange<System.EventHandler>(ref this.eItemChanged, value2, eventHandler2);
+					previousHandler = currentHandler;
+					System.EventHandler newHandler = (System.EventHandler)System.Delegate.Remove(previousHandler, value);
+					currentHandler = Interlocked.CompareExchange<System.EventHandler>(ref this.eItemChanged, newHandler, previousHandler);
 				}
-				while (eventHandler != eventHandler2);
+				while (currentHandler != previousHandler);
 			}
 		}
 
@@ -173,27 +173,27 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 		{
 			add
 			{
-				NanoStatusChangedEventHandler nanoStatusChangedEventHandler = this.eStatusChanged;
-				NanoStatusChangedEventHandler nanoStatusChangedEventHandler2;
+				NanoStatusChangedEventHandler currentHandler = this.eStatusChanged;
+				NanoStatusChangedEventHandler previousHandler;
 				do
 				{
-					nanoStatusChangedEventHandler2 = nanoStatusChangedEventHandler;
-					NanoStatusChangedEventHandler value2 = (NanoStatusChangedEventHandler)System.Delegate.Combine(nanoStatusChangedEventHandler2, value);
-					nanoStatusChangedEventHandler = Interlocked.CompareExchange<NanoStatusChangedEventHandler>(ref this.eStatusChanged, value2, nanoStatusChangedEventHandler2);
+					previousHandler = currentHandler;
+					NanoStatusChangedEventHandler newHandler = (NanoStatusChangedEventHandler)System.Delegate.Combine(previousHandler, value);
+					currentHandler = Interlocked.CompareExchange<NanoStatusChangedEventHandler>(ref this.eStatusChanged, newHandler, previousHandler);
 				}
-				while (nanoStatusChangedEventHandler != nanoStatusChangedEventHandler2);
+				while (currentHandler != previousHandler);
 			}
 			remove
 			{
-				NanoStatusChangedEventHandler nanoStatusChangedEventHandler = this.eStatusChanged;
-				NanoStatusChangedEventHandler nanoStatusChangedEventHandler2;
+				NanoStatusChangedEventHandler currentHandler = this.eStatusChanged;
+				NanoStatusChangedEventHandler previousHandler;
 				do
 				{
-					nanoStatusChangedEventHandler2 = nanoStatusChangedEventHandler;
-					NanoStatusChangedEventHandler value2 = (NanoStatusChangedEventHandler)System.Delegate.Remove(nanoStatusChangedEventHandler2, value);
-					nanoStatusChangedEventHandler = Interlocked.CompareExchange<NanoStatusChangedEventHandler>(ref this.eStatusChanged, value2, nanoStatusChangedEventHandler2);
+					previousHandler = currentHandler;
+					NanoStatusChangedEventHandler newHandler = (NanoStatusChangedEventHandler)System.Delegate.Remove(previousHandler, value);
+					currentHandler = Interlocked.CompareExchange<NanoStatusChangedEventHandler>(ref this.eStatusChanged, newHandler, previousHandler);
 				}
-				while (nanoStatusChangedEventHandler != nanoStatusChangedEventHandler2);
+				while (currentHandler != previousHandler);
 			}
 		}
 
@@ -220,7 +220,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 			{
 				foreach (TalviTo.DigitalAnalyzer.ServiceTool.NanoConfigKeyItem current in rkItems)
 				{
-					string text = string.Empty;
+					string indent = string.Empty;
 					if (!this.m_IsWorkflowOptions || !current.Hidden)
 					{
 						if (current.Level > 0)
@@ -229,15 +229,15 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 							string str = c.ToString() + "     ";
 							for (int i = 0; i < current.Level; i++)
 							{
-								text += str;
+								indent += str;
 							}
 							c = '׀';
-							text = text + c.ToString();
+							indent = indent + c.ToString();
 							c = '―';
-							text = text + c.ToString() + " ";
-							text = text.Substring(1);
+							indent = indent + c.ToString() + " ";
+							indent = indent.Substring(1);
 						}
-						System.Windows.Forms.ListViewItem listViewItem = new System.Windows.Forms.ListViewItem(text + current.Name);
+						System.Windows.Forms.ListViewItem listViewItem = new System.Windows.Forms.ListViewItem(indent + current.Name);
 						listViewItem.SubItems.Add(current.Value);
 						listViewItem.SubItems.Add(current.ValueNew);
 						listViewItem.Tag = current;
@@ -288,21 +288,21 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
 		private string BrowseForFolder(string currentFolder, string sItemName)
 		{
-			string text = "Please select folder.";
+			string description = "Please select folder.";
 			if (string.Compare(sItemName, Constants.NanoConfigKeyFolderTags.MTXFolder.ToString(), true) == 0)
 			{
-				text = "Please select the folder containing the MTX files to use for updating the selected APF file.";
+				description = "Please select the folder containing the MTX files to use for updating the selected APF file.";
 			}
 			else if (string.Compare(sItemName, Constants.NanoConfigKeyFolderTags.RLFFolder.ToString(), true) == 0)
 			{
-				text = "Please select the folder containing the RLF files.";
+				description = "Please select the folder containing the RLF files.";
 			}
 			else if (string.Compare(sItemName, Constants.NanoConfigKeyFolderTags.APFFolder.ToString(), true) == 0)
 			{
-				text = "Please select the folder containing the APF files.";
+				description = "Please select the folder containing the APF files.";
 			}
 			FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
-			folderBrowserDialog.Description = text;
+			folderBrowserDialog.Description = description;
 			folderBrowserDialog.SelectedPath = currentFolder;
 			folderBrowserDialog.ShowNewFolderButton = false;
 			folderBrowserDialog.RootFolder = Environment.SpecialFolder.MyComputer;
@@ -328,22 +328,22 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 		private System.Drawing.Rectangle DetermineDisplayBounds(System.Windows.Forms.ListViewItem lvItem)
 		{
 			System.Drawing.Rectangle bounds = lvItem.Bounds;
-			int num = base.Columns[0].Width + base.Columns[1].Width;
+			int leftColumnsWidth = base.Columns[0].Width + base.Columns[1].Width;
 			System.Drawing.Rectangle displayRectangle = this.DisplayRectangle;
-			int num2 = displayRectangle.Width - this.m_ActiveLVI.Bounds.Left;
-			int num3 = num2 - num;
-			int num4 = num + this.m_ActiveLVI.Bounds.Left;
-			if (num3 > base.Columns[2].Width)
+			int widthToRight = displayRectangle.Width - this.m_ActiveLVI.Bounds.Left;
+			int width = widthToRight - leftColumnsWidth;
+			int left = leftColumnsWidth + this.m_ActiveLVI.Bounds.Left;
+			if (width > base.Columns[2].Width)
 			{
-				num3 = base.Columns[2].Width;
+				width = base.Columns[2].Width;
 			}
-			if (num4 < 0)
+			if (left < 0)
 			{
-				num3 += num4;
-				num4 = 0;
+				width += left;
+				left = 0;
 			}
-			bounds.Width = num3;
-			bounds.X = num4;
+			bounds.Width = width;
+			bounds.X = left;
 			return bounds;
 		}
 
@@ -480,10 +480,10 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 										}
 										else if (type == Constants.NanoConfigKeyTypes.eFolder)
 										{
-											string text3 = this.BrowseForFolder(listViewSubItem.Text, nanoConfigKeyItem.Name);
-											if (!string.IsNullOrEmpty(text3))
+											string folder = this.BrowseForFolder(listViewSubItem.Text, nanoConfigKeyItem.Name);
+											if (!string.IsNullOrEmpty(folder))
 											{
-												this.UpdateListViewItemTag(text3);
+												this.UpdateListViewItemTag(folder);
 											}
 										}
 										else if (type == Constants.NanoConfigKeyTypes.eFilePath)
@@ -502,10 +502,10 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 											}
 											else
 											{
-												string text4 = this.BrowseForFile(listViewSubItem.Text, nanoConfigKeyItem.Name);
-												if (!string.IsNullOrEmpty(text4))
+												string file = this.BrowseForFile(listViewSubItem.Text, nanoConfigKeyItem.Name);
+												if (!string.IsNullOrEmpty(file))
 												{
-													this.UpdateListViewItemTag(text4);
+													this.UpdateListViewItemTag(file);
 												}
 											}
 										}
@@ -567,8 +567,8 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 			string text = this.m_ActiveLVI.SubItems[2].Text;
 			if (string.IsNullOrEmpty(text) && nanoConfigKeyItem.Type == Constants.NanoConfigKeyTypes.eString)
 			{
-				string text2 = string.Format("Accept blank value for {0}?", nanoConfigKeyItem.Name);
-				System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(text2, this.m_ActiveKeyName, System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question);
+				string question = string.Format("Accept blank value for {0}?", nanoConfigKeyItem.Name);
+				System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(question, this.m_ActiveKeyName, System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question);
 				if (dialogResult == System.Windows.Forms.DialogResult.No)
 				{
 					this.Rollback(nanoConfigKeyItem);
@@ -756,15 +756,15 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 				this.RemoveNewestChar(this.m_TextBox);
 			}
 			string text = this.m_TextBox.Text;
-			double num;
-			if (double.TryParse(text, out num))
+			double doubleValue;
+			if (double.TryParse(text, out doubleValue))
 			{
 				this.m_ActiveLVI.SubItems[2].Text = text;
 			}
 			else
 			{
-				int num2;
-				if (int.TryParse(text, out num2))
+				int intValue;
+				if (int.TryParse(text, out intValue))
 				{
 					this.m_ActiveLVI.SubItems[2].Text = text;
 				}
@@ -786,30 +786,30 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 			if (e.Index >= 0)
 			{
 				e.DrawFocusRectangle();
-				bool flag = (e.State & System.Windows.Forms.DrawItemState.Selected) > System.Windows.Forms.DrawItemState.None;
-				System.Drawing.SolidBrush solidBrush;
-				if (flag)
+				bool isSelected = (e.State & System.Windows.Forms.DrawItemState.Selected) > System.Windows.Forms.DrawItemState.None;
+				System.Drawing.SolidBrush backBrush;
+				if (isSelected)
 				{
-					solidBrush = new System.Drawing.SolidBrush(this.m_HighlightColor);
+					backBrush = new System.Drawing.SolidBrush(this.m_HighlightColor);
 				}
 				else
 				{
-					solidBrush = new System.Drawing.SolidBrush(e.BackColor);
+					backBrush = new System.Drawing.SolidBrush(e.BackColor);
 				}
-				System.Drawing.SolidBrush solidBrush2;
-				if (flag)
+				System.Drawing.SolidBrush textBrush;
+				if (isSelected)
 				{
-					solidBrush2 = new System.Drawing.SolidBrush(System.Drawing.Color.White);
+					textBrush = new System.Drawing.SolidBrush(System.Drawing.Color.White);
 				}
 				else
 				{
-					solidBrush2 = new System.Drawing.SolidBrush(e.ForeColor);
+					textBrush = new System.Drawing.SolidBrush(e.ForeColor);
 				}
-				e.Graphics.FillRectangle(solidBrush, e.Bounds);
-				solidBrush.Dispose();
+				e.Graphics.FillRectangle(backBrush, e.Bounds);
+				backBrush.Dispose();
 				string text = ((System.Windows.Forms.ComboBox)sender).Items[e.Index].ToString();
-				e.Graphics.DrawString(text, e.Font, solidBrush2, (float)e.Bounds.X, (float)(e.Bounds.Y + 1));
-				solidBrush2.Dispose();
+				e.Graphics.DrawString(text, e.Font, textBrush, (float)e.Bounds.X, (float)(e.Bounds.Y + 1));
+				textBrush.Dispose();
 			}
 		}
 
@@ -906,27 +906,27 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 		protected override void OnDrawSubItem(System.Windows.Forms.DrawListViewSubItemEventArgs e)
 		{
 			TalviTo.DigitalAnalyzer.ServiceTool.NanoConfigKeyItem nanoConfigKeyItem = this.GetNanoConfigKeyItem(e.Item);
-			bool flag = false;
+			bool isDirty = false;
 			if (nanoConfigKeyItem != null)
 			{
-				flag = nanoConfigKeyItem.Dirty;
+				isDirty = nanoConfigKeyItem.Dirty;
 			}
-			System.Drawing.Color color = this.BackColor;
-			System.Drawing.Color color2 = this.ForeColor;
+			System.Drawing.Color backColor = this.BackColor;
+			System.Drawing.Color textColor = this.ForeColor;
 			if (e.Item.Selected)
 			{
-				color = this.m_HighlightColor;
-				color2 = System.Drawing.Color.White;
+				backColor = this.m_HighlightColor;
+				textColor = System.Drawing.Color.White;
 			}
-			else if (flag)
+			else if (isDirty)
 			{
-				color2 = this.m_DirtyColor;
+				textColor = this.m_DirtyColor;
 			}
-			using (System.Drawing.Brush brush = new System.Drawing.SolidBrush(color))
+			using (System.Drawing.Brush brush = new System.Drawing.SolidBrush(backColor))
 			{
 				e.Graphics.FillRectangle(brush, e.Bounds);
 			}
-			System.Windows.Forms.TextRenderer.DrawText(e.Graphics, e.SubItem.Text, this.Font, e.Bounds, color2, System.Windows.Forms.TextFormatFlags.EndEllipsis);
+			System.Windows.Forms.TextRenderer.DrawText(e.Graphics, e.SubItem.Text, this.Font, e.Bounds, textColor, System.Windows.Forms.TextFormatFlags.EndEllipsis);
 		}
 
 		protected override void OnKeyDown(System.Windows.Forms.KeyEventArgs e)
@@ -976,7 +976,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
 		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
-			if (m.Msg == 277 || m.Msg == 276)
+			if (m.Msg == WM_VSCROLL || m.Msg == WM_HSCROLL)
 			{
 				if (this.m_TextBox != null && this.m_TextBox.Visible)
 				{
@@ -1088,11 +1088,11 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 		{
 			if (this.m_ContextSelectedItem.Name.Equals("X"))
 			{
-				this.EditCoordValue(this.m_ContextSelectedItem, ((TalviTo.IO.NanoXY)ConfigurationListView.m_ContextCopiedCoord).X);
+				this.EditCoordValue(this.m_ContextSelectedItem, ConfigurationListView.m_ContextCopiedCoord.X);
 			}
 			else if (this.m_ContextSelectedItem.Name.Equals("Y"))
 			{
-				this.EditCoordValue(this.m_ContextSelectedItem, ((TalviTo.IO.NanoXY)ConfigurationListView.m_ContextCopiedCoord).Y);
+				this.EditCoordValue(this.m_ContextSelectedItem, ConfigurationListView.m_ContextCopiedCoord.Y);
 			}
 			else if (this.m_ContextSelectedItem.Name.Equals("Z"))
 			{
@@ -1116,7 +1116,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
 		private string ToString(TalviTo.IO.NanoCoordinate coord)
 		{
-			return string.Format("X={0:0.#}, Y={1:0.#}, Z={2:0.#}", ((TalviTo.IO.NanoXY)coord).X, ((TalviTo.IO.NanoXY)coord).Y, coord.Z);
+			return string.Format("X={0:0.#}, Y={1:0.#}, Z={2:0.#}", coord.X, coord.Y, coord.Z);
 		}
 
 		private TalviTo.IO.NanoCoordinate TryAsNanoCoordinate(TalviTo.DigitalAnalyzer.ServiceTool.NanoConfigKeyItem ckItem)
