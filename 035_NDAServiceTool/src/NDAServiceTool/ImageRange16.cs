@@ -33,7 +33,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
         //
         private void ClearHist()
         {
-            for (int idx = (int)RANGE16BIT; idx-- > 0;) 
+            for (int idx = RANGE16BIT; idx-- > 0;) 
                 m_Hist16[idx] = 0;
         }
 
@@ -80,7 +80,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             int           calcHigh    = 0;
             int           accSum      = 0;
 
-            for (int idx = (int)RANGE16BIT; idx-- > 0;)
+            for (int idx = RANGE16BIT; idx-- > 0;)
                 {
                 accSum += m_Hist16[idx];
 

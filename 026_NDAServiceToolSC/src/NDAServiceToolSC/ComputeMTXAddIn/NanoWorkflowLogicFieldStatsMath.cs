@@ -21,13 +21,13 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
         {
             try
             {
-                NanoChannelValues ie = data.FidEpms;
+                NanoChannelValues fidEpms = data.FidEpms;
                 NanoFidCalParams fid = new NanoFidCalParams();
                 for (int i = 0; i < 4; i++)
                 {
-                    fid.FidIntMax[i] = ((double)ie[i] * exposures[i] / m_ElectronsPerADU) * config.FidMaxMulipliers[i];
-                    fid.FidIntMin[i] = ((double)ie[i] * exposures[i] / m_ElectronsPerADU) / config.FidMinDivisors[i];
-                    fid.FidIntExp[i] = ie[i];
+                    fid.FidIntMax[i] = (fidEpms[i] * exposures[i] / m_ElectronsPerADU) * config.FidMaxMulipliers[i];
+                    fid.FidIntMin[i] = (fidEpms[i] * exposures[i] / m_ElectronsPerADU) / config.FidMinDivisors[i];
+                    fid.FidIntExp[i] = fidEpms[i];
                 }
                 return (fid);
             }

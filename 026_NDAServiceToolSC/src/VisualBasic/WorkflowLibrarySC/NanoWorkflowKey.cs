@@ -147,12 +147,12 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
         public bool SetPosSlot(int number, NanoCoordinate position, bool bIgnoreZ)
         {
-            NanoCoordItem hotspO = GetCoordItem("SlotPosition" + number);
-            if(hotspO == null) return false;
+            NanoCoordItem slotItem = GetCoordItem("SlotPosition" + number);
+            if(slotItem == null) return false;
             if(bIgnoreZ)
-                return hotspO.SetXY(position);
+                return slotItem.SetXY(position);
             else
-                return hotspO.Set(position);
+                return slotItem.Set(position);
 
         }
 

@@ -254,19 +254,19 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
       }
 
       Post(String.Format("Starting move in {0} to ({1:0.0}, {2:0.0}, {3:0.00})...", axis, x, y, z));
-      IRESULT i0 = Scanner.MoveAbsolute(axis, x, y, z);
-      if (i0 == IRESULT.NOERROR)
+      IRESULT result = Scanner.MoveAbsolute(axis, x, y, z);
+      if (result == IRESULT.NOERROR)
       {
         Post("Move to complete");
         if (acqSet != null)
         {
-          i0 = Snap(acqSet);
+          result = Snap(acqSet);
         }
       }
       else
         Post("Move failed: " + Scanner.Error);
 
-      return i0;
+      return result;
     }
     private IRESULT_CODE MoveToLoad()
     {
@@ -300,15 +300,15 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
     private IRESULT MoveToHome()
     {
       Post("Moving stage to HOME position...");
-      IRESULT i0 = Scanner.MoveHome();
-      if (i0 == IRESULT.NOERROR)
+      IRESULT result = Scanner.MoveHome();
+      if (result == IRESULT.NOERROR)
       {
         Post("Stage move complete");
       }
       else
         Post("Move failed: " + Scanner.Error);
 
-      return i0;
+      return result;
     }
 
     // open the door, wait for a resume from the user, then close it
@@ -345,29 +345,29 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
     private IRESULT_CODE CloseDrawer()
     {
       Post("Closing drawer...");
-      IRESULT_CODE i0 = ScanController.GetSystemController().CloseDrawer();
-      if (i0 == IRESULT_CODE.NOERROR)
+      IRESULT_CODE result = ScanController.GetSystemController().CloseDrawer();
+      if (result == IRESULT_CODE.NOERROR)
         Post("Drawer closed");
       else
         Post("Command failed: " + Scanner.Error);
 
-      return i0;
+      return result;
     }
 
     private IRESULT_CODE ToggleLogo()
     {
       Boolean bNewState = (IsLogoPowerOn == false);
       Post("Toggling Logo LED state...");
-      IRESULT_CODE i0 = ScanController.GetSystemController().EnableLogoLEDs(bNewState);
-      if (IRESULT_CODE.NOERROR == i0)
+      IRESULT_CODE result = ScanController.GetSystemController().EnableLogoLEDs(bNewState);
+      if (IRESULT_CODE.NOERROR == result)
       {
         Post("Logo LED on = " + bNewState);
         IsLogoPowerOn = !IsLogoPowerOn;
       }
       else
-        Post("Command failed: " + i0);
+        Post("Command failed: " + result);
 
-      return i0;
+      return result;
     }
 
     private void Post(string message)

@@ -71,7 +71,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     ++fails;                
             }
 
-            m_PercentFail = ((double)fails/m_Data.Count) * (double)100.0;
+            m_PercentFail = ((double)fails/m_Data.Count) * 100.0;
             m_PercentPass = 100.0 - m_PercentFail;
 
             m_Pass = true;
@@ -226,7 +226,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                     bool bReadBarcode = true;     
 
                     ret = Controller.SystemController.CloseDrawer(bReadBarcode, ref sBarcode);
-                    if (ret == IRESULT_CODE.R_CANCELLED || (int)ret == -10)
+                    if (ret == IRESULT_CODE.R_CANCELLED || ret == IRESULT_CODE.BarcodeReadError)
                     { 
                         sBarcode = "";
                     }
