@@ -99,13 +99,13 @@ namespace TalviTo.Imaging
             ChannelColor color;
             AutoFocusParams params_;
 
-            color = ((FocusSetImpl)settings).GetAcquireSet().Color;
+            color = settings.GetAcquireSet().Color;
 
             params_ = new AutoFocusParams();
-            params_.binning = (short)((FocusSetImpl)settings).GetAcquireSet().BinSize;
+            params_.binning = (short)settings.GetAcquireSet().BinSize;
             params_.emissionColor = ToEM(color);
             params_.excitationColor = ToEX(color);
-            params_.exposureTime = (float)((FocusSetImpl)settings).GetAcquireSet().ExpTime;
+            params_.exposureTime = (float)settings.GetAcquireSet().ExpTime;
             params_.ledColor = ToLED(color);
             params_.ledIntensity = (byte)255;
             params_.scoringMethod = 1;

@@ -124,15 +124,15 @@ namespace TalviTo.Imaging
 
             return true;
         }
-        public bool SetParams(ImagerParams kParams)
+        public bool SetParams(ImagerParams imagerParams)
         {
-            if (!SetParams(kParams.Acquire))
+            if (!SetParams(imagerParams.Acquire))
                 return false;
 
-            if (!SetParams(kParams.AutoFocus))
+            if (!SetParams(imagerParams.AutoFocus))
                 return false;
 
-            if (!SetParams(kParams.Camera))
+            if (!SetParams(imagerParams.Camera))
                 return false;
 
             return true;

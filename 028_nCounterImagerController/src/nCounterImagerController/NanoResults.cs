@@ -50,7 +50,7 @@ namespace TalviTo.Imaging
             int total = (this.m_Height * this.m_Width);
             int count = total;
             double sum = 0.0;
-            UInt16* data = (UInt16 *)((IntPtr)m_Channels[channel].Data).ToPointer();
+            UInt16* data = (UInt16 *)m_Channels[channel].Data.ToPointer();
             while(count-- > 0) sum += *data++;
             return (sum/total);
         }
@@ -58,7 +58,7 @@ namespace TalviTo.Imaging
         {
             int count = (this.m_Height * this.m_Width);
             int bits = (int)bias;
-            UInt16* data = (UInt16*)((IntPtr)m_Channels[channel].Data).ToPointer();
+            UInt16* data = (UInt16*)m_Channels[channel].Data.ToPointer();
             while (count-- > 0)
             {
                 int i = *data - bits;

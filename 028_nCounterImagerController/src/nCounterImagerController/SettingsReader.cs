@@ -35,7 +35,7 @@ namespace TalviTo.Imaging
             NanoScannerConfig config = configFile.ScannerConfig;
             if (config == null)
             {
-                m_Error = ((NanoConfigFileBase)configFile).Error;
+                m_Error = configFile.Error;
                 return false;
             }
             if (settings.Config != null)

@@ -58,8 +58,7 @@ namespace TalviTo.Imaging
         public NanoImage AllocNanoImage16(int h, int w)
         {
             IntPtr p = AllocImage16(h, w);
-            NanoImage img = new NanoImage(h, w, TalviTo.NanoIO.Constants.NanoImageBitFormat.NanoImageBitFormat_U16, 1, p);
-            return img;
+            return new NanoImage(h, w, TalviTo.NanoIO.Constants.NanoImageBitFormat.NanoImageBitFormat_U16, 1, p);
         }
 
         public void FreeImages()

@@ -130,12 +130,12 @@ namespace TalviTo.Imaging
                 acquire.channelParams.Add(m_Converter.GetChannel(ncps[i]));
             }
 
-            ImagerParams kParams = new ImagerParams();
-            kParams.Acquire = acquire;
-            kParams.AutoFocus = null;
-            kParams.Camera = m_Converter.GetCamera(fov);
+            ImagerParams imagerParams = new ImagerParams();
+            imagerParams.Acquire = acquire;
+            imagerParams.AutoFocus = null;
+            imagerParams.Camera = m_Converter.GetCamera(fov);
 
-            bool result = SetStateCore(kParams);
+            bool result = SetStateCore(imagerParams);
 
             this.BaseDevice.DoStatusMsg("Imaging Controller Analyzer Lib settings: ");
             for (int i = 0; i <= 3; i++)
@@ -150,9 +150,9 @@ namespace TalviTo.Imaging
             return result;
         }
 
-        private bool SetStateCore(ImagerParams kParams)
+        private bool SetStateCore(ImagerParams imagerParams)
         {
-            if (!m_ImagerSetter.SetParams(kParams))
+            if (!m_ImagerSetter.SetParams(imagerParams))
             {
                 throw new Exception(m_ImagerSetter.Error);
             }
@@ -191,7 +191,7 @@ namespace TalviTo.Imaging
 
         private IRESULT Acquire(NanoCoordinate now, NanoCoordinate next, NanoAcquireResults results)
         {
-            AcquireResults kRes = results.ToObdavo();
+            AcquireResults acqRes = results.ToObdavo();
             IRESULT res = IRESULT.OK;
 
             bool move = true;
@@ -224,12 +224,12 @@ namespace TalviTo.Imaging
             // Take HW snapshot
             if (res == IRESULT.OK)
             {
-                res = m_Scanner.Acquire(now.X, now.Y, now.Z, kRes);
+                res = m_Scanner.Acquire(now.X, now.Y, now.Z, acqRes);
                 if (res == IRESULT.OK)
                 {
-                    for (int i = 0; i < kRes.channelResultsList.Count; i++)
+                    for (int i = 0; i < acqRes.channelResultsList.Count; i++)
                     {
-                        results.Channels[i].MeasuredIntensity = kRes.channelResultsList[i].measuredIntensity;
+                        results.Channels[i].MeasuredIntensity = acqRes.channelResultsList[i].measuredIntensity;
                     }
                     return IRESULT.OK;
                 }
@@ -446,8 +446,7 @@ namespace TalviTo.Imaging
                 return file.FilePath;
             }
             // HW snapshot failed
-            string answer = "Unable to acquire image: " + res;
-            throw new System.Exception(answer);
+            throw new System.Exception("Unable to acquire image: " + res);
         }
 
         /// <exception cref="System.Exception">Throws exception if z-move fails</exception>
