@@ -30,7 +30,7 @@ namespace ApiTestHarness
         private RESULT ReadBottleBarcode()
         {
             RESULT result = _systemLib.ReadBottleBarcode(out _bottleData);
-            _lastBattleReadResult = result;
+            _lastBottleReadResult = result;
             return result;
         }
     }

@@ -61,7 +61,7 @@ namespace ApiTestHarness
 
         // local storage
         private bool _initialized;
-        private RESULT _lastBattleReadResult;
+        private RESULT _lastBottleReadResult;
 
         // devices
         private TalviTo.DeviceInterfaces.IAirPump _vacuumPump;

@@ -628,9 +628,9 @@ namespace ApiTestHarness
 
         private void BottleBarcodeShowButton_Click ( object sender, RoutedEventArgs e )
         {
-            if ( _lastBattleReadResult == RESULT.RESULT_SUCCESS )
+            if ( _lastBottleReadResult == RESULT.RESULT_SUCCESS )
             {
-                UpdateStatus ( "Bottle Barcode Read: " + _lastBattleReadResult );
+                UpdateStatus ( "Bottle Barcode Read: " + _lastBottleReadResult );
                 BottleReaderText.Content = _bottleData;
             }
         }
