@@ -23,7 +23,7 @@ namespace TalviTo.Utility.MotionControl
 
         private readonly ILog _logger = LogManager.GetLogger(typeof (CopleyStepnet));
 
-        private Stopwatch _stopwatch1 = new Stopwatch();
+        private Stopwatch _moveStopwatch = new Stopwatch();
 
         private bool _disposed = false;
 
@@ -713,10 +713,10 @@ namespace TalviTo.Utility.MotionControl
         {
             try
             {
-                RESULT rr = StartMoveTo(pos);
-                if (rr != RESULT.RESULT_OK)
+                RESULT result = StartMoveTo(pos);
+                if (result != RESULT.RESULT_OK)
                 {
-                    return rr;
+                    return result;
                 }
 
                 return Mwait();
@@ -738,16 +738,16 @@ namespace TalviTo.Utility.MotionControl
         {
             try
             {
-                RESULT rr = StartMoveTo(steps);
-                if (rr == RESULT.RESULT_OK)
+                RESULT result = StartMoveTo(steps);
+                if (result == RESULT.RESULT_OK)
                 {
                     if (waitForMoveCompletion)
                     {
-                        rr = Mwait();
+                        result = Mwait();
                     }
                 }
 
-                return rr;
+                return result;
             }
             catch (Exception ex)
             {
@@ -767,15 +767,15 @@ namespace TalviTo.Utility.MotionControl
             try
             {
                 CheckInitialization();
-                RESULT rr = StartRelativeMoveTo(pos);
-                if (rr == RESULT.RESULT_OK)
+                RESULT result = StartRelativeMoveTo(pos);
+                if (result == RESULT.RESULT_OK)
                 {
                     if (waitForMoveCompletion)
                     {
-                        rr = Mwait();
+                        result = Mwait();
                     }
                 }
-                return rr;
+                return result;
             }
             catch (Exception ex)
             {
@@ -796,10 +796,10 @@ namespace TalviTo.Utility.MotionControl
             try
             {
                 CheckInitialization();
-                _stopwatch1.Restart();
+                _moveStopwatch.Restart();
                 LogDebug(string.Format("{0}: Waiting for Move Completion", ShortName));
                 AmpMaterial[CanNode]._amp.WaitMoveDone(timeOut);
-                LogInfo(string.Format("{0}: Move complete ({1} ms)", ShortName, _stopwatch1.ElapsedMilliseconds));
+                LogInfo(string.Format("{0}: Move complete ({1} ms)", ShortName, _moveStopwatch.ElapsedMilliseconds));
                 return RESULT.RESULT_OK;
             }
             catch (Exception ex)
