@@ -223,9 +223,8 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
 		public string GetResults()
 		{
-			string results = String.Format("{0:0.000},{1:0.000},{2:0.000},{3:0.000}",
+			return String.Format("{0:0.000},{1:0.000},{2:0.000},{3:0.000}",
 				m_Results.BkgFinal.Blue, m_Results.BkgFinal.Green, m_Results.BkgFinal.Yellow, m_Results.BkgFinal.Red);
-			return results;
 		}
 
 	}
@@ -320,7 +319,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 			m_Options = null;
 		}
 
-		#region Backgrdound Measurement
+		#region Background Measurement
 
 		/// <summary>
 		/// execute the background measurement operation

@@ -257,8 +257,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
         {
             int cx = 1024;
             int cy = 1344;
-            NanoImage image = m_ImageHelper.AllocNanoImage16(cx, cy);
-            return image;
+            return m_ImageHelper.AllocNanoImage16(cx, cy);
         }
         bool SetState()
         {

@@ -230,8 +230,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool {
         }
 
         private FocusSetObdavo GetFocusParams(INanoZScanConfigBase options) {
-            FocusSetObdavo focusParams = options.GetFocusParamsOEM();
-            return focusParams;
+            return options.GetFocusParamsOEM();
         }
 
         //

@@ -114,8 +114,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 				refnum_s = "RecentEvents";
 			}
 			string fileName_s = String.Format("{0}_{1}{2}", file_s, refnum_s, NanoScanConstants.ExtDotLogFile);
-			string fullPath_s = String.Format("{0}\\{1}", contentFolder_s, fileName_s);
-			return fullPath_s;
+			return String.Format("{0}\\{1}", contentFolder_s, fileName_s);
 		}
 
 		public static WorkflowViewStatus GetWorkflowViewStatus(NanoStatusType wStatus, bool bCancelled)
