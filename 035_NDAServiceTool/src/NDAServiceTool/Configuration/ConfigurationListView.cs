@@ -218,16 +218,16 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 			}
 			else
 			{
-				foreach (TalviTo.DigitalAnalyzer.ServiceTool.NanoConfigKeyItem current in rkItems)
+				foreach (TalviTo.DigitalAnalyzer.ServiceTool.NanoConfigKeyItem keyItem in rkItems)
 				{
 					string indent = string.Empty;
-					if (!this.m_IsWorkflowOptions || !current.Hidden)
+					if (!this.m_IsWorkflowOptions || !keyItem.Hidden)
 					{
-						if (current.Level > 0)
+						if (keyItem.Level > 0)
 						{
 							char c = '׀';
 							string str = c.ToString() + "     ";
-							for (int i = 0; i < current.Level; i++)
+							for (int i = 0; i < keyItem.Level; i++)
 							{
 								indent += str;
 							}
@@ -237,11 +237,11 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 							indent = indent + c.ToString() + " ";
 							indent = indent.Substring(1);
 						}
-						System.Windows.Forms.ListViewItem listViewItem = new System.Windows.Forms.ListViewItem(indent + current.Name);
-						listViewItem.SubItems.Add(current.Value);
-						listViewItem.SubItems.Add(current.ValueNew);
-						listViewItem.Tag = current;
-						if (current.Dirty)
+						System.Windows.Forms.ListViewItem listViewItem = new System.Windows.Forms.ListViewItem(indent + keyItem.Name);
+						listViewItem.SubItems.Add(keyItem.Value);
+						listViewItem.SubItems.Add(keyItem.ValueNew);
+						listViewItem.Tag = keyItem;
+						if (keyItem.Dirty)
 						{
 							listViewItem.ForeColor = this.m_DirtyColor;
 						}
@@ -443,18 +443,18 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 			{
 				if (this.m_ActiveLVI.SubItems.Count >= 3)
 				{
-					System.Windows.Forms.ListViewItem.ListViewSubItem listViewSubItem = this.m_ActiveLVI.SubItems[1];
-					if (listViewSubItem != null)
+					System.Windows.Forms.ListViewItem.ListViewSubItem valueSubItem = this.m_ActiveLVI.SubItems[1];
+					if (valueSubItem != null)
 					{
-						System.Windows.Forms.ListViewItem.ListViewSubItem listViewSubItem2 = this.m_ActiveLVI.SubItems[2];
-						if (listViewSubItem2 != null)
+						System.Windows.Forms.ListViewItem.ListViewSubItem newValueSubItem = this.m_ActiveLVI.SubItems[2];
+						if (newValueSubItem != null)
 						{
 							TalviTo.DigitalAnalyzer.ServiceTool.NanoConfigKeyItem nanoConfigKeyItem = this.GetNanoConfigKeyItem(this.m_ActiveLVI);
 							if (nanoConfigKeyItem != null)
 							{
 								if (nanoConfigKeyItem.PropInfo.IsValue)
 								{
-									string text = listViewSubItem2.Text;
+									string text = newValueSubItem.Text;
 									this.m_OriginalItemText = text;
 									System.Drawing.Rectangle rectangle = this.DetermineDisplayBounds(this.m_ActiveLVI);
 									if (rectangle.Width >= 0)
@@ -480,7 +480,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 										}
 										else if (type == Constants.NanoConfigKeyTypes.eFolder)
 										{
-											string folder = this.BrowseForFolder(listViewSubItem.Text, nanoConfigKeyItem.Name);
+											string folder = this.BrowseForFolder(valueSubItem.Text, nanoConfigKeyItem.Name);
 											if (!string.IsNullOrEmpty(folder))
 											{
 												this.UpdateListViewItemTag(folder);
@@ -502,7 +502,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 											}
 											else
 											{
-												string file = this.BrowseForFile(listViewSubItem.Text, nanoConfigKeyItem.Name);
+												string file = this.BrowseForFile(valueSubItem.Text, nanoConfigKeyItem.Name);
 												if (!string.IsNullOrEmpty(file))
 												{
 													this.UpdateListViewItemTag(file);
@@ -533,9 +533,9 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 			bool result;
 			if (arrayList != null)
 			{
-				foreach (object current in arrayList)
+				foreach (object file in arrayList)
 				{
-					this.m_ComboBox.Items.Add(current);
+					this.m_ComboBox.Items.Add(file);
 				}
 				result = true;
 			}
@@ -950,20 +950,20 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 
 		private void OnMouseClick(System.Windows.Forms.MouseEventArgs e, bool bDoubleClick)
 		{
-			System.Windows.Forms.ListViewItem itemAt = base.GetItemAt(e.X, e.Y);
-			if (itemAt != null)
+			System.Windows.Forms.ListViewItem clickedItem = base.GetItemAt(e.X, e.Y);
+			if (clickedItem != null)
 			{
-				int subItemColumnIndex = this.GetSubItemColumnIndex(itemAt, e.X, e.Y);
+				int subItemColumnIndex = this.GetSubItemColumnIndex(clickedItem, e.X, e.Y);
 				if (bDoubleClick)
 				{
 					if (subItemColumnIndex == 0)
 					{
-						this.OnHandleItemSelected(itemAt);
+						this.OnHandleItemSelected(clickedItem);
 					}
 				}
 				else if (subItemColumnIndex == 1 || subItemColumnIndex == 2)
 				{
-					this.OnHandleItemSelected(itemAt);
+					this.OnHandleItemSelected(clickedItem);
 				}
 			}
 		}
@@ -1061,10 +1061,10 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 		private void ContextMenuOpening(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			System.Drawing.Point point = this.PointToClient(System.Windows.Forms.Cursor.Position);
-			System.Windows.Forms.ListViewItem itemAt = base.GetItemAt(point.X, point.Y);
-			if (itemAt != null && this.GetSubItemColumnIndex(itemAt, point.X, point.Y) == 0)
+			System.Windows.Forms.ListViewItem clickedItem = base.GetItemAt(point.X, point.Y);
+			if (clickedItem != null && this.GetSubItemColumnIndex(clickedItem, point.X, point.Y) == 0)
 			{
-				TalviTo.DigitalAnalyzer.ServiceTool.NanoConfigKeyItem nanoConfigKeyItem = this.GetNanoConfigKeyItem(itemAt);
+				TalviTo.DigitalAnalyzer.ServiceTool.NanoConfigKeyItem nanoConfigKeyItem = this.GetNanoConfigKeyItem(clickedItem);
 				if (nanoConfigKeyItem != null)
 				{
 					TalviTo.IO.NanoCoordinate nanoCoordinate = this.TryAsNanoCoordinate(nanoConfigKeyItem);
@@ -1072,7 +1072,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
 					{
 						this.m_ContextSelectedCoord = nanoCoordinate;
 						this.m_ContextSelectedItem = nanoConfigKeyItem;
-						this.m_ActiveLVI = itemAt;
+						this.m_ActiveLVI = clickedItem;
 						this.ContextUpdate();
 						e.Cancel = false;
 						return;
