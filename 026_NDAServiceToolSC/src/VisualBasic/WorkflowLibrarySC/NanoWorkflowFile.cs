@@ -47,9 +47,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
             if (!string.IsNullOrEmpty(m_WorkflowConfigFile.Error))
                 { m_Error = m_WorkflowConfigFile.Error; }
 
-            ConfigPropertyInfo configKey =  NanoConfigNavigator.GetPropertyByPath(m_WorkflowConfigFile.RootConfig, SubKeyPath);
-
-            return  configKey;
+            return  NanoConfigNavigator.GetPropertyByPath(m_WorkflowConfigFile.RootConfig, SubKeyPath);
         }
 
         public NanoWorkflowKey Read(NanoWorkflowType wType)

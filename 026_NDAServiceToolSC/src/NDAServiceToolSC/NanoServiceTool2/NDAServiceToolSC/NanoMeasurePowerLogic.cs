@@ -183,10 +183,10 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 }
                 for (int it = 0; it < done; ++it)
                 {
-                    string str = String.Format("Iteration {0}: {1} = {2:0.00} mW, {3} = {4:0.00} mW, {5} = {6:0.00} mW",
+                    string iterationLine = String.Format("Iteration {0}: {1} = {2:0.00} mW, {3} = {4:0.00} mW, {5} = {6:0.00} mW",
                         it+1,allColors[0], power[it,0], allColors[1],power[it,1], allColors[2],power[it,2]);
-                    Post(str);
-                    LogResults(str);
+                    Post(iterationLine);
+                    LogResults(iterationLine);
                 }
                 IncStat[] avg = new IncStat[3]
                 {
@@ -199,10 +199,10 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                         avg[i].Include(power[it, i]);
                     }
                 }
-                String str2 = String.Format("Averages: {0} = {1:0.00} mW, {2} = {3:0.00} mW, {4} = {5:0.00} mW",
+                String averagesLine = String.Format("Averages: {0} = {1:0.00} mW, {2} = {3:0.00} mW, {4} = {5:0.00} mW",
                         allColors[0], avg[0].ToAvg(), allColors[1],avg[1].ToAvg(), allColors[2],avg[2].ToAvg());
-                Post(str2);
-                LogResults(str2);
+                Post(averagesLine);
+                LogResults(averagesLine);
                 if (true == Poster.CancellationPending)
                 {
                     return NanoReturnState.Cancel;
