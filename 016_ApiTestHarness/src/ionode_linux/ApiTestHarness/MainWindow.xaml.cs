@@ -408,8 +408,8 @@ namespace ApiTestHarness
 				{
 					UInt16 val = (UInt16)pixels[h * newWidth + w];
 
-					double pixelValue = (double)val / 65535.0;
-					double ret = pixelValue * 255;
+					double pixelValue = (double)val / MaxValue16Bit;
+					double ret = pixelValue * MaxValue8Bit;
 					ret = Math.Round(ret);
 					byte gray = Convert.ToByte(ret);
 
@@ -491,25 +491,25 @@ namespace ApiTestHarness
 
 			UpdateStatus("Running Min/Max Autofocus...");
 
-			double mn;
-			if (double.TryParse(afMinTextBox.Text, out mn) == false)
+			double min;
+			if (double.TryParse(afMinTextBox.Text, out min) == false)
 			{
 				System.Windows.MessageBox.Show("Invalid range (MIN).", "API Test Harness");
 				return;
 			}
-			double mx;
-			if (double.TryParse(afMaxTextBox.Text, out mx) == false)
+			double max;
+			if (double.TryParse(afMaxTextBox.Text, out max) == false)
 			{
 				System.Windows.MessageBox.Show("Invalid range (MAX).", "API Test Harness");
 				return;
 			}
-			if (mn >= mx)
+			if (min >= max)
 			{
 				System.Windows.MessageBox.Show("Invalid range.", "API Test Harness");
 				return;
 			}
 
-			RESULT ret = _analyzerLib.AutoFocus(mn, mx, results);
+			RESULT ret = _analyzerLib.AutoFocus(min, max, results);
 			UpdateStatus(ret.ToString());
 			UpdateStatus("Autofocus finished.");
 		}
@@ -525,14 +525,14 @@ namespace ApiTestHarness
 
 			UpdateStatus("Running Range Autofocus...");
 
-			double rnge;
-			if (double.TryParse(afRangeTextBox.Text, out rnge) == false || rnge<=0)
+			double range;
+			if (double.TryParse(afRangeTextBox.Text, out range) == false || range<=0)
 			{
 				System.Windows.MessageBox.Show("Invalid range.", "API Test Harness");
 				return;
 			}
 
-			RESULT ret = _analyzerLib.AutoFocus(rnge, results);
+			RESULT ret = _analyzerLib.AutoFocus(range, results);
 			UpdateStatus(ret.ToString());
 			UpdateStatus("Autofocus finished.");
 		}

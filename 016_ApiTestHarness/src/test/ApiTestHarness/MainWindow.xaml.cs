@@ -438,7 +438,7 @@ namespace ApiTestHarness
             if (_imageBufferPtrs == null)
             {
                 _imageBufferPtrs = new List<IntPtr>();
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumChannels; i++)
                 {
                     IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(2560 * 2160);
                     _imageBufferPtrs.Add(ptr);
