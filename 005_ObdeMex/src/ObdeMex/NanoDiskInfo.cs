@@ -129,27 +129,27 @@ namespace TalviTo.Net
                 /////////////////////////////////////////////////////////////
                 if (nDiskSpaceType == Constants.DiskSpaceType.KBytes)
                 {
-                    m_nTotal = (double)(nTotalSize / BytesToKBytes);
-                    m_nTotalFree = (double)(nTotalFreeSpace / BytesToKBytes);
-                    m_nTotalAvailable = (double)(nAvailableFreeSpace / BytesToKBytes);                    
+                    m_nTotal = nTotalSize / BytesToKBytes;
+                    m_nTotalFree = nTotalFreeSpace / BytesToKBytes;
+                    m_nTotalAvailable = nAvailableFreeSpace / BytesToKBytes;                    
                 }
                 else if (nDiskSpaceType == Constants.DiskSpaceType.MBytes)
                 {
-                    m_nTotal = (double)(nTotalSize / BytesToMBytes);
-                    m_nTotalFree = (double)(nTotalFreeSpace / BytesToMBytes);
-                    m_nTotalAvailable = (double)(nAvailableFreeSpace / BytesToMBytes);
+                    m_nTotal = nTotalSize / BytesToMBytes;
+                    m_nTotalFree = nTotalFreeSpace / BytesToMBytes;
+                    m_nTotalAvailable = nAvailableFreeSpace / BytesToMBytes;
                 }
                 else if (nDiskSpaceType == Constants.DiskSpaceType.GBytes)
                 {
-                    m_nTotal = (double)(nTotalSize / BytesToGBytes);
-                    m_nTotalFree = (double)(nTotalFreeSpace / BytesToGBytes);
-                    m_nTotalAvailable = (double)(nAvailableFreeSpace / BytesToGBytes);
+                    m_nTotal = nTotalSize / BytesToGBytes;
+                    m_nTotalFree = nTotalFreeSpace / BytesToGBytes;
+                    m_nTotalAvailable = nAvailableFreeSpace / BytesToGBytes;
                 }
                 else
                 {
-                    m_nTotal = (double)(nTotalSize / BytesToBytes);
-                    m_nTotalFree = (double)(nTotalFreeSpace / BytesToBytes);
-                    m_nTotalAvailable = (double)(nAvailableFreeSpace / BytesToBytes);
+                    m_nTotal = nTotalSize / BytesToBytes;
+                    m_nTotalFree = nTotalFreeSpace / BytesToBytes;
+                    m_nTotalAvailable = nAvailableFreeSpace / BytesToBytes;
                 }
             }
             catch (Exception ex)
