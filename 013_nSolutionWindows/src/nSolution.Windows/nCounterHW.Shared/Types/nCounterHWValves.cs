@@ -9,8 +9,7 @@ namespace nCounterHW.Shared.Types
         {
             get
             {
-                int num = 34;
-                int[] valves = new int[num];
+                int[] valves = new int[ValveStateMachine.MAX_VALVES];
                 for (int i = 0; i < valves.Length; ++i)
                     valves[i] = i+1;
                 return valves;
@@ -470,7 +469,7 @@ namespace nCounterHW.Shared.Types
                     {
                         // if purging, close all other WM BM valves
                         for (int v = 1; v <= 13; ++v)
-                            Close((int)v);
+                            Close(v);
                     }
                 }
             };
