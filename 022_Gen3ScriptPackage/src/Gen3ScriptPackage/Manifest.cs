@@ -23,7 +23,7 @@ namespace Gen3ScriptPackage
         internal Manifest() 
         { 
             m_EncryptZip = true;
-            m_SchemaVersion = "1.2.0";
+            m_SchemaVersion = Helpers.DefaultSchemaVersion;
         }
         internal Manifest(ScriptPackage Package) : this()
         {

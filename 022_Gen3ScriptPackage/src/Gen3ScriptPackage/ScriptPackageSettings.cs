@@ -39,7 +39,7 @@ namespace Gen3ScriptPackage
         #endregion
 
         #region Private Fields
-        private Version m_CurrentSchemaVersion = new Version("1.2.0");
+        private Version m_CurrentSchemaVersion = new Version(Helpers.DefaultSchemaVersion);
         #endregion
     }
 }

@@ -9,7 +9,7 @@ namespace Gen3ScriptPackage.Factories
         {
             ScriptGroup ScriptGroup = null;
 
-            ScriptPackageSettings.Instance.CurrentSchemaVersion = new Version("1.2.0");
+            ScriptPackageSettings.Instance.CurrentSchemaVersion = new Version(Helpers.DefaultSchemaVersion);
 
             ScriptFile ScriptFile = ScriptFileFactory.CreateFromXamlStream(ParentXamlFileStream);
             ScriptGroup = new ScriptGroup(ScriptFile);

@@ -8,7 +8,7 @@ namespace Gen3ScriptPackage.Factories
         #region Public Methods
         public static ScriptPackage CreateFromXaml(ScriptPackageSpecification PackageSpecification)
         {
-            ScriptPackageSettings.Instance.CurrentSchemaVersion = new Version("1.2.0");
+            ScriptPackageSettings.Instance.CurrentSchemaVersion = new Version(Helpers.DefaultSchemaVersion);
             ScriptPackage Package = new ScriptPackage(PackageSpecification.Name, PackageSpecification.Version, DateTime.UtcNow);
 
             // Parse and add script groups
