@@ -57,7 +57,7 @@ namespace TalviTo.Updater.Core.InstallEngine
                     return msiPatches;
                 }
 
-                var compareer = new MsiPatchIdComparer();
+                var comparer = new MsiPatchIdComparer();
                 string[] patchdefs = mspPatches.Select(u => u.XmlPatchDefinition).ToArray();
                 if (patchdefs.Length > 0)
                 {
@@ -83,7 +83,7 @@ namespace TalviTo.Updater.Core.InstallEngine
                                     .Where(
                                         a => a.patchguid != null && !installedPatchGuids.Contains(a.patchguid.Value))
                                     .Select(a => a.au.au);
-                                msiPatches = validPatches.Union(msiPatches, compareer).ToList();
+                                msiPatches = validPatches.Union(msiPatches, comparer).ToList();
                             }
                         }
                     }

@@ -78,24 +78,24 @@ namespace TalviTo.Updater.Core
             // once before download and once now
             // also, the determination is not a straight read of management layer response
             var mgmt = ManagementFactory.Create();
-            Func<List<IUpdaterItem>> someName = null;
+            Func<List<IUpdaterItem>> determineApplicablePatches = null;
             var install = InstallEngineFactory.Create();
             PatchDefinition allPatches = await mgmt.GetAvailableUpdatesAsync();
             List<IUpdaterItem> filteredPatches;
             if (null != allPatches)
             {
                 Note = allPatches.Note;
-                someName = () => { return install.DetermineApplicablePatches(allPatches); };
-                filteredPatches = await Task.Run(someName);
+                determineApplicablePatches = () => { return install.DetermineApplicablePatches(allPatches); };
+                filteredPatches = await Task.Run(determineApplicablePatches);
             }
             else
             {
                 filteredPatches = new List<IUpdaterItem>();
             }
-            var mspCount = null == allPatches ? new List<MspPatch>() : allPatches.OfType<MspPatch>().ToList();
-            var mspCount2 = filteredPatches.OfType<MspPatch>().ToList();
+            var allMspPatches = null == allPatches ? new List<MspPatch>() : allPatches.OfType<MspPatch>().ToList();
+            var filteredMspPatches = filteredPatches.OfType<MspPatch>().ToList();
             CommonHelper.Logger.LogMessage (MessageType.DEBUG,
-                $"Updater items in list:{(null == allPatches ? 0 : allPatches.Count)} Patches in list:{mspCount.Count} Patches after filter:{mspCount2.Count}");
+                $"Updater items in list:{(null == allPatches ? 0 : allPatches.Count)} Patches in list:{allMspPatches.Count} Patches after filter:{filteredMspPatches.Count}");
 
             return filteredPatches;
         }
@@ -145,8 +145,7 @@ namespace TalviTo.Updater.Core
         {
             var install = InstallEngineFactory.Create();
 
-            var outcomes = await install.InstallPatchesAsync(selectedPaches, progressCallback, cancelToken);
-            return outcomes;
+            return await install.InstallPatchesAsync(selectedPaches, progressCallback, cancelToken);
 
         }
 

@@ -199,9 +199,7 @@ namespace TalviTo.Updater.Core
             System.Threading.CancellationTokenSource cancelToken)
         {
             var install = InstallEngineFactory.Create();
-            UpdateResult ret = await install.InstallPatchesAsync(selectedPatches, progressCallback, cancelToken);
-
-            return ret;
+            return await install.InstallPatchesAsync(selectedPatches, progressCallback, cancelToken);
         }
 
         public Task<List<IUpdaterItem>> AddUserCabAsync(string cabPath)

@@ -59,11 +59,11 @@ namespace TalviTo.Updater.Core.Management
                                 }
 
                                 //Determine if update is futurePatch
-                                foreach (var updatePatches in updPatches)
+                                foreach (var updatePatch in updPatches)
                                 {
-                                    if (updatePatches.GetType() == typeof(MspPatch))
+                                    if (updatePatch.GetType() == typeof(MspPatch))
                                     {
-                                        if (!vInfoCurr.isCompatible(((MspPatch)updatePatches).GetTargetFromXmlDef())
+                                        if (!vInfoCurr.isCompatible(((MspPatch)updatePatch).GetTargetFromXmlDef())
                                             && CurrentPatchStatus == PatchStatus.NoPatch
                                             && vCurrentVersion < maxVersion)
                                         {
@@ -180,8 +180,7 @@ namespace TalviTo.Updater.Core.Management
                                 if (updateDefXml != null)
                                 {
                                     var defSerializer = new XmlSerializer(typeof(PatchDefinition));
-                                    var updatePatches = (PatchDefinition)defSerializer.Deserialize(updateDefXml);
-                                    return updatePatches;
+                                    return (PatchDefinition)defSerializer.Deserialize(updateDefXml);
                                 }
                             }
                         }
