@@ -1028,8 +1028,7 @@ namespace TalviTo.Gen3.RC
 		{
 			StackTrace stackTrace = new StackTrace();
 			MethodBase method = stackTrace.GetFrame(1).GetMethod();
-			string methodName = string.Format("{0}.{1}", method.ReflectedType.FullName, method.Name);
-			return methodName;
+			return string.Format("{0}.{1}", method.ReflectedType.FullName, method.Name);
 		}
 		#endregion
 	} // class

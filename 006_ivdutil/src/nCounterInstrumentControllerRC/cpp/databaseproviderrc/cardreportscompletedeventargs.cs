@@ -39,8 +39,7 @@ namespace TalviTo.Gen3.RC
 
         public override string ToString()
         {
-            string text = string.Format("CardReportsCompletedEventArgs: barcode: {0}, id: {1}", m_CardBarcode, m_CardID);
-            return text;
+            return string.Format("CardReportsCompletedEventArgs: barcode: {0}, id: {1}", m_CardBarcode, m_CardID);
         }
     }
 }
