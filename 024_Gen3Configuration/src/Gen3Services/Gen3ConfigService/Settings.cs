@@ -21,8 +21,7 @@ namespace TalviTo.Gen3.Core
                 string wpth = string.Format("Win32_Service.Name='{0}'", srvc);
                 ManagementPath path = new ManagementPath(wpth);
                 ManagementObject man = new ManagementObject(path);
-                string startMode = man["StartMode"].ToString();
-                return startMode;
+                return man["StartMode"].ToString();
             }
             catch (Exception e)
             {
