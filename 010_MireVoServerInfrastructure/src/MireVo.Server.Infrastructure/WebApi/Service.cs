@@ -7,6 +7,7 @@ namespace MireVo.Server.Infrastructure.WebApi
     using System.Threading.Tasks;
     using System.Web.Http;
     using System.Net.Security;
+    using MireVo.Server.Infrastructure.Helpers;
 
     public abstract class
         Service<T> where T : MireVo.Shared.Model.Authentication.Token
@@ -115,7 +116,7 @@ namespace MireVo.Server.Infrastructure.WebApi
                 {    
                     // Add the authentication token if we have one
                     T authToken = await _authTokenManager.GetAuthenticationToken();
-                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                    _client.DefaultRequestHeaders.Add(Constants.TokenHeaderName, authToken.ToString());
                 }
 
                 responseMessage = 
@@ -138,8 +139,7 @@ namespace MireVo.Server.Infrastructure.WebApi
             else
             {
                 // Read the result and return it
-                R result = await responseMessage.Content.ReadAsAsync<R>();
-                return result;
+                return await responseMessage.Content.ReadAsAsync<R>();
             }
         }
 
@@ -173,7 +173,7 @@ namespace MireVo.Server.Infrastructure.WebApi
                 {    
                     // Add the authentication token if we have one
                     T authToken = await _authTokenManager.GetAuthenticationToken();
-                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                    _client.DefaultRequestHeaders.Add(Constants.TokenHeaderName, authToken.ToString());
                 }
 
                 // Make the post call
@@ -198,8 +198,7 @@ namespace MireVo.Server.Infrastructure.WebApi
             else
             {
                 // Read the result and return it
-                R result = await responseMessage.Content.ReadAsAsync<R>();
-                return result;
+                return await responseMessage.Content.ReadAsAsync<R>();
             }
         }
 
@@ -235,7 +234,7 @@ namespace MireVo.Server.Infrastructure.WebApi
                 {    
                     // Add the authentication token if we have one
                     T authToken = await _authTokenManager.GetAuthenticationToken();
-                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                    _client.DefaultRequestHeaders.Add(Constants.TokenHeaderName, authToken.ToString());
                 }
 
                 // Make the post call
@@ -294,7 +293,7 @@ namespace MireVo.Server.Infrastructure.WebApi
                 {    
                     // Add the authentication token if we have one
                     T authToken = await _authTokenManager.GetAuthenticationToken();
-                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                    _client.DefaultRequestHeaders.Add(Constants.TokenHeaderName, authToken.ToString());
                 }
 
                 // Make the put call
@@ -352,7 +351,7 @@ namespace MireVo.Server.Infrastructure.WebApi
                 {    
                     // Add the authentication token if we have one
                     T authToken = await _authTokenManager.GetAuthenticationToken();
-                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                    _client.DefaultRequestHeaders.Add(Constants.TokenHeaderName, authToken.ToString());
                 }
 
                 // Make the put call
@@ -375,8 +374,7 @@ namespace MireVo.Server.Infrastructure.WebApi
             }
 
             // Read the result and return it
-            R result = await responseMessage.Content.ReadAsAsync<R>();
-            return result;
+            return await responseMessage.Content.ReadAsAsync<R>();
         }
 
         public async Task<bool> Delete(string requestUri)                                               
@@ -403,7 +401,7 @@ namespace MireVo.Server.Infrastructure.WebApi
                 {    
                     // Add the authentication token if we have one
                     T authToken = await _authTokenManager.GetAuthenticationToken();
-                    _client.DefaultRequestHeaders.Add("Token", authToken.ToString());
+                    _client.DefaultRequestHeaders.Add(Constants.TokenHeaderName, authToken.ToString());
                 }
 
                 // Make the delete call
