@@ -157,7 +157,7 @@ namespace TalviTo.Updater.Core.Management
                 {
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        var myCurrentVersion = new { patchSourceUrl = string.Empty };
+                        var patchSource = new { patchSourceUrl = string.Empty };
                         updateReader.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
                         await updateReader.BaseStream.CopyToAsync(ms);
                         ms.Seek(0, System.IO.SeekOrigin.Begin);
@@ -189,15 +189,14 @@ namespace TalviTo.Updater.Core.Management
                             {
                                 // No Gen3Core Update
                                 CurrentPatchStatus = PatchStatus.Uptodate;
-                                var emptyPatches = new PatchDefinition();
-                                patches = emptyPatches;
+                                patches = new PatchDefinition();
 
                             }
                         }
 
-                        myCurrentVersion = new { patchSourceUrl = updateListLocation.Substring(0, updateListLocation.LastIndexOf("/") + 1) };
-                        CommonHelper.Logger.LogMessage("url for patch: " + myCurrentVersion.patchSourceUrl, true);
-                        patches.ForEach(p => p.Url = myCurrentVersion.patchSourceUrl);
+                        patchSource = new { patchSourceUrl = updateListLocation.Substring(0, updateListLocation.LastIndexOf("/") + 1) };
+                        CommonHelper.Logger.LogMessage("url for patch: " + patchSource.patchSourceUrl, true);
+                        patches.ForEach(p => p.Url = patchSource.patchSourceUrl);
                     }
                 }
 
@@ -245,9 +244,9 @@ namespace TalviTo.Updater.Core.Management
                     var patchPath = updateListLocation.Substring(0, updateListLocation.LastIndexOf("/") + 1);
                     List<string> foundPatches = new List<string>();
                     XElement xmlTree = XElement.Load(PatchLocalCache);
-                    IEnumerable<XElement> patch = from a in xmlTree.Descendants("MsuPatch")
+                    IEnumerable<XElement> msuPatchElements = from a in xmlTree.Descendants("MsuPatch")
                                                   select a;
-                    foreach (XElement a in patch)
+                    foreach (XElement a in msuPatchElements)
                     {
                         MsuPatch p = new MsuPatch(a);
                         if (p.Name != null)
