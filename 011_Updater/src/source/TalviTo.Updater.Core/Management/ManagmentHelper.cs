@@ -64,9 +64,9 @@ namespace TalviTo.Updater.Core.Management
             cabStream.Seek(0, SeekOrigin.Begin); //we need to restore read position for caller
             if (WinTrust.WinTrust.WinVerifyTrust(tempFile))
             {
-                X509Certificate t1 = X509Certificate.CreateFromSignedFile(tempFile);
+                X509Certificate cabCertificate = X509Certificate.CreateFromSignedFile(tempFile);
                 
-                if (t1.GetCertHashString() != UpdaterConfig.Instance.PatchCertificateHash)
+                if (cabCertificate.GetCertHashString() != UpdaterConfig.Instance.PatchCertificateHash)
                 {
                     CommonHelper.Logger.LogMessage(Gen3.Core.MessageType.info, "Signature [H] invalid for patch CAB file.");
                 }
