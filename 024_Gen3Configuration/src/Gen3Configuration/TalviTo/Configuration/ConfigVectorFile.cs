@@ -131,8 +131,8 @@ namespace TalviTo.Gen3.Core
         }
         private string ParseEqualsLine(string sLine)
         {
-            char[] delim1 = { '=' };
-            string[] tokens = sLine.Split(delim1);
+            char[] delim = { '=' };
+            string[] tokens = sLine.Split(delim);
             return (tokens[1]);
         }
         private bool ReadCSV(string sfileNameOfVector)
@@ -155,15 +155,15 @@ namespace TalviTo.Gen3.Core
 
                     while (((line = rdr.ReadLine()) != null))
                     {
-                        string[] tokens2 = line.Split(',');
-                        string sfileName = tokens2[0];
+                        string[] tokens = line.Split(',');
+                        string sfileName = tokens[0];
                         ConfigVectorSet ss = GetVectorSet(sfileName);
                         if (ss == null)
                         {
                             ss = new ConfigVectorSet(sfileName);
                             Sets.Add(ss);
                         }
-                        ss.Vectors.Add(new ConfigVector(tokens2[1], tokens2[2]));
+                        ss.Vectors.Add(new ConfigVector(tokens[1], tokens[2]));
                     }
                     rdr.Close();
                 }
