@@ -805,7 +805,7 @@ namespace TalviTo.Gen3.RC
 			UserAccount user = m_DBProvider.GetUserAccount(m_CurrentUsername);
 			if (user == null)
 			{
-				m_Error = m_Error = m_DBProvider.Error;
+				m_Error = m_DBProvider.Error;
 				LogMessage(MessageType.Error, m_Error, methodName);
 				return;
 			}
