@@ -504,16 +504,16 @@ namespace TalviTo.Gen3.Core
                     return false;
                 }
 
-                string[] directories = Directory.GetFiles(path, filter, SearchOption.TopDirectoryOnly);
-                foreach (string directory in directories)
+                string[] files = Directory.GetFiles(path, filter, SearchOption.TopDirectoryOnly);
+                foreach (string file in files)
                 {
                     try
                     {
-                        File.Delete(directory);
+                        File.Delete(file);
                     }
                     catch (Exception ex)
                     {
-                        err = "Exception deleting file '" + directory + "': " + ex.ToString();
+                        err = "Exception deleting file '" + file + "': " + ex.ToString();
                         return false;
                     }
                 }
