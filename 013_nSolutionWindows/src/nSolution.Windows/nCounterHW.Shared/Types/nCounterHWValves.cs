@@ -475,11 +475,11 @@ namespace nCounterHW.Shared.Types
             };
 
             // reset WM
-            Close(14);
-            Close(15);
-            Close(16);
-            Activate(17);
-            Activate(18);
+            Close((int)ValveName.BM_Purge);
+            Close((int)ValveName.WM_W1);
+            Close((int)ValveName.WM_W2);
+            Activate((int)ValveName.WM_W3);
+            Activate((int)ValveName.WM_P2);
 
             // close valve #34
             Close(ValveStateMachine.MAX_VALVES);
@@ -494,7 +494,7 @@ namespace nCounterHW.Shared.Types
             Deactivate(ValveNumbers.All);
 
             // turn off 3-way WM valve #17 (ATM) so WM Man. Position #1 (aka "Waste") to BM valve #2 has a path to the Atmosphere
-            Activate(17);
+            Activate((int)ValveName.WM_W3);
         }
 
         public void CompareActiveValves(ValveStateMachine vsm,
