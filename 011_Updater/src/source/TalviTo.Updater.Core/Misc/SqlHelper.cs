@@ -48,7 +48,6 @@ namespace TalviTo.Updater.Core
 
         public static void SetSwVersion(string newVersion)
         {
-            string qryUpdateVersion = updateVersion;
             string localServer = Dns.GetHostName();
             string connString = string.Format(
                 "Data Source={0}\\SQLEXPRESS;user id={1};password={2};database={3};",
@@ -62,7 +61,7 @@ namespace TalviTo.Updater.Core
                 using (SqlConnection conn = new SqlConnection(connString))
                 {
                     conn.Open();
-                    SqlCommand UpdateVersionCommand = new SqlCommand(qryUpdateVersion, conn);
+                    SqlCommand UpdateVersionCommand = new SqlCommand(updateVersion, conn);
                     UpdateVersionCommand.Parameters.AddWithValue("@version", newVersion ?? string.Empty);
                     int recordsUpdated = UpdateVersionCommand.ExecuteNonQuery();
                     if (recordsUpdated == 0)
