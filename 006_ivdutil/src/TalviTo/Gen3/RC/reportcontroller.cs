@@ -805,7 +805,7 @@ namespace TalviTo.Gen3.RC
 			UserAccount user = m_DBProvider.GetUserAccount(m_CurrentUsername);
 			if (user == null)
 			{
-				m_Error = m_Error = m_DBProvider.Error;
+				m_Error = m_DBProvider.Error;
 				LogMessage(MessageType.Error, m_Error, methodName);
 				return;
 			}
@@ -1028,8 +1028,7 @@ namespace TalviTo.Gen3.RC
 		{
 			StackTrace stackTrace = new StackTrace();
 			MethodBase method = stackTrace.GetFrame(1).GetMethod();
-			string methodName = string.Format("{0}.{1}", method.ReflectedType.FullName, method.Name);
-			return methodName;
+			return string.Format("{0}.{1}", method.ReflectedType.FullName, method.Name);
 		}
 		#endregion
 	} // class
