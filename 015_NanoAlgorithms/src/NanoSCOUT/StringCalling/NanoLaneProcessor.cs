@@ -170,7 +170,7 @@ namespace TalviTo.NanoScout.StringCalling
         {
             int i, val;
             NanoCode refCode, curInv;
-            double val1;
+            double inverseCount;
             // given a list of codes, find the inverse in the list, and remove
             // storg fract of refCounts from inverse - Scannos
             for (i = 0; i < nanoCodes.Count; i++)
@@ -181,8 +181,8 @@ namespace TalviTo.NanoScout.StringCalling
                 if (curInv == null || refCode.ValidCount < curInv.ValidCount)
                     continue;
 
-                val1 = refCode.ValidCount * inverseRate;
-                val = (int)Math.Round(val1);
+                inverseCount = refCode.ValidCount * inverseRate;
+                val = (int)Math.Round(inverseCount);
 
                 val = curInv.ValidCount - val;
 

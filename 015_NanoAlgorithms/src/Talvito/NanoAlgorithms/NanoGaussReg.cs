@@ -407,13 +407,13 @@ namespace TalviTo.NanoScout.NanoAlgorithms
             for (int i = 0; i < m_M; i++)
             {
                 double tempB;
-                float b0;
+                float residual;
 
                 tempB = m_NormArrY[i];
-                b0 = (float)(tempB - m_MatA[i, 0] * amp);
-                m_MatB[i] = b0;
+                residual = (float)(tempB - m_MatA[i, 0] * amp);
+                m_MatB[i] = residual;
 
-                tempB = b0;
+                tempB = residual;
                 b = (float)(tempB * tempB + b);
             }
 

@@ -346,7 +346,7 @@ namespace TalviTo.NanoScout.StringCalling
           PopulateAffineMatrix();
 
         int fidID;
-        double val1, val0, val3, val4;
+        double xByY, xLinear, yLinear, yByY;
 
         int height = m_NipFov.Height;
         int width = m_NipFov.Width;
@@ -374,13 +374,13 @@ namespace TalviTo.NanoScout.StringCalling
             spot.SetPreRegCentroidY(yPos);
 
 
-            val1 = (double)m_Transforms[chIdx, 1] * yPos;
-            val0 = (double)m_Transforms[chIdx, 0] * xPos + val1;
-            float cX = (float)(m_Transforms[chIdx, 2] + val0);
+            xByY = (double)m_Transforms[chIdx, 1] * yPos;
+            xLinear = (double)m_Transforms[chIdx, 0] * xPos + xByY;
+            float cX = (float)(m_Transforms[chIdx, 2] + xLinear);
             
-            val4 = (double)m_Transforms[chIdx, 4] * yPos;
-            val3 = (double)m_Transforms[chIdx, 3] * xPos + val4;
-            float cY = (float)(m_Transforms[chIdx, 5] + val3);
+            yByY = (double)m_Transforms[chIdx, 4] * yPos;
+            yLinear = (double)m_Transforms[chIdx, 3] * xPos + yByY;
+            float cY = (float)(m_Transforms[chIdx, 5] + yLinear);
             
             spot.SetCentroidX(cX);
             spot.SetCentroidY(cY);
@@ -670,20 +670,20 @@ namespace TalviTo.NanoScout.StringCalling
       yPos = spot.GetCentroidY();
       spot.SetPreRegCentroidY(yPos);
 
-      double val1;
-      double val0;
+      double xByY;
+      double xLinear;
       float xf;
-      double val3;
-      double val4;
+      double yLinear;
+      double yByY;
       float yf;
 
-      val1 = (double)m_Transforms[cnl, 1] * yPos;
-      val0 = (double)m_Transforms[cnl, 0] * xPos + val1;
-      xf = (float)(m_Transforms[cnl, 2] + val0);
+      xByY = (double)m_Transforms[cnl, 1] * yPos;
+      xLinear = (double)m_Transforms[cnl, 0] * xPos + xByY;
+      xf = (float)(m_Transforms[cnl, 2] + xLinear);
 
-      val4 = (double)m_Transforms[cnl, 4] * yPos;
-      val3 = (double)m_Transforms[cnl, 3] * xPos + val4;
-      yf = (float)(m_Transforms[cnl, 5] + val3);
+      yByY = (double)m_Transforms[cnl, 4] * yPos;
+      yLinear = (double)m_Transforms[cnl, 3] * xPos + yByY;
+      yf = (float)(m_Transforms[cnl, 5] + yLinear);
 
       spot.SetCentroidX(xf);
       spot.SetCentroidY(yf);

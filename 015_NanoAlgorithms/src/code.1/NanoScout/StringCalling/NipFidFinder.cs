@@ -291,8 +291,8 @@ namespace TalviTo.NanoScout.StringCalling
 		while (j < m_ChnCnt)
 		{
 		  exp               = exps[i] / exps[j];
-		  double num        = (float) spots[i].GetIntensityBS();
-		  float ratio       = (float) (num / (float) spots[j].GetIntensityBS());
+		  double intensityBS        = (float) spots[i].GetIntensityBS();
+		  float ratio       = (float) (intensityBS / (float) spots[j].GetIntensityBS());
 		  float metric      = ratio / exp;
 		  stat.Include(metric);
 		  fid.m_IntensityRatios[ind]            = ratio;
@@ -313,11 +313,11 @@ namespace TalviTo.NanoScout.StringCalling
 		if (m_Nip.m_Settings.m_LogTransforms)
 		{
 		  string output = string.Format("FidRatio,{0},{1}", normIbsRatio_Avg, normIbsRatio_Std);
-		  int i2 = 0;
-		  while (i2 < m_ChnCnt)
+		  int chIdx = 0;
+		  while (chIdx < m_ChnCnt)
 		  {
-		    output += string.Format(",{0}", fid.m_Spots[i2].SigmaX);
-		    ++i2;
+		    output += string.Format(",{0}", fid.m_Spots[chIdx].SigmaX);
+		    ++chIdx;
 		  }
 		  m_Nip.LogString(output);
 		}
