@@ -726,7 +726,7 @@ namespace TalviTo.NanoScout.StringCalling
                 temp = nipIniControls["ColorOverlayContrastMultiplier"];
                 if (null != temp)
                 {
-                    m_Settings.m_ColorOverlayContrastMultiplier = (float)Convert.ToSingle(temp);
+                    m_Settings.m_ColorOverlayContrastMultiplier = Convert.ToSingle(temp);
                 }
                 temp = nipIniControls["ColorOverlayMinFilterWidth"];
                 if (null != temp)
@@ -744,12 +744,12 @@ namespace TalviTo.NanoScout.StringCalling
                 temp = nipIniControls["FidItrReqStepReductionInError"];
                 if (null != temp)
                 {
-                    m_Settings.m_FidItrReqStepReductionInError = (float)Convert.ToSingle(temp);
+                    m_Settings.m_FidItrReqStepReductionInError = Convert.ToSingle(temp);
                 }
                 temp = nipIniControls["FidItrTerminationTolerance"];
                 if (null != temp)
                 {
-                    m_Settings.m_FidItrTerminationTolerance = (float)Convert.ToSingle(temp);
+                    m_Settings.m_FidItrTerminationTolerance = Convert.ToSingle(temp);
                 }
                 if (nipIniControls.Contains("FilterFiducialIntensityRatios"))
                 {
@@ -908,7 +908,7 @@ namespace TalviTo.NanoScout.StringCalling
                 temp = nipIniControls["SpotPurgeRadiusMultiplier"];
                 if (null != temp)
                 {
-					m_Settings.m_SpotPurgeRadiusMultiplier = (float)Convert.ToSingle(temp);
+					m_Settings.m_SpotPurgeRadiusMultiplier = Convert.ToSingle(temp);
                 }
                 temp = nipIniControls["SubtractGreenFromYellow"];
                 if (null != temp)
@@ -933,12 +933,12 @@ namespace TalviTo.NanoScout.StringCalling
                 temp = nipIniControls["SubtractGreenFromYellowCustomX"];
                 if (null != temp)
                 {
-                    m_Settings.m_SubtractGreenFromYellowCustomX = (float)Convert.ToSingle(temp);
+                    m_Settings.m_SubtractGreenFromYellowCustomX = Convert.ToSingle(temp);
                 }
                 temp = nipIniControls["SubtractGreenFromYellowCustomY"];
                 if (null != temp)
                 {
-                    m_Settings.m_SubtractGreenFromYellowCustomY = (float)Convert.ToSingle(temp);
+                    m_Settings.m_SubtractGreenFromYellowCustomY = Convert.ToSingle(temp);
                 }
                 if (IsNipIniControlOn("ValidateAllRecoveries", nipIniControls))
                 {
@@ -992,7 +992,7 @@ namespace TalviTo.NanoScout.StringCalling
 					param = m_AlgorithmOptions.GetUserParameter( mId );
 					if( null != param )
 					{ // input control
-						m_Settings.m_FiducialIntensityMin[ch.ID] = (float) Convert.ToSingle( param.Value );
+						m_Settings.m_FiducialIntensityMin[ch.ID] = Convert.ToSingle( param.Value );
 					} // input control
 				} // ch
 				foreach( NipChannel ch  in m_NipFov.Channels )
@@ -1002,7 +1002,7 @@ namespace TalviTo.NanoScout.StringCalling
 					param = m_AlgorithmOptions.GetUserParameter( mId );
 					if( null != param )
 					{ // input control
-						m_Settings.m_FiducialIntensityMax[ch.ID] = (float) Convert.ToSingle( param.Value );
+						m_Settings.m_FiducialIntensityMax[ch.ID] = Convert.ToSingle( param.Value );
 					} // input control
 				} // ch
                 foreach (NipChannel ch in m_NipFov.Channels)
@@ -1012,7 +1012,7 @@ namespace TalviTo.NanoScout.StringCalling
                     param = m_AlgorithmOptions.GetUserParameter(mId);
                     if (null != param)
                     { // input control
-                        m_Settings.m_SpotIntensityMin[ch.ID] = (float)Convert.ToSingle(param.Value);
+                        m_Settings.m_SpotIntensityMin[ch.ID] = Convert.ToSingle(param.Value);
                     } // input control
                 } // ch
                 float[,] bleedMap = m_AlgorithmOptions.GetBleedThroughMap();
@@ -1095,7 +1095,7 @@ namespace TalviTo.NanoScout.StringCalling
 						param = m_AlgorithmOptions.GetUserParameter( mId );
 						if( null != param )
 						{ // input control
-							m_Settings.m_SpotIntensityExpected[ch.ID] = (float) Convert.ToSingle( param.Value );
+							m_Settings.m_SpotIntensityExpected[ch.ID] = Convert.ToSingle( param.Value );
 						} // input control
 					} // ch
 				} // spot intensity expected
@@ -1180,7 +1180,7 @@ namespace TalviTo.NanoScout.StringCalling
 					NanoParameter val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_DownSampleFinalDC = (float)Convert.ToSingle( val.Value );
+						m_Settings.m_DownSampleFinalDC = Convert.ToSingle( val.Value );
 					} // val exists
 				} // dc filter
 				{ // background intensity min
@@ -1190,7 +1190,7 @@ namespace TalviTo.NanoScout.StringCalling
 						NanoParameter val = m_AlgorithmOptions.GetUserParameter( mId );
 						if( null != val )
 						{ // dump it
-	                        m_Settings.m_BackgroundIntensityMin[ch.ID] = (float)Convert.ToSingle(val.Value);
+	                        m_Settings.m_BackgroundIntensityMin[ch.ID] = Convert.ToSingle(val.Value);
 						} // dump it
 					} // ch
 				} // background intensity min
@@ -1201,7 +1201,7 @@ namespace TalviTo.NanoScout.StringCalling
 						NanoParameter val = m_AlgorithmOptions.GetUserParameter( mId );
 						if( null != val )
 						{ // dump it
-						    m_Settings.m_BackgroundIntensityMax[ch.ID] = (float)Convert.ToSingle(val.Value);
+						    m_Settings.m_BackgroundIntensityMax[ch.ID] = Convert.ToSingle(val.Value);
 						} // dump it
 					} // ch
 				} // background intensity max
@@ -1278,7 +1278,7 @@ namespace TalviTo.NanoScout.StringCalling
 								return false;
 							} // incomplete column
 							int index = ch.ID;
-							m_Settings.m_ExposureTime[index] = (float)Convert.ToSingle( val.Value );
+							m_Settings.m_ExposureTime[index] = Convert.ToSingle( val.Value );
 						} // ch
 					} // CONSTANT exposure time: use for all images
 				} // exposuretime
@@ -1303,7 +1303,7 @@ namespace TalviTo.NanoScout.StringCalling
 					{ // val exists
 						try
 						{ // convert
-							m_Settings.m_FiducialIntensityMinRelation = (NIPIntensityRelation)(int)Convert.ToInt32( val.Value );
+							m_Settings.m_FiducialIntensityMinRelation = (NIPIntensityRelation)Convert.ToInt32( val.Value );
 						} // convert
 						catch( Exception )
 						{ // keep prior relation
@@ -1318,7 +1318,7 @@ namespace TalviTo.NanoScout.StringCalling
 					{ // val exists
 						try
 						{ // convert
-							m_Settings.m_FiducialIntensityMaxRelation = (NIPIntensityRelation)(int)Convert.ToInt32( val.Value );
+							m_Settings.m_FiducialIntensityMaxRelation = (NIPIntensityRelation)Convert.ToInt32( val.Value );
 						} // convert
 						catch( Exception )
 						{ // keep prior relation
@@ -1397,7 +1397,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_FidLocalizationPopAvgThres = (float)Convert.ToSingle( val.Value );
+						m_Settings.m_FidLocalizationPopAvgThres = Convert.ToSingle( val.Value );
 					} // val exists
 				} // fid localization homogeneity thresh
 				{ // fid NIR Pct Avg homogeneity thresh
@@ -1406,7 +1406,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_FidNIRPctAvgDevThres = (float)Convert.ToSingle( val.Value );
+						m_Settings.m_FidNIRPctAvgDevThres = Convert.ToSingle( val.Value );
 					} // val exists
 				} // fid NIR Pct Avg homogeneity thresh
 				{ // fid NIR Pct Std homogeneity thresh
@@ -1415,7 +1415,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_FidNIRPctStdDevThres = (float)Convert.ToSingle( val.Value );
+						m_Settings.m_FidNIRPctStdDevThres = Convert.ToSingle( val.Value );
 					} // val exists
 				} // fid NIR Pct Std homogeneity thresh
 				{ // focus quality method
@@ -1424,7 +1424,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_FocusQualityMethod = (int)Convert.ToInt32( val.Value );
+						m_Settings.m_FocusQualityMethod = Convert.ToInt32( val.Value );
 					} // val exists
 				} // focus quality method
 				{ // unstretched stretched thresh
@@ -1433,7 +1433,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_UnstretchedThres = (float)Convert.ToSingle( val.Value );
+						m_Settings.m_UnstretchedThres = Convert.ToSingle( val.Value );
 					} // val exists
 				} // unstretched stretched thresh
 				{ // understretched spot to spot dist thresh
@@ -1442,7 +1442,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_UnderstretchedThres = (float)Convert.ToSingle( val.Value );
+						m_Settings.m_UnderstretchedThres = Convert.ToSingle( val.Value );
 					} // val exists
 				} // understretched spot to spot dist thresh
 				{ // expected spot to spot dist
@@ -1451,7 +1451,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_SpotToSpotExp = (float)Convert.ToSingle( val.Value );
+						m_Settings.m_SpotToSpotExp = Convert.ToSingle( val.Value );
 					} // val exists
 				} // expected spot to spot dist
 				{ // SubtractGreenFromYellowScale
@@ -1460,7 +1460,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-						m_Settings.m_SubtractGreenFromYellowScale = (float)Convert.ToSingle( val.Value );
+						m_Settings.m_SubtractGreenFromYellowScale = Convert.ToSingle( val.Value );
 					} // val exists
 				} // SubtractGreenFromYellowScale
 	            { // areaminthresh
@@ -1480,7 +1480,7 @@ namespace TalviTo.NanoScout.StringCalling
 					val = m_AlgorithmOptions.GetUserParameter( ptag.ToString() );
 					if( null != val )
 					{ // val exists
-                        m_Settings.m_FidFubarRadius = (float)Convert.ToSingle(val.Value);
+                        m_Settings.m_FidFubarRadius = Convert.ToSingle(val.Value);
 					} // val exists
 				} // FidFubarRadius
 	            { // classify unionized reps
@@ -3385,7 +3385,7 @@ namespace TalviTo.NanoScout.StringCalling
                 float* pTopHat1 = (float*)channel.ImageTopHat.IplImagePtr.imageData;
                 ushort* pDst = (ushort*)dst.imageData;
 
-                ushort value0 = (ushort)channel.m_BackgroundMode;
+                ushort backgroundMode = (ushort)channel.m_BackgroundMode;
                 float threshold = channel.m_BackgroundLaplacianThreshold;
                 int nOrdinates = src.height * src.width;
                 while (0 != nOrdinates--)
@@ -3395,7 +3395,7 @@ namespace TalviTo.NanoScout.StringCalling
                     pTopHat1++;
                     if (dVal < dThr)
                     { // background
-                        *pDst = value0;
+                        *pDst = backgroundMode;
                         pDst++;
                     } // background
                     else
