@@ -768,8 +768,7 @@ namespace TalviTo.AnalyzerLib
 
         public RESULT OpticalPowerMeter_SetToAmbientMeasurement()
         {
-            RESULT result = opticalPowerMeter.SetToAmbientMeasurement();
-            return result;
+            return opticalPowerMeter.SetToAmbientMeasurement();
         }
 
         public RESULT OpticalPowerMeter_GetLedMeasurement(LightEngine.LED_COLOR ledColor, out int wavelengthInNanometers, out int powerInNanowatts)
@@ -784,8 +783,7 @@ namespace TalviTo.AnalyzerLib
         public RESULT OpticalPowerMeter_GetLedMeasurement(out int wavelengthInNanometers, out int powerInNanowatts)
         {
 
-            RESULT result = opticalPowerMeter.GetLedMeasurement(out wavelengthInNanometers, out powerInNanowatts);
-            return result;
+            return opticalPowerMeter.GetLedMeasurement(out wavelengthInNanometers, out powerInNanowatts);
         }
 
         //
@@ -804,22 +802,19 @@ namespace TalviTo.AnalyzerLib
         public RESULT OpticalPowerMeter_WriteSerialNumberConfigurationValue(String serialNumber) // eg. "SNC4VV4760" 
         {
 
-            RESULT result = opticalPowerMeter.WriteSerialNumberConfigurationValue(serialNumber);
-            return result;
+            return opticalPowerMeter.WriteSerialNumberConfigurationValue(serialNumber);
         }
 
         public RESULT OpticalPowerMeter_WriteCalibrationDateConfigurationValue(String formattedDate)
         {
 
-            RESULT result = opticalPowerMeter.WriteCalibrationDateConfigurationValue(formattedDate);
-            return result;
+            return opticalPowerMeter.WriteCalibrationDateConfigurationValue(formattedDate);
         }
 
         public RESULT OpticalPowerMeter_ClearAllResponsivityConfigurationValues()
         {
 
-            RESULT result = opticalPowerMeter.ClearAllResponsivityConfigurationValues();
-            return result;
+            return opticalPowerMeter.ClearAllResponsivityConfigurationValues();
         }
 
         public RESULT OpticalPowerMeter_ReadResponsivityConfigurationValue(int requestedWavelength, out int responsivityWavelengthActual, out int responsivity)
@@ -834,15 +829,13 @@ namespace TalviTo.AnalyzerLib
         public RESULT OpticalPowerMeter_ReadSerialNumberConfigurationValue(out String serialNumber) // eg. "SNC4VV4760" 
         {
 
-            RESULT result = opticalPowerMeter.ReadSerialNumberConfigurationValue(out serialNumber);
-            return result;
+            return opticalPowerMeter.ReadSerialNumberConfigurationValue(out serialNumber);
         }
 
         public RESULT OpticalPowerMeter_ReadCalibrationDateConfigurationValue(out String calibrationDate) // eg. "2012-03-08" 
         {
 
-            RESULT result = opticalPowerMeter.ReadCalibrationDateConfigurationValue(out calibrationDate);
-            return result;
+            return opticalPowerMeter.ReadCalibrationDateConfigurationValue(out calibrationDate);
         }
 
         //
@@ -852,8 +845,7 @@ namespace TalviTo.AnalyzerLib
         public RESULT OpticalPowerMeter_ClearAllCalibrationValues()
         {
 
-            RESULT result = opticalPowerMeter.ClearAllCalibrationValues();
-            return result;
+            return opticalPowerMeter.ClearAllCalibrationValues();
         }
 
         public RESULT OpticalPowerMeter_WriteCalibrationPointValue(int refWavelengthInNanometers, int refPowerInNanowatts, int measuredPowerInNanowatts)

@@ -119,8 +119,7 @@ namespace TalviTo.AnalyzerLib
         /// <summary>Returns number of hours that the LED has been powered on</summary>
         public double Age(LED_COLOR channel)
         {
-            var ledAge = GetLedHours(channel);
-            return ledAge;
+            return GetLedHours(channel);
         }
 
         /// <summary>Resets the on time counter in the light engine</summary>
@@ -394,8 +393,7 @@ namespace TalviTo.AnalyzerLib
         /// <returns>Returns the hours that LED has been in the on state.</returns>
         public double GetLedHours(LED_COLOR color)
         {
-            double hours = _ledUsageData.GetLedHours(color);
-            return hours;
+            return _ledUsageData.GetLedHours(color);
         }
         #endregion
 

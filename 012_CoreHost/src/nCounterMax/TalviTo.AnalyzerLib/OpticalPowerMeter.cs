@@ -177,8 +177,7 @@ namespace TalviTo.AnalyzerLib
         /// <returns>If success: returns RESULT.SUCCESS; otherwise, returns RESULT.FAIL.</returns>
         internal RESULT WriteResponsivityConfigurationValue(String wavelengthInNanometers, String responsivityInNaw)
         {
-            RESULT result = SetOPMConfiguration(wavelengthInNanometers, responsivityInNaw);
-            return result;
+            return SetOPMConfiguration(wavelengthInNanometers, responsivityInNaw);
         }
 
         /// <summary>
@@ -188,8 +187,7 @@ namespace TalviTo.AnalyzerLib
         /// <returns>If success: returns RESULT.SUCCESS; otherwise, returns RESULT.FAIL.</returns>
         internal RESULT WriteSerialNumberConfigurationValue(String serialNumber)
         {
-            RESULT result = SetOPMConfiguration(SerialNumberRequest, serialNumber);
-            return result;
+            return SetOPMConfiguration(SerialNumberRequest, serialNumber);
         }
 
         /// <summary>
@@ -199,8 +197,7 @@ namespace TalviTo.AnalyzerLib
         /// <returns>If success: returns RESULT.SUCCESS; otherwise, returns RESULT.FAIL.</returns>
         internal RESULT WriteCalibrationDateConfigurationValue(String formattedDate)
         {
-            RESULT result = SetOPMConfiguration(CalibrationDateRequest, formattedDate);
-            return result;
+            return SetOPMConfiguration(CalibrationDateRequest, formattedDate);
         }
 
         /// <summary>
@@ -209,8 +206,7 @@ namespace TalviTo.AnalyzerLib
         /// <returns>If success: returns RESULT.SUCCESS; otherwise, returns RESULT.FAIL.</returns>
         internal RESULT ClearAllResponsivityConfigurationValues()
         {
-            RESULT result = SetOPMConfiguration(ClearAllResponsivityValuesRequest, ClearAllResponsivityValuesRequest);
-            return result;
+            return SetOPMConfiguration(ClearAllResponsivityValuesRequest, ClearAllResponsivityValuesRequest);
         }
 
         /// <summary>
@@ -226,8 +222,7 @@ namespace TalviTo.AnalyzerLib
             string responsivityString;
             bool responsivityValuesCleared;
 
-            RESULT result = GetOPMConfiguration(wavelength, out responsivityString, out responsivityWavelengthActual, out responsivity, out responsivityValuesCleared);
-            return result;
+            return GetOPMConfiguration(wavelength, out responsivityString, out responsivityWavelengthActual, out responsivity, out responsivityValuesCleared);
         }
 
         /// <summary>
@@ -240,8 +235,7 @@ namespace TalviTo.AnalyzerLib
             int wavelengthNa, responsivity;
             bool clearedFlag;
 
-            RESULT result = GetOPMConfiguration(SerialNumberRequest, out serialNumber, out wavelengthNa, out responsivity, out clearedFlag);
-            return result;
+            return GetOPMConfiguration(SerialNumberRequest, out serialNumber, out wavelengthNa, out responsivity, out clearedFlag);
         }
 
         /// <summary>
@@ -254,8 +248,7 @@ namespace TalviTo.AnalyzerLib
             int wavelengthNa, responsivity;
             bool clearedFlag;
 
-            RESULT result = GetOPMConfiguration(CalibrationDateRequest, out calibrationDate, out wavelengthNa, out responsivity, out clearedFlag);
-            return result;
+            return GetOPMConfiguration(CalibrationDateRequest, out calibrationDate, out wavelengthNa, out responsivity, out clearedFlag);
         }
 
         /// <summary>
@@ -264,8 +257,7 @@ namespace TalviTo.AnalyzerLib
         /// <returns>If success: returns RESULT.SUCCESS; otherwise, returns RESULT.FAIL.</returns>
         internal RESULT ClearAllCalibrationValues()
         {
-            RESULT result = SetOpticalPowerCalibrationData(ClearAllCalibrationData, ClearAllCalibrationData, ClearAllCalibrationData);
-            return result;
+            return SetOpticalPowerCalibrationData(ClearAllCalibrationData, ClearAllCalibrationData, ClearAllCalibrationData);
         }
 
         /// <summary>
@@ -281,8 +273,7 @@ namespace TalviTo.AnalyzerLib
             var val2 = refPowerInNanowatts.ToString(CultureInfo.InvariantCulture);
             var val3 = measuredPowerInNanowatts.ToString(CultureInfo.InvariantCulture);
 
-            RESULT result = SetOpticalPowerCalibrationData(val1, val2, val3);
-            return result;
+            return SetOpticalPowerCalibrationData(val1, val2, val3);
         }
 
         /// <summary>
@@ -295,8 +286,7 @@ namespace TalviTo.AnalyzerLib
         /// <returns>If success: returns RESULT.SUCCESS; otherwise, returns RESULT.FAIL.</returns>
         internal RESULT ReadCalibrationPointValue(OpticalPowerMeterCalibrationPoint calibrationPoint, out int refWavelengthInNanometers, out int refPowerInNanowatts, out int measuredPowerInNanowatts)
         {
-            RESULT result = GetOpticalPowerCalibrationData(calibrationPoint, out refWavelengthInNanometers, out refPowerInNanowatts, out measuredPowerInNanowatts);
-            return result;
+            return GetOpticalPowerCalibrationData(calibrationPoint, out refWavelengthInNanometers, out refPowerInNanowatts, out measuredPowerInNanowatts);
         }
 
         /// <summary>
