@@ -85,8 +85,7 @@ namespace TalviTo.MicroFluidicsLib {
 
                 valveSM.Activate(valves, bActive);
 
-                DEVICE_RESULT ret = SetValveStates(valveSM);
-                return ret;
+                return SetValveStates(valveSM);
             }
             catch (Exception ex) {
                 LogAndReport(ex);
@@ -125,8 +124,7 @@ namespace TalviTo.MicroFluidicsLib {
                 ValveStateMachine valveSM = GetCurrentVSM();
                 valveSM.Open(valves, bOpen);
 
-                DEVICE_RESULT ret = SetValveStates(valveSM);
-                return ret;
+                return SetValveStates(valveSM);
             }
             catch (Exception ex) {
                 LogAndReport(ex);
@@ -145,8 +143,7 @@ namespace TalviTo.MicroFluidicsLib {
                 vsm.Activate(OnList, true);
                 vsm.Activate(OffList, false);
 
-                DEVICE_RESULT ret = SetValveStates(vsm);
-                return ret;
+                return SetValveStates(vsm);
             }
             catch (Exception ex) {
                 LogAndReport(ex);
@@ -250,8 +247,7 @@ namespace TalviTo.MicroFluidicsLib {
 
                 valveSM.Connect(source1, source2);
 
-                DEVICE_RESULT ret = SetValveStates(valveSM);
-                return ret;
+                return SetValveStates(valveSM);
             }
             catch (Exception ex) {
                 LogAndReport(ex);
@@ -265,8 +261,7 @@ namespace TalviTo.MicroFluidicsLib {
 
                 valveSM.OpenP1To(valve);
 
-                DEVICE_RESULT ret = SetValveStates(valveSM);
-                return ret;
+                return SetValveStates(valveSM);
             }
             catch (Exception ex) {
                 LogAndReport(ex);
@@ -280,8 +275,7 @@ namespace TalviTo.MicroFluidicsLib {
 
                 valveSM.OpenP2To(valve);
 
-                DEVICE_RESULT ret = SetValveStates(valveSM);
-                return ret;
+                return SetValveStates(valveSM);
             }
             catch (Exception ex) {
                 LogAndReport(ex);
@@ -296,8 +290,7 @@ namespace TalviTo.MicroFluidicsLib {
 
                 valveSM.ResetAllValves();
 
-                DEVICE_RESULT ret = SetValveStates(valveSM);
-                return ret;
+                return SetValveStates(valveSM);
             }
             catch (Exception ex) {
                 LogAndReport(ex);
