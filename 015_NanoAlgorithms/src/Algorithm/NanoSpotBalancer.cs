@@ -198,14 +198,14 @@ namespace TalviTo.NanoScout.StringCalling
 
                         if (m_UseMixtureSurrogates)
                         {
-                            NipSpot mxSgt = new NipSpot();
+                            NipSpot surrogate = new NipSpot();
                             double wIbs = (double)neighbor.GetIntensityBS() * ((double)m_BleedThroughMap[neighbor.m_ChannelIndex, spot.m_ChannelIndex] - 0.050f);
-                            mxSgt.SetIntensityBS((uint)(((5 > wIbs) ? 5 : wIbs)));
-                            mxSgt.SetCentroidX(neighbor.GetCentroidX() - m_BaseRegShiftX);
-                            mxSgt.SetCentroidY(neighbor.GetCentroidY() - m_BaseRegShiftY);
-                            mxSgt.SetID(0);
+                            surrogate.SetIntensityBS((uint)(((5 > wIbs) ? 5 : wIbs)));
+                            surrogate.SetCentroidX(neighbor.GetCentroidX() - m_BaseRegShiftX);
+                            surrogate.SetCentroidY(neighbor.GetCentroidY() - m_BaseRegShiftY);
+                            surrogate.SetID(0);
 
-                            m_MixtureSurrogates.Add(mxSgt);
+                            m_MixtureSurrogates.Add(surrogate);
                         }
                     }
                 }
@@ -1072,12 +1072,12 @@ namespace TalviTo.NanoScout.StringCalling
             m_InterferingNbs.Clear();
             m_MixtureSurrogates.Clear();
 
-            NipSpot mxSgt = new NipSpot();
-            mxSgt.SetIntensityBS((uint)centroidBIBSeff);
-            mxSgt.SetCentroidX(spot.GetCentroidX() - m_BaseRegShiftX);
-            mxSgt.SetCentroidY(spot.GetCentroidY() - m_BaseRegShiftY);
-            mxSgt.SetID(1);
-            m_MixtureSurrogates.Add(mxSgt);
+            NipSpot surrogate = new NipSpot();
+            surrogate.SetIntensityBS((uint)centroidBIBSeff);
+            surrogate.SetCentroidX(spot.GetCentroidX() - m_BaseRegShiftX);
+            surrogate.SetCentroidY(spot.GetCentroidY() - m_BaseRegShiftY);
+            surrogate.SetID(1);
+            m_MixtureSurrogates.Add(surrogate);
 
             ListInterferingNbs(spot, nbs);
 
@@ -1255,9 +1255,9 @@ namespace TalviTo.NanoScout.StringCalling
                         jj = pixelCount;
                         while (--jj > -1)
                         {
-                            float mfxsrx = mixtureFractionByMixturePxToPeakAtIt[jj];
-                            preRegCentroidXSum[si] = (float)(((float)m_PixelsX[jj]) * mfxsrx / mixtureFractionAggregatePixel + (float)preRegCentroidXSum[si]);
-                            preRegCentroidYSum[si] = (float)(((float)m_PixelsY[jj]) * mfxsrx / mixtureFractionAggregatePixel + (float)preRegCentroidYSum[si]);
+                            float pixelMixtureFraction = mixtureFractionByMixturePxToPeakAtIt[jj];
+                            preRegCentroidXSum[si] = (float)(((float)m_PixelsX[jj]) * pixelMixtureFraction / mixtureFractionAggregatePixel + (float)preRegCentroidXSum[si]);
+                            preRegCentroidYSum[si] = (float)(((float)m_PixelsY[jj]) * pixelMixtureFraction / mixtureFractionAggregatePixel + (float)preRegCentroidYSum[si]);
                         }
 
                         nipSpots[si].SetCentroidX((float)preRegCentroidXSum[si]);

@@ -2414,8 +2414,8 @@ namespace TalviTo.NanoScout.StringCalling
         private unsafe bool PurgeColorOverlay(SafeIplImage image, int chInd)
         {
             int cols, rows, j, index;
-            const int weka = 12;
-            const int weki = 12;
+            const int halfWidthX = 12;
+            const int halfWidthY = 12;
             const float sigmaMargin = 0.1f;
             ushort min;
             int height = image.height;
@@ -2439,12 +2439,12 @@ namespace TalviTo.NanoScout.StringCalling
                             float cy = spot.GetCentroidY();
 
                             int xInt = (int)cx;
-                            int x1 = xInt - weka;
-                            int x2 = xInt + weka;
+                            int x1 = xInt - halfWidthX;
+                            int x2 = xInt + halfWidthX;
 
                             int yInt = (int)cy;
-                            int y1 = yInt - weki;
-                            int y2 = yInt + weki;
+                            int y1 = yInt - halfWidthY;
+                            int y2 = yInt + halfWidthY;
                             // establish bounds
                             x1 = (x1 >= 0) ? x1 : 0;
                             x2 = (x2 <= width - 1) ? x2 : width - 1;
@@ -2580,8 +2580,8 @@ namespace TalviTo.NanoScout.StringCalling
         private unsafe bool PurgeColorOverlayInputs(ArrayList inputChannels)
         { // purge input spots
             int i, j;
-            const int weka = 5;
-            const int weki = 5;
+            const int halfWidthY = 5;
+            const int halfWidthX = 5;
             ushort noise;
             ushort* pImg;
             NipChannel vChannel;
@@ -2615,12 +2615,12 @@ namespace TalviTo.NanoScout.StringCalling
                             float cx = spot.GetCentroidX();
                             float cy = spot.GetCentroidY();
                             int xInt = (int)cx;
-                            int x1 = xInt - weki;
-                            int x2 = xInt + weki;
+                            int x1 = xInt - halfWidthX;
+                            int x2 = xInt + halfWidthX;
 
                             int yInt = (int)cy;
-                            int y1 = yInt - weka;
-                            int y2 = yInt + weka;
+                            int y1 = yInt - halfWidthY;
+                            int y2 = yInt + halfWidthY;
                             // establish bounds
                             x1 = (x1 >= 0) ? x1 : 0;
                             x2 = (x2 <= width - 1) ? x2 : width - 1;

@@ -943,8 +943,8 @@ namespace TalviTo.NanoScout.StringCalling
 				if(spotClass == -10) fiducialSpotCount += 1;
 
 				// Spots much brighter than the background look like blobs.
-				uint blbx = (uint)m_BlobBackgroundThresholds[currSpot.m_ChannelIndex];
-				if(currSpot.GetIntensity() - currSpot.GetIntensityBS() > blbx)
+				uint blobThreshold = (uint)m_BlobBackgroundThresholds[currSpot.m_ChannelIndex];
+				if(currSpot.GetIntensity() - currSpot.GetIntensityBS() > blobThreshold)
 				{
 					blobSpotCount += 1;
 				}

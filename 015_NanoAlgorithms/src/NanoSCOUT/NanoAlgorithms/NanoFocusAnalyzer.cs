@@ -815,16 +815,16 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 					srcRowStart += srcS;
 				}
 
-				float* dm0c = (float*)dst.imageData;
+				float* dstData = (float*)dst.imageData;
 				for (i = 0; i < roiH; ++i) {
 					int roiWTimesI = i * roiW;
 					for (j = 0; j < roiW; ++j) {
 						float sum = 0;
 						for (k = -3; k <= 3; ++k) {
-							sum += *(dm0c + ((((j + roiW + k) % roiW) + roiWTimesI) * 2));
+							sum += *(dstData + ((((j + roiW + k) % roiW) + roiWTimesI) * 2));
 						}
 
-						*(dm0c + ((j + roiWTimesI) * 2)) = (float)(sum / 7d); // 7 -- total # of pixels avgd
+						*(dstData + ((j + roiWTimesI) * 2)) = (float)(sum / 7d); // 7 -- total # of pixels avgd
 
 						if (j == 3) { // middle columns are left unchanged
 							j = roiW - 4; // so skip to 4 before last
@@ -836,10 +836,10 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 					for (i = 0; i < roiH; ++i) {
 						float sum = 0;
 						for (k = -3; k <= 3; ++k) {
-							sum += *(dm0c + (((i + roiH + k) % roiH) * roiW + j) * 2);
+							sum += *(dstData + (((i + roiH + k) % roiH) * roiW + j) * 2);
 						}
 
-						*(dm0c + (i * roiW + j) * 2) = (float)(sum / 7d); // 7 -- total # of pixels avgd
+						*(dstData + (i * roiW + j) * 2) = (float)(sum / 7d); // 7 -- total # of pixels avgd
 
 						if (i == 3) { // middle rows are left unchanged
 							i = roiH - 4; // so skip to 4 before last
@@ -850,12 +850,12 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 				float returnVal = 1;
 				float multiplier = 1;
 
-				dm0c = (float*)dst.imageData;
+				dstData = (float*)dst.imageData;
 				for (i = y; i < y + roiH; ++i) {
 					for (j = x; j < x + roiW; ++j) {
-						*dm0c *= multiplier;
+						*dstData *= multiplier;
 
-						dm0c += 2;
+						dstData += 2;
 						multiplier *= -1;
 					}
 					returnVal *= -1;

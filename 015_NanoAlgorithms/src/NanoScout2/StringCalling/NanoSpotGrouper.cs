@@ -612,9 +612,9 @@ namespace TalviTo.NanoScout.StringCalling
             else
             {
                 Double sd = m_Nip.m_Settings.m_SpotToSpotMax;
-                Single csdvs = (Single)Math.Ceiling(sd);
+                Single ceilSpotToSpotMax = (Single)Math.Ceiling(sd);
 
-                m_SearchDistVertical = (int)csdvs + 1;
+                m_SearchDistVertical = (int)ceilSpotToSpotMax + 1;
             }
 
             if (m_Nip.m_Settings.m_ReporterOrientationBasic % 180 == 0)
