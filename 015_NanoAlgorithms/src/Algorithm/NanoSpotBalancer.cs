@@ -292,9 +292,9 @@ namespace TalviTo.NanoScout.StringCalling
         ii = pixelCount;
         while (--ii > -1)
         {
-            pixelX = (float)m_PixelsX[ii];
-            pixelY = (float)m_PixelsY[ii];
-            pixelI = (float)m_PixelsIBS[ii];
+            pixelX = m_PixelsX[ii];
+            pixelY = m_PixelsY[ii];
+            pixelI = m_PixelsIBS[ii];
 
             jj = interferingNeighborCount;
             while (--jj > -1)
@@ -385,12 +385,12 @@ namespace TalviTo.NanoScout.StringCalling
                 ii = pixelCount;
                 while (--ii > -1)
                 {
-                    pixelX = (float)m_PixelsX[ii];
-                    pixelY = (float)m_PixelsY[ii];
-                    pixelI = (float)m_PixelsIBS[ii];
+                    pixelX = m_PixelsX[ii];
+                    pixelY = m_PixelsY[ii];
+                    pixelI = m_PixelsIBS[ii];
                     m_PixelsRes[ii] = (float)(m_PixelsPSF[ii] * 0.95f * m_PixelsRes[ii]);
 
-                    float pixelZ = (float)((pixelI - (float)m_PixelsRes[ii]) / pixValsDiffs);
+                    float pixelZ = (float)((pixelI - m_PixelsRes[ii]) / pixValsDiffs);
                     preRegCentroidXSum += (float)(pixelZ * pixelX);
                     preRegCentroidYSum += (float)(pixelZ * pixelY);
                 }
@@ -624,7 +624,7 @@ namespace TalviTo.NanoScout.StringCalling
             int spotSpanX = minPixelX - maxPixelX;
             int spotSpanY = minPixelY - maxPixelY;
 
-            float sigma = (float)m_ChannelSpecificSigmas[spot.m_ChannelIndex] * m_ExtraMagnification;
+            float sigma = m_ChannelSpecificSigmas[spot.m_ChannelIndex] * m_ExtraMagnification;
             float psfInvParams = (float)(sigma * -2.0f * sigma);
 
             bool repeat = true;
@@ -684,7 +684,7 @@ namespace TalviTo.NanoScout.StringCalling
 
                         float psfXyVal = (float)(Math.Exp((float)(pxPsfDeltaX * pxPsfDeltaX + pxPsfDeltaY * pxPsfDeltaY) / psfInvParams));
                         psfByMixturePxToPeak[pxIdx, spIdx] = psfXyVal;
-                        pxPsfSum += (float)psfXyVal;
+                        pxPsfSum += psfXyVal;
                     }
 
                     spIdx = surrogateCnt;
@@ -719,7 +719,7 @@ namespace TalviTo.NanoScout.StringCalling
                     }
                     float residual = (float)(m_MixPxIbs[pxIdx] - pm);
 
-                    normalizedResidualSummary += (float)(Math.Abs(residual)) / (float)centroidBIBSeff;
+                    normalizedResidualSummary += (float)(Math.Abs(residual)) / centroidBIBSeff;
                 }
 
                 normalizedResidualSummary = (float)(normalizedResidualSummary / (float)pixelCount);
@@ -748,8 +748,8 @@ namespace TalviTo.NanoScout.StringCalling
                         {
                             float pca = (float)mixtureFractionByMixturePxToPeak[pxIdx, spIdx];
 
-                            preRegCentroidXSum[spIdx] = (float)((float)pca / (float)mixtureFractions[spIdx]) * pxIdxX + preRegCentroidXSum[spIdx];
-                            preRegCentroidYSum[spIdx] = (float)((float)pca / (float)mixtureFractions[spIdx]) * pxIdxY + preRegCentroidYSum[spIdx];
+                            preRegCentroidXSum[spIdx] = (float)(pca / mixtureFractions[spIdx]) * pxIdxX + preRegCentroidXSum[spIdx];
+                            preRegCentroidYSum[spIdx] = (float)(pca / mixtureFractions[spIdx]) * pxIdxY + preRegCentroidYSum[spIdx];
                         }
                     }
                 }
@@ -1198,7 +1198,7 @@ namespace TalviTo.NanoScout.StringCalling
                     jj = pixelCount;
                     while (--jj > -1)
                     {
-                        centroidChIbsrX[jj] = (float)((float)(pixXyVals[jj]) + (float)centroidChIbsrX[jj]);
+                        centroidChIbsrX[jj] = (float)(pixXyVals[jj] + centroidChIbsrX[jj]);
                     }
 
                     ++s;
@@ -1207,7 +1207,7 @@ namespace TalviTo.NanoScout.StringCalling
                 jj = pixelCount;
                 while (--jj > -1)
                 {
-                    float pixelIbc = (float)((float)m_PixelsIBS[jj]);
+                    float pixelIbc = m_PixelsIBS[jj];
                     float pixelSum = (float)(centroidChIbsrX[jj] - pixelIbc);
 
                     int fv = 0;
@@ -1221,7 +1221,7 @@ namespace TalviTo.NanoScout.StringCalling
 
                             float psfNorm = (float)(psfVals[jj]);
                             double psfNormDbl = psfNorm;
-                            float resPsfValCache = (float)(psfNormDbl - (double)(float)psfNorm / centroidChIbsrX[jj] * pss);
+                            float resPsfValCache = (float)(psfNormDbl - (double)psfNorm / centroidChIbsrX[jj] * pss);
 
                             if (0.001f > resPsfValCache)
                             {
@@ -1229,9 +1229,9 @@ namespace TalviTo.NanoScout.StringCalling
                             }
 
                             psfVals[jj] = resPsfValCache;
-                            mixtureFractions[fv] = (float)mixtureFractions[fv] + (float)resPsfValCache;
+                            mixtureFractions[fv] = mixtureFractions[fv] + resPsfValCache;
 
-                            if ((float)resPsfValCache > psfExtrema[fv])
+                            if (resPsfValCache > psfExtrema[fv])
                             {
                                 psfExtrema[fv] = resPsfValCache;
                             }
@@ -1256,12 +1256,12 @@ namespace TalviTo.NanoScout.StringCalling
                         while (--jj > -1)
                         {
                             float pixelMixtureFraction = mixtureFractionByMixturePxToPeakAtIt[jj];
-                            preRegCentroidXSum[si] = (float)(((float)m_PixelsX[jj]) * pixelMixtureFraction / mixtureFractionAggregatePixel + (float)preRegCentroidXSum[si]);
-                            preRegCentroidYSum[si] = (float)(((float)m_PixelsY[jj]) * pixelMixtureFraction / mixtureFractionAggregatePixel + (float)preRegCentroidYSum[si]);
+                            preRegCentroidXSum[si] = (float)(m_PixelsX[jj] * pixelMixtureFraction / mixtureFractionAggregatePixel + preRegCentroidXSum[si]);
+                            preRegCentroidYSum[si] = (float)(m_PixelsY[jj] * pixelMixtureFraction / mixtureFractionAggregatePixel + preRegCentroidYSum[si]);
                         }
 
                         nipSpots[si].SetCentroidX((float)preRegCentroidXSum[si]);
-                        nipSpots[si].SetCentroidY((float)preRegCentroidYSum[si]);
+                        nipSpots[si].SetCentroidY(preRegCentroidYSum[si]);
 
                         ++si;
                     } while (si < surrogateCnt);

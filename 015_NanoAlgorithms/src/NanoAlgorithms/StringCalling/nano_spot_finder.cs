@@ -510,7 +510,7 @@ namespace TalviTo.NanoScout.StringCalling
 				while (indexRaw-- > 0)
 				{
 					ushort rawIntensity = *(imageDataPtr + (int)indexList[indexRaw]);
-					intensityMin = System.Math.Min(intensityMin, (ushort)rawIntensity);
+					intensityMin = System.Math.Min(intensityMin, rawIntensity);
 					if (rawIntensity > intensityMax)
 					{
 						intensityMax = rawIntensity;
@@ -550,7 +550,7 @@ namespace TalviTo.NanoScout.StringCalling
 					while (cLen-- > 0)
 					{
 						ushort rawIntensity = *pPtr;
-						intensityMin = System.Math.Min(intensityMin, (ushort)rawIntensity);
+						intensityMin = System.Math.Min(intensityMin, rawIntensity);
 						pPtr = (pPtr + 1);
 					}
 					pImageDataPtr = (ushort*)((byte*)pImageDataPtr + rowInc);
@@ -582,9 +582,9 @@ namespace TalviTo.NanoScout.StringCalling
                     ushort tmpIntensityMin = 65535;
                     while (indexRaw-- > 0)
                     {
-                        ushort rawIntensity = *(imageDataPtr + (int)indexArray[indexRaw]);
+                        ushort rawIntensity = *(imageDataPtr + indexArray[indexRaw]);
 
-                        tmpIntensityMin = System.Math.Min(tmpIntensityMin, (ushort)rawIntensity);
+                        tmpIntensityMin = System.Math.Min(tmpIntensityMin, rawIntensity);
                     }
 
 

@@ -145,7 +145,7 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 								current.m_fValue = Z;
 								current = current.m_Next;
 								Z = (Z - current.m_fValue);
-								rowSumSqDev += (float)Z * Z;
+								rowSumSqDev += Z * Z;
 							}
 							sumSqDev += rowSumSqDev / image.Width;
 						}
