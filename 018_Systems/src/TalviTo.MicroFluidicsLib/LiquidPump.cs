@@ -453,7 +453,7 @@ namespace TalviTo.MicroFluidicsLib
             {
                 const bool WaitForMoveComplete = true;
                 Logger.Info("RelativeMoveBy (primary): " + totalSteps);
-                res = _stepNet.RelativeMoveTo((long)totalSteps, WaitForMoveComplete);
+                res = _stepNet.RelativeMoveTo(totalSteps, WaitForMoveComplete);
             }
             else
             {
