@@ -223,8 +223,7 @@ namespace TalviTo.NanoScout.StringCalling
         public static NanoImage CreateImage(int h, int w, NanoImageBitFormat depth, int channels)
 		{
 			SafeIplImage img = SafeIplImage.CreateNew(w, h, (int) depth, channels);
-			NanoImage rtn = new NanoImage( img );
-			return rtn;
+			return new NanoImage( img );
 		}
 
         [DllImport("highgui100.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -1973,8 +1972,7 @@ namespace TalviTo.NanoScout.StringCalling
         private NanoMemoryLease GetMemoryLease()
         {
             int nMB = m_Settings.m_MinStartingMemoryMB;
-            NanoMemoryLease lease = m_MemoryBank.GetLease(nMB, false, true);
-            return lease;
+            return m_MemoryBank.GetLease(nMB, false, true);
         }
         /// <summary>
         /// Retrieves integer control state
