@@ -74,8 +74,7 @@ namespace TalviTo.DeviceFactory
             Configuration cfg = ConfigurationManager.OpenMappedMachineConfiguration(filemap);
 
             //get class configurations - machine config
-            FactoryConfiguration section = (FactoryConfiguration)cfg.GetSection(Section);
-            return section;
+            return (FactoryConfiguration)cfg.GetSection(Section);
         }//end method
     }//end class
 }//end namespace
