@@ -374,8 +374,7 @@ namespace TalviTo.DigitalAnalyzer.IC2
 
         public object Clone()
         {
-            NanoMotorLimit copy = new NanoMotorLimit(this);
-            return copy;
+            return new NanoMotorLimit(this);
         }
 
         public double Lower
