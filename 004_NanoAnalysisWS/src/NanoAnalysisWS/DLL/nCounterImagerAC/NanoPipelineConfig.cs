@@ -217,8 +217,7 @@ namespace TalviTo.nCounter.Pipeline
 			datedFolder = NanoFileHelper.GetDatedPath(m_Config.Folders.Logs, date);
 
 			string filename = String.Format(@"{0}_{1}_{2}", date, m_ComponentName, filePostfix);
-			string filepath = String.Format(@"{0}\{1}", datedFolder, filename);  
-			return filepath;
+			return String.Format(@"{0}\{1}", datedFolder, filename);
 		}
 
 		/// <summary>
