@@ -527,7 +527,7 @@ namespace TalviTo.Gen3.Database
                 // get the system account
 
                 string selectCols = String.Format("{0}", SchemaTableUsers.UserID);
-                string from       = ((SchemaTables)SchemaTables.Users).ToString();
+                string from       = SchemaTables.Users.ToString();
                 string where      = String.Format("{0}=@{1}", SchemaTableUsers.Name, SchemaTableUsers.Name);
 
                 string sql = SQLEditor.BuildSQLSelectStatement(selectCols, from, where);
@@ -783,7 +783,7 @@ namespace TalviTo.Gen3.Database
             {
                 // create the select statement for the role
                 string sql = SQLEditor.BuildSelectForTable(SchemaTables.Roles);
-                string from = ((SchemaTables)SchemaTables.Roles).ToString();
+                string from = SchemaTables.Roles.ToString();
                 string where = String.Format("{0}=@{1}", SchemaTableRoles.Name, SchemaTableRoles.Name);
                 string sqlSelect = SQLEditor.BuildSQLSelectStatement(sql, from, where);
 
@@ -847,7 +847,7 @@ namespace TalviTo.Gen3.Database
             {
                 // create the select statement for the role
                 string sql = SQLEditor.BuildSelectForTable(SchemaTables.Roles);
-                string from = ((SchemaTables)SchemaTables.Roles).ToString();
+                string from = SchemaTables.Roles.ToString();
                 string where = String.Format("{0}=@{1}", SchemaTableRoles.RoleID, SchemaTableRoles.RoleID);
                 string sqlSelect = SQLEditor.BuildSQLSelectStatement(sql, from, where);
 
@@ -913,7 +913,7 @@ namespace TalviTo.Gen3.Database
             {
                 // create the select statement for all roles
                 string sql = SQLEditor.BuildSelectForTable(SchemaTables.Roles);
-                string from = ((SchemaTables)SchemaTables.Roles).ToString();
+                string from = SchemaTables.Roles.ToString();
                 string sqlSelect = SQLEditor.BuildSQLSelectStatement(sql, from, null);
                 
                 // configure the command to select all roles
@@ -988,28 +988,28 @@ namespace TalviTo.Gen3.Database
             // set up the scheme and columns based on the specified object type
             if (type == AccountObjectType.Role)
             {
-                objTable = ((SchemaTables)SchemaTables.Roles).ToString();
-                objNameCol = ((SchemaTableRoles)SchemaTableRoles.Name).ToString();
-                objIdCol = ((SchemaTableRoles)SchemaTableRoles.RoleID).ToString();
-                objPrivTable = ((SchemaTables)SchemaTables.RolePrivileges).ToString();
-                objPrivIdCol = ((SchemaTableRolePrivileges)SchemaTableRolePrivileges.RoleID).ToString();
-                objPrivPrivIdCol = ((SchemaTableRolePrivileges)SchemaTableRolePrivileges.PrivilegeID).ToString();
+                objTable = SchemaTables.Roles.ToString();
+                objNameCol = SchemaTableRoles.Name.ToString();
+                objIdCol = SchemaTableRoles.RoleID.ToString();
+                objPrivTable = SchemaTables.RolePrivileges.ToString();
+                objPrivIdCol = SchemaTableRolePrivileges.RoleID.ToString();
+                objPrivPrivIdCol = SchemaTableRolePrivileges.PrivilegeID.ToString();
             }
             else if (type == AccountObjectType.User)
             {
-                objTable = ((SchemaTables)SchemaTables.Users).ToString();
-                objNameCol = ((SchemaTableUsers)SchemaTableUsers.Name).ToString();
-                objIdCol = ((SchemaTableUsers)SchemaTableUsers.UserID).ToString();
-                objPrivTable = ((SchemaTables)SchemaTables.UserPrivileges).ToString();
-                objPrivIdCol = ((SchemaTableUserPrivileges)SchemaTableUserPrivileges.UserID).ToString();
-                objPrivPrivIdCol = ((SchemaTableUserPrivileges)SchemaTableUserPrivileges.PrivilegeID).ToString();
+                objTable = SchemaTables.Users.ToString();
+                objNameCol = SchemaTableUsers.Name.ToString();
+                objIdCol = SchemaTableUsers.UserID.ToString();
+                objPrivTable = SchemaTables.UserPrivileges.ToString();
+                objPrivIdCol = SchemaTableUserPrivileges.UserID.ToString();
+                objPrivPrivIdCol = SchemaTableUserPrivileges.PrivilegeID.ToString();
             }
             else if (type == AccountObjectType.Assay)
             {
                 // note that we do not need the object table because we have the name
-                objPrivTable = ((SchemaTables)SchemaTables.Assays).ToString();
-                objNameCol = ((SchemaTableAssays)SchemaTableAssays.Name).ToString();
-                objPrivIdCol = ((SchemaTableAssays)SchemaTableAssays.AssayID).ToString();
+                objPrivTable = SchemaTables.Assays.ToString();
+                objNameCol = SchemaTableAssays.Name.ToString();
+                objPrivIdCol = SchemaTableAssays.AssayID.ToString();
             }
 
             try
@@ -1107,7 +1107,7 @@ namespace TalviTo.Gen3.Database
                     cols += String.Format("{0},", colname);
                 }
                 cols = cols.Substring(0, cols.Length - 1);
-                string table = ((SchemaTables)SchemaTables.Privileges).ToString();
+                string table = SchemaTables.Privileges.ToString();
                 sql = SQLEditor.BuildSQLSelectStatement(cols, table, "");
 
                 // configure the command to select all privileges
@@ -1169,7 +1169,7 @@ namespace TalviTo.Gen3.Database
             {
                 // create select statement for the system alert
                 string sql      = SQLEditor.BuildSelectForTable(SchemaTables.Alerts);
-                string table    = ((SchemaTables)SchemaTables.Alerts).ToString();
+                string table    = SchemaTables.Alerts.ToString();
                 string where    = String.Format("{0}=@{1}", SchemaTableAlerts.Name, SchemaTableAlerts.Name);
                 string select   = SQLEditor.BuildSQLSelectStatement(sql, table, where);
                 
@@ -1301,7 +1301,7 @@ namespace TalviTo.Gen3.Database
             {
                 // create SQL to select the alert types
                 string cols = SQLEditor.BuildSelectForTable(SchemaTables.AlertTypes);
-                string table = ((SchemaTables)SchemaTables.AlertTypes).ToString();
+                string table = SchemaTables.AlertTypes.ToString();
                 string where = "";
                 string select = SQLEditor.BuildSQLSelectStatement(cols, table, where);
 

@@ -739,7 +739,7 @@ namespace TalviTo.Gen3.Database
                 finally
                 {
                     if (sqlFile != null)
-                        ((IDisposable)sqlFile).Dispose();
+                        sqlFile.Dispose();
                 }
 
                 //
@@ -796,7 +796,7 @@ namespace TalviTo.Gen3.Database
                 finally
                 {
                     if (sqlFile1 != null)
-                        ((IDisposable)sqlFile1).Dispose();
+                        sqlFile1.Dispose();
                 }
 
                 //
@@ -1108,7 +1108,7 @@ namespace TalviTo.Gen3.Database
                 finally
                 {
                     if (sqlFile != null)
-                        ((IDisposable)sqlFile).Dispose();
+                        sqlFile.Dispose();
                 }
 
                 //

@@ -141,7 +141,7 @@ namespace TalviTo.Gen3.Database
                 string codeString = codeList[i];
                 if (!string.IsNullOrEmpty(codeString))
                 {
-                    NanoCode nCode = new NanoCode((SortedList)((SortedList)stringClassifications.Clone()));
+                    NanoCode nCode = new NanoCode((SortedList)stringClassifications.Clone());
                     nCode.Accession = "NA";
                     nCode.ClassKey = ncc.Key;
                     nCode.Code = codeString;
