@@ -6880,7 +6880,7 @@ namespace TalviTo.Gen3.Database
 
             try
             {
-                ScriptGroup prernData = Helpers.AllocateScriptGroup(false);
+                ScriptGroup preRunData = Helpers.AllocateScriptGroup(false);
                 ScriptGroup postRunData = Helpers.AllocateScriptGroup(false);
                     
                 var preRunList = m_SystemProcessInfo.GetSystemScriptGroupByScriptType(cmd, ScriptType.PostHyb);
@@ -6903,32 +6903,32 @@ namespace TalviTo.Gen3.Database
                     foreach (ScriptGroup sg in preRunList)
                     {
                         bt = BottleClassType.Waste;
-                        if (sg.BottleMetaData[bt] > prernData.BottleMetaData[bt])
+                        if (sg.BottleMetaData[bt] > preRunData.BottleMetaData[bt])
                         {
-                            prernData.BottleMetaData[bt] = sg.BottleMetaData[bt];
+                            preRunData.BottleMetaData[bt] = sg.BottleMetaData[bt];
                         }
 
                         bt = BottleClassType.Cleaning;
-                        if (sg.BottleMetaData[bt] > prernData.BottleMetaData[bt])
+                        if (sg.BottleMetaData[bt] > preRunData.BottleMetaData[bt])
                         {
-                            prernData.BottleMetaData[bt] = sg.BottleMetaData[bt];
+                            preRunData.BottleMetaData[bt] = sg.BottleMetaData[bt];
                         }
 
                         bt = BottleClassType.Elution;
-                        if (sg.BottleMetaData[bt] > prernData.BottleMetaData[bt])
+                        if (sg.BottleMetaData[bt] > preRunData.BottleMetaData[bt])
                         {
-                            prernData.BottleMetaData[bt] = sg.BottleMetaData[bt];
+                            preRunData.BottleMetaData[bt] = sg.BottleMetaData[bt];
                         }
 
                         bt = BottleClassType.Immobilization;
-                        if (sg.BottleMetaData[bt] > prernData.BottleMetaData[bt])
+                        if (sg.BottleMetaData[bt] > preRunData.BottleMetaData[bt])
                         {
-                            prernData.BottleMetaData[bt] = sg.BottleMetaData[bt];
+                            preRunData.BottleMetaData[bt] = sg.BottleMetaData[bt];
                         }
                     }
                 }
 
-                logMsg = $"MaxVol PostHyb: Waste={prernData.BottleMetaData[BottleClassType.Waste]}, Cleaning={prernData.BottleMetaData[BottleClassType.Cleaning]}, Elution={prernData.BottleMetaData[BottleClassType.Elution]}, Immobilization={prernData.BottleMetaData[BottleClassType.Immobilization]}";
+                logMsg = $"MaxVol PostHyb: Waste={preRunData.BottleMetaData[BottleClassType.Waste]}, Cleaning={preRunData.BottleMetaData[BottleClassType.Cleaning]}, Elution={preRunData.BottleMetaData[BottleClassType.Elution]}, Immobilization={preRunData.BottleMetaData[BottleClassType.Immobilization]}";
                 RecordEvent(logMsg);
 
                 if (postRunList != null)
@@ -6968,13 +6968,13 @@ namespace TalviTo.Gen3.Database
                 /// Calculate total run volumes
                 ScriptGroup sgData = Helpers.AllocateScriptGroup(false);
                 bt = BottleClassType.Waste;
-                sgData.BottleMetaData[bt] = prernData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
+                sgData.BottleMetaData[bt] = preRunData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
                 bt = BottleClassType.Cleaning;
-                sgData.BottleMetaData[bt] = prernData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
+                sgData.BottleMetaData[bt] = preRunData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
                 bt = BottleClassType.Elution;
-                sgData.BottleMetaData[bt] = prernData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
+                sgData.BottleMetaData[bt] = preRunData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
                 bt = BottleClassType.Immobilization;
-                sgData.BottleMetaData[bt] = prernData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
+                sgData.BottleMetaData[bt] = preRunData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
 
                 logMsg = $"MaxVol Total: Waste={sgData.BottleMetaData[BottleClassType.Waste]}, Cleaning={sgData.BottleMetaData[BottleClassType.Cleaning]}, Elution={sgData.BottleMetaData[BottleClassType.Elution]}, Immobilization={sgData.BottleMetaData[BottleClassType.Immobilization]}";
                 RecordEvent(logMsg);

@@ -139,7 +139,7 @@ namespace TalviTo.Gen3.Database
         {
             string filePath = null;
             FileType eType = DetermineFileType(dsm.Name);
-            int fileyTypeID = (int)eType;
+            int fileTypeID = (int)eType;
             string sqlStr = "";
             string strVar = "";
 
@@ -169,7 +169,7 @@ namespace TalviTo.Gen3.Database
 
                         strVar = string.Format("@{0}", SchemaTableDocuments.FileTypeID);
                         cmd.Parameters.Add(strVar, SqlDbType.Int);
-                        cmd.Parameters[strVar].Value = fileyTypeID;
+                        cmd.Parameters[strVar].Value = fileTypeID;
 
                         filePath = null;
                         byte[] transactionContext = null;
