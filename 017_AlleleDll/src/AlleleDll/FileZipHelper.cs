@@ -8,7 +8,7 @@ namespace TalviTo.Utility
 {
     public class FileZipHelper
     {
-        private static char[] _stSchon = new[] { '-', '\\', '|', '/' };
+        private static char[] _spinnerChars = new[] { '-', '\\', '|', '/' };
 
         public static string CreateZip(string dirToZip, string fileFilter, bool includeSubs, bool allowWriteShare = false)
         {
@@ -37,8 +37,8 @@ namespace TalviTo.Utility
                 ozStream.SetLevel(9);
                 foreach (FileInfo file in filesToZip)
                 {
-                    FileAttributes subject = File.GetAttributes(file.FullName);
-                    if ((subject & (FileAttributes.Hidden | FileAttributes.System)) == (FileAttributes.Hidden | FileAttributes.System))
+                    FileAttributes attributes = File.GetAttributes(file.FullName);
+                    if ((attributes & (FileAttributes.Hidden | FileAttributes.System)) == (FileAttributes.Hidden | FileAttributes.System))
                     {
                         continue;
                     }
