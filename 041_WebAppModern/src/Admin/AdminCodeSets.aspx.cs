@@ -102,7 +102,7 @@ namespace WebAppModern.Admin
             {
                 GridDataItem editableItem = (GridDataItem)e.Item;
                 IGridEditableColumn rlfId = editableItem.OwnerTableView.RenderColumns[2] as IGridEditableColumn;
-                IGridColumnEditor rlfIdEditor = ((GridEditableItem)editableItem).EditManager.GetColumnEditor(rlfId);
+                IGridColumnEditor rlfIdEditor = editableItem.EditManager.GetColumnEditor(rlfId);
                 var codesetId = Convert.ToInt32(((GridTextColumnEditor)rlfIdEditor).Text);
 
 

@@ -121,19 +121,19 @@ namespace WebAppModern
                 hdnSortField.Value = e.CommandArgument.ToString();
             }
 
-            RunQueryResults runz = this.GetRunList();
+            RunQueryResults runs = this.GetRunList();
 
-            e.Item.OwnerTableView.DataSource = runz.Runs.ToList();         
-            e.Item.OwnerTableView.VirtualItemCount = runz.TotalRecords;
+            e.Item.OwnerTableView.DataSource = runs.Runs.ToList();         
+            e.Item.OwnerTableView.VirtualItemCount = runs.TotalRecords;
             e.Item.OwnerTableView.Rebind();
         }
 
         protected void grdRunList_NeedDataSource(object sender, Telerik.Web.UI.GridNeedDataSourceEventArgs e)
         {
-            RunQueryResults runz = this.GetRunList();
+            RunQueryResults runs = this.GetRunList();
 
-            grdRunList.DataSource = runz.Runs.ToList();
-            grdRunList.VirtualItemCount = runz.TotalRecords;
+            grdRunList.DataSource = runs.Runs.ToList();
+            grdRunList.VirtualItemCount = runs.TotalRecords;
         }
 
         private RunQueryResults GetRunList()

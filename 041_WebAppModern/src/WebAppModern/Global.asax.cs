@@ -125,7 +125,7 @@ namespace WebAppModern
             if (HttpContext.Current.Server.GetLastError() != null)
             {
                 //set the app to the last error formatted as an exception
-                HttpContext.Current.Application["LastError"] = (Exception)HttpContext.Current.Server.GetLastError();
+                HttpContext.Current.Application["LastError"] = HttpContext.Current.Server.GetLastError();
                 //log the exception to file.
                 LogMessage(HttpContext.Current.Server.GetLastError().ToString());
             }
