@@ -377,7 +377,7 @@ namespace TalviTo.Gen3.Database
             int statusTypeId = -1;
             SqlTransaction transaction = null;
 
-            Sample s1;
+            Sample updatedSample;
 
             string sqlTable;
             string sqlFieldValues;
@@ -422,7 +422,7 @@ namespace TalviTo.Gen3.Database
                 transaction.Commit();
 
                 // 6. get the sample again
-                s1 = GetSystemSampleById(cmd, sample.ID);
+                updatedSample = GetSystemSampleById(cmd, sample.ID);
 
             }
             catch (Exception x)
@@ -440,11 +440,11 @@ namespace TalviTo.Gen3.Database
                         m_Error = string.Format("Failed to roll back the update sample transaction - {0}", ex.ToString());
                     }
                 }
-                s1 = null;
+                updatedSample = null;
 
             }
 
-            return s1;
+            return updatedSample;
 
         }
 

@@ -97,17 +97,17 @@ namespace TalviTo.Gen3.Database
                 if (inst != null)
                     run.InstrumentInfo = inst;
 
-                Consumable consumable = GetSystemConsumableByID(cmd, run.CleaningInfo.ID);
-                if (consumable != null)
-                    run.CleaningInfo = consumable;
+                Consumable cleaning = GetSystemConsumableByID(cmd, run.CleaningInfo.ID);
+                if (cleaning != null)
+                    run.CleaningInfo = cleaning;
 
-                Consumable consumable2 = GetSystemConsumableByID(cmd, run.ElutionInfo.ID);
-                if (consumable2 != null)
-                    run.ElutionInfo = consumable2;
+                Consumable elution = GetSystemConsumableByID(cmd, run.ElutionInfo.ID);
+                if (elution != null)
+                    run.ElutionInfo = elution;
 
-                Consumable consumable3 = GetSystemConsumableByID(cmd, run.ImmobilizationInfo.ID);
-                if (consumable3 != null)
-                    run.ImmobilizationInfo = consumable3;
+                Consumable immobilization = GetSystemConsumableByID(cmd, run.ImmobilizationInfo.ID);
+                if (immobilization != null)
+                    run.ImmobilizationInfo = immobilization;
 
                 run.InitiatedByUser = "";
                 if (bGetSamples)
