@@ -542,7 +542,7 @@ namespace SqlServer
                     case 0x28:
                     {
                         int len = Byte();
-                        return len == 0 ? null : TSql.FormatDate(new DateTime(1, 1, 1).AddDays(Take(3).Aggregate3()));
+                        return len == 0 ? null : TSql.FormatDate(new DateTime(1, 1, 1).AddDays(Take(3).ToInt24()));
                     }
                     case 0x29: case 0x2A: case 0x2B:
                     {
@@ -554,7 +554,7 @@ namespace SqlServer
                         for (int k = timeLen - 1; k >= 0; k--) units = units * 256 + tb[k];
                         TimeSpan time = TimeSpan.FromTicks(units * (long)Math.Pow(10, 7 - scale));
                         if (type == 0x29) return time.ToString();
-                        DateTime dt = new DateTime(1, 1, 1).AddDays(Take(3).Aggregate3()).Add(time);
+                        DateTime dt = new DateTime(1, 1, 1).AddDays(Take(3).ToInt24()).Add(time);
                         if (type == 0x2B) Take(2);
                         return TSql.FormatDate(dt);
                     }
@@ -600,6 +600,6 @@ namespace SqlServer
 
     static class ByteExtensions
     {
-        public static int Aggregate3(this byte[] b) => b[0] | (b[1] << 8) | (b[2] << 16);
+        public static int ToInt24(this byte[] b) => b[0] | (b[1] << 8) | (b[2] << 16);
     }
 }
