@@ -858,8 +858,7 @@ namespace TalviTo.Gen3.Services
 
             try
             {
-                var results = m_SysAccountClient.GetIPInformation();
-                return results;
+                return m_SysAccountClient.GetIPInformation();
             }
             catch (Exception ex)
             {
@@ -4983,8 +4982,7 @@ namespace TalviTo.Gen3.Services
                 assayIn.VersionCardLower = "3120";
                 assayIn.VersionCardUpper = "3199";
 
-                bool added = m_ProcessClient.AddAssay(assayIn);
-                return added;
+                return m_ProcessClient.AddAssay(assayIn);
 
 
 

@@ -236,8 +236,7 @@ namespace TalviTo.Gen3.Database
 
         public static Assay AllocateAssay()
         {
-            Assay a = new Assay();
-            return a;
+            return new Assay();
         }
 
         public static CodeSet AllocateCodeset(bool assay)
@@ -264,8 +263,7 @@ namespace TalviTo.Gen3.Database
 
         public static Role AllocateRole()
         {
-            Role r = new Role();
-            return r;
+            return new Role();
         }
 
         public static Alert AllocateAlert()
