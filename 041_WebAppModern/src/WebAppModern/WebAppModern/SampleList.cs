@@ -35,7 +35,7 @@ namespace WebAppModern
 		{
 			if (SelectedRun.SampleList != null)
 			{
-				//BACK-1098: get any RCC and MTX for the samples
+				// get any RCC and MTX for the samples
 				if (!string.IsNullOrEmpty(SelectedRun.Name))
 				{
 					SampleFile[] rcc = ServiceLocator.Instance.Database.GetFilesByFilter(

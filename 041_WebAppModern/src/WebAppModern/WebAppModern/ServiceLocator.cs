@@ -191,7 +191,7 @@ namespace WebAppModern
 			{
 				msg = string.Format("Exception exporting run logs: {0}", e.ToString());
 				Log.LogMessage(MessageType.Critical, msg, func);
-				throw new Exception(msg); //BACK-284
+				throw new Exception(msg);
 			}
 		}
 
@@ -239,7 +239,7 @@ namespace WebAppModern
 				ArrayList localFiles = new ArrayList();
 
 				//this is in the normal temp folder so if we don't clean it up it'll just get resent to the browser
-				//BACK-1441: don't destroy everything; we only need to delete the ZIP files
+				// don't destroy everything; we only need to delete the ZIP files
 				filter = "*.ZIP";
 				b = Logger.DeleteAllFiles(tmp, filter, ref m_Error);
 				if (!b)
@@ -263,7 +263,7 @@ namespace WebAppModern
 						Log.LogMessage(TalviTo.Gen3.Core.MessageType.Error, msg, func);
 						return null;
 					}
-					//BACK-1574: rlf downloads constantly spam because the run name is empty; just proceed
+					// rlf downloads constantly spam because the run name is empty; just proceed
 					if (Instance.Database.Error != null && Instance.Database.Error == "Run name cannot be empty" &&
 						files != null)
 					{
@@ -275,7 +275,7 @@ namespace WebAppModern
 				{
 					if (files != null)
 					{
-						//BACK-1504: get the RLF files based on the names passed in from the UI (because they're not yet associated)
+						// get the RLF files based on the names passed in from the UI (because they're not yet associated)
 						sampFiles = new SampleFile[files.Count];
 						int i = 0;
 						//convert to SampleFile list anyway because we need the doc ID
@@ -311,9 +311,9 @@ namespace WebAppModern
 					{
 						Instance.Database.ResetError();
 					}
-					else if (sampFiles != null) //BACK-1520
+					else if (sampFiles != null)
 					{
-						//BACK-1425: don't pull down images not yet processed; only add things we can confirm based on the file name
+						// don't pull down images not yet processed; only add things we can confirm based on the file name
 						List<SampleFile> tmpFiles = new List<SampleFile>();
 						foreach (SampleFile sf in sampFiles)
 						{
@@ -376,7 +376,7 @@ namespace WebAppModern
 					return null;
 				}
 
-				filter = string.Format("*.{0}", ft); //BACK-1429
+				filter = string.Format("*.{0}", ft);
 				b = Logger.DeleteAllFiles(tmp, filter, ref m_Error);
 				if (!b)
 				{
@@ -389,7 +389,7 @@ namespace WebAppModern
 			{
 				msg = string.Format("Exception archiving run files: {0}", e.ToString());
 				Log.LogMessage(TalviTo.Gen3.Core.MessageType.Critical, msg, func);
-				throw new Exception(msg); //BACK-284
+				throw new Exception(msg);
 			}
 		}
 		/// <summary>
@@ -411,7 +411,7 @@ namespace WebAppModern
 			ArrayList logFiles = GetRunArchive(run.Name, tmp);
 			if (null != logFiles)
 			{
-				//we don't test for .rlf as many run types don't use libraries (BACK-736)
+				//we don't test for .rlf as many run types don't use libraries
 				b = true;
 			}
 			return b;
