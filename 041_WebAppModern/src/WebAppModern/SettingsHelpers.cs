@@ -355,8 +355,8 @@ namespace WebAppModern
             foreach (string key in subKeys)
             {
                 string subRegistryPath = registryKey.Replace("]", @"\" + key + "]");
-                Dictionary<string, Dictionary<string, string>> dict2 = getRegistryNode(subRegistryPath);
-                foreach (var item in dict2)
+                Dictionary<string, Dictionary<string, string>> subKeyResult = getRegistryNode(subRegistryPath);
+                foreach (var item in subKeyResult)
                 {
                     valueList.Add(item.Key, item.Value);
                 }

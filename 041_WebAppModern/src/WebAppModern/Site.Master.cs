@@ -81,8 +81,8 @@ namespace WebAppModern
             {
                 if (ViewState["SelectedRun"] == null)
                 {
-                    TalviTo.Gen3.Database.Run treatmentGroup = new TalviTo.Gen3.Database.Run();
-                    ViewState.Add("SelectedRun", treatmentGroup);
+                    TalviTo.Gen3.Database.Run selectedRun = new TalviTo.Gen3.Database.Run();
+                    ViewState.Add("SelectedRun", selectedRun);
                 }
                 return ((TalviTo.Gen3.Database.Run)ViewState["SelectedRun"]); 
             }

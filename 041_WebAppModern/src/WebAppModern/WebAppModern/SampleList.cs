@@ -114,10 +114,10 @@ namespace WebAppModern
 			   FovCount = Utility.DefaultFOV()
 			};
 
-			ScanTypeInfo[] stArray = ServiceLocator.Instance.Database.GetScanTypes(); //BACK-746
+			ScanTypeInfo[] scanTypes = ServiceLocator.Instance.Database.GetScanTypes();
 			RunList.HandleDBError(false);
 
-			s.ScanInfo = stArray[0];
+			s.ScanInfo = scanTypes[0];
 			return s;
 		}
 
