@@ -178,10 +178,10 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
 		// Property Changed event
 		public event PropertyChangedEventHandler PropertyChanged;
 		protected void RaisePropertyChanged(string propertyName) {
-			PropertyChangedEventHandler elem = this.PropertyChanged;
-			if (elem != null)
+			PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+			if (propertyChanged != null)
 			{
-				elem(this, new PropertyChangedEventArgs(propertyName));
+				propertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 
@@ -351,10 +351,10 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
 		// Property Changed event
 		public event PropertyChangedEventHandler PropertyChanged;
 		protected void RaisePropertyChanged(string propertyName) {
-			PropertyChangedEventHandler elem = this.PropertyChanged;
-			if (elem != null)
+			PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+			if (propertyChanged != null)
 			{
-				elem(this, new PropertyChangedEventArgs(propertyName));
+				propertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 
@@ -474,10 +474,10 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
 		// Property Changed event
 		public event PropertyChangedEventHandler PropertyChanged;
 		protected void RaisePropertyChanged(string propertyName) {
-			PropertyChangedEventHandler elem = this.PropertyChanged;
-			if (elem != null)
+			PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+			if (propertyChanged != null)
 			{
-				elem(this, new PropertyChangedEventArgs(propertyName));
+				propertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 
@@ -574,10 +574,10 @@ namespace TalviTo.Gen3.Services.SampleTrackingMgr {
 		// Property Changed event
 		public event PropertyChangedEventHandler PropertyChanged;
 		protected void RaisePropertyChanged(string propertyName) {
-			PropertyChangedEventHandler elem = this.PropertyChanged;
-			if (elem != null)
+			PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+			if (propertyChanged != null)
 			{
-				elem(this, new PropertyChangedEventArgs(propertyName));
+				propertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 
