@@ -39,15 +39,15 @@ namespace TalviTo.Gen3.Services
         event EventHandler<BackupArgs> m_BackupProgress;
         public event EventHandler<BackupArgs> BackupProgress 
         {
-            add { EventHandler<BackupArgs> backupProgress; EventHandler<BackupArgs> newPP; do { backupProgress = m_BackupProgress; newPP = (EventHandler<BackupArgs>)Delegate.Combine(backupProgress, value); } while (backupProgress != Interlocked.CompareExchange<EventHandler<BackupArgs>>(ref m_BackupProgress, newPP, backupProgress)); }
-            remove { EventHandler<BackupArgs> backupProgress; EventHandler<BackupArgs> newPP; do { backupProgress = m_BackupProgress; newPP = (EventHandler<BackupArgs>)Delegate.Remove(backupProgress, value); } while (backupProgress != Interlocked.CompareExchange<EventHandler<BackupArgs>>(ref m_BackupProgress, newPP, backupProgress)); }
+            add { EventHandler<BackupArgs> backupProgress; EventHandler<BackupArgs> newHandler; do { backupProgress = m_BackupProgress; newHandler = (EventHandler<BackupArgs>)Delegate.Combine(backupProgress, value); } while (backupProgress != Interlocked.CompareExchange<EventHandler<BackupArgs>>(ref m_BackupProgress, newHandler, backupProgress)); }
+            remove { EventHandler<BackupArgs> backupProgress; EventHandler<BackupArgs> newHandler; do { backupProgress = m_BackupProgress; newHandler = (EventHandler<BackupArgs>)Delegate.Remove(backupProgress, value); } while (backupProgress != Interlocked.CompareExchange<EventHandler<BackupArgs>>(ref m_BackupProgress, newHandler, backupProgress)); }
         }
 
         event EventHandler<BackupArgs> m_BackupComplete;
         public event EventHandler<BackupArgs> BackupComplete 
         {
-            add { EventHandler<BackupArgs> backupComplete; EventHandler<BackupArgs> newPP; do { backupComplete = m_BackupComplete; newPP = (EventHandler<BackupArgs>)Delegate.Combine(backupComplete, value); } while (backupComplete != Interlocked.CompareExchange<EventHandler<BackupArgs>>(ref m_BackupComplete, newPP, backupComplete)); }
-            remove { EventHandler<BackupArgs> backupComplete; EventHandler<BackupArgs> newPP; do { backupComplete = m_BackupComplete; newPP = (EventHandler<BackupArgs>)Delegate.Remove(backupComplete, value); } while (backupComplete != Interlocked.CompareExchange<EventHandler<BackupArgs>>(ref m_BackupComplete, newPP, backupComplete)); }
+            add { EventHandler<BackupArgs> backupComplete; EventHandler<BackupArgs> newHandler; do { backupComplete = m_BackupComplete; newHandler = (EventHandler<BackupArgs>)Delegate.Combine(backupComplete, value); } while (backupComplete != Interlocked.CompareExchange<EventHandler<BackupArgs>>(ref m_BackupComplete, newHandler, backupComplete)); }
+            remove { EventHandler<BackupArgs> backupComplete; EventHandler<BackupArgs> newHandler; do { backupComplete = m_BackupComplete; newHandler = (EventHandler<BackupArgs>)Delegate.Remove(backupComplete, value); } while (backupComplete != Interlocked.CompareExchange<EventHandler<BackupArgs>>(ref m_BackupComplete, newHandler, backupComplete)); }
         }
 
         public void PostEvent(BackupArgs args)
