@@ -1571,14 +1571,14 @@ namespace TalviTo.Gen3.Database
 
                 // Get the run.
                 SqlCommand cmd = m_theConnection.Connection.CreateCommand();
-                Run runStatus = m_SystemProcessInfo.GetSystemRunByName(cmd, name, true);
+                Run run = m_SystemProcessInfo.GetSystemRunByName(cmd, name, true);
 
                 // Check if query was successful.
-                if (runStatus == null)
+                if (run == null)
                 {
                     m_Error = m_SystemProcessInfo.Error;
                 }
-                return runStatus;
+                return run;
             }
             finally
             {
@@ -1712,14 +1712,14 @@ namespace TalviTo.Gen3.Database
 
                 // Get the run.
                 SqlCommand cmd = m_theConnection.Connection.CreateCommand();
-                Run runStatus = m_SystemProcessInfo.GetSystemRunByBarcode(cmd, barcode, true);
+                Run run = m_SystemProcessInfo.GetSystemRunByBarcode(cmd, barcode, true);
 
                 // Check if query was successful.
-                if (runStatus == null)
+                if (run == null)
                 {
                     m_Error = m_SystemProcessInfo.Error;
                 }
-                return runStatus;
+                return run;
             }
             finally
             {
@@ -3099,15 +3099,15 @@ namespace TalviTo.Gen3.Database
 
                 // Open the query
                 SqlCommand cmd = m_theConnection.Connection.CreateCommand();
-                ConsumableType dataD = m_SystemProcessInfo.GetSystemConsumableType(cmd, cct);
+                ConsumableType consumableType = m_SystemProcessInfo.GetSystemConsumableType(cmd, cct);
 
                 // Check if read was successful.
-                if (dataD == null)
+                if (consumableType == null)
                 {
                     m_Error = m_SystemProcessInfo.Error;
                 }
 
-                return dataD;
+                return consumableType;
             }
             finally
             {
