@@ -35,7 +35,7 @@ namespace WebAppModern
 		{
 			if (SelectedRun.SampleList != null)
 			{
-				//BACK-1098: get any RCC and MTX for the samples
+				// get any RCC and MTX for the samples
 				if (!string.IsNullOrEmpty(SelectedRun.Name))
 				{
 					SampleFile[] rcc = ServiceLocator.Instance.Database.GetFilesByFilter(
@@ -114,10 +114,10 @@ namespace WebAppModern
 			   FovCount = Utility.DefaultFOV()
 			};
 
-			ScanTypeInfo[] stArray = ServiceLocator.Instance.Database.GetScanTypes(); //BACK-746
+			ScanTypeInfo[] scanTypes = ServiceLocator.Instance.Database.GetScanTypes();
 			RunList.HandleDBError(false);
 
-			s.ScanInfo = stArray[0];
+			s.ScanInfo = scanTypes[0];
 			return s;
 		}
 

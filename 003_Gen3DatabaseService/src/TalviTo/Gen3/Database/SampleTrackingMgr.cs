@@ -1571,14 +1571,14 @@ namespace TalviTo.Gen3.Database
 
                 // Get the run.
                 SqlCommand cmd = m_theConnection.Connection.CreateCommand();
-                Run runStatus = m_SystemProcessInfo.GetSystemRunByName(cmd, name, true);
+                Run run = m_SystemProcessInfo.GetSystemRunByName(cmd, name, true);
 
                 // Check if query was successful.
-                if (runStatus == null)
+                if (run == null)
                 {
                     m_Error = m_SystemProcessInfo.Error;
                 }
-                return runStatus;
+                return run;
             }
             finally
             {
@@ -1712,14 +1712,14 @@ namespace TalviTo.Gen3.Database
 
                 // Get the run.
                 SqlCommand cmd = m_theConnection.Connection.CreateCommand();
-                Run runStatus = m_SystemProcessInfo.GetSystemRunByBarcode(cmd, barcode, true);
+                Run run = m_SystemProcessInfo.GetSystemRunByBarcode(cmd, barcode, true);
 
                 // Check if query was successful.
-                if (runStatus == null)
+                if (run == null)
                 {
                     m_Error = m_SystemProcessInfo.Error;
                 }
-                return runStatus;
+                return run;
             }
             finally
             {
@@ -3099,15 +3099,15 @@ namespace TalviTo.Gen3.Database
 
                 // Open the query
                 SqlCommand cmd = m_theConnection.Connection.CreateCommand();
-                ConsumableType dataD = m_SystemProcessInfo.GetSystemConsumableType(cmd, cct);
+                ConsumableType consumableType = m_SystemProcessInfo.GetSystemConsumableType(cmd, cct);
 
                 // Check if read was successful.
-                if (dataD == null)
+                if (consumableType == null)
                 {
                     m_Error = m_SystemProcessInfo.Error;
                 }
 
-                return dataD;
+                return consumableType;
             }
             finally
             {
@@ -6880,7 +6880,7 @@ namespace TalviTo.Gen3.Database
 
             try
             {
-                ScriptGroup prernData = Helpers.AllocateScriptGroup(false);
+                ScriptGroup preRunData = Helpers.AllocateScriptGroup(false);
                 ScriptGroup postRunData = Helpers.AllocateScriptGroup(false);
                     
                 var preRunList = m_SystemProcessInfo.GetSystemScriptGroupByScriptType(cmd, ScriptType.PostHyb);
@@ -6903,32 +6903,32 @@ namespace TalviTo.Gen3.Database
                     foreach (ScriptGroup sg in preRunList)
                     {
                         bt = BottleClassType.Waste;
-                        if (sg.BottleMetaData[bt] > prernData.BottleMetaData[bt])
+                        if (sg.BottleMetaData[bt] > preRunData.BottleMetaData[bt])
                         {
-                            prernData.BottleMetaData[bt] = sg.BottleMetaData[bt];
+                            preRunData.BottleMetaData[bt] = sg.BottleMetaData[bt];
                         }
 
                         bt = BottleClassType.Cleaning;
-                        if (sg.BottleMetaData[bt] > prernData.BottleMetaData[bt])
+                        if (sg.BottleMetaData[bt] > preRunData.BottleMetaData[bt])
                         {
-                            prernData.BottleMetaData[bt] = sg.BottleMetaData[bt];
+                            preRunData.BottleMetaData[bt] = sg.BottleMetaData[bt];
                         }
 
                         bt = BottleClassType.Elution;
-                        if (sg.BottleMetaData[bt] > prernData.BottleMetaData[bt])
+                        if (sg.BottleMetaData[bt] > preRunData.BottleMetaData[bt])
                         {
-                            prernData.BottleMetaData[bt] = sg.BottleMetaData[bt];
+                            preRunData.BottleMetaData[bt] = sg.BottleMetaData[bt];
                         }
 
                         bt = BottleClassType.Immobilization;
-                        if (sg.BottleMetaData[bt] > prernData.BottleMetaData[bt])
+                        if (sg.BottleMetaData[bt] > preRunData.BottleMetaData[bt])
                         {
-                            prernData.BottleMetaData[bt] = sg.BottleMetaData[bt];
+                            preRunData.BottleMetaData[bt] = sg.BottleMetaData[bt];
                         }
                     }
                 }
 
-                logMsg = $"MaxVol PostHyb: Waste={prernData.BottleMetaData[BottleClassType.Waste]}, Cleaning={prernData.BottleMetaData[BottleClassType.Cleaning]}, Elution={prernData.BottleMetaData[BottleClassType.Elution]}, Immobilization={prernData.BottleMetaData[BottleClassType.Immobilization]}";
+                logMsg = $"MaxVol PostHyb: Waste={preRunData.BottleMetaData[BottleClassType.Waste]}, Cleaning={preRunData.BottleMetaData[BottleClassType.Cleaning]}, Elution={preRunData.BottleMetaData[BottleClassType.Elution]}, Immobilization={preRunData.BottleMetaData[BottleClassType.Immobilization]}";
                 RecordEvent(logMsg);
 
                 if (postRunList != null)
@@ -6968,13 +6968,13 @@ namespace TalviTo.Gen3.Database
                 /// Calculate total run volumes
                 ScriptGroup sgData = Helpers.AllocateScriptGroup(false);
                 bt = BottleClassType.Waste;
-                sgData.BottleMetaData[bt] = prernData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
+                sgData.BottleMetaData[bt] = preRunData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
                 bt = BottleClassType.Cleaning;
-                sgData.BottleMetaData[bt] = prernData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
+                sgData.BottleMetaData[bt] = preRunData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
                 bt = BottleClassType.Elution;
-                sgData.BottleMetaData[bt] = prernData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
+                sgData.BottleMetaData[bt] = preRunData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
                 bt = BottleClassType.Immobilization;
-                sgData.BottleMetaData[bt] = prernData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
+                sgData.BottleMetaData[bt] = preRunData.BottleMetaData[bt] + postRunData.BottleMetaData[bt];
 
                 logMsg = $"MaxVol Total: Waste={sgData.BottleMetaData[BottleClassType.Waste]}, Cleaning={sgData.BottleMetaData[BottleClassType.Cleaning]}, Elution={sgData.BottleMetaData[BottleClassType.Elution]}, Immobilization={sgData.BottleMetaData[BottleClassType.Immobilization]}";
                 RecordEvent(logMsg);
