@@ -987,7 +987,7 @@ namespace TalviTo.Gen3.Instrument
                     return false;
                 }
 
-                // ticket# 8671 : Moved initializeevent listeners from 
+                // Moved initializeevent listeners from 
                 // BEFORE m_theController.Initialize() to AFTER m_theController.Initialize()
                 // Purpose of the move : The ScanController instance being referenced by Parent.Parent.Schanner
                 // when AddEventHandlers() method is called(called by InitializeEventListeners()) has 
@@ -1716,7 +1716,7 @@ namespace TalviTo.Gen3.Instrument
                     wcfRun = updatedRun;
                 }
 
-                //Although the Ending event for Systen Reset is from the Fluidics Script Event, refer to the bug# 8718 in JIRA
+                //Although the Ending event for Systen Reset is from the Fluidics Script Event,
                 //The Status of the RUN to be sent is "Presumed as Error". Normally if the status were Success, a status override is possible
                 //by the backend server. So its okay to push the Status Update even if it is error.
                 m_instrumentMobileService.SendStatusUpdate();
@@ -4119,11 +4119,11 @@ namespace TalviTo.Gen3.Instrument
             string value = string.Empty;
 
             //Use the instrumentated GetConfiguration() call to avoid incorrect pass by value results
-            //Ticket #10469 - Need a way to obtain the instrument serial number hot plugging
+            //Need a way to obtain the instrument serial number hot plugging
             //Use GetConfiguration instrumented with write of cached data and force overwrite on demand
             SystemConfiguration sysConfigInfo = nCounterServiceClient.GetConfiguration(ref m_Error, true);
             
-            //Ticket #10469 - Should never have to be null, becasue GetConfiguration() would return a default configuration
+            //Should never have to be null, becasue GetConfiguration() would return a default configuration
             //if the service that provides the data has failed, but the software on this machine is healthy and good
             if (sysConfigInfo == null)
             {   // fall back to the current settings
@@ -4280,9 +4280,9 @@ namespace TalviTo.Gen3.Instrument
             return configuration;
         }
 
-        //Unqiue Xaml Names is a helper class to address the Defect #10717
-        //Having a different Script Group that puts .xaml files of the same file name is "justified" 
-        // by reasons stipulated in the defect. However, the linear copy of the .xaml/.wfp\.wfa files
+        //Unique Xaml Names is a helper class that keeps the copied .xaml file names apart
+        //Having a different Script Group that puts .xaml files of the same file name is "justified".
+        // However, the linear copy of the .xaml/.wfp\.wfa files
         // must be mindful to not use the same file name for each.
         private class UniqueXamlNames
         {
