@@ -41,8 +41,8 @@ namespace EvnoLiaActivities
             byte[] CRC = new byte[2];
 
             //Function expects reference to an array of bytes which it will build into a Modbus message
-            message[0] = (byte)(address);
-            message[1] = (byte)(type);
+            message[0] = address;
+            message[1] = type;
             message[2] = (byte)(start >> 8);
             message[3] = (byte)(start);
             message[4] = (byte)(0);

@@ -79,7 +79,7 @@ namespace EvnoLiaActivities.SystemActivities
                     SystemLibrary sysLib = EvnoLiaActivities.Base.CoreCalls.GetSysLibObj(_Context);
 
                     // Get the Clamp State
-                    int clampState = (int)TalviTo.AnalyzerLib.Clamp.StateUnknown;
+                    int clampState = TalviTo.AnalyzerLib.Clamp.StateUnknown;
                     RESULT cmdResult = sysLib.GetClampStatus(out clampState);
                     if (cmdResult != RESULT.OK)
                     {
@@ -89,7 +89,7 @@ namespace EvnoLiaActivities.SystemActivities
 
 
                     // If the clamp is open, make the system call to close the clamp.
-                    if (clampState == (int)TalviTo.AnalyzerLib.Clamp.StateDisengaged)
+                    if (clampState == TalviTo.AnalyzerLib.Clamp.StateDisengaged)
                     {
                         cmdResult = sysLib.CloseClamp();
                         if (cmdResult != RESULT.OK)
@@ -224,7 +224,7 @@ namespace EvnoLiaActivities.SystemActivities
                     SystemLibrary sysLib = EvnoLiaActivities.Base.CoreCalls.GetSysLibObj(_Context);
 
                     // Get the Clamp State
-                    int clampState = (int)TalviTo.AnalyzerLib.Clamp.StateUnknown;
+                    int clampState = TalviTo.AnalyzerLib.Clamp.StateUnknown;
                     RESULT cmdResult = sysLib.GetClampStatus(out clampState);
                     if (cmdResult != RESULT.OK)
                     {
@@ -234,7 +234,7 @@ namespace EvnoLiaActivities.SystemActivities
 
 
                     // If the clamp is closed, make the system call to open the clamp.
-                    if (clampState == (int)TalviTo.AnalyzerLib.Clamp.StateEngaged)
+                    if (clampState == TalviTo.AnalyzerLib.Clamp.StateEngaged)
                     {
                         cmdResult = sysLib.OpenClampWithMove();
                         if (cmdResult != RESULT.OK)
