@@ -1591,7 +1591,7 @@ namespace TalviTo.Gen3.WC
             if (m_ReportController != null)
             {
                 RemoveReportControllerEventListeners();
-                ((IDisposable)m_ReportController).Dispose();
+                m_ReportController.Dispose();
                 m_ReportController = null;
             }
         }
