@@ -35,18 +35,18 @@ namespace TalviTo.Gen3.WC
 		// Waits on the ready state of a thread
 		private bool IsThreadReady()
 		{
-			bool ishreadReady = false;
+			bool isThreadReady = false;
 
 			if (m_theThread == null)
-				ishreadReady = true;
+				isThreadReady = true;
 			else if (m_theThread.ThreadState == System.Threading.ThreadState.Unstarted || 
 				m_theThread.ThreadState == System.Threading.ThreadState.Stopped ||
 				m_theThread.ThreadState == System.Threading.ThreadState.Aborted)
-				ishreadReady = true;
+				isThreadReady = true;
 			else
-				ishreadReady = false;
+				isThreadReady = false;
 
-			return ishreadReady;
+			return isThreadReady;
 		}
 		
 				
