@@ -424,7 +424,7 @@ namespace TalviTo.Gen3.Core
                     }
                 }
 
-                this.AddAnalzyerLibLogs();
+                this.AddAnalyzerLibLogs();
 
                 return true;
             }
@@ -435,7 +435,7 @@ namespace TalviTo.Gen3.Core
             }
         }
 
-        private void AddAnalzyerLibLogs()
+        private void AddAnalyzerLibLogs()
         { 
             string fileSpec = "Analyzer*.*.*.log*";
             string sourceFolder = Path.Combine(WorkflowController.SysConfigInfo.FolderInfo.LogFolder, DownloadLogFolderType.AnalyzerLib.ToString());

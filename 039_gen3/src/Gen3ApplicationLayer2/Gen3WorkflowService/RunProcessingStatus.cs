@@ -37,10 +37,10 @@ namespace TalviTo.Gen3.Instrument
 
         private Logger m_RunLogger;
 
-        public RunProcessingStatus(int interval, int eventFowardCount, EventReturnMethod erm)
+        public RunProcessingStatus(int interval, int eventForwardCount, EventReturnMethod erm)
         {
             this.m_Interval = interval;
-            this.m_EventForwardCount = eventFowardCount;
+            this.m_EventForwardCount = eventForwardCount;
             this.m_EventReturnMethod = erm;
 
             this.m_EventQueue = new ConcurrentQueue<EventDataType>();
