@@ -136,7 +136,7 @@ namespace EvnoLiaActivities.Cavro
                 }
             }
         }
-        internal SyringeSizeElement ReadSyringSize(string Index)
+        internal SyringeSizeElement ReadSyringeSize(string Index)
         {
             SyringeSizeElement Size = null;
             if (!string.IsNullOrEmpty(Index))

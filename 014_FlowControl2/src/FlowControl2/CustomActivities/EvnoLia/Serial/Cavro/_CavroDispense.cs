@@ -12,7 +12,7 @@ namespace EvnoLiaActivities.Cavro
         {
             try
             {
-                double Steps = this.VolumeUL * (Convert.ToDouble(MAX_STEPS) / base.ReadSyringSize(this.DeviceIndex).Size);
+                double Steps = this.VolumeUL * (Convert.ToDouble(MAX_STEPS) / base.ReadSyringeSize(this.DeviceIndex).Size);
                 this.CommandText = "D" + Math.Round(Steps, 0);
                 base.Execute(context);
             }
