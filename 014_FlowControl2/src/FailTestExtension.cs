@@ -36,8 +36,7 @@ namespace EvnoLiaActivities
 
         public override string ToString()
         {
-            string msg = string.Format("RunStatus={0} UserAction={1} TestFailed={2} Message={3}", RunStatus, UserAction, TestFailed, Message);
-            return msg;
+            return string.Format("RunStatus={0} UserAction={1} TestFailed={2} Message={3}", RunStatus, UserAction, TestFailed, Message);
         }
     }
 }

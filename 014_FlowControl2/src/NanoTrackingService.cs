@@ -23,8 +23,7 @@ namespace EvnoLiaActivities
         {
             DateTime utcEventTime = record.EventTime;        // utc 
             DateTime localEventTime = utcEventTime.ToLocalTime();
-            string timestamp = localEventTime.ToString(TIME_FORMAT);
-            return timestamp;
+            return localEventTime.ToString(TIME_FORMAT);
         }
 
         private void HandleTrackingError(Exception ex)

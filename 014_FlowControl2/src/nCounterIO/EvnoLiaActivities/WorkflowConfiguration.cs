@@ -166,9 +166,7 @@ namespace EvnoLiaActivities
         private string GetRandomID()
         {
             Random rand = new Random();
-            string s = rand.Next(100000, 999999).ToString();
-
-            return s;
+            return rand.Next(100000, 999999).ToString();
         }
     }
 }
