@@ -52,8 +52,7 @@ namespace TalviTo.Gen3.WC
 
 		public bool Start()
 		{
-			bool bStarted = StartAnalysisService();
-			return bStarted;
+			return StartAnalysisService();
 		}
 
 		public void RemoveEventListeners()
