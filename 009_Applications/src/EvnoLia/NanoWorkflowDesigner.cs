@@ -109,8 +109,7 @@ namespace EvnoLia
 
             if (root.ItemType.Equals(typeof(Sequence)))
             {
-                ModelProperty activities = root.Properties["Activities"];
-                return activities;
+                return root.Properties["Activities"];
             }
 
             return null;
@@ -259,15 +258,12 @@ namespace EvnoLia
 
         public System.Windows.UIElement GetView()
         {
-            System.Windows.UIElement uie = m_Designer.View;
-
-            return uie;
+            return m_Designer.View;
         }
 
         public ModelProperty GetActivities()
         {
-            ModelProperty activities = GetActivitiesFrom(m_Designer);
-            return activities;
+            return GetActivitiesFrom(m_Designer);
         }
         #endregion
 
@@ -278,8 +274,7 @@ namespace EvnoLia
 
             if (metaData != null)
             {
-                Version ver = new Version(metaData.Properties["ScriptVersion"].Value.ToString());
-                return ver;
+                return new Version(metaData.Properties["ScriptVersion"].Value.ToString());
             }
 
             return null;
