@@ -156,8 +156,7 @@ namespace TalviTo.Gen3.Services
                 return null;
             }
 
-            X509Certificate2 cert = new X509Certificate2( certFile, certInfo.PrivateKeyPwd );
-            return cert;
+            return new X509Certificate2( certFile, certInfo.PrivateKeyPwd );
         }
 
         protected X509Certificate2 CreateServiceCertificateFromStore( SystemCertificate certInfo )
