@@ -270,8 +270,7 @@ namespace TalviTo.Gen3.Core
         private Stream OpenStream(string entryName)
         {
             ArchiveFile file = this._archiveIndex[entryName];
-            Stream stream = file.OpenStream();
-            return stream;
+            return file.OpenStream();
         }
 
         private bool BuildRunLogsList(string RunLogDirectory)
