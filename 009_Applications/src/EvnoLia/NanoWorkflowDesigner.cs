@@ -125,9 +125,9 @@ namespace EvnoLia
         {
             if (activities != null)
             {
-                ModelItem metaData = (from item1 in activities.Collection
-                                      where item1.ItemType.FullName == typeof(MetaData).FullName
-                                      select item1).FirstOrDefault();
+                ModelItem metaData = (from item in activities.Collection
+                                      where item.ItemType.FullName == typeof(MetaData).FullName
+                                      select item).FirstOrDefault();
 
                 return metaData;
             }
