@@ -1760,9 +1760,9 @@ namespace TalviTo.Gen3.Instrument
                     //without losing any of the run data as the result - i.e., its preserved until another run is complete
                     SetCriticalHardware(edt.UserAction);
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    WorkflowMgr.LogMessage(MessageType.Exception, e1.ToString(), method);
+                    WorkflowMgr.LogMessage(MessageType.Exception, ex.ToString(), method);
                 }
             }
 
