@@ -472,7 +472,7 @@ namespace TalviTo.Gen3.WC
         private string GetRunArchiveForEmailAttachment(string tmpLogFolder, Run wcfRun)
         {
             const string methodName = "EmailManager.GetEmailAttachmentForLogArchiveFile";
-            string outPreHybLogVeristryArchiveNameWithPath = "";
+            string outRunArchiveNameWithPath = "";
             string outLogFileNameWithPath = "";
             string inMachineSN = "";
            
@@ -502,9 +502,9 @@ namespace TalviTo.Gen3.WC
 
                     inFileName = string.Format("{0}_{1}", TalviTo.Gen3.Core.SystemConfiguration.QueryInstrumentSerialNumber(ref inMachineSN), runFile.Name);
 
-                    outPreHybLogVeristryArchiveNameWithPath = m_DBProvider.DownloadDocument(outLogFileNameWithPath, runFile.DocumentID, inFileName);
+                    outRunArchiveNameWithPath = m_DBProvider.DownloadDocument(outLogFileNameWithPath, runFile.DocumentID, inFileName);
 
-                    if (string.IsNullOrEmpty(outPreHybLogVeristryArchiveNameWithPath))
+                    if (string.IsNullOrEmpty(outRunArchiveNameWithPath))
                     {
                         m_Error = m_DBProvider.Error;
                         this.LogMessage(MessageType.Error, m_Error, methodName);
@@ -513,7 +513,7 @@ namespace TalviTo.Gen3.WC
                 }
 
 
-                return outPreHybLogVeristryArchiveNameWithPath;
+                return outRunArchiveNameWithPath;
             }
             catch (System.Exception ex)
             {
