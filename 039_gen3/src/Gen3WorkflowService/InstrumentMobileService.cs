@@ -712,8 +712,8 @@ namespace TalviTo.Gen3.Instrument
                 }
                 else
                 {
-                    var url2 = string.Format("mobile/api/instruments/{0}", instrument.InstrumentID);
-                    if (!AsyncHelper.RunTaskSynchronously(_mobileService.Put(url2, instrument)))
+                    var instrumentIdUrl = string.Format("mobile/api/instruments/{0}", instrument.InstrumentID);
+                    if (!AsyncHelper.RunTaskSynchronously(_mobileService.Put(instrumentIdUrl, instrument)))
                     {
                         WorkflowMgr.LogMessage(MessageType.Warning,
                             "Failed to update this Instrument with the Mobile Service");
@@ -800,8 +800,8 @@ namespace TalviTo.Gen3.Instrument
 
                 instrument.PushNotifications = configuration.PushNotifications;
                 instrument.SyncStatus = configuration.PublishStatus;
-                var url2 = string.Format("mobile/api/instruments/{0}", instrument.InstrumentID);
-                if (!AsyncHelper.RunTaskSynchronously(_mobileService.Put(url2, instrument)))
+                var instrumentIdUrl = string.Format("mobile/api/instruments/{0}", instrument.InstrumentID);
+                if (!AsyncHelper.RunTaskSynchronously(_mobileService.Put(instrumentIdUrl, instrument)))
                 {
                     throw new Exception("Failed to update this Instrument with the Mobile Service");
                 }
