@@ -28,8 +28,8 @@ namespace TalviTo.Gen3.Instrument
 
         private int m_StopTimerInTicks = -1;
 
-        private int m_ti;
-        private int m_tiSec;
+        private int m_TimerInterval;
+        private int m_TimerIntervalSec;
 
         private System.Timers.Timer m_ProcessTimer;
 
@@ -46,8 +46,8 @@ namespace TalviTo.Gen3.Instrument
             this.m_EventQueue = new ConcurrentQueue<EventDataType>();
             this.m_Paused = false;
 
-            this.m_ti = interval;
-            this.m_tiSec = this.m_ti / 1000;
+            this.m_TimerInterval = interval;
+            this.m_TimerIntervalSec = this.m_TimerInterval / 1000;
 
             this.SetupTimer(interval);
         }
@@ -266,7 +266,7 @@ namespace TalviTo.Gen3.Instrument
             if (edt == null) return;
 
             edt.LogProcessTime();
-            edt.ProcssingTime.Update(edt.CurrentProcess, this.m_Paused, this.m_tiSec);
+            edt.ProcssingTime.Update(edt.CurrentProcess, this.m_Paused, this.m_TimerIntervalSec);
         }
 
         public EventDataType Update(long remainingTicks, int percentComplete)
