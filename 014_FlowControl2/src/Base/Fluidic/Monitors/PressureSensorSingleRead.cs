@@ -29,16 +29,16 @@ namespace EvnoLiaActivities.Fluidic
 				this._Context = context;
 				base.OutputStatus(base.ActivityInfo());
 
-				MonitorExtension m_objMonitorExtension = _Context.GetExtension<MonitorExtension>();
-				if (m_objMonitorExtension != null)
+				MonitorExtension monitorExtension = _Context.GetExtension<MonitorExtension>();
+				if (monitorExtension != null)
 				{
 					// a quick logging delay so that the pressure logger doesn't interrupt the execution of other code
-					if (m_objMonitorExtension.PressureTimer != null && m_objMonitorExtension.PressureTimer.Enabled)
-						System.Threading.Thread.Sleep(Convert.ToInt32(m_objMonitorExtension.PressureTimer.Interval));
+					if (monitorExtension.PressureTimer != null && monitorExtension.PressureTimer.Enabled)
+						System.Threading.Thread.Sleep(Convert.ToInt32(monitorExtension.PressureTimer.Interval));
 
 					// we get the LogLanePressureReadings for the Channel stored
 					int iBin = Channel.Get(_Context);
-					double PressureReading = m_objMonitorExtension.LogLanePressureReadings(iBin)[Sensor];
+					double PressureReading = monitorExtension.LogLanePressureReadings(iBin)[Sensor];
 					// if the list is null we create a new list to store the data
 					if (PressureReadings.Get(_Context) == null)
 					{
