@@ -36,12 +36,12 @@ namespace EvnoLiaActivities.Fluidic
                 _Context = context;
                 OutputStatus(ActivityInfo());
 
-                MonitorExtension m_objMonitorExtension = _Context.GetExtension<MonitorExtension>();
-                if (m_objMonitorExtension != null)
+                MonitorExtension monitorExtension = _Context.GetExtension<MonitorExtension>();
+                if (monitorExtension != null)
                 {
-                    if (m_objMonitorExtension.PressureTimer != null && m_objMonitorExtension.PressureTimer.Enabled)
+                    if (monitorExtension.PressureTimer != null && monitorExtension.PressureTimer.Enabled)
                     {
-                        SensorHistory sensorHistory = m_objMonitorExtension.PressureHistories.GetHistory(_Sensor);
+                        SensorHistory sensorHistory = monitorExtension.PressureHistories.GetHistory(_Sensor);
                         if (sensorHistory != null)
                         {
                             DateTime timeSinceStart = StartTime.Get(_Context);

@@ -32,10 +32,10 @@ namespace EvnoLiaActivities.Fluidic
                 _Context = context;
                 OutputStatus(ActivityInfo());
 
-                MonitorExtension m_objMonitorExtension = _Context.GetExtension<MonitorExtension>();
-                if (m_objMonitorExtension != null)
+                MonitorExtension monitorExtension = _Context.GetExtension<MonitorExtension>();
+                if (monitorExtension != null)
                 {
-                    m_objMonitorExtension.AddSummaryReading(_Sensor);
+                    monitorExtension.AddSummaryReading(_Sensor);
                 }
             }
             catch (Exception e)
