@@ -83,7 +83,7 @@ namespace TalviTo.FlowDocumentManager
                 { 
                 FlowDocumentMaintenance();
         
-                // TASK A1: Create a paragraph that contains a red line with a specific time stamp, and error message, the code-line source, the source of the fault, and a call stack
+                // Create a paragraph that contains a red line with a specific time stamp, and error message, the code-line source, the source of the fault, and a call stack
                 Paragraph p = new Paragraph();
                 List<Paragraph> extendedParagraphs = new List<Paragraph>();   // All paragraphs that provide additional information below the red error line
 
@@ -114,7 +114,7 @@ namespace TalviTo.FlowDocumentManager
 
             }
 
-        // MethodD: The method called when a new hardware status message needs to be entered in the UI...
+        // The method called when a new hardware status message needs to be entered in the UI...
 
         public void OutputHardwareStatus(string logMsg)
         {
