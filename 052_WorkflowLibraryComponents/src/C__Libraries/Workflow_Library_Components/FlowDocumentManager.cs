@@ -90,21 +90,21 @@ namespace TalviTo.FlowDocumentManager
                 p.Inlines.Add(new Run(LOG_SEPARATOR));
                 p.Inlines.Add(new Run(EventTime.ToLocalTime().ToString(TIME_FORMAT) + " ERROR: " + Message));
 
-                Paragraph p5 = new Paragraph(new Run("Code Source: " + CodeSource));
-                p5.TextIndent = 50;
-                p5.Foreground = new SolidColorBrush(Colors.Red);
+                Paragraph codeSourceParagraph = new Paragraph(new Run("Code Source: " + CodeSource));
+                codeSourceParagraph.TextIndent = 50;
+                codeSourceParagraph.Foreground = new SolidColorBrush(Colors.Red);
 
-                Paragraph p6 = new Paragraph(new Run("Activity Source: " + FaultSource));
-                p6.TextIndent = 50;
-                p6.Foreground = new SolidColorBrush(Colors.Red);
+                Paragraph faultSourceParagraph = new Paragraph(new Run("Activity Source: " + FaultSource));
+                faultSourceParagraph.TextIndent = 50;
+                faultSourceParagraph.Foreground = new SolidColorBrush(Colors.Red);
 
-                Paragraph p7 = new Paragraph(new Run(StackTrace));
-                p7.TextIndent = 50;
-                p7.Foreground = new SolidColorBrush(Colors.Red);
+                Paragraph stackTraceParagraph = new Paragraph(new Run(StackTrace));
+                stackTraceParagraph.TextIndent = 50;
+                stackTraceParagraph.Foreground = new SolidColorBrush(Colors.Red);
 
-                extendedParagraphs.Add(p6);
-                extendedParagraphs.Add(p5);
-                extendedParagraphs.Add(p7);
+                extendedParagraphs.Add(faultSourceParagraph);
+                extendedParagraphs.Add(codeSourceParagraph);
+                extendedParagraphs.Add(stackTraceParagraph);
                 p.Foreground = new SolidColorBrush(Colors.Red);
 
                 FlowDocumentOutput(p, extendedParagraphs);
@@ -214,25 +214,25 @@ namespace TalviTo.FlowDocumentManager
                     FlowDocumentOutput(p, null);
 
                     //now output the folder location...
-                    Paragraph p2 = new Paragraph();
+                    Paragraph folderParagraph = new Paragraph();
                     FileInfo FI = new FileInfo(ImageFile);
 
 
                     Run r = new Run("Folder: " + FI.Directory.FullName);
                     ExternalBrowserHyperlink ExPlorer = new ExternalBrowserHyperlink(r);
                     ExPlorer.NavigateUri = new Uri("file://" + FI.Directory.FullName);
-                    p2.Inlines.Add(ExPlorer);
-                    FlowDocumentOutput(p2, null);
+                    folderParagraph.Inlines.Add(ExPlorer);
+                    FlowDocumentOutput(folderParagraph, null);
 
 
                     //now create a hyperlink to the raw file
-                    Paragraph p3 = new Paragraph();
+                    Paragraph fileParagraph = new Paragraph();
 
                     r = new Run("File: " + ImageFile);
                     ExPlorer = new ExternalBrowserHyperlink(r);
                     ExPlorer.NavigateUri = new Uri("file:///" + ImageFile);
-                    p3.Inlines.Add(ExPlorer);
-                    FlowDocumentOutput(p3, null);
+                    fileParagraph.Inlines.Add(ExPlorer);
+                    FlowDocumentOutput(fileParagraph, null);
 
 
                 }), System.Windows.Threading.DispatcherPriority.ContextIdle);
