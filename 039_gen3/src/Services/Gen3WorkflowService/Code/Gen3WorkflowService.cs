@@ -489,9 +489,9 @@ namespace TalviTo.Gen3.Instrument
 
                 string serverVersion = myConnection.ServerVersion;
 
-                string[] parts2 = serverVersion.Split(new string[] { "." }, StringSplitOptions.None);
+                string[] serverVersionParts = serverVersion.Split(new string[] { "." }, StringSplitOptions.None);
 
-                int major_version = int.Parse(parts2[0]);
+                int major_version = int.Parse(serverVersionParts[0]);
 
                 switch (major_version)
                 {
