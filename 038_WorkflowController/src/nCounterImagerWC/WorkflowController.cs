@@ -52,13 +52,13 @@ namespace TalviTo.Gen3.WC
         public bool Initialize()
         {
             const string methodName = "WorkflowController.Initialize";
-            const string msg1 = "Enter";
+            const string enterMsg = "Enter";
 
             Core.MessageType msgType = Core.MessageType.INFO;
 
             bool result = false;
 
-            LogMessage(msgType, msg1, methodName);
+            LogMessage(msgType, enterMsg, methodName);
 
             try
             {
@@ -1015,8 +1015,8 @@ namespace TalviTo.Gen3.WC
         private void StartupCompletedHandler(Object sender, AsyncCompletedEventArgs e)
         {
             const string methodName = "WorkflowController.StartupCompletedHandler";
-            const string msg1 = "Enter";
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            const string enterMsg = "Enter";
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
 
             if (e.Error != null)
             {
@@ -1355,8 +1355,8 @@ namespace TalviTo.Gen3.WC
         private bool InitializeFluidicsController()
         {
             const string methodName = "WorkflowController.InitializeFluidicsController";
-            const string msg1 = "Enter";
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            const string enterMsg = "Enter";
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
 
             if (m_SystemController == null)
             {
@@ -1387,8 +1387,8 @@ namespace TalviTo.Gen3.WC
         private void AddFluidicsControllerEventListeners()
         {
             const string methodName = "WorkflowController.AddFluidicsControllerEventListeners";
-            const string msg1 = "Enter";
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            const string enterMsg = "Enter";
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
 
             if (m_FluidicsController == null)
                 return;
@@ -1407,9 +1407,9 @@ namespace TalviTo.Gen3.WC
         private bool InitializeScanController()
         {
             const string methodName = "WorkflowController.InitializeScanController";
-            const string msg1 = "Enter";
+            const string enterMsg = "Enter";
 
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
 
             m_ScanController.Logger = m_FileLogger;
 
@@ -1445,11 +1445,11 @@ namespace TalviTo.Gen3.WC
         private void InitializeScanProgressChecker(EmailManager em)
         {
             const string methodName = "WorkflowController.InitializeScanProgressChecker";
-            const string msg1 = "Enter";
+            const string enterMsg = "Enter";
 
             Core.MessageType msgType = Core.MessageType.INFO;
 
-            LogMessage(msgType, msg1, methodName);
+            LogMessage(msgType, enterMsg, methodName);
 
             try
             {
@@ -1476,9 +1476,9 @@ namespace TalviTo.Gen3.WC
         private void AddScanControllerEventListeners()
         {
             const string methodName = "WorkflowController.AddScanControllerEventListeners";
-            const string msg1 = "Enter";
+            const string enterMsg = "Enter";
 
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
 
             if (m_ScanController == null)
                 return;
@@ -1526,9 +1526,9 @@ namespace TalviTo.Gen3.WC
         private bool InitializeAnalysisController(IO.NanoScannerConfig sConfig, Database.SystemInformation wcfSysInfo)
         {
             const string methodName = "WorkflowController.InitializeAnalysisController";
-            const string msg1 = "Enter";
+            const string enterMsg = "Enter";
 
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
 
             if (m_AnalysisController.Initialize(sConfig, wcfSysInfo.Type, wcfSysInfo.SoftwareVersion) == false)
             {
@@ -1555,8 +1555,8 @@ namespace TalviTo.Gen3.WC
         private void AddAnalysisControllerEventListeners()
         {
             const string methodName = "WorkflowController.AddAnalysisControllerEventListeners";
-            const string msg1 = "Enter";
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            const string enterMsg = "Enter";
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
             
             if (m_AnalysisController != null)
             {
@@ -1577,9 +1577,9 @@ namespace TalviTo.Gen3.WC
         private void InitializeReportController()
         {
             const string methodName = "WorkflowController.InitializeReportController";
-            const string msg1 = "Enter";
+            const string enterMsg = "Enter";
 
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
 
             AddReportControllerEventListeners();
             m_CreateReportArgs = new CardInfo();
@@ -1599,9 +1599,9 @@ namespace TalviTo.Gen3.WC
         private void AddReportControllerEventListeners()
         {
             const string methodName = "WorkflowController.AddReportControllerEventListeners";
-            const string msg1 = "Enter";
+            const string enterMsg = "Enter";
 
-            LogMessage(Core.MessageType.INFO, msg1, methodName);
+            LogMessage(Core.MessageType.INFO, enterMsg, methodName);
 
             if (m_ReportController != null)
             {
