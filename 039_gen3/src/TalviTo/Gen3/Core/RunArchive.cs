@@ -270,8 +270,7 @@ namespace TalviTo.Gen3.Core
         private Stream OpenStream(string entryName)
         {
             ArchiveFile file = this._archiveIndex[entryName];
-            Stream stream = file.OpenStream();
-            return stream;
+            return file.OpenStream();
         }
 
         private bool BuildRunLogsList(string RunLogDirectory)
@@ -424,7 +423,7 @@ namespace TalviTo.Gen3.Core
                     }
                 }
 
-                this.AddAnalzyerLibLogs();
+                this.AddAnalyzerLibLogs();
 
                 return true;
             }
@@ -435,7 +434,7 @@ namespace TalviTo.Gen3.Core
             }
         }
 
-        private void AddAnalzyerLibLogs()
+        private void AddAnalyzerLibLogs()
         { 
             string fileSpec = "Analyzer*.*.*.log*";
             string sourceFolder = Path.Combine(WorkflowController.SysConfigInfo.FolderInfo.LogFolder, DownloadLogFolderType.AnalyzerLib.ToString());
