@@ -21,22 +21,16 @@ namespace TalviTo.NanoCore
 			this.m_Fiducials = (nanofov.m_Fiducials != null) ? new ArrayList(nanofov.m_Fiducials) : new ArrayList();
 			this.m_Groups = (nanofov.m_Groups != null) ? new ArrayList(nanofov.m_Groups) : new ArrayList();
 			ArrayList channels = nanofov.m_Channels;
-			ArrayList arrayList = new ArrayList();
-			this.m_Channels = arrayList;
-			ArrayList arrayList2 = channels;
-			bool flag = arrayList2 != null;
-			if (flag)
+			this.m_Channels = new ArrayList();
+			if (channels != null)
 			{
-				arrayList.AddRange(arrayList2);
+				this.m_Channels.AddRange(channels);
 			}
 			ArrayList reporters = nanofov.m_Reporters;
-			ArrayList arrayList3 = new ArrayList();
-			this.m_Reporters = arrayList3;
-			ArrayList arrayList4 = reporters;
-			bool flag2 = arrayList4 != null;
-			if (flag2)
+			this.m_Reporters = new ArrayList();
+			if (reporters != null)
 			{
-				arrayList3.AddRange(arrayList4);
+				this.m_Reporters.AddRange(reporters);
 			}
 		}
 
@@ -77,62 +71,53 @@ namespace TalviTo.NanoCore
 		private void DisposeContents()
 		{
 			ArrayList channels = this.m_Channels;
-			bool flag = channels != null;
-			if (flag)
+			if (channels != null)
 			{
 				NanoMalloc.DeleteContents(channels);
 				this.m_Channels.Clear();
 				IDisposable disposable = this.m_Channels as IDisposable;
-				bool flag2 = disposable != null;
-				if (flag2)
+				if (disposable != null)
 				{
 					disposable.Dispose();
 				}
 			}
 			ArrayList fiducials = this.m_Fiducials;
-			bool flag3 = fiducials != null;
-			if (flag3)
+			if (fiducials != null)
 			{
 				NanoMalloc.DeleteContents(fiducials);
 				this.m_Fiducials.Clear();
 				IDisposable disposable = this.m_Fiducials as IDisposable;
-				bool flag4 = disposable != null;
-				if (flag4)
+				if (disposable != null)
 				{
 					disposable.Dispose();
 				}
 			}
 			ArrayList groups = this.m_Groups;
-			bool flag5 = groups != null;
-			if (flag5)
+			if (groups != null)
 			{
 				NanoMalloc.DeleteContents(groups);
 				this.m_Groups.Clear();
 				IDisposable disposable = this.m_Groups as IDisposable;
-				bool flag6 = disposable != null;
-				if (flag6)
+				if (disposable != null)
 				{
 					disposable.Dispose();
 				}
 			}
 			ArrayList reporters = this.m_Reporters;
-			bool flag7 = reporters != null;
-			if (flag7)
+			if (reporters != null)
 			{
 				NanoMalloc.DeleteContents(reporters);
 				this.m_Reporters.Clear();
 				IDisposable disposable = this.m_Reporters as IDisposable;
-				bool flag8 = disposable != null;
-				if (flag8)
+				if (disposable != null)
 				{
 					disposable.Dispose();
 				}
 			}
-			IDisposable disposable2 = this.m_Tag as IDisposable;
-			bool flag9 = disposable2 != null;
-			if (flag9)
+			IDisposable disposableTag = this.m_Tag as IDisposable;
+			if (disposableTag != null)
 			{
-				disposable2.Dispose();
+				disposableTag.Dispose();
 			}
 		}
 
@@ -204,8 +189,7 @@ namespace TalviTo.NanoCore
 
 		public void AddChannels(ArrayList value)
 		{
-			bool flag = this.m_Channels == null;
-			if (flag)
+			if (this.m_Channels == null)
 			{
 				this.m_Channels = new ArrayList();
 			}
@@ -215,9 +199,8 @@ namespace TalviTo.NanoCore
 		public NanoChannel GetChannel(int index)
 		{
 			ArrayList channels = this.m_Channels;
-			bool flag = channels != null && index < channels.Count;
 			NanoChannel result;
-			if (flag)
+			if (channels != null && index < channels.Count)
 			{
 				result = (NanoChannel)this.m_Channels[index];
 			}
@@ -230,8 +213,7 @@ namespace TalviTo.NanoCore
 
 		public void AddChannel(NanoChannel value)
 		{
-			bool flag = this.m_Channels == null;
-			if (flag)
+			if (this.m_Channels == null)
 			{
 				this.m_Channels = new ArrayList();
 			}
@@ -256,12 +238,10 @@ namespace TalviTo.NanoCore
 		public int GetWidth()
 		{
 			ArrayList channels = this.m_Channels;
-			bool flag = channels != null && channels.Count > 0;
-			if (flag)
+			if (channels != null && channels.Count > 0)
 			{
 				NanoImage imageOriginal = this.GetChannel(0).m_ImageOriginal;
-				bool flag2 = imageOriginal != null;
-				if (flag2)
+				if (imageOriginal != null)
 				{
 					return imageOriginal.Width;
 				}
@@ -272,12 +252,10 @@ namespace TalviTo.NanoCore
 		public int GetHeight()
 		{
 			ArrayList channels = this.m_Channels;
-			bool flag = channels != null && channels.Count > 0;
-			if (flag)
+			if (channels != null && channels.Count > 0)
 			{
 				NanoImage imageOriginal = this.GetChannel(0).m_ImageOriginal;
-				bool flag2 = imageOriginal != null;
-				if (flag2)
+				if (imageOriginal != null)
 				{
 					return imageOriginal.Height;
 				}
@@ -287,8 +265,7 @@ namespace TalviTo.NanoCore
 
 		public void AddFiducial(NanoSpot[] fid)
 		{
-			bool flag = this.m_Fiducials == null;
-			if (flag)
+			if (this.m_Fiducials == null)
 			{
 				this.m_Fiducials = new ArrayList();
 			}
@@ -303,12 +280,10 @@ namespace TalviTo.NanoCore
 		public void SetFiducials(ArrayList fids)
 		{
 			ArrayList fiducials = this.m_Fiducials;
-			bool flag = fiducials != null;
-			if (flag)
+			if (fiducials != null)
 			{
 				IDisposable disposable = fiducials as IDisposable;
-				bool flag2 = disposable != null;
-				if (flag2)
+				if (disposable != null)
 				{
 					disposable.Dispose();
 				}
@@ -333,8 +308,7 @@ namespace TalviTo.NanoCore
 
 		public void AddReporters(ArrayList value)
 		{
-			bool flag = this.m_Reporters == null;
-			if (flag)
+			if (this.m_Reporters == null)
 			{
 				this.m_Reporters = new ArrayList();
 			}
@@ -344,9 +318,8 @@ namespace TalviTo.NanoCore
 		public NanoReporter GetReporter(int index)
 		{
 			ArrayList reporters = this.m_Reporters;
-			bool flag = reporters != null && index < reporters.Count;
 			NanoReporter result;
-			if (flag)
+			if (reporters != null && index < reporters.Count)
 			{
 				result = (NanoReporter)this.m_Reporters[index];
 			}
@@ -359,8 +332,7 @@ namespace TalviTo.NanoCore
 
 		public void AddReporter(NanoReporter value)
 		{
-			bool flag = this.m_Reporters == null;
-			if (flag)
+			if (this.m_Reporters == null)
 			{
 				this.m_Reporters = new ArrayList();
 			}
@@ -384,8 +356,7 @@ namespace TalviTo.NanoCore
 
 		protected virtual void Dispose(bool disposing)
 		{
-			bool flag = disposing;
-			if (flag)
+			if (disposing)
 			{
 				this.DisposeContents();
 			}
