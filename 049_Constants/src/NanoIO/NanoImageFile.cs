@@ -124,10 +124,9 @@ namespace TalviTo.NanoIO
 			}
 			catch (Exception ex)
 			{
-				this.m_Error = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), ex.Message);
+				this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), ex.Message);
 			}
-			NanoImage result = null;
-			return result;
+			return null;
 		}
 
 		public unsafe NanoImageMetaData GetNanoImageInfo(int index)
@@ -149,10 +148,9 @@ namespace TalviTo.NanoIO
 			}
 			catch (Exception ex)
 			{
-				this.m_Error = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), ex.Message);
+				this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), ex.Message);
 			}
-			NanoImageMetaData result = null;
-			return result;
+			return null;
 		}
 
 		public static unsafe NanoImage Convert8BitImagesTo24BitBGR(ArrayList images)
@@ -242,9 +240,8 @@ namespace TalviTo.NanoIO
 			{
 				if (channelStackNames == null || channelStackNames.Count == 0)
 				{
-					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Invalid input data");
-					bool result = false;
-					return result;
+					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data");
+					return false;
 				}
 				arrayList = new ArrayList();
 				for (int i = 0; i < channelStackNames.Count; i++)
@@ -264,9 +261,8 @@ namespace TalviTo.NanoIO
 				string[] array2 = fileName.Split(array);
 				if (array2 == null || array2.Length != 3)
 				{
-					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Invalid input data file name format");
-					bool result = false;
-					return result;
+					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data file name format");
+					return false;
 				}
 				string text2 = "_";
 				string text3 = array2[0] + text2 + array2[1] + text2;
@@ -274,9 +270,8 @@ namespace TalviTo.NanoIO
 				{
 					if ((nanoImageFile2 = (NanoImageFile)arrayList[j]).ImageCount != imageCount)
 					{
-						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Mismatching FOV count in input data");
-						bool result = false;
-						return result;
+						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Mismatching FOV count in input data");
+						return false;
 					}
 				}
 				int num = 1472;
@@ -291,9 +286,8 @@ namespace TalviTo.NanoIO
 						NanoImage nanoImage;
 						if ((nanoImage = nanoImageFile2.GetNanoImage(k)) == null)
 						{
-							NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Error extracting image from input data");
-							bool result = false;
-							return result;
+							NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Error extracting image from input data");
+							return false;
 						}
 						nanoImage.MetaData.Software = "NanoIO - NanoImageFile::ConvertStacksFromChannelToFov";
 						nanoImage.MetaData.Comments = "";
@@ -319,7 +313,7 @@ namespace TalviTo.NanoIO
 			}
 			catch (Exception ex)
 			{
-				NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), ex.Message);
+				NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), ex.Message);
 				return false;
 			}
 		}
@@ -332,9 +326,8 @@ namespace TalviTo.NanoIO
 			{
 				if (fovStackNames == null || fovStackNames.Count == 0)
 				{
-					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Invalid input data");
-					bool result = false;
-					return result;
+					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data");
+					return false;
 				}
 				arrayList = new ArrayList();
 				for (int i = 0; i < fovStackNames.Count; i++)
@@ -350,9 +343,8 @@ namespace TalviTo.NanoIO
 					string[] array2 = nanoImageFile2.m_FileName.Split(array);
 					if (array2 == null || array2.Length != 3)
 					{
-						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Invalid input data file name format");
-						bool result = false;
-						return result;
+						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data file name format");
+						return false;
 					}
 					string text = array2[2].Replace('F', '.');
 					char[] array3 = new char[]
@@ -362,9 +354,8 @@ namespace TalviTo.NanoIO
 					string[] array4 = text.Split(array3);
 					if (array4 == null || array4.Length != 3)
 					{
-						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Invalid input data file name format");
-						bool result = false;
-						return result;
+						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data file name format");
+						return false;
 					}
 					string text2 = array4[1];
 					KeyValuePair keyValuePair = new KeyValuePair(Convert.ToInt32(text2), nanoImageFile2);
@@ -397,9 +388,8 @@ namespace TalviTo.NanoIO
 					{
 						if ((nanoImageFile = (NanoImageFile)arrayList[j]).ImageCount != imageCount)
 						{
-							NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Mismatching FOV count in input data");
-							bool result = false;
-							return result;
+							NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Mismatching FOV count in input data");
+							return false;
 						}
 					}
 					string[] array7 = new string[]
@@ -419,9 +409,8 @@ namespace TalviTo.NanoIO
 							NanoImage nanoImage;
 							if ((nanoImage = nanoImageFile.GetNanoImage(k)) == null)
 							{
-								NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Error extracting image from input data");
-								bool result = false;
-								return result;
+								NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Error extracting image from input data");
+								return false;
 							}
 							nanoImageFile3.AddPage(nanoImage);
 						}
@@ -435,13 +424,12 @@ namespace TalviTo.NanoIO
 					}
 					return true;
 				}
-				NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Invalid input data file name format");
-				bool result2 = false;
-				return result2;
+				NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data file name format");
+				return false;
 			}
 			catch (Exception ex)
 			{
-				NanoImageFile.m_StaticError = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), ex.Message);
+				NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), ex.Message);
 				return false;
 			}
 		}
@@ -458,8 +446,7 @@ namespace TalviTo.NanoIO
 			{
 				this.m_Error = ex.Message;
 			}
-			bool result = false;
-			return result;
+			return false;
 		}
 
 		public bool AddPage(NanoImage image)
@@ -524,17 +511,16 @@ namespace TalviTo.NanoIO
 					Marshal.FreeCoTaskMem(intPtr);
 					if (!TiffReader.IsOpen(this.m_pTiffFile))
 					{
-						this.m_Error = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), new string(*(sbyte**)((byte*)this.m_pTiffFile + 4)));
+						this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), new string(*(sbyte**)((byte*)this.m_pTiffFile + 4)));
 						this.m_Error += " - File: ";
 						this.m_Error += this.m_FilePath;
-						bool result = false;
-						return result;
+						return false;
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				this.m_Error = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), ex.Message);
+				this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), ex.Message);
 				return false;
 			}
 			return true;
@@ -600,7 +586,7 @@ namespace TalviTo.NanoIO
 			bool flag = NanoImageWriter.Write();
 			if (!flag)
 			{
-				this.m_Error = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), NanoImageWriter.GetError());
+				this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), NanoImageWriter.GetError());
 				NanoImageWriter.Dispose();
 				return false;
 			}
@@ -613,7 +599,7 @@ namespace TalviTo.NanoIO
 			int num = this.m_BufferedPages.Count;
 			if (num == 0)
 			{
-				this.m_Error = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "No pages to write");
+				this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "No pages to write");
 				return false;
 			}
 			NanoImage nanoImage;
@@ -621,7 +607,7 @@ namespace TalviTo.NanoIO
 			{
 				if (File.Exists(this.m_FilePath) && this.m_WriteMode == NanoImageFileWriteMode.WriteNewOnly)
 				{
-					this.m_Error = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Current WriteMode forbids overwriting files");
+					this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Current WriteMode forbids overwriting files");
 					return false;
 				}
 				FileStream fileStream = new FileStream(this.m_FilePath, FileMode.Create);
@@ -782,7 +768,7 @@ namespace TalviTo.NanoIO
 				this.m_BufferedPages.Clear();
 				return true;
 			}
-			this.m_Error = NanoFormat.ErrorMessage((MethodBase)MethodBase.GetCurrentMethod(), "Negative image dimension");
+			this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Negative image dimension");
 			return false;
 		}
 
