@@ -159,83 +159,83 @@ namespace TalviTo.NanoIO
 			{
 				return null;
 			}
-			NanoImage[] array = new NanoImage[4];
+			NanoImage[] channelImages = new NanoImage[4];
 			for (int i = 0; i < 4; i++)
 			{
 				NanoImage nanoImage;
-				array[i] = (nanoImage = (NanoImage)images[i]);
+				channelImages[i] = (nanoImage = (NanoImage)images[i]);
 				if (nanoImage.IplImagePtr.depth != 8)
 				{
 					return null;
 				}
 			}
-			int height = array[0].Height;
-			int width = array[0].Width;
+			int height = channelImages[0].Height;
+			int width = channelImages[0].Width;
 			SafeIplImage safeIplImage = SafeIplImage.CreateNew(width, height, 8, 3);
-			byte* ptr = (byte*)safeIplImage.imageData;
-			byte* ptr2 = (byte*)array[0].ImageDataPtr;
-			byte* ptr3 = (byte*)array[1].ImageDataPtr;
-			byte* ptr4 = (byte*)array[2].ImageDataPtr;
-			byte* ptr5 = (byte*)array[3].ImageDataPtr;
-			int num2 = width * height;
-			if (num2 != 0)
+			byte* dst = (byte*)safeIplImage.imageData;
+			byte* srcBlue = (byte*)channelImages[0].ImageDataPtr;
+			byte* srcGreen = (byte*)channelImages[1].ImageDataPtr;
+			byte* srcYellow = (byte*)channelImages[2].ImageDataPtr;
+			byte* srcRed = (byte*)channelImages[3].ImageDataPtr;
+			int pixelsLeft = width * height;
+			if (pixelsLeft != 0)
 			{
 				do
 				{
-					num2--;
-					float num3 = (float)(*ptr3);
-					ptr3++;
-					float num4 = (float)(*ptr4);
-					ptr4++;
-					float num5 = (float)(*ptr5);
-					ptr5++;
-					double num6 = (double)num4 + (double)num3 + (double)num5;
-					float num7;
-					if (num6 > 1.0)
+					pixelsLeft--;
+					float green = (float)(*srcGreen);
+					srcGreen++;
+					float yellow = (float)(*srcYellow);
+					srcYellow++;
+					float red = (float)(*srcRed);
+					srcRed++;
+					double sum = (double)yellow + (double)green + (double)red;
+					float divisor;
+					if (sum > 1.0)
 					{
-						num7 = (float)num6;
+						divisor = (float)sum;
 					}
 					else
 					{
-						num7 = 1f;
+						divisor = 1f;
 					}
-					float num8 = (float)((double)num4 / ((double)num7 * 2.0) * (double)num4);
-					*ptr = *ptr2;
-					ptr++;
-					ptr2++;
-					double num9 = (double)num8 + (double)num3;
-					float num10;
-					if (num9 < 255.0)
+					float yellowShare = (float)((double)yellow / ((double)divisor * 2.0) * (double)yellow);
+					*dst = *srcBlue;
+					dst++;
+					srcBlue++;
+					double greenSum = (double)yellowShare + (double)green;
+					float greenValue;
+					if (greenSum < 255.0)
 					{
-						num10 = (float)num9;
+						greenValue = (float)greenSum;
 					}
 					else
 					{
-						num10 = 255f;
+						greenValue = 255f;
 					}
-					*ptr = (byte)((uint)num10 & 255u);
-					ptr++;
-					double num11 = (double)num8 + (double)num5;
-					float num12;
-					if (num11 < 255.0)
+					*dst = (byte)((uint)greenValue & 255u);
+					dst++;
+					double redSum = (double)yellowShare + (double)red;
+					float redValue;
+					if (redSum < 255.0)
 					{
-						num12 = (float)num11;
+						redValue = (float)redSum;
 					}
 					else
 					{
-						num12 = 255f;
+						redValue = 255f;
 					}
-					*ptr = (byte)((uint)num12 & 255u);
-					ptr++;
+					*dst = (byte)((uint)redValue & 255u);
+					dst++;
 				}
-				while (num2 != 0);
+				while (pixelsLeft != 0);
 			}
 			return new NanoImage(safeIplImage);
 		}
 
 		public static bool ConvertStacksFromChannelToFov(ArrayList channelStackNames, string outputDir)
 		{
-			ArrayList arrayList = null;
+			ArrayList imageFiles = null;
 			try
 			{
 				if (channelStackNames == null || channelStackNames.Count == 0)
@@ -243,48 +243,48 @@ namespace TalviTo.NanoIO
 					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data");
 					return false;
 				}
-				arrayList = new ArrayList();
+				imageFiles = new ArrayList();
 				for (int i = 0; i < channelStackNames.Count; i++)
 				{
-					string text = (string)channelStackNames[i];
-					NanoImageFile nanoImageFile = new NanoImageFile(text);
-					nanoImageFile.Read();
-					arrayList.Add(nanoImageFile);
+					string stackName = (string)channelStackNames[i];
+					NanoImageFile stackFile = new NanoImageFile(stackName);
+					stackFile.Read();
+					imageFiles.Add(stackFile);
 				}
-				NanoImageFile nanoImageFile2 = (NanoImageFile)arrayList[0];
-				string fileName = nanoImageFile2.m_FileName;
-				int imageCount = nanoImageFile2.ImageCount;
-				char[] array = new char[]
+				NanoImageFile imageFile = (NanoImageFile)imageFiles[0];
+				string fileName = imageFile.m_FileName;
+				int imageCount = imageFile.ImageCount;
+				char[] separators = new char[]
 				{
 					'_'
 				};
-				string[] array2 = fileName.Split(array);
-				if (array2 == null || array2.Length != 3)
+				string[] nameParts = fileName.Split(separators);
+				if (nameParts == null || nameParts.Length != 3)
 				{
 					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data file name format");
 					return false;
 				}
-				string text2 = "_";
-				string text3 = array2[0] + text2 + array2[1] + text2;
-				for (int j = 0; j < arrayList.Count; j++)
+				string separator = "_";
+				string namePrefix = nameParts[0] + separator + nameParts[1] + separator;
+				for (int j = 0; j < imageFiles.Count; j++)
 				{
-					if ((nanoImageFile2 = (NanoImageFile)arrayList[j]).ImageCount != imageCount)
+					if ((imageFile = (NanoImageFile)imageFiles[j]).ImageCount != imageCount)
 					{
 						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Mismatching FOV count in input data");
 						return false;
 					}
 				}
-				int num = 1472;
-				int num2 = 2184;
+				int landscapeHeight = 1472;
+				int landscapeWidth = 2184;
 				for (int k = 0; k < imageCount; k++)
 				{
-					string text4 = outputDir + "\\" + text3 + string.Format("F{0}.stk", k + 1);
-					NanoImageFile nanoImageFile3 = new NanoImageFile(text4);
-					for (int l = 0; l < arrayList.Count; l++)
+					string fovStackName = outputDir + "\\" + namePrefix + string.Format("F{0}.stk", k + 1);
+					NanoImageFile fovFile = new NanoImageFile(fovStackName);
+					for (int l = 0; l < imageFiles.Count; l++)
 					{
-						nanoImageFile2 = (NanoImageFile)arrayList[l];
+						imageFile = (NanoImageFile)imageFiles[l];
 						NanoImage nanoImage;
-						if ((nanoImage = nanoImageFile2.GetNanoImage(k)) == null)
+						if ((nanoImage = imageFile.GetNanoImage(k)) == null)
 						{
 							NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Error extracting image from input data");
 							return false;
@@ -292,22 +292,22 @@ namespace TalviTo.NanoIO
 						nanoImage.MetaData.Software = "NanoIO - NanoImageFile::ConvertStacksFromChannelToFov";
 						nanoImage.MetaData.Comments = "";
 						nanoImage.MetaData.DateTime = "";
-						if (nanoImage.Height == num && nanoImage.Width == num2)
+						if (nanoImage.Height == landscapeHeight && nanoImage.Width == landscapeWidth)
 						{
-							NanoImage nanoImage2 = nanoImage.RotateImage(270);
+							NanoImage rotatedImage = nanoImage.RotateImage(270);
 							nanoImage.Dispose();
-							nanoImage = nanoImage2;
+							nanoImage = rotatedImage;
 						}
-						nanoImageFile3.AddPage(nanoImage);
+						fovFile.AddPage(nanoImage);
 					}
-					nanoImageFile3.m_WriteMode = NanoImageFileWriteMode.WriteNewOnly;
-					if (!nanoImageFile3.Write())
+					fovFile.m_WriteMode = NanoImageFileWriteMode.WriteNewOnly;
+					if (!fovFile.Write())
 					{
-						NanoImageFile.m_StaticError = nanoImageFile3.Error;
-						nanoImageFile3.Dispose();
+						NanoImageFile.m_StaticError = fovFile.Error;
+						fovFile.Dispose();
 						return false;
 					}
-					nanoImageFile3.Dispose();
+					fovFile.Dispose();
 				}
 				return true;
 			}
@@ -320,8 +320,8 @@ namespace TalviTo.NanoIO
 
 		public static bool ConvertStacksFromFovToChannel(ArrayList fovStackNames, string outputDir)
 		{
-			NanoImageFile nanoImageFile = null;
-			ArrayList arrayList = null;
+			NanoImageFile imageFile = null;
+			ArrayList imageFiles = null;
 			try
 			{
 				if (fovStackNames == null || fovStackNames.Count == 0)
@@ -329,70 +329,70 @@ namespace TalviTo.NanoIO
 					NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data");
 					return false;
 				}
-				arrayList = new ArrayList();
+				imageFiles = new ArrayList();
 				for (int i = 0; i < fovStackNames.Count; i++)
 				{
 					string filePath = (string)fovStackNames[i];
-					NanoImageFile nanoImageFile2;
-					nanoImageFile2 = new NanoImageFile(filePath);
-					nanoImageFile2.Read();
-					char[] array = new char[]
+					NanoImageFile stackFile;
+					stackFile = new NanoImageFile(filePath);
+					stackFile.Read();
+					char[] separators = new char[]
 					{
 						'_'
 					};
-					string[] array2 = nanoImageFile2.m_FileName.Split(array);
-					if (array2 == null || array2.Length != 3)
+					string[] nameParts = stackFile.m_FileName.Split(separators);
+					if (nameParts == null || nameParts.Length != 3)
 					{
 						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data file name format");
 						return false;
 					}
-					string text = array2[2].Replace('F', '.');
-					char[] array3 = new char[]
+					string fovPart = nameParts[2].Replace('F', '.');
+					char[] dots = new char[]
 					{
 						'.'
 					};
-					string[] array4 = text.Split(array3);
-					if (array4 == null || array4.Length != 3)
+					string[] fovParts = fovPart.Split(dots);
+					if (fovParts == null || fovParts.Length != 3)
 					{
 						NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Invalid input data file name format");
 						return false;
 					}
-					string text2 = array4[1];
-					KeyValuePair keyValuePair = new KeyValuePair(Convert.ToInt32(text2), nanoImageFile2);
-					arrayList.Add(keyValuePair);
+					string fovNumber = fovParts[1];
+					KeyValuePair keyValuePair = new KeyValuePair(Convert.ToInt32(fovNumber), stackFile);
+					imageFiles.Add(keyValuePair);
 				}
-				arrayList.Sort();
-				for (int j = 0; j < arrayList.Count; j++)
+				imageFiles.Sort();
+				for (int j = 0; j < imageFiles.Count; j++)
 				{
-					KeyValuePair keyValuePair = (KeyValuePair)arrayList[j];
-					arrayList[j] = (NanoImageFile)keyValuePair.GetValue();
+					KeyValuePair keyValuePair = (KeyValuePair)imageFiles[j];
+					imageFiles[j] = (NanoImageFile)keyValuePair.GetValue();
 					IDisposable disposable = (object)keyValuePair as IDisposable;
 					if (disposable != null)
 					{
 						disposable.Dispose();
 					}
 				}
-				nanoImageFile = (NanoImageFile)arrayList[0];
-				string fileName = nanoImageFile.m_FileName;
-				int imageCount = nanoImageFile.ImageCount;
-				char[] array5 = new char[]
+				imageFile = (NanoImageFile)imageFiles[0];
+				string fileName = imageFile.m_FileName;
+				int imageCount = imageFile.ImageCount;
+				char[] nameSeparators = new char[]
 				{
 					'_'
 				};
-				string[] array6 = fileName.Split(array5);
-				if (array6 != null && array6.Length == 3)
+				string[] firstNameParts = fileName.Split(nameSeparators);
+				if (firstNameParts != null && firstNameParts.Length == 3)
 				{
-					string text3 = "_";
-					string text4 = array6[0] + text3 + array6[1] + text3;
-					for (int j = 0; j < arrayList.Count; j++)
+					string separator = "_";
+					string namePrefix = firstNameParts[0] + separator + firstNameParts[1] + separator;
+					for (int j = 0; j < imageFiles.Count; j++)
 					{
-						if ((nanoImageFile = (NanoImageFile)arrayList[j]).ImageCount != imageCount)
+						if ((imageFile = (NanoImageFile)imageFiles[j]).ImageCount != imageCount)
 						{
 							NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Mismatching FOV count in input data");
 							return false;
 						}
 					}
-					string[] array7 = new string[]
+					string[] channelNames = new string[]
 					{
 						"488",
 						"Cy3",
@@ -401,26 +401,26 @@ namespace TalviTo.NanoIO
 					};
 					for (int k = 0; k < 4; k++)
 					{
-						string text5 = outputDir + "\\" + text4 + string.Format("{0}.stk", array7[k]);
-						NanoImageFile nanoImageFile3 = new NanoImageFile(text5);
-						for (int l = 0; l < arrayList.Count; l++)
+						string channelStackName = outputDir + "\\" + namePrefix + string.Format("{0}.stk", channelNames[k]);
+						NanoImageFile channelFile = new NanoImageFile(channelStackName);
+						for (int l = 0; l < imageFiles.Count; l++)
 						{
-							nanoImageFile = (NanoImageFile)arrayList[l];
+							imageFile = (NanoImageFile)imageFiles[l];
 							NanoImage nanoImage;
-							if ((nanoImage = nanoImageFile.GetNanoImage(k)) == null)
+							if ((nanoImage = imageFile.GetNanoImage(k)) == null)
 							{
 								NanoImageFile.m_StaticError = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "Error extracting image from input data");
 								return false;
 							}
-							nanoImageFile3.AddPage(nanoImage);
+							channelFile.AddPage(nanoImage);
 						}
-						if (!nanoImageFile3.Write())
+						if (!channelFile.Write())
 						{
-							NanoImageFile.m_StaticError = nanoImageFile3.Error;
-							nanoImageFile3.Dispose();
+							NanoImageFile.m_StaticError = channelFile.Error;
+							channelFile.Dispose();
 							return false;
 						}
-						nanoImageFile3.Dispose();
+						channelFile.Dispose();
 					}
 					return true;
 				}
@@ -534,22 +534,22 @@ namespace TalviTo.NanoIO
 				{
 					index = 1;
 				}
-				int[] array = new int[]
+				int[] scaleMinDefaults = new int[]
 				{
 					300,
 					250,
 					250,
 					240
 				};
-				int[] array2 = new int[]
+				int[] scaleMaxDefaults = new int[]
 				{
 					500,
 					400,
 					400,
 					300
 				};
-				scaleMin = array[index];
-				scaleMax = array2[index];
+				scaleMin = scaleMinDefaults[index];
+				scaleMax = scaleMaxDefaults[index];
 			}
 			NanoImage nanoImage;
 			NanoImage result;
@@ -578,26 +578,25 @@ namespace TalviTo.NanoIO
 
 		public bool Write()
 		{
-			NanoImageWriter NanoImageWriter = new NanoImageWriter();
-			NanoImageWriter.SetFilename(this.m_FilePath);
-			NanoImageWriter.SetFileType(this.m_FileType);
-			NanoImageWriter.SetPageBuffer(this.m_BufferedPages);
-			NanoImageWriter.SetWriteMode(this.m_WriteMode);
-			bool flag = NanoImageWriter.Write();
-			if (!flag)
+			NanoImageWriter writer = new NanoImageWriter();
+			writer.SetFilename(this.m_FilePath);
+			writer.SetFileType(this.m_FileType);
+			writer.SetPageBuffer(this.m_BufferedPages);
+			writer.SetWriteMode(this.m_WriteMode);
+			if (!writer.Write())
 			{
-				this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), NanoImageWriter.GetError());
-				NanoImageWriter.Dispose();
+				this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), writer.GetError());
+				writer.Dispose();
 				return false;
 			}
-			NanoImageWriter.Dispose();
+			writer.Dispose();
 			return true;
 		}
 
 		private unsafe bool WriteStk()
 		{
-			int num = this.m_BufferedPages.Count;
-			if (num == 0)
+			int pageCount = this.m_BufferedPages.Count;
+			if (pageCount == 0)
 			{
 				this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), "No pages to write");
 				return false;
@@ -612,65 +611,65 @@ namespace TalviTo.NanoIO
 				}
 				FileStream fileStream = new FileStream(this.m_FilePath, FileMode.Create);
 				BinaryWriter binaryWriter = new BinaryWriter(fileStream);
-				int num2 = nanoImage.Height;
-				int num3 = nanoImage.Width;
-				int num4 = num3 * 2 * 3;
-				int num5 = num3 * 2 * num2;
-				int num6 = (int)Math.Ceiling((float)num5 / (float)num4);
+				int height = nanoImage.Height;
+				int width = nanoImage.Width;
+				int bytesPerStrip = width * 2 * 3;
+				int bytesPerPage = width * 2 * height;
+				int stripCount = (int)Math.Ceiling((float)bytesPerPage / (float)bytesPerStrip);
 				binaryWriter.Write((ushort)18761);
 				binaryWriter.Write((ushort)42);
-				uint num7 = (uint)(num5 * num + 8);
-				binaryWriter.Write(num7);
-				int num8 = 8;
-				int num9 = num5;
-				ArrayList arrayList = new ArrayList();
-				ArrayList arrayList2 = new ArrayList();
-				if (num5 > 0)
+				uint firstIfdOffset = (uint)(bytesPerPage * pageCount + 8);
+				binaryWriter.Write(firstIfdOffset);
+				int stripOffset = 8;
+				int bytesRemaining = bytesPerPage;
+				ArrayList stripOffsets = new ArrayList();
+				ArrayList stripByteCounts = new ArrayList();
+				if (bytesPerPage > 0)
 				{
 					do
 					{
-						arrayList.Add((uint)num8);
-						if (num9 > num4)
+						stripOffsets.Add((uint)stripOffset);
+						if (bytesRemaining > bytesPerStrip)
 						{
-							arrayList2.Add((uint)num4);
-							num8 += num4;
+							stripByteCounts.Add((uint)bytesPerStrip);
+							stripOffset += bytesPerStrip;
 						}
 						else
 						{
-							arrayList2.Add((uint)num9);
-							num8 += num9;
+							stripByteCounts.Add((uint)bytesRemaining);
+							stripOffset += bytesRemaining;
 						}
-						num9 -= num4;
+						bytesRemaining -= bytesPerStrip;
 					}
-					while (num9 > 0);
+					while (bytesRemaining > 0);
 				}
-				int num10 = 8;
-				int num11 = 0;
-				if (num11 < num)
+				int entryOffset = 8;
+				int pageIndex = 0;
+				if (pageIndex < pageCount)
 				{
-					num10 = (int)num7;
+					entryOffset = (int)firstIfdOffset;
 					do
 					{
-						nanoImage = (NanoImage)this.m_BufferedPages[num11];
+						nanoImage = (NanoImage)this.m_BufferedPages[pageIndex];
 						ushort* ptr = (ushort*)nanoImage.ImageDataPtr;
-						int num12 = nanoImage.Height * nanoImage.Width;
-						if (num12 != 0)
+						int pixelsLeft = nanoImage.Height * nanoImage.Width;
+						if (pixelsLeft != 0)
 						{
 							do
 							{
-								num12--;
+								pixelsLeft--;
 								binaryWriter.Write(*ptr);
 								ptr++;
 							}
-							while (num12 != 0);
+							while (pixelsLeft != 0);
 						}
-						num11++;
+						pageIndex++;
 					}
-					while (num11 < num);
+					while (pageIndex < pageCount);
 				}
 				binaryWriter.Write((ushort)10);
-				num10 += 2;
-				int num13 = num10 + 124;
+				entryOffset += 2;
+				int dataOffset = entryOffset + 124;
 				binaryWriter.Write((ushort)254);
 				binaryWriter.Write((ushort)4);
 				binaryWriter.Write(1u);
@@ -678,11 +677,11 @@ namespace TalviTo.NanoIO
 				binaryWriter.Write((ushort)256);
 				binaryWriter.Write((ushort)4);
 				binaryWriter.Write(1u);
-				binaryWriter.Write((uint)num3);
+				binaryWriter.Write((uint)width);
 				binaryWriter.Write((ushort)257);
 				binaryWriter.Write((ushort)4);
 				binaryWriter.Write(1u);
-				binaryWriter.Write((uint)num2);
+				binaryWriter.Write((uint)height);
 				binaryWriter.Write((ushort)258);
 				binaryWriter.Write((ushort)3);
 				binaryWriter.Write(1u);
@@ -690,55 +689,55 @@ namespace TalviTo.NanoIO
 				binaryWriter.Write((ushort)0);
 				binaryWriter.Write((ushort)273);
 				binaryWriter.Write((ushort)4);
-				binaryWriter.Write((uint)arrayList.Count);
-				binaryWriter.Write((uint)num13);
-				num10 += 60;
-				binaryWriter.Seek(num13, SeekOrigin.Begin);
-				int num14 = 0;
-				if (num14 < arrayList.Count)
+				binaryWriter.Write((uint)stripOffsets.Count);
+				binaryWriter.Write((uint)dataOffset);
+				entryOffset += 60;
+				binaryWriter.Seek(dataOffset, SeekOrigin.Begin);
+				int offsetIndex = 0;
+				if (offsetIndex < stripOffsets.Count)
 				{
 					do
 					{
-						binaryWriter.Write((uint)arrayList[num14]);
-						num13 += 4;
-						num14++;
+						binaryWriter.Write((uint)stripOffsets[offsetIndex]);
+						dataOffset += 4;
+						offsetIndex++;
 					}
-					while (num14 < arrayList.Count);
+					while (offsetIndex < stripOffsets.Count);
 				}
-				binaryWriter.Seek(num10, SeekOrigin.Begin);
+				binaryWriter.Seek(entryOffset, SeekOrigin.Begin);
 				binaryWriter.Write((ushort)278);
 				binaryWriter.Write((ushort)4);
 				binaryWriter.Write(1u);
 				binaryWriter.Write(3u);
 				binaryWriter.Write((ushort)279);
 				binaryWriter.Write((ushort)4);
-				binaryWriter.Write((uint)num6);
-				binaryWriter.Write((uint)num13);
-				num10 += 24;
-				binaryWriter.Seek(num13, SeekOrigin.Begin);
-				int num15 = 0;
-				if (num15 < arrayList2.Count)
+				binaryWriter.Write((uint)stripCount);
+				binaryWriter.Write((uint)dataOffset);
+				entryOffset += 24;
+				binaryWriter.Seek(dataOffset, SeekOrigin.Begin);
+				int countIndex = 0;
+				if (countIndex < stripByteCounts.Count)
 				{
 					do
 					{
-						binaryWriter.Write((uint)arrayList2[num15]);
-						num13 += 4;
-						num15++;
+						binaryWriter.Write((uint)stripByteCounts[countIndex]);
+						dataOffset += 4;
+						countIndex++;
 					}
-					while (num15 < arrayList2.Count);
+					while (countIndex < stripByteCounts.Count);
 				}
-				binaryWriter.Seek(num10, SeekOrigin.Begin);
-				string text = "NanoIO v1.0.0";
+				binaryWriter.Seek(entryOffset, SeekOrigin.Begin);
+				string software = "NanoIO v1.0.0";
 				binaryWriter.Write((ushort)305);
 				binaryWriter.Write((ushort)2);
-				uint num16 = (uint)(text.Length + 1);
-				binaryWriter.Write(num16);
-				binaryWriter.Write((uint)num13);
-				num10 += 12;
-				binaryWriter.Seek(num13, SeekOrigin.Begin);
-				this.WriteStringToFile(text, binaryWriter);
-				num13 = text.Length + num13 + 1;
-				binaryWriter.Seek(num10, SeekOrigin.Begin);
+				uint softwareLength = (uint)(software.Length + 1);
+				binaryWriter.Write(softwareLength);
+				binaryWriter.Write((uint)dataOffset);
+				entryOffset += 12;
+				binaryWriter.Seek(dataOffset, SeekOrigin.Begin);
+				this.WriteStringToFile(software, binaryWriter);
+				dataOffset = software.Length + dataOffset + 1;
+				binaryWriter.Seek(entryOffset, SeekOrigin.Begin);
 				binaryWriter.Write((ushort)317);
 				binaryWriter.Write((ushort)3);
 				binaryWriter.Write(1u);
@@ -746,22 +745,22 @@ namespace TalviTo.NanoIO
 				binaryWriter.Write((ushort)0);
 				binaryWriter.Write((ushort)33629);
 				binaryWriter.Write((ushort)5);
-				binaryWriter.Write((uint)num);
-				binaryWriter.Write((uint)num13);
-				num10 += 24;
-				binaryWriter.Seek(num13, SeekOrigin.Begin);
-				int num17 = num * 6;
-				if (num17 > 0)
+				binaryWriter.Write((uint)pageCount);
+				binaryWriter.Write((uint)dataOffset);
+				entryOffset += 24;
+				binaryWriter.Seek(dataOffset, SeekOrigin.Begin);
+				int stackValueCount = pageCount * 6;
+				if (stackValueCount > 0)
 				{
-					uint num18 = (uint)num17;
+					uint valuesLeft = (uint)stackValueCount;
 					do
 					{
 						binaryWriter.Write(0u);
-						num18 -= 1u;
+						valuesLeft -= 1u;
 					}
-					while (num18 > 0u);
+					while (valuesLeft > 0u);
 				}
-				binaryWriter.Seek(num10, SeekOrigin.Begin);
+				binaryWriter.Seek(entryOffset, SeekOrigin.Begin);
 				binaryWriter.Write(0u);
 				binaryWriter.Close();
 				fileStream.Close();
