@@ -276,27 +276,27 @@ namespace TalviTo.NanoIO {
             uint entriesOffset = m_CurrentOffset + 0x2;
             m_CurrentOffset = entriesOffset;
             m_NextWritableOffset = entriesOffset + entryCount * 0xcu + 0x4;
-            WriteTiffDE(0xfe, TiffDE_Type.LONG, 1, 0u);
+            WriteTiffDE((uint)TiffDE_Tag.NewSubFileType, TiffDE_Type.LONG, 1, 0u);
             uint width = (uint)page.Width;
-            WriteTiffDE(0x100, TiffDE_Type.LONG, 1, width);
+            WriteTiffDE((uint)TiffDE_Tag.ImageWidth, TiffDE_Type.LONG, 1, width);
             uint height = (uint)page.Height;
-            WriteTiffDE(0x101, TiffDE_Type.LONG, 1, height);
-            WriteTiffDE(0x102, TiffDE_Type.SHORT, 1, 0x10u);
+            WriteTiffDE((uint)TiffDE_Tag.ImageHeight, TiffDE_Type.LONG, 1, height);
+            WriteTiffDE((uint)TiffDE_Tag.BitsPerSample, TiffDE_Type.SHORT, 1, 0x10u);
             ArrayList stripOffsets = m_StripOffsets;
-            WriteTiffDE(0x111, TiffDE_Type.LONG, stripOffsets.Count, stripOffsets);
+            WriteTiffDE((uint)TiffDE_Tag.StripOffsets, TiffDE_Type.LONG, stripOffsets.Count, stripOffsets);
             m_StripOffsets.Clear();
-            WriteTiffDE(0x116, TiffDE_Type.LONG, 1, 3u);
+            WriteTiffDE((uint)TiffDE_Tag.RowsPerStrip, TiffDE_Type.LONG, 1, 3u);
             ArrayList stripByteCounts = m_StripByteCounts;
-            WriteTiffDE(0x117, TiffDE_Type.LONG, stripByteCounts.Count, stripByteCounts);
+            WriteTiffDE((uint)TiffDE_Tag.BytesPerStrip, TiffDE_Type.LONG, stripByteCounts.Count, stripByteCounts);
             m_StripByteCounts.Clear();
             string software = AssertValidString(page.MetaData.Software);
-            WriteTiffDE(0x131, TiffDE_Type.ASCII, software.Length, software);
+            WriteTiffDE((uint)TiffDE_Tag.Software, TiffDE_Type.ASCII, software.Length, software);
             string dateTime = AssertValidString(page.MetaData.DateTime);
-            WriteTiffDE(0x132, TiffDE_Type.ASCII, dateTime.Length, dateTime);
-            WriteTiffDE(0x13d, TiffDE_Type.SHORT, 1, 1u);
+            WriteTiffDE((uint)TiffDE_Tag.DateTime, TiffDE_Type.ASCII, dateTime.Length, dateTime);
+            WriteTiffDE((uint)TiffDE_Tag.PredictorForCompression, TiffDE_Type.SHORT, 1, 1u);
             if (m_FileType == ImageFileType.STK) {
                 ArrayList metaMorphParameters = m_MetaMorphParameters;
-                WriteTiffDE(0x835d, TiffDE_Type.RATIONAL, metaMorphParameters.Count / 6, metaMorphParameters);
+                WriteTiffDE((uint)TiffDE_Tag.MetamorphStackDecleration, TiffDE_Type.RATIONAL, metaMorphParameters.Count / 6, metaMorphParameters);
             }
             Type tagType = typeof(ParameterTag);
             for (int parameterIndex = 0; parameterIndex < parameters.Count; parameterIndex++) {
