@@ -366,7 +366,7 @@ namespace TalviTo.NanoIO
 				{
 					KeyValuePair keyValuePair = (KeyValuePair)imageFiles[j];
 					imageFiles[j] = (NanoImageFile)keyValuePair.GetValue();
-					IDisposable disposable = (object)keyValuePair as IDisposable;
+					IDisposable disposable = keyValuePair as IDisposable;
 					if (disposable != null)
 					{
 						disposable.Dispose();
@@ -806,7 +806,7 @@ namespace TalviTo.NanoIO
 			{
 				bufferedPages.Clear();
 				IDisposable disposable;
-				if ((disposable = ((object)this.m_BufferedPages as IDisposable)) != null)
+				if ((disposable = (this.m_BufferedPages as IDisposable)) != null)
 				{
 					disposable.Dispose();
 				}
