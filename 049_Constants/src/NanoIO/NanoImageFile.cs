@@ -107,7 +107,7 @@ namespace TalviTo.NanoIO
 				{
 					return null;
 				}
-				SafeIplImage safeIplImage = SafeIplImage.CreateNew(i->width, i->height, 16, 1);
+				SafeIplImage safeIplImage = SafeIplImage.CreateNew(i->width, i->height, SafeIplImage.k_IPL_DEPTH_16U, 1);
 				i->data = (int)safeIplImage.imageData;
 				if (!TiffReader.ReadImageData(this.m_pTiffFile, i))
 				{

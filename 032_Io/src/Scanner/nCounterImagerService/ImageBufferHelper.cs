@@ -54,7 +54,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
     {
       IntPtr image = AllocImage16(h, w);
       NanoImage nimg;
-      SafeIplImage iplImage = SafeIplImage.CreateNewHeader(w, h, 16, 1, image.ToPointer());
+      SafeIplImage iplImage = SafeIplImage.CreateNewHeader(w, h, SafeIplImage.k_IPL_DEPTH_16U, 1, image.ToPointer());
       nimg = new NanoImage(iplImage);
 
       return nimg;

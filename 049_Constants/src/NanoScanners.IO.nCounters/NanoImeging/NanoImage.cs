@@ -33,7 +33,7 @@ namespace TalviTo.NanoCore
 
         public NanoImage(int height, int width)
         {
-            m_IplImage = SafeIplImage.CreateNew(width,height,16,1);
+            m_IplImage = SafeIplImage.CreateNew(width,height,SafeIplImage.k_IPL_DEPTH_16U,1);
             m_Error = null;
             m_MetaData = new NanoImageMetaData();
         }
@@ -262,7 +262,7 @@ namespace TalviTo.NanoCore
 
             if (m_IplImage.depth != 16) return null;
 
-            SafeIplImage dstImage = SafeIplImage.CreateNew(height, width, 16, 1);
+            SafeIplImage dstImage = SafeIplImage.CreateNew(height, width, SafeIplImage.k_IPL_DEPTH_16U, 1);
 
             ushort* srcPtr = (ushort*)m_IplImage.imageData;
             ushort* dstPtr = (ushort*)dstImage.imageData;
