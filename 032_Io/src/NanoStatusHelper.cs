@@ -6,18 +6,18 @@ namespace TalviTo.DigitalAnalyzer.SC2
             return ClientMessageLookup(info.ActionType, info.ReasonType);
         }
 
-        public static string ClientMessageLookup(Constants.NanoScanActionType nStateType, Constants.NanoScanReasonType nReasonType) {
+        public static string ClientMessageLookup(Constants.NanoScanActionType nActionType, Constants.NanoScanReasonType nReasonType) {
             string sMessage = ClientMsg02;
             if (nReasonType == Constants.NanoScanReasonType.AutoRestartFailure) {
                 sMessage = ClientMsg06;
                 sMessage += string.Format(" {0}", ClientMsg03);
             } else if (nReasonType == Constants.NanoScanReasonType.OutOfBounds) {
-                if (nStateType == Constants.NanoScanActionType.CartridgeSkipped)
+                if (nActionType == Constants.NanoScanActionType.CartridgeSkipped)
                     sMessage = ClientMsg10;
                 else
                     sMessage = ClientMsg09;
             } else if (nReasonType == Constants.NanoScanReasonType.NoFocus) {
-                if (nStateType == Constants.NanoScanActionType.CartridgeSkipped)
+                if (nActionType == Constants.NanoScanActionType.CartridgeSkipped)
                     sMessage = ClientMsg10;
                 else
                     sMessage = ClientMsg09;
@@ -27,9 +27,9 @@ namespace TalviTo.DigitalAnalyzer.SC2
             } else if (nReasonType == Constants.NanoScanReasonType.NoLight) {
                 sMessage = ClientMsg05;
             } else if (nReasonType == Constants.NanoScanReasonType.UserAbort) {
-                if (nStateType == Constants.NanoScanActionType.CartridgeSkipped)
+                if (nActionType == Constants.NanoScanActionType.CartridgeSkipped)
                     sMessage = ClientMsg12;
-                else if (nStateType == Constants.NanoScanActionType.RunSkipped)
+                else if (nActionType == Constants.NanoScanActionType.RunSkipped)
                     sMessage = ClientMsg13;
                 else
                     sMessage = ClientMsg13;

@@ -51,13 +51,13 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
         }
         internal int GetTimeRemaining() {
             // Note that time remaining is in msec
-            int microSec = m_TimeRemainingED + m_TimeRemainingSD;
+            int milliSec = m_TimeRemainingED + m_TimeRemainingSD;
             for (int i = 0; i < m_LaneCapacity; i++) {
                 if (m_Lanes[i] != null) {
-                    microSec += m_Lanes[i].GetTimeRemaining();
+                    milliSec += m_Lanes[i].GetTimeRemaining();
                 }
             }
-            return microSec;
+            return milliSec;
         }
     }
 }

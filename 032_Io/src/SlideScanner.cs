@@ -58,7 +58,7 @@ namespace TalviTo.DigitalAnalyzer.SC2 {
             m_PausePending = false;
             while (m_Paused) {
                 // Wait for the resume message
-                System.Threading.Thread.Sleep((int)RESUME_DELAY);
+                System.Threading.Thread.Sleep(RESUME_DELAY);
                 sTimeNeeded += RESUME_DELAY;
                 if (m_CancellationPending) {
                     m_Paused = false;
