@@ -749,19 +749,19 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
             List<NanoCheckerBlock> blocks = chkDef.Blocks;
             int nActiveLane = 0;
-            int nAtCnt = 0;
+            int nAfCnt = 0;
             for (int iBlock = 0; iBlock < blocks.Count; iBlock++)
             {
                 NanoCheckerBlock blck = blocks[iBlock];
                 foreach (NanoCheckerItem item in blck.Items)
                 {
-                    if ((int)item.Action == (int)ActionType.AF)
+                    if (item.Action == (int)ActionType.AF)
                     {
-                        nAtCnt++;
+                        nAfCnt++;
                     }
                     if (++nActiveLane >= lane.FovCount)
                     {
-                        lane.m_EstCountAF = nAtCnt;
+                        lane.m_EstCountAF = nAfCnt;
                         return true;
                     }
                 }
