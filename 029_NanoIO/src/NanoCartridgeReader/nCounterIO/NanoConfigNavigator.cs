@@ -213,7 +213,7 @@ namespace TalviTo.IO
 
                             // prefix Hidden to ensure that it's the last item in the list after
                             // sorting (this is important for NFI file generation for backward
-                            // compatibility---see Related Work Item 51118)
+                            // compatibility)
                             Properties.Add("zHidden", manInfo);
                         }
 
