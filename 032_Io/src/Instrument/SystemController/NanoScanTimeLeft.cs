@@ -42,14 +42,14 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
         public void SetTotalSeconds(int seconds)
         {
-            m_TimeSpan = new TimeSpan(10000000L * seconds);
+            m_TimeSpan = new TimeSpan(TimeSpan.TicksPerSecond * seconds);
         }
 
         // Perform one second decrement
         public void TickDown()
         {
             if (m_TimeSpan.TotalSeconds > 0)
-                m_TimeSpan = m_TimeSpan.Subtract(new TimeSpan(10000000L)); // ticks per second
+                m_TimeSpan = m_TimeSpan.Subtract(new TimeSpan(TimeSpan.TicksPerSecond));
         }
 
         public String ToCompletionTime()
