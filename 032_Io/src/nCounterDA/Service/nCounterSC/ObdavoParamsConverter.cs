@@ -116,13 +116,13 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
     public AutoFocusParams GetFocus(TalviTo.IO.ConfigSC.FocusSetImpl.OEM settings)
     {
-      ChannelColor fixColor = ((FocusSetImpl)settings).GetAcquireSet().Color;
+      ChannelColor fixColor = settings.GetAcquireSet().Color;
 
       AutoFocusParams focusParams = new AutoFocusParams();
-      focusParams.binning = (short)((FocusSetImpl)settings).GetAcquireSet().BinSize;
+      focusParams.binning = (short)settings.GetAcquireSet().BinSize;
       focusParams.emissionColor = ToEM(fixColor);
       focusParams.excitationColor = ToEX(fixColor);
-      focusParams.exposureTime = (float)((FocusSetImpl)settings).GetAcquireSet().ExpTime;
+      focusParams.exposureTime = (float)settings.GetAcquireSet().ExpTime;
       focusParams.ledColor = ToLED(fixColor);
       focusParams.ledIntensity = (byte)255;
       focusParams.scoringMethod = 1;
