@@ -201,27 +201,27 @@ namespace TalviTo.NanoIO
                         switch ((int)tagIndex)
                         {
                             // NOTE: please check the default values before implementing!
-                            case 0:
+                            case (int)Constants.NIPParameterTags.MaxSegPerCh:
                                 this.m_Parameters.SetMaxSegPerCh(System.Convert.ToInt32(val)); break;
-                            case 1:
+                            case (int)Constants.NIPParameterTags.FiducalsPresent:
                                 this.m_Parameters.SetFiducalsPresent(System.Convert.ToInt32(System.Convert.ToBoolean(val))); break;
-                            case 2:
+                            case (int)Constants.NIPParameterTags.UsePredefinedChannelTransforms:
                                 this.m_Parameters.SetUsePredefinedChannelTransforms(System.Convert.ToInt32(System.Convert.ToBoolean(val))); break;
-                            case 3:
+                            case (int)Constants.NIPParameterTags.MaxStringSize:
                                 this.m_Parameters.SetMaxStringSize(System.Convert.ToInt32(val)); break;
-                            case 4:
+                            case (int)Constants.NIPParameterTags.SearchDistHorizontal:
                                 this.m_Parameters.SetSearchDistHorz(System.Convert.ToInt32(val)); break;
-                            case 5:
+                            case (int)Constants.NIPParameterTags.SearchDistVertical:
                                 this.m_Parameters.SetSearchDistVert(System.Convert.ToInt32(val)); break;
-                            case 6:
+                            case (int)Constants.NIPParameterTags.FilterBleedThrough:
                                 this.m_Parameters.SetFilterBleedThrough(System.Convert.ToInt32(System.Convert.ToBoolean(val))); break;
-                            case 7:
+                            case (int)Constants.NIPParameterTags.SpotToSpotMin:
                                 this.m_Parameters.SetSpotToSpotMin(System.Convert.ToSingle(val, System.Globalization.CultureInfo.InvariantCulture)); break;
-                            case 8:
+                            case (int)Constants.NIPParameterTags.SpotToSpotMax:
                                 this.m_Parameters.SetSpotToSpotMax(System.Convert.ToSingle(val, System.Globalization.CultureInfo.InvariantCulture)); break;
-                            case 26:
+                            case (int)Constants.NIPParameterTags.Name:
                                 this.m_Parameters.SetSoftwareName(val); break;
-                            case 27:
+                            case (int)Constants.NIPParameterTags.Version:
                                 this.m_Parameters.SetSoftwareVersion(val); break;
                         }
                         NanoParameter param = new NanoParameter(Constants.ParameterType.String, 
