@@ -225,7 +225,7 @@ namespace TalviTo.NanoIO
                                 this.m_Parameters.SetSoftwareVersion(val); break;
                         }
                         NanoParameter param = new NanoParameter(Constants.ParameterType.String, 
-                                                             ((Constants.APFSectionTags)Constants.APFSectionTags.AlgReporter).ToString(),
+                                                             Constants.APFSectionTags.AlgReporter.ToString(),
                                                              key, key, val, val, val, val, false);
                         this.m_Parameters.AddUserParameter(param);
 
@@ -243,7 +243,7 @@ namespace TalviTo.NanoIO
                     {
                         // Store anything else as a user parameter
                         NanoParameter param = new NanoParameter(Constants.ParameterType.String, 
-                                                             ((Constants.APFSectionTags)Constants.APFSectionTags.AlgReporter).ToString(),
+                                                             Constants.APFSectionTags.AlgReporter.ToString(),
                                                              key, key, val, val, val, val, false);
                         this.m_Parameters.AddUserParameter(param);
                     }

@@ -57,7 +57,7 @@ namespace TalviTo.NanoIO
                 ((NanoDoubleArray)fcParams.FidIntMin)[c] = minVals[c];
             }
 
-            paramNameBase = ((Constants.NIPParameterTags)Constants.NIPParameterTags.ElectronsPerADU).ToString();
+            paramNameBase = Constants.NIPParameterTags.ElectronsPerADU.ToString();
             curParam = options.GetUserParameter(paramNameBase);
             if (curParam != null)
             {
@@ -69,7 +69,7 @@ namespace TalviTo.NanoIO
                 return null;
             }
 
-            paramNameBase = ((Constants.NIPParameterTags)Constants.NIPParameterTags.FiducialIntensityExpectedMetric).ToString();
+            paramNameBase = Constants.NIPParameterTags.FiducialIntensityExpectedMetric.ToString();
             curParam = options.GetUserParameter(paramNameBase);
             if (curParam != null)
             {
