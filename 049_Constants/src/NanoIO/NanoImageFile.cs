@@ -102,24 +102,24 @@ namespace TalviTo.NanoIO
 		{
 			try
 			{
-				TiffImage* i = TiffReader.GetTiffImage(this.m_pTiffFile, index);
-				if (i == null)
+				TiffImage* tiffImage = TiffReader.GetTiffImage(this.m_pTiffFile, index);
+				if (tiffImage == null)
 				{
 					return null;
 				}
-				SafeIplImage safeIplImage = SafeIplImage.CreateNew(i->width, i->height, SafeIplImage.k_IPL_DEPTH_16U, 1);
-				i->data = (int)safeIplImage.imageData;
-				if (!TiffReader.ReadImageData(this.m_pTiffFile, i))
+				SafeIplImage safeIplImage = SafeIplImage.CreateNew(tiffImage->width, tiffImage->height, SafeIplImage.k_IPL_DEPTH_16U, 1);
+				tiffImage->data = (int)safeIplImage.imageData;
+				if (!TiffReader.ReadImageData(this.m_pTiffFile, tiffImage))
 				{
 					return null;
 				}
-				i->data = 0;
+				tiffImage->data = 0;
 				NanoImage image = new NanoImage(safeIplImage);
-				if (!this.GetNanoImageInfo(i, image.MetaData))
+				if (!this.GetNanoImageInfo(tiffImage, image.MetaData))
 				{
 					return null;
 				}
-				TiffImage.Delete(i, 1u);
+				TiffImage.Delete(tiffImage, 1u);
 				return image;
 			}
 			catch (Exception ex)
@@ -133,17 +133,17 @@ namespace TalviTo.NanoIO
 		{
 			try
 			{
-				TiffImage* i = TiffReader.GetTiffImage(this.m_pTiffFile, index);
-				if (i == null)
+				TiffImage* tiffImage = TiffReader.GetTiffImage(this.m_pTiffFile, index);
+				if (tiffImage == null)
 				{
 					return null;
 				}
 				NanoImageMetaData nanoImageMetaData = new NanoImageMetaData();
-				if (!this.GetNanoImageInfo(i, nanoImageMetaData))
+				if (!this.GetNanoImageInfo(tiffImage, nanoImageMetaData))
 				{
 					return null;
 				}
-				TiffImage.Delete(i, 1u);
+				TiffImage.Delete(tiffImage, 1u);
 				return nanoImageMetaData;
 			}
 			catch (Exception ex)
@@ -483,8 +483,8 @@ namespace TalviTo.NanoIO
 			{
 				if (!string.IsNullOrEmpty(this.m_FilePath))
 				{
-					IntPtr intPtr = Marshal.StringToCoTaskMemAnsi(this.m_FilePath);
-					sbyte* pPath = (sbyte*)intPtr.ToPointer();
+					IntPtr ansiPath = Marshal.StringToCoTaskMemAnsi(this.m_FilePath);
+					sbyte* pPath = (sbyte*)ansiPath.ToPointer();
 					TiffReader* pMemory = (TiffReader*)NativeHeap.New(48u);
 					TiffReader* pTiffFile;
 					bool constructed = false;
@@ -508,7 +508,7 @@ namespace TalviTo.NanoIO
 						}
 					}
 					this.m_pTiffFile = pTiffFile;
-					Marshal.FreeCoTaskMem(intPtr);
+					Marshal.FreeCoTaskMem(ansiPath);
 					if (!TiffReader.IsOpen(this.m_pTiffFile))
 					{
 						this.m_Error = NanoFormat.ErrorMessage(MethodBase.GetCurrentMethod(), new string(*(sbyte**)((byte*)this.m_pTiffFile + 4)));
