@@ -814,10 +814,10 @@ namespace TalviTo.DigitalAnalyzer.SC2
             }
 
             int spotCount = NanoFovMetrix.GetSpotCountSum(metrix);
-            double spotDesnity = spotCount / Settings.Config.Fov.GetUmPerFov();
-            m_Logger.LogInfoMSG(String.Format("Spot Density is {0:0.00}", spotDesnity));
+            double spotDensity = spotCount / Settings.Config.Fov.GetUmPerFov();
+            m_Logger.LogInfoMSG(String.Format("Spot Density is {0:0.00}", spotDensity));
 
-            if (spotDesnity < Settings.Config.SpotDensityOffset.SpotDensityThreshold)
+            if (spotDensity < Settings.Config.SpotDensityOffset.SpotDensityThreshold)
             {
                 m_SpotDensityCheckPending = false;
                 m_Logger.LogInfoMSG("Spot Density is below threshold: Continue normal scanning");
