@@ -754,7 +754,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
 
         public void Apply(TalviTo.nCounter.Pipeline.NanoFovProcessedEventArgs args)
         {
-            m_FovProcssedEventArgs = args;
+            m_FovProcessedEventArgs = args;
         }
         private NanoFovMetrix WaitForDensityAnalysis(LaneFov fovNow)
         {
@@ -764,13 +764,13 @@ namespace TalviTo.DigitalAnalyzer.SC2
             {
                 NanoFovMetrix metrix = null;
                 
-                if (m_FovProcssedEventArgs != null)
+                if (m_FovProcessedEventArgs != null)
                 {
-                    if (m_FovProcssedEventArgs.Tag.LaneID == m_Model.m_SampleNumber && 
-                        m_FovProcssedEventArgs.Tag.FovID == fovNow.ID)
+                    if (m_FovProcessedEventArgs.Tag.LaneID == m_Model.m_SampleNumber && 
+                        m_FovProcessedEventArgs.Tag.FovID == fovNow.ID)
                     {
-                        metrix = m_FovProcssedEventArgs.FovData;
-                        m_FovProcssedEventArgs = null;
+                        metrix = m_FovProcessedEventArgs.FovData;
+                        m_FovProcessedEventArgs = null;
                         return metrix;
                     }
                 }
@@ -784,7 +784,7 @@ namespace TalviTo.DigitalAnalyzer.SC2
             return null;
         }        
 
-        private NanoFovProcessedEventArgs m_FovProcssedEventArgs; 
+        private NanoFovProcessedEventArgs m_FovProcessedEventArgs; 
         private int m_SpotDensityBlocksSkipped = 0;
         private bool m_SpotDensityCheckPending = true;
         private void HandleDensityCheck(int fovCaptured, LaneFov fovNow)
