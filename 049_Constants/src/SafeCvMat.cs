@@ -57,7 +57,7 @@ namespace TalviTo.NanoCore {
             if (nativeMatrix != null) {
                 matrix = new SafeCvMat();
                 matrix.m_HeaderOnly = true;
-                var matrixHandle = new System.IntPtr((void*)nativeMatrix);
+                var matrixHandle = new System.IntPtr(nativeMatrix);
                 matrix.SetHandle(matrixHandle);
                 *(int*)((byte*)nativeMatrix + 12) = (int)data;
             }
