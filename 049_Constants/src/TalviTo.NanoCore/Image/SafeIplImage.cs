@@ -78,8 +78,8 @@ namespace TalviTo.NanoCore
         {
             get
             {
-                _IplImage* handle = (_IplImage*)this.handle.ToPointer();
-                return (handle->height * handle->width);
+                _IplImage* iplImage = (_IplImage*)this.handle.ToPointer();
+                return (iplImage->height * iplImage->width);
             }
         }
 
