@@ -153,7 +153,7 @@ namespace Gen3Gui.Windows
 		{
 			char quote = '\"';
 
-            // Stop guiclientcontrol from running so it does not stop the service tool UN-56
+            // Stop guiclientcontrol from running so it does not stop the service tool
             clientGuiControl.Log.LogMessage(MessageType.Information, string.Format("Killing shell process"));
             Helpers.KillShellProcess();
 
