@@ -30,6 +30,23 @@ namespace Program.Tests
             Directory.Delete(dir, true);
         }
 
+        // Two workflows that invoke each other are each documented once.
+        [Fact]
+        public void ScriptDocumentorStopsOnWorkflowsInvokingEachOther()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            const string ns = "xmlns=\"http://schemas.microsoft.com/netfx/2009/xaml/activities\" xmlns:g=\"clr-namespace:EvnoLiaActivities.General;assembly=EvnoLiaActivities\"";
+            File.WriteAllText(Path.Combine(dir, "a.xaml"), "<Activity " + ns + "><g:InvokeChildWorkflow WorkflowName=\"b.xaml\" /></Activity>");
+            File.WriteAllText(Path.Combine(dir, "b.xaml"), "<Activity " + ns + "><g:InvokeChildWorkflow WorkflowName=\"a.xaml\" /></Activity>");
+
+            string doc = ScriptDocumentor.Process(Path.Combine(dir, "a.xaml"));
+
+            Assert.NotNull(doc);
+            Assert.Contains("href=\"a.html\"", File.ReadAllText(Path.Combine(Path.GetDirectoryName(doc), "b.html")));
+            Directory.Delete(Path.GetDirectoryName(doc), true);
+            Directory.Delete(dir, true);
+        }
+
         [Fact]
         public void ScriptDocumentorReturnsNullForMissingWorkflow()
         {

@@ -71,6 +71,8 @@ namespace EvnoLia
                 Transformer.Transform(Input, null, Output);
             }
 
+            m_ProcessedFiles.Add(NewFileName);
+
             // Now recurse through any InvokeChildWorkflow tags to find additional XAML
             // workflows that we need to process.
             XDocument xdoc = XDocument.Load(FileName);
@@ -85,7 +87,6 @@ namespace EvnoLia
                 }
             }
 
-            m_ProcessedFiles.Add(NewFileName);
             return NewFileName;
         } // end Process_Core
     }
