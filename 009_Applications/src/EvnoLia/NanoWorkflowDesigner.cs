@@ -336,12 +336,12 @@ namespace EvnoLia
         {
             try
             {
+                var LoadedWorkflow = ActivityXamlServices.Load(sFullFilePath);
                 if (!this.SetupNewDesigner())
                 {
                     return;
                 }
 
-                var LoadedWorkflow = ActivityXamlServices.Load(sFullFilePath);
                 m_FullPathOnDisk = sFullFilePath;
                 m_IsChanged = false;
 
