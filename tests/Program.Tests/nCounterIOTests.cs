@@ -131,6 +131,32 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void MtxWrittenAndReadUnderACommaDecimalCultureKeepsLaneAndFovMetrics()
+        {
+            var lane = new NanoLane { ID = 1, FovCount = 1, BindingDensity = 1.25 };
+            lane.LaneMetrics.InverseRateObs = 0.5;
+            lane.CodeClassList.Add(1, new NanoCodeClass { Key = 1, Name = "Endogenous", Active = 1 });
+            lane.CodeList.Add("BGYRBG", new NanoCode { Code = "BGYRBG", ClassKey = 1, GeneName = "ACTB", ValidCount = 42 });
+            var fov = new NanoFovMetrix { ID = 1 };
+            fov.Coords.X = 1.5f;
+            lane.FovList.Add(fov.ID, fov);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var writer = new NanoRCCFile(Path.Combine(m_Dir, "lane01.RCI")) { Lane = lane };
+                Assert.True(writer.Write(LaneFileType.MTX, "2.1"), writer.Error);
+
+                var reader = new NanoRCCFile(Path.Combine(m_Dir, "lane01.MTX"));
+                Assert.True(reader.Read(), reader.Error);
+                Assert.Equal(1.25, reader.Lane.BindingDensity);
+                Assert.Equal(0.5, reader.Lane.LaneMetrics.InverseRateObs);
+                Assert.Equal(1.5f, ((NanoFovMetrix)reader.Lane.FovList[1]).Coords.X);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void FovImageWithANonNumericFovPartIsSkippedByTheFolderScan()
         {
             File.WriteAllText(Path.Combine(m_Dir, "20261210_C1_L1_F012.TIF"), "");

@@ -2,6 +2,7 @@
 
 using System;
 using System.Text;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -187,63 +188,63 @@ namespace TalviTo.IO
             stringToReturn += string.Format(",{0}", fov.FovClass);
             stringToReturn += string.Format(",{0}", fov.Registered);
             stringToReturn += string.Format(",{0}", fov.FiducialCount);
-            stringToReturn += string.Format(",{0:0.###}", fov.FocusQuality);
-            stringToReturn += string.Format(",{0:0.###}", fov.FiducialLocalizationPopAvg);
-            stringToReturn += string.Format(",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg);
-            stringToReturn += string.Format(",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg);
-            stringToReturn += string.Format(",{0:0.###}", fov.FiducialPreLocalizationPopAvg);
-            stringToReturn += string.Format(",{0:0.###}", fov.Coords.X);
-            stringToReturn += string.Format(",{0:0.###}", fov.Coords.Y);
-            stringToReturn += string.Format(",{0:0.###}", fov.Coords.Z);
+            stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FocusQuality);
+            stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialLocalizationPopAvg);
+            stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg);
+            stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg);
+            stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialPreLocalizationPopAvg);
+            stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.X);
+            stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Y);
+            stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Z);
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.##}", fov.BackgroundLaplacianStd[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundLaplacianStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.##}", fov.BackgroundIntensityAvg[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.###}", fov.BackgroundIntensityStd[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.BackgroundIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.###}", fov.AIMObserved[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.AIMObserved[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.###}", fov.PixelShiftInitialX[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialX[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.###}", fov.PixelShiftInitialY[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialY[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.##}", fov.FiducialIntensityAvg[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.##}", fov.FiducialIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.###}", fov.FiducialIntensityStd[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.##}", fov.ReporterIntensityAvg[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.##}", fov.ReporterIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                stringToReturn += string.Format(",{0:0.###}", fov.ReporterIntensityStd[value]);
+                stringToReturn += string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterIntensityStd[value]);
             }
 
             return (stringToReturn);
@@ -260,56 +261,56 @@ namespace TalviTo.IO
 
             Array enumValues = Enum.GetValues(typeof(ChannelCode));
 
-            workString.Append(string.Format("{0}", fov.ID) + string.Format(",{0:0.###}", fov.Coords.X) + string.Format(",{0:0.###}", fov.Coords.Y) + string.Format(",{0:0.###}", fov.Coords.Z) + string.Format(",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.FiducialCount) + string.Format(",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopStd));
+            workString.Append(string.Format("{0}", fov.ID) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.X) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Y) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Z) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.FiducialCount) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopStd));
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.AIMObserved[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.AIMObserved[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.FiducialIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.FiducialIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.FiducialIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.ReporterIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.ReporterIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.ReporterIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundLaplacianStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundLaplacianStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.BackgroundIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.BackgroundIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialX[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialX[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialY[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialY[value]);
             }
 
             return (workString.ToString());
@@ -327,56 +328,56 @@ namespace TalviTo.IO
 
             Array enumValues = Enum.GetValues(typeof(ChannelCode));
 
-            workString.Append(string.Format("{0}", fov.ID) + string.Format(",{0:0.###}", fov.Coords.X) + string.Format(",{0:0.###}", fov.Coords.Y) + string.Format(",{0:0.###}", fov.Coords.Z) + string.Format(",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.FiducialCount) + string.Format(",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopStd));
+            workString.Append(string.Format("{0}", fov.ID) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.X) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Y) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Z) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.FiducialCount) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopStd));
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.AIMObserved[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.AIMObserved[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.FiducialIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.FiducialIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.FiducialIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.ReporterIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.ReporterIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.ReporterIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundLaplacianStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundLaplacianStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.BackgroundIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.BackgroundIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialX[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialX[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialY[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialY[value]);
             }
 
             foreach (int value in enumValues)
@@ -399,56 +400,56 @@ namespace TalviTo.IO
 
             Array enumValues = Enum.GetValues(typeof(ChannelCode));
 
-            workString.Append(string.Format("{0}", fov.ID) + string.Format(",{0:0.###}", fov.Coords.X) + string.Format(",{0:0.###}", fov.Coords.Y) + string.Format(",{0:0.###}", fov.Coords.Z) + string.Format(",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.ValidCount) + string.Format(",{0}", fov.FiducialCount) + string.Format(",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopStd));
+            workString.Append(string.Format("{0}", fov.ID) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.X) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Y) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Z) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.ValidCount) + string.Format(",{0}", fov.FiducialCount) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopStd));
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.AIMObserved[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.AIMObserved[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.FiducialIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.FiducialIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.FiducialIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.ReporterIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.ReporterIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.ReporterIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundLaplacianStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundLaplacianStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.BackgroundIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.BackgroundIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialX[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialX[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialY[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialY[value]);
             }
 
             foreach (int value in enumValues)
@@ -471,59 +472,59 @@ namespace TalviTo.IO
 
             Array enumValues = Enum.GetValues(typeof(ChannelCode));
 
-            workString.Append(string.Format("{0}", fov.ID) + string.Format(",{0:0.###}", fov.Coords.X) + string.Format(",{0:0.###}", fov.Coords.Y) + string.Format(",{0:0.###}", fov.Coords.Z) + string.Format(",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.ValidCount) + string.Format(",{0}", fov.FiducialCount) + string.Format(",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopStd)
+            workString.Append(string.Format("{0}", fov.ID) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.X) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Y) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Z) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.ValidCount) + string.Format(",{0}", fov.FiducialCount) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopStd)
                  + string.Format(",{0}", fov.AcquiredTime)
                  + string.Format(",{0}", fov.ProcessedTime)
                 );
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.AIMObserved[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.AIMObserved[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.FiducialIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.FiducialIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.FiducialIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.ReporterIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.ReporterIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.ReporterIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundLaplacianStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundLaplacianStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.BackgroundIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.BackgroundIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialX[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialX[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialY[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialY[value]);
             }
 
             foreach (int value in enumValues)
@@ -546,7 +547,7 @@ namespace TalviTo.IO
 
             Array enumValues = Enum.GetValues(typeof(ChannelCode));
 
-            workString.Append(string.Format("{0}", fov.ID) + string.Format(",{0:0.###}", fov.Coords.X) + string.Format(",{0:0.###}", fov.Coords.Y) + string.Format(",{0:0.###}", fov.Coords.Z) + string.Format(",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.ValidCount) + string.Format(",{0}", fov.FiducialCount) + string.Format(",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopStd)
+            workString.Append(string.Format("{0}", fov.ID) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.X) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Y) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Z) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.ValidCount) + string.Format(",{0}", fov.FiducialCount) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopStd)
                  + string.Format(",{0}", fov.AcquiredTime)
                  + string.Format(",{0}", fov.ProcessedTime)
                  + string.Format(",{0}", (int)fov.FocusAction)
@@ -554,52 +555,52 @@ namespace TalviTo.IO
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.AIMObserved[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.AIMObserved[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.FiducialIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.FiducialIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.FiducialIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.ReporterIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.ReporterIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.ReporterIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundLaplacianStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundLaplacianStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.BackgroundIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.BackgroundIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialX[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialX[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialY[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialY[value]);
             }
 
             foreach (int value in enumValues)
@@ -609,7 +610,7 @@ namespace TalviTo.IO
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.FiducialEPMS[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialEPMS[value]);
             }
 
             return (workString.ToString());
@@ -627,7 +628,7 @@ namespace TalviTo.IO
 
             Array enumValues = Enum.GetValues(typeof(ChannelCode));
 
-            workString.Append(string.Format("{0}", fov.ID) + string.Format(",{0:0.###}", fov.Coords.X) + string.Format(",{0:0.###}", fov.Coords.Y) + string.Format(",{0:0.###}", fov.Coords.Z) + string.Format(",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.ValidCount) + string.Format(",{0}", fov.FiducialCount) + string.Format(",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(",{0:0.###}", fov.ReporterLengthPopStd)
+            workString.Append(string.Format("{0}", fov.ID) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.X) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Y) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.Coords.Z) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FocusQuality) + string.Format(",{0}", fov.FovClass) + string.Format(",{0}", fov.Registered) + string.Format(",{0}", fov.ValidCount) + string.Format(",{0}", fov.FiducialCount) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialPreLocalizationPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctAvgDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialNIRPctStdDevPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopAvg) + string.Format(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterLengthPopStd)
                  + string.Format(",{0}", fov.AcquiredTime)
                  + string.Format(",{0}", fov.ProcessedTime)
                  + string.Format(",{0}", (int)fov.FocusAction)
@@ -635,52 +636,52 @@ namespace TalviTo.IO
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.AIMObserved[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.AIMObserved[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.FiducialIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.FiducialIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.FiducialIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.ReporterIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.ReporterIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.ReporterIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ReporterIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundLaplacianStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundLaplacianStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.##}", fov.BackgroundIntensityAvg[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.##}", fov.BackgroundIntensityAvg[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.BackgroundIntensityStd[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.BackgroundIntensityStd[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialX[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialX[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.PixelShiftInitialY[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.PixelShiftInitialY[value]);
             }
 
             foreach (int value in enumValues)
@@ -690,32 +691,32 @@ namespace TalviTo.IO
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.FiducialEPMS[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.FiducialEPMS[value]);
             }
 
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.######}", fov.ChTForm1[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.######}", fov.ChTForm1[value]);
             }
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.######}", fov.ChTForm2[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.######}", fov.ChTForm2[value]);
             }
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.ChTForm3[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ChTForm3[value]);
             }
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.######}", fov.ChTForm4[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.######}", fov.ChTForm4[value]);
             }
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.######}", fov.ChTForm5[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.######}", fov.ChTForm5[value]);
             }
             foreach (int value in enumValues)
             {
-                workString.AppendFormat(",{0:0.###}", fov.ChTForm6[value]);
+                workString.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.###}", fov.ChTForm6[value]);
             }
             return (workString.ToString());
         }

@@ -1,6 +1,7 @@
 namespace TalviTo.IO
 {
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Reflection;
     using Utilities;
@@ -56,7 +57,7 @@ namespace TalviTo.IO
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
                 m_Lane.FovCount = Convert.ToInt32(line[1]);
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[2]);
-                m_Lane.QualityScore = Convert.ToDouble(line[1]);
+                m_Lane.QualityScore = Convert.ToDouble(line[1], CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -366,7 +367,7 @@ namespace TalviTo.IO
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[4]);
                 m_Lane.StagePosition = Convert.ToInt32(line[1]);
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[5]);
-                m_Lane.BindingDensity = Convert.ToDouble(line[1]);
+                m_Lane.BindingDensity = Convert.ToDouble(line[1], CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -432,7 +433,7 @@ namespace TalviTo.IO
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[4]);
                 m_Lane.StagePosition = Convert.ToInt32(line[1]);
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[5]);
-                m_Lane.BindingDensity = Convert.ToDouble(line[1]);
+                m_Lane.BindingDensity = Convert.ToDouble(line[1], CultureInfo.InvariantCulture);
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[6]);
                 m_Lane.CartridgeID = line[1];
             }
@@ -500,7 +501,7 @@ namespace TalviTo.IO
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[4]);
                 m_Lane.StagePosition = Convert.ToInt32(line[1]);
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[5]);
-                m_Lane.BindingDensity = Convert.ToDouble(line[1]);
+                m_Lane.BindingDensity = Convert.ToDouble(line[1], CultureInfo.InvariantCulture);
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[6]);
                 m_Lane.CartridgeID = line[1];
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[7]);
@@ -560,9 +561,9 @@ namespace TalviTo.IO
 
                 // set all values
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[0]);
-                m_Lane.LaneMetrics.InverseRateObs = Convert.ToDouble(line[1]);
+                m_Lane.LaneMetrics.InverseRateObs = Convert.ToDouble(line[1], CultureInfo.InvariantCulture);
                 line = NanoSSVReader.ConvertCSVLineToArray((string)sectionLines[1]);
-                m_Lane.LaneMetrics.InverseRateApplied = Convert.ToDouble(line[1]);
+                m_Lane.LaneMetrics.InverseRateApplied = Convert.ToDouble(line[1], CultureInfo.InvariantCulture);
 
             }
             catch (Exception ex)
@@ -648,7 +649,7 @@ namespace TalviTo.IO
                     code.GeneName = line[(int)RCCCode_SummaryTags.GeneName];
                     try
                     {
-                        code.QualityScore = Convert.ToSingle(line[(int)RCCCode_SummaryTags.QualityScore]);
+                        code.QualityScore = Convert.ToSingle(line[(int)RCCCode_SummaryTags.QualityScore], CultureInfo.InvariantCulture);
                         code.ValidCount = Convert.ToInt32(line[(int)RCCCode_SummaryTags.Count]);
                     }
                     catch (Exception ex)

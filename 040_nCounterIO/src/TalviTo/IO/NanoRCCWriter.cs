@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 using TalviTo.Utilities;
@@ -295,7 +296,7 @@ namespace TalviTo.IO
 
                 a.Add(string.Format("{0},{1}", RCCLane_AttributesTags.ID, m_Lane.ID));
                 a.Add(string.Format("{0},{1}", RCCLane_AttributesTags.FovCount, m_Lane.FovCount));
-                a.Add(string.Format("{0},{1}", RCCLane_AttributesTags.QualityScore, m_Lane.QualityScore));
+                a.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1}", RCCLane_AttributesTags.QualityScore, m_Lane.QualityScore));
                 AppendSection(RCCSectionTags.Lane_Attributes.ToString(), a);
                 a.Clear();
 
@@ -312,7 +313,7 @@ namespace TalviTo.IO
                     {
                         line = string.Format("{0}", code.Code);
                         line += string.Format(",{0}", code.GeneName);
-                        line += string.Format(",{0}", code.QualityScore);
+                        line += string.Format(CultureInfo.InvariantCulture, ",{0}", code.QualityScore);
                         line += string.Format(",{0}", code.ValidCount);
                         a.Add(line);
                     }
@@ -671,7 +672,7 @@ namespace TalviTo.IO
 
                 a.Add(string.Format("{0},{1}", RCCLane_AttributesTags.ID.ToString(), m_Lane.ID));
                 a.Add(string.Format("{0},{1}", RCCLane_AttributesTags.FovCount.ToString(), m_Lane.FovCount));
-                a.Add(string.Format("{0},{1}", RCCLane_AttributesTags.QualityScore.ToString(), m_Lane.QualityScore.ToString()));
+                a.Add(string.Format("{0},{1}", RCCLane_AttributesTags.QualityScore.ToString(), m_Lane.QualityScore.ToString(CultureInfo.InvariantCulture)));
                 AppendSection(RCCSectionTags.Lane_Attributes.ToString(), a);
                 a.Clear();
 
@@ -688,7 +689,7 @@ namespace TalviTo.IO
                     {
                         line = string.Format("{0}", code.Code);
                         line += string.Format(",{0}", code.GeneName);
-                        line += string.Format(",{0}", code.QualityScore.ToString());
+                        line += string.Format(",{0}", code.QualityScore.ToString(CultureInfo.InvariantCulture));
                         line += string.Format(",{0}", code.ValidCount.ToString());
                         a.Add(line);
                     }
@@ -1137,7 +1138,7 @@ namespace TalviTo.IO
                     {
                         line = code.Code
                             + "," + code.GeneName
-                            + "," + code.QualityScore
+                            + "," + code.QualityScore.ToString(CultureInfo.InvariantCulture)
                             + "," + code.ValidCount.ToString();
                         a.Add(line);
                     }
@@ -1741,7 +1742,7 @@ namespace TalviTo.IO
                 a.Add(string.Format("{0},{1}",
                     RCCLane_AttributesTags_1_5.StagePosition.ToString(),
                     m_Lane.StagePosition));
-                a.Add(string.Format("{0},{1:0.00}",
+                a.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1:0.00}",
                     RCCLane_AttributesTags_1_5.BindingDensity.ToString(),
                     m_Lane.BindingDensity));
                 AppendSection(sectionName, a);
@@ -1776,7 +1777,7 @@ namespace TalviTo.IO
                 a.Add(string.Format("{0},{1}",
                     RCCLane_AttributesTags_1_6.StagePosition.ToString(),
                     m_Lane.StagePosition));
-                a.Add(string.Format("{0},{1:0.00}",
+                a.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1:0.00}",
                     RCCLane_AttributesTags_1_6.BindingDensity.ToString(),
                     m_Lane.BindingDensity));
                 a.Add(string.Format("{0},{1}",
@@ -1814,7 +1815,7 @@ namespace TalviTo.IO
                 a.Add(string.Format("{0},{1}",
                     RCCLane_AttributesTags_1_7.StagePosition.ToString(),
                     m_Lane.StagePosition));
-                a.Add(string.Format("{0},{1:0.00}",
+                a.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1:0.00}",
                     RCCLane_AttributesTags_1_7.BindingDensity.ToString(),
                     m_Lane.BindingDensity));
                 a.Add(string.Format("{0},{1}",
@@ -1840,10 +1841,10 @@ namespace TalviTo.IO
             ArrayList a = new ArrayList();
             try
             {
-                a.Add(string.Format("{0},{1:0.####}",
+                a.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1:0.####}",
                     MTXLane_MetricsTags_1_5.InvRateObs.ToString(),
                     m_Lane.LaneMetrics.InverseRateObs));
-                a.Add(string.Format("{0},{1:0.####}",
+                a.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1:0.####}",
                     MTXLane_MetricsTags_1_5.InvRateApp.ToString(),
                     m_Lane.LaneMetrics.InverseRateApplied));
                 AppendSection(sectionName, a);
