@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Web;
 using TalviTo.RunLocking;
 using Xunit;
@@ -11,22 +12,29 @@ namespace Program.Tests
         static WhoObject Who(string session) =>
             new WhoObject { SessionID = session, UserName = "tech", UserID = 7, ComputerName = "pc" };
 
-        [Fact]
-        public void LockIsHeldUntilItsOwnerReleasesIt()
+        // a site gets its own AppDomain: the web configuration it loads must not replace the test run's
+        static void InSite(CrossAppDomainDelegate job)
         {
-            // a site gets its own AppDomain: the web configuration it loads must not replace the test run's
             var site = AppDomain.CreateDomain("site", null, AppDomain.CurrentDomain.SetupInformation);
-            try { site.DoCallBack(LockIsHeldUntilItsOwnerReleasesItInSite); }
+            try { site.DoCallBack(job); }
             finally { AppDomain.Unload(site); }
         }
 
-        static void LockIsHeldUntilItsOwnerReleasesItInSite()
+        // the web service's cache reads the site's configuration: point it at a site folder as a host would
+        static LockProvider SiteService()
         {
-            // the web service's cache reads the site's configuration: point it at a site folder as a host would
             AppDomain.CurrentDomain.SetData(".appPath", Path.GetTempPath());
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/Service.asmx", ""), new HttpResponse(TextWriter.Null));
-            var service = new LockProvider();
+            return new LockProvider();
+        }
+
+        [Fact]
+        public void LockIsHeldUntilItsOwnerReleasesIt() => InSite(LockIsHeldUntilItsOwnerReleasesItInSite);
+
+        static void LockIsHeldUntilItsOwnerReleasesItInSite()
+        {
+            var service = SiteService();
             string run = "Run" + Guid.NewGuid().ToString("N");
             DateTime expires = DateTime.Now.AddMinutes(5);
 
@@ -42,6 +50,36 @@ namespace Program.Tests
             Assert.True(service.ReleaseLock(run, Who("a"), out error));
             Assert.True(service.GetLock(run, Who("b"), expires, out holder, out error));
             Assert.Equal("b", holder.SessionID);
+        }
+
+        [Fact]
+        public void OnlyOneOfTwoRequestsAtOnceForAFreeLockGetsIt() => InSite(OnlyOneOfTwoRequestsAtOnceGetsItInSite);
+
+        static void OnlyOneOfTwoRequestsAtOnceGetsItInSite()
+        {
+            string run = "Run" + Guid.NewGuid().ToString("N");
+            const int runs = 2000;
+            int[] granted = new int[runs];
+            var together = new Barrier(2);
+            var requests = new Thread[2];
+            for (int t = 0; t < 2; t++)
+            {
+                int who = t;
+                requests[t] = new Thread(() =>
+                {
+                    var service = SiteService();
+                    for (int i = 0; i < runs; i++)
+                    {
+                        together.SignalAndWait();
+                        if (service.GetLock(run + i, Who("s" + who), DateTime.Now.AddMinutes(5), out WhoObject holder, out string error))
+                            Interlocked.Increment(ref granted[i]);
+                    }
+                });
+                requests[t].Start();
+            }
+            foreach (var request in requests)
+                request.Join();
+            Assert.True(Array.TrueForAll(granted, g => g == 1), "a lock went to both requests or to neither");
         }
 
         [Fact]

@@ -13,6 +13,8 @@ namespace TalviTo.RunLocking
     [System.ComponentModel.ToolboxItem(false)]
     public class LockProvider : System.Web.Services.WebService
     {
+        private static readonly object cacheSync = new object();
+
         [WebMethod]
         public string GetServiceDescription()
         {
@@ -38,26 +40,30 @@ namespace TalviTo.RunLocking
             }
 
             bool retVal;
-            LockObject lockObject = (LockObject)Context.Cache[lockToken];
+            // the check and the insert as one step: of two requests for a free token only one gets the lock
+            lock (cacheSync)
+            {
+                LockObject lockObject = (LockObject)Context.Cache[lockToken];
 
-            if (lockObject == null)
-            {
-                lockObject = new LockObject(whoWantsLock, DateTime.Now, absoluteExpiration);
-                Context.Cache.Insert(lockToken, lockObject, null, absoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration);
-                retVal = true;
-                whoHasLock = whoWantsLock;
-            }
-            else
-            {
-                if (lockObject.WhoHasLock.Equals(whoWantsLock))
+                if (lockObject == null)
+                {
+                    lockObject = new LockObject(whoWantsLock, DateTime.Now, absoluteExpiration);
+                    Context.Cache.Insert(lockToken, lockObject, null, absoluteExpiration, System.Web.Caching.Cache.NoSlidingExpiration);
                     retVal = true;
+                    whoHasLock = whoWantsLock;
+                }
                 else
                 {
-                    retVal = false;
-                    error = String.Format("'{0}' is locked.", lockToken);
-                }
+                    if (lockObject.WhoHasLock.Equals(whoWantsLock))
+                        retVal = true;
+                    else
+                    {
+                        retVal = false;
+                        error = String.Format("'{0}' is locked.", lockToken);
+                    }
 
-                whoHasLock = lockObject.WhoHasLock;
+                    whoHasLock = lockObject.WhoHasLock;
+                }
             }
 
             return retVal;
