@@ -38,8 +38,14 @@ namespace Program.Tests
             string run = "Run" + Guid.NewGuid().ToString("N");
             DateTime expires = DateTime.Now.AddMinutes(5);
 
-            Assert.True(service.GetLock(run, Who("a"), expires, out WhoObject holder, out string error));
+            Assert.False(service.GetLockStatus(run, out WhoObject holder, out DateTime when, out DateTime until, out string error));
+            Assert.Equal(string.Format("'{0}' has no lock.", run), error);
+
+            Assert.True(service.GetLock(run, Who("a"), expires, out holder, out error));
             Assert.Equal("a", holder.SessionID);
+            Assert.True(service.GetLockStatus(run, out holder, out when, out until, out error));
+            Assert.Equal("a", holder.SessionID);
+            Assert.Equal(expires, until);
             Assert.True(service.GetLock(run, Who("a"), expires, out holder, out error));
 
             Assert.False(service.GetLock(run, Who("b"), expires, out holder, out error));

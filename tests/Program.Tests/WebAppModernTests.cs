@@ -663,7 +663,7 @@ namespace Program.Tests
         {
             try
             {
-                // the lock provider's answers (047: GetLock false and GetLockStatus false while another holds the lock)
+                // the lock provider's answers (047: GetLock false and GetLockStatus true while another holds the lock)
                 var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
                 free.Start();
                 string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port + "/Service.asmx";
@@ -678,7 +678,7 @@ namespace Program.Tests
                     {
                         var ctx = listener.GetContext();
                         string body = ctx.Request.Headers["SOAPAction"].Contains("GetLockStatus")
-                            ? "<GetLockStatusResponse xmlns=\"http://tempuri.org/\"><GetLockStatusResult>false</GetLockStatusResult>" + holder + "<whenLocked>2026-12-10T10:30:00</whenLocked><whenExpires>2026-12-10T11:00:00</whenExpires><error /></GetLockStatusResponse>"
+                            ? "<GetLockStatusResponse xmlns=\"http://tempuri.org/\"><GetLockStatusResult>true</GetLockStatusResult>" + holder + "<whenLocked>2026-12-10T10:30:00</whenLocked><whenExpires>2026-12-10T11:00:00</whenExpires><error /></GetLockStatusResponse>"
                             : "<GetLockResponse xmlns=\"http://tempuri.org/\"><GetLockResult>false</GetLockResult>" + holder + "<error>'R1' is locked.</error></GetLockResponse>";
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" + body + "</soap:Body></soap:Envelope>");
                         ctx.Response.ContentType = "text/xml; charset=utf-8";

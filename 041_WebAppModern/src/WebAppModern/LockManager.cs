@@ -25,8 +25,8 @@ namespace WebAppModern
                     DateTime when, expires;
                     string statusError;
                     whoHasLock = holder.UserName;
-                    // the provider answers false while the lock is held (true: no lock)
-                    if (!provider.GetLockStatus(runName, out holder, out when, out expires, out statusError))
+                    // the provider answers true while the lock is held (false: no lock)
+                    if (provider.GetLockStatus(runName, out holder, out when, out expires, out statusError))
                         whenLocked = when.ToString();
                 }
                 return locked;

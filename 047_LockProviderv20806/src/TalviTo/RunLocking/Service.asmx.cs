@@ -131,12 +131,12 @@ namespace TalviTo.RunLocking
                 whoHasLock = lockObject.WhoHasLock;
                 whenLocked = lockObject.WhenLocked;
                 whenExpires = lockObject.WhenExpires;
-                return false;
+                return true;
             }
             else
             {
                 error =  String.Format("'{0}' has no lock.", lockToken);
-                return true;
+                return false;
             }
         }
 
