@@ -94,6 +94,14 @@ namespace Program.Tests
             Assert.False(NanoPasswordHash.ValidatePassword("S3cret", stored));
         }
 
+        // A new hash records its raised iteration count; a stored 1000-iteration hash (the schema's blank administrator password) still validates
+        [Fact]
+        public void NewPasswordHashUsesTenThousandIterationsAndOldHashesStillValidate()
+        {
+            Assert.Equal("10000", NanoPasswordHash.CreateHash("s3cret").Split(':')[0]);
+            Assert.True(NanoPasswordHash.ValidatePassword("", "1000:9OgGCWRxwb354pI0HU8hv+bqNVHzojbr:sRPN5GC0Z3flPWFsx90tUpHi7yCYXlst"));
+        }
+
         [Fact]
         public void ServiceContractsLoad()
         {

@@ -10,7 +10,7 @@ namespace TalviTo.Gen3.Database
         enum HashInputTypes
         {
             BYTE_SIZE = 24,
-            RNG_ITERATIONS = 1000,
+            RNG_ITERATIONS = 10000,
         };
 
         enum HashKeyIndexType 
@@ -21,7 +21,7 @@ namespace TalviTo.Gen3.Database
         };
 
         // my recommend is a 24 byte salt should be used. Larger if the possiblity of collisions is high
-        // the iteration count should be 1000
+        // the iteration count should be 10000 (ValidatePassword reads the count stored with each hash)
         public static string CreateHash(string pwd)
         {
             // Generate a random salt
