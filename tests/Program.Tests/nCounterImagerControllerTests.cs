@@ -79,12 +79,12 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void InitializedControllerCapturesAFovFromTheSimulatedScannerAndWritesIt()
+        public void InitializedControllerCapturesAFourChannelFovFromTheSimulatedScannerAndWritesIt()
         {
             string dir = Path.Combine(Path.GetTempPath(), "ImagerTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var config = new NanoScannerConfig();
-            config.Settings.SimulateHW = SettingsKey.SimulationMode.NoSimulation;   // the file-less NanoScannerSim
+            config.Settings.SimulateHW = SettingsKey.SimulationMode.All;   // all simulated: the file-less NanoScannerSim
             config.Folders.Scan = dir;
             config.Fov.Image.Height = 1440;
             config.Fov.Image.Width = 1920;
@@ -99,6 +99,8 @@ namespace Program.Tests
                 var channels = new List<NanoChannelParams>();
                 for (int i = 0; i < 4; i++)
                     channels.Add(new NanoChannelParams { ExposureTimeMS = 100 });
+                var ex = Assert.Throws<Exception>(() => ImagingController.Instance.CaptureFov(new NanoCoordinate(10, 20, 30), null, channels.GetRange(0, 2)));
+                Assert.StartsWith("Fewer than four input channel params", ex.Message);
 
                 file = ImagingController.Instance.CaptureFov(new NanoCoordinate(10, 20, 30), null, channels);
 

@@ -119,9 +119,9 @@ namespace TalviTo.Imaging
         /// </summary>
         private bool SetState(FovKey fov, IList<NanoChannelParams> ncps)
         {
-            if (0 == ncps.Count)
+            if (ncps.Count < 4)
             {
-                throw new Exception("Zero input channel params. Check Workflow.config for channel settings.");
+                throw new Exception("Fewer than four input channel params. Check Workflow.config for channel settings.");
             }
 
             AcquireParams acquire = new AcquireParams();
@@ -243,7 +243,7 @@ namespace TalviTo.Imaging
         {
             BaseDevice.DoStatusMsg("Setup OEM Controllers, Simulate: " + this.m_Settings.Config.Settings.SimulateHW);
 
-            if (this.m_Settings.Config.Settings.SimulateHW != SettingsKey.SimulationMode.NoSimulation)
+            if (this.m_Settings.Config.Settings.SimulateHW != SettingsKey.SimulationMode.All)
             {
                 m_Scanner = new NanoScannerIC(string.Empty, this.m_Settings.Folders.Logs);
                 if (this.m_Settings.Config.Settings.SimulateHW == SettingsKey.SimulationMode.DALSim)
