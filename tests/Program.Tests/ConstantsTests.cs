@@ -103,5 +103,24 @@ namespace Program.Tests
             Assert.False(writer.Write());
             Assert.Contains("Unsupported bit format", writer.GetError());
         }
+
+        [Fact]
+        public void ClonedFovKeepsItsChannelImageAndReporterSpotsWhenTheOriginalIsDisposed()
+        {
+            var channel = new NanoChannel();
+            channel.SetImageOriginal(Page(4, 6, 20));
+            var reporter = new NanoReporter();
+            reporter.AddSpot(new NanoSpot());
+            var fov = new NanoFOV();
+            fov.AddChannel(channel);
+            fov.AddReporter(reporter);
+
+            NanoFOV clone = fov.Clone();
+            fov.Dispose();
+
+            Assert.Equal(6, clone.GetWidth());
+            Assert.Equal(1, clone.GetReporter(0).GetSpotCount());
+            clone.Dispose();
+        }
     }
 }

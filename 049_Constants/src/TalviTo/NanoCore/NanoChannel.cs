@@ -49,9 +49,9 @@ namespace TalviTo.NanoCore
             m_SaturationCount = nanochannel.m_SaturationCount;
             m_InitialDotCount = nanochannel.m_InitialDotCount;
             m_TransformVector = nanochannel.m_TransformVector;
-            m_ImageOriginal = nanochannel.m_ImageOriginal;
-            m_ImageTopHat = nanochannel.m_ImageTopHat;
-            m_ImageBinary = nanochannel.m_ImageBinary;
+            m_ImageOriginal = nanochannel.m_ImageOriginal?.CopyImage();
+            m_ImageTopHat = nanochannel.m_ImageTopHat?.CopyImage();
+            m_ImageBinary = nanochannel.m_ImageBinary?.CopyImage();
             m_Tag = nanochannel.m_Tag;
 			// Clone the array list
 			m_Spots = new ArrayList();

@@ -24,13 +24,19 @@ namespace TalviTo.NanoCore
 			this.m_Channels = new ArrayList();
 			if (channels != null)
 			{
-				this.m_Channels.AddRange(channels);
+				foreach (NanoChannel channel in channels)
+				{
+					this.m_Channels.Add(channel?.Clone());
+				}
 			}
 			ArrayList reporters = nanofov.m_Reporters;
 			this.m_Reporters = new ArrayList();
 			if (reporters != null)
 			{
-				this.m_Reporters.AddRange(reporters);
+				foreach (NanoReporter reporter in reporters)
+				{
+					this.m_Reporters.Add(reporter?.Clone());
+				}
 			}
 		}
 
