@@ -71,7 +71,7 @@ namespace SystemInterfaceBoardDriver.Tasks
                 var device = (DEVICES)val;
                 if (device != DEVICES.ALL_SYSTEM_DEVICES)
                 {
-                    enabled.Add(device, Decode(encodedValue, device));
+                    enabled[device] = Decode(encodedValue, device);   // alias names give a value more than once
                 }
             }
         }
