@@ -92,6 +92,7 @@ namespace TalviTo.SystemLib
 
 						delegate(SystemInterfaceBoardDriver.Response.SystemInterfaceBoardDriverInfoResponse response)
 						{
+							errors = response.Errors;
 							switch (response.CurrentState)
 							{
 								case AsyncResponse.State.SUCCESS:
@@ -102,7 +103,6 @@ namespace TalviTo.SystemLib
 									completedFailed = true;
 									break;
 							}
-							errors = response.Errors;
 						}
 					);
 

@@ -81,6 +81,7 @@ namespace TalviTo.SystemLib {
 
                 var errors = new List<int>();
                 SystemInterface.GetSystemInterfaceBoardDriverInfo(response => {
+                    errors = response.Errors;
                     switch (response.CurrentState) {
                         case AsyncResponse.State.Success:
                             completedSuccessfully = true;
@@ -93,8 +94,6 @@ namespace TalviTo.SystemLib {
                         case AsyncResponse.State.Pending:
                             break;
                     }
-
-                    errors = response.Errors;
                 });
 
                 while (!completedSuccessfully && !completedFailed)
@@ -134,10 +133,11 @@ namespace TalviTo.SystemLib {
                 var errors = new List<int>();
 
                 systemInterface.GetModuleTemperature(response => {
+                    errors = response.Errors;
                     switch (response.CurrentState) {
                         case AsyncResponse.State.Success:
-                            completedSuccessfully = true;
                             response.GetTemperature(SYSTEM_MODULE.CARD_READER, out validTemperature, out dummyTemperature);
+                            completedSuccessfully = true;
                             break;
                         case AsyncResponse.State.InternalError:
                         case AsyncResponse.State.HardwareError:
@@ -147,8 +147,6 @@ namespace TalviTo.SystemLib {
                         case AsyncResponse.State.Pending:
                             break;
                     }
-
-                    errors = response.Errors;
                 }, SYSTEM_MODULE.CARD_READER);
 
                 while (!completedSuccessfully && !completedFailed)
