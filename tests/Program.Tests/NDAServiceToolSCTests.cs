@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Reflection;
 using TalviTo.DigitalAnalyzer.ServiceTool;
 using TalviTo.IO;
 using TalviTo.IO.ConfigNDA;
+using TalviTo.NanoCore;
+using TalviTo.NanoIO;
 using Xunit;
 
 namespace Program.Tests
@@ -131,6 +134,43 @@ namespace Program.Tests
                 File.Delete(log);
                 if (toolLogs) Directory.Delete("Logs");
                 Directory.Delete(temp, true);
+            }
+        }
+
+        [Fact]
+        public void UpdatingWorkflowPositionsMovesSlot1ToTheDesiredPositionOnce()
+        {
+            // MainForm: Update Workflow Positions with the stage of the analyzer's config and a desired slot 1 position
+            string temp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(temp);
+            NanoWorkflow workflow = new NanoWorkflow { LogFolderWorkflows = Path.Combine(temp, "Workflows"), LogFolderBackup = Path.Combine(temp, "Backup") };
+            workflow.UpdateWorklowOptions.Stage = new TalviTo.IO.ConfigSC.StageKey { CartridgeCapacity = 2 };
+            workflow.UpdateWorklowOptions.DesiredPosition = new NanoCoordinate(100, 50, 10);
+
+            NanoUpdatePositionsLogic logic = new NanoUpdatePositionsLogic(new NanoWorkflowHelper(new NanoWorkflowPoster(), null));
+            try { Assert.Equal(TalviTo.DigitalAnalyzer.ServiceTool.Constants.NanoReturnState.Success, logic.DoUpdateWorkflowPositions(workflow)); }
+            finally { Directory.Delete(temp, true); }
+
+            NanoCoordinate slot1 = NanoWorkflowConfigFile.NewInstance.ScannerConfig.Stage.Slot1;
+            Assert.Equal(new[] { 100.0, 50, 10 }, new[] { slot1.X, slot1.Y, slot1.Z });
+        }
+
+        [Fact]
+        public void ACalibrationIterationKeepsTheExpectedFiducialIntensitiesItComputed()
+        {
+            // NanoAutoCalLogic: ReadAPFFile takes the system APF's options; ProcessResultsData stores each iteration's
+            // results in them, and the next iteration reads them back (NanoAPFHelper.GetFidCalParams)
+            NanoAutoCalLogic logic = new NanoAutoCalLogic(new NanoWorkflowHelper(new NanoWorkflowPoster(), null));
+            using (NanoAPFFile apf = new NanoAPFFile(@"C:\TalviTo\nCounter/SystemData\APF\n6_vDV1.apf"))
+            {
+                Assert.True(apf.Read(), apf.Error);
+                typeof(NanoAutoCalLogic).GetField("m_AlgOptions", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(logic, apf.Parameters);
+                NanoFidCalParams results = new NanoFidCalParams { FidIntExp = new NanoChannelValues(new[] { 5000.0, 6000, 7000, 8000 }) };
+
+                Assert.True((bool)typeof(NanoAutoCalLogic).GetMethod("UpdateAlgParameters", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(logic, new object[] { results }));
+
+                NanoFidCalParams next = new NanoAPFHelper().GetFidCalParams(apf.Parameters);
+                Assert.Equal(new[] { 5000.0, 6000, 7000, 8000 }, new[] { next.FidIntExp[0], next.FidIntExp[1], next.FidIntExp[2], next.FidIntExp[3] });
             }
         }
 

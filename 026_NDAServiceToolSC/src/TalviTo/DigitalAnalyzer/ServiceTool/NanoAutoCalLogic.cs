@@ -1068,7 +1068,7 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
                 string sValue;
                 for (int iChn = 0; iChn < 4; iChn++)
                 {
-                    sLabel = GetBaseName(NIPParameterTags.AlgFidelityWts, 1) +
+                    sLabel = GetBaseName(NIPParameterTags.FiducialIntensityExpectedB, 1) +
                         ((ChannelCode)iChn).ToString();
                     sValue = string.Format("{0:0.00}", fcParams.FidIntExp[iChn]);
                     m_AlgOptions.SetUserParameter(sLabel, sValue);

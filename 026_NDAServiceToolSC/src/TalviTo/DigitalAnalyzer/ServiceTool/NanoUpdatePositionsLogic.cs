@@ -74,11 +74,12 @@ namespace TalviTo.DigitalAnalyzer.ServiceTool
       }
       m_Delta = NanoCoordinate.Subtract(m_Options.DesiredPosition, m_Options.Stage.Slot1);
       Post("Delta = " + NanoWorkflowHelper.ToCoordStr(m_Delta));
+      NanoCoordinate slot1 = new NanoCoordinate(m_Options.Stage.Slot1); // the stage keeps slot 1 only: the other slots are placed from it
       const string Stage = "Stage";
       for (int i = 0; i < m_Options.Stage.CartridgeCapacity; i++)
       {
         string sType = Stage + " " + (i + 1);
-        NanoCoordinate coord = m_Options.Stage.Slot1;
+        NanoCoordinate coord = new NanoCoordinate(slot1);
         Report(coord, false, sType);
         coord.Add(m_Delta);
         Report(coord, true, sType);
