@@ -143,10 +143,15 @@ namespace WebAppModern.Admin
             }
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static void ChangeIPSettings(string p_UseDynamicIP, string p_IPAddress, string p_Gateway, string p_Subnet, string p_DNS1, string p_DNS2)
         {
-            if (!RunList.IsSystemBusy())
+            //Checking if the user is an administrator before proceeding
+            string msg = null;
+            TalviTo.Gen3.Core.SystemConfiguration config = TalviTo.Gen3.Core.SystemConfiguration.ReadSettings(ref msg);
+            bool status = config.SecurityInfo.UserManagementEnabled == "true";
+
+            if ((status == false || UserSession.Current.Permissions.Administor) && !RunList.IsSystemBusy())
             {
                 IPInformation newInfo = new IPInformation();
                 newInfo.UseDynamicIP = (p_UseDynamicIP == "True"); 
