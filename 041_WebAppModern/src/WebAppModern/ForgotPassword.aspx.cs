@@ -118,18 +118,19 @@ namespace WebAppModern
         }
 
         //create a reset link that will be set to the user for password reset.
-        //dependent upon the cache key.
+        //dependent upon the cache key; it names the instrument's own machine name, as the run e-mails' links do,
+        //not the host the request names.
         private string CreateResetLink(string guid)
         {
             string url;
             if (String.Compare(Request.Url.OriginalString.ToLower(), "https", true) > -1)
             {
-                url = "https://" + Request.Url.Host + ":" + Request.Url.Port + "/ResetPassword.aspx?id=" + Server.UrlEncode(guid);
+                url = "https://" + Environment.MachineName + ":" + Request.Url.Port + "/ResetPassword.aspx?id=" + Server.UrlEncode(guid);
 
             }
             else
             {
-                url = "http://" + Request.Url.Host + ":" + Request.Url.Port + "/ResetPassword.aspx?id=" + Server.UrlEncode(guid);
+                url = "http://" + Environment.MachineName + ":" + Request.Url.Port + "/ResetPassword.aspx?id=" + Server.UrlEncode(guid);
             }
 
             return url;
