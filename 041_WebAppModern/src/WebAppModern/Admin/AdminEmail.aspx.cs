@@ -203,7 +203,7 @@ namespace WebAppModern.Admin
                 SmtpUser = SmtpUserNameText.Text,
                 SmtpPassword = PasswordOne.Text,
                 EnableSSL = !(0 == EncryptProtocol.SelectedIndex),
-                SecurityProtocol = (1 == EncryptProtocol.SelectedIndex) ? SecurityProtocolType.Ssl3 : SecurityProtocolType.Tls
+                SecurityProtocol = SecurityProtocolType.Tls12
             };
             if (string.IsNullOrWhiteSpace(NewSettings.SmtpPassword))
             {   // there wasn't one, so set it to what it was before by storing it in the session
