@@ -69,9 +69,9 @@ namespace WebAppModern
         private void DownloadFiles(Run run)
         {
             var filePath = FileHandler.DownloadFiles(FileType.DataFile, run, false);
-            var info = new System.IO.FileInfo(filePath);
             if (!string.IsNullOrEmpty(filePath))
             {
+                var info = new System.IO.FileInfo(filePath);
                 Response.Clear();
                 Response.BufferOutput = false;
                 Response.ContentType = "application/zip";
