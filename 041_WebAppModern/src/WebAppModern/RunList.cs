@@ -280,11 +280,12 @@ namespace WebAppModern
         /// Loads the current version of the run from the database.
         /// </summary>
         /// <param name="run">The run.</param>
-        public static void RefreshSelectedRun(Run run)
+        /// <returns>The run as the database now holds it.</returns>
+        public static Run RefreshSelectedRun(Run run)
         {
             string name = run.Name;
             Run reloadedRun = ServiceLocator.Instance.Database.GetRunByFilter(FilterType.RunName, name);
-            run = reloadedRun;
+            return reloadedRun;
         }
 
         /// <summary>

@@ -475,7 +475,7 @@ namespace WebAppModern
 
         protected void tmrRunStatus_Tick(object sender, EventArgs e)
         {
-            RunList.RefreshSelectedRun(((SiteMaster)this.Master).SelectedRun);
+            ((SiteMaster)this.Master).SelectedRun = RunList.RefreshSelectedRun(((SiteMaster)this.Master).SelectedRun);
             ObjectToForm();
             grdSampleData.Rebind();
         }
