@@ -11,7 +11,7 @@ namespace WebAppModern
     public partial class ErrorPage : AuthPage
     {
         //This event handler loads the error message from the 
-        //appliation context and stores it in the error literal
+        //user's session and stores it in the error literal
         //to allow the user to send the error message to 
         //support. It makes sure that the control does 
         //not have anything in it before setting the string.
@@ -23,8 +23,8 @@ namespace WebAppModern
                 {
                     if (Utility.DisplayErrorDetail())
                     {
-                        litError.Text = HttpContext.Current.Application["LastError"].ToString();
-                        HttpContext.Current.Application["LastError"] = null;
+                        litError.Text = HttpContext.Current.Session["LastError"].ToString();
+                        HttpContext.Current.Session["LastError"] = null;
                     }
                 }
             }

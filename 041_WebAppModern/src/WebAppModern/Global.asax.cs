@@ -87,19 +87,19 @@ namespace WebAppModern
                     if(ex.InnerException != null)
                     {
                         //Set the exception to the inner exception.
-                        HttpContext.Current.Application["LastError"] = ex.InnerException;
+                        HttpContext.Current.Items["LastError"] = ex.InnerException;
                     }
                     else
                     {
                         //Set it to the exception itself.
-                        HttpContext.Current.Application["LastError"] = ex;
+                        HttpContext.Current.Items["LastError"] = ex;
                     }
                 }
                 //the exception was not an http unhandled exception
                 else
                 {
                     //set it to the exception itself
-                    HttpContext.Current.Application["LastError"] = ex;
+                    HttpContext.Current.Items["LastError"] = ex;
                 }
             }
 
@@ -109,7 +109,13 @@ namespace WebAppModern
             if (HttpContext.Current.AllErrors.Last().Message.IndexOf("Server cannot clear headers after HTTP headers have been sent.") == -1)
             {
                 //log the last exceptions message.
-                LogMessage(HttpContext.Current.Application["LastError"].ToString());
+                LogMessage(HttpContext.Current.Items["LastError"].ToString());
+            }
+
+            //keep this request's error for this user's error page (no session before the request acquires its state)
+            if (HttpContext.Current.Session != null)
+            {
+                HttpContext.Current.Session["LastError"] = HttpContext.Current.Items["LastError"];
             }
 
             //redirect to the defined error page.
@@ -124,8 +130,11 @@ namespace WebAppModern
             //make sure the last error in the context is not null
             if (HttpContext.Current.Server.GetLastError() != null)
             {
-                //set the app to the last error formatted as an exception
-                HttpContext.Current.Application["LastError"] = HttpContext.Current.Server.GetLastError();
+                //keep the last error formatted as an exception for this user's error page
+                if (HttpContext.Current.Session != null)
+                {
+                    HttpContext.Current.Session["LastError"] = HttpContext.Current.Server.GetLastError();
+                }
                 //log the exception to file.
                 LogMessage(HttpContext.Current.Server.GetLastError().ToString());
             }
