@@ -427,6 +427,49 @@ namespace Program.Tests
             return new[] { html.ToString() }.Concat(ids.Select(id => page.FindControl(id).ClientID)).ToArray();
         }
 
+        // a request of a user of its own (a session of its own)
+        static System.Web.HttpContext User()
+        {
+            var context = System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
+            System.Web.SessionState.SessionStateUtility.AddHttpSessionStateToContext(context, new System.Web.SessionState.HttpSessionStateContainer(Guid.NewGuid().ToString(),
+                new System.Web.SessionState.SessionStateItemCollection(), new System.Web.HttpStaticObjectsCollection(), 20, true, System.Web.HttpCookieMode.UseCookies,
+                System.Web.SessionState.SessionStateMode.InProc, false));
+            return context;
+        }
+
+        // the network page's change, called by a signed-in user who is no administrator while user logons are required
+        // (no service runs here: a change that went on would throw)
+        public void ChangeNetworkAsAUserWhoIsNoAdministrator()
+        {
+            string settings = System.Configuration.ConfigurationManager.AppSettings["ConfigurationPath"] + "\\Gen3.xml", shipped = File.ReadAllText(settings);
+            File.WriteAllText(settings, shipped.Replace("UserManagementEnabled=\"false\"", "UserManagementEnabled=\"true\""));
+            try
+            {
+                User();
+                WebAppModern.Admin.AdminNetwork.ChangeIPSettings("False", "10.0.0.5", "10.0.0.1", "255.255.255.0", "10.0.0.1", "");
+            }
+            finally { File.WriteAllText(settings, shipped); }
+        }
+
+        // a user's error (as Application_Error keeps it), then the error page as another user and as that user opens it
+        public string[] ErrorPages(string error)
+        {
+            Func<System.Web.HttpContext, string> errorPage = context =>
+            {
+                System.Web.HttpContext.Current = context;
+                var page = (System.Web.UI.Page)Activator.CreateInstance(System.Web.Compilation.BuildManager.GetCompiledType("~/ErrorPage.aspx"));
+                typeof(System.Web.UI.Page).GetField("_context", Own).SetValue(page, context);
+                typeof(System.Web.UI.Page).GetField("_request", Own).SetValue(page, context.Request);
+                typeof(System.Web.UI.Page).GetMethod("FrameworkInitialize", Own).Invoke(page, null);
+                typeof(WebAppModern.ErrorPage).GetMethod("Page_Load", Own).Invoke(page, new object[] { null, null });
+                return ((System.Web.UI.WebControls.Literal)page.FindControl("litError")).Text;
+            };
+            var first = User();
+            first.AddError(new Exception(error));
+            WebAppModern.Global.RedirectASPError();
+            return new[] { errorPage(User()), errorPage(first) };
+        }
+
         public string[] AdminPages() { return Directory.GetFiles(Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "Admin"), "*.aspx").Select(Path.GetFileName).ToArray(); }
 
         public string Choices(string view, string list)
@@ -484,7 +527,9 @@ namespace Program.Tests
             File.Copy(typeof(WebAppModernSite).Assembly.Location, Path.Combine(Folder, "bin", Path.GetFileName(typeof(WebAppModernSite).Assembly.Location)));
             // the settings the pages read (ReadSettings opens "ConfigurationPath\Gen3.xml", one file name here)
             File.Copy(Path.Combine(dir.FullName, "024_Gen3Configuration", "config", "Gen3.xml"), Path.Combine(Folder, "cfg") + "\\Gen3.xml");
-            File.WriteAllText(Path.Combine(Folder, "Web.config"), File.ReadAllText(Path.Combine(Folder, "Web.config")).Replace(@"C:\TalviTo\Gen3\SystemData", Path.Combine(Folder, "cfg")));
+            // (and the error page's detail shown)
+            File.WriteAllText(Path.Combine(Folder, "Web.config"), File.ReadAllText(Path.Combine(Folder, "Web.config")).Replace(@"C:\TalviTo\Gen3\SystemData", Path.Combine(Folder, "cfg"))
+                .Replace("</appSettings>", "<add key=\"DisplayErrorDetail\" value=\"true\" /></appSettings>"));
             // (not unloaded, as the other test domains)
             Host = (WebAppModernSiteHost)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(WebAppModernSiteHost), "/", Folder);
         }
@@ -565,6 +610,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ANetworkChangeByAUserWhoIsNoAdministratorReachesNoService()
+        {
+            m_Host.ChangeNetworkAsAUserWhoIsNoAdministrator();
+        }
+
+        [Fact]
+        public void EachUsersErrorPageShowsThatUsersOwnError()
+        {
+            string[] pages = m_Host.ErrorPages("Run R1 does not exist.");
+            Assert.Equal("", pages[0]);
+            Assert.StartsWith("System.Exception: Run R1 does not exist.", pages[1]);
+        }
+
+        [Fact]
         public void DownloadLogsScriptPostsBackToZipThenAsksThePageForTheZip()
         {
             string[] page = m_Host.Rendered("~/Admin/AdminDownloadLogs.aspx", "ModalPopupCode", "hdnIsDownloading", "hdnFileName");
@@ -574,8 +633,8 @@ namespace Program.Tests
         }
     }
 
-    // The code set page's list and upload, the access levels of the pages, the run lock's time, and the user logons
-    // switch of the web app.
+    // The code set page's list and upload, the access levels of the pages, the run lock's time, the user logons
+    // switch, the password reset link, the mail settings' protocol, and a run's download and refresh of the web app.
     [Collection("DeviceConfig")]
     public class WebAppModernAdminTests
     {
@@ -772,6 +831,86 @@ namespace Program.Tests
                 if (Directory.Exists(work)) Directory.Delete(work, true);
                 File.Delete(work + ".zip");
             }
+        }
+
+        const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
+        [Fact]
+        public void TheResetLinkNamesTheInstrumentNotTheHostTheRequestNames() => InSite(ResetLinkInSite);
+
+        static void ResetLinkInSite()
+        {
+            try
+            {
+                var context = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://elsewhere.example:8090/ForgotPassword.aspx", ""), new System.Web.HttpResponse(new StringWriter()));
+                var page = new WebAppModern.ForgotPassword();
+                typeof(System.Web.UI.Page).GetField("_context", Own).SetValue(page, context);
+                typeof(System.Web.UI.Page).GetField("_request", Own).SetValue(page, context.Request);
+                Assert.Equal("http://" + Environment.MachineName + ":8090/ResetPassword.aspx?id=k1", typeof(WebAppModern.ForgotPassword).GetMethod("CreateResetLink", Own).Invoke(page, new object[] { "k1" }));
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
+        public void EitherEncryptedMailOptionIsSavedAsTls12() => InSite(MailProtocolInSite);
+
+        static void MailProtocolInSite()
+        {
+            try
+            {
+                NewRequest("Admin/AdminEmail.aspx");
+                foreach (int option in new[] { 1, 2 })
+                {
+                    // the page's boxes (empty), port 25, its three options (none, and the two encrypted ones) with one chosen
+                    var page = new WebAppModern.Admin.AdminEmail();
+                    foreach (var field in typeof(WebAppModern.Admin.AdminEmail).GetFields(Own).Where(f => typeof(System.Web.UI.Control).IsAssignableFrom(f.FieldType)))
+                        field.SetValue(page, Activator.CreateInstance(field.FieldType));
+                    ((Telerik.Web.UI.RadNumericTextBox)typeof(WebAppModern.Admin.AdminEmail).GetField("SmtpPortText", Own).GetValue(page)).Text = "25";
+                    var list = (System.Web.UI.WebControls.DropDownList)typeof(WebAppModern.Admin.AdminEmail).GetField("EncryptProtocol", Own).GetValue(page);
+                    list.Items.Add("0"); list.Items.Add("1"); list.Items.Add("2");
+                    list.SelectedIndex = option;
+                    typeof(WebAppModern.Admin.AdminEmail).GetProperty("SysInfo", Own).SetValue(page, new TalviTo.Gen3.Database.SystemInformation());
+                    var saved = (TalviTo.Gen3.Database.SystemInformation)typeof(WebAppModern.Admin.AdminEmail).GetMethod("GetNewSettings", Own).Invoke(page, null);
+                    Assert.Equal(System.Net.SecurityProtocolType.Tls12, saved.SecurityProtocol);
+                }
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
+        public void ARunWithNoDataFilesDownloadsNothingAndItsRefreshGivesItAsStored() => InSite(RunWithNoFilesInSite);
+
+        static void RunWithNoFilesInSite()
+        {
+            string imager = null;
+            try
+            {
+                // the imaging settings the download reads beside Gen3.xml
+                imager = Path.Combine(Directory.CreateDirectory(System.Configuration.ConfigurationManager.AppSettings["ConfigurationPath"]).FullName, "nCounterImagerConfig.xml");
+                File.Copy(Path.Combine("Config", "nCounterImagerConfig.xml"), imager, true);
+                using (var fixture = new DatabaseServiceFixture())
+                {
+                    Action<string> sql = text =>
+                    {
+                        using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+                        using (var conn = new System.Data.SqlClient.SqlConnection(fixture.Server.ConnectionString))
+                        {
+                            conn.Open();
+                            Assert.Equal(1, new System.Data.SqlClient.SqlCommand(text, conn).ExecuteNonQuery());
+                        }
+                    };
+                    sql("INSERT INTO Runs (UserID, Name, StatusTypeID, RunTypeID, CreatedDate, UpdatedDate) VALUES (1, 'RunNoFiles', 102, 1, '2026-12-10 19:00:00', '2026-12-10 19:30:00')");
+                    // the data download page's download of it: no archive, so nothing to answer
+                    var page = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(WebAppModern.DataDownload));
+                    typeof(WebAppModern.DataDownload).GetMethod("DownloadFiles", Own).Invoke(page, new object[] { WebAppModern.RunList.LoadRun("RunNoFiles") });
+
+                    // the run profile's refresh of it, changed since
+                    sql("UPDATE Runs SET Comments = 'Rescanned' WHERE Name = 'RunNoFiles'");
+                    Assert.Equal("Rescanned", WebAppModern.RunList.RefreshSelectedRun(new TalviTo.Gen3.Database.Run { Name = "RunNoFiles" }).Comments);
+                }
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+            finally { if (imager != null) File.Delete(imager); }
         }
 
         [Fact]
