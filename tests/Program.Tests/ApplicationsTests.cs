@@ -9,14 +9,15 @@ namespace Program.Tests
     [Collection("DeviceConfig")]
     public class ApplicationsTests
     {
-        // Help > Docs (MainController.HelpDocs_Executed) documents the open workflow and every child it invokes.
+        // Help > Docs (MainController.HelpDocs_Executed) documents the open workflow and every child it invokes, each once
+        // where the child invokes its parent again.
         [Fact]
         public void ScriptDocumentorWritesHtmlForWorkflowAndChild()
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             const string ns = "xmlns=\"http://schemas.microsoft.com/netfx/2009/xaml/activities\" xmlns:g=\"clr-namespace:EvnoLiaActivities.General;assembly=EvnoLiaActivities\"";
             File.WriteAllText(Path.Combine(dir, "main.xaml"), "<Activity " + ns + "><Sequence><g:DelayMS Milliseconds=\"50\" /><g:InvokeChildWorkflow WorkflowName=\"child.xaml\" /></Sequence></Activity>");
-            File.WriteAllText(Path.Combine(dir, "child.xaml"), "<Activity " + ns + "><g:DelayS Seconds=\"2\" /></Activity>");
+            File.WriteAllText(Path.Combine(dir, "child.xaml"), "<Activity " + ns + "><Sequence><g:DelayS Seconds=\"2\" /><g:InvokeChildWorkflow WorkflowName=\"main.xaml\" /></Sequence></Activity>");
 
             string doc = ScriptDocumentor.Process(Path.Combine(dir, "main.xaml"));
 
@@ -25,24 +26,9 @@ namespace Program.Tests
             Assert.Contains("DelayMS", html);
             Assert.Contains("Milliseconds=50", html);
             Assert.Contains("href=\"child.html\"", html);
-            Assert.Contains("Seconds=2", File.ReadAllText(Path.Combine(Path.GetDirectoryName(doc), "child.html")));
-            Directory.Delete(Path.GetDirectoryName(doc), true);
-            Directory.Delete(dir, true);
-        }
-
-        // Two workflows that invoke each other are each documented once.
-        [Fact]
-        public void ScriptDocumentorStopsOnWorkflowsInvokingEachOther()
-        {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            const string ns = "xmlns=\"http://schemas.microsoft.com/netfx/2009/xaml/activities\" xmlns:g=\"clr-namespace:EvnoLiaActivities.General;assembly=EvnoLiaActivities\"";
-            File.WriteAllText(Path.Combine(dir, "a.xaml"), "<Activity " + ns + "><g:InvokeChildWorkflow WorkflowName=\"b.xaml\" /></Activity>");
-            File.WriteAllText(Path.Combine(dir, "b.xaml"), "<Activity " + ns + "><g:InvokeChildWorkflow WorkflowName=\"a.xaml\" /></Activity>");
-
-            string doc = ScriptDocumentor.Process(Path.Combine(dir, "a.xaml"));
-
-            Assert.NotNull(doc);
-            Assert.Contains("href=\"a.html\"", File.ReadAllText(Path.Combine(Path.GetDirectoryName(doc), "b.html")));
+            string childHtml = File.ReadAllText(Path.Combine(Path.GetDirectoryName(doc), "child.html"));
+            Assert.Contains("Seconds=2", childHtml);
+            Assert.Contains("href=\"main.html\"", childHtml);
             Directory.Delete(Path.GetDirectoryName(doc), true);
             Directory.Delete(dir, true);
         }
