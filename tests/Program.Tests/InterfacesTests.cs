@@ -1,3 +1,4 @@
+using System;
 using nCounterHW.Shared.Types;
 using TalviTo.SystemLib;
 using Xunit;
@@ -34,6 +35,16 @@ namespace Program.Tests
 
             // the simulated board reports no device powered
             Assert.Equal(RESULT.INVALID_DATA, lib.GetPower(SystemLibrary.SYSTEM_DEVICE.CardReader));
+
+            // a board that does not answer is a failure, not every device off
+            var board = new SystemLibrary(new SystemLibrary.LibraryOptions
+            {
+                simulatingBottleManager = true, simulatingBottleReader = true, simulatingCardReader = true,
+                simulatingDrawer = true, simulatingFanControl = true, simulatingPowerManager = false
+            });
+            Assert.Equal(RESULT.LIB_CLASS_COMM_ERR, board.GetPower(out var devices));
+            Assert.Equal(RESULT.LIB_CLASS_COMM_ERR, board.GetPower(SystemLibrary.SYSTEM_DEVICE.CardReader));
+            Assert.ThrowsAny<Exception>(() => new TalviTo.AnalyzerLib.PowerManager(false).GetPower(out var analyzerDevices));
         }
     }
 }

@@ -171,6 +171,7 @@ namespace TalviTo.AnalyzerLib
                 catch (Exception e)
                 {
                     this._logger.DebugFormat("Exception occurred during Get Power: " + e.Message);
+                    throw;
                 }
             }
         }

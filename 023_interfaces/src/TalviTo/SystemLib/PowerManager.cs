@@ -137,6 +137,7 @@ namespace TalviTo.SystemLib {
                         devicesOn.Add(SystemLibrary.SYSTEM_DEVICE.Logo, true);
             } catch (Exception e) {
                 _logger.DebugFormat("Exception occurred during Get Power: " + e.Message);
+                throw;
             }
         }
 
