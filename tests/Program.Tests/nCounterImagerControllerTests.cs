@@ -92,7 +92,7 @@ namespace Program.Tests
                 config.Fov.Channels[i].Order = i;
             Directory.CreateDirectory("DeviceConfig");
             NanoScannerConfigFile.Write(config);
-            string file = null;
+            string file = null, here = null;
             try
             {
                 Assert.True(ImagingController.Instance.Initialize());
@@ -107,11 +107,17 @@ namespace Program.Tests
                 Assert.True(File.Exists(file), file);
                 Assert.Contains("_F10.20.30", file);
                 Assert.True(new FileInfo(file).Length > 4 * 1440 * 1920);
+
+                // no coordinate given and no move: the FoV is taken where the stage stands
+                here = ImagingController.Instance.CaptureFov(null, null, channels);
+                Assert.True(File.Exists(here), here);
+                Assert.Contains("_F10.20.30", here);
             }
             finally
             {
                 File.Delete(Path.Combine("DeviceConfig", "nCounterImagerConfig.xml"));
                 if (file != null) File.Delete(file);
+                if (here != null) File.Delete(here);
                 Directory.Delete(dir, true);
             }
         }

@@ -419,6 +419,14 @@ namespace TalviTo.Imaging
             
             //Make sure where we are...
             NanoCoordinate nowAct;
+            if (null == now)
+            {
+                now = m_Scanner.GetStagePosition();
+                if (null == now)
+                {
+                    throw new Exception("Unable to get Stage position during image capture.");
+                }
+            }
             if ((now != null) && now.X == 0 && now.Y == 0)
             {
                 nowAct = m_Scanner.GetStagePosition();
@@ -441,8 +449,10 @@ namespace TalviTo.Imaging
 
                 if (!file.Write())
                 {
+                    file.Dispose();
                     throw new Exception("Unable to write image: " + file.Error);
                 }
+                file.Dispose();
                 return file.FilePath;
             }
             // HW snapshot failed
