@@ -83,6 +83,11 @@ namespace Program.Tests
                 double mean = score.ROIScores.Cast<NanoFocalScore>().Average(r => r.Score);
                 Assert.True(mean > 0);
                 Assert.Equal(mean, score.Score, 6);
+
+                // a quadrant larger than the image gives no score: the error is reported, not a null reference
+                analyzer.QuadrantSize = NanoDFTSize._256;
+                var ex = Assert.Throws<Exception>(() => analyzer.ComputeZScore(image));
+                Assert.Equal("Quadrant size too large", ex.Message);
             }
             finally { pin.Free(); }
         }

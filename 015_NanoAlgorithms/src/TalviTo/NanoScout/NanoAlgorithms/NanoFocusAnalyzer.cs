@@ -186,7 +186,11 @@ namespace TalviTo.NanoScout.NanoAlgorithms
 		/// <returns> Focal score of the field of view.</returns>
 		public float ComputeZScore(NanoImage image)
 		{
-			return (float)ComputeZFocalScore(image, 0).Score;
+			NanoFocalScore focalScore = ComputeZFocalScore(image, 0);
+			if (focalScore == null) {
+				throw new Exception(m_Error);
+			}
+			return (float)focalScore.Score;
 		}
 
 		/// <summary>
