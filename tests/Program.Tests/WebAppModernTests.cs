@@ -228,16 +228,21 @@ namespace Program.Tests
             using (new InstalledRegistryKey())
             try
             {
-                string logs = Path.Combine(root, "logs"), manifest = Path.Combine(root, "manifest.xml");
+                // two folders of one name: each keeps its own files
+                string logs = Path.Combine(root, "logs"), other = Path.Combine(root, "other", "logs"), manifest = Path.Combine(root, "manifest.xml");
                 Directory.CreateDirectory(logs);
+                Directory.CreateDirectory(other);
                 File.WriteAllText(Path.Combine(logs, "a.log"), "one");
-                File.WriteAllText(manifest, "<ArchiveManifest><ArchiveDirectory><Default>" + logs + "</Default><Classification>Logs</Classification></ArchiveDirectory></ArchiveManifest>");
+                File.WriteAllText(Path.Combine(other, "a.log"), "other");
+                File.WriteAllText(manifest, "<ArchiveManifest><ArchiveDirectory><Default>" + logs + "</Default><Classification>Logs</Classification></ArchiveDirectory>"
+                    + "<ArchiveDirectory><Default>" + other + "</Default><Classification>Logs</Classification></ArchiveDirectory></ArchiveManifest>");
                 var instrument = TalviTo.Utility.SettingsHelper.Instrument.GetInstrument();
 
                 string zip = TalviTo.Utility.ArchiveRestoreHelper.createArchive(manifest, instrument, Path.Combine(root, "work"));
                 File.WriteAllText(Path.Combine(logs, "a.log"), "two");
-                Assert.Equal("Restore Successful: 1 files", TalviTo.Utility.ArchiveRestoreHelper.restoreArchive(manifest, instrument, Path.Combine(root, "work"), zip, true, true, true));
+                Assert.Equal("Restore Successful: 2 files", TalviTo.Utility.ArchiveRestoreHelper.restoreArchive(manifest, instrument, Path.Combine(root, "work"), zip, true, true, true));
                 Assert.Equal("one", File.ReadAllText(Path.Combine(logs, "a.log")));
+                Assert.Equal("other", File.ReadAllText(Path.Combine(other, "a.log")));
                 Assert.Equal("Manifest File does not exist", TalviTo.Utility.ArchiveRestoreHelper.createArchive(Path.Combine(root, "none.xml"), instrument, Path.Combine(root, "work")));
             }
             finally { Directory.Delete(root, true); }

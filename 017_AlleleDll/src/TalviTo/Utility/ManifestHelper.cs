@@ -252,7 +252,7 @@ namespace TalviTo.Utility
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.unknown) { return string.Empty; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoPassMerge || instrument.Type == SettingsHelper.Instrument.InstrumentType.DuoGoogle) { return DuoLocation; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.Oem1 || instrument.Type == SettingsHelper.Instrument.InstrumentType.Oem2) { return OemLocation; }
-                if (instrument.Type == SettingsHelper.Instrument.InstrumentType.RuoSystem || instrument.Type == SettingsHelper.Instrument.InstrumentType.Ruo3D) { return RuoLocation; }
+                if (instrument.Type == SettingsHelper.Instrument.InstrumentType.RuoSystem || instrument.Type == SettingsHelper.Instrument.InstrumentType.Ruo3D || instrument.Type == SettingsHelper.Instrument.InstrumentType.SphereX) { return RuoLocation; }
                 if (instrument.Type == SettingsHelper.Instrument.InstrumentType.Life) { return LifeLocation; }
                 return DxLocation;
             }

@@ -20,6 +20,14 @@ namespace TalviTo.Utility
                 : "DxLocation";
         }
 
+        // the archive area's folder for a manifest folder: its last name, numbered when an earlier manifest folder has that name
+        static string ArchiveName(XElement dir, string locationTag)
+        {
+            Func<XElement, string> name = d => ((string)d.Element(locationTag) ?? (string)d.Element("Default") ?? "").Trim().TrimEnd('\\', '/').Split('\\', '/').Last();
+            int same = dir.ElementsBeforeSelf("ArchiveDirectory").Count(d => string.Equals(name(d), name(dir), StringComparison.OrdinalIgnoreCase));
+            return same == 0 ? name(dir) : name(dir) + "." + same;
+        }
+
         // the web app's backup: data, logs and settings gathered in the archive area and zipped beside it; the zip's path, or the error
         public static string createArchive(string manifestFile, SettingsHelper.Instrument instrument, string archiveArea)
         {
@@ -50,7 +58,7 @@ namespace TalviTo.Utility
                 {
                     string target = ((string)dir.Element(locationTag) ?? (string)dir.Element("Default") ?? "").Trim();
                     string classification = ((string)dir.Element("Classification") ?? "").Trim().ToLower();
-                    string source = Path.Combine(unpacked, target.TrimEnd('\\', '/').Split('\\', '/').Last());
+                    string source = Path.Combine(unpacked, ArchiveName(dir, locationTag));
                     if (target.Length == 0 || !Directory.Exists(source))
                         continue;
                     if ((classification.StartsWith("data") && !includeData) || (classification.StartsWith("setting") && !includeSettings))
@@ -105,7 +113,7 @@ namespace TalviTo.Utility
                             continue;
                         if (maxFiles > 0 && copied >= maxFiles)
                             break;
-                        string target = Path.Combine(archiveArea, source.TrimEnd('\\', '/').Split('\\', '/').Last(), file.Substring(source.Length).TrimStart('\\', '/'));
+                        string target = Path.Combine(archiveArea, ArchiveName(dir, locationTag), file.Substring(source.Length).TrimStart('\\', '/'));
                         Directory.CreateDirectory(Path.GetDirectoryName(target));
                         File.Copy(file, target, true);
                         copied++;
