@@ -716,6 +716,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AGroupWithoutAnAccessLevelIsOpenToAnyone() => InSite(NoLevelInSite);
+
+        static void NoLevelInSite()
+        {
+            try
+            {
+                // a site whose one group leaves the access level out
+                string site = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.Combine(site, "Config"));
+                File.WriteAllText(Path.Combine(site, "Config", "UrlAccessLevels.xml"), "<urlAccessLevels><urlGroup><url path=\"~/Other.aspx\" /></urlGroup></urlAccessLevels>");
+                AppDomain.CurrentDomain.SetData(".appPath", site + "/");
+                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("Login.aspx", "", new StringWriter()));
+                Assert.True(WebAppModern.UrlAccessManager.Instance.UserHasAccessToUrl(null, "/Other.aspx"));
+                Directory.Delete(site, true);
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
         public void ALockHeldByAnotherSessionIsReportedWithItsHolderAndTime() => InSite(LockInSite);
 
         static void LockInSite()

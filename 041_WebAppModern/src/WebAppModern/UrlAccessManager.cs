@@ -118,7 +118,7 @@ namespace WebAppModern
             foreach (XmlNode urlGroup in urlGroups)
             {
                 //get access level if present on urlGroup
-                string accessLevel = urlGroup.Attributes["accessLevel"].Value;
+                string accessLevel = urlGroup.Attributes["accessLevel"]?.Value ?? String.Empty;
 
                 if (accessLevel.Length == 0)
                 {
