@@ -55,11 +55,12 @@ namespace Program.Tests
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(node))
                 {
                     key.SetValue("Share", @"\\server\share");
+                    key.SetValue("Logs", @"\\server\logs");
                     key.SetValue("Mask", -1, RegistryValueKind.DWord);
                 }
                 SettingsHelper.saveRegistry(saved, SettingsHelper.Instrument.GetDefault());
                 Registry.LocalMachine.DeleteSubKeyTree(node);
-                File.WriteAllText(filter, "[HKEY_LOCAL_MACHINE\\" + node + "]\r\n\"Share\"=\r\n\"Mask\"=\r\n");
+                File.WriteAllText(filter, "[HKEY_LOCAL_MACHINE\\" + node + "]\r\n\"Share\"=\r\n\"Logs\"=\r\n\"Mask\"=\r\n");
 
                 SettingsHelper.restoreRegistry(saved, filter);
 
@@ -68,6 +69,18 @@ namespace Program.Tests
                     Assert.Equal(@"\\server\share", key.GetValue("Share"));
                     Assert.Equal(-1, key.GetValue("Mask"));
                 }
+
+                // the template backup gives the share back too, and a settings file repaired from the saved
+                // values (one value wrong, two missing) checks out afterwards
+                string backup = Path.Combine(root, "backup.txt"), settings = Path.Combine(root, "settings.txt");
+                SettingsHelper.backupSettings(filter, backup);
+                Registry.LocalMachine.DeleteSubKeyTree(node);
+                SettingsHelper.restoreRegistry(backup, filter);
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(node))
+                    Assert.Equal(@"\\server\share", key.GetValue("Share"));
+                File.WriteAllText(settings, "[HKEY_LOCAL_MACHINE\\" + node + "]\r\n\"Share\"=\"old\"\r\n");
+                SettingsHelper.checkAllSettings(saved, settings, filter, true);
+                Assert.Equal("", SettingsHelper.checkAllSettings(saved, settings, filter, false));
             }
             finally { Registry.LocalMachine.DeleteSubKeyTree(node, false); }
         }

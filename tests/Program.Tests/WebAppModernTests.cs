@@ -271,6 +271,40 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void SavedSettingsGiveBackAShareOnRestoreAndRepair()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+            string node = @"SOFTWARE\TalviTo\WebTest" + Guid.NewGuid().ToString("N"), group = "[HKEY_LOCAL_MACHINE\\" + node + "]\r\n";
+            string saved = Path.Combine(root, "registry.txt"), filter = Path.Combine(root, "filter.txt"), settings = Path.Combine(root, "settings.txt");
+            Directory.CreateDirectory(root);
+            using (new InstalledRegistryKey())
+            try
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(node))
+                {
+                    key.SetValue("Share", @"\\server\share");
+                    key.SetValue("Logs", @"\\server\logs");
+                }
+                WebAppModern.SettingsHelper.saveRegistry(saved, WebAppModern.SettingsHelper.Instrument.GetDefault());
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(node);
+                File.WriteAllText(filter, group + "\"Share\"=\r\n\"Logs\"=\r\n");
+                WebAppModern.SettingsHelper.restoreRegistry(saved, filter);
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(node))
+                    Assert.Equal(@"\\server\share", key.GetValue("Share"));
+
+                // a settings file repaired from the saved values (one value wrong, one missing) checks out afterwards
+                File.WriteAllText(settings, group + "\"Share\"=\"old\"\r\n");
+                WebAppModern.SettingsHelper.checkAllSettings(saved, settings, filter, true);
+                Assert.Equal("", WebAppModern.SettingsHelper.checkAllSettings(saved, settings, filter, false));
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(node, false);
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void SslTakesTheHttpBindingOffTheSiteAndPutsItBack()
         {
             var ssl = new WebAppModern.SSL();

@@ -267,7 +267,7 @@ namespace WebAppModern
                 writer.WriteLine("{0}", groupEntry.Key);
                 foreach (var item in groupEntry.Value)
                 {
-                    writer.WriteLine("{0}={1}", item.Key, item.Value);
+                    writer.WriteLine("{0}={1}", item.Key, item.Value.Replace(@"\", @"\\"));
                 } // for each key, value pair
                 writer.WriteLine("");
             }          
@@ -530,7 +530,7 @@ namespace WebAppModern
                         if (update)
                         {
                             changeLog.AppendFormat("\r\n{0},{1}, Updated Value to/from, {2},{3}", currentGroupKey, valueName, goldValuesGroup[valueName], valueValue);
-                            outputFile.WriteLine("{0}={1}", valueName, goldValuesGroup[valueName]);
+                            outputFile.WriteLine("{0}={1}", valueName, goldValuesGroup[valueName].Replace(@"\", @"\\"));
                         }
                         else
                         {
@@ -582,7 +582,7 @@ namespace WebAppModern
                         if (update)
                         {
                             changeLog.AppendFormat("\r\n{0},{1}, Added with value, {2}", groupKeyCollection.Key, key, valueValue);
-                            outputFile.WriteLine("{0}={1}", key, valueValue);
+                            outputFile.WriteLine("{0}={1}", key, valueValue.Replace(@"\", @"\\"));
                         }
                         else
                         {
@@ -636,7 +636,7 @@ namespace WebAppModern
                             
                             if (update)
                             {
-                                outputFile.WriteLine("{0}={1}", keyValuePair.Key, archiveGroup[keyValuePair.Key]);
+                                outputFile.WriteLine("{0}={1}", keyValuePair.Key, archiveGroup[keyValuePair.Key].Replace(@"\", @"\\"));
                             }
                         }
                         else

@@ -246,7 +246,7 @@ namespace TalviTo.Utility
                 {
                     if (machineRegistry.ContainsKey(templateValue.Key))
                     {
-                        machineRegistryItems.Add(templateValue.Key, machineRegistry[templateValue.Key]);
+                        machineRegistryItems.Add(templateValue.Key, machineRegistry[templateValue.Key].Replace(@"\", @"\\"));
                     }
                     else
                         logInfo.Add(string.Format("{0} not found in {1}", templateValue.Key, templateGroup.Key));
@@ -545,7 +545,7 @@ namespace TalviTo.Utility
                                 if (update)
                                 {
                                     errorStringBuilder.AppendFormat("\r\n{0},{1}, Updated Value to/from, {2},{3}", groupName, setting, goldValue, value);
-                                    tempFile.WriteLine("{0}={1}", setting, goldValue);
+                                    tempFile.WriteLine("{0}={1}", setting, goldValue.Replace(@"\", @"\\"));
                                 }
                                 else
                                 {
@@ -602,7 +602,7 @@ namespace TalviTo.Utility
                         if (update)
                         {
                             errorStringBuilder.AppendFormat("\r\n{0},{1}, Added with value, {2}", passFilterEntry.Key, setting, goldValue);
-                            tempFile.WriteLine("{0}={1}", setting, goldValue);
+                            tempFile.WriteLine("{0}={1}", setting, goldValue.Replace(@"\", @"\\"));
                         }
                         else
                         {
@@ -927,7 +927,7 @@ namespace TalviTo.Utility
                                 sb.AppendFormat("\r\n{0}, {1}, Added with value, {2}", groupName, regValue.Key, archiveGroup[regValue.Key]);
                                 if (update)
                                 {
-                                    outputFile.WriteLine("{0}={1}", regValue.Key, archiveGroup[regValue.Key]);
+                                    outputFile.WriteLine("{0}={1}", regValue.Key, archiveGroup[regValue.Key].Replace(@"\", @"\\"));
                                 }
                             }
                             else
