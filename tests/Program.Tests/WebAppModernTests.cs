@@ -276,6 +276,40 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void SavedSettingsGiveBackAShareOnRestoreAndRepair()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+            string node = @"SOFTWARE\TalviTo\WebTest" + Guid.NewGuid().ToString("N"), group = "[HKEY_LOCAL_MACHINE\\" + node + "]\r\n";
+            string saved = Path.Combine(root, "registry.txt"), filter = Path.Combine(root, "filter.txt"), settings = Path.Combine(root, "settings.txt");
+            Directory.CreateDirectory(root);
+            using (new InstalledRegistryKey())
+            try
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(node))
+                {
+                    key.SetValue("Share", @"\\server\share");
+                    key.SetValue("Logs", @"\\server\logs");
+                }
+                WebAppModern.SettingsHelper.saveRegistry(saved, WebAppModern.SettingsHelper.Instrument.GetDefault());
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(node);
+                File.WriteAllText(filter, group + "\"Share\"=\r\n\"Logs\"=\r\n");
+                WebAppModern.SettingsHelper.restoreRegistry(saved, filter);
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(node))
+                    Assert.Equal(@"\\server\share", key.GetValue("Share"));
+
+                // a settings file repaired from the saved values (one value wrong, one missing) checks out afterwards
+                File.WriteAllText(settings, group + "\"Share\"=\"old\"\r\n");
+                WebAppModern.SettingsHelper.checkAllSettings(saved, settings, filter, true);
+                Assert.Equal("", WebAppModern.SettingsHelper.checkAllSettings(saved, settings, filter, false));
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(node, false);
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void SslTakesTheHttpBindingOffTheSiteAndPutsItBack()
         {
             var ssl = new WebAppModern.SSL();
@@ -716,6 +750,26 @@ namespace Program.Tests
                     Assert.False(access.UserHasAccessToUrl(null, page), page);
                 }
                 Assert.True(access.UserHasAccessToUrl(null, "/Login.aspx"));
+            }
+            catch (Exception e) { throw new Exception(e.ToString()); }
+        }
+
+        [Fact]
+        public void AGroupWithoutAnAccessLevelIsOpenToAnyone() => InSite(NoLevelInSite);
+
+        static void NoLevelInSite()
+        {
+            try
+            {
+                // a site whose one group leaves the access level out
+                string site = Path.Combine(Path.GetTempPath(), "WebTest" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.Combine(site, "Config"));
+                File.WriteAllText(Path.Combine(site, "Config", "UrlAccessLevels.xml"), "<urlAccessLevels><urlGroup><url path=\"~/Other.aspx\" /></urlGroup></urlAccessLevels>");
+                AppDomain.CurrentDomain.SetData(".appPath", site + "/");
+                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+                System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("Login.aspx", "", new StringWriter()));
+                Assert.True(WebAppModern.UrlAccessManager.Instance.UserHasAccessToUrl(null, "/Other.aspx"));
+                Directory.Delete(site, true);
             }
             catch (Exception e) { throw new Exception(e.ToString()); }
         }
