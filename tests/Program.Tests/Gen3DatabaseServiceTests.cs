@@ -144,6 +144,11 @@ namespace Program.Tests
             Assert.Equal(5, cmd.Parameters.Count);
             Assert.Equal("O'Brien", cmd.Parameters["@Barcode"].Value);
             Assert.Equal(DBNull.Value, cmd.Parameters["@InstrumentID"].Value);
+
+            // the SMTP password is encrypted with the passphrase passed beside it, not written into the text
+            SQLEditor.BuildSqlCmdUpdateSysInfo(cmd, new SystemInformation { SmtpPassword = "pw" });
+            Assert.DoesNotContain(SQLEditor.PassPhrase, cmd.CommandText);
+            Assert.Equal(SQLEditor.PassPhrase, cmd.Parameters["@PassPhrase"].Value);
         }
 
         [Fact]

@@ -407,7 +407,8 @@ namespace TalviTo.Gen3.Database
                 C(SchemaTableSystemInformation.SmtpFromAddress, si.SmtpFromAddress), C(SchemaTableSystemInformation.EnableSSL, si.EnableSSL),
                 C(SchemaTableSystemInformation.SecurityProtocol, (int)si.SecurityProtocol));
             string pwd = "@" + SchemaTableSystemInformation.SmtpPassword;
-            cmd.CommandText = cmd.CommandText.Replace(pwd + ",", string.Format("ENCRYPTBYPASSPHRASE('{0}', {1}),", PassPhrase, pwd));
+            cmd.CommandText = cmd.CommandText.Replace(pwd + ",", string.Format("ENCRYPTBYPASSPHRASE(@PassPhrase, {0}),", pwd));
+            cmd.Parameters.Add("@PassPhrase", SqlDbType.VarChar).Value = PassPhrase;
         }
 
         #endregion

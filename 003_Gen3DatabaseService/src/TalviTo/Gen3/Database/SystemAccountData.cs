@@ -1437,8 +1437,8 @@ namespace TalviTo.Gen3.Database
                 sql += String.Format("sysTbl.{0}, ", SchemaTableSystemInformation.SmtpHost);
                 sql += String.Format("sysTbl.{0}, ", SchemaTableSystemInformation.SmtpPort);
                 sql += String.Format("sysTbl.{0}, ", SchemaTableSystemInformation.SmtpUser);
-                sql += String.Format("CAST(DECRYPTBYPASSPHRASE('{0}', sysTbl.{1}) AS varchar(8000)) AS {1}, ",
-                                      SQLEditor.PassPhrase, SchemaTableSystemInformation.SmtpPassword);
+                sql += String.Format("CAST(DECRYPTBYPASSPHRASE(@PassPhrase, sysTbl.{0}) AS varchar(8000)) AS {0}, ",
+                                      SchemaTableSystemInformation.SmtpPassword);
                 sql += String.Format("sysTbl.{0}, ", SchemaTableSystemInformation.CreatedDate);
                 sql += String.Format("sysTbl.{0}, ", SchemaTableSystemInformation.UpdatedDate);
                 sql += String.Format("sysTbl.{0}, ", SchemaTableSystemInformation.SmtpFromAddress);
@@ -1452,6 +1452,8 @@ namespace TalviTo.Gen3.Database
 
                 // configure the command to select the system information
                 cmd.CommandText = sql;
+                cmd.Parameters.Clear();
+                cmd.Parameters.Add("@PassPhrase", System.Data.SqlDbType.VarChar).Value = SQLEditor.PassPhrase;
                 dr = cmd.ExecuteReader();
 
                 // validate the system information
