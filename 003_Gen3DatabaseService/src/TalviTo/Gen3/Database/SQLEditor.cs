@@ -409,6 +409,7 @@ namespace TalviTo.Gen3.Database
             string pwd = "@" + SchemaTableSystemInformation.SmtpPassword;
             cmd.CommandText = cmd.CommandText.Replace(pwd + ",", string.Format("ENCRYPTBYPASSPHRASE(@PassPhrase, {0}),", pwd));
             cmd.Parameters.Add("@PassPhrase", SqlDbType.VarChar).Value = PassPhrase;
+            cmd.Parameters[pwd].DbType = DbType.AnsiString; // read back as varchar
         }
 
         #endregion
